@@ -1,0 +1,87 @@
+using LoadResources;
+using logger;
+using RepCommon;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using RepGestionSQL.AutoSql;
+using RepMetier;
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using WebServiceCore.SQL;
+
+namespace norteRo.Metier.BaseSetup
+{
+    public class MetierTaille
+    {
+        #region Constructeur / Destructeur
+
+        public MetierTaille()
+        {
+        }
+
+        #endregion
+
+        #region Classes de type WebConnect
+
+        [Description("Taille de produits")]
+        public class ApiRFIDTaille : IAutoSql
+        {
+            [AutoSqlAttribute("UPPER({libtaille}.libelle)", "Nom", PK = true)]
+            public string Nom;
+
+            [AutoSqlAttribute("MAX({libtaille}.t_lastmodif)", "Date de la dernière modification de cette taille", Aggregate = true)]
+            public DateTime DerniereModification;
+
+            [AutoSqlAttribute("MIN({libtaille}.quarantaine)", "Vrai si la taille ne doit plus être utilisée", Aggregate = true)]
+            public bool Quarantaine;
+
+            public static async Task<PagedResult<ApiRFIDTaille>> LoadAsync(ContexteMetier ctx, string filtreNomTaille, DateTime? depuisDerniereModification = null, PagerConfig pager = null)
+            {
+                var query = new AutoSqlQuery<ApiRFIDTaille>(
+                    table: "libtaille t",
+                    where: filtreNomTaille == null ? null : $"@@Nom IN ({filtreNomTaille})",
+                    order: "@@Nom"
+                );
+
+                if (depuisDerniereModification.HasValue)
+                {
+                    query.Having = $"@@DerniereModification >= '{depuisDerniereModification.Value.ToString("u")}'";
+                }
+
+                return await PagedQuery<ApiRFIDTaille>.RunAsync(ctx, query, pager).ConfigureAwait(false);
+            }
+        }
+
+        [Description("Taille de produits")]
+        public class WebConnectTaille : IAutoSql
+        {
+            [AutoSqlAttribute("{libtaille}.libelle", "Nom", PK = true)]
+            public string Nom;
+
+            [AutoSqlAttribute("MAX({libtaille}.t_lastmodif)", "Date de la dernière modification de cette taille", Aggregate = true)]
+            public DateTime DerniereModification;
+
+            [AutoSqlAttribute("MIN({libtaille}.quarantaine)", "Vrai si la taille ne doit plus être utilisée", Aggregate = true)]
+            public bool Quarantaine;
+
+            public static async Task<PagedResult<WebConnectTaille>> LoadAsync(ContexteMetier ctx, long? noSite, string filtreNomTaille, DateTime? depuisDerniereModification = null, PagerConfig pager = null)
+            {
+                var query = new AutoSqlQuery<WebConnectTaille>(
+                    table: "libtaille t",
+                    where: filtreNomTaille == null ? null : $"@@Nom IN ({filtreNomTaille})",
+                    order: "@@Nom"
+                );
+
+                if (depuisDerniereModification.HasValue)
+                {
+                    query.Having = $"@@DerniereModification >= '{depuisDerniereModification.Value.ToString("u")}'";
+                }
+
+                return await PagedQuery<WebConnectTaille>.RunAsync(ctx, query, pager).ConfigureAwait(false);
+            }
+        }
+
+        #endregion
+    }
+}

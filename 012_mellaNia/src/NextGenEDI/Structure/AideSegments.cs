@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using TemplateObjet;
+using System.Windows.Forms;
+using System.Reflection;
+using System.IO;
+using System.Xml.Serialization;
+using RepCommon;
+using RepCommon.Constantes;
+using RepCommon.Filtres;
+using RepCommon.Infos;
+using RepCommon.Parametrages;
+using RepGestionBase;
+using RepGestionBase.Database;
+using RepGestionBase.Metier.Access;
+using RepGestionBase.Metier.Access.PdtImagesLiaisons;
+using RepGestionBase.Metier.Access.Replication;
+using RepGestionBase.Metier.Access.Replication.B2B;
+using RepGestionBase.Metier.Common;
+using RepGestionBase.Metier.Common.Marketings.Catalogues;
+using RepGestionBase.Metier.Common.Replication;
+using RepGestionBase.Metier.Common.Paiments;
+using RepGestionBase.Metier.Common.Services.Client;
+using RepGestionBase.Metier.Common.Services.Fournisseur;
+using RepGestionBase.Metier.Referentiel;
+using RepGestionBase.Metier.Setup;
+using RepGestionBase.Replication.B2B;
+using RepMetier.GestionComposition;
+using RepMetier.PdtImagesLiaisons.Images;
+
+namespace mellaNia.NextGenEDI.Structure
+{
+	public class AideSegments : SerializableXml<AideSegments>
+	{
+		public List<AideSegment> Segments = new List<AideSegment>();
+
+		[NonSerialized, XmlIgnore]
+		public Dictionary<string, AideSegment> DicSegments = new Dictionary<string, AideSegment>();
+
+		public static AideSegments LoadFromRecourceXML(string DonneeXML)
+		{
+			AideSegments o = null;
+
+			string Chemin = NextGenEDI.CheminAideSegment + DonneeXML;
+			StreamReader Source = new StreamReader(System.Reflection.Assembly.GetCallingAssembly().GetManifestResourceStream(Chemin), System.Text.Encoding.Default);
+			try
+			{
+				o = SerializableXml<AideSegments>.LoadFromXML(Source);
+			}
+			finally
+			{
+				Source.Close();
+			}
+			o.DicSegments.Clear();
+			foreach (AideSegment AideSegment in o.Segments)
+			{
+				o.DicSegments.Add(AideSegment.Code, AideSegment);
+			}
+			return o;
+		}
+	}
+}
