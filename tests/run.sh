@@ -5,8 +5,9 @@ set -o pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build Polaris.sln -nologo -v q || exit 1
-bash db/create.sh polaris_test || exit 1
-export POLARIS_DB_HOST=127.0.0.1 POLARIS_DB_PORT=5432 POLARIS_DB_NAME=polaris_test POLARIS_DB_USER=polaris POLARIS_DB_PASSWORD=polaris
+TESTDB=${POLARIS_TEST_DB:-polaris_test}
+bash db/create.sh "$TESTDB" || exit 1
+export POLARIS_DB_HOST=127.0.0.1 POLARIS_DB_PORT=5432 POLARIS_DB_NAME=$TESTDB POLARIS_DB_USER=polaris POLARIS_DB_PASSWORD=polaris
 RUNNER=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 OUT=$(mktemp)
 xvfb-run -a mono "$RUNNER" tests/Polaris.Tests/bin/Polaris.Tests.dll -noshadow -parallel none 2>&1 | tee "$OUT"
