@@ -133,6 +133,7 @@ namespace valsaNo
                         List<string> es = null;
                         switch (_Data.CronArgsCompta.Format)
                         {
+                            case FormatCompta.PGI:
                             case FormatCompta.Normal:
                                 es = this.SQLWriteNormal(SqlDataResult.DataReader, Journal);
                                 break;

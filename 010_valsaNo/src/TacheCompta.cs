@@ -64,6 +64,7 @@ namespace valsaNo
 								// QuadraCOMPTA gets no header line even when Entete is set.
 								case FormatCompta.QuadraCOMPTA:
 									break;
+								case FormatCompta.PGI:
 								case FormatCompta.Normal:
 									data.Flux.WriteLine(Data.GetTextASCII(LoadPack.Translate("Journal;Date;Jour;npiece;Libellé;Compte;Crédit;Débit;Info1;Info2;Info3")));
 									break;
@@ -216,6 +217,9 @@ namespace valsaNo
 		[Description("EBP")]
 		EBP,
 		[Description("QuadraCOMPTA")]
-		QuadraCOMPTA
+		QuadraCOMPTA,
+		// Semicolon layout of Normal with the date written ddMMyyyy (set by the settings panel).
+		[Description("PGI")]
+		PGI
 	}
 }
