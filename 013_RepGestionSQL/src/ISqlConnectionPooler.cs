@@ -58,7 +58,15 @@ namespace RepGestionSQL
         NoState = 0,
         ConversionError = 0x01,
         UpdatingSGBDM = 0x02,
-        Initing = 0x04
+        Initing = 0x04,
+        /// <summary>
+        /// The schema of the base is loaded (cleared by SqlConnectionsPool before it reloads it).
+        /// </summary>
+        SchemaLoaded = 0x08,
+        /// <summary>
+        /// The link with the server was lost (cleared by SqlConnectionsPool2 on its first open).
+        /// </summary>
+        LostConnetion = 0x10
     }
 
     /// <summary>

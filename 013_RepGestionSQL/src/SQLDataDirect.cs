@@ -157,6 +157,11 @@ namespace RepGestionSQL {
       _Queries = new SQLQuery[] { new SQLQuery(0, QueryType, SqlQuery) };
     }
 
+    public SQLDirectReader(DbConnection SQLLink, SQLQuery Query) : base(LString.From("Interrogation base")) {
+      _DirectConnection = SQLLink;
+      _Queries = new SQLQuery[] { Query };
+    }
+
     public SQLDirectReader(DbConnection SQLLink, string Title, SQLQuery Query) : base(LString.From("Interrogation base")) {
       _DirectConnection = SQLLink;
       _Title = Title;
@@ -199,6 +204,11 @@ namespace RepGestionSQL {
       _Lieur = SQLLink;
       _Title = Title;
       _Queries = new SQLQuery[] { new SQLQuery(0, QueryType, SqlQuery) };
+    }
+
+    public SQLDirectReader(ISqlConnectionsPool SQLLink, SQLQuery Query) : base(LString.From("Interrogation base")) {
+      _Lieur = SQLLink;
+      _Queries = new SQLQuery[] { Query };
     }
 
     public SQLDirectReader(ISqlConnectionsPool SQLLink, string Title, SQLQuery Query) : base(LString.From("Interrogation base")) {

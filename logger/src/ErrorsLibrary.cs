@@ -1,0 +1,16 @@
+namespace logger
+{
+    /// <summary>
+    /// Named ids of the errors that the framework raises itself (the ids the pools also write as
+    /// numbers: 16777251 for an unavailable database, 33554570 for an empty address).
+    /// </summary>
+    public static partial class ErrorsLibrary
+    {
+        /// <summary>Connexion au serveur SQL impossible (argument : hôte[:port])</summary>
+        public const int DbCnxUnavailable = 16777251;
+        /// <summary>Aucune connexion de secours n'a pu être obtenue</summary>
+        public const int DbCnxFailure = 16777250;
+        /// <summary>Adresse du serveur SQL non renseignée</summary>
+        public const int InvalidURL = 33554570;
+    }
+}
