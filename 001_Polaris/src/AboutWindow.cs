@@ -12,13 +12,7 @@ using LoadResources;
 using LienSGBDM;
 using RepCommon;
 using IOLicence;
-using RepDaemon;
-using RepDaemon.Utilitaires;
-using RepMetier.Utilitaires;
-using RepGestionBase.exception;
 using RepClient;
-using RepClient.Security;
-using ApiPolaris.Forms;
 
 namespace Polaris
 {

@@ -1,10 +1,8 @@
 using AvForm;
 using PlugIns;
 using IOLicence;
-using AvControl;
 using Filters;
 using LoadResources;
-using Parametrage;
 
 namespace Polaris
 {

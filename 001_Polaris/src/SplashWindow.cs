@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using LoadResources;
-using Globals;
 
 namespace Polaris
 {

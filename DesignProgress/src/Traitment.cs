@@ -23,16 +23,17 @@ namespace DesignProgress
 
         public Traitment()
         {
-            Titre = "";
         }
 
-        public Traitment(string titre)
+        public Traitment(string titre) : base(titre)
         {
-            Titre = titre ?? "";
         }
 
-        /// <summary>Text of the progress window.</summary>
-        public string Titre { get; set; }
+        /// <summary>Text of the progress window (the treatment's title).</summary>
+        public string Titre
+        {
+            get { return Title == null ? "" : Title.ToString(); }
+        }
 
         /// <summary>Time (ms) the treatment may run before the progress window appears.</summary>
         public int QuietTime { get; set; } = 500;
