@@ -1,0 +1,53 @@
+using RepGestionSQL;
+using TemplateObjet.ParamsControl;
+
+namespace RepGestionBase
+{
+    /// <summary>
+    /// L'environnement d'exécution des contextes métier : connexions, paramètres de l'utilisateur,
+    /// site (NUR, magasin), licence.
+    /// </summary>
+    public partial class RepEnvironment
+    {
+        /// <summary>
+        /// Environnement courant du programme (fixé au démarrage).
+        /// </summary>
+        public static RepEnvironment Current;
+
+        public ISqlConnectionsPool Pool;
+
+        public IParamsValues UserParams;
+
+        /// <summary>
+        /// Numéro d'unité de réplication du site : les 14 bits de poids faible des clés allouées ici.
+        /// </summary>
+        public long NUR;
+
+        /// <summary>
+        /// Magasin du poste.
+        /// </summary>
+        public long NoMagasin = 16384;
+
+        /// <summary>
+        /// Vrai sur le serveur central (TLR) : seuls les traitements TLR y tournent.
+        /// </summary>
+        public bool IsTLR = true;
+
+        /// <summary>
+        /// Vrai pour le démon (sans fenêtre).
+        /// </summary>
+        public bool Daemon;
+
+        public IOLicence.IOLicence IOLicence;
+
+        public RepEnvironment() { }
+
+        public RepEnvironment(ISqlConnectionsPool Pool, IParamsValues UserParams)
+        {
+            this.Pool = Pool;
+            this.UserParams = UserParams;
+        }
+
+        public RepEnvironment Clone() => (RepEnvironment)MemberwiseClone();
+    }
+}
