@@ -1,0 +1,14 @@
+using RepGestionBase;
+using RepGestionBase.Replication;
+
+namespace RepMetier
+{
+    /// <summary>
+    /// Arguments de EvApresSauvegardeAvantCommit : levé dans la transaction de la sauvegarde, avant
+    /// sa validation ; ce que le gestionnaire envoie (ajouté à NoReturns) est dans la même transaction.
+    /// </summary>
+    public partial class ContexteMetierNoReturnsEnTransactionEventArgs : ContexteMetierNoReturnsEventArgs
+    {
+        public ContexteMetierNoReturnsEnTransactionEventArgs(ContexteMetier ContexteMetier, CMetier Metier, NoReturns NoReturns) : base(ContexteMetier, Metier, NoReturns) { }
+    }
+}
