@@ -12,7 +12,7 @@ using System.ComponentModel;
 using System.Globalization;
 using TemplateObjet.ParamsControl;
 
-namespace Filters
+namespace Filters.Extractor
 {
 	public class Filter
 	{

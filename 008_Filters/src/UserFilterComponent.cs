@@ -6,7 +6,6 @@ using System.Data.Common;
 using RepClient;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
-using TemplateObjet.Classes;
 
 namespace Filters
 {

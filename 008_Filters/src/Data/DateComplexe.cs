@@ -420,10 +420,10 @@ namespace Filters.Data
                     // A FilterMode other than Inclus or Exclus appends nothing.
                     switch (ModeInterpretation)
                     {
-                        case FilterMode.Inclus:
+                        case FilterMode.Include:
                             resultat.AppendFormat("{0} IS null", champSQL);
                             break;
-                        case FilterMode.Exclus:
+                        case FilterMode.Exclude:
                             resultat.AppendFormat("{0} IS NOT null", champSQL);
                             break;
                     }
@@ -432,7 +432,7 @@ namespace Filters.Data
                     resultat.Append("(");
                     switch (ModeInterpretation)
                     {
-                        case FilterMode.Inclus:
+                        case FilterMode.Include:
                             // The extra parenthesis groups the range so the null alternative is
                             // ORed with the whole range.
                             if (InclureQuandPasDeDate)
@@ -453,7 +453,7 @@ namespace Filters.Data
                             break;
                         // Exclusion keeps rows strictly before the start or strictly after the end
                         // of the range.
-                        case FilterMode.Exclus:
+                        case FilterMode.Exclude:
                             if (InclureQuandPasDeDate)
                                 resultat.Append("(");
 
@@ -526,9 +526,9 @@ namespace Filters.Data
                         default:
                             switch (ModeInterpretation)
                             {
-                                case FilterMode.Inclus:
+                                case FilterMode.Include:
                                     return LoadPack.StringLangFormat(renderCulture, "seules les données comprises entre le {0} et le {1} (inclus) sont prises en compte", dateDebut.ToString("d", renderCulture), dateFin.ToString("d", renderCulture));
-                                case FilterMode.Exclus:
+                                case FilterMode.Exclude:
                                     return LoadPack.StringLangFormat(renderCulture, "les données comprises entre le {0} et le {1} inclus ne sont pas prises en compte", dateDebut.ToString("d", renderCulture), dateFin.ToString("d", renderCulture));
                             }
                             break;
@@ -544,11 +544,11 @@ namespace Filters.Data
                         default:
                             switch (ModeInterpretation)
                             {
-                                case FilterMode.Inclus:
+                                case FilterMode.Include:
                                     // The mode description from the enum attribute is lowercased
                                     // and shown with the dates it yields today.
                                     return LoadPack.StringLangFormat(renderCulture, "seules les données de «{0}» sont prises en compte (du {1} au {2})", EnumDescription.ReturnDescription(Mode).ToLower(), dateDebut.ToString("d", renderCulture), dateFin.ToString("d", renderCulture));
-                                case FilterMode.Exclus:
+                                case FilterMode.Exclude:
                                     return LoadPack.StringLangFormat(renderCulture, "les données de «{0}» inclus ne sont pas prises en compte (du {1} au {2})", EnumDescription.ReturnDescription(Mode).ToLower(), dateDebut.ToString("d", renderCulture), dateFin.ToString("d", renderCulture));
                             }
                             break;

@@ -170,7 +170,7 @@ namespace Filters.Data
 
                     // Inclusive keeps rows on or after midnight of the date; any other mode keeps
                     // rows strictly before it.
-                    if (this.ModeInterpretation == Extractor.Filter.FilterMode.ModeInclusif)
+                    if (this.ModeInterpretation == Extractor.Filter.FilterMode.Include)
                     {
                         resultat.Append(champSQL);
                         resultat.Append(">='");

@@ -45,7 +45,6 @@ namespace Filters.Extractor
         /// indexeur au jour: retourne <c>Include</c> si le jour compris/ dans l'intervalle défini par le filtre
         /// et <c>Exclude</c> sinon. Utilise le mode d'interprétation pour la valeur  de retour du filtre
         /// </summary>
-        [System.Runtime.CompilerServices.IndexerName("ItemIndex")]
         public FilterMode this[DateTime Date]
         {
             get

@@ -48,7 +48,6 @@ namespace Filters.Extractor
         /// indexeur au jour: retourne <c>Include</c> si le jour compris/ dans l'intervalle défini par le filtre
         /// et <c>Exclude</c> sinon. Utilise le mode d'interprétation pour la valeur  de retour du filtre
         /// </summary>
-        [System.Runtime.CompilerServices.IndexerName("ItemIndex")]
         public FilterMode this[DateTime Date]
         {
             // Only a lower bound exists here: any day on or after the computed start date is

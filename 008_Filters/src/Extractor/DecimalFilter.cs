@@ -109,7 +109,6 @@ namespace Filters.Extractor
         /// indexeur à la valeur: retourne <c>Include</c> si la valeur est comprise dans l'intervalle défini par le filtre
         /// et <c>Exclude</c> sinon.
         /// </summary>
-        [System.Runtime.CompilerServices.IndexerName("ItemIndex")]
         public FilterMode this[decimal Num]
         {
             get

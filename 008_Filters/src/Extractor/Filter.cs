@@ -7,8 +7,6 @@ using RepClient;
 using RepCommon;
 using TemplateObjet;
 using TemplateObjet.API;
-using TemplateObjet.PlugInPanel;
-using static Filters.Data.TimeBetween;
 
 /// <summary>
 ///     Déclaration des types de filtre

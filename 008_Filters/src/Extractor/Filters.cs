@@ -72,7 +72,7 @@ namespace Filters.Extractor
 		{
             // An unknown category counts as not filtered, and no filter is created for it.
             if (!this.ContainsKey(categoryID)) return false;
-			if (this[categoryID][id] == Filter.FilterStates.None) return false;
+			if (this[categoryID][id] == Filter.FilterMode.Include) return false;
 			return true;
         }
 

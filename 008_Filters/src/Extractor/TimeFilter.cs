@@ -86,7 +86,6 @@ namespace Filters.Extractor
         /// indexeur à l'heure: retourne <c>Include</c> si l'heure est comprise dans l'intervalle défini par le filtre
         /// et <c>Exclude</c> sinon.
         /// </summary>
-        [System.Runtime.CompilerServices.IndexerName("ItemIndex")]
         public FilterMode this[DateTime Time]
         {
             get
