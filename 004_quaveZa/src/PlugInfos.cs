@@ -288,11 +288,11 @@ namespace quaveZa
 			ParamVente.OptionVente.DeviseSup = ParamsValues.GetBool( "ParamsDeviseSup" );
 			ParamVente.OptionVente.TauxFlottant = ParamsValues.GetBool( "ParamsTauxFlottant" );
 			ParamVente.OptionVente.DetaxeFlottant = ParamsValues.GetBool( "ParamsdetaxeFlottant" );
-			ParamVente.OptionVente.DetaxeSup = ParamsValues.GetBool( "ParamsdetaxeSup" );
+			ParamVente.OptionVente.DetaxeSup = ParamsValues.GetBool( "ParamsDetaxeSup" );
 
 			// Type des bons
 			ParamVente.OptionVente.ChequeCadeaux.TextDebutTicket = ParamsValues.GetString( "ParamsChequecadeauTextdebut" );
-			ParamVente.OptionVente.ChequeCadeaux.TextFinTicket = ParamsValues.GetString( "ParamsChequecadeauTextfin" );
+			ParamVente.OptionVente.ChequeCadeaux.TextFinTicket = ParamsValues.GetString( "ParamsChequecadeauTextFin" );
 			ParamVente.OptionVente.ChequeCadeaux.NombreJours = ParamsValues.GetInt32( "ParamsChequecadeauJour" );
 			// Same unboxing rule as the rounding casts: the value stored under this key must be a
 			// TSupport, or its underlying type, or the cast throws. The five voucher blocks below
@@ -302,25 +302,25 @@ namespace quaveZa
 			ParamVente.OptionVente.ChequeCadeaux.Titre = ParamsValues.GetString( "ParamsChequecadeauTitre" );
 
 			ParamVente.OptionVente.Avoirs.TextDebutTicket = ParamsValues.GetString("ParamsAvoirsTextdebut");
-			ParamVente.OptionVente.Avoirs.TextFinTicket = ParamsValues.GetString("ParamsAvoirsTextfin");
+			ParamVente.OptionVente.Avoirs.TextFinTicket = ParamsValues.GetString("ParamsAvoirsTextFin");
 			ParamVente.OptionVente.Avoirs.NombreJours = ParamsValues.GetInt32("ParamsAvoirsJour");
 			ParamVente.OptionVente.Avoirs.Support = (TemplateObjet.ParamsControl.TypeParametre.OptionsBon.TSupport)ParamsValues.GetValue("ParamsAvoirsSupport");
 			ParamVente.OptionVente.Avoirs.Titre = ParamsValues.GetString("ParamsAvoirsTitre");
 
 			ParamVente.OptionVente.Arrhes.TextDebutTicket = ParamsValues.GetString( "ParamsArrhesTextdebut" );
-			ParamVente.OptionVente.Arrhes.TextFinTicket = ParamsValues.GetString( "ParamsArrhesTextfin" );
+			ParamVente.OptionVente.Arrhes.TextFinTicket = ParamsValues.GetString( "ParamsArrhesTextFin" );
 			ParamVente.OptionVente.Arrhes.NombreJours = ParamsValues.GetInt32( "ParamsArrhesJour" );
 			ParamVente.OptionVente.Arrhes.Support = (TemplateObjet.ParamsControl.TypeParametre.OptionsBon.TSupport)ParamsValues.GetValue( "ParamsArrhesSupport" );
 			ParamVente.OptionVente.Arrhes.Titre = ParamsValues.GetString( "ParamsArrhesTitre" );
 
 			ParamVente.OptionVente.Acomptes.TextDebutTicket = ParamsValues.GetString( "ParamsAcomptesTextdebut" );
-			ParamVente.OptionVente.Acomptes.TextFinTicket = ParamsValues.GetString( "ParamsAcomptesTextfin" );
+			ParamVente.OptionVente.Acomptes.TextFinTicket = ParamsValues.GetString( "ParamsAcomptesTextFin" );
 			ParamVente.OptionVente.Acomptes.NombreJours = ParamsValues.GetInt32( "ParamsAcomptesJour" );
 			ParamVente.OptionVente.Acomptes.Support = (TemplateObjet.ParamsControl.TypeParametre.OptionsBon.TSupport)ParamsValues.GetValue( "ParamsAcomptesSupport" );
 			ParamVente.OptionVente.Acomptes.Titre = ParamsValues.GetString( "ParamsAcomptesTitre" );
 
 			ParamVente.OptionVente.BonsCadeaux.TextDebutTicket = ParamsValues.GetString( "ParamsBonscadeauxTextdebut" );
-			ParamVente.OptionVente.BonsCadeaux.TextFinTicket = ParamsValues.GetString( "ParamsBonscadeauxTextfin" );
+			ParamVente.OptionVente.BonsCadeaux.TextFinTicket = ParamsValues.GetString( "ParamsBonscadeauxTextFin" );
 			ParamVente.OptionVente.BonsCadeaux.NombreJours = ParamsValues.GetInt32( "ParamsBonscadeauxJour" );
 			ParamVente.OptionVente.BonsCadeaux.Support = (TemplateObjet.ParamsControl.TypeParametre.OptionsBon.TSupport)ParamsValues.GetValue( "ParamsBonscadeauxSupport" );
 			ParamVente.OptionVente.BonsCadeaux.Titre = ParamsValues.GetString( "ParamsBonscadeauxTitre" );

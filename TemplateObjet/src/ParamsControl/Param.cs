@@ -49,6 +49,7 @@ namespace TemplateObjet.ParamsControl
             {
                 case null: return "";
                 case bool b: return b ? "True" : "False";
+                case TypeParametre.Arrondi a: return a.ToXml();
                 case DateTime d: return d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                 case IFormattable f when !(Value is Enum): return f.ToString(null, CultureInfo.InvariantCulture);
                 default: return Value.ToString();
@@ -71,6 +72,8 @@ namespace TemplateObjet.ParamsControl
                 }
                 switch (Type)
                 {
+                    case ParamType.Arrondi:
+                        return TypeParametre.Arrondi.FromXml(Stored) ?? DefaultValue;
                     case ParamType.Boolean:
                     case ParamType.BoolCheck:
                         return Stored == "1" || Stored.Equals("true", StringComparison.OrdinalIgnoreCase);
