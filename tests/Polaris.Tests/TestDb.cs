@@ -1,0 +1,50 @@
+using System;
+using RepGestionSQL;
+using TemplateObjet;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// The scratch database of the tests, reached the way the program reaches its database:
+    /// settings from Polaris.exe.config and the POLARIS_DB_* variables (set by tests/run.sh),
+    /// and one connection pool of part 013 shared by every test.
+    /// </summary>
+    public static class TestDb
+    {
+        static readonly object _Sync = new object();
+        static SqlConnectionsPool _Pool;
+
+        public static SqlConnectionSettings Settings => SqlConnectionSettings.Load();
+
+        /// <summary>The shared pool (created on first use)</summary>
+        public static SqlConnectionsPool Pool
+        {
+            get
+            {
+                lock (_Sync)
+                {
+                    if (_Pool == null)
+                        _Pool = Settings.CreatePool();
+                    return _Pool;
+                }
+            }
+        }
+
+        /// <summary>Runs a statement, returns the rows changed</summary>
+        public static int Exec(string sql)
+        {
+            int n = 0;
+            var r = new SQLDirectReader(Pool, TypeQuery.NonQuery, sql);
+            r.DatasTraitment += (rd, res) => n = res.SqlNbRowAltered;
+            r.Execute(new ProgressTraitment());
+            return n;
+        }
+
+        /// <summary>First column of the last row of a query, null when no row</summary>
+        public static object Scalar(string sql)
+        {
+            object v = SQLDirectReader.Scalar(new ProgressTraitment(), Pool, sql);
+            return v is DBNull ? null : v;
+        }
+    }
+}
