@@ -142,8 +142,8 @@ namespace RepGestionBase
         public IDisposable UseLog(string Name, bool serveur = true, bool client = true, bool systeme = false, bool ChangeProcess = false, object Parent = null)
         {
             _Logs.Push(Name);
-            Logs.Info("[" + Name + "] début");
-            return new Portee(() => { Logs.Info("[" + Name + "] fin"); if (_Logs.Count > 0) _Logs.Pop(); });
+            Logs.Info("[{0}] début", Name);
+            return new Portee(() => { Logs.Info("[{0}] fin", Name); if (_Logs.Count > 0) _Logs.Pop(); });
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace RepGestionBase
         /// </summary>
         public IDisposable Doing(string Etape)
         {
-            Logs.Info(Etape);
+            Logs.Info("{0}", Etape);
             return new Portee(() => { });
         }
 

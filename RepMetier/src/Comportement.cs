@@ -36,6 +36,7 @@ namespace RepMetier
         public static Acces Classe(TypeRW Type)
         {
             string n = Type.ToString().ToLowerInvariant();
+            if (n.Contains("false")) return Acces.Lecture;
             if (n.Contains("forbidden") || n == "rien" || n == "ignore" || n.Contains("interdit")) return Acces.Interdit;
             if (n.Contains("write") || n.Contains("ecriture") || n == "w" || n == "rw" || n.Contains("tr_w") || n.Contains("tr_rw") || n == "insert" || n == "force" || n.StartsWith("ecriture"))
                 return Acces.Ecriture;
