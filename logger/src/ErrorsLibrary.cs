@@ -12,5 +12,9 @@ namespace logger
         public const int DbCnxFailure = 16777250;
         /// <summary>Adresse du serveur SQL non renseignée</summary>
         public const int InvalidURL = 33554570;
+        /// <summary>Archive de l'éditeur dont la signature ne peut être vérifiée (refusée)</summary>
+        public const int ArchiveNonAuthentifiee = 33554571;
+        /// <summary>Serveur de réplication injoignable (argument : la requête)</summary>
+        public const int ReplicateurIndisponible = 16777254;
     }
 }
