@@ -3,27 +3,6 @@
 
 CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 
--- 013_RepGestionSQL ------------------------------------------------------------------------
--- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
-CREATE TABLE IF NOT EXISTS tableversion (
-    nomtable varchar(128) PRIMARY KEY,
-    version numeric(18,4) NOT NULL DEFAULT 0
-);
-
--- Ordered photos of a photo sequence (AutoSql macros @photos(...) / @photo(...)).
-CREATE TABLE IF NOT EXISTS listesequencephoto (
-    no_sequencephoto bigint NOT NULL,
-    no_photo bigint NOT NULL,
-    index integer NOT NULL DEFAULT 0,
-    PRIMARY KEY (no_sequencephoto, no_photo)
-);
-
--- array_accum(x): the values of the group gathered in an array (the code's aggregate).
-CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
-    SFUNC = array_append,
-    STYPE = anycompatiblearray,
-    INITCOND = '{}'
-);
 -- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
 -- A profile groups users of one store; its rights are held by name (the CSTRights names).
@@ -65,6 +44,28 @@ CREATE TABLE IF NOT EXISTS param_maj_polaris (
     no_param_maj   bigint PRIMARY KEY,
     version_wanted text NOT NULL DEFAULT '',
     date_wanted    timestamp
+);
+
+-- 013_RepGestionSQL ------------------------------------------------------------------------
+-- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
+CREATE TABLE IF NOT EXISTS tableversion (
+    nomtable varchar(128) PRIMARY KEY,
+    version numeric(18,4) NOT NULL DEFAULT 0
+);
+
+-- Ordered photos of a photo sequence (AutoSql macros @photos(...) / @photo(...)).
+CREATE TABLE IF NOT EXISTS listesequencephoto (
+    no_sequencephoto bigint NOT NULL,
+    no_photo bigint NOT NULL,
+    index integer NOT NULL DEFAULT 0,
+    PRIMARY KEY (no_sequencephoto, no_photo)
+);
+
+-- array_accum(x): the values of the group gathered in an array (the code's aggregate).
+CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
+    SFUNC = array_append,
+    STYPE = anycompatiblearray,
+    INITCOND = '{}'
 );
 
 -- ---------------------------------------------------------------------------------------------

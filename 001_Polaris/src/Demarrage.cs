@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.IO;
 using IOLicence;
 using LienSGBDM;
-using Npgsql;
+using RepGestionSQL;
 using PlugIns;
 using RepClient;
 
@@ -18,18 +18,22 @@ namespace Polaris
     {
         public static Reglages Reglages { get; private set; }
 
+        /// <summary>The program's connection pool (part 013).</summary>
+        public static SqlConnectionsPool Pool { get; private set; }
+
         /// <summary>Connects the program to its database (the settings' one).</summary>
         public static void Connecter(Reglages reglages)
         {
             Reglages = reglages;
-            string cs = reglages.ConnectionString;
+            // The connection pool of part 013 on PostgreSQL.
+            SqlConnectionsPool pool = reglages.Base.CreatePool();
+            Pool = pool;
+            SGBDM.ListeConnexions = pool;
             SGBDM.FournisseurConnexion = delegate (TemplateObjet.ProgressTraitment t)
             {
-                NpgsqlConnection c = new NpgsqlConnection(cs);
-                c.Open();
-                return c;
+                return pool.GetConnection(t ?? new TemplateObjet.ProgressTraitment());
             };
-            SGBDM.RetourConnexion = delegate (DbConnection c) { c.Dispose(); };
+            SGBDM.RetourConnexion = delegate (DbConnection c) { pool.Close(c); };
             // Checks the database answers now rather than at the first screen.
             DbConnection test = SGBDM.GetConnexion(null);
             SGBDM.RendreConnexion(test);
