@@ -15,6 +15,8 @@ namespace TemplateObjet.ParamsControl
             AUCUNE,
             LIVRAISON,
             OBLIGATOIRE,
+            VENTE,
+            INVALIDE = -1,
         }
 
         /// <summary>
@@ -27,6 +29,13 @@ namespace TemplateObjet.ParamsControl
             DATE,
             BOOLEEN,
             LISTE,
+            tpAlphanum,
+            tpCommentaire,
+            tpNumerique,
+            tpDecimaux,
+            tpEntiers,
+            tpDate,
+            tpBooleen,
         }
 
         protected readonly IParamsValues _Params;
