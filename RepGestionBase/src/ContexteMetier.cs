@@ -64,7 +64,7 @@ namespace RepGestionBase
         DbTransaction _Transaction;
         int _NiveauTransaction;
         ContexteTransaction _ContexteTransaction;
-        readonly Stack<string> _Logs = new Stack<string>();
+        readonly Stack<ULog> _Logs = new Stack<ULog>();
 
         public ProgressTraitment ProgressTraitment { get; protected set; }
 
@@ -119,14 +119,24 @@ namespace RepGestionBase
         #region Journal
 
         /// <summary>
-        /// Le journal du traitement en cours.
+        /// Le journal du traitement en cours : celui ouvert par UseLog, sinon le journal du contexte.
         /// </summary>
-        public virtual ULog Logs => ULog.AppLog;
+        public virtual ULog Logs => _Logs.Count > 0 ? _Logs.Peek() : (_Log ?? ULog.AppLog);
+
+        ULog _Log;
+
+        /// <summary>
+        /// Donne au contexte son propre journal (les lignes vont aussi au journal de l'application).
+        /// </summary>
+        public void SetLog(ULog Log)
+        {
+            _Log = Log;
+        }
 
         /// <summary>
         /// Nom du journal ouvert par UseLog (le plus récent), "" sinon.
         /// </summary>
-        public string LogName => _Logs.Count > 0 ? _Logs.Peek() : "";
+        public string LogName => _Logs.Count > 0 ? _Logs.Peek().Name : "";
 
         sealed class Portee : IDisposable
         {
@@ -137,13 +147,14 @@ namespace RepGestionBase
         }
 
         /// <summary>
-        /// Ouvre un journal nommé pour le traitement, fermé au Dispose.
+        /// Ouvre un journal nommé pour le traitement (ses lignes vont aussi au journal parent),
+        /// fermé au Dispose.
         /// </summary>
         public IDisposable UseLog(string Name, bool serveur = true, bool client = true, bool systeme = false, bool ChangeProcess = false, object Parent = null)
         {
-            _Logs.Push(Name);
-            Logs.Info("[{0}] début", Name);
-            return new Portee(() => { Logs.Info("[{0}] fin", Name); if (_Logs.Count > 0) _Logs.Pop(); });
+            var log = new ULog(Name) { Parent = Logs };
+            _Logs.Push(log);
+            return new Portee(() => { if (_Logs.Count > 0 && _Logs.Peek() == log) _Logs.Pop(); });
         }
 
         /// <summary>
