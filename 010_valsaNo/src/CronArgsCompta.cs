@@ -1,7 +1,6 @@
 using LoadResources;
 using NetworkLayer.Utilitaires;
 using RepCommon;
-using RepGestionBase.API;
 using System;
 using System.Collections.Generic;
 using TemplateObjet;

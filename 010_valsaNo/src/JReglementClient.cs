@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using RepCommon;
 using TemplateObjet.API;
-using RepCommon.Donnee;
 using System.Data;
 using System.Text;
 using logger;

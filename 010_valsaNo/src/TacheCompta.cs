@@ -6,6 +6,7 @@ using System.ComponentModel;
 using RepCommon;
 using RepGestionBase;
 using NetworkLayer.Comm;
+using NetworkLayer.Utilitaires;
 using LoadResources;
 
 using ralrifen_Systeme.Utilitaire;
