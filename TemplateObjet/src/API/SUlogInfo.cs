@@ -4,12 +4,8 @@ using logger;
 
 namespace TemplateObjet.API
 {
-    /// <summary>Journal helpers for the results of processings.</summary>
     public static partial class SUlogInfo
     {
-        /// <summary>The summary of the journal (empty for null).</summary>
-        public static ULogInfo GetUlogInfo(ULog log) => new ULogInfo(log);
-
         /// <summary>
         /// Where to read the journal, for a result message: its name and its warning and error
         /// lines ("" when it holds none).
