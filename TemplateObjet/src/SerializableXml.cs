@@ -37,6 +37,24 @@ namespace TemplateObjet
                 return (T)Serializer.Deserialize(r);
         }
 
+        public static T LoadFromXML(Stream Stream)
+        {
+            if (Stream == null)
+                throw new ArgumentNullException(nameof(Stream));
+            return (T)Serializer.Deserialize(Stream);
+        }
+
+        public static T LoadFromXML(TextReader Reader)
+        {
+            return (T)Serializer.Deserialize(Reader);
+        }
+
+        /// <summary>Writes the XML of the object to the writer.</summary>
+        public void SaveAsXML(TextWriter Writer)
+        {
+            Serializer.Serialize(Writer, this);
+        }
+
         /// <summary>Writes the XML to a file.</summary>
         public virtual void SaveToFile(string path)
         {

@@ -24,16 +24,6 @@ namespace TemplateObjet.API
         }
 
         /// <summary>
-        /// First day (at midnight) of the week holding the date, weeks starting on PremierJour
-        /// (0 = Sunday ... 6 = Saturday, as DayOfWeek).
-        /// </summary>
-        public static DateTime DebutSemaine(DateTime date, int PremierJour)
-        {
-            int diff = ((int)date.DayOfWeek - (((PremierJour % 7) + 7) % 7) + 7) % 7;
-            return date.Date.AddDays(-diff);
-        }
-
-        /// <summary>
         /// Age today in whole years of a person born on day/month/year; 0 when the date is
         /// incomplete or not a date, or in the future.
         /// </summary>

@@ -21,31 +21,6 @@ namespace TemplateObjet.API
             return char.ToUpper(t[0], CultureInfo.CurrentCulture) + t.Substring(1).ToLower(CultureInfo.CurrentCulture);
         }
 
-        /// <summary>
-        /// A first name in its display case: each part, after a space, hyphen or apostrophe, starts
-        /// upper case ("jean-PIERRE" gives "Jean-Pierre"); trimmed.
-        /// </summary>
-        public static string StylePrenom(string text)
-        {
-            if (string.IsNullOrEmpty(text)) return "";
-            var sb = new StringBuilder(text.Trim().ToLower(CultureInfo.CurrentCulture));
-            bool start = true;
-            for (int i = 0; i < sb.Length; i++)
-            {
-                char c = sb[i];
-                if (start && char.IsLetter(c))
-                {
-                    sb[i] = char.ToUpper(c, CultureInfo.CurrentCulture);
-                    start = false;
-                }
-                else if (c == ' ' || c == '-' || c == '\'')
-                    start = true;
-                else if (char.IsLetter(c))
-                    start = false;
-            }
-            return sb.ToString();
-        }
-
         /// <summary>The non-empty texts, trimmed and joined by a space ("A", "", "B" gives "A B").</summary>
         public static string SansChaineVide(params string[] texts)
         {

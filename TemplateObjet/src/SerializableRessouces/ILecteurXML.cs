@@ -1,8 +1,11 @@
 namespace TemplateObjet.SerializableRessouces
 {
-    /// <summary>A reader of XML resources, with the message of its last rejected entry.</summary>
+    /// <summary>
+    /// A reader of XML resource lists, as its events see it.
+    /// </summary>
     public interface ILecteurXML
     {
+        /// <summary>Message of the last problem met (duplicate entry, unreadable resource).</summary>
         string MessageErr { get; }
     }
 }

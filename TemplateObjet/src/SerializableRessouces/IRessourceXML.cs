@@ -1,6 +1,8 @@
 namespace TemplateObjet.SerializableRessouces
 {
-    /// <summary>One entry of an XML resource read by LecteurXML: its name is its key.</summary>
+    /// <summary>
+    /// One entry of an XML resource list read by LecteurXML: entries are indexed by Name.
+    /// </summary>
     public interface IRessourceXML
     {
         string Name { get; }
