@@ -77,16 +77,23 @@ namespace TemplateObjet
                 _Parent = value;
                 _Logs.Parent = value != null ? value.Logs : ULog.AppLog;
                 if (value != null)
-                {
                     _Logs.DebugMode = value.Logs.DebugMode;
-                    var old = _Cts;
-                    _Cts = CancellationTokenSource.CreateLinkedTokenSource(value.CancellationToken);
-                    if (old.IsCancellationRequested) _Cts.Cancel();
-                }
             }
         }
 
-        public CancellationToken CancellationToken => _Cts.Token;
+        /// <summary>
+        /// Token cancelled with the processing: its own until it has a parent, then the parent's
+        /// (so cancelling the root reaches every child); an already cancelled token once this
+        /// processing is cancelled.
+        /// </summary>
+        public CancellationToken CancellationToken
+        {
+            get
+            {
+                if (_Canceled) return new CancellationToken(true);
+                return _Parent != null ? _Parent.CancellationToken : _Cts.Token;
+            }
+        }
 
         /// <summary>True once this processing or one of its parents is cancelled</summary>
         public bool IsCanceled

@@ -61,6 +61,8 @@ namespace logger
         public bool DebugMode { get; set; }
         /// <summary>Fichier où les lignes sont ajoutées (aucun si null)</summary>
         public string LogFile { get; set; }
+        /// <summary>Lines kept in memory at most (the oldest go first)</summary>
+        public int MaxEntries { get; set; } = 10000;
         /// <summary>Journal parent qui reçoit aussi chaque ligne</summary>
         public ULog Parent { get; set; }
 
@@ -89,7 +91,12 @@ namespace logger
                 return;
             var e = new Entry(level, Format(format, args), ex);
             lock (_Entries)
+            {
                 _Entries.Add(e);
+                // Only the last MaxEntries lines are kept in memory (the file keeps them all).
+                if (_Entries.Count > MaxEntries)
+                    _Entries.RemoveRange(0, _Entries.Count - MaxEntries);
+            }
             if (LogFile != null)
             {
                 try { File.AppendAllText(LogFile, e.ToString() + Environment.NewLine); } catch { }
