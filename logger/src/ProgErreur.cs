@@ -1,11 +1,9 @@
 namespace logger
 {
-    /// <summary>
-    /// Program error ids whose text is given by the caller as the first argument.
-    /// </summary>
+    /// <summary>Ids of program errors whose text is given by the caller.</summary>
     public enum ProgErreur
     {
-        /// <summary>Other error: the text is the argument (same id as the free error ERR_LIBRE)</summary>
-        AUTRE_ID = 150995031,
+        /// <summary>Autre erreur : le texte est l'argument (same id as UEG_Exception.RepErreur.ERR_LIBRE)</summary>
+        AUTRE_ID = UEG_Exception.RepErreur.ERR_LIBRE
     }
 }
