@@ -44,6 +44,7 @@ CREATE TABLE IF NOT EXISTS param_maj_polaris (
     no_param_maj   bigint PRIMARY KEY,
     version_wanted text NOT NULL DEFAULT '',
     date_wanted    timestamp
+);
 
 -- 013_RepGestionSQL ------------------------------------------------------------------------
 -- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
