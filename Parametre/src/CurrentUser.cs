@@ -15,15 +15,15 @@ namespace Parametre
         private static string _Rep = "";
 
         /// <summary>
-        /// Parameters of the current user. Throws while no user has been set, so a screen or a
-        /// treatment never runs on parameters that do not belong to anyone.
+        /// Parameters of the current user. Before Init (a treatment started without a user), the
+        /// parameters hold their default values.
         /// </summary>
         public static IParamsValues Params
         {
             get
             {
                 if (_Params == null)
-                    throw new InvalidOperationException("Parametre.CurrentUser: aucun utilisateur courant (Init non appelé).");
+                    _Params = new ParamsValues(new ParamsSet());
                 return _Params;
             }
         }
@@ -31,7 +31,7 @@ namespace Parametre
         /// <summary>
         /// True once Init has been called.
         /// </summary>
-        public static bool IsSet => _Params != null;
+        public static bool IsSet { get; private set; }
 
         /// <summary>
         /// Comfort settings of the current user (state of the check boxes and options of the
@@ -53,6 +53,7 @@ namespace Parametre
         public static void Init(IParamsValues Params, string Rep)
         {
             _Params = Params ?? throw new ArgumentNullException(nameof(Params));
+            IsSet = true;
             _Rep = Rep ?? "";
             _ConfortParams = new ConfortParams(_Rep);
         }

@@ -29,13 +29,15 @@ namespace TemplateObjet.ParamsControl
             DATE,
             BOOLEEN,
             LISTE,
-            tpAlphanum,
-            tpCommentaire,
-            tpNumerique,
-            tpDecimaux,
-            tpEntiers,
-            tpDate,
-            tpBooleen,
+            // Names the filters of 008 give these types (same values as above where one
+            // stands for them).
+            tpAlphanum = TEXT,
+            tpNumerique = NUMERIQUE,
+            tpDate = DATE,
+            tpBooleen = BOOLEEN,
+            tpCommentaire = 5,
+            tpDecimaux = 6,
+            tpEntiers = 7,
         }
 
         protected readonly IParamsValues _Params;
