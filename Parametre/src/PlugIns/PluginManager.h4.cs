@@ -1,0 +1,14 @@
+namespace PlugIns
+{
+    // h4 part: plug-ins registered by the caller.
+    public static partial class PluginManager
+    {
+        /// <summary>Adds a plug-in built by the caller (after LoadFromFolder).</summary>
+        public static void Register(Plugin Plugin)
+        {
+            lock (_Plugins)
+                if (!_Plugins.Contains(Plugin)) _Plugins.Add(Plugin);
+            PluginEntry[] unused = Plugin.Entries;
+        }
+    }
+}
