@@ -277,10 +277,12 @@ $$;
 -- absent and given the columns these jobs read (other parts add theirs the same way).
 -- ---------------------------------------------------------------------------------------------
 
--- addstr(a, sep, b): a, then sep and b when b is not empty; NULL when a is NULL.
-CREATE OR REPLACE FUNCTION addstr(a text, sep text, b text) RETURNS text
-  LANGUAGE sql IMMUTABLE AS
-$$ SELECT CASE WHEN a IS NULL THEN NULL WHEN b IS NULL OR b = '' THEN a ELSE a || sep || b END $$;
+-- ADDSTR(a, sep, b) (also defined above for the filters): a and b joined by sep, the empty one
+-- left out; NULL when both are NULL, so that a LEFT JOIN that found no account gives NULL (the
+-- export's "addstr(compte, '|', libelle) IS NOT NULL").
+CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
+$$;
 
 CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
 CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
