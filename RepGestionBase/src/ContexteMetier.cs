@@ -100,7 +100,7 @@ namespace RepGestionBase
 
         public bool IsTLR => RepEnvironment.IsTLR;
 
-        public bool Daemon => RepEnvironment.Daemon;
+        public RepDaemon Daemon => RepEnvironment.Daemon;
 
         /// <summary>
         /// Vrai quand le poste travaille sans serveur (écritures locales seulement).

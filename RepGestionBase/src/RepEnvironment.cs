@@ -34,9 +34,10 @@ namespace RepGestionBase
         public bool IsTLR = true;
 
         /// <summary>
-        /// Vrai pour le démon (sans fenêtre).
+        /// L'hôte qui fait tourner les tâches (démon sans fenêtre, ou le programme) : dossier des
+        /// fichiers de travail des tâches.
         /// </summary>
-        public bool Daemon;
+        public RepDaemon Daemon = new RepDaemon();
 
         public IOLicence.IOLicence IOLicence;
 
