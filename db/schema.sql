@@ -381,3 +381,13 @@ ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEF
 CREATE TABLE IF NOT EXISTS cpt_liencomptarfs (no_cpt_liencomptarfs bigint PRIMARY KEY);
 ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_cpt_compte bigint;
 ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_sous_famille bigint;
+
+-- NF525 audit trail kept in the database (RepGestionBase.PisteAuditNF525, fed by ULog.NF525).
+CREATE TABLE IF NOT EXISTS audit_nf525 (
+    no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+    date_audit timestamp NOT NULL DEFAULT now(),
+    code integer NOT NULL,
+    evenement text NOT NULL DEFAULT '',
+    descriptif text NOT NULL DEFAULT '',
+    source text NOT NULL DEFAULT ''
+);
