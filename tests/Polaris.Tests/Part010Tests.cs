@@ -27,7 +27,7 @@ namespace Polaris.Tests
         public static long Magasin(int s) => K(s * 100 + 2);
         public static long Vente(int s) => K(s * 100 + 10);
 
-        public static void Seed(int s, bool journalVentes = true, bool compteProduit = true)
+        public static void Seed(int s, bool journalVentes = true, bool compteProduit = true, bool complet = false)
         {
             long soc = K(s * 100 + 1), mag = Magasin(s), cb = K(s * 100 + 3);
             TestDb.Exec($@"
@@ -45,6 +45,26 @@ INSERT INTO cpt_compte (no_cpt_compte, compte, libelle, no_magasin, lien, quaran
  ({K(s * 100 + 32)}, '445710', 'tva collectée', {mag}, {CptCompte.Liens.COMPTETVA}, 0);
 INSERT INTO cpt_compte (no_cpt_compte, compte, libelle, no_magasin, no_reglement, quarantaine) VALUES ({K(s * 100 + 34)}, '511200', 'cartes', {mag}, {cb}, 0);
 ");
+            if (complet)
+                TestDb.Exec($@"
+INSERT INTO reglement (no_reglement, type_reg, libelle, flag) VALUES
+ ({K(s * 100 + 4)}, 'es', 'Espèces', {(int)ReglementModif.RG_PLUVIEUR}),
+ ({K(s * 100 + 5)}, 'fc', 'Frais de caisse', {(int)ReglementModif.RG_FRAIS});
+UPDATE reglement SET flag = {(int)ReglementUtils.Tiers} WHERE no_reglement = {cb};
+UPDATE modreg SET rg = 100 WHERE no_modreg = {K(s * 100 + 13)};
+INSERT INTO ligvte (no_ligvte, no_entvte, n_debit, typevente, libelle) VALUES ({K(s * 100 + 14)}, {Vente(s)}, 1002, 1, 'Frais');
+INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, rg, quarantaine) VALUES
+ ({K(s * 100 + 15)}, {K(s * 100 + 11)}, {K(s * 100 + 4)}, 20, 0),
+ ({K(s * 100 + 16)}, {K(s * 100 + 14)}, {K(s * 100 + 5)}, 5, 0);
+INSERT INTO cpt_journal (no_cpt_journal, codejournal, type, no_magasin, caisse, quarantaine) VALUES
+ ({K(s * 100 + 22)}, 'VTS', {(int)JournauxCompta.VenteSimple}, {mag}, -1, 0),
+ ({K(s * 100 + 23)}, 'ESP', {(int)JournauxCompta.Espece}, {mag}, -1, 0),
+ ({K(s * 100 + 24)}, 'FRA', {(int)JournauxCompta.Frais}, {mag}, -1, 0),
+ ({K(s * 100 + 25)}, 'REM', {(int)JournauxCompta.Remise}, {mag}, -1, 0);
+INSERT INTO cpt_compte (no_cpt_compte, compte, libelle, no_magasin, lien, quarantaine) VALUES
+ ({K(s * 100 + 35)}, '530000', 'caisse', {mag}, {CptCompte.Liens.COMPTEPLUVIEUR}, 0),
+ ({K(s * 100 + 36)}, '512000', 'banque', {mag}, {CptCompte.Liens.COMPTE_REM}, 0),
+ ({K(s * 100 + 37)}, '580000', 'virements internes', {mag}, {CptCompte.Liens.COMPTEREGLEMENT}, 0);");
             if (journalVentes)
                 TestDb.Exec($"INSERT INTO cpt_journal (no_cpt_journal, codejournal, type, no_magasin, caisse, quarantaine) VALUES ({K(s * 100 + 20)}, 'VTE', {(int)JournauxCompta.VenteClient}, {mag}, -1, 0)");
             if (compteProduit)
@@ -97,17 +117,17 @@ INSERT INTO cpt_liencomptarfs (no_cpt_liencomptarfs, no_cpt_compte, no_sous_fami
 
     public class Part010Tests
     {
-        // A1: the task exports the sales and payments journals of the store to a folder (Normal
-        // format), flags the sale as exported and records the transfer in the NF525 trail.
+        // A1: the task runs its six journals for the store (Normal format) into a folder, flags
+        // the sale as exported and records each journal's transfer in the NF525 trail.
         [Fact]
         public void A1_ExportationComptabilite_VersUnDossier()
         {
-            Compta010.Seed(1);
+            Compta010.Seed(1, complet: true);
             string dir = Compta010.NewFolder();
-            var args = Compta010.Args(1, JournauxCompta.VenteClient, JournauxCompta.ReglementClient);
+            var args = Compta010.Args(1, JournauxCompta.VenteClient, JournauxCompta.ReglementClient, JournauxCompta.VenteSimple,
+                                      JournauxCompta.Espece, JournauxCompta.Frais, JournauxCompta.Remise);
             args.URL = Compta010.Dossier(dir);
-
-            long audits = Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM audit_nf525 WHERE code = 180 AND descriptif = 'Journal de type VenteClient'"));
+            long audits = Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM audit_nf525 WHERE code = 180"));
 
             var res = Compta010.Run(args);
 
@@ -117,17 +137,22 @@ INSERT INTO cpt_liencomptarfs (no_cpt_liencomptarfs, no_cpt_compte, no_sous_fami
             string[] lignes = File.ReadAllLines(fichier);
             Assert.Equal("Journal;Date;Jour;npiece;Libellé;Compte;Crédit;Débit;Info1;Info2;Info3", lignes[0]);
             var champs = lignes.Skip(1).Select(l => l.Split(';')).ToList();
-            // Sales journal: customer debit 120, VAT credit 20, product credit 100.
-            Assert.Contains(champs, c => c[0] == "VTE" && c[1] == "2026-12-10" && c[5] == "411000" && c[6] == "0" && c[7] == "120.00");
+            // Sales by customer: customer debit 120, VAT credit 20, product credit 100.
+            Assert.Contains(champs, c => c[0] == "VTE" && c[1] == "2026-12-10" && c[2] == "10" && c[5] == "411000" && c[6] == "0" && c[7] == "120.00");
             Assert.Contains(champs, c => c[0] == "VTE" && c[5] == "445710" && c[6] == "20.00" && c[7] == "0");
             Assert.Contains(champs, c => c[0] == "VTE" && c[5] == "707000" && c[6] == "100.00" && c[7] == "0");
             Assert.Contains(champs, c => c[0] == "VTE" && c[4].StartsWith("Magasin 901, Caisse 1, Débit 1001"));
-            // Payments journal: the card account.
+            // Customer payments: the card account; simple sales: product, VAT and payments.
             Assert.Contains(champs, c => c[0] == "RGT" && c[5] == "511200");
-            Assert.Equal(6, lignes.Length);
+            Assert.Contains(champs, c => c[0] == "VTS" && c[5] == "707000");
+            Assert.Contains(champs, c => c[0] == "VTS" && c[5] == "511200");
+            // Cash: the cash takings on the cash account; fees; bank deposit of the card payments.
+            Assert.Contains(champs, c => c[0] == "ESP" && c[5] == "530000" && c.Skip(6).Take(2).Contains("20.00"));
+            Assert.Contains(champs, c => c[0] == "FRA" && c[5] == "580000" && c.Skip(6).Take(2).Contains("5.00"));
+            Assert.Contains(champs, c => c[0] == "REM" && c[5] == "511200" && c.Skip(6).Take(2).Contains("100.00"));
 
             Assert.True(Compta010.Comptabilisee(1));
-            Assert.Equal(audits + 1, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM audit_nf525 WHERE code = 180 AND descriptif = 'Journal de type VenteClient'")));
+            Assert.Equal(audits + 6, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM audit_nf525 WHERE code = 180")));
         }
 
         // A sale already exported is not exported again unless the export is forced on its dates.
