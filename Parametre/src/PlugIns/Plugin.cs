@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using IOLicence;
 using TemplateObjet.ParamsControl;
 
@@ -88,6 +89,32 @@ namespace PlugIns
         public override string ToString()
         {
             return Name;
+        }
+
+        /// <summary>
+        /// Filter categories (Filters.Extractor.ExtractCategory) that this plug-in adds to the
+        /// catalogue; null when it adds none.
+        /// </summary>
+        public virtual object[] GetFiltersCategories()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Names of the dynamic-filter resources of this plug-in's assembly, comma separated; null
+        /// when it has none.
+        /// </summary>
+        public virtual string GetFiltersDynamiqueCategories()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Assembly holding the plug-in (its resources are read from it).
+        /// </summary>
+        public Assembly Assembly
+        {
+            get { return GetType().Assembly; }
         }
     }
 }

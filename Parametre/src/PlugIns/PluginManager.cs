@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -149,6 +150,14 @@ namespace PlugIns
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The loaded plug-ins, in loading order (what the filter catalogue walks through).
+        /// </summary>
+        public static IEnumerable<Plugin> DefaultManager
+        {
+            get { return Plugins; }
         }
     }
 }
