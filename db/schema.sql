@@ -9,6 +9,7 @@ CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 CREATE TABLE IF NOT EXISTS pays (
   no_pays bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   codeiso text,
+  indicatif text,
   pays text,
   province text,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -18,8 +19,8 @@ CREATE TABLE IF NOT EXISTS pays (
 CREATE TABLE IF NOT EXISTS code_postal (
   no_code_postal bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   code_poste text,
-  lat text,
-  lng text,
+  lat double precision DEFAULT 0,
+  lng double precision DEFAULT 0,
   no_pays bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
@@ -30,6 +31,7 @@ CREATE TABLE IF NOT EXISTS monnaies (
   code_int text,
   code_int_a text,
   nom text,
+  parite numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   symbole text,
   t_lastmodif timestamp DEFAULT now()
@@ -41,6 +43,7 @@ CREATE TABLE IF NOT EXISTS groupe_taxe (
 );
 CREATE TABLE IF NOT EXISTS taxe (
   no_taxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  libelle text,
   no_groupe_taxe bigint,
   no_pays bigint,
   ordre integer DEFAULT 0,
@@ -53,7 +56,8 @@ CREATE TABLE IF NOT EXISTS tauxtaxe (
   date_fin timestamp,
   no_taxe bigint,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  t_lastmodif timestamp DEFAULT now(),
+  taux numeric DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS adresses (
   no_adresses bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
@@ -61,9 +65,17 @@ CREATE TABLE IF NOT EXISTS adresses (
   adresse2 text,
   adresse3 text,
   code_postal text,
+  fax text,
+  libelle text,
+  mail text,
+  memo text,
   no_pays bigint,
   quarantaine integer NOT NULL DEFAULT 0,
+  raisonsociale text,
   t_lastmodif timestamp DEFAULT now(),
+  tel1 text,
+  tel2 text,
+  typeadresse integer DEFAULT 0,
   ville text
 );
 
@@ -73,7 +85,7 @@ CREATE TABLE IF NOT EXISTS societe (
   adresse1 text,
   adresse2 text,
   adresse3 text,
-  capitalsocial text,
+  capitalsocial numeric DEFAULT 0,
   code_naf text,
   code_postal text,
   codefsoc text,
@@ -82,6 +94,7 @@ CREATE TABLE IF NOT EXISTS societe (
   fax text,
   formejuridique text,
   mail1 text,
+  no_monnaies bigint,
   no_pays bigint,
   no_rev_entite bigint,
   no_sequencephoto bigint,
@@ -93,7 +106,8 @@ CREATE TABLE IF NOT EXISTS societe (
   siret text,
   t_lastmodif timestamp DEFAULT now(),
   tel1 text,
-  tva_intra numeric DEFAULT 0,
+  tel2 text,
+  tva_intra text,
   ville text,
   villedugreffe text,
   web1 text
@@ -103,14 +117,18 @@ CREATE TABLE IF NOT EXISTS rev_entite (
   adresse1 text,
   adresse2 text,
   adresse3 text,
+  code_naf text,
   code_poste text,
+  no_pays bigint,
+  no_societe bigint,
   nom text,
-  pays numeric DEFAULT 0,
+  pays text,
   quarantaine integer NOT NULL DEFAULT 0,
   raisonsociale text,
+  rcs text,
   siret text,
   t_lastmodif timestamp DEFAULT now(),
-  tva_intra numeric DEFAULT 0,
+  tva_intra text,
   ville text
 );
 CREATE TABLE IF NOT EXISTS magasin (
@@ -155,10 +173,11 @@ CREATE TABLE IF NOT EXISTS magasin (
   samedi_hf text,
   siret text,
   situationgeo integer DEFAULT 0,
+  t_lastmaj timestamp,
   t_lastmodif timestamp DEFAULT now(),
   t_nomsociete text,
   t_symbole text,
-  taille text,
+  taille integer DEFAULT 0,
   tel1 text,
   tel2 text,
   tel3 text,
@@ -169,6 +188,8 @@ CREATE TABLE IF NOT EXISTS magasin (
 );
 CREATE TABLE IF NOT EXISTS magasinphoto (
   no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_magasin bigint,
+  no_sequencephoto bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -176,20 +197,23 @@ CREATE TABLE IF NOT EXISTS si_magasin (
   no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   description text,
   libelle text,
+  no_magasin bigint,
   no_sequencephoto bigint,
+  no_si_site bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS params_magasin (
   no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   no_magasin bigint,
-  params_key numeric DEFAULT 0,
-  params_value numeric DEFAULT 0,
+  params_key text,
+  params_value text,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS profil (
   no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  libelle text,
   no_magasin bigint,
   no_rev_user bigint,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -197,8 +221,9 @@ CREATE TABLE IF NOT EXISTS profil (
 );
 CREATE TABLE IF NOT EXISTS vendeur (
   no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  code_vendeur text,
+  code_vendeur integer DEFAULT 0,
   no_code bigint,
+  no_magasin bigint,
   nom text,
   prenom text,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -229,7 +254,7 @@ CREATE TABLE IF NOT EXISTS fournisseur (
   no_marque bigint,
   no_pays bigint,
   nom text,
-  paiment_lib numeric DEFAULT 0,
+  paiment_lib text,
   pazero boolean DEFAULT false,
   protected boolean DEFAULT false,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -313,7 +338,9 @@ CREATE TABLE IF NOT EXISTS si_marque (
   no_si_marque bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   description text,
   libelle text,
+  no_marque bigint,
   no_sequencephoto bigint,
+  no_si_site bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -329,7 +356,6 @@ CREATE TABLE IF NOT EXISTS param_referencier (
 CREATE TABLE IF NOT EXISTS ref_mapping (
   no_ref_mapping bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   code_mapping text,
-  no_0 bigint,
   no_param_referencier bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
@@ -361,67 +387,167 @@ CREATE TABLE IF NOT EXISTS niveau1 (
   no_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   libelle text,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  t_lastmodif timestamp DEFAULT now(),
+  tag text,
+  tagmeta text
 );
 CREATE TABLE IF NOT EXISTS niveau2 (
   no_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   libelle text,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  t_lastmodif timestamp DEFAULT now(),
+  tag text,
+  tagmeta text
 );
 CREATE TABLE IF NOT EXISTS niveau3 (
   no_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   libelle text,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  t_lastmodif timestamp DEFAULT now(),
+  tag text,
+  tagmeta text
 );
 CREATE TABLE IF NOT EXISTS niveau4 (
   no_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   libelle text,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  t_lastmodif timestamp DEFAULT now(),
+  tag text,
+  tagmeta text
 );
 CREATE TABLE IF NOT EXISTS si_niveau1 (
   no_si_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  code_couleur text,
+  description text,
+  generic_name text,
+  libelle text,
+  no_niveau1 bigint,
+  no_si_site bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS si_niveau2 (
   no_si_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  code_couleur text,
+  description text,
+  generic_name text,
+  libelle text,
+  no_niveau2 bigint,
+  no_si_site bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS si_niveau3 (
   no_si_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  code_couleur text,
+  description text,
+  generic_name text,
+  libelle text,
+  no_niveau3 bigint,
+  no_si_site bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS si_niveau4 (
   no_si_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  code_couleur text,
+  description text,
+  generic_name text,
+  libelle text,
+  no_niveau4 bigint,
+  no_si_site bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS categorie1 (
   no_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  annee integer DEFAULT 0,
   libelle text,
+  no_etiquette bigint,
+  no_gamme_prix bigint,
+  no_gramme_prix bigint,
+  no_grille_taille bigint,
+  no_groupe_taxe bigint,
+  no_saison bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS categorie2 (
   no_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  annee integer DEFAULT 0,
   libelle text,
+  no_etiquette bigint,
+  no_gamme_prix bigint,
+  no_gramme_prix bigint,
+  no_grille_taille bigint,
+  no_groupe_taxe bigint,
+  no_saison bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS categorie3 (
   no_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  annee integer DEFAULT 0,
   libelle text,
+  no_etiquette bigint,
+  no_gamme_prix bigint,
+  no_gramme_prix bigint,
+  no_grille_taille bigint,
+  no_groupe_taxe bigint,
+  no_saison bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS categorie4 (
   no_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  annee integer DEFAULT 0,
   libelle text,
+  no_etiquette bigint,
+  no_gamme_prix bigint,
+  no_gramme_prix bigint,
+  no_grille_taille bigint,
+  no_groupe_taxe bigint,
+  no_saison bigint,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS si_categorie1 (
+  no_si_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  description text,
+  libelle text,
+  no_categorie1 bigint,
+  no_sequencephoto bigint,
+  no_si_site bigint,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS si_categorie2 (
+  no_si_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  description text,
+  libelle text,
+  no_categorie2 bigint,
+  no_sequencephoto bigint,
+  no_si_site bigint,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS si_categorie3 (
+  no_si_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  description text,
+  libelle text,
+  no_categorie3 bigint,
+  no_sequencephoto bigint,
+  no_si_site bigint,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS si_categorie4 (
+  no_si_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  description text,
+  libelle text,
+  no_categorie4 bigint,
+  no_sequencephoto bigint,
+  no_si_site bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -451,7 +577,9 @@ CREATE TABLE IF NOT EXISTS si_classification (
   no_si_classification bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   description text,
   libelle text,
+  no_classification bigint,
   no_sequencephoto bigint,
+  no_si_site bigint,
   ordre integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   smart_url text,
@@ -483,23 +611,26 @@ CREATE TABLE IF NOT EXISTS si_theme (
   description text,
   libelle text,
   no_sequencephoto bigint,
+  no_si_site bigint,
+  no_theme bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS thememodele (
   no_thememodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_theme bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS etiquette (
   no_etiquette bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  debut_edition text,
-  decalage text,
+  debut_edition double precision DEFAULT 0,
+  decalage double precision DEFAULT 0,
   defaultpaper text,
   defaultprinter text,
   libelle text,
   quarantaine integer NOT NULL DEFAULT 0,
-  reduction text,
+  reduction double precision DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
   typeetiquette integer DEFAULT 0,
   xml_def text
@@ -561,7 +692,6 @@ CREATE TABLE IF NOT EXISTS colisgrille (
   no_grille_taille bigint,
   no_marque bigint,
   quarantaine integer NOT NULL DEFAULT 0,
-  qurantaine integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS colistaille (
@@ -581,23 +711,33 @@ CREATE TABLE IF NOT EXISTS modele (
   code_modele text,
   codedouane text,
   coderef integer DEFAULT 0,
-  encombrement text,
+  decalage integer DEFAULT 0,
+  ecotaxeht numeric DEFAULT 0,
+  encombrement numeric DEFAULT 0,
   flag integer DEFAULT 0,
+  garantiedure integer DEFAULT 0,
+  garantielegale integer DEFAULT 0,
   libelle text,
+  no_categorie1 bigint,
+  no_categorie2 bigint,
+  no_categorie3 bigint,
+  no_categorie4 bigint,
   no_classification bigint,
+  no_etiquette bigint,
   no_grille_taille bigint,
   no_groupe_taxe bigint,
-  no_libtaille bigint,
   no_marque bigint,
   no_pays bigint,
+  no_sous_famille bigint,
   pm boolean DEFAULT false,
   poids numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
   tailleenachat integer DEFAULT 0,
   tailleenvente integer DEFAULT 0,
-  unite text,
-  volume text
+  unite integer DEFAULT 0,
+  volume numeric DEFAULT 0,
+  zonage integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS critmod (
   no_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
@@ -605,10 +745,6 @@ CREATE TABLE IF NOT EXISTS critmod (
   derniere_date_liv timestamp,
   libelle text,
   no_colisgrille bigint,
-  no_colisgrille1 bigint,
-  no_colisgrille2 bigint,
-  no_colisgrille3 bigint,
-  no_colisgrille4 bigint,
   no_collection bigint,
   no_modele bigint,
   no_niveau1 bigint,
@@ -622,29 +758,23 @@ CREATE TABLE IF NOT EXISTS critmod (
   quarantaine integer NOT NULL DEFAULT 0,
   t_dispo boolean DEFAULT false,
   t_lastmodif timestamp DEFAULT now(),
-  t_n_artavecstockmin text,
-  t_n_artenalerte text,
-  t_n_artencde text,
-  t_n_artenstock text,
-  t_updaterecherche text,
+  t_n_artavecstockmin integer DEFAULT 0,
+  t_n_artenalerte integer DEFAULT 0,
+  t_n_artencde integer DEFAULT 0,
+  t_n_artenstock integer DEFAULT 0,
+  t_updaterecherche timestamp,
   tag text,
   vrac boolean DEFAULT false,
-  zonage text
+  zonage integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS article (
   no_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  acqtet text,
-  canet text,
-  catheo text,
   cde integer DEFAULT 0,
   derniere_date_vte timestamp,
-  madate timestamp,
-  maheure timestamp,
   no_critmod bigint,
   no_dispotaille bigint,
   no_libtaille bigint,
   no_magasin bigint,
-  no_mvtmagasin bigint,
   no_prelevement bigint,
   p1 numeric DEFAULT 0,
   p2 numeric DEFAULT 0,
@@ -654,7 +784,6 @@ CREATE TABLE IF NOT EXISTS article (
   p6 numeric DEFAULT 0,
   pa numeric DEFAULT 0,
   pa_hc numeric DEFAULT 0,
-  paht numeric DEFAULT 0,
   pamp numeric DEFAULT 0,
   premiere_date_vte timestamp,
   pva numeric DEFAULT 0,
@@ -664,39 +793,32 @@ CREATE TABLE IF NOT EXISTS article (
   pvd numeric DEFAULT 0,
   pve numeric DEFAULT 0,
   pvf numeric DEFAULT 0,
+  qcde integer DEFAULT 0,
   qcim integer DEFAULT 0,
   qcip integer DEFAULT 0,
-  qloc text,
+  qloc integer DEFAULT 0,
   qlv integer DEFAULT 0,
   qrc integer DEFAULT 0,
   qrd integer DEFAULT 0,
-  qret text,
+  qret integer DEFAULT 0,
   qrev integer DEFAULT 0,
-  qsm text,
-  qt_a integer DEFAULT 0,
-  qt_mvt integer DEFAULT 0,
-  qt_mvtcde numeric DEFAULT 0,
+  qsm integer DEFAULT 0,
   qtraem integer DEFAULT 0,
   qtrarep integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
-  qvs text,
+  qvs integer DEFAULT 0,
   qvt integer DEFAULT 0,
-  std text,
+  std integer DEFAULT 0,
   stock integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS code (
   no_code bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   code text,
-  critmod text,
-  iteration_peremption text,
+  iteration_peremption integer DEFAULT 0,
   no_libtaille bigint,
-  no_prelevement bigint,
-  pva numeric DEFAULT 0,
-  pvaht numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  taille text,
   type integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS critcode (
@@ -718,7 +840,7 @@ CREATE TABLE IF NOT EXISTS codemag (
 );
 CREATE TABLE IF NOT EXISTS dispotaille (
   no_dispotaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  coderef text,
+  coderef integer DEFAULT 0,
   date_dispo timestamp,
   date_dispopack timestamp,
   date_mep timestamp,
@@ -726,38 +848,36 @@ CREATE TABLE IF NOT EXISTS dispotaille (
   dispopack integer DEFAULT 0,
   libellefour text,
   no_critmod bigint,
-  no_grille_taille bigint,
   no_libtaille bigint,
   no_modele bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   stockfourn integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
   vractaille boolean DEFAULT false,
-  zonage text
+  zonage integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS libelleproduit (
   no_libelleproduit bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   libelle text,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  tailleenvente text,
-  unite text
+  tailleenachat integer DEFAULT 0,
+  tailleenvente integer DEFAULT 0,
+  unite integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS maxtable (
-  no_maxtable bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  max_no_interne text,
-  nomtable text,
-  quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  max_no_interne bigint,
+  nomtable text PRIMARY KEY
 );
 CREATE TABLE IF NOT EXISTS mappage (
-  no_mappage bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  nomtable text,
+  rno_interne bigint,
+  vno_interne bigint
 );
 CREATE TABLE IF NOT EXISTS tabledouble (
   no_tabledouble bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   no_tablefusion bigint,
+  nomtable text,
   quarantaine integer NOT NULL DEFAULT 0,
   refkey text,
   t_lastmodif timestamp DEFAULT now()
@@ -790,45 +910,78 @@ CREATE TABLE IF NOT EXISTS tablepreparecritmod (
   no_critmod bigint,
   no_tableprepare bigint,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(),
-  tag text
+  t_lastmodif timestamp DEFAULT now()
 );
 
 -- Customers and mailing
 CREATE TABLE IF NOT EXISTS membre (
   no_membre bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  chef text,
+  aa1 integer DEFAULT 0,
+  aa2 integer DEFAULT 0,
+  aa3 integer DEFAULT 0,
+  chef boolean DEFAULT false,
+  crit1 text,
+  crit2 text,
+  crit3 text,
+  date_create timestamp,
+  ident text,
+  jj1 integer DEFAULT 0,
+  jj2 integer DEFAULT 0,
+  jj3 integer DEFAULT 0,
   mail text,
+  memo text,
+  mm1 integer DEFAULT 0,
+  mm2 integer DEFAULT 0,
+  mm3 integer DEFAULT 0,
   no_familleclient bigint,
   nom text,
   prenom text,
   quarantaine integer NOT NULL DEFAULT 0,
   raisonsociale text,
+  sexe integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
+  tarification integer DEFAULT 0,
   tel1 text,
   tel2 text
 );
 CREATE TABLE IF NOT EXISTS familleclient (
   no_familleclient bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  date_create timestamp,
   flag integer DEFAULT 0,
   no_adresses bigint,
+  no_magasin bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS carte (
   no_carte bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  date_emit timestamp,
+  date_passage timestamp,
+  date_validite timestamp,
+  montant_cadeaux numeric DEFAULT 0,
+  n_article integer DEFAULT 0,
+  n_passage integer DEFAULT 0,
+  n_point numeric DEFAULT 0,
   no_membre bigint,
   no_typecarte bigint,
+  p_rem numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  t_lastmodif timestamp DEFAULT now(),
+  total_article integer DEFAULT 0,
+  total_passage integer DEFAULT 0,
+  total_vente numeric DEFAULT 0,
+  vente numeric DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS typecarte (
   no_typecarte bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  libelle text,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS cartemagasin (
   no_cartemagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_magasin bigint,
+  no_typecarte bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -848,11 +1001,8 @@ CREATE TABLE IF NOT EXISTS cachemembre (
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS re_client (
-  no_re_client bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   champ text,
-  no_membre bigint,
-  quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  no_membre bigint
 );
 CREATE TABLE IF NOT EXISTS clidiffusion (
   no_clidiffusion bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
@@ -865,6 +1015,7 @@ CREATE TABLE IF NOT EXISTS clidiffusion (
 );
 CREATE TABLE IF NOT EXISTS clidiffusionlien (
   no_clidiffusionlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_clidiffusion bigint,
   no_membre bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -880,7 +1031,7 @@ CREATE TABLE IF NOT EXISTS mailing (
   params text,
   percentprepa integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
-  stat text,
+  stat integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS mailingmembre (
@@ -888,7 +1039,6 @@ CREATE TABLE IF NOT EXISTS mailingmembre (
   no_bon bigint,
   no_mailing bigint,
   no_membre bigint,
-  percentprepa text,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -896,21 +1046,28 @@ CREATE TABLE IF NOT EXISTS mailingmembre (
 -- Sales, payments, vouchers and prepaid cards
 CREATE TABLE IF NOT EXISTS entvte (
   no_entvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  caisse text,
+  caisse integer DEFAULT 0,
   date_vte timestamp,
+  flag_type integer DEFAULT 0,
+  n_debit bigint,
   no_magasin bigint,
+  no_membre bigint,
+  no_vendeur bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS ligvte (
   no_ligvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  annulation text,
+  annulation boolean DEFAULT false,
   flag integer DEFAULT 0,
-  keytlr text,
-  modeecole text,
+  keytlr bigint,
+  modeecole boolean DEFAULT false,
   no_carte bigint,
   no_entvte bigint,
+  no_libelleproduit bigint,
   no_ligvteann bigint,
+  no_membre bigint,
+  no_vendeur bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -919,15 +1076,17 @@ CREATE TABLE IF NOT EXISTS detvte (
   code text,
   code_tva text,
   date_vte timestamp,
-  defectueux text,
+  dateliv timestamp,
+  defectueux boolean DEFAULT false,
   ecotaxeht numeric DEFAULT 0,
   ecotaxettc numeric DEFAULT 0,
-  garantiedure text,
-  garantielegale text,
+  garantiedure integer DEFAULT 0,
+  garantielegale integer DEFAULT 0,
   gdefectueux boolean DEFAULT false,
-  maj text,
+  maj integer DEFAULT 0,
   no_article bigint,
   no_classification bigint,
+  no_libelleproduit bigint,
   no_ligvte bigint,
   pamp numeric DEFAULT 0,
   pv numeric DEFAULT 0,
@@ -935,6 +1094,7 @@ CREATE TABLE IF NOT EXISTS detvte (
   pvtht numeric DEFAULT 0,
   pvtttc numeric DEFAULT 0,
   pvuht numeric DEFAULT 0,
+  pvuttc numeric DEFAULT 0,
   qt_vte integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   remise numeric DEFAULT 0,
@@ -971,10 +1131,13 @@ CREATE TABLE IF NOT EXISTS tvavte (
 CREATE TABLE IF NOT EXISTS modreg (
   no_modreg bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   no_ligvte bigint,
+  no_monnaies bigint,
   no_reglement bigint,
+  no_rev_reglement bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   rg numeric DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  t_lastmodif timestamp DEFAULT now(),
+  type_reg text
 );
 CREATE TABLE IF NOT EXISTS reglement (
   no_reglement bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
@@ -1013,11 +1176,11 @@ CREATE TABLE IF NOT EXISTS bon (
   no_modreg bigint,
   no_monnaies bigint,
   no_si_entcdecli bigint,
-  pluscher text,
+  pluscher boolean DEFAULT false,
   pourcentage numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   reservation integer DEFAULT 0,
-  seuil text,
+  seuil numeric DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
   transac_guid text,
   type_bon integer DEFAULT 0
@@ -1033,8 +1196,8 @@ CREATE TABLE IF NOT EXISTS cp_carte (
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
   valeur numeric DEFAULT 0,
-  vendue text,
-  verrou text
+  vendue boolean DEFAULT false,
+  verrou boolean DEFAULT false
 );
 CREATE TABLE IF NOT EXISTS cp_magasin (
   no_cp_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
@@ -1044,11 +1207,8 @@ CREATE TABLE IF NOT EXISTS cp_magasin (
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS re_critmod (
-  no_re_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   champ text,
-  no_critmod bigint,
-  quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  no_critmod bigint
 );
 
 -- Sales-side services
@@ -1079,12 +1239,16 @@ CREATE TABLE IF NOT EXISTS ts_suivis (
 );
 CREATE TABLE IF NOT EXISTS ts_critmod (
   no_ts_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_critmod bigint,
+  no_libtaille bigint,
+  no_ts_suivis bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS topventeent (
   no_topventeent bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   date timestamp,
+  libelle text,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -1093,6 +1257,8 @@ CREATE TABLE IF NOT EXISTS topvente (
   description text,
   info1 text,
   info2 text,
+  no_critmod bigint,
+  no_topventeent bigint,
   position integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -1114,11 +1280,8 @@ CREATE TABLE IF NOT EXISTS freepry (
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS re_freepry (
-  no_re_freepry bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   champ text,
-  no_freepry bigint,
-  quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
+  no_freepry bigint
 );
 CREATE TABLE IF NOT EXISTS entremisebanque (
   no_entremisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
@@ -1148,7 +1311,7 @@ CREATE TABLE IF NOT EXISTS budget (
 );
 CREATE TABLE IF NOT EXISTS objectif (
   no_objectif bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  ca_prev text,
+  ca_prev numeric DEFAULT 0,
   date_vte timestamp,
   no_magasin bigint,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -1156,7 +1319,7 @@ CREATE TABLE IF NOT EXISTS objectif (
 );
 CREATE TABLE IF NOT EXISTS objectifs_vendeur (
   no_objectifs_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  ca_prev text,
+  ca_prev numeric DEFAULT 0,
   date_vte timestamp,
   no_vendeur bigint,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -1172,7 +1335,7 @@ CREATE TABLE IF NOT EXISTS compterpassage (
   passage integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   sens integer DEFAULT 0,
-  t_lastmaj text,
+  t_lastmaj timestamp,
   t_lastmodif timestamp DEFAULT now(),
   tagmeta text
 );
@@ -1204,7 +1367,7 @@ CREATE TABLE IF NOT EXISTS mvtent (
 CREATE TABLE IF NOT EXISTS mvtmagasin (
   no_mvtmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   action boolean DEFAULT false,
-  anciencode text,
+  anciencode bigint,
   annulation boolean DEFAULT false,
   code_ent bigint,
   coef_pa numeric DEFAULT 0,
@@ -1217,8 +1380,8 @@ CREATE TABLE IF NOT EXISTS mvtmagasin (
   flag integer DEFAULT 0,
   flag_type integer DEFAULT 0,
   heureutc timestamp,
-  keytlr text,
-  mag text,
+  keytlr bigint,
+  mag bigint,
   maj integer DEFAULT 0,
   modifsens boolean DEFAULT false,
   no_collection bigint,
@@ -1227,29 +1390,30 @@ CREATE TABLE IF NOT EXISTS mvtmagasin (
   no_magasinlien bigint,
   no_mvtent bigint,
   no_mvtmagasinclone bigint,
+  no_mvtmagasinlien bigint,
   no_rev_profil bigint,
   print integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   sens integer DEFAULT 0,
   soustype integer DEFAULT 0,
-  soustypeclone text,
+  soustypeclone integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  t_qt_a text,
-  t_qt_cde text,
-  t_qt_mvt text,
-  t_qt_mvtcde text,
+  t_qt_a integer DEFAULT 0,
+  t_qt_cde integer DEFAULT 0,
+  t_qt_mvt integer DEFAULT 0,
+  t_qt_mvtcde integer DEFAULT 0,
   tag text,
   tagmeta text,
   tagvte text,
-  traite boolean DEFAULT false,
   typeent integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS mvtlig (
   no_mvtlig bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  code_ligne text,
+  annulation boolean DEFAULT false,
+  code_ligne bigint,
   flag integer DEFAULT 0,
   heureutc timestamp,
-  keytlr text,
+  keytlr bigint,
   maj integer DEFAULT 0,
   no_critmod bigint,
   no_entmvt bigint,
@@ -1257,13 +1421,15 @@ CREATE TABLE IF NOT EXISTS mvtlig (
   no_rev_profil bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  t_qt_a text,
-  t_qt_cde text,
-  t_qt_mvtcde text
+  t_qt_a integer DEFAULT 0,
+  t_qt_cde integer DEFAULT 0,
+  t_qt_mvt integer DEFAULT 0,
+  t_qt_mvtcde integer DEFAULT 0,
+  tag text
 );
 CREATE TABLE IF NOT EXISTS mvtdet (
   no_mvtdet bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  maj text,
+  maj integer DEFAULT 0,
   manuel integer DEFAULT 0,
   metriquepv integer DEFAULT 0,
   metriqueqte integer DEFAULT 0,
@@ -1274,9 +1440,6 @@ CREATE TABLE IF NOT EXISTS mvtdet (
   no_mvtlig bigint,
   no_mvtmagasin bigint,
   ordre integer DEFAULT 0,
-  pa numeric DEFAULT 0,
-  pa2 numeric DEFAULT 0,
-  pa_hc2 numeric DEFAULT 0,
   paht numeric DEFAULT 0,
   paht2 numeric DEFAULT 0,
   pamp numeric DEFAULT 0,
@@ -1286,23 +1449,24 @@ CREATE TABLE IF NOT EXISTS mvtdet (
   pvht2 numeric DEFAULT 0,
   pvttc numeric DEFAULT 0,
   pvttc2 numeric DEFAULT 0,
-  qcip text,
   qt_a integer DEFAULT 0,
   qt_cde integer DEFAULT 0,
-  qt_liv numeric DEFAULT 0,
+  qt_liv integer DEFAULT 0,
   qt_mvt integer DEFAULT 0,
   qt_mvtcde integer DEFAULT 0,
-  qt_vte integer DEFAULT 0,
   qtegratuite integer DEFAULT 0,
-  qtrarep text,
   quarantaine integer NOT NULL DEFAULT 0,
-  stock text,
-  t_flag_type text,
+  t_code_tva text,
+  t_datevaleur timestamp,
+  t_flag_type integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  t_maj text,
-  t_sens text,
-  t_soustype text,
-  t_typeent text,
+  t_maj integer DEFAULT 0,
+  t_sens integer DEFAULT 0,
+  t_soustype integer DEFAULT 0,
+  t_taxe1 numeric DEFAULT 0,
+  t_taxe2 numeric DEFAULT 0,
+  t_tva numeric DEFAULT 0,
+  t_typeent integer DEFAULT 0,
   tarification integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS mvtdetdate (
@@ -1310,7 +1474,7 @@ CREATE TABLE IF NOT EXISTS mvtdetdate (
   datevaleur timestamp,
   no_mvtdet bigint,
   qt_mvt integer DEFAULT 0,
-  qt_mvtcde numeric DEFAULT 0,
+  qt_mvtcde integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -1326,6 +1490,9 @@ CREATE TABLE IF NOT EXISTS mvtcde (
 );
 CREATE TABLE IF NOT EXISTS mvtrec (
   no_mvtrec bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_entmvt bigint,
+  no_magasinrec bigint,
+  no_mvtent bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -1341,30 +1508,39 @@ CREATE TABLE IF NOT EXISTS mvtmagasinlien (
 -- Supplier orders and receptions
 CREATE TABLE IF NOT EXISTS entcde (
   no_entcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  action text,
-  annulation text,
-  code_ent text,
+  action integer DEFAULT 0,
+  annulation boolean DEFAULT false,
+  code_ent bigint,
   coef_pa numeric DEFAULT 0,
   date_ent timestamp,
   date_vte timestamp,
   datevaleur timestamp,
-  entmulti text,
+  entmulti bigint,
+  flag integer DEFAULT 0,
   flag_type integer DEFAULT 0,
   frais numeric DEFAULT 0,
-  keytlr text,
+  heureutc timestamp,
+  keytlr bigint,
   libelle text,
   maj integer DEFAULT 0,
   majattend boolean DEFAULT false,
+  majpv integer DEFAULT 0,
   memo text,
+  multi boolean DEFAULT false,
   no_collection bigint,
+  no_double_monnaie bigint,
+  no_entcdeclone bigint,
   no_entcdelien bigint,
+  no_entech bigint,
   no_fournisseur bigint,
   no_magasin bigint,
   no_magasinlien bigint,
+  no_rev_profil bigint,
   pa numeric DEFAULT 0,
   parite numeric DEFAULT 0,
   patheo_ann numeric DEFAULT 0,
   patheo_liv numeric DEFAULT 0,
+  print integer DEFAULT 0,
   pv numeric DEFAULT 0,
   pvht numeric DEFAULT 0,
   qt_ann integer DEFAULT 0,
@@ -1372,6 +1548,7 @@ CREATE TABLE IF NOT EXISTS entcde (
   qt_liv integer DEFAULT 0,
   qtreel_liv integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
+  reliquat boolean DEFAULT false,
   t_lastmodif timestamp DEFAULT now(),
   tag text,
   tagmeta text,
@@ -1380,12 +1557,13 @@ CREATE TABLE IF NOT EXISTS entcde (
 CREATE TABLE IF NOT EXISTS ligcde (
   no_ligcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   annulation boolean DEFAULT false,
-  code_ligne text,
+  code_ligne bigint,
   date_liv timestamp,
   heureutc timestamp,
   libelle text,
   ligmulti bigint,
-  metiercolis text,
+  metiercolis bigint,
+  no_colisgrille bigint,
   no_critmod bigint,
   no_entcde bigint,
   no_rev_profil bigint,
@@ -1394,28 +1572,32 @@ CREATE TABLE IF NOT EXISTS ligcde (
   patheo_liv numeric DEFAULT 0,
   pv numeric DEFAULT 0,
   pvht numeric DEFAULT 0,
-  qt_ann numeric DEFAULT 0,
+  qt_ann integer DEFAULT 0,
   qt_cde integer DEFAULT 0,
-  qt_liv numeric DEFAULT 0,
+  qt_liv integer DEFAULT 0,
   qtecolis integer DEFAULT 0,
-  qtreel_liv text,
+  qtreel_liv integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
-  reliquat text,
+  reliquat boolean DEFAULT false,
   t_lastmodif timestamp DEFAULT now(),
   tag text
 );
 CREATE TABLE IF NOT EXISTS detcde (
   no_detcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  maj text,
+  maj integer DEFAULT 0,
   metriquepv integer DEFAULT 0,
   metriqueqte integer DEFAULT 0,
   no_article bigint,
   no_libtaille bigint,
   no_ligcde bigint,
+  no_pamonnaies bigint,
   pa numeric DEFAULT 0,
   pa2 numeric DEFAULT 0,
   pa_hc numeric DEFAULT 0,
   pa_hc2 numeric DEFAULT 0,
+  pamp numeric DEFAULT 0,
+  pcf numeric DEFAULT 0,
+  pcf2 numeric DEFAULT 0,
   pv numeric DEFAULT 0,
   pv2 numeric DEFAULT 0,
   pvht numeric DEFAULT 0,
@@ -1425,7 +1607,7 @@ CREATE TABLE IF NOT EXISTS detcde (
   qt_cde integer DEFAULT 0,
   qt_lcde integer DEFAULT 0,
   qt_liv integer DEFAULT 0,
-  qt_mvtcde numeric DEFAULT 0,
+  qt_mvtcde integer DEFAULT 0,
   qt_reliquat integer DEFAULT 0,
   qtegratuite integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -1437,36 +1619,52 @@ CREATE TABLE IF NOT EXISTS detcde (
 CREATE TABLE IF NOT EXISTS entmvt (
   no_entmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   annulation boolean DEFAULT false,
-  code_ent text,
+  code_ent bigint,
   coef_pa numeric DEFAULT 0,
   date_ent timestamp,
-  entmulti text,
+  datevaleur timestamp,
+  entmulti bigint,
+  flag integer DEFAULT 0,
   flag_type integer DEFAULT 0,
   frais numeric DEFAULT 0,
-  keytlr text,
+  heureutc timestamp,
+  keytlr bigint,
   libelle text,
-  maj text,
+  maj integer DEFAULT 0,
+  majattend boolean DEFAULT false,
+  majpv integer DEFAULT 0,
   memo text,
+  multi boolean DEFAULT false,
   no_collection bigint,
+  no_double_monnaie bigint,
+  no_entech bigint,
+  no_entmvtclone bigint,
+  no_entmvtlien bigint,
   no_fournisseur bigint,
   no_magasin bigint,
+  no_rev_profil bigint,
   pa numeric DEFAULT 0,
+  parite numeric DEFAULT 0,
+  print integer DEFAULT 0,
   pv numeric DEFAULT 0,
   pvht numeric DEFAULT 0,
   qt_liv integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  tag text
+  tag text,
+  tagmeta text,
+  typeent integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS ligmvt (
   no_ligmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   annulation boolean DEFAULT false,
-  code_ligne text,
+  code_ligne bigint,
   date_liv timestamp,
   heureutc timestamp,
   libelle text,
   ligmulti bigint,
-  metiercolis text,
+  metiercolis bigint,
+  no_colisgrille bigint,
   no_critmod bigint,
   no_entmvt bigint,
   no_ligcde bigint,
@@ -1475,7 +1673,7 @@ CREATE TABLE IF NOT EXISTS ligmvt (
   pa numeric DEFAULT 0,
   pv numeric DEFAULT 0,
   pvht numeric DEFAULT 0,
-  qt_liv numeric DEFAULT 0,
+  qt_liv integer DEFAULT 0,
   qtecolis integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   reliquat boolean DEFAULT false,
@@ -1484,17 +1682,21 @@ CREATE TABLE IF NOT EXISTS ligmvt (
 );
 CREATE TABLE IF NOT EXISTS detmvt (
   no_detmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  maj integer DEFAULT 0,
   metriquepv integer DEFAULT 0,
   metriqueqte integer DEFAULT 0,
   no_article bigint,
   no_detcde bigint,
   no_libtaille bigint,
   no_ligmvt bigint,
+  no_pamonnaies bigint,
   pa numeric DEFAULT 0,
   pa2 numeric DEFAULT 0,
   pa_hc numeric DEFAULT 0,
   pa_hc2 numeric DEFAULT 0,
   pamp numeric DEFAULT 0,
+  pcf numeric DEFAULT 0,
+  pcf2 numeric DEFAULT 0,
   pv numeric DEFAULT 0,
   pv2 numeric DEFAULT 0,
   pvht numeric DEFAULT 0,
@@ -1506,22 +1708,31 @@ CREATE TABLE IF NOT EXISTS detmvt (
   qt_reliquat integer DEFAULT 0,
   qtegratuite integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_flag_type text,
+  t_datevaleur timestamp,
+  t_flag_type integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  t_maj text,
+  t_maj integer DEFAULT 0,
   taxe1 numeric DEFAULT 0,
   taxe2 numeric DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS pamonnaies (
   no_pamonnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_detcde bigint,
+  no_detmvt bigint,
   no_monnaies bigint,
   pa numeric DEFAULT 0,
   pa_hc numeric DEFAULT 0,
+  pv numeric DEFAULT 0,
+  pvht numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS entech (
   no_entech bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  date_ent timestamp,
+  libelle text,
+  no_collection bigint,
+  no_fournisseur bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -1541,6 +1752,7 @@ CREATE TABLE IF NOT EXISTS valorisation (
 CREATE TABLE IF NOT EXISTS valorisationlien (
   no_valorisationlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   no_ligmvt bigint,
+  no_valorisation bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -1595,16 +1807,13 @@ CREATE TABLE IF NOT EXISTS barrecode (
 );
 CREATE TABLE IF NOT EXISTS enttrabar (
   no_enttrabar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  code text,
   coef_pa numeric DEFAULT 0,
   date timestamp,
   libelle text,
   maj integer DEFAULT 0,
+  n_codes_maj integer DEFAULT 0,
   no_collection bigint,
   no_magasin bigint,
-  no_magasinlien bigint,
-  qte_d numeric DEFAULT 0,
-  qte_m numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   soustype integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -1612,18 +1821,13 @@ CREATE TABLE IF NOT EXISTS enttrabar (
 CREATE TABLE IF NOT EXISTS tracode (
   no_tracode bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   code text,
-  coef_pa numeric DEFAULT 0,
-  date timestamp,
-  libelle text,
   maj integer DEFAULT 0,
-  no_collection bigint,
   no_enttrabar bigint,
   no_magasin bigint,
   no_magasinlien bigint,
   qte_d numeric DEFAULT 0,
   qte_m numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
-  soustype integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS tralienbar (
@@ -1635,6 +1839,10 @@ CREATE TABLE IF NOT EXISTS tralienbar (
 );
 CREATE TABLE IF NOT EXISTS entrecbar (
   no_entrecbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  date timestamp,
+  libelle text,
+  maj integer DEFAULT 0,
+  n_codes_maj integer DEFAULT 0,
   no_magasin bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -1648,17 +1856,44 @@ CREATE TABLE IF NOT EXISTS lienrecbar (
 );
 CREATE TABLE IF NOT EXISTS entprixbar (
   no_entprixbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  alsarticle bigint[],
+  code text,
+  code_magasin smallint DEFAULT 0,
+  code_modele text,
+  date timestamp,
+  libelle text,
+  libelle_niveau1 text,
+  libelle_niveau2 text,
+  libelle_niveau3 text,
+  libelle_niveau4 text,
+  libelle_taille text,
+  magnom text,
+  magville text,
+  maj integer DEFAULT 0,
+  n_codes_maj integer DEFAULT 0,
+  nb_code integer DEFAULT 0,
+  no_article bigint,
+  no_code bigint,
+  no_critmod bigint,
+  no_libtaille bigint,
+  no_magasin bigint,
+  no_marque bigint,
+  no_soldemagasin bigint,
+  nom_code text,
+  nomsociete text,
+  pv_chp numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
+  sm_valide_fiche integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS entinvbar (
   no_entinvbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  date timestamp,
   libelle text,
   maj integer DEFAULT 0,
   n_codes_maj integer DEFAULT 0,
-  no_invent text,
+  no_invent bigint,
   no_magasin bigint,
-  qte_m numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -1680,12 +1915,10 @@ CREATE TABLE IF NOT EXISTS invent (
   filtre text,
   libelle text,
   newformat boolean DEFAULT false,
-  no_critmod bigint,
   no_entmvt bigint,
-  no_invmagasin bigint,
   no_monnaies bigint,
   percentprepa integer DEFAULT 0,
-  priv text,
+  priv boolean DEFAULT false,
   quarantaine integer NOT NULL DEFAULT 0,
   stat integer DEFAULT 0,
   state integer DEFAULT 0,
@@ -1695,37 +1928,40 @@ CREATE TABLE IF NOT EXISTS invmagasin (
   no_invmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   no_invent bigint,
   no_magasin bigint,
-  percentprepa integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS invarticle (
   no_invarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  newformat boolean DEFAULT false,
+  decote numeric DEFAULT 0,
+  no_article bigint,
   no_invent bigint,
+  no_invmagasin bigint,
   pamp numeric DEFAULT 0,
-  percentprepa integer DEFAULT 0,
+  qsb integer DEFAULT 0,
+  qsi integer DEFAULT 0,
+  qsr integer DEFAULT 0,
+  qtransit integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
-  state integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS invcritmod (
   no_invcritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_critmod bigint,
   no_invent bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS invnewarticle (
   no_invnewarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  decote text,
+  decote numeric DEFAULT 0,
   no_article bigint,
   no_invent bigint,
   no_invmagasin bigint,
   pamp numeric DEFAULT 0,
-  percentprepa integer DEFAULT 0,
-  qsb text,
+  qsb integer DEFAULT 0,
   qsi integer DEFAULT 0,
-  qsr text,
+  qsr integer DEFAULT 0,
   qtransit integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -1754,16 +1990,15 @@ CREATE TABLE IF NOT EXISTS facture (
   ac_tva_intra text,
   ac_ville text,
   acompte numeric DEFAULT 0,
-  action text,
-  annee text,
-  codefacture text,
+  action integer DEFAULT 0,
+  annee integer DEFAULT 0,
+  codefacture bigint,
   codefsoc text,
   datecreation timestamp,
   dateexigibilite timestamp,
   dateimpression timestamp,
   ecotaxeht numeric DEFAULT 0,
   ecotaxettc numeric DEFAULT 0,
-  fais numeric DEFAULT 0,
   frais numeric DEFAULT 0,
   heure timestamp,
   heureutc timestamp,
@@ -1774,13 +2009,11 @@ CREATE TABLE IF NOT EXISTS facture (
   no_familleclient bigint,
   no_last_facture bigint,
   no_magasin bigint,
-  no_magasine bigint,
   no_membre bigint,
   no_rev_client bigint,
   no_rev_entite bigint,
   no_rev_profil bigint,
   no_societe bigint,
-  no_societee bigint,
   nolien integer DEFAULT 0,
   nomlogiciel text,
   note text,
@@ -1791,7 +2024,7 @@ CREATE TABLE IF NOT EXISTS facture (
   remisettc numeric DEFAULT 0,
   sens integer DEFAULT 0,
   signature text,
-  t_annulation text,
+  t_annulation boolean DEFAULT false,
   t_lastmodif timestamp DEFAULT now(),
   t_no_new_facture bigint,
   t_nolien integer DEFAULT 0,
@@ -1818,16 +2051,17 @@ CREATE TABLE IF NOT EXISTS facturelig (
   ecotaxe boolean DEFAULT false,
   ecotaxeht numeric DEFAULT 0,
   ecotaxettc numeric DEFAULT 0,
-  garantiedure text,
-  garantielegale text,
+  garantiedure integer DEFAULT 0,
+  garantielegale integer DEFAULT 0,
   libelleproduit text,
   marque text,
   niveau1 text,
   niveau2 text,
   niveau3 text,
   niveau4 text,
-  nligne text,
+  nligne integer DEFAULT 0,
   no_detvte bigint,
+  no_facture bigint,
   no_mvtdet bigint,
   pvtht numeric DEFAULT 0,
   pvtttc numeric DEFAULT 0,
@@ -1866,8 +2100,7 @@ CREATE TABLE IF NOT EXISTS facturemodreg (
   quarantaine integer NOT NULL DEFAULT 0,
   rg numeric DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  type_reg text,
-  typeservice integer DEFAULT 0
+  type_reg text
 );
 CREATE TABLE IF NOT EXISTS ligvtefacture (
   no_ligvtefacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
@@ -1879,7 +2112,6 @@ CREATE TABLE IF NOT EXISTS ligvtefacture (
 );
 CREATE TABLE IF NOT EXISTS mvtmagasinfacture (
   no_mvtmagasinfacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  mvtmagasin text,
   no_facture bigint,
   no_ligvte bigint,
   no_magasin bigint,
@@ -1912,9 +2144,9 @@ CREATE TABLE IF NOT EXISTS duplicata (
   no_rev_user bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  ticket text,
+  ticket integer DEFAULT 0,
   type_impression integer DEFAULT 0,
-  version text
+  version bigint
 );
 
 -- Lot plans, promotions and markdowns
@@ -1923,7 +2155,7 @@ CREATE TABLE IF NOT EXISTS lotplan (
   datedebut timestamp,
   datefin timestamp,
   libelle text,
-  maj text,
+  maj integer DEFAULT 0,
   no_entmvt bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -1931,15 +2163,14 @@ CREATE TABLE IF NOT EXISTS lotplan (
 CREATE TABLE IF NOT EXISTS lotplanmagasin (
   no_lotplanmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   no_critmod bigint,
+  no_lotplan bigint,
   no_magasin bigint,
   quarantaine integer NOT NULL DEFAULT 0,
-  stock text,
+  stock integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS lot (
   no_lot bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  diclottaille text,
-  metiermodele text,
   no_critmod bigint,
   no_lotplan bigint,
   qte integer DEFAULT 0,
@@ -1949,30 +2180,28 @@ CREATE TABLE IF NOT EXISTS lot (
 CREATE TABLE IF NOT EXISTS lotprix (
   no_lotprix bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   autoriser boolean DEFAULT false,
-  lotarticle text,
-  magasin text,
   newpv numeric DEFAULT 0,
   newqte integer DEFAULT 0,
   no_article bigint,
+  no_lottaille bigint,
   no_magasin bigint,
   p100 numeric DEFAULT 0,
   pv numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(),
-  taille text
+  t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS lottaille (
   no_lottaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   no_libtaille bigint,
+  no_lot bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS lotcomposant (
   no_lotcomposant bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  diclottaille text,
-  metiermodele text,
   no_critmod bigint,
   no_libtaille bigint,
+  no_lot bigint,
   qte integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -1980,6 +2209,7 @@ CREATE TABLE IF NOT EXISTS lotcomposant (
 CREATE TABLE IF NOT EXISTS lotcomposanttaille (
   no_lotcomposanttaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   no_libtaille bigint,
+  no_lotcomposant bigint,
   no_lottaille bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -1993,6 +2223,7 @@ CREATE TABLE IF NOT EXISTS promogroup (
   libelle text,
   montantbase numeric DEFAULT 0,
   montantremise numeric DEFAULT 0,
+  no_lotplan bigint,
   pourcentage numeric DEFAULT 0,
   pvfixe numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -2005,6 +2236,7 @@ CREATE TABLE IF NOT EXISTS promogroup (
 CREATE TABLE IF NOT EXISTS promounite (
   no_promounite bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   filtrexml text,
+  no_promogroup bigint,
   qte integer DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -2012,26 +2244,24 @@ CREATE TABLE IF NOT EXISTS promounite (
 CREATE TABLE IF NOT EXISTS soldeentete (
   no_soldeentete bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   alldate boolean DEFAULT false,
-  code text,
+  code bigint,
   date_debut timestamp,
   date_fin timestamp,
   internet boolean DEFAULT false,
-  iteration_peremption text,
   libelle text,
   magasin boolean DEFAULT false,
   ndemarque integer DEFAULT 0,
-  no_prelevement bigint,
   promotion boolean DEFAULT false,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
-  typearrondi text
+  typearrondi integer DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS soldemagasin (
   no_soldemagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  acqtet text,
-  adqet text,
-  apamp text,
-  asquet text,
+  acqtet integer DEFAULT 0,
+  adqet integer DEFAULT 0,
+  apamp numeric DEFAULT 0,
+  asquet integer DEFAULT 0,
   date1 timestamp,
   date2 timestamp,
   date3 timestamp,
@@ -2040,14 +2270,12 @@ CREATE TABLE IF NOT EXISTS soldemagasin (
   date6 timestamp,
   date_fin timestamp,
   description text,
-  dqtet text,
+  dqtet integer DEFAULT 0,
   isauto boolean DEFAULT false,
   madate timestamp,
   maheure timestamp,
   no_magasin bigint,
-  no_prelevement bigint,
   no_soldeentete bigint,
-  pamp numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -2086,6 +2314,7 @@ CREATE TABLE IF NOT EXISTS alerte (
 CREATE TABLE IF NOT EXISTS alerte_article (
   no_alerte_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   date_debut timestamp,
+  date_fin timestamp,
   enalerte boolean DEFAULT false,
   no_alerte bigint,
   no_article bigint,
@@ -2119,10 +2348,10 @@ CREATE TABLE IF NOT EXISTS definitions (
   no_definitions bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   category integer DEFAULT 0,
   def text,
-  enabled text,
+  enabled boolean DEFAULT false,
   libelle text,
   md5 text,
-  no_profil text,
+  no_profil bigint,
   path text,
   protected boolean DEFAULT false,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -2140,4 +2369,124 @@ CREATE TABLE IF NOT EXISTS mini_report_profil (
   t_lastmodif timestamp DEFAULT now()
 );
 
+-- Photos of the per-site texts (si_*.no_sequencephoto)
+CREATE TABLE IF NOT EXISTS photo (
+  no_photo bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  no_sequencephoto bigint,
+  ordre integer DEFAULT 0,
+  fichier text,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+
+-- SQL functions called by 006's queries
+CREATE OR REPLACE FUNCTION polaris_unaccent(text) RETURNS text LANGUAGE sql IMMUTABLE AS
+$$ SELECT translate($1, 'àâäáãåçéèêëíìîïñóòôöõúùûüýÿœÀÂÄÁÃÅÇÉÈÊËÍÌÎÏÑÓÒÔÖÕÚÙÛÜÝŸ', 'aaaaaaceeeeiiiinooooouuuuyyoAAAAAACEEEEIIIINOOOOOUUUUYY') $$;
+CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (sfunc = array_append, stype = anycompatiblearray, initcond = '{}');
+CREATE OR REPLACE FUNCTION sdiv(numeric, numeric) RETURNS numeric LANGUAGE sql IMMUTABLE AS
+$$ SELECT CASE WHEN $2 IS NULL OR $2 = 0 THEN 0 ELSE $1 / $2 END $$;
+CREATE OR REPLACE FUNCTION coderef(integer, integer) RETURNS text LANGUAGE sql IMMUTABLE AS
+$$ SELECT CASE WHEN $1 IS NULL THEN '' ELSE $1::text || COALESCE(lpad($2::text, 3, '0'), '') END $$;
+CREATE OR REPLACE FUNCTION coderefint(integer, integer) RETURNS bigint LANGUAGE sql IMMUTABLE AS
+$$ SELECT CASE WHEN $1 IS NULL THEN NULL ELSE $1::bigint * 1000 + COALESCE($2, 0) END $$;
+CREATE OR REPLACE FUNCTION calcodage(text) RETURNS text LANGUAGE sql IMMUTABLE AS
+$$ SELECT ltrim(btrim($1), '0') $$;
+CREATE OR REPLACE FUNCTION isemail(text) RETURNS boolean LANGUAGE sql IMMUTABLE AS
+$$ SELECT COALESCE($1 ~* '^[^@[:space:]]+@[^@[:space:]]+\.[a-z]{2,}$', false) $$;
+CREATE OR REPLACE FUNCTION getvalidtelforsms(text, bigint) RETURNS text LANGUAGE sql IMMUTABLE AS
+$$ SELECT CASE
+    WHEN t IS NULL OR t = '' OR $1 LIKE '?!%' THEN NULL
+    WHEN t ~ '^\+[0-9]{8,15}$' THEN t
+    WHEN $2 = 1949696 AND t ~ '^0[67][0-9]{8}$' THEN '+33' || substr(t, 2)
+    WHEN t ~ '^[0-9]{8,15}$' THEN t
+    ELSE NULL END
+   FROM (SELECT regexp_replace(COALESCE($1, ''), '[^0-9+]', '', 'g') AS t) AS x $$;
+CREATE OR REPLACE FUNCTION formatmagasin(integer, text, text, text) RETURNS text LANGUAGE sql IMMUTABLE AS
+$$ SELECT concat_ws(' ', lpad(COALESCE($1, 0)::text, 3, '0'), NULLIF($2, ''), NULLIF($3, ''), '(' || NULLIF($4, '') || ')') $$;
+CREATE OR REPLACE FUNCTION getentmvtclone(bigint) RETURNS bigint LANGUAGE sql STABLE AS
+$$ WITH RECURSIVE c(no, depth) AS (SELECT $1, 0 UNION ALL
+     SELECT e.no_entmvtclone, c.depth + 1 FROM entmvt AS e JOIN c ON e.no_entmvt = c.no WHERE e.no_entmvtclone IS NOT NULL AND c.depth < 64)
+   SELECT no FROM c ORDER BY depth DESC LIMIT 1 $$;
+CREATE OR REPLACE FUNCTION photo(bigint) RETURNS text LANGUAGE sql STABLE AS
+$$ SELECT fichier FROM photo WHERE no_sequencephoto = $1 AND quarantaine = 0 ORDER BY ordre, no_photo LIMIT 1 $$;
+CREATE OR REPLACE FUNCTION photos(bigint) RETURNS text[] LANGUAGE sql STABLE AS
+$$ SELECT COALESCE(array_agg(fichier ORDER BY ordre, no_photo), '{}') FROM photo WHERE no_sequencephoto = $1 AND quarantaine = 0 $$;
+
+-- Views read by 006 (stock history since a date, store filters, movement API, auto-tags)
+CREATE OR REPLACE VIEW _view_histo_vte AS
+  SELECT d.no_article, e.date_vte AS datevaleur, d.qt_vte AS qte, d.qt_vte * d.pamp AS paqte
+  FROM detvte AS d JOIN ligvte AS l USING (no_ligvte) JOIN entvte AS e USING (no_entvte) WHERE d.quarantaine = 0;
+CREATE OR REPLACE VIEW _view_histo_traemission AS
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
+  FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
+  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT mm.annulation;
+CREATE OR REPLACE VIEW _view_histo_traemissiontheorique AS
+  SELECT d.no_article, mm.datevaleur, d.qt_cde AS qte, d.qt_cde * d.paht AS paqte
+  FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
+  WHERE mm.typeent = 64 AND mm.maj < 2 AND NOT mm.annulation;
+CREATE OR REPLACE VIEW _view_histo_trareception AS
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
+  FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
+  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT mm.annulation;
+CREATE OR REPLACE VIEW _view_histo_receptransit AS
+  SELECT d.no_article, mm.datevaleur, d.qt_cde AS qte, d.qt_cde * d.paht AS paqte
+  FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
+  WHERE mm.typeent = 128 AND mm.maj < 2 AND NOT mm.annulation;
+CREATE OR REPLACE VIEW _view_histo_vtegros AS
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
+  FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
+  WHERE mm.typeent = 192 AND mm.maj = 2 AND NOT mm.annulation;
+CREATE OR REPLACE VIEW _view_histo_mvt AS
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt * COALESCE(d.t_sens, mm.sens, 1) AS qte, d.qt_mvt * COALESCE(d.t_sens, mm.sens, 1) * d.paht AS paqte
+  FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
+  WHERE mm.typeent = 2 AND mm.maj = 2 AND NOT mm.annulation
+  UNION ALL
+  SELECT d.no_article, e.date_ent, d.qt_liv, d.qt_liv * d.pa
+  FROM detmvt AS d JOIN ligmvt AS l USING (no_ligmvt) JOIN entmvt AS e USING (no_entmvt) WHERE NOT e.annulation AND e.quarantaine = 0;
+CREATE OR REPLACE VIEW _view_magasind AS SELECT m.no_magasin AS no_magasind, m.* FROM magasin AS m;
+CREATE OR REPLACE VIEW _view_magasinc AS SELECT m.no_magasin AS no_magasinc, m.* FROM magasin AS m;
+CREATE OR REPLACE VIEW _view_code_guid AS
+  SELECT g AS no_code_guid, '*' || upper(substr(md5(random()::text || clock_timestamp()::text || g), 1, 10)) || '*' AS code
+  FROM generate_series(1, 200) AS g;
+CREATE OR REPLACE VIEW _view_mouvement AS
+  SELECT mm.keytlr, m.code_magasin, ml.code_magasin AS code_magasinlien, mm.no_magasin, mm.no_magasinlien, me.libelle, mm.tag,
+         mm.typeent AS typemvt, mm.soustype AS soustypemvt, me.no_fournisseur, mm.annulation, mm.t_lastmodif, mm.no_collection,
+         mm.code_ent, mm.no_mvtent AS lien, mm.maj, (mm.t_qt_cde - mm.t_qt_mvtcde - mm.t_qt_a) > 0 AS reste,
+         GREATEST(mm.t_qt_cde - mm.t_qt_mvtcde - mm.t_qt_a, 0) AS qterestant, mm.datevalidation AS datecreate, 'mvtmagasin'::text AS nomtable,
+         mm.no_mvtmagasin
+  FROM mvtmagasin AS mm LEFT JOIN mvtent AS me USING (no_mvtent)
+  LEFT JOIN magasin AS m ON m.no_magasin = mm.no_magasin LEFT JOIN magasin AS ml ON ml.no_magasin = mm.no_magasinlien;
+CREATE OR REPLACE VIEW _view_mouvementdet AS
+  SELECT d.no_mvtdet AS nodet, d.qt_cde AS qtecde, d.qt_mvt AS qtemvt, d.qt_mvtcde AS qtemvtcde, d.qt_a AS qtea, d.t_lastmodif,
+         mm.keytlr AS lien, l.tag AS tagligne, m.code_magasin, ml.code_magasin AS code_magasinlien, d.no_article, l.no_critmod, d.no_libtaille
+  FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
+  LEFT JOIN magasin AS m ON m.no_magasin = mm.no_magasin LEFT JOIN magasin AS ml ON ml.no_magasin = mm.no_magasinlien;
+
+-- Default rows (16384) the code falls back on; 1949696 is France
+INSERT INTO pays (no_pays, pays, codeiso, ue) VALUES (16384, '', '', false), (1949696, 'France', 'FR', true) ON CONFLICT DO NOTHING;
+INSERT INTO monnaies (no_monnaies, nom, symbole, code_int) VALUES (16384, 'Euro', '€', 'EUR') ON CONFLICT DO NOTHING;
+INSERT INTO groupe_taxe (no_groupe_taxe) VALUES (16384) ON CONFLICT DO NOTHING;
+INSERT INTO rev_entite (no_rev_entite, nom) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO societe (no_societe, nom, no_pays, no_rev_entite) VALUES (16384, '', 1949696, 16384) ON CONFLICT DO NOTHING;
+INSERT INTO magasin (no_magasin, code_magasin, nom, no_societe, no_pays, no_monnaies, t_symbole) VALUES (16384, 1, '', 16384, 1949696, 16384, '€') ON CONFLICT DO NOTHING;
+INSERT INTO profil (no_profil, libelle, no_magasin, no_rev_user) VALUES (16384, '', 16384, 16384) ON CONFLICT DO NOTHING;
+INSERT INTO collection (no_collection, libelle, date_debut, no_saison) VALUES (16384, '', '2000-01-01', 16384) ON CONFLICT DO NOTHING;
+INSERT INTO saison (no_saison, libelle) VALUES (16384, ''), (32768, '') ON CONFLICT DO NOTHING;
+INSERT INTO niveau1 (no_niveau1, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO niveau2 (no_niveau2, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO niveau3 (no_niveau3, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO niveau4 (no_niveau4, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO categorie1 (no_categorie1, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO categorie2 (no_categorie2, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO categorie3 (no_categorie3, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO categorie4 (no_categorie4, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO classification (no_classification, libelle, code, t_coderef, t_niveau, terminal) VALUES (16384, '', '', '', 0, true) ON CONFLICT DO NOTHING;
+INSERT INTO grille_taille (no_grille_taille, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES (16384, 16384, '', 0) ON CONFLICT DO NOTHING;
+INSERT INTO fournisseur (no_fournisseur, nom, no_pays) VALUES (16384, '', 1949696) ON CONFLICT DO NOTHING;
+INSERT INTO marque (no_marque, nom, no_fournisseur) VALUES (16384, '', 16384) ON CONFLICT DO NOTHING;
+INSERT INTO sous_famille (no_sous_famille, code_rfs, libelle) VALUES (16384, '', '') ON CONFLICT DO NOTHING;
+INSERT INTO etiquette (no_etiquette, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO theme (no_theme, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
+INSERT INTO groupetheme (no_groupetheme, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
 
