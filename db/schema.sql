@@ -769,6 +769,8 @@ CREATE TABLE IF NOT EXISTS critmod (
 );
 CREATE TABLE IF NOT EXISTS article (
   no_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  canet numeric DEFAULT 0,
+  catheo numeric DEFAULT 0,
   cde integer DEFAULT 0,
   derniere_date_vte timestamp,
   no_critmod bigint,
@@ -784,6 +786,7 @@ CREATE TABLE IF NOT EXISTS article (
   p6 numeric DEFAULT 0,
   pa numeric DEFAULT 0,
   pa_hc numeric DEFAULT 0,
+  paht numeric DEFAULT 0,
   pamp numeric DEFAULT 0,
   premiere_date_vte timestamp,
   pva numeric DEFAULT 0,
@@ -816,7 +819,6 @@ CREATE TABLE IF NOT EXISTS code (
   no_code bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   code text,
   iteration_peremption integer DEFAULT 0,
-  no_libtaille bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(),
   type integer DEFAULT 0
@@ -923,7 +925,6 @@ CREATE TABLE IF NOT EXISTS membre (
   crit1 text,
   crit2 text,
   crit3 text,
-  date_create timestamp,
   ident text,
   jj1 integer DEFAULT 0,
   jj2 integer DEFAULT 0,
@@ -1049,10 +1050,7 @@ CREATE TABLE IF NOT EXISTS entvte (
   caisse integer DEFAULT 0,
   date_vte timestamp,
   flag_type integer DEFAULT 0,
-  n_debit bigint,
   no_magasin bigint,
-  no_membre bigint,
-  no_vendeur bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -1062,11 +1060,10 @@ CREATE TABLE IF NOT EXISTS ligvte (
   flag integer DEFAULT 0,
   keytlr bigint,
   modeecole boolean DEFAULT false,
+  n_debit bigint,
   no_carte bigint,
   no_entvte bigint,
-  no_libelleproduit bigint,
   no_ligvteann bigint,
-  no_membre bigint,
   no_vendeur bigint,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
@@ -1434,11 +1431,7 @@ CREATE TABLE IF NOT EXISTS mvtdet (
   metriquepv integer DEFAULT 0,
   metriqueqte integer DEFAULT 0,
   no_article bigint,
-  no_critmod bigint,
-  no_libtaille bigint,
-  no_magasin bigint,
   no_mvtlig bigint,
-  no_mvtmagasin bigint,
   ordre integer DEFAULT 0,
   paht numeric DEFAULT 0,
   paht2 numeric DEFAULT 0,
@@ -1588,7 +1581,6 @@ CREATE TABLE IF NOT EXISTS detcde (
   metriquepv integer DEFAULT 0,
   metriqueqte integer DEFAULT 0,
   no_article bigint,
-  no_libtaille bigint,
   no_ligcde bigint,
   no_pamonnaies bigint,
   pa numeric DEFAULT 0,
@@ -1637,6 +1629,7 @@ CREATE TABLE IF NOT EXISTS entmvt (
   multi boolean DEFAULT false,
   no_collection bigint,
   no_double_monnaie bigint,
+  no_entcde bigint,
   no_entech bigint,
   no_entmvtclone bigint,
   no_entmvtlien bigint,
@@ -1687,7 +1680,6 @@ CREATE TABLE IF NOT EXISTS detmvt (
   metriqueqte integer DEFAULT 0,
   no_article bigint,
   no_detcde bigint,
-  no_libtaille bigint,
   no_ligmvt bigint,
   no_pamonnaies bigint,
   pa numeric DEFAULT 0,
@@ -1872,12 +1864,14 @@ CREATE TABLE IF NOT EXISTS entprixbar (
   maj integer DEFAULT 0,
   n_codes_maj integer DEFAULT 0,
   nb_code integer DEFAULT 0,
+  ndemarque integer DEFAULT 0,
   no_article bigint,
   no_code bigint,
   no_critmod bigint,
   no_libtaille bigint,
   no_magasin bigint,
   no_marque bigint,
+  no_soldeentete bigint,
   no_soldemagasin bigint,
   nom_code text,
   nomsociete text,
@@ -2009,11 +2003,13 @@ CREATE TABLE IF NOT EXISTS facture (
   no_familleclient bigint,
   no_last_facture bigint,
   no_magasin bigint,
+  no_magasine bigint,
   no_membre bigint,
   no_rev_client bigint,
   no_rev_entite bigint,
   no_rev_profil bigint,
   no_societe bigint,
+  no_societee bigint,
   nolien integer DEFAULT 0,
   nomlogiciel text,
   note text,
@@ -2062,6 +2058,7 @@ CREATE TABLE IF NOT EXISTS facturelig (
   nligne integer DEFAULT 0,
   no_detvte bigint,
   no_facture bigint,
+  no_facturelien bigint,
   no_mvtdet bigint,
   pvtht numeric DEFAULT 0,
   pvtttc numeric DEFAULT 0,
@@ -2302,7 +2299,7 @@ CREATE TABLE IF NOT EXISTS soldeprix (
 -- Alerts, tasks, definitions and system
 CREATE TABLE IF NOT EXISTS alerte (
   no_alerte bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  date timestamp,
+  date date,
   filtre text,
   libelle text,
   nb_jours integer DEFAULT 0,
@@ -2458,7 +2455,7 @@ CREATE OR REPLACE VIEW _view_mouvement AS
   LEFT JOIN magasin AS m ON m.no_magasin = mm.no_magasin LEFT JOIN magasin AS ml ON ml.no_magasin = mm.no_magasinlien;
 CREATE OR REPLACE VIEW _view_mouvementdet AS
   SELECT d.no_mvtdet AS nodet, d.qt_cde AS qtecde, d.qt_mvt AS qtemvt, d.qt_mvtcde AS qtemvtcde, d.qt_a AS qtea, d.t_lastmodif,
-         mm.keytlr AS lien, l.tag AS tagligne, m.code_magasin, ml.code_magasin AS code_magasinlien, d.no_article, l.no_critmod, d.no_libtaille
+         mm.keytlr AS lien, l.tag AS tagligne, m.code_magasin, ml.code_magasin AS code_magasinlien, d.no_article, l.no_critmod
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
   LEFT JOIN magasin AS m ON m.no_magasin = mm.no_magasin LEFT JOIN magasin AS ml ON ml.no_magasin = mm.no_magasinlien;
 
