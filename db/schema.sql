@@ -1801,8 +1801,10 @@ CREATE TABLE IF NOT EXISTS enttrabar (
   no_enttrabar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   coef_pa numeric DEFAULT 0,
   date timestamp,
+  flag integer DEFAULT 0,
   libelle text,
   maj integer DEFAULT 0,
+  memo text,
   n_codes_maj integer DEFAULT 0,
   no_collection bigint,
   no_magasin bigint,
@@ -1831,11 +1833,27 @@ CREATE TABLE IF NOT EXISTS tralienbar (
 );
 CREATE TABLE IF NOT EXISTS entrecbar (
   no_entrecbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  coef_pa numeric DEFAULT 0,
   date timestamp,
+  flag integer DEFAULT 0,
   libelle text,
   maj integer DEFAULT 0,
+  memo text,
   n_codes_maj integer DEFAULT 0,
+  no_collection bigint,
   no_magasin bigint,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS reccode (
+  no_reccode bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  code text,
+  maj integer DEFAULT 0,
+  no_entrecbar bigint,
+  pa numeric DEFAULT 0,
+  pv numeric DEFAULT 0,
+  qte_d numeric DEFAULT 0,
+  qte_m numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
@@ -1846,13 +1864,41 @@ CREATE TABLE IF NOT EXISTS lienrecbar (
   quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
+CREATE TABLE IF NOT EXISTS entmvtbar (
+  no_entmvtbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  coef_pa numeric DEFAULT 0,
+  date timestamp,
+  flag integer DEFAULT 0,
+  libelle text,
+  maj integer DEFAULT 0,
+  memo text,
+  n_codes_maj integer DEFAULT 0,
+  no_collection bigint,
+  no_magasin bigint,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS mvtcode (
+  no_mvtcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  code text,
+  maj integer DEFAULT 0,
+  no_entmvtbar bigint,
+  pa numeric DEFAULT 0,
+  pv numeric DEFAULT 0,
+  qte_d numeric DEFAULT 0,
+  qte_m numeric DEFAULT 0,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
 CREATE TABLE IF NOT EXISTS entprixbar (
   no_entprixbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
   alsarticle bigint[],
   code text,
   code_magasin smallint DEFAULT 0,
   code_modele text,
+  coef_pa numeric DEFAULT 0,
   date timestamp,
+  flag integer DEFAULT 0,
   libelle text,
   libelle_niveau1 text,
   libelle_niveau2 text,
@@ -1862,11 +1908,13 @@ CREATE TABLE IF NOT EXISTS entprixbar (
   magnom text,
   magville text,
   maj integer DEFAULT 0,
+  memo text,
   n_codes_maj integer DEFAULT 0,
   nb_code integer DEFAULT 0,
   ndemarque integer DEFAULT 0,
   no_article bigint,
   no_code bigint,
+  no_collection bigint,
   no_critmod bigint,
   no_libtaille bigint,
   no_magasin bigint,
@@ -1880,12 +1928,28 @@ CREATE TABLE IF NOT EXISTS entprixbar (
   sm_valide_fiche integer DEFAULT 0,
   t_lastmodif timestamp DEFAULT now()
 );
+CREATE TABLE IF NOT EXISTS prixcode (
+  no_prixcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  code text,
+  maj integer DEFAULT 0,
+  no_entprixbar bigint,
+  pa numeric DEFAULT 0,
+  pv numeric DEFAULT 0,
+  qte_d numeric DEFAULT 0,
+  qte_m numeric DEFAULT 0,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
 CREATE TABLE IF NOT EXISTS entinvbar (
   no_entinvbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+  coef_pa numeric DEFAULT 0,
   date timestamp,
+  flag integer DEFAULT 0,
   libelle text,
   maj integer DEFAULT 0,
+  memo text,
   n_codes_maj integer DEFAULT 0,
+  no_collection bigint,
   no_invent bigint,
   no_magasin bigint,
   quarantaine integer NOT NULL DEFAULT 0,
@@ -2404,6 +2468,8 @@ CREATE OR REPLACE FUNCTION getentmvtclone(bigint) RETURNS bigint LANGUAGE sql ST
 $$ WITH RECURSIVE c(no, depth) AS (SELECT $1, 0 UNION ALL
      SELECT e.no_entmvtclone, c.depth + 1 FROM entmvt AS e JOIN c ON e.no_entmvt = c.no WHERE e.no_entmvtclone IS NOT NULL AND c.depth < 64)
    SELECT no FROM c ORDER BY depth DESC LIMIT 1 $$;
+CREATE OR REPLACE FUNCTION calcpasarticle() RETURNS void LANGUAGE plpgsql AS
+$$ BEGIN END $$;
 CREATE OR REPLACE FUNCTION photo(bigint) RETURNS text LANGUAGE sql STABLE AS
 $$ SELECT fichier FROM photo WHERE no_sequencephoto = $1 AND quarantaine = 0 ORDER BY ordre, no_photo LIMIT 1 $$;
 CREATE OR REPLACE FUNCTION photos(bigint) RETURNS text[] LANGUAGE sql STABLE AS
