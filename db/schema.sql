@@ -50,9 +50,9 @@ CREATE TABLE IF NOT EXISTS societe (
 );
 CREATE TABLE IF NOT EXISTS rev_entite (
   no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_naf text, code_poste text, no_pays bigint, no_societe bigint, nom text, pays text,
-  quarantaine integer NOT NULL DEFAULT 0, raisonsociale text, rcs text, siret text, t_lastmodif timestamp DEFAULT now(),
-  tva_intra text, ville text
+  code_naf text, code_postal text, code_poste text, fax text, mail1 text, no_magasin bigint, no_pays bigint,
+  no_societe bigint, nom text, pays text, quarantaine integer NOT NULL DEFAULT 0, raisonsociale text, rcs text,
+  siret text, t_lastmodif timestamp DEFAULT now(), tel1 text, tva_intra text, ville text, web1 text
 );
 CREATE TABLE IF NOT EXISTS magasin (
   no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
@@ -142,8 +142,8 @@ CREATE TABLE IF NOT EXISTS collection (
   quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tag text, tagmeta text
 );
 CREATE TABLE IF NOT EXISTS saison (
-  no_saison bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_collection bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+  no_saison bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS niveau1 (
   no_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
@@ -310,7 +310,8 @@ CREATE TABLE IF NOT EXISTS modele (
 );
 CREATE TABLE IF NOT EXISTS critmod (
   no_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coderef integer DEFAULT 0, derniere_date_liv timestamp,
-  libelle text, no_colisgrille bigint, no_collection bigint, no_modele bigint, no_niveau1 bigint, no_niveau2 bigint,
+  libelle text, no_colisgrille bigint, no_colisgrille1 bigint, no_colisgrille2 bigint, no_colisgrille3 bigint,
+  no_colisgrille4 bigint, no_collection bigint, no_modele bigint, no_niveau1 bigint, no_niveau2 bigint,
   no_niveau3 bigint, no_niveau4 bigint, no_saison bigint, no_sequencephoto bigint, pm boolean DEFAULT false,
   premiere_date_liv timestamp, quarantaine integer NOT NULL DEFAULT 0, t_dispo boolean DEFAULT false,
   t_lastmodif timestamp DEFAULT now(), t_n_artavecstockmin integer DEFAULT 0, t_n_artenalerte integer DEFAULT 0,
@@ -442,7 +443,8 @@ CREATE TABLE IF NOT EXISTS entvte (
 CREATE TABLE IF NOT EXISTS ligvte (
   no_ligvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annulation boolean DEFAULT false, flag integer DEFAULT 0,
   keytlr bigint, modeecole boolean DEFAULT false, n_debit bigint, no_carte bigint, no_entvte bigint, no_ligvteann bigint,
-  no_vendeur bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+  no_vendeur bigint, quarantaine integer NOT NULL DEFAULT 0, signature text, t_lastmodif timestamp DEFAULT now(),
+  transacid text
 );
 CREATE TABLE IF NOT EXISTS detvte (
   no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, code_tva text, date_vte timestamp,
