@@ -3,6 +3,28 @@
 
 CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 
+-- 013_RepGestionSQL ------------------------------------------------------------------------
+-- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
+CREATE TABLE IF NOT EXISTS tableversion (
+    nomtable varchar(128) PRIMARY KEY,
+    version numeric(18,4) NOT NULL DEFAULT 0
+);
+
+-- Ordered photos of a photo sequence (AutoSql macros @photos(...) / @photo(...)).
+CREATE TABLE IF NOT EXISTS listesequencephoto (
+    no_sequencephoto bigint NOT NULL,
+    no_photo bigint NOT NULL,
+    index integer NOT NULL DEFAULT 0,
+    PRIMARY KEY (no_sequencephoto, no_photo)
+);
+
+-- array_accum(x): the values of the group gathered in an array (the code's aggregate).
+CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
+    SFUNC = array_append,
+    STYPE = anycompatiblearray,
+    INITCOND = '{}'
+);
+
 -- 006_norteRo
 -- Tables, views and functions read and written by part 006_norteRo (jobs N1-N38); 16384 is each table's default row.
 
@@ -972,20 +994,10 @@ CREATE TABLE IF NOT EXISTS mini_report_profil (
   no_profil bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
 );
 
--- Photos of the per-site texts (si_*.no_sequencephoto)
-CREATE TABLE IF NOT EXISTS photo (
-  no_photo bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-  no_sequencephoto bigint,
-  ordre integer DEFAULT 0,
-  fichier text,
-  quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
 
 -- SQL functions called by 006's queries
 CREATE OR REPLACE FUNCTION polaris_unaccent(text) RETURNS text LANGUAGE sql IMMUTABLE AS
 $$ SELECT translate($1, 'àâäáãåçéèêëíìîïñóòôöõúùûüýÿœÀÂÄÁÃÅÇÉÈÊËÍÌÎÏÑÓÒÔÖÕÚÙÛÜÝŸ', 'aaaaaaceeeeiiiinooooouuuuyyoAAAAAACEEEEIIIINOOOOOUUUUYY') $$;
-CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (sfunc = array_append, stype = anycompatiblearray, initcond = '{}');
 CREATE OR REPLACE FUNCTION sdiv(numeric, numeric) RETURNS numeric LANGUAGE sql IMMUTABLE AS
 $$ SELECT CASE WHEN $2 IS NULL OR $2 = 0 THEN 0 ELSE $1 / $2 END $$;
 CREATE OR REPLACE FUNCTION coderef(integer, integer) RETURNS text LANGUAGE sql IMMUTABLE AS
@@ -1012,10 +1024,6 @@ $$ WITH RECURSIVE c(no, depth) AS (SELECT $1, 0 UNION ALL
    SELECT no FROM c ORDER BY depth DESC LIMIT 1 $$;
 CREATE OR REPLACE FUNCTION calcpasarticle() RETURNS void LANGUAGE plpgsql AS
 $$ BEGIN END $$;
-CREATE OR REPLACE FUNCTION photo(bigint) RETURNS text LANGUAGE sql STABLE AS
-$$ SELECT fichier FROM photo WHERE no_sequencephoto = $1 AND quarantaine = 0 ORDER BY ordre, no_photo LIMIT 1 $$;
-CREATE OR REPLACE FUNCTION photos(bigint) RETURNS text[] LANGUAGE sql STABLE AS
-$$ SELECT COALESCE(array_agg(fichier ORDER BY ordre, no_photo), '{}') FROM photo WHERE no_sequencephoto = $1 AND quarantaine = 0 $$;
 
 -- Views read by 006 (stock history since a date, store filters, movement API, auto-tags)
 CREATE OR REPLACE VIEW _view_histo_vte AS
