@@ -122,7 +122,7 @@ CREATE TABLE IF NOT EXISTS fournisseur (
 );
 CREATE TABLE IF NOT EXISTS contactfournisseur (
   no_contactfournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_postal text, fax text, mail1 text, mail2 text, no_marque bigint, no_pays bigint, nom text, prenom text,
+  code_postal text, fax text, mail1 text, mail2 text, no_fournisseur bigint, no_pays bigint, nom text, prenom text,
   quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tel1 text, tel2 text, tel3 text,
   ville text
 );
@@ -134,7 +134,7 @@ CREATE TABLE IF NOT EXISTS marque (
 );
 CREATE TABLE IF NOT EXISTS contactmarque (
   no_contactmarque bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_postal text, fax text, mail1 text, mail2 text, no_pays bigint, nom text, prenom text,
+  code_postal text, fax text, mail1 text, mail2 text, no_marque bigint, no_pays bigint, nom text, prenom text,
   quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tel1 text, tel2 text, tel3 text,
   ville text
 );
@@ -272,7 +272,7 @@ CREATE TABLE IF NOT EXISTS si_theme (
   no_si_site bigint, no_theme bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS thememodele (
-  no_thememodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_theme bigint,
+  no_thememodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_modele bigint, no_theme bigint,
   quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS etiquette (
