@@ -330,6 +330,10 @@ CREATE TABLE IF NOT EXISTS modele (
   t_lastmodif timestamp DEFAULT now(), tailleenachat integer DEFAULT 0, tailleenvente integer DEFAULT 0,
   unite integer DEFAULT 0, volume numeric DEFAULT 0, zonage text
 );
+CREATE TABLE IF NOT EXISTS si_modele (
+  no_si_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_modele bigint, no_si_site bigint,
+  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
 CREATE TABLE IF NOT EXISTS critmod (
   no_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coderef integer DEFAULT 0, derniere_date_liv timestamp,
   libelle text, no_colisgrille bigint, no_colisgrille1 bigint, no_colisgrille2 bigint, no_colisgrille3 bigint,
@@ -396,6 +400,36 @@ CREATE TABLE IF NOT EXISTS tableprepare (
 CREATE TABLE IF NOT EXISTS tablepreparecritmod (
   no_tablepreparecritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_tableprepare bigint,
   quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS dettar (
+  no_dettar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_article bigint, quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS detplan (
+  no_detplan bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_categorie1 bigint, no_categorie2 bigint,
+  no_categorie3 bigint, no_categorie4 bigint, no_niveau1 bigint, no_niveau2 bigint, no_niveau3 bigint, no_niveau4 bigint,
+  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS historique (
+  no_historique bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_categorie1 bigint, no_categorie2 bigint,
+  no_categorie3 bigint, no_categorie4 bigint, no_modele bigint, quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS location (
+  no_location bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint,
+  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS si_ligcdecli (
+  no_si_ligcdecli bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint,
+  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS si_detcdecli (
+  no_si_detcdecli bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_article bigint,
+  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS si_critmod (
+  no_si_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text, no_critmod bigint,
+  no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
 );
 
 -- Customers and mailing
@@ -472,13 +506,13 @@ CREATE TABLE IF NOT EXISTS detvte (
   no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, code_tva text, date_vte timestamp,
   dateliv timestamp, defectueux boolean DEFAULT false, ecotaxeht numeric DEFAULT 0, ecotaxettc numeric DEFAULT 0,
   garantiedure integer DEFAULT 0, garantielegale integer DEFAULT 0, gdefectueux boolean DEFAULT false,
-  maj integer DEFAULT 0, no_article bigint, no_classification bigint, no_libelleproduit bigint, no_ligvte bigint,
-  pamp numeric DEFAULT 0, pv numeric DEFAULT 0, pvt numeric DEFAULT 0, pvtht numeric DEFAULT 0, pvtttc numeric DEFAULT 0,
-  pvuht numeric DEFAULT 0, pvuttc numeric DEFAULT 0, qt_vte integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  remise numeric DEFAULT 0, remiseartht numeric DEFAULT 0, remiseartttc numeric DEFAULT 0, remiseht numeric DEFAULT 0,
-  service boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), taxe1 numeric DEFAULT 0, taxe1_1 numeric DEFAULT 0,
-  taxe1_2 numeric DEFAULT 0, taxe2 numeric DEFAULT 0, tva numeric DEFAULT 0, valeur_taxe1_1 numeric DEFAULT 0,
-  valeur_taxe1_2 numeric DEFAULT 0
+  maj integer DEFAULT 0, no_article bigint, no_classification bigint, no_critmod bigint, no_libelleproduit bigint,
+  no_ligvte bigint, pamp numeric DEFAULT 0, pv numeric DEFAULT 0, pvt numeric DEFAULT 0, pvtht numeric DEFAULT 0,
+  pvtttc numeric DEFAULT 0, pvuht numeric DEFAULT 0, pvuttc numeric DEFAULT 0, qt_vte integer DEFAULT 0,
+  quarantaine integer NOT NULL DEFAULT 0, remise numeric DEFAULT 0, remiseartht numeric DEFAULT 0,
+  remiseartttc numeric DEFAULT 0, remiseht numeric DEFAULT 0, service boolean DEFAULT false,
+  t_lastmodif timestamp DEFAULT now(), taxe1 numeric DEFAULT 0, taxe1_1 numeric DEFAULT 0, taxe1_2 numeric DEFAULT 0,
+  taxe2 numeric DEFAULT 0, tva numeric DEFAULT 0, valeur_taxe1_1 numeric DEFAULT 0, valeur_taxe1_2 numeric DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS tvavte (
   no_tvavte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_tva text, ecotaxeht numeric DEFAULT 0,
@@ -508,6 +542,10 @@ CREATE TABLE IF NOT EXISTS bon (
   no_membre bigint, no_modreg bigint, no_monnaies bigint, no_si_entcdecli bigint, pluscher boolean DEFAULT false,
   pourcentage numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, reservation integer DEFAULT 0,
   seuil numeric DEFAULT 0, t_lastmodif timestamp DEFAULT now(), transac_guid text, type_bon integer DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS cp_param (
+  no_cp_param bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_critmod bigint,
+  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS cp_carte (
   no_cp_carte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, date_depart timestamp,
@@ -705,8 +743,8 @@ CREATE TABLE IF NOT EXISTS detmvt (
   t_lastmodif timestamp DEFAULT now(), t_maj integer DEFAULT 0, taxe1 numeric DEFAULT 0, taxe2 numeric DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS pamonnaies (
-  no_pamonnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_detcde bigint, no_detmvt bigint, no_monnaies bigint,
-  pa numeric DEFAULT 0, pa_hc numeric DEFAULT 0, pv numeric DEFAULT 0, pvht numeric DEFAULT 0,
+  no_pamonnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_article bigint, no_detcde bigint, no_detmvt bigint,
+  no_monnaies bigint, pa numeric DEFAULT 0, pa_hc numeric DEFAULT 0, pv numeric DEFAULT 0, pvht numeric DEFAULT 0,
   quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
 );
 CREATE TABLE IF NOT EXISTS entech (
