@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Common;
 using logger;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using TemplateObjet;
@@ -297,6 +297,19 @@ namespace RepGestionBase
             using (var cmd = Commande(Query))
             using (var reader = new DataVega(cmd.ExecuteReader()))
                 Traitement(new SQLReaderResult(new SQLQuery(0, TypeQuery.Query, Query), reader));
+        }
+
+        /// <summary>
+        /// Même lecture, les {0}, {1}... de la requête recevant les arguments en paramètres.
+        /// </summary>
+        public void SQLReader(string Query, Action<SQLReaderResult> Traitement, params object[] Args)
+        {
+            using (var cmd = Commande(""))
+            {
+                cmd.CommandText = FormatParametres(cmd, Query, Args);
+                using (var reader = new DataVega(cmd.ExecuteReader()))
+                    Traitement(new SQLReaderResult(new SQLQuery(0, TypeQuery.Query, Query), reader));
+            }
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
 

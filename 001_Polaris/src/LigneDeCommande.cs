@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using Polaris.Taches;
+using RepGestionBase;
+
+namespace Polaris
+{
+    /// <summary>
+    /// Les lancements sans fenêtre : --tache "libellé" (une tâche planifiée, son message écrit),
+    /// --maj NOM "args" (un traitement de mise à jour), --daemon (un passage des tâches actives et
+    /// des traitements périodiques). Program.Main les appelle une fois la base connectée et les
+    /// plug-ins chargés (RepEnvironment.Current prêt).
+    /// </summary>
+    public static class LigneDeCommande
+    {
+        /// <summary>
+        /// Vrai si les arguments demandent un lancement sans fenêtre.
+        /// </summary>
+        public static bool EstCommande(string[] Args)
+        {
+            foreach (string a in Args ?? new string[0])
+                if (a == "--tache" || a == "--maj" || a == "--daemon") return true;
+            return false;
+        }
+
+        /// <summary>
+        /// Exécute la commande ; rend le code de sortie (0 : sans erreur).
+        /// </summary>
+        public static int Executer(string[] Args, TextWriter Sortie = null, RepEnvironment Environnement = null)
+        {
+            Sortie = Sortie ?? Console.Out;
+            Environnement = Environnement ?? RepEnvironment.Current;
+            int i = Array.FindIndex(Args, a => a == "--tache" || a == "--maj" || a == "--daemon");
+            try
+            {
+                switch (Args[i])
+                {
+                    case "--tache":
+                        {
+                            if (i + 1 >= Args.Length) throw new ArgumentException("--tache \"libellé\"");
+                            var r = GestionTaches.Executer(Environnement, Args[i + 1]);
+                            Sortie.WriteLine(r.Message);
+                            return r.IsError ? 1 : 0;
+                        }
+                    case "--maj":
+                        {
+                            if (i + 1 >= Args.Length) throw new ArgumentException("--maj NOM \"args\"");
+                            var info = GestionTaches.ExecuterMAJ(Environnement, Args[i + 1], i + 2 < Args.Length ? Args[i + 2] : "");
+                            Sortie.WriteLine(info?.ToString() ?? "");
+                            return info != null && info.HasErrors ? 1 : 0;
+                        }
+                    default:
+                        {
+                            int erreurs = 0;
+                            foreach (var r in GestionTaches.PassageDemon(Environnement))
+                            {
+                                Sortie.WriteLine((r.Item2 ? "ERREUR " : "") + r.Item1 + (r.Item3 != "" ? " : " + r.Item3 : ""));
+                                if (r.Item2) erreurs++;
+                            }
+                            return erreurs > 0 ? 1 : 0;
+                        }
+                }
+            }
+            catch (Exception e)
+            {
+                Sortie.WriteLine(e.Message);
+                return 2;
+            }
+        }
+    }
+}
