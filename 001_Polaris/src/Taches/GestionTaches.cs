@@ -23,7 +23,7 @@ namespace Polaris.Taches
 
         public static PluginCronTache Trouver(string Libelle)
         {
-            var t = PluginManager.FindCronTache(Libelle);
+            var t = PluginTaches.FindCronTache(Libelle);
             if (t == null) throw new ArgumentException(LoadResources.LoadPack.StringFormat("Tâche inconnue : {0}", Libelle));
             return t;
         }
@@ -111,7 +111,7 @@ namespace Polaris.Taches
         /// </summary>
         public static ULogInfo ExecuterMAJ(RepEnvironment Environnement, string Nom, string Args)
         {
-            var entree = PluginManager.FindMAJTraitment(Nom);
+            var entree = PluginTaches.FindMAJTraitment(Nom);
             if (entree == null) throw new ArgumentException(LoadResources.LoadPack.StringFormat("Traitement inconnu : {0}", Nom));
             using (var ctx = Contexte(Environnement))
             using (ctx.UseLog(Nom))
@@ -130,7 +130,7 @@ namespace Polaris.Taches
                 actives = ctx.SqlList<string>("SELECT libelle FROM crontache WHERE actif ORDER BY no_crontache");
             foreach (string l in actives)
             {
-                if (PluginManager.FindCronTache(l) == null) continue;
+                if (PluginTaches.FindCronTache(l) == null) continue;
                 var r = Executer(Environnement, l);
                 res.Add(Tuple.Create(l, r.IsError, r.Message ?? ""));
             }
