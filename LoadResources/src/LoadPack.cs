@@ -36,6 +36,12 @@ namespace LoadResources
         /// </summary>
         public static string Translate(this string text) => text ?? "";
 
+        /// <summary>Translation into the language of the culture (only the source language exists).</summary>
+        public static string Translate(CultureInfo Culture, string Text) => Translate(Text);
+
+        /// <summary>Folder of the program (where Polaris.exe and its plug-ins lie).</summary>
+        public static string ProgramFolder => System.IO.Path.GetDirectoryName(typeof(LoadPack).Assembly.Location);
+
         /// <summary>string.Format of the translated format, with the current culture.</summary>
         public static string StringFormat(string format, params object[] args) => StringLangFormat(CurrentCulture, format, args);
 

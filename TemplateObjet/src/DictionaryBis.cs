@@ -11,9 +11,12 @@ namespace TemplateObjet
     /// A dictionary that XmlSerializer can write and read: &lt;item&gt;&lt;key&gt;..&lt;/key&gt;&lt;value&gt;..&lt;/value&gt;&lt;/item&gt;
     /// for each entry.
     /// </summary>
+    [Serializable]
     public partial class DictionaryBis<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
     {
+        public DictionaryBis() { }
         public DictionaryBis(IDictionary<TKey, TValue> source) : base(source) { }
+        protected DictionaryBis(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public XmlSchema GetSchema() => null;
 

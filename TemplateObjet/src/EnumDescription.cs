@@ -13,6 +13,15 @@ namespace TemplateObjet
             return ReturnDescriptionIfExists(value) ?? (value?.ToString() ?? "");
         }
 
+        /// <summary>The translated description of the value when it is an enum that has one, else "".</summary>
+        public static string ReturnDescriptionIfExists(System.Globalization.CultureInfo Culture, object Value)
+        {
+            Enum E = Value as Enum;
+            if (E == null)
+                return "";
+            return ReturnDescriptionIfExists(E) ?? "";
+        }
+
         /// <summary>The translated description of the value, or null when it has none.</summary>
         public static string ReturnDescriptionIfExists(Enum value)
         {

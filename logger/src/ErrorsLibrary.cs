@@ -14,5 +14,7 @@ namespace logger
         public const int InvalidURL = 33554570;
         /// <summary>Archive de l'éditeur dont la signature ne peut être vérifiée (refusée)</summary>
         public const int ArchiveNonAuthentifiee = 33554571;
+        /// <summary>Serveur de réplication injoignable (argument : la requête)</summary>
+        public const int ReplicateurIndisponible = 16777254;
     }
 }

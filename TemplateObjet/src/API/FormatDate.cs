@@ -24,6 +24,17 @@ namespace TemplateObjet.API
         }
 
         /// <summary>
+        /// First day (at midnight) of the week holding the date, weeks starting on PremierJour
+        /// (0 = Sunday ... 6 = Saturday, as DayOfWeek).
+        /// </summary>
+        public static DateTime DebutSemaine(DateTime Date, int PremierJour)
+        {
+            int Premier = ((PremierJour % 7) + 7) % 7;
+            int Ecart = ((int)Date.DayOfWeek - Premier + 7) % 7;
+            return Date.Date.AddDays(-Ecart);
+        }
+
+        /// <summary>
         /// Age today in whole years of a person born on day/month/year; 0 when the date is
         /// incomplete or not a date, or in the future.
         /// </summary>

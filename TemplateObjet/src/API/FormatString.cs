@@ -21,6 +21,33 @@ namespace TemplateObjet.API
             return char.ToUpper(t[0], CultureInfo.CurrentCulture) + t.Substring(1).ToLower(CultureInfo.CurrentCulture);
         }
 
+        /// <summary>
+        /// A first name in its display case: each word (after a space, hyphen, apostrophe,
+        /// bracket, dot or slash) starts upper case, the rest lower case ("jean-PIERRE" gives
+        /// "Jean-Pierre").
+        /// </summary>
+        public static string StylePrenom(string Texte)
+        {
+            if (string.IsNullOrEmpty(Texte))
+                return Texte ?? "";
+            StringBuilder Sb = new StringBuilder(Texte.Length);
+            bool Debut = true;
+            foreach (char c in Texte)
+            {
+                if (char.IsLetterOrDigit(c))
+                {
+                    Sb.Append(Debut ? char.ToUpper(c, CultureInfo.CurrentCulture) : char.ToLower(c, CultureInfo.CurrentCulture));
+                    Debut = false;
+                }
+                else
+                {
+                    Sb.Append(c);
+                    Debut = c == ' ' || c == '-' || c == '\'' || c == '(' || c == ')' || c == '[' || c == ']' || c == '.' || c == '/';
+                }
+            }
+            return Sb.ToString();
+        }
+
         /// <summary>The non-empty texts, trimmed and joined by a space ("A", "", "B" gives "A B").</summary>
         public static string SansChaineVide(params string[] texts)
         {

@@ -6,6 +6,9 @@ namespace TemplateObjet.API
 {
     public static partial class SUlogInfo
     {
+        /// <summary>The summary of the journal (empty for null).</summary>
+        public static ULogInfo GetUlogInfo(ULog Log) => new ULogInfo(Log);
+
         /// <summary>
         /// Where to read the journal, for a result message: its name and its warning and error
         /// lines ("" when it holds none).
