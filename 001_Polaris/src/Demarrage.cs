@@ -7,6 +7,7 @@ using LienSGBDM;
 using RepGestionSQL;
 using PlugIns;
 using RepClient;
+using TemplateObjet.ParamsControl;
 
 namespace Polaris
 {
@@ -17,6 +18,9 @@ namespace Polaris
     public static class Demarrage
     {
         public static Reglages Reglages { get; private set; }
+
+        /// <summary>The parameters of the plug-ins and the user's values (after ChargerPlugins).</summary>
+        public static ParamsValues Params { get; private set; }
 
         /// <summary>The program's connection pool (part 013).</summary>
         public static SqlConnectionsPool Pool { get; private set; }
@@ -93,10 +97,22 @@ namespace Polaris
         public static Plugin[] ChargerPlugins(Reglages reglages, Action<string> onLoading)
         {
             Plugin[] plugins = PluginManager.LoadFromFolder(DossierProgramme, reglages.SpecificsNeeds, SGBDM.Replicateur.CurrentLicence, onLoading);
-            // Parameters: each plug-in declares its parameters (SetParamsList) and receives the
-            // stored values (ApplyParams). The parameter set and its storage per location are
-            // written with the parameters screen (TemplateObjet.ParamsControl): call
-            // PluginManager.SetParamsList(set) and PluginManager.ApplyParams(values) here.
+            // Parameters: each plug-in declares its parameters (SetParamsList); the values of the
+            // user (defaults, then the values stored per location once the parameters storage
+            // fills Params.SetStored) become the user's (Parametre.CurrentUser) and each plug-in
+            // receives them (ApplyParams).
+            ParamsSet set = new ParamsSet();
+            PluginManager.SetParamsList(set);
+            ParamsValues values = new ParamsValues(set);
+            RepUser user = SGBDM.Replicateur.CurrentUser;
+            if (user != null)
+            {
+                values.No_Profil = user.NoProfil.ToString();
+                values.Username = user.Login;
+            }
+            Params = values;
+            Parametre.CurrentUser.Init(values, user == null ? "" : user.Nom);
+            PluginManager.ApplyParams(values);
             return plugins;
         }
     }
