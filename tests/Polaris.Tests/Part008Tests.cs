@@ -205,7 +205,9 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             f.GetRawDateFilter("Date.Vte", true).Date.Mode = FilterDateData.CurrentDayMinus1;
 
             FilterShowData[] lignes = f.GetTextualFilters(new ProgressTraitment(), CultureInfo.GetCultureInfo("fr-FR"));
-            Assert.Contains(lignes, l => l.Category == "Magasin" && l.List == "que les éléments suivants : 801 - Lille centre.");
+            // Once the stores are loaded, the shorter list is told: only Lille, or all but the others.
+            Assert.Contains(lignes, l => l.Category == "Magasin" && (l.List == "que les éléments suivants : 801 - Lille centre."
+                || l.List.StartsWith("tous les éléments sauf ") && l.List.Contains("802 - Arras") && !l.List.Contains("Lille")));
             Assert.Contains(lignes, l => l.Category == "Date de vente" && l.List.Contains("«veille»"));
             Assert.Contains(lignes, l => l.Category == "Quarantaine activée");
         }
