@@ -46,6 +46,7 @@ CREATE TABLE IF NOT EXISTS param_maj_polaris (
     date_wanted    timestamp
 );
 
+
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
 -- functions of the RFS categories. Tables other parts also use get their columns with

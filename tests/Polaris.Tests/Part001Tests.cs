@@ -264,6 +264,42 @@ namespace Polaris.Tests
             }
         }
 
+        // P5: MasterPluginCCV's two "Showroom-CCV (Web-App)" entries open WebAppShowroomCCV;
+        // each needs its own right.
+        [Fact]
+        public void P5_ShowroomCCV_DeuxEntrees()
+        {
+            lock (_Sync)
+            {
+                Demarrer();
+                using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
+                {
+                    w.Show();
+                    Assert.NotNull(w.FindItem("&Stock|Showroom-CCV-1 (Web-App)"));
+                    WebAppShowroomCCV.Adresse = "http://127.0.0.1/showroom";
+                    Form f = w.Ouvrir((PluginEntry)w.FindItem("&Stock|Showroom-CCV-2 (Web-App)").Tag);
+                    WebAppShowroomCCV web = Assert.IsType<WebAppShowroomCCV>(f);
+                    Assert.Equal("La Web-App Showroom-CCV s'ouvre dans le navigateur : http://127.0.0.1/showroom", web.TexteAffiche);
+                    f.Close();
+                }
+                TestDb.Exec("DELETE FROM profil_droit WHERE no_profil = 16384 AND droit = 'WebAppShowroomCCV2'");
+                try
+                {
+                    Demarrer();
+                    using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
+                    {
+                        Assert.NotNull(w.FindItem("&Stock|Showroom-CCV-1 (Web-App)"));
+                        Assert.Null(w.FindItem("&Stock|Showroom-CCV-2 (Web-App)"));
+                    }
+                }
+                finally
+                {
+                    TestDb.Exec("INSERT INTO profil_droit (no_profil, droit) VALUES (16384, 'WebAppShowroomCCV2') ON CONFLICT DO NOTHING");
+                    Demarrer();
+                }
+            }
+        }
+
         // P6: the elevation dialog shows the reason given and its restart button.
         [Fact]
         public void P6_ElevationDialog_AfficheLaRaison()
