@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using IOLicence;
+using norteRo.Metier;
+using Polaris;
+using Polaris.Parametres;
+using Polaris.Taches;
+using PlugIns;
+using ralrifen_Systeme.Utilitaire;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using RepMetier;
+using TemplateObjet;
+using TemplateObjet.ParamsControl;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// The business-object framework (RepMetier/RepGestionBase), the parameters screen and the
+    /// scheduled tasks run by their label.
+    /// </summary>
+    public class FrameworkTests
+    {
+        static RepEnvironment Environnement()
+        {
+            var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
+            RepEnvironment.Current = env;
+            return env;
+        }
+
+        static ContexteMetier Contexte() => new ContexteMetier(new ProgressTraitment(), Environnement());
+
+        static long Compte(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
+
+        /// <summary>
+        /// A season and a task saved together: used by the transaction tests (two root tables).
+        /// </summary>
+        class MetierSaisonTache : CMetier
+        {
+            class Ref_Saison : TRefTable
+            {
+                public Ref_Saison() : base("saison")
+                {
+                    EvConstruction += (s, e) => e.Parent.Comportement.Force(RepCommon.TypeRW.ReadOnly, "quarantaine");
+                }
+            }
+
+            class Ref_Task : TRefTable
+            {
+                public Ref_Task() : base("task") { }
+            }
+
+            public TClassTable Saison, Tache;
+
+            protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier CC)
+            {
+                Saison = new TClassTable(Parent, new Ref_Saison(), CC);
+                Tache = new TClassTable(Parent, new Ref_Task(), CC);
+                return new[] { Saison, Tache };
+            }
+
+            [ErreurAttribut(@"1 : Le libellé de la saison est vide")]
+            public override List<int> ListCheckData(ContexteMetier C)
+            {
+                var l = new List<int>();
+                if (string.IsNullOrEmpty((string)Saison["libelle"])) l.Add(1);
+                return l;
+            }
+        }
+
+        [Fact]
+        public void MetierTask_SauvegardeEtRecharge()
+        {
+            using (var ctx = Contexte())
+            {
+                var t = new MetierTask { Libelle = "Poster au client", NoMagasin = 16384, Typeent = MetierTask.TypeTask.demandetrans };
+                t.Sauvegarde(ctx);
+                long no = Convert.ToInt64(TestDb.Scalar("SELECT max(no_task) FROM task WHERE libelle = 'Poster au client'"));
+                Assert.Equal(0, no % 16384);
+                Assert.Equal(false, TestDb.Scalar($"SELECT traite FROM task WHERE no_task = {no}"));
+
+                var lu = MetierTask.LoadFromTask(ctx, no.ToString());
+                Assert.Equal("Poster au client", lu.Libelle);
+                Assert.Equal(MetierTask.TypeTask.demandetrans, lu.Typeent);
+                Assert.Equal(16384L, lu.NoMagasin);
+                Assert.False(lu.Traite);
+
+                lu.Traite = true;
+                lu.Sauvegarde(ctx);
+                Assert.Equal(true, TestDb.Scalar($"SELECT traite FROM task WHERE no_task = {no}"));
+                Assert.Equal("Poster au client", TestDb.Scalar($"SELECT libelle FROM task WHERE no_task = {no}"));
+            }
+        }
+
+        [Fact]
+        public void Sauvegarde_EcritSeulementLesColonnesChangees()
+        {
+            using (var ctx = Contexte())
+            {
+                var t = new MetierTask { Libelle = "Suivi", NoMagasin = 16384 };
+                t.Sauvegarde(ctx);
+                long no = Convert.ToInt64(TestDb.Scalar("SELECT max(no_task) FROM task WHERE libelle = 'Suivi'"));
+                var lu = MetierTask.LoadFromTask(ctx, no.ToString());
+                // Another writer changes the store meanwhile; the next save of lu keeps it since lu
+                // did not change that column.
+                TestDb.Exec($"UPDATE task SET no_magasin = 32768 WHERE no_task = {no}");
+                lu.UrlLog = "journal";
+                lu.Sauvegarde(ctx);
+                Assert.Equal(32768L, TestDb.Scalar($"SELECT no_magasin FROM task WHERE no_task = {no}"));
+                Assert.Equal("journal", TestDb.Scalar($"SELECT urllog FROM task WHERE no_task = {no}"));
+            }
+        }
+
+        [Fact]
+        public void Sauvegarde_CodeErreur_RienNestEcrit()
+        {
+            using (var ctx = Contexte())
+            {
+                long avant = Compte("SELECT count(*) FROM task");
+                var m = new MetierSaisonTache();
+                m.Tache["libelle"] = "sans saison";
+                var ex = Assert.Throws<CheckDataException>(() => m.Sauvegarde(ctx));
+                Assert.Equal(new List<int> { 1 }, ex.Erreurs);
+                Assert.Contains("Le libellé de la saison est vide", ex.Message);
+                Assert.Equal(avant, Compte("SELECT count(*) FROM task"));
+            }
+        }
+
+        [Fact]
+        public void Sauvegarde_ErreurEcriture_AnnuleToutLaTransaction()
+        {
+            using (var ctx = Contexte())
+            {
+                var m = new MetierSaisonTache();
+                m.Saison["libelle"] = "hiver annulé";
+                m.Tache["libelle"] = "tâche annulée";
+                m.Tache["typeent"] = "pas un nombre";
+                Assert.ThrowsAny<Exception>(() => m.Sauvegarde(ctx));
+                Assert.Equal(0L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé'"));
+                Assert.True(m.Saison.IsCreation);
+                Assert.False(ctx.EnTransaction);
+
+                m.Tache["typeent"] = 1;
+                m.Sauvegarde(ctx);
+                Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé'"));
+                Assert.Equal(1L, Compte("SELECT count(*) FROM task WHERE libelle = 'tâche annulée' AND typeent = 1"));
+            }
+        }
+
+        [Fact]
+        public void SendToReplicateur_ClesParPasDe16384EtMagicNumbers()
+        {
+            using (var ctx = Contexte())
+            {
+                var saison = new MagicField("no_saison");
+                var ins = new Instructions
+                {
+                    new InsInsertMagic("saison", saison, new Field("libelle", "été")),
+                    new InsInsertMagic("task", new Field("libelle", "liée"), new Field("no_magasin", saison)),
+                    new InsUpdateMagic("saison", new[] { new Field("libelle", "été 2027") }, saison.GetMagicNumber()),
+                };
+                NoReturns r = ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.Normal, RepCommon.Constantes.JobTypes.Base);
+                Assert.Equal(ExecutionReplication.CodeOK, r.AnswerCode);
+                long no = long.Parse(r.ListMagic[0].Valeur);
+                Assert.Equal(0, no % 16384);
+                Assert.Equal("été 2027", TestDb.Scalar($"SELECT libelle FROM saison WHERE no_saison = {no}"));
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM task WHERE no_magasin = {no} AND libelle = 'liée'"));
+            }
+        }
+
+        // ---- Parameters screen and scheduled tasks, through a plug-in as the program loads it ----
+
+        public enum ModeTest { Aucun, Complet }
+
+        public class PluginEssai : Plugin
+        {
+            public static IParamsValues Recu;
+
+            protected override string GetName() => "essai-framework";
+
+            protected override PluginEntry[] GetEntries() => new PluginEntry[]
+            {
+                new PluginCronTache("Tâche d'essai du cadre", typeof(TacheEssai), "", LoadResources.LoadPack.Translate("Système"), CSTRights.ADMIN),
+            };
+
+            public override void SetParamsList(ParamsSet Params)
+            {
+                Params.AddCategory(new ParamCategory("System", "EssaiFramework", "Essai", ""));
+                Params.AddParam(new Param("EssaiFramework", "EssaiActif", "Actif", ParamType.Boolean, false, ParamLocation.poste, "Active l'essai"));
+                Params.AddParam(new Param("EssaiFramework", "EssaiMode", "Mode", ParamType.Enum, ModeTest.Aucun, ParamLocation.global, "Mode de l'essai"));
+                Params.AddDependency(new ParamDependency("EssaiMode", "EssaiActif", true));
+            }
+
+            public override void ApplyParams(IParamsValues ParamsValues) => Recu = ParamsValues;
+        }
+
+        public class ArgsEssai : SerializableXml<ArgsEssai>
+        {
+            public string Nom = "";
+        }
+
+        public class TacheEssai : CronTacheWithArgs<ArgsEssai>
+        {
+            protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs)
+            {
+                CronTache.InserDateRef(ctx, "essai-" + _Configuration.Nom, new DateTime(2027, 1, 2));
+                OutArgs.Message = "Référence gardée pour " + _Configuration.Nom;
+            }
+        }
+
+        static RepEnvironment ProgrammeAvecPluginEssai()
+        {
+            var env = Environnement();
+            PluginManager.Register(new PluginEssai());
+            GestionParametres.Initialiser(env, 16384, "poste-essai");
+            return env;
+        }
+
+        [Fact]
+        public void EcranParametres_GardeEtAppliqueLaValeur()
+        {
+            var env = ProgrammeAvecPluginEssai();
+            using (var w = new ParamsWindow(env))
+            {
+                w.Show();
+                w.AfficherCategorie("EssaiFramework");
+                Assert.False(w.Editeur("EssaiMode").Enabled);
+                ((CheckBox)w.Editeur("EssaiActif")).Checked = true;
+                Assert.True(w.Editeur("EssaiMode").Enabled);
+                ((ComboBox)w.Editeur("EssaiMode")).SelectedItem = ModeTest.Complet;
+                w.Enregistrer();
+            }
+            Assert.Equal("True", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-essai' AND params_key = 'essaiactif'"));
+            Assert.Equal("Complet", TestDb.Scalar("SELECT params_value FROM params_global WHERE params_key = 'essaimode'"));
+            Assert.True(PluginEssai.Recu.GetBool("EssaiActif"));
+            Assert.Equal(ModeTest.Complet, PluginEssai.Recu.GetValue("EssaiMode"));
+        }
+
+        [Fact]
+        public void Tache_ParSonLibelle_CommeTache()
+        {
+            var env = ProgrammeAvecPluginEssai();
+            GestionTaches.EnregistrerArgs(env, "Tâche d'essai du cadre", new ArgsEssai { Nom = "cadre" }.ToXml());
+            var sortie = new StringWriter();
+            int code = LigneDeCommande.Executer(new[] { "--tache", "Tâche d'essai du cadre" }, sortie, env);
+            Assert.Equal(0, code);
+            Assert.Equal("Référence gardée pour cadre", sortie.ToString().Trim());
+            Assert.Equal(new DateTime(2027, 1, 2), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'essai-cadre'"));
+            Assert.Equal("Référence gardée pour cadre", TestDb.Scalar("SELECT message FROM crontache WHERE libelle = 'Tâche d''essai du cadre'"));
+        }
+
+        [Fact]
+        public void Tache_Inconnue_CodeDeSortieEtMessage()
+        {
+            var env = ProgrammeAvecPluginEssai();
+            var sortie = new StringWriter();
+            Assert.Equal(2, LigneDeCommande.Executer(new[] { "--tache", "Pas de tâche" }, sortie, env));
+            Assert.Contains("Pas de tâche", sortie.ToString());
+        }
+    }
+}
