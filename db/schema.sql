@@ -89,6 +89,7 @@ CREATE TABLE IF NOT EXISTS crondateref (
   no_crondateref bigint PRIMARY KEY,
   nom text NOT NULL UNIQUE,
   date_ref timestamp NOT NULL
+);
 
 -- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
