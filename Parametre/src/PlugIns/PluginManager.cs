@@ -17,6 +17,14 @@ namespace PlugIns
     /// </summary>
     public static partial class PluginManager
     {
+        private static readonly List<Plugin> _Plugins = new List<Plugin>();
+
+        /// <summary>The loaded plug-ins, lowest priority first.</summary>
+        public static Plugin[] Plugins
+        {
+            get { lock (_Plugins) return _Plugins.ToArray(); }
+        }
+
         /// <summary>Every entry of the loaded plug-ins, in plug-in order.</summary>
         public static PluginEntry[] Entries
         {
