@@ -32,6 +32,8 @@ namespace Polaris
             // The connection pool of part 013 on PostgreSQL.
             SqlConnectionsPool pool = reglages.Base.CreatePool();
             Pool = pool;
+            // The NF525 audit trail is kept in the database (table audit_nf525).
+            RepGestionBase.PisteAuditNF525.Brancher(pool);
             SGBDM.ListeConnexions = pool;
             SGBDM.FournisseurConnexion = delegate (TemplateObjet.ProgressTraitment t)
             {

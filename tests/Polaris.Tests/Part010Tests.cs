@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using NetworkLayer.Utilitaires;
 using PlugIns;
+using Polaris.Taches;
 using ralrifen_Systeme.Utilitaire;
 using RepCommon;
 using RepGestionBase;
@@ -81,18 +82,18 @@ INSERT INTO cpt_liencomptarfs (no_cpt_liencomptarfs, no_cpt_compte, no_sous_fami
             return a;
         }
 
-        /// <summary>Runs the task "Exportation comptabilité" the way the tasks screen does.</summary>
+        /// <summary>
+        /// Runs the task "Exportation comptabilité" as the tasks screen does: its settings saved
+        /// (crontache.args), then run by its label.
+        /// </summary>
         public static CronTache.CronTacheRunOutArgs Run(CronArgsCompta Args)
         {
             if (!PluginManager.Plugins.OfType<valsaNo.PlugInfos>().Any())
                 PluginManager.Register(new valsaNo.PlugInfos());
             PisteAuditNF525.Brancher(TestDb.Pool);
-            PluginCronTache entree = PluginCronTache.FindCronTache("Exportation comptabilité");
-            CronTache tache = entree.CreateTache();
-            tache.SetArgs(Args.ToXml());
             var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet()));
-            using (var ctx = new ContexteReplicateur(new ProgressTraitment(), env))
-                return tache.Execute(ctx);
+            GestionTaches.EnregistrerArgs(env, "Exportation comptabilité", Args.ToXml());
+            return GestionTaches.Executer(env, "Exportation comptabilité");
         }
 
         public static string NewFolder()
