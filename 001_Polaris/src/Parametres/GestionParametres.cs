@@ -63,7 +63,7 @@ namespace Polaris.Parametres
                 }
             }
             set.CurrentOwner = "";
-            foreach (string orpheline in set.CategoriesOrphelines())
+            foreach (string orpheline in new List<string>(set.CategoriesOrphelines()))
                 set.AddCategory(new ParamCategory("", orpheline, orpheline, ""));
             Set = set;
             Valeurs = new ParamsValues(set) { No_Profil = NoProfil, Username = Username ?? "" };
