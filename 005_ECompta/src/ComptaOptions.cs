@@ -66,7 +66,7 @@ namespace ECompta
             {
                 // Delivery is limited to file, FTP and e-mail, which are the three methods
                 // SaveToString handles.
-                sendWorkControl1.ConsiderOnly( SendWorkMethods.File | SendWorkMethods.FTP | SendWorkMethods.EMail );
+                sendWorkControl1.ConsiderOnly( SendWorkMethods.File | SendWorkMethods.Ftp | SendWorkMethods.EMail );
                 // Column 0 is made a checkbox column; the load and save code read and write the
                 // journal selection through data[0].Check.
                 avListEnum1.Columns[0].CheckBox = true;
@@ -186,7 +186,7 @@ namespace ECompta
                     _CronArgsCompta.URL.Protocol = "file";
                     _CronArgsCompta.URL.Path = sendWorkControl1.FilePath;
                     break;
-                case SendWorkMethods.FTP:
+                case SendWorkMethods.Ftp:
                     _CronArgsCompta.URL = sendWorkControl1.URLAddress;
                     break;
                 case SendWorkMethods.EMail:
@@ -426,7 +426,7 @@ namespace ECompta
             this.sendWorkControl1.MinimumSize = new System.Drawing.Size(398, 649);
             this.sendWorkControl1.Name = "sendWorkControl1";
             this.sendWorkControl1.SaisieFilename = false;
-            this.sendWorkControl1.SelectedMethod = RepGestionBase.Utilitaire.TacheCron.SendWorkMethods.FTP;
+            this.sendWorkControl1.SelectedMethod = RepGestionBase.Utilitaire.TacheCron.SendWorkMethods.Ftp;
             this.sendWorkControl1.Size = new System.Drawing.Size(463, 649);
             this.sendWorkControl1.Subject = "";
             this.sendWorkControl1.TabIndex = 28;
@@ -576,7 +576,7 @@ namespace ECompta
             this.avComboBoxEnum1.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
             this.avComboBoxEnum1.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.avComboBoxEnum1.DropDownWidth = 124;
-            this.avComboBoxEnum1.Enumeration = "valsaNo.FormatCompta,piu-ECompta";
+            this.avComboBoxEnum1.Enumeration = "valsaNo.FormatCompta, valsaNo";
             this.avComboBoxEnum1.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
             this.avComboBoxEnum1.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
             this.avComboBoxEnum1.FormattingEnabled = true;
