@@ -108,7 +108,14 @@ namespace Polaris.Taches
             var t = TacheChoisie;
             if (t == null) return;
             long profil = GestionTaches.LireProfil(_Environnement, t.Label);
-            GestionTaches.EnregistrerArgs(_Environnement, t.Label, _Controle?.SaveToString() ?? GestionTaches.LireArgs(_Environnement, t.Label), profil);
+            string args = _Controle?.SaveToString() ?? GestionTaches.LireArgs(_Environnement, t.Label);
+            // A settings control answers "" when its checks refuse the entry: nothing is saved.
+            if (_Controle != null && args == "")
+            {
+                _Message.Text = LoadPack.Translate("Réglages incomplets : non enregistrés");
+                return;
+            }
+            GestionTaches.EnregistrerArgs(_Environnement, t.Label, args, profil);
             _Controle?.PostData(profil.ToString());
             _Message.Text = LoadPack.Translate("Réglages enregistrés");
         }
