@@ -323,10 +323,10 @@ CREATE TABLE IF NOT EXISTS colistaille (
 CREATE TABLE IF NOT EXISTS modele (
   no_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_modele text, codedouane text,
   coderef integer DEFAULT 0, decalage integer DEFAULT 0, ecotaxeht numeric DEFAULT 0, encombrement numeric DEFAULT 0,
-  flag integer DEFAULT 0, garantiedure integer DEFAULT 0, garantielegale integer DEFAULT 0, libelle text,
-  no_categorie1 bigint, no_categorie2 bigint, no_categorie3 bigint, no_categorie4 bigint, no_classification bigint,
-  no_etiquette bigint, no_grille_taille bigint, no_groupe_taxe bigint, no_marque bigint, no_pays bigint,
-  no_sous_famille bigint, pm boolean DEFAULT false, poids numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
+  flag integer DEFAULT 0, garantiedure text, garantielegale text, libelle text, no_categorie1 bigint,
+  no_categorie2 bigint, no_categorie3 bigint, no_categorie4 bigint, no_classification bigint, no_etiquette bigint,
+  no_grille_taille bigint, no_groupe_taxe bigint, no_marque bigint, no_pays bigint, no_sous_famille bigint,
+  pm boolean DEFAULT false, poids numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
   t_lastmodif timestamp DEFAULT now(), tailleenachat integer DEFAULT 0, tailleenvente integer DEFAULT 0,
   unite integer DEFAULT 0, volume numeric DEFAULT 0, zonage text
 );
@@ -505,14 +505,14 @@ CREATE TABLE IF NOT EXISTS ligvte (
 CREATE TABLE IF NOT EXISTS detvte (
   no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, code_tva text, date_vte timestamp,
   dateliv timestamp, defectueux boolean DEFAULT false, ecotaxeht numeric DEFAULT 0, ecotaxettc numeric DEFAULT 0,
-  garantiedure integer DEFAULT 0, garantielegale integer DEFAULT 0, gdefectueux boolean DEFAULT false,
-  maj integer DEFAULT 0, no_article bigint, no_classification bigint, no_critmod bigint, no_libelleproduit bigint,
-  no_ligvte bigint, pamp numeric DEFAULT 0, pv numeric DEFAULT 0, pvt numeric DEFAULT 0, pvtht numeric DEFAULT 0,
-  pvtttc numeric DEFAULT 0, pvuht numeric DEFAULT 0, pvuttc numeric DEFAULT 0, qt_vte integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, remise numeric DEFAULT 0, remiseartht numeric DEFAULT 0,
-  remiseartttc numeric DEFAULT 0, remiseht numeric DEFAULT 0, service boolean DEFAULT false,
-  t_lastmodif timestamp DEFAULT now(), taxe1 numeric DEFAULT 0, taxe1_1 numeric DEFAULT 0, taxe1_2 numeric DEFAULT 0,
-  taxe2 numeric DEFAULT 0, tva numeric DEFAULT 0, valeur_taxe1_1 numeric DEFAULT 0, valeur_taxe1_2 numeric DEFAULT 0
+  garantiedure text, garantielegale text, gdefectueux boolean DEFAULT false, maj integer DEFAULT 0, no_article bigint,
+  no_classification bigint, no_critmod bigint, no_libelleproduit bigint, no_ligvte bigint, pamp numeric DEFAULT 0,
+  pv numeric DEFAULT 0, pvt numeric DEFAULT 0, pvtht numeric DEFAULT 0, pvtttc numeric DEFAULT 0,
+  pvuht numeric DEFAULT 0, pvuttc numeric DEFAULT 0, qt_vte integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
+  remise numeric DEFAULT 0, remiseartht numeric DEFAULT 0, remiseartttc numeric DEFAULT 0, remiseht numeric DEFAULT 0,
+  service boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), taxe1 numeric DEFAULT 0, taxe1_1 numeric DEFAULT 0,
+  taxe1_2 numeric DEFAULT 0, taxe2 numeric DEFAULT 0, tva numeric DEFAULT 0, valeur_taxe1_1 numeric DEFAULT 0,
+  valeur_taxe1_2 numeric DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS tvavte (
   no_tvavte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_tva text, ecotaxeht numeric DEFAULT 0,
@@ -883,7 +883,7 @@ CREATE TABLE IF NOT EXISTS facture (
   ac_tva_intra text, ac_ville text, acompte numeric DEFAULT 0, action integer DEFAULT 0, annee integer DEFAULT 0,
   codefacture bigint, codefsoc text, datecreation timestamp, dateexigibilite timestamp, dateimpression timestamp,
   ecotaxeht numeric DEFAULT 0, ecotaxettc numeric DEFAULT 0, frais numeric DEFAULT 0, heure timestamp,
-  heureutc timestamp, modeecole boolean DEFAULT false, montantnet numeric DEFAULT 0, montantpartaux numeric DEFAULT 0,
+  heureutc timestamp, modeecole boolean DEFAULT false, montantnet numeric DEFAULT 0, montantpartaux text,
   n_ligne integer DEFAULT 0, no_familleclient bigint, no_last_facture bigint, no_magasin bigint, no_magasine bigint,
   no_membre bigint, no_rev_client bigint, no_rev_entite bigint, no_rev_profil bigint, no_societe bigint,
   no_societee bigint, nolien integer DEFAULT 0, nomlogiciel text, note text, pvtht numeric DEFAULT 0,
@@ -897,14 +897,13 @@ CREATE TABLE IF NOT EXISTS facturelig (
   no_facturelig bigint PRIMARY KEY DEFAULT nextval('polaris_no'), categorie1 text, categorie2 text, categorie3 text,
   categorie4 text, classificationlibelle text, code text, code_modele text, code_tva text, codeclassification text,
   coderef text, dateliv timestamp, ecotaxe boolean DEFAULT false, ecotaxeht numeric DEFAULT 0,
-  ecotaxettc numeric DEFAULT 0, garantiedure integer DEFAULT 0, garantielegale integer DEFAULT 0, libelleproduit text,
-  marque text, niveau1 text, niveau2 text, niveau3 text, niveau4 text, nligne integer DEFAULT 0, no_detvte bigint,
-  no_facture bigint, no_facturelien bigint, no_mvtdet bigint, pvtht numeric DEFAULT 0, pvtttc numeric DEFAULT 0,
-  pvuht numeric DEFAULT 0, pvuttc numeric DEFAULT 0, qt_vte integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  remiseht numeric DEFAULT 0, remisettc numeric DEFAULT 0, service boolean DEFAULT false,
-  t_lastmodif timestamp DEFAULT now(), taille text, taxe1 numeric DEFAULT 0, taxe1_1 numeric DEFAULT 0,
-  taxe1_2 numeric DEFAULT 0, taxe2 numeric DEFAULT 0, tva numeric DEFAULT 0, unite text,
-  valeur_taxe1_1 numeric DEFAULT 0, valeur_taxe1_2 numeric DEFAULT 0
+  ecotaxettc numeric DEFAULT 0, garantiedure text, garantielegale text, libelleproduit text, marque text, niveau1 text,
+  niveau2 text, niveau3 text, niveau4 text, nligne integer DEFAULT 0, no_detvte bigint, no_facture bigint,
+  no_facturelien bigint, no_mvtdet bigint, pvtht numeric DEFAULT 0, pvtttc numeric DEFAULT 0, pvuht numeric DEFAULT 0,
+  pvuttc numeric DEFAULT 0, qt_vte integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, remiseht numeric DEFAULT 0,
+  remisettc numeric DEFAULT 0, service boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), taille text,
+  taxe1 numeric DEFAULT 0, taxe1_1 numeric DEFAULT 0, taxe1_2 numeric DEFAULT 0, taxe2 numeric DEFAULT 0,
+  tva numeric DEFAULT 0, unite text, valeur_taxe1_1 numeric DEFAULT 0, valeur_taxe1_2 numeric DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS facturelien (
   no_facturelien bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_facture bigint, no_ligvte bigint,
@@ -1004,7 +1003,7 @@ CREATE TABLE IF NOT EXISTS soldeprix (
 CREATE TABLE IF NOT EXISTS alerte (
   no_alerte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date date, filtre text, libelle text,
   nb_jours integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(),
-  type_alerte integer DEFAULT 0, valeur numeric DEFAULT 0
+  type_alerte integer DEFAULT 0, valeur text
 );
 CREATE TABLE IF NOT EXISTS alerte_article (
   no_alerte_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_debut timestamp, date_fin timestamp,
