@@ -1062,7 +1062,7 @@ $$ WITH RECURSIVE c(no, depth) AS (SELECT $1, 0 UNION ALL
 CREATE OR REPLACE FUNCTION calcpasarticle() RETURNS void LANGUAGE plpgsql AS
 $$ BEGIN END $$;
 
--- Views read by 006 (stock history since a date, store filters, movement API, auto-tags)
+-- Views read by 006 (stock history by value date: typeent 2 correction, 64 emission, 128 reception, 192 wholesale; store filters; movement API; auto-tags)
 CREATE OR REPLACE VIEW _view_histo_vte AS
   SELECT d.no_article, e.date_vte AS datevaleur, d.qt_vte AS qte, d.qt_vte * d.pamp AS paqte
   FROM detvte AS d JOIN ligvte AS l USING (no_ligvte) JOIN entvte AS e USING (no_entvte) WHERE d.quarantaine = 0;
@@ -1071,17 +1071,17 @@ CREATE OR REPLACE VIEW _view_histo_traemission AS
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
   WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT mm.annulation;
 CREATE OR REPLACE VIEW _view_histo_traemissiontheorique AS
-  SELECT d.no_article, mm.datevaleur, d.qt_cde AS qte, d.qt_cde * d.paht AS paqte
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 64 AND mm.maj < 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT mm.annulation;
 CREATE OR REPLACE VIEW _view_histo_trareception AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
   WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT mm.annulation;
 CREATE OR REPLACE VIEW _view_histo_receptransit AS
-  SELECT d.no_article, mm.datevaleur, d.qt_cde AS qte, d.qt_cde * d.paht AS paqte
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 128 AND mm.maj < 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT mm.annulation;
 CREATE OR REPLACE VIEW _view_histo_vtegros AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
