@@ -174,1007 +174,1496 @@ CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
 -- Tables, views and functions read and written by part 006_norteRo (jobs N1-N38); 16384 is each table's default row.
 
 -- Countries, postcodes, currencies and taxes
-CREATE TABLE IF NOT EXISTS pays (
-  no_pays bigint PRIMARY KEY DEFAULT nextval('polaris_no'), codeiso text, indicatif text, pays text, province text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), ue boolean DEFAULT false
-);
-CREATE TABLE IF NOT EXISTS code_postal (
-  no_code_postal bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_poste text, lat double precision DEFAULT 0,
-  lng double precision DEFAULT 0, no_pays bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), ville text
-);
-CREATE TABLE IF NOT EXISTS monnaies (
-  no_monnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_int text, code_int_a text, nom text,
-  parite numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, symbole text, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS groupe_taxe (
-  no_groupe_taxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'), quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS taxe (
-  no_taxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_groupe_taxe bigint, no_pays bigint,
-  ordre integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS tauxtaxe (
-  no_tauxtaxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_debut timestamp, date_fin timestamp, no_taxe bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), taux numeric DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS adresses (
-  no_adresses bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_postal text, fax text, libelle text, mail text, memo text, no_pays bigint, quarantaine integer NOT NULL DEFAULT 0,
-  raisonsociale text, t_lastmodif timestamp DEFAULT now(), tel1 text, tel2 text, typeadresse integer DEFAULT 0,
-  ville text
-);
+CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE pays
+  ADD COLUMN IF NOT EXISTS codeiso text, ADD COLUMN IF NOT EXISTS indicatif text, ADD COLUMN IF NOT EXISTS pays text,
+  ADD COLUMN IF NOT EXISTS province text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS ue boolean DEFAULT false;
+CREATE TABLE IF NOT EXISTS code_postal (no_code_postal bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE code_postal
+  ADD COLUMN IF NOT EXISTS code_poste text, ADD COLUMN IF NOT EXISTS lat double precision DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS lng double precision DEFAULT 0, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS ville text;
+CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE monnaies
+  ADD COLUMN IF NOT EXISTS code_int text, ADD COLUMN IF NOT EXISTS code_int_a text, ADD COLUMN IF NOT EXISTS nom text,
+  ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS symbole text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS groupe_taxe (no_groupe_taxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE groupe_taxe
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS taxe (no_taxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE taxe
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS tauxtaxe (no_tauxtaxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tauxtaxe
+  ADD COLUMN IF NOT EXISTS date_debut timestamp, ADD COLUMN IF NOT EXISTS date_fin timestamp,
+  ADD COLUMN IF NOT EXISTS no_taxe bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taux numeric DEFAULT 0;
+CREATE TABLE IF NOT EXISTS adresses (no_adresses bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE adresses
+  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS mail text, ADD COLUMN IF NOT EXISTS memo text, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS raisonsociale text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
+  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS typeadresse integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS ville text;
 
 -- Companies, stores, users and salespeople
-CREATE TABLE IF NOT EXISTS societe (
-  no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  capitalsocial numeric DEFAULT 0, code_naf text, code_postal text, codefsoc text, date_exercice timestamp,
-  fact_lib text, fax text, formejuridique text, mail1 text, no_monnaies bigint, no_pays bigint, no_rev_entite bigint,
-  no_sequencephoto bigint, nom text, ordrecheque text, quarantaine integer NOT NULL DEFAULT 0, rcs text, rm text,
-  siret text, t_lastmodif timestamp DEFAULT now(), tel1 text, tel2 text, tva_intra text, ville text, villedugreffe text,
-  web1 text
-);
-CREATE TABLE IF NOT EXISTS rev_entite (
-  no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_naf text, code_postal text, code_poste text, fax text, mail1 text, no_magasin bigint, no_pays bigint,
-  no_societe bigint, nom text, pays text, quarantaine integer NOT NULL DEFAULT 0, raisonsociale text, rcs text,
-  siret text, t_lastmodif timestamp DEFAULT now(), tel1 text, tva_intra text, ville text, web1 text
-);
-CREATE TABLE IF NOT EXISTS magasin (
-  no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  attrs integer DEFAULT 0, code_depot bigint, code_magasin smallint DEFAULT 0, code_postal text, codefederal text,
-  codeprovinciale text, dimanche_hd text, dimanche_hf text, enpvht boolean DEFAULT false,
-  exterieur boolean DEFAULT false, fact_lib text, fax text, iscanada boolean DEFAULT false, jeudi_hd text, jeudi_hf text,
-  jourouverture integer DEFAULT 0, latitude text, longitude text, lundi_hd text, lundi_hf text, mail1 text,
-  mardi_hd text, mardi_hf text, mercredi_hd text, mercredi_hf text, no_double_monnaie bigint, no_monnaies bigint,
-  no_pays bigint, no_rev_entite bigint, no_societe bigint, nom text, ordermagasin smallint DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, samedi_hd text, samedi_hf text, siret text, situationgeo integer DEFAULT 0,
-  t_lastmaj timestamp, t_lastmodif timestamp DEFAULT now(), t_nomsociete text, t_symbole text, taille integer DEFAULT 0,
-  tel1 text, tel2 text, tel3 text, vendredi_hd text, vendredi_hf text, ville text, web1 text
-);
-CREATE TABLE IF NOT EXISTS magasinphoto (
-  no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_magasin bigint, no_sequencephoto bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_magasin (
-  no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text, no_magasin bigint,
-  no_sequencephoto bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS params_magasin (
-  no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_magasin bigint, params_key text,
-  params_value text, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS profil (
-  no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_magasin bigint, no_rev_user bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS vendeur (
-  no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_vendeur integer DEFAULT 0, no_code bigint,
-  no_magasin bigint, nom text, prenom text, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE societe
+  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
+  ADD COLUMN IF NOT EXISTS capitalsocial numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS code_naf text,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS codefsoc text,
+  ADD COLUMN IF NOT EXISTS date_exercice timestamp, ADD COLUMN IF NOT EXISTS fact_lib text,
+  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS formejuridique text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_rev_entite bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS ordrecheque text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS rcs text,
+  ADD COLUMN IF NOT EXISTS rm text, ADD COLUMN IF NOT EXISTS siret text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
+  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tva_intra text, ADD COLUMN IF NOT EXISTS ville text,
+  ADD COLUMN IF NOT EXISTS villedugreffe text, ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS rev_entite (no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE rev_entite
+  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
+  ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS code_postal text,
+  ADD COLUMN IF NOT EXISTS code_poste text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS pays text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS raisonsociale text,
+  ADD COLUMN IF NOT EXISTS rcs text, ADD COLUMN IF NOT EXISTS siret text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
+  ADD COLUMN IF NOT EXISTS tva_intra text, ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE magasin
+  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
+  ADD COLUMN IF NOT EXISTS attrs integer DEFAULT 0, ADD COLUMN IF NOT EXISTS code_depot bigint,
+  ADD COLUMN IF NOT EXISTS code_magasin smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS code_postal text,
+  ADD COLUMN IF NOT EXISTS codefederal text, ADD COLUMN IF NOT EXISTS codeprovinciale text,
+  ADD COLUMN IF NOT EXISTS dimanche_hd text, ADD COLUMN IF NOT EXISTS dimanche_hf text,
+  ADD COLUMN IF NOT EXISTS enpvht boolean DEFAULT false, ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS fact_lib text, ADD COLUMN IF NOT EXISTS fax text,
+  ADD COLUMN IF NOT EXISTS iscanada boolean DEFAULT false, ADD COLUMN IF NOT EXISTS jeudi_hd text,
+  ADD COLUMN IF NOT EXISTS jeudi_hf text, ADD COLUMN IF NOT EXISTS jourouverture integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS latitude text, ADD COLUMN IF NOT EXISTS longitude text,
+  ADD COLUMN IF NOT EXISTS lundi_hd text, ADD COLUMN IF NOT EXISTS lundi_hf text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS mardi_hd text, ADD COLUMN IF NOT EXISTS mardi_hf text,
+  ADD COLUMN IF NOT EXISTS mercredi_hd text, ADD COLUMN IF NOT EXISTS mercredi_hf text,
+  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS no_rev_entite bigint,
+  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
+  ADD COLUMN IF NOT EXISTS ordermagasin smallint DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS samedi_hd text,
+  ADD COLUMN IF NOT EXISTS samedi_hf text, ADD COLUMN IF NOT EXISTS siret text,
+  ADD COLUMN IF NOT EXISTS situationgeo integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmaj timestamp,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_nomsociete text,
+  ADD COLUMN IF NOT EXISTS t_symbole text, ADD COLUMN IF NOT EXISTS taille integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text,
+  ADD COLUMN IF NOT EXISTS vendredi_hd text, ADD COLUMN IF NOT EXISTS vendredi_hf text,
+  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS magasinphoto (no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE magasinphoto
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_magasin (no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_magasin
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS params_magasin (no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE params_magasin
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS params_key text,
+  ADD COLUMN IF NOT EXISTS params_value text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE profil
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_rev_user bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE vendeur
+  ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_code bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Suppliers, brands and referencing
-CREATE TABLE IF NOT EXISTS fournisseur (
-  no_fournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  affiliation boolean DEFAULT false, bon_cde_def_uid text, code_client text, code_compta text, code_postal text,
-  coef_pa numeric DEFAULT 0, fax text, franco numeric DEFAULT 0, gdefecteux integer DEFAULT 0,
-  gdefectueux integer DEFAULT 0, gln text, mail_sc text, mail_sl text, mail_su text, mult numeric DEFAULT 0,
-  no_marque bigint, no_pays bigint, nom text, paiment_lib text, pazero boolean DEFAULT false,
-  protected boolean DEFAULT false, quarantaine integer NOT NULL DEFAULT 0, siret text,
-  t_lastmodif timestamp DEFAULT now(), tag text, tagmeta text, tel1 text, tel2 text, ville text
-);
-CREATE TABLE IF NOT EXISTS contactfournisseur (
-  no_contactfournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_postal text, fax text, mail1 text, mail2 text, no_fournisseur bigint, no_pays bigint, nom text, prenom text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tel1 text, tel2 text, tel3 text,
-  ville text
-);
-CREATE TABLE IF NOT EXISTS marque (
-  no_marque bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_postal text, fax text, mail_sc text, mail_sl text, mail_su text, no_fournisseur bigint, no_pays bigint, nom text,
-  protected boolean DEFAULT false, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tag text,
-  tagmeta text, tel1 text, tel2 text, ville text
-);
-CREATE TABLE IF NOT EXISTS contactmarque (
-  no_contactmarque bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_postal text, fax text, mail1 text, mail2 text, no_marque bigint, no_pays bigint, nom text, prenom text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tel1 text, tel2 text, tel3 text,
-  ville text
-);
-CREATE TABLE IF NOT EXISTS lienfourmarque (
-  no_lienfourmarque bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_fournisseur bigint, no_marque bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_marque (
-  no_si_marque bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text, no_marque bigint,
-  no_sequencephoto bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS param_referencier (
-  no_param_referencier bigint PRIMARY KEY DEFAULT nextval('polaris_no'), donneexml text, libelle text,
-  no_fournisseur bigint, no_mappage_referencier bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS ref_mapping (
-  no_ref_mapping bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_mapping text, no_param_referencier bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), typemapping integer DEFAULT 0
-);
+CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE fournisseur
+  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
+  ADD COLUMN IF NOT EXISTS affiliation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS bon_cde_def_uid text,
+  ADD COLUMN IF NOT EXISTS code_client text, ADD COLUMN IF NOT EXISTS code_compta text,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS franco numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS gdefecteux integer DEFAULT 0, ADD COLUMN IF NOT EXISTS gdefectueux integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS gln text, ADD COLUMN IF NOT EXISTS mail_sc text, ADD COLUMN IF NOT EXISTS mail_sl text,
+  ADD COLUMN IF NOT EXISTS mail_su text, ADD COLUMN IF NOT EXISTS mult numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS nom text,
+  ADD COLUMN IF NOT EXISTS paiment_lib text, ADD COLUMN IF NOT EXISTS pazero boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS siret text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text,
+  ADD COLUMN IF NOT EXISTS ville text;
+CREATE TABLE IF NOT EXISTS contactfournisseur (no_contactfournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE contactfournisseur
+  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS mail2 text, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
+  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text, ADD COLUMN IF NOT EXISTS ville text;
+CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE marque
+  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail_sc text,
+  ADD COLUMN IF NOT EXISTS mail_sl text, ADD COLUMN IF NOT EXISTS mail_su text,
+  ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text,
+  ADD COLUMN IF NOT EXISTS ville text;
+CREATE TABLE IF NOT EXISTS contactmarque (no_contactmarque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE contactmarque
+  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS mail2 text, ADD COLUMN IF NOT EXISTS no_marque bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
+  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text, ADD COLUMN IF NOT EXISTS ville text;
+CREATE TABLE IF NOT EXISTS lienfourmarque (no_lienfourmarque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lienfourmarque
+  ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_marque bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_marque (no_si_marque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_marque
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS param_referencier (no_param_referencier bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE param_referencier
+  ADD COLUMN IF NOT EXISTS donneexml text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_mappage_referencier bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS ref_mapping (no_ref_mapping bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_mapping
+  ADD COLUMN IF NOT EXISTS code_mapping text, ADD COLUMN IF NOT EXISTS no_param_referencier bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS typemapping integer DEFAULT 0;
 
 -- Product structure
-CREATE TABLE IF NOT EXISTS collection (
-  no_collection bigint PRIMARY KEY DEFAULT nextval('polaris_no'), analysedatedebut timestamp, analysedatefin timestamp,
-  date_debut timestamp, libelle text, no_saison bigint, protected boolean DEFAULT false,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tag text, tagmeta text
-);
-CREATE TABLE IF NOT EXISTS saison (
-  no_saison bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS niveau1 (
-  no_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), tag text, tagmeta text
-);
-CREATE TABLE IF NOT EXISTS niveau2 (
-  no_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), tag text, tagmeta text
-);
-CREATE TABLE IF NOT EXISTS niveau3 (
-  no_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), tag text, tagmeta text
-);
-CREATE TABLE IF NOT EXISTS niveau4 (
-  no_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), tag text, tagmeta text
-);
-CREATE TABLE IF NOT EXISTS si_niveau1 (
-  no_si_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_couleur text, description text, generic_name text,
-  libelle text, no_niveau1 bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_niveau2 (
-  no_si_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_couleur text, description text, generic_name text,
-  libelle text, no_niveau2 bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_niveau3 (
-  no_si_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_couleur text, description text, generic_name text,
-  libelle text, no_niveau3 bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_niveau4 (
-  no_si_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_couleur text, description text, generic_name text,
-  libelle text, no_niveau4 bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS categorie1 (
-  no_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annee integer DEFAULT 0, libelle text,
-  no_etiquette bigint, no_gamme_prix bigint, no_gramme_prix bigint, no_grille_taille bigint, no_groupe_taxe bigint,
-  no_saison bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS categorie2 (
-  no_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annee integer DEFAULT 0, libelle text,
-  no_etiquette bigint, no_gamme_prix bigint, no_gramme_prix bigint, no_grille_taille bigint, no_groupe_taxe bigint,
-  no_saison bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS categorie3 (
-  no_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annee integer DEFAULT 0, libelle text,
-  no_etiquette bigint, no_gamme_prix bigint, no_gramme_prix bigint, no_grille_taille bigint, no_groupe_taxe bigint,
-  no_saison bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS categorie4 (
-  no_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annee integer DEFAULT 0, libelle text,
-  no_etiquette bigint, no_gamme_prix bigint, no_gramme_prix bigint, no_grille_taille bigint, no_groupe_taxe bigint,
-  no_saison bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_categorie1 (
-  no_si_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text,
-  no_categorie1 bigint, no_sequencephoto bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_categorie2 (
-  no_si_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text,
-  no_categorie2 bigint, no_sequencephoto bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_categorie3 (
-  no_si_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text,
-  no_categorie3 bigint, no_sequencephoto bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_categorie4 (
-  no_si_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text,
-  no_categorie4 bigint, no_sequencephoto bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS classification (
-  no_classification bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, hscode text, libelle text,
-  libellecourt text, no_classificationlien bigint, no_etiquette bigint, no_grille_taille bigint, no_groupe_taxe bigint,
-  no_saison bigint, options text, protected boolean DEFAULT false, quarantaine integer NOT NULL DEFAULT 0,
-  t_coderef text, t_lastmodif timestamp DEFAULT now(), t_niveau integer DEFAULT 0, tag text, tagmeta text,
-  terminal boolean DEFAULT false, use integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS si_classification (
-  no_si_classification bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text,
-  no_classification bigint, no_sequencephoto bigint, no_si_site bigint, ordre integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, smart_url text, summary text, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS sous_famille (
-  no_sous_famille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_rfs text, libelle text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS groupetheme (
-  no_groupetheme bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS theme (
-  no_theme bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_groupetheme bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_theme (
-  no_si_theme bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text, no_sequencephoto bigint,
-  no_si_site bigint, no_theme bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS thememodele (
-  no_thememodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_modele bigint, no_theme bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS etiquette (
-  no_etiquette bigint PRIMARY KEY DEFAULT nextval('polaris_no'), debut_edition double precision DEFAULT 0,
-  decalage double precision DEFAULT 0, defaultpaper text, defaultprinter text, libelle text,
-  quarantaine integer NOT NULL DEFAULT 0, reduction double precision DEFAULT 0, t_lastmodif timestamp DEFAULT now(),
-  typeetiquette integer DEFAULT 0, xml_def text
-);
-CREATE TABLE IF NOT EXISTS sequencephoto (
-  no_sequencephoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'), quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS collection (no_collection bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE collection
+  ADD COLUMN IF NOT EXISTS analysedatedebut timestamp, ADD COLUMN IF NOT EXISTS analysedatefin timestamp,
+  ADD COLUMN IF NOT EXISTS date_debut timestamp, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_saison bigint, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text;
+CREATE TABLE IF NOT EXISTS saison (no_saison bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE saison
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS niveau1 (no_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE niveau1
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text;
+CREATE TABLE IF NOT EXISTS niveau2 (no_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE niveau2
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text;
+CREATE TABLE IF NOT EXISTS niveau3 (no_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE niveau3
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text;
+CREATE TABLE IF NOT EXISTS niveau4 (no_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE niveau4
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text;
+CREATE TABLE IF NOT EXISTS si_niveau1 (no_si_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_niveau1
+  ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
+  ADD COLUMN IF NOT EXISTS generic_name text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_niveau1 bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_niveau2 (no_si_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_niveau2
+  ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
+  ADD COLUMN IF NOT EXISTS generic_name text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_niveau2 bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_niveau3 (no_si_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_niveau3
+  ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
+  ADD COLUMN IF NOT EXISTS generic_name text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_niveau3 bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_niveau4 (no_si_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_niveau4
+  ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
+  ADD COLUMN IF NOT EXISTS generic_name text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_niveau4 bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE categorie1
+  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_gamme_prix bigint,
+  ADD COLUMN IF NOT EXISTS no_gramme_prix bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_saison bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE categorie2
+  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_gamme_prix bigint,
+  ADD COLUMN IF NOT EXISTS no_gramme_prix bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_saison bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE categorie3
+  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_gamme_prix bigint,
+  ADD COLUMN IF NOT EXISTS no_gramme_prix bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_saison bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE categorie4
+  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_gamme_prix bigint,
+  ADD COLUMN IF NOT EXISTS no_gramme_prix bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_saison bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_categorie1 (no_si_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_categorie1
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_categorie2 (no_si_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_categorie2
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_categorie2 bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_categorie3 (no_si_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_categorie3
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_categorie4 (no_si_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_categorie4
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_categorie4 bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE classification
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS hscode text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS libellecourt text, ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
+  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_saison bigint,
+  ADD COLUMN IF NOT EXISTS options text, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_niveau integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tag text, ADD COLUMN IF NOT EXISTS tagmeta text,
+  ADD COLUMN IF NOT EXISTS terminal boolean DEFAULT false, ADD COLUMN IF NOT EXISTS use integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS si_classification (no_si_classification bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_classification
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS smart_url text,
+  ADD COLUMN IF NOT EXISTS summary text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE sous_famille
+  ADD COLUMN IF NOT EXISTS code_rfs text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS groupetheme (no_groupetheme bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE groupetheme
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS theme (no_theme bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE theme
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_groupetheme bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_theme (no_si_theme bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_theme
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_sequencephoto bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
+  ADD COLUMN IF NOT EXISTS no_theme bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS thememodele (no_thememodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE thememodele
+  ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS no_theme bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS etiquette (no_etiquette bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE etiquette
+  ADD COLUMN IF NOT EXISTS debut_edition double precision DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS decalage double precision DEFAULT 0, ADD COLUMN IF NOT EXISTS defaultpaper text,
+  ADD COLUMN IF NOT EXISTS defaultprinter text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS reduction double precision DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS typeetiquette integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS xml_def text;
+CREATE TABLE IF NOT EXISTS sequencephoto (no_sequencephoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE sequencephoto
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Size, quantity and pack grids
-CREATE TABLE IF NOT EXISTS grille_taille (
-  no_grille_taille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), groupeclassification text, libelle text,
-  protected boolean DEFAULT false, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tag text,
-  tagmeta text, use integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS libtaille (
-  no_libtaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_grille_taille bigint,
-  ordre integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tag text,
-  tagmeta text
-);
-CREATE TABLE IF NOT EXISTS ref_taille (
-  no_ref_taille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_grille text, code_taille text, libtaille text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS grille_qte (
-  no_grille_qte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS liste_grille_qte (
-  no_liste_grille_qte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_grille_qte bigint, ordre integer DEFAULT 0,
-  qt_liv integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS colisgrille (
-  no_colisgrille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), colors text, libelle text, no_grille_taille bigint,
-  no_marque bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS colistaille (
-  no_colistaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), codetaille text, libtaille text,
-  no_colisgrille bigint, ordre integer DEFAULT 0, piece integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS grille_taille (no_grille_taille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE grille_taille
+  ADD COLUMN IF NOT EXISTS groupeclassification text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS use integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS libtaille (no_libtaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE libtaille
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text;
+CREATE TABLE IF NOT EXISTS ref_taille (no_ref_taille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_taille
+  ADD COLUMN IF NOT EXISTS code_grille text, ADD COLUMN IF NOT EXISTS code_taille text,
+  ADD COLUMN IF NOT EXISTS libtaille text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS grille_qte (no_grille_qte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE grille_qte
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS liste_grille_qte (no_liste_grille_qte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE liste_grille_qte
+  ADD COLUMN IF NOT EXISTS no_grille_qte bigint, ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS colisgrille (no_colisgrille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE colisgrille
+  ADD COLUMN IF NOT EXISTS colors text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_grille_taille bigint, ADD COLUMN IF NOT EXISTS no_marque bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS colistaille (no_colistaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE colistaille
+  ADD COLUMN IF NOT EXISTS codetaille text, ADD COLUMN IF NOT EXISTS libtaille text,
+  ADD COLUMN IF NOT EXISTS no_colisgrille bigint, ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS piece integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Models, colours, articles and barcodes
-CREATE TABLE IF NOT EXISTS modele (
-  no_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_modele text, codedouane text,
-  coderef integer DEFAULT 0, decalage integer DEFAULT 0, ecotaxeht numeric DEFAULT 0, encombrement numeric DEFAULT 0,
-  flag integer DEFAULT 0, garantiedure text, garantielegale text, libelle text, no_categorie1 bigint,
-  no_categorie2 bigint, no_categorie3 bigint, no_categorie4 bigint, no_classification bigint, no_etiquette bigint,
-  no_grille_taille bigint, no_groupe_taxe bigint, no_marque bigint, no_pays bigint, no_sous_famille bigint,
-  pm boolean DEFAULT false, poids numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), tailleenachat integer DEFAULT 0, tailleenvente integer DEFAULT 0,
-  unite integer DEFAULT 0, volume numeric DEFAULT 0, zonage text
-);
-CREATE TABLE IF NOT EXISTS si_modele (
-  no_si_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_modele bigint, no_si_site bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS critmod (
-  no_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coderef integer DEFAULT 0, derniere_date_liv timestamp,
-  libelle text, no_colisgrille bigint, no_colisgrille1 bigint, no_colisgrille2 bigint, no_colisgrille3 bigint,
-  no_colisgrille4 bigint, no_collection bigint, no_modele bigint, no_niveau1 bigint, no_niveau2 bigint,
-  no_niveau3 bigint, no_niveau4 bigint, no_saison bigint, no_sequencephoto bigint, pm boolean DEFAULT false,
-  premiere_date_liv timestamp, quarantaine integer NOT NULL DEFAULT 0, t_dispo boolean DEFAULT false,
-  t_lastmodif timestamp DEFAULT now(), t_n_artavecstockmin integer DEFAULT 0, t_n_artenalerte integer DEFAULT 0,
-  t_n_artencde integer DEFAULT 0, t_n_artenstock integer DEFAULT 0, t_updaterecherche timestamp, tag text,
-  vrac boolean DEFAULT false, zonage text
-);
-CREATE TABLE IF NOT EXISTS article (
-  no_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'), canet numeric DEFAULT 0, catheo numeric DEFAULT 0,
-  cde integer DEFAULT 0, derniere_date_vte timestamp, no_critmod bigint, no_dispotaille bigint, no_libtaille bigint,
-  no_magasin bigint, no_prelevement bigint, pa numeric DEFAULT 0, pa_hc numeric DEFAULT 0, paht numeric DEFAULT 0,
-  pamp numeric DEFAULT 0, premiere_date_vte timestamp, pva numeric DEFAULT 0, pvaht numeric DEFAULT 0,
-  pvb numeric DEFAULT 0, pvc numeric DEFAULT 0, pvd numeric DEFAULT 0, pve numeric DEFAULT 0, pvf numeric DEFAULT 0,
-  qcde integer DEFAULT 0, qcim integer DEFAULT 0, qcip integer DEFAULT 0, qloc integer DEFAULT 0, qlv integer DEFAULT 0,
-  qrc integer DEFAULT 0, qrd integer DEFAULT 0, qret integer DEFAULT 0, qrev integer DEFAULT 0, qsm integer DEFAULT 0,
-  qtraem integer DEFAULT 0, qtrarep integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, qvs integer DEFAULT 0,
-  qvt integer DEFAULT 0, std integer DEFAULT 0, stock integer DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS code (
-  no_code bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, iteration_peremption integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), type integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS critcode (
-  no_critcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_code bigint, no_critmod bigint, no_dispotaille bigint,
-  no_libtaille bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS codemag (
-  no_codemag bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_prelevement bigint, pva numeric DEFAULT 0,
-  pvaht numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS dispotaille (
-  no_dispotaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coderef integer DEFAULT 0, date_dispo timestamp,
-  date_dispopack timestamp, date_mep timestamp, dispo integer DEFAULT 0, dispopack integer DEFAULT 0, libellefour text,
-  no_critmod bigint, no_libtaille bigint, no_modele bigint, quarantaine integer NOT NULL DEFAULT 0,
-  stockfourn integer DEFAULT 0, t_lastmodif timestamp DEFAULT now(), vractaille boolean DEFAULT false, zonage text
-);
-CREATE TABLE IF NOT EXISTS libelleproduit (
-  no_libelleproduit bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tailleenachat integer DEFAULT 0,
-  tailleenvente integer DEFAULT 0, unite integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS maxtable (
-  max_no_interne bigint, nomtable text PRIMARY KEY
-);
-CREATE TABLE IF NOT EXISTS mappage (
-  nomtable text, rno_interne bigint, vno_interne bigint
-);
-CREATE TABLE IF NOT EXISTS tabledouble (
-  no_tabledouble bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_tablefusion bigint, nomtable text,
-  quarantaine integer NOT NULL DEFAULT 0, refkey text, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS tmpmodele (
-  no_tmpmodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'), dateinsert timestamp, datemodification timestamp,
-  groupinsert text, no_critmod bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS tableprepare (
-  no_tableprepare bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annuler boolean DEFAULT false, dateinsert timestamp,
-  nbcolis integer DEFAULT 0, no_fournisseur bigint, no_magasin bigint, no_rev_profil bigint, nomtable text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tag text, transporteur text
-);
-CREATE TABLE IF NOT EXISTS tablepreparecritmod (
-  no_tablepreparecritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_tableprepare bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS dettar (
-  no_dettar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_article bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS detplan (
-  no_detplan bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_categorie1 bigint, no_categorie2 bigint,
-  no_categorie3 bigint, no_categorie4 bigint, no_niveau1 bigint, no_niveau2 bigint, no_niveau3 bigint, no_niveau4 bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS historique (
-  no_historique bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_categorie1 bigint, no_categorie2 bigint,
-  no_categorie3 bigint, no_categorie4 bigint, no_modele bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS location (
-  no_location bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_ligcdecli (
-  no_si_ligcdecli bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_detcdecli (
-  no_si_detcdecli bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_article bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_critmod (
-  no_si_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text, no_critmod bigint,
-  no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE modele
+  ADD COLUMN IF NOT EXISTS code_modele text, ADD COLUMN IF NOT EXISTS codedouane text,
+  ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS decalage integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS encombrement numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS garantiedure text,
+  ADD COLUMN IF NOT EXISTS garantielegale text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
+  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_etiquette bigint,
+  ADD COLUMN IF NOT EXISTS no_grille_taille bigint, ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint,
+  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_sous_famille bigint, ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS poids numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tailleenachat integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tailleenvente integer DEFAULT 0, ADD COLUMN IF NOT EXISTS unite integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS volume numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS zonage text;
+CREATE TABLE IF NOT EXISTS si_modele (no_si_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_modele
+  ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE critmod
+  ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS derniere_date_liv timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_colisgrille bigint,
+  ADD COLUMN IF NOT EXISTS no_colisgrille1 bigint, ADD COLUMN IF NOT EXISTS no_colisgrille2 bigint,
+  ADD COLUMN IF NOT EXISTS no_colisgrille3 bigint, ADD COLUMN IF NOT EXISTS no_colisgrille4 bigint,
+  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_modele bigint,
+  ADD COLUMN IF NOT EXISTS no_niveau1 bigint, ADD COLUMN IF NOT EXISTS no_niveau2 bigint,
+  ADD COLUMN IF NOT EXISTS no_niveau3 bigint, ADD COLUMN IF NOT EXISTS no_niveau4 bigint,
+  ADD COLUMN IF NOT EXISTS no_saison bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false, ADD COLUMN IF NOT EXISTS premiere_date_liv timestamp,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_dispo boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS t_n_artavecstockmin integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_n_artenalerte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_n_artencde integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_n_artenstock integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_updaterecherche timestamp,
+  ADD COLUMN IF NOT EXISTS tag text, ADD COLUMN IF NOT EXISTS vrac boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS zonage text;
+CREATE TABLE IF NOT EXISTS article (no_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE article
+  ADD COLUMN IF NOT EXISTS canet numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS catheo numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS cde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS derniere_date_vte timestamp,
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_dispotaille bigint,
+  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_prelevement bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pa_hc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS paht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS premiere_date_vte timestamp,
+  ADD COLUMN IF NOT EXISTS pva numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvaht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvb numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvd numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pve numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvf numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qcde integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qcim integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qcip integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qloc integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qlv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qrc integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qrd integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qret integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qrev integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qsm integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtraem integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qtrarep integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qvs integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qvt integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS std integer DEFAULT 0, ADD COLUMN IF NOT EXISTS stock integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS code (no_code bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE code
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS iteration_peremption integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS critcode (no_critcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE critcode
+  ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS no_dispotaille bigint, ADD COLUMN IF NOT EXISTS no_libtaille bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS codemag (no_codemag bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE codemag
+  ADD COLUMN IF NOT EXISTS no_prelevement bigint, ADD COLUMN IF NOT EXISTS pva numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvaht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS dispotaille (no_dispotaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE dispotaille
+  ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS date_dispo timestamp,
+  ADD COLUMN IF NOT EXISTS date_dispopack timestamp, ADD COLUMN IF NOT EXISTS date_mep timestamp,
+  ADD COLUMN IF NOT EXISTS dispo integer DEFAULT 0, ADD COLUMN IF NOT EXISTS dispopack integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS libellefour text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_modele bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS stockfourn integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS vractaille boolean DEFAULT false, ADD COLUMN IF NOT EXISTS zonage text;
+CREATE TABLE IF NOT EXISTS libelleproduit (no_libelleproduit bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE libelleproduit
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tailleenachat integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tailleenvente integer DEFAULT 0, ADD COLUMN IF NOT EXISTS unite integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS maxtable (max_no_interne bigint);
+ALTER TABLE maxtable
+  ADD COLUMN IF NOT EXISTS nomtable text PRIMARY KEY;
+CREATE TABLE IF NOT EXISTS mappage (nomtable text);
+ALTER TABLE mappage
+  ADD COLUMN IF NOT EXISTS rno_interne bigint, ADD COLUMN IF NOT EXISTS vno_interne bigint;
+CREATE TABLE IF NOT EXISTS tabledouble (no_tabledouble bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tabledouble
+  ADD COLUMN IF NOT EXISTS no_tablefusion bigint, ADD COLUMN IF NOT EXISTS nomtable text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS refkey text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS tmpmodele (no_tmpmodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tmpmodele
+  ADD COLUMN IF NOT EXISTS dateinsert timestamp, ADD COLUMN IF NOT EXISTS datemodification timestamp,
+  ADD COLUMN IF NOT EXISTS groupinsert text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS tableprepare (no_tableprepare bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tableprepare
+  ADD COLUMN IF NOT EXISTS annuler boolean DEFAULT false, ADD COLUMN IF NOT EXISTS dateinsert timestamp,
+  ADD COLUMN IF NOT EXISTS nbcolis integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
+  ADD COLUMN IF NOT EXISTS nomtable text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS transporteur text;
+CREATE TABLE IF NOT EXISTS tablepreparecritmod (no_tablepreparecritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tablepreparecritmod
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_tableprepare bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS dettar (no_dettar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE dettar
+  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS detplan (no_detplan bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE detplan
+  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
+  ADD COLUMN IF NOT EXISTS no_niveau1 bigint, ADD COLUMN IF NOT EXISTS no_niveau2 bigint,
+  ADD COLUMN IF NOT EXISTS no_niveau3 bigint, ADD COLUMN IF NOT EXISTS no_niveau4 bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS historique (no_historique bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE historique
+  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
+  ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS location (no_location bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE location
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_ligcdecli (no_si_ligcdecli bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_ligcdecli
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_detcdecli (no_si_detcdecli bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_detcdecli
+  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_critmod (no_si_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_critmod
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Customers and mailing
-CREATE TABLE IF NOT EXISTS membre (
-  no_membre bigint PRIMARY KEY DEFAULT nextval('polaris_no'), aa1 integer DEFAULT 0, aa2 integer DEFAULT 0,
-  aa3 integer DEFAULT 0, chef boolean DEFAULT false, crit1 text, crit2 text, crit3 text, ident text,
-  jj1 integer DEFAULT 0, jj2 integer DEFAULT 0, jj3 integer DEFAULT 0, mail text, memo text, mm1 integer DEFAULT 0,
-  mm2 integer DEFAULT 0, mm3 integer DEFAULT 0, no_familleclient bigint, nom text, prenom text,
-  quarantaine integer NOT NULL DEFAULT 0, raisonsociale text, sexe integer DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), tarification integer DEFAULT 0, tel1 text, tel2 text
-);
-CREATE TABLE IF NOT EXISTS familleclient (
-  no_familleclient bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_create timestamp, flag integer DEFAULT 0,
-  no_adresses bigint, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS carte (
-  no_carte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_emit timestamp, date_passage timestamp,
-  date_validite timestamp, montant_cadeaux numeric DEFAULT 0, n_article integer DEFAULT 0, n_passage integer DEFAULT 0,
-  n_point numeric DEFAULT 0, no_membre bigint, no_typecarte bigint, p_rem numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), total_article integer DEFAULT 0,
-  total_passage integer DEFAULT 0, total_vente numeric DEFAULT 0, vente numeric DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS typecarte (
-  no_typecarte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS cartemagasin (
-  no_cartemagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_magasin bigint, no_typecarte bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS codecarte (
-  no_codecarte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_carte bigint, no_code bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS cachemembre (
-  no_cachemembre bigint PRIMARY KEY DEFAULT nextval('polaris_no'), cle text, no_membre bigint, prefix text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS re_client (
-  champ text, no_membre bigint
-);
-CREATE TABLE IF NOT EXISTS clidiffusion (
-  no_clidiffusion bigint PRIMARY KEY DEFAULT nextval('polaris_no'), canal integer DEFAULT 0, libelle text,
-  protected boolean DEFAULT false, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(),
-  tagmeta text
-);
-CREATE TABLE IF NOT EXISTS clidiffusionlien (
-  no_clidiffusionlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_clidiffusion bigint, no_membre bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS mailing (
-  no_mailing bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_clo timestamp, date_exp timestamp,
-  datecreation timestamp, libelle text, maj integer DEFAULT 0, params text, percentprepa integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, stat text, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS mailingmembre (
-  no_mailingmembre bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_bon bigint, no_mailing bigint, no_membre bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE membre
+  ADD COLUMN IF NOT EXISTS aa1 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS aa2 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS aa3 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS chef boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS crit1 text, ADD COLUMN IF NOT EXISTS crit2 text, ADD COLUMN IF NOT EXISTS crit3 text,
+  ADD COLUMN IF NOT EXISTS ident text, ADD COLUMN IF NOT EXISTS jj1 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS jj2 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS jj3 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS mail text, ADD COLUMN IF NOT EXISTS memo text, ADD COLUMN IF NOT EXISTS mm1 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS mm2 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS mm3 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS nom text,
+  ADD COLUMN IF NOT EXISTS prenom text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS sexe integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tarification integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text;
+CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE familleclient
+  ADD COLUMN IF NOT EXISTS date_create timestamp, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_adresses bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS carte (no_carte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE carte
+  ADD COLUMN IF NOT EXISTS date_emit timestamp, ADD COLUMN IF NOT EXISTS date_passage timestamp,
+  ADD COLUMN IF NOT EXISTS date_validite timestamp, ADD COLUMN IF NOT EXISTS montant_cadeaux numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS n_article integer DEFAULT 0, ADD COLUMN IF NOT EXISTS n_passage integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS n_point numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_membre bigint,
+  ADD COLUMN IF NOT EXISTS no_typecarte bigint, ADD COLUMN IF NOT EXISTS p_rem numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS total_article integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS total_passage integer DEFAULT 0, ADD COLUMN IF NOT EXISTS total_vente numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS vente numeric DEFAULT 0;
+CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE typecarte
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS cartemagasin (no_cartemagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE cartemagasin
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_typecarte bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS codecarte (no_codecarte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE codecarte
+  ADD COLUMN IF NOT EXISTS no_carte bigint, ADD COLUMN IF NOT EXISTS no_code bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS cachemembre (no_cachemembre bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE cachemembre
+  ADD COLUMN IF NOT EXISTS cle text, ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS prefix text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS re_client (champ text);
+ALTER TABLE re_client
+  ADD COLUMN IF NOT EXISTS no_membre bigint;
+CREATE TABLE IF NOT EXISTS clidiffusion (no_clidiffusion bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE clidiffusion
+  ADD COLUMN IF NOT EXISTS canal integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tagmeta text;
+CREATE TABLE IF NOT EXISTS clidiffusionlien (no_clidiffusionlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE clidiffusionlien
+  ADD COLUMN IF NOT EXISTS no_clidiffusion bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS mailing (no_mailing bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mailing
+  ADD COLUMN IF NOT EXISTS date_clo timestamp, ADD COLUMN IF NOT EXISTS date_exp timestamp,
+  ADD COLUMN IF NOT EXISTS datecreation timestamp, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS params text,
+  ADD COLUMN IF NOT EXISTS percentprepa integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS stat text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS mailingmembre (no_mailingmembre bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mailingmembre
+  ADD COLUMN IF NOT EXISTS no_bon bigint, ADD COLUMN IF NOT EXISTS no_mailing bigint,
+  ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Sales, payments, vouchers and prepaid cards
-CREATE TABLE IF NOT EXISTS entvte (
-  no_entvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), caisse integer DEFAULT 0, date_vte timestamp,
-  flag_type integer DEFAULT 0, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS ligvte (
-  no_ligvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annulation boolean DEFAULT false, flag integer DEFAULT 0,
-  keytlr bigint, modeecole boolean DEFAULT false, n_debit bigint, no_carte bigint, no_entvte bigint, no_ligvteann bigint,
-  no_vendeur bigint, quarantaine integer NOT NULL DEFAULT 0, signature text, t_lastmodif timestamp DEFAULT now(),
-  transacid text
-);
-CREATE TABLE IF NOT EXISTS detvte (
-  no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, code_tva text, date_vte timestamp,
-  dateliv timestamp, defectueux boolean DEFAULT false, ecotaxeht numeric DEFAULT 0, ecotaxettc numeric DEFAULT 0,
-  garantiedure text, garantielegale text, gdefectueux boolean DEFAULT false, maj integer DEFAULT 0, no_article bigint,
-  no_classification bigint, no_critmod bigint, no_libelleproduit bigint, no_ligvte bigint, pamp numeric DEFAULT 0,
-  pv numeric DEFAULT 0, pvt numeric DEFAULT 0, pvtht numeric DEFAULT 0, pvtttc numeric DEFAULT 0,
-  pvuht numeric DEFAULT 0, pvuttc numeric DEFAULT 0, qt_vte integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  remise numeric DEFAULT 0, remiseartht numeric DEFAULT 0, remiseartttc numeric DEFAULT 0, remiseht numeric DEFAULT 0,
-  service boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), taxe1 numeric DEFAULT 0, taxe1_1 numeric DEFAULT 0,
-  taxe1_2 numeric DEFAULT 0, taxe2 numeric DEFAULT 0, tva numeric DEFAULT 0, valeur_taxe1_1 numeric DEFAULT 0,
-  valeur_taxe1_2 numeric DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS tvavte (
-  no_tvavte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_tva text, ecotaxeht numeric DEFAULT 0,
-  ecotaxettc numeric DEFAULT 0, no_ligvte bigint, pvtht numeric DEFAULT 0, pvtttc numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, remiseartht numeric DEFAULT 0, remiseartttc numeric DEFAULT 0,
-  remiseht numeric DEFAULT 0, remisettc numeric DEFAULT 0, t_lastmodif timestamp DEFAULT now(), taxe1 numeric DEFAULT 0,
-  tva numeric DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS modreg (
-  no_modreg bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_ligvte bigint, no_monnaies bigint, no_reglement bigint,
-  no_rev_reglement bigint, quarantaine integer NOT NULL DEFAULT 0, rg numeric DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), type_reg text
-);
-CREATE TABLE IF NOT EXISTS reglement (
-  no_reglement bigint PRIMARY KEY DEFAULT nextval('polaris_no'), flag integer DEFAULT 0, libelle text, libellecourt text,
-  no_monnaies bigint, quarantaine integer NOT NULL DEFAULT 0, remiseaveugle boolean DEFAULT false,
-  t_lastmodif timestamp DEFAULT now(), type_reg text
-);
-CREATE TABLE IF NOT EXISTS rev_reglement (
-  no_rev_reglement bigint PRIMARY KEY DEFAULT nextval('polaris_no'), flag integer DEFAULT 0, libelle text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), type_reg text
-);
-CREATE TABLE IF NOT EXISTS bon (
-  no_bon bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_emis timestamp, date_retour timestamp,
-  date_validite timestamp, exterieur boolean DEFAULT false, flag integer DEFAULT 0, infotva text, libelle text,
-  list_info_tva text, montant numeric DEFAULT 0, n_retour integer DEFAULT 0, no_code bigint, no_ligvte bigint,
-  no_membre bigint, no_modreg bigint, no_monnaies bigint, no_si_entcdecli bigint, pluscher boolean DEFAULT false,
-  pourcentage numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, reservation integer DEFAULT 0,
-  seuil numeric DEFAULT 0, t_lastmodif timestamp DEFAULT now(), transac_guid text, type_bon integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS cp_param (
-  no_cp_param bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_critmod bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS cp_carte (
-  no_cp_carte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, date_depart timestamp,
-  date_validite timestamp, no_code bigint, no_cp_param bigint, no_membre bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), valeur numeric DEFAULT 0, vendue boolean DEFAULT false,
-  verrou boolean DEFAULT false
-);
-CREATE TABLE IF NOT EXISTS cp_magasin (
-  no_cp_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_cp_param bigint, no_magasin bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS re_critmod (
-  champ text, no_critmod bigint
-);
+CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entvte
+  ADD COLUMN IF NOT EXISTS caisse integer DEFAULT 0, ADD COLUMN IF NOT EXISTS date_vte timestamp,
+  ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS ligvte (no_ligvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ligvte
+  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS n_debit bigint, ADD COLUMN IF NOT EXISTS no_carte bigint,
+  ADD COLUMN IF NOT EXISTS no_entvte bigint, ADD COLUMN IF NOT EXISTS no_ligvteann bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS signature text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS transacid text;
+CREATE TABLE IF NOT EXISTS detvte (no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE detvte
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS code_tva text,
+  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS dateliv timestamp,
+  ADD COLUMN IF NOT EXISTS defectueux boolean DEFAULT false, ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS garantiedure text,
+  ADD COLUMN IF NOT EXISTS garantielegale text, ADD COLUMN IF NOT EXISTS gdefectueux boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
+  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS no_libelleproduit bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvt numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS remise numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remiseartht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remiseartttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS service boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS taxe1_1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS taxe1_2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS taxe2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS valeur_taxe1_1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS valeur_taxe1_2 numeric DEFAULT 0;
+CREATE TABLE IF NOT EXISTS tvavte (no_tvavte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tvavte
+  ADD COLUMN IF NOT EXISTS code_tva text, ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remiseartht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remiseartttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0;
+CREATE TABLE IF NOT EXISTS modreg (no_modreg bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE modreg
+  ADD COLUMN IF NOT EXISTS no_ligvte bigint, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
+  ADD COLUMN IF NOT EXISTS no_reglement bigint, ADD COLUMN IF NOT EXISTS no_rev_reglement bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS rg numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_reg text;
+CREATE TABLE IF NOT EXISTS reglement (no_reglement bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE reglement
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS libellecourt text, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remiseaveugle boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_reg text;
+CREATE TABLE IF NOT EXISTS rev_reglement (no_rev_reglement bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE rev_reglement
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_reg text;
+CREATE TABLE IF NOT EXISTS bon (no_bon bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE bon
+  ADD COLUMN IF NOT EXISTS date_emis timestamp, ADD COLUMN IF NOT EXISTS date_retour timestamp,
+  ADD COLUMN IF NOT EXISTS date_validite timestamp, ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS infotva text,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS list_info_tva text,
+  ADD COLUMN IF NOT EXISTS montant numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS n_retour integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS no_modreg bigint,
+  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint,
+  ADD COLUMN IF NOT EXISTS pluscher boolean DEFAULT false, ADD COLUMN IF NOT EXISTS pourcentage numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS reservation integer DEFAULT 0, ADD COLUMN IF NOT EXISTS seuil numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS transac_guid text,
+  ADD COLUMN IF NOT EXISTS type_bon integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS cp_param (no_cp_param bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE cp_param
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS cp_carte (no_cp_carte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE cp_carte
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS date_depart timestamp,
+  ADD COLUMN IF NOT EXISTS date_validite timestamp, ADD COLUMN IF NOT EXISTS no_code bigint,
+  ADD COLUMN IF NOT EXISTS no_cp_param bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS valeur numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS vendue boolean DEFAULT false, ADD COLUMN IF NOT EXISTS verrou boolean DEFAULT false;
+CREATE TABLE IF NOT EXISTS cp_magasin (no_cp_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE cp_magasin
+  ADD COLUMN IF NOT EXISTS no_cp_param bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS re_critmod (champ text);
+ALTER TABLE re_critmod
+  ADD COLUMN IF NOT EXISTS no_critmod bigint;
 
 -- Sales-side services
-CREATE TABLE IF NOT EXISTS ts_params (
-  no_ts_params bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_critmod bigint, optionxml text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS ts_suivis (
-  no_ts_suivis bigint PRIMARY KEY DEFAULT nextval('polaris_no'), datecreation timestamp, dateenvoie timestamp,
-  daterecuperation timestamp, dateretour timestamp, no_detvte bigint, no_magasin bigint, no_membre bigint,
-  no_ts_params bigint, noteclient text, noteservice text, pvt numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  reglementfait boolean DEFAULT false, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS ts_critmod (
-  no_ts_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_libtaille bigint,
-  no_ts_suivis bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS topventeent (
-  no_topventeent bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date timestamp, libelle text,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS topvente (
-  no_topvente bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, info1 text, info2 text,
-  no_critmod bigint, no_topventeent bigint, position integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS freepry (
-  no_freepry bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, codeclassification text,
-  cptvte integer DEFAULT 0, email text, exclient text, libelle text, montantch numeric DEFAULT 0,
-  no_classification bigint, no_magasin bigint, no_membre bigint, pvttc numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS re_freepry (
-  champ text, no_freepry bigint
-);
-CREATE TABLE IF NOT EXISTS entremisebanque (
-  no_entremisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_remise text, date timestamp, libelle text,
-  no_comptebanque bigint, quarantaine integer NOT NULL DEFAULT 0, remisebanque numeric DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS remisebanque (
-  no_remisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'), quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS budget (
-  no_budget bigint PRIMARY KEY DEFAULT nextval('polaris_no'), montant numeric DEFAULT 0, no_classification bigint,
-  no_collection bigint, no_fournisseur bigint, no_marque bigint, qte integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS objectif (
-  no_objectif bigint PRIMARY KEY DEFAULT nextval('polaris_no'), ca_prev numeric DEFAULT 0, date_vte timestamp,
-  no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS objectifs_vendeur (
-  no_objectifs_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'), ca_prev numeric DEFAULT 0, date_vte timestamp,
-  no_vendeur bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS compterpassage (
-  no_compterpassage bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date timestamp, heure timestamp,
-  idcapteur integer DEFAULT 0, idmachine integer DEFAULT 0, no_magasin bigint, passage integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, sens integer DEFAULT 0, t_lastmaj timestamp,
-  t_lastmodif timestamp DEFAULT now(), tagmeta text
-);
+CREATE TABLE IF NOT EXISTS ts_params (no_ts_params bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ts_params
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS optionxml text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS ts_suivis (no_ts_suivis bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ts_suivis
+  ADD COLUMN IF NOT EXISTS datecreation timestamp, ADD COLUMN IF NOT EXISTS dateenvoie timestamp,
+  ADD COLUMN IF NOT EXISTS daterecuperation timestamp, ADD COLUMN IF NOT EXISTS dateretour timestamp,
+  ADD COLUMN IF NOT EXISTS no_detvte bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS no_ts_params bigint,
+  ADD COLUMN IF NOT EXISTS noteclient text, ADD COLUMN IF NOT EXISTS noteservice text,
+  ADD COLUMN IF NOT EXISTS pvt numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS reglementfait boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS ts_critmod (no_ts_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ts_critmod
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_libtaille bigint,
+  ADD COLUMN IF NOT EXISTS no_ts_suivis bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS topventeent (no_topventeent bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE topventeent
+  ADD COLUMN IF NOT EXISTS date timestamp, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS topvente (no_topvente bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE topvente
+  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS info1 text, ADD COLUMN IF NOT EXISTS info2 text,
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_topventeent bigint,
+  ADD COLUMN IF NOT EXISTS position integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS freepry (no_freepry bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE freepry
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS codeclassification text,
+  ADD COLUMN IF NOT EXISTS cptvte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS email text,
+  ADD COLUMN IF NOT EXISTS exclient text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS montantch numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_classification bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
+  ADD COLUMN IF NOT EXISTS pvttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS re_freepry (champ text);
+ALTER TABLE re_freepry
+  ADD COLUMN IF NOT EXISTS no_freepry bigint;
+CREATE TABLE IF NOT EXISTS entremisebanque (no_entremisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entremisebanque
+  ADD COLUMN IF NOT EXISTS code_remise text, ADD COLUMN IF NOT EXISTS date timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_comptebanque bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remisebanque numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS remisebanque (no_remisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE remisebanque
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS budget (no_budget bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE budget
+  ADD COLUMN IF NOT EXISTS montant numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_classification bigint,
+  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
+  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS objectif (no_objectif bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE objectif
+  ADD COLUMN IF NOT EXISTS ca_prev numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_vte timestamp,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS objectifs_vendeur (no_objectifs_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE objectifs_vendeur
+  ADD COLUMN IF NOT EXISTS ca_prev numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_vte timestamp,
+  ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS compterpassage (no_compterpassage bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE compterpassage
+  ADD COLUMN IF NOT EXISTS date timestamp, ADD COLUMN IF NOT EXISTS heure timestamp,
+  ADD COLUMN IF NOT EXISTS idcapteur integer DEFAULT 0, ADD COLUMN IF NOT EXISTS idmachine integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS passage integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS sens integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmaj timestamp, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS tagmeta text;
 
 -- Store movements (mvt*)
-CREATE TABLE IF NOT EXISTS mvtent (
-  no_mvtent bigint PRIMARY KEY DEFAULT nextval('polaris_no'), autocoef boolean DEFAULT false, coef_pa numeric DEFAULT 0,
-  frais numeric DEFAULT 0, fraiscoef numeric DEFAULT 0, libelle text, multi boolean DEFAULT false, no_collection bigint,
-  no_fournisseur bigint, no_membre bigint, no_membrevte bigint, optionent integer DEFAULT 0, parite numeric DEFAULT 0,
-  politiquedesaisie integer DEFAULT 0, politiqueprixboutique integer DEFAULT 0, politiqueprixcession integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tarification integer DEFAULT 0,
-  textinfo text, typeventeinternet integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS mvtmagasin (
-  no_mvtmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), action boolean DEFAULT false, anciencode bigint,
-  annulation boolean DEFAULT false, code_ent bigint, coef_pa numeric DEFAULT 0, coef_pa_taxe numeric DEFAULT 0,
-  date_ent timestamp, date_modif timestamp, date_vte timestamp, datevaleur timestamp, datevalidation timestamp,
-  flag integer DEFAULT 0, flag_type integer DEFAULT 0, heureutc timestamp, keytlr bigint, mag bigint,
-  maj integer DEFAULT 0, modifsens boolean DEFAULT false, no_collection bigint, no_entmvt bigint, no_magasin bigint,
-  no_magasinlien bigint, no_mvtent bigint, no_mvtmagasinclone bigint, no_mvtmagasinlien bigint, no_rev_profil bigint,
-  print integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, sens integer DEFAULT 0, soustype integer DEFAULT 0,
-  soustypeclone integer DEFAULT 0, t_lastmodif timestamp DEFAULT now(), t_qt_a integer DEFAULT 0,
-  t_qt_cde integer DEFAULT 0, t_qt_mvt integer DEFAULT 0, t_qt_mvtcde integer DEFAULT 0, tag text, tagmeta text,
-  tagvte text, typeent integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS mvtlig (
-  no_mvtlig bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annulation boolean DEFAULT false, code_ligne bigint,
-  flag integer DEFAULT 0, heureutc timestamp, keytlr bigint, maj integer DEFAULT 0, no_critmod bigint, no_entmvt bigint,
-  no_mvtmagasin bigint, no_rev_profil bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), t_qt_a integer DEFAULT 0, t_qt_cde integer DEFAULT 0, t_qt_mvt integer DEFAULT 0,
-  t_qt_mvtcde integer DEFAULT 0, tag text
-);
-CREATE TABLE IF NOT EXISTS mvtdet (
-  no_mvtdet bigint PRIMARY KEY DEFAULT nextval('polaris_no'), maj integer DEFAULT 0, manuel integer DEFAULT 0,
-  metriquepv integer DEFAULT 0, metriqueqte integer DEFAULT 0, no_article bigint, no_mvtlig bigint,
-  ordre integer DEFAULT 0, paht numeric DEFAULT 0, paht2 numeric DEFAULT 0, pamp numeric DEFAULT 0,
-  pcf numeric DEFAULT 0, pcf2 numeric DEFAULT 0, pvht numeric DEFAULT 0, pvht2 numeric DEFAULT 0,
-  pvttc numeric DEFAULT 0, pvttc2 numeric DEFAULT 0, qt_a integer DEFAULT 0, qt_cde integer DEFAULT 0,
-  qt_liv integer DEFAULT 0, qt_mvt integer DEFAULT 0, qt_mvtcde integer DEFAULT 0, qtegratuite integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_code_tva text, t_datevaleur timestamp, t_flag_type integer DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), t_maj integer DEFAULT 0, t_sens integer DEFAULT 0, t_soustype integer DEFAULT 0,
-  t_taxe1 numeric DEFAULT 0, t_taxe2 numeric DEFAULT 0, t_tva numeric DEFAULT 0, t_typeent integer DEFAULT 0,
-  tarification integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS mvtdetdate (
-  no_mvtdetdate bigint PRIMARY KEY DEFAULT nextval('polaris_no'), datevaleur timestamp, no_mvtdet bigint,
-  qt_mvt integer DEFAULT 0, qt_mvtcde integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS mvtcde (
-  no_mvtcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coefpa numeric DEFAULT 0, no_entcde bigint,
-  no_entmvt bigint, no_magasinrec bigint, no_mvtent bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS mvtrec (
-  no_mvtrec bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_entmvt bigint, no_magasinrec bigint, no_mvtent bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS mvtmagasinlien (
-  no_mvtmagasinlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_mvtmagasinref bigint, no_mvtmagasinvers bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tag text
-);
+CREATE TABLE IF NOT EXISTS mvtent (no_mvtent bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtent
+  ADD COLUMN IF NOT EXISTS autocoef boolean DEFAULT false, ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS fraiscoef numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS multi boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
+  ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS no_membrevte bigint,
+  ADD COLUMN IF NOT EXISTS optionent integer DEFAULT 0, ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS politiquedesaisie integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS politiqueprixboutique integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS politiqueprixcession integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tarification integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS textinfo text, ADD COLUMN IF NOT EXISTS typeventeinternet integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtmagasin
+  ADD COLUMN IF NOT EXISTS action boolean DEFAULT false, ADD COLUMN IF NOT EXISTS anciencode bigint,
+  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ent bigint,
+  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS coef_pa_taxe numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS date_modif timestamp,
+  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS datevaleur timestamp,
+  ADD COLUMN IF NOT EXISTS datevalidation timestamp, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0, ADD COLUMN IF NOT EXISTS heureutc timestamp,
+  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS mag bigint,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS modifsens boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_entmvt bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasinclone bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtmagasinlien bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
+  ADD COLUMN IF NOT EXISTS print integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS sens integer DEFAULT 0, ADD COLUMN IF NOT EXISTS soustype integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS soustypeclone integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS t_qt_a integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_qt_cde integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_qt_mvt integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_qt_mvtcde integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tag text, ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS tagvte text,
+  ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS mvtlig (no_mvtlig bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtlig
+  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ligne bigint,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS heureutc timestamp,
+  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_entmvt bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_qt_a integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_qt_cde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_qt_mvt integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_qt_mvtcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS tag text;
+CREATE TABLE IF NOT EXISTS mvtdet (no_mvtdet bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtdet
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS manuel integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS metriquepv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS metriqueqte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_mvtlig bigint,
+  ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0, ADD COLUMN IF NOT EXISTS paht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS paht2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pcf numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pcf2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvht2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvttc2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_a integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_mvt integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_mvtcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtegratuite integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_code_tva text,
+  ADD COLUMN IF NOT EXISTS t_datevaleur timestamp, ADD COLUMN IF NOT EXISTS t_flag_type integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_sens integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_soustype integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_taxe1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS t_taxe2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_tva numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS t_typeent integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tarification integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS mvtdetdate (no_mvtdetdate bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtdetdate
+  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS no_mvtdet bigint,
+  ADD COLUMN IF NOT EXISTS qt_mvt integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_mvtcde integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS mvtcde (no_mvtcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtcde
+  ADD COLUMN IF NOT EXISTS coefpa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_entcde bigint,
+  ADD COLUMN IF NOT EXISTS no_entmvt bigint, ADD COLUMN IF NOT EXISTS no_magasinrec bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS mvtrec (no_mvtrec bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtrec
+  ADD COLUMN IF NOT EXISTS no_entmvt bigint, ADD COLUMN IF NOT EXISTS no_magasinrec bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS mvtmagasinlien (no_mvtmagasinlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtmagasinlien
+  ADD COLUMN IF NOT EXISTS no_mvtmagasinref bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasinvers bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text;
 
 -- Supplier orders and receptions
-CREATE TABLE IF NOT EXISTS entcde (
-  no_entcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'), action integer DEFAULT 0, annulation boolean DEFAULT false,
-  code_ent bigint, coef_pa numeric DEFAULT 0, date_ent timestamp, date_vte timestamp, datevaleur timestamp,
-  entmulti bigint, flag integer DEFAULT 0, flag_type integer DEFAULT 0, frais numeric DEFAULT 0, heureutc timestamp,
-  keytlr bigint, libelle text, maj integer DEFAULT 0, majattend boolean DEFAULT false, majpv integer DEFAULT 0,
-  memo text, multi boolean DEFAULT false, no_collection bigint, no_double_monnaie bigint, no_entcdeclone bigint,
-  no_entcdelien bigint, no_entech bigint, no_fournisseur bigint, no_magasin bigint, no_magasinlien bigint,
-  no_rev_profil bigint, pa numeric DEFAULT 0, parite numeric DEFAULT 0, patheo_ann numeric DEFAULT 0,
-  patheo_liv numeric DEFAULT 0, print integer DEFAULT 0, pv numeric DEFAULT 0, pvht numeric DEFAULT 0,
-  qt_ann integer DEFAULT 0, qt_cde integer DEFAULT 0, qt_liv integer DEFAULT 0, qtreel_liv integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, reliquat boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), tag text,
-  tagmeta text, typeent integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS ligcde (
-  no_ligcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annulation boolean DEFAULT false, code_ligne bigint,
-  date_liv timestamp, heureutc timestamp, libelle text, ligmulti bigint, no_colisgrille bigint, no_critmod bigint,
-  no_entcde bigint, no_rev_profil bigint, pa numeric DEFAULT 0, patheo_ann numeric DEFAULT 0,
-  patheo_liv numeric DEFAULT 0, pv numeric DEFAULT 0, pvht numeric DEFAULT 0, qt_ann integer DEFAULT 0,
-  qt_cde integer DEFAULT 0, qt_liv integer DEFAULT 0, qtecolis integer DEFAULT 0, qtreel_liv integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, reliquat boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), tag text
-);
-CREATE TABLE IF NOT EXISTS detcde (
-  no_detcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'), maj integer DEFAULT 0, metriquepv integer DEFAULT 0,
-  metriqueqte integer DEFAULT 0, no_article bigint, no_ligcde bigint, no_pamonnaies bigint, pa numeric DEFAULT 0,
-  pa2 numeric DEFAULT 0, pa_hc numeric DEFAULT 0, pa_hc2 numeric DEFAULT 0, pamp numeric DEFAULT 0,
-  pcf numeric DEFAULT 0, pcf2 numeric DEFAULT 0, pv numeric DEFAULT 0, pv2 numeric DEFAULT 0, pvht numeric DEFAULT 0,
-  pvht2 numeric DEFAULT 0, qt_a integer DEFAULT 0, qt_ann integer DEFAULT 0, qt_cde integer DEFAULT 0,
-  qt_lcde integer DEFAULT 0, qt_liv integer DEFAULT 0, qt_mvtcde integer DEFAULT 0, qt_reliquat integer DEFAULT 0,
-  qtegratuite integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, statutvte integer DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), taxe1 numeric DEFAULT 0, taxe2 numeric DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS entmvt (
-  no_entmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annulation boolean DEFAULT false, code_ent bigint,
-  coef_pa numeric DEFAULT 0, date_ent timestamp, datevaleur timestamp, entmulti bigint, flag integer DEFAULT 0,
-  flag_type integer DEFAULT 0, frais numeric DEFAULT 0, heureutc timestamp, keytlr bigint, libelle text,
-  maj integer DEFAULT 0, majattend boolean DEFAULT false, majpv integer DEFAULT 0, memo text,
-  multi boolean DEFAULT false, no_collection bigint, no_double_monnaie bigint, no_entcde bigint, no_entech bigint,
-  no_entmvtclone bigint, no_entmvtlien bigint, no_fournisseur bigint, no_magasin bigint, no_rev_profil bigint,
-  pa numeric DEFAULT 0, parite numeric DEFAULT 0, print integer DEFAULT 0, pv numeric DEFAULT 0, pvht numeric DEFAULT 0,
-  qt_liv integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), tag text,
-  tagmeta text, typeent integer DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS ligmvt (
-  no_ligmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'), annulation boolean DEFAULT false, code_ligne bigint,
-  date_liv timestamp, heureutc timestamp, libelle text, ligmulti bigint, no_colisgrille bigint, no_critmod bigint,
-  no_entmvt bigint, no_ligcde bigint, no_ligmvtlien bigint, no_rev_profil bigint, pa numeric DEFAULT 0,
-  pv numeric DEFAULT 0, pvht numeric DEFAULT 0, qt_liv integer DEFAULT 0, qtecolis integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, reliquat boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), tag text
-);
-CREATE TABLE IF NOT EXISTS detmvt (
-  no_detmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'), maj integer DEFAULT 0, metriquepv integer DEFAULT 0,
-  metriqueqte integer DEFAULT 0, no_article bigint, no_detcde bigint, no_ligmvt bigint, no_pamonnaies bigint,
-  pa numeric DEFAULT 0, pa2 numeric DEFAULT 0, pa_hc numeric DEFAULT 0, pa_hc2 numeric DEFAULT 0, pamp numeric DEFAULT 0,
-  pcf numeric DEFAULT 0, pcf2 numeric DEFAULT 0, pv numeric DEFAULT 0, pv2 numeric DEFAULT 0, pvht numeric DEFAULT 0,
-  pvht2 numeric DEFAULT 0, qt_ann integer DEFAULT 0, qt_cde integer DEFAULT 0, qt_lcde integer DEFAULT 0,
-  qt_liv integer DEFAULT 0, qt_reliquat integer DEFAULT 0, qtegratuite integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_datevaleur timestamp, t_flag_type integer DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), t_maj integer DEFAULT 0, taxe1 numeric DEFAULT 0, taxe2 numeric DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS pamonnaies (
-  no_pamonnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_article bigint, no_detcde bigint, no_detmvt bigint,
-  no_monnaies bigint, pa numeric DEFAULT 0, pa_hc numeric DEFAULT 0, pv numeric DEFAULT 0, pvht numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS entech (
-  no_entech bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_ent timestamp, libelle text, no_collection bigint,
-  no_fournisseur bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS valorisation (
-  no_valorisation bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_dispotaille bigint,
-  no_profil bigint, pa numeric DEFAULT 0, pcf numeric DEFAULT 0, pvht numeric DEFAULT 0, pvtht numeric DEFAULT 0,
-  pvttc numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS valorisationlien (
-  no_valorisationlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_ligmvt bigint, no_valorisation bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS entcde (no_entcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entcde
+  ADD COLUMN IF NOT EXISTS action integer DEFAULT 0, ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS code_ent bigint, ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS date_vte timestamp,
+  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS entmulti bigint,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS heureutc timestamp,
+  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS majattend boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS majpv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
+  ADD COLUMN IF NOT EXISTS multi boolean DEFAULT false, ADD COLUMN IF NOT EXISTS no_collection bigint,
+  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_entcdeclone bigint,
+  ADD COLUMN IF NOT EXISTS no_entcdelien bigint, ADD COLUMN IF NOT EXISTS no_entech bigint,
+  ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_magasinlien bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
+  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS patheo_ann numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS patheo_liv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS print integer DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_ann integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qtreel_liv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS reliquat boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS tag text, ADD COLUMN IF NOT EXISTS tagmeta text,
+  ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ligcde (no_ligcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ligcde
+  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ligne bigint,
+  ADD COLUMN IF NOT EXISTS date_liv timestamp, ADD COLUMN IF NOT EXISTS heureutc timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS ligmulti bigint,
+  ADD COLUMN IF NOT EXISTS no_colisgrille bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS no_entcde bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
+  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS patheo_ann numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS patheo_liv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_ann integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qtecolis integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtreel_liv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS reliquat boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS tag text;
+CREATE TABLE IF NOT EXISTS detcde (no_detcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE detcde
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS metriquepv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS metriqueqte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
+  ADD COLUMN IF NOT EXISTS no_ligcde bigint, ADD COLUMN IF NOT EXISTS no_pamonnaies bigint,
+  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pa2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pa_hc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pa_hc2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pcf numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pcf2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pv2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvht2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_a integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_ann integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_lcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_mvtcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_reliquat integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qtegratuite integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS statutvte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS taxe2 numeric DEFAULT 0;
+CREATE TABLE IF NOT EXISTS entmvt (no_entmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entmvt
+  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ent bigint,
+  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_ent timestamp,
+  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS entmulti bigint,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS heureutc timestamp,
+  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS majattend boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS majpv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
+  ADD COLUMN IF NOT EXISTS multi boolean DEFAULT false, ADD COLUMN IF NOT EXISTS no_collection bigint,
+  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_entcde bigint,
+  ADD COLUMN IF NOT EXISTS no_entech bigint, ADD COLUMN IF NOT EXISTS no_entmvtclone bigint,
+  ADD COLUMN IF NOT EXISTS no_entmvtlien bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
+  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS print integer DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ligmvt (no_ligmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ligmvt
+  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ligne bigint,
+  ADD COLUMN IF NOT EXISTS date_liv timestamp, ADD COLUMN IF NOT EXISTS heureutc timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS ligmulti bigint,
+  ADD COLUMN IF NOT EXISTS no_colisgrille bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS no_entmvt bigint, ADD COLUMN IF NOT EXISTS no_ligcde bigint,
+  ADD COLUMN IF NOT EXISTS no_ligmvtlien bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
+  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qtecolis integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS reliquat boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS tag text;
+CREATE TABLE IF NOT EXISTS detmvt (no_detmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE detmvt
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS metriquepv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS metriqueqte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
+  ADD COLUMN IF NOT EXISTS no_detcde bigint, ADD COLUMN IF NOT EXISTS no_ligmvt bigint,
+  ADD COLUMN IF NOT EXISTS no_pamonnaies bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pa2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pa_hc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pa_hc2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pcf numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pcf2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvht2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_ann integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_lcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_reliquat integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtegratuite integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_datevaleur timestamp,
+  ADD COLUMN IF NOT EXISTS t_flag_type integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS t_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS taxe2 numeric DEFAULT 0;
+CREATE TABLE IF NOT EXISTS pamonnaies (no_pamonnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE pamonnaies
+  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_detcde bigint,
+  ADD COLUMN IF NOT EXISTS no_detmvt bigint, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
+  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pa_hc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS entech (no_entech bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entech
+  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS valorisation (no_valorisation bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE valorisation
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_dispotaille bigint,
+  ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pcf numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS valorisationlien (no_valorisationlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE valorisationlien
+  ADD COLUMN IF NOT EXISTS no_ligmvt bigint, ADD COLUMN IF NOT EXISTS no_valorisation bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Barcode batches
-CREATE TABLE IF NOT EXISTS barreent (
-  no_barreent bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coef_pa numeric DEFAULT 0, date_modif timestamp,
-  libelle text, lienauto boolean DEFAULT false, ndemarque bigint, no_invent bigint, no_magasin bigint,
-  no_magasinlien bigint, no_membre bigint, no_profil bigint, no_soldeentete bigint, notask bigint, option text,
-  politiquedesaisie integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, soustype integer DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), t_n_codes_maj integer DEFAULT 0, t_qte integer DEFAULT 0, tag text,
-  transporteur text, typeent integer DEFAULT 0, urllog text
-);
-CREATE TABLE IF NOT EXISTS barrelien (
-  no_barrelien bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_barreent bigint, no_entcde bigint,
-  no_mvtmagasin bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS barrecode (
-  no_barrecode bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, codeid text, date_modif timestamp,
-  no_barreent bigint, pa numeric DEFAULT 0, pv numeric DEFAULT 0, qte integer DEFAULT 0, qtemaj integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS enttrabar (
-  no_enttrabar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coef_pa numeric DEFAULT 0, date timestamp,
-  flag integer DEFAULT 0, libelle text, maj integer DEFAULT 0, memo text, n_codes_maj integer DEFAULT 0,
-  no_collection bigint, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0, soustype integer DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS tracode (
-  no_tracode bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, maj integer DEFAULT 0, no_enttrabar bigint,
-  no_magasin bigint, no_magasinlien bigint, qte_d numeric DEFAULT 0, qte_m numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS tralienbar (
-  no_tralienbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_enttrabar bigint, no_mvtmagasin bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS entrecbar (
-  no_entrecbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coef_pa numeric DEFAULT 0, date timestamp,
-  flag integer DEFAULT 0, libelle text, maj integer DEFAULT 0, memo text, n_codes_maj integer DEFAULT 0,
-  no_collection bigint, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS reccode (
-  no_reccode bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, maj integer DEFAULT 0, no_entrecbar bigint,
-  pa numeric DEFAULT 0, pv numeric DEFAULT 0, qte_d numeric DEFAULT 0, qte_m numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS lienrecbar (
-  no_lienrecbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_entcde bigint, no_entrecbar bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS entmvtbar (
-  no_entmvtbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coef_pa numeric DEFAULT 0, date timestamp,
-  flag integer DEFAULT 0, libelle text, maj integer DEFAULT 0, memo text, n_codes_maj integer DEFAULT 0,
-  no_collection bigint, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS mvtcode (
-  no_mvtcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, maj integer DEFAULT 0, no_entmvtbar bigint,
-  pa numeric DEFAULT 0, pv numeric DEFAULT 0, qte_d numeric DEFAULT 0, qte_m numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS entprixbar (
-  no_entprixbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), alsarticle bigint[], code text,
-  code_magasin smallint DEFAULT 0, code_modele text, coef_pa numeric DEFAULT 0, date timestamp, flag integer DEFAULT 0,
-  libelle text, libelle_niveau1 text, libelle_niveau2 text, libelle_niveau3 text, libelle_niveau4 text,
-  libelle_taille text, magnom text, magville text, maj integer DEFAULT 0, memo text, n_codes_maj integer DEFAULT 0,
-  nb_code integer DEFAULT 0, ndemarque integer DEFAULT 0, no_article bigint, no_code bigint, no_collection bigint,
-  no_critmod bigint, no_libtaille bigint, no_magasin bigint, no_marque bigint, no_soldeentete bigint,
-  no_soldemagasin bigint, nom_code text, nomsociete text, pv_chp numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, sm_valide_fiche integer DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS prixcode (
-  no_prixcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, maj integer DEFAULT 0, no_entprixbar bigint,
-  pa numeric DEFAULT 0, pv numeric DEFAULT 0, qte_d numeric DEFAULT 0, qte_m numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS entinvbar (
-  no_entinvbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'), coef_pa numeric DEFAULT 0, date timestamp,
-  flag integer DEFAULT 0, libelle text, maj integer DEFAULT 0, memo text, n_codes_maj integer DEFAULT 0,
-  no_collection bigint, no_invent bigint, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS invcode (
-  no_invcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code text, no_entinvbar bigint, qte_d numeric DEFAULT 0,
-  qte_m numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS barreent (no_barreent bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE barreent
+  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_modif timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS lienauto boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS ndemarque bigint, ADD COLUMN IF NOT EXISTS no_invent bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
+  ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
+  ADD COLUMN IF NOT EXISTS no_soldeentete bigint, ADD COLUMN IF NOT EXISTS notask bigint,
+  ADD COLUMN IF NOT EXISTS option text, ADD COLUMN IF NOT EXISTS politiquedesaisie integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS soustype integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_n_codes_maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_qte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS tag text,
+  ADD COLUMN IF NOT EXISTS transporteur text, ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS urllog text;
+CREATE TABLE IF NOT EXISTS barrelien (no_barrelien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE barrelien
+  ADD COLUMN IF NOT EXISTS no_barreent bigint, ADD COLUMN IF NOT EXISTS no_entcde bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS barrecode (no_barrecode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE barrecode
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS codeid text,
+  ADD COLUMN IF NOT EXISTS date_modif timestamp, ADD COLUMN IF NOT EXISTS no_barreent bigint,
+  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtemaj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS enttrabar (no_enttrabar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE enttrabar
+  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
+  ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_collection bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS soustype integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS tracode (no_tracode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tracode
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_enttrabar bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_magasinlien bigint, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS tralienbar (no_tralienbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tralienbar
+  ADD COLUMN IF NOT EXISTS no_enttrabar bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS entrecbar (no_entrecbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entrecbar
+  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
+  ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_collection bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS reccode (no_reccode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE reccode
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_entrecbar bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS lienrecbar (no_lienrecbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lienrecbar
+  ADD COLUMN IF NOT EXISTS no_entcde bigint, ADD COLUMN IF NOT EXISTS no_entrecbar bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS entmvtbar (no_entmvtbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entmvtbar
+  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
+  ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_collection bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS mvtcode (no_mvtcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtcode
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_entmvtbar bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS entprixbar (no_entprixbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entprixbar
+  ADD COLUMN IF NOT EXISTS alsarticle bigint[], ADD COLUMN IF NOT EXISTS code text,
+  ADD COLUMN IF NOT EXISTS code_magasin smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS code_modele text,
+  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS libelle_niveau1 text, ADD COLUMN IF NOT EXISTS libelle_niveau2 text,
+  ADD COLUMN IF NOT EXISTS libelle_niveau3 text, ADD COLUMN IF NOT EXISTS libelle_niveau4 text,
+  ADD COLUMN IF NOT EXISTS libelle_taille text, ADD COLUMN IF NOT EXISTS magnom text,
+  ADD COLUMN IF NOT EXISTS magville text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS memo text, ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS nb_code integer DEFAULT 0, ADD COLUMN IF NOT EXISTS ndemarque integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_code bigint,
+  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_soldeentete bigint,
+  ADD COLUMN IF NOT EXISTS no_soldemagasin bigint, ADD COLUMN IF NOT EXISTS nom_code text,
+  ADD COLUMN IF NOT EXISTS nomsociete text, ADD COLUMN IF NOT EXISTS pv_chp numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS sm_valide_fiche integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS prixcode (no_prixcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE prixcode
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_entprixbar bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS entinvbar (no_entinvbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE entinvbar
+  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
+  ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_collection bigint,
+  ADD COLUMN IF NOT EXISTS no_invent bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS invcode (no_invcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE invcode
+  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS no_entinvbar bigint,
+  ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Stock counts
-CREATE TABLE IF NOT EXISTS invent (
-  no_invent bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date timestamp, date_derniere_prepa timestamp, filtre text,
-  libelle text, newformat boolean DEFAULT false, no_entmvt bigint, no_monnaies bigint, percentprepa integer DEFAULT 0,
-  priv boolean DEFAULT false, quarantaine integer NOT NULL DEFAULT 0, stat integer DEFAULT 0, state integer DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS invmagasin (
-  no_invmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_invent bigint, no_magasin bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS invarticle (
-  no_invarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'), decote numeric DEFAULT 0, no_article bigint,
-  no_invent bigint, no_invmagasin bigint, pamp numeric DEFAULT 0, qsb integer DEFAULT 0, qsi integer DEFAULT 0,
-  qsr integer DEFAULT 0, qtransit integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS invcritmod (
-  no_invcritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_invent bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS invnewarticle (
-  no_invnewarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'), decote numeric DEFAULT 0, no_article bigint,
-  no_invent bigint, no_invmagasin bigint, pamp numeric DEFAULT 0, qsb integer DEFAULT 0, qsi integer DEFAULT 0,
-  qsr integer DEFAULT 0, qtransit integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS invnewcritmod (
-  no_invnewcritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_invent bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS invent (no_invent bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE invent
+  ADD COLUMN IF NOT EXISTS date timestamp, ADD COLUMN IF NOT EXISTS date_derniere_prepa timestamp,
+  ADD COLUMN IF NOT EXISTS filtre text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS newformat boolean DEFAULT false, ADD COLUMN IF NOT EXISTS no_entmvt bigint,
+  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS percentprepa integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS priv boolean DEFAULT false, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS stat integer DEFAULT 0, ADD COLUMN IF NOT EXISTS state integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS invmagasin (no_invmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE invmagasin
+  ADD COLUMN IF NOT EXISTS no_invent bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS invarticle (no_invarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE invarticle
+  ADD COLUMN IF NOT EXISTS decote numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
+  ADD COLUMN IF NOT EXISTS no_invent bigint, ADD COLUMN IF NOT EXISTS no_invmagasin bigint,
+  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qsb integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qsi integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qsr integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qtransit integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS invcritmod (no_invcritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE invcritmod
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_invent bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS invnewarticle (no_invnewarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE invnewarticle
+  ADD COLUMN IF NOT EXISTS decote numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
+  ADD COLUMN IF NOT EXISTS no_invent bigint, ADD COLUMN IF NOT EXISTS no_invmagasin bigint,
+  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qsb integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qsi integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qsr integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qtransit integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS invnewcritmod (no_invnewcritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE invnewcritmod
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_invent bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Invoices
-CREATE TABLE IF NOT EXISTS facture (
-  no_facture bigint PRIMARY KEY DEFAULT nextval('polaris_no'), ac_adresse1 text, ac_adresse2 text, ac_adresse3 text,
-  ac_code_naf text, ac_code_poste text, ac_nom text, ac_pays text, ac_raisonsociale text, ac_rcs text, ac_siret text,
-  ac_tva_intra text, ac_ville text, acompte numeric DEFAULT 0, action integer DEFAULT 0, annee integer DEFAULT 0,
-  codefacture bigint, codefsoc text, datecreation timestamp, dateexigibilite timestamp, dateimpression timestamp,
-  ecotaxeht numeric DEFAULT 0, ecotaxettc numeric DEFAULT 0, frais numeric DEFAULT 0, heure timestamp,
-  heureutc timestamp, modeecole boolean DEFAULT false, montantnet numeric DEFAULT 0, montantpartaux text,
-  n_ligne integer DEFAULT 0, no_familleclient bigint, no_last_facture bigint, no_magasin bigint, no_magasine bigint,
-  no_membre bigint, no_rev_client bigint, no_rev_entite bigint, no_rev_profil bigint, no_societe bigint,
-  no_societee bigint, nolien integer DEFAULT 0, nomlogiciel text, note text, pvtht numeric DEFAULT 0,
-  pvtttc numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, remiseht numeric DEFAULT 0,
-  remisettc numeric DEFAULT 0, sens integer DEFAULT 0, signature text, t_annulation boolean DEFAULT false,
-  t_lastmodif timestamp DEFAULT now(), t_no_new_facture bigint, t_nolien integer DEFAULT 0, ticket integer DEFAULT 0,
-  tva numeric DEFAULT 0, type integer DEFAULT 0, typeservice integer DEFAULT 0, typeversion integer DEFAULT 0,
-  version bigint
-);
-CREATE TABLE IF NOT EXISTS facturelig (
-  no_facturelig bigint PRIMARY KEY DEFAULT nextval('polaris_no'), categorie1 text, categorie2 text, categorie3 text,
-  categorie4 text, classificationlibelle text, code text, code_modele text, code_tva text, codeclassification text,
-  coderef text, dateliv timestamp, ecotaxe boolean DEFAULT false, ecotaxeht numeric DEFAULT 0,
-  ecotaxettc numeric DEFAULT 0, garantiedure text, garantielegale text, libelleproduit text, marque text, niveau1 text,
-  niveau2 text, niveau3 text, niveau4 text, nligne integer DEFAULT 0, no_detvte bigint, no_facture bigint,
-  no_facturelien bigint, no_mvtdet bigint, pvtht numeric DEFAULT 0, pvtttc numeric DEFAULT 0, pvuht numeric DEFAULT 0,
-  pvuttc numeric DEFAULT 0, qt_vte integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, remiseht numeric DEFAULT 0,
-  remisettc numeric DEFAULT 0, service boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), taille text,
-  taxe1 numeric DEFAULT 0, taxe1_1 numeric DEFAULT 0, taxe1_2 numeric DEFAULT 0, taxe2 numeric DEFAULT 0,
-  tva numeric DEFAULT 0, unite text, valeur_taxe1_1 numeric DEFAULT 0, valeur_taxe1_2 numeric DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS facturelien (
-  no_facturelien bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_facture bigint, no_ligvte bigint,
-  no_magasin bigint, no_mvtmagasin bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS facturemodreg (
-  no_facturemodreg bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_facturelien bigint,
-  no_modreg bigint, quarantaine integer NOT NULL DEFAULT 0, rg numeric DEFAULT 0, t_lastmodif timestamp DEFAULT now(),
-  type_reg text
-);
-CREATE TABLE IF NOT EXISTS ligvtefacture (
-  no_ligvtefacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_facture bigint, no_ligvte bigint,
-  no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS mvtmagasinfacture (
-  no_mvtmagasinfacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_facture bigint, no_ligvte bigint,
-  no_magasin bigint, no_mvtmagasin bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS tvafacture (
-  no_tvafacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_tva text, ecotaxeht numeric DEFAULT 0,
-  ecotaxettc numeric DEFAULT 0, no_facture bigint, pvtht numeric DEFAULT 0, pvtttc numeric DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, remiseartht numeric DEFAULT 0, remiseartttc numeric DEFAULT 0,
-  remiseht numeric DEFAULT 0, remisettc numeric DEFAULT 0, t_lastmodif timestamp DEFAULT now(), taxe1 numeric DEFAULT 0,
-  tva numeric DEFAULT 0
-);
-CREATE TABLE IF NOT EXISTS duplicata (
-  no_duplicata bigint PRIMARY KEY DEFAULT nextval('polaris_no'), heure timestamp, motif text, no_facture bigint,
-  no_rev_user bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(),
-  ticket integer DEFAULT 0, type_impression integer DEFAULT 0, version bigint
-);
+CREATE TABLE IF NOT EXISTS facture (no_facture bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE facture
+  ADD COLUMN IF NOT EXISTS ac_adresse1 text, ADD COLUMN IF NOT EXISTS ac_adresse2 text,
+  ADD COLUMN IF NOT EXISTS ac_adresse3 text, ADD COLUMN IF NOT EXISTS ac_code_naf text,
+  ADD COLUMN IF NOT EXISTS ac_code_poste text, ADD COLUMN IF NOT EXISTS ac_nom text,
+  ADD COLUMN IF NOT EXISTS ac_pays text, ADD COLUMN IF NOT EXISTS ac_raisonsociale text,
+  ADD COLUMN IF NOT EXISTS ac_rcs text, ADD COLUMN IF NOT EXISTS ac_siret text,
+  ADD COLUMN IF NOT EXISTS ac_tva_intra text, ADD COLUMN IF NOT EXISTS ac_ville text,
+  ADD COLUMN IF NOT EXISTS acompte numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS action integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS codefacture bigint,
+  ADD COLUMN IF NOT EXISTS codefsoc text, ADD COLUMN IF NOT EXISTS datecreation timestamp,
+  ADD COLUMN IF NOT EXISTS dateexigibilite timestamp, ADD COLUMN IF NOT EXISTS dateimpression timestamp,
+  ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS heure timestamp,
+  ADD COLUMN IF NOT EXISTS heureutc timestamp, ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS montantnet numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS montantpartaux text,
+  ADD COLUMN IF NOT EXISTS n_ligne integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_familleclient bigint,
+  ADD COLUMN IF NOT EXISTS no_last_facture bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_magasine bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
+  ADD COLUMN IF NOT EXISTS no_rev_client bigint, ADD COLUMN IF NOT EXISTS no_rev_entite bigint,
+  ADD COLUMN IF NOT EXISTS no_rev_profil bigint, ADD COLUMN IF NOT EXISTS no_societe bigint,
+  ADD COLUMN IF NOT EXISTS no_societee bigint, ADD COLUMN IF NOT EXISTS nolien integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS nomlogiciel text, ADD COLUMN IF NOT EXISTS note text,
+  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS sens integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS signature text, ADD COLUMN IF NOT EXISTS t_annulation boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_no_new_facture bigint,
+  ADD COLUMN IF NOT EXISTS t_nolien integer DEFAULT 0, ADD COLUMN IF NOT EXISTS ticket integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS type integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS typeservice integer DEFAULT 0, ADD COLUMN IF NOT EXISTS typeversion integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS version bigint;
+CREATE TABLE IF NOT EXISTS facturelig (no_facturelig bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE facturelig
+  ADD COLUMN IF NOT EXISTS categorie1 text, ADD COLUMN IF NOT EXISTS categorie2 text,
+  ADD COLUMN IF NOT EXISTS categorie3 text, ADD COLUMN IF NOT EXISTS categorie4 text,
+  ADD COLUMN IF NOT EXISTS classificationlibelle text, ADD COLUMN IF NOT EXISTS code text,
+  ADD COLUMN IF NOT EXISTS code_modele text, ADD COLUMN IF NOT EXISTS code_tva text,
+  ADD COLUMN IF NOT EXISTS codeclassification text, ADD COLUMN IF NOT EXISTS coderef text,
+  ADD COLUMN IF NOT EXISTS dateliv timestamp, ADD COLUMN IF NOT EXISTS ecotaxe boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
+  ADD COLUMN IF NOT EXISTS libelleproduit text, ADD COLUMN IF NOT EXISTS marque text,
+  ADD COLUMN IF NOT EXISTS niveau1 text, ADD COLUMN IF NOT EXISTS niveau2 text, ADD COLUMN IF NOT EXISTS niveau3 text,
+  ADD COLUMN IF NOT EXISTS niveau4 text, ADD COLUMN IF NOT EXISTS nligne integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_detvte bigint, ADD COLUMN IF NOT EXISTS no_facture bigint,
+  ADD COLUMN IF NOT EXISTS no_facturelien bigint, ADD COLUMN IF NOT EXISTS no_mvtdet bigint,
+  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS service boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS taille text, ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS taxe1_1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS taxe1_2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS taxe2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS unite text, ADD COLUMN IF NOT EXISTS valeur_taxe1_1 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS valeur_taxe1_2 numeric DEFAULT 0;
+CREATE TABLE IF NOT EXISTS facturelien (no_facturelien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE facturelien
+  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS facturemodreg (no_facturemodreg bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE facturemodreg
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_facturelien bigint,
+  ADD COLUMN IF NOT EXISTS no_modreg bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS rg numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS type_reg text;
+CREATE TABLE IF NOT EXISTS ligvtefacture (no_ligvtefacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ligvtefacture
+  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS mvtmagasinfacture (no_mvtmagasinfacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mvtmagasinfacture
+  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS tvafacture (no_tvafacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE tvafacture
+  ADD COLUMN IF NOT EXISTS code_tva text, ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_facture bigint,
+  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remiseartht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remiseartttc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0;
+CREATE TABLE IF NOT EXISTS duplicata (no_duplicata bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE duplicata
+  ADD COLUMN IF NOT EXISTS heure timestamp, ADD COLUMN IF NOT EXISTS motif text,
+  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_rev_user bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS ticket integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS type_impression integer DEFAULT 0, ADD COLUMN IF NOT EXISTS version bigint;
 
 -- Lot plans, promotions and markdowns
-CREATE TABLE IF NOT EXISTS lotplan (
-  no_lotplan bigint PRIMARY KEY DEFAULT nextval('polaris_no'), datedebut timestamp, datefin timestamp, libelle text,
-  maj integer DEFAULT 0, no_entmvt bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS lotplanmagasin (
-  no_lotplanmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_lotplan bigint,
-  no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0, stock integer DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS lot (
-  no_lot bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_lotplan bigint, qte integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS lotprix (
-  no_lotprix bigint PRIMARY KEY DEFAULT nextval('polaris_no'), autoriser boolean DEFAULT false, newpv numeric DEFAULT 0,
-  newqte integer DEFAULT 0, no_article bigint, no_lottaille bigint, no_magasin bigint, p100 numeric DEFAULT 0,
-  pv numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS lottaille (
-  no_lottaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_libtaille bigint, no_lot bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS lotcomposant (
-  no_lotcomposant bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_critmod bigint, no_libtaille bigint,
-  no_lot bigint, qte integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS lotcomposanttaille (
-  no_lotcomposanttaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_libtaille bigint, no_lotcomposant bigint,
-  no_lottaille bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS promogroup (
-  no_promogroup bigint PRIMARY KEY DEFAULT nextval('polaris_no'), isdernier boolean DEFAULT false,
-  isfixe boolean DEFAULT false, isnonlimite boolean DEFAULT false, isroundeuro boolean DEFAULT false, libelle text,
-  montantbase numeric DEFAULT 0, montantremise numeric DEFAULT 0, no_lotplan bigint, pourcentage numeric DEFAULT 0,
-  pvfixe numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, remisemontant boolean DEFAULT false,
-  solde boolean DEFAULT false, t_lastmodif timestamp DEFAULT now(), tousles boolean DEFAULT false,
-  vterfs boolean DEFAULT false
-);
-CREATE TABLE IF NOT EXISTS promounite (
-  no_promounite bigint PRIMARY KEY DEFAULT nextval('polaris_no'), filtrexml text, no_promogroup bigint,
-  qte integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS soldeentete (
-  no_soldeentete bigint PRIMARY KEY DEFAULT nextval('polaris_no'), alldate boolean DEFAULT false, code text,
-  date_debut timestamp, date_fin timestamp, internet boolean DEFAULT false, libelle text, magasin boolean DEFAULT false,
-  ndemarque integer DEFAULT 0, promotion boolean DEFAULT false, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now(), typearrondi text
-);
-CREATE TABLE IF NOT EXISTS soldemagasin (
-  no_soldemagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), acqtet integer DEFAULT 0, adqet integer DEFAULT 0,
-  apamp numeric DEFAULT 0, asquet integer DEFAULT 0, date1 timestamp, date2 timestamp, date3 timestamp, date4 timestamp,
-  date5 timestamp, date6 timestamp, date_fin timestamp, description text, dqtet integer DEFAULT 0,
-  isauto boolean DEFAULT false, madate timestamp, maheure timestamp, no_magasin bigint, no_soldeentete bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS soldeprix (
-  no_soldeprix bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_article bigint, no_soldemagasin bigint,
-  p1 numeric DEFAULT 0, p2 numeric DEFAULT 0, p3 numeric DEFAULT 0, p4 numeric DEFAULT 0, p5 numeric DEFAULT 0,
-  p6 numeric DEFAULT 0, pvs1 numeric DEFAULT 0, pvs2 numeric DEFAULT 0, pvs3 numeric DEFAULT 0, pvs4 numeric DEFAULT 0,
-  pvs5 numeric DEFAULT 0, pvs6 numeric DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS lotplan (no_lotplan bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lotplan
+  ADD COLUMN IF NOT EXISTS datedebut timestamp, ADD COLUMN IF NOT EXISTS datefin timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_entmvt bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS lotplanmagasin (no_lotplanmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lotplanmagasin
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_lotplan bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS stock integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS lot (no_lot bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lot
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_lotplan bigint,
+  ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS lotprix (no_lotprix bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lotprix
+  ADD COLUMN IF NOT EXISTS autoriser boolean DEFAULT false, ADD COLUMN IF NOT EXISTS newpv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS newqte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
+  ADD COLUMN IF NOT EXISTS no_lottaille bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS p100 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS lottaille (no_lottaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lottaille
+  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_lot bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS lotcomposant (no_lotcomposant bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lotcomposant
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_libtaille bigint,
+  ADD COLUMN IF NOT EXISTS no_lot bigint, ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS lotcomposanttaille (no_lotcomposanttaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE lotcomposanttaille
+  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_lotcomposant bigint,
+  ADD COLUMN IF NOT EXISTS no_lottaille bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS promogroup (no_promogroup bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE promogroup
+  ADD COLUMN IF NOT EXISTS isdernier boolean DEFAULT false, ADD COLUMN IF NOT EXISTS isfixe boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS isnonlimite boolean DEFAULT false, ADD COLUMN IF NOT EXISTS isroundeuro boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS montantbase numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS montantremise numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_lotplan bigint,
+  ADD COLUMN IF NOT EXISTS pourcentage numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvfixe numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS remisemontant boolean DEFAULT false, ADD COLUMN IF NOT EXISTS solde boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tousles boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS vterfs boolean DEFAULT false;
+CREATE TABLE IF NOT EXISTS promounite (no_promounite bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE promounite
+  ADD COLUMN IF NOT EXISTS filtrexml text, ADD COLUMN IF NOT EXISTS no_promogroup bigint,
+  ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS soldeentete (no_soldeentete bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE soldeentete
+  ADD COLUMN IF NOT EXISTS alldate boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code text,
+  ADD COLUMN IF NOT EXISTS date_debut timestamp, ADD COLUMN IF NOT EXISTS date_fin timestamp,
+  ADD COLUMN IF NOT EXISTS internet boolean DEFAULT false, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS magasin boolean DEFAULT false, ADD COLUMN IF NOT EXISTS ndemarque integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS promotion boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS typearrondi text;
+CREATE TABLE IF NOT EXISTS soldemagasin (no_soldemagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE soldemagasin
+  ADD COLUMN IF NOT EXISTS acqtet integer DEFAULT 0, ADD COLUMN IF NOT EXISTS adqet integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS apamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS asquet integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS date1 timestamp, ADD COLUMN IF NOT EXISTS date2 timestamp,
+  ADD COLUMN IF NOT EXISTS date3 timestamp, ADD COLUMN IF NOT EXISTS date4 timestamp,
+  ADD COLUMN IF NOT EXISTS date5 timestamp, ADD COLUMN IF NOT EXISTS date6 timestamp,
+  ADD COLUMN IF NOT EXISTS date_fin timestamp, ADD COLUMN IF NOT EXISTS description text,
+  ADD COLUMN IF NOT EXISTS dqtet integer DEFAULT 0, ADD COLUMN IF NOT EXISTS isauto boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS madate timestamp, ADD COLUMN IF NOT EXISTS maheure timestamp,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_soldeentete bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS soldeprix (no_soldeprix bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE soldeprix
+  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_soldemagasin bigint,
+  ADD COLUMN IF NOT EXISTS p1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS p2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS p3 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS p4 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS p5 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS p6 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvs1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvs2 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvs3 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvs4 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvs5 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvs6 numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Alerts, tasks, definitions and system
-CREATE TABLE IF NOT EXISTS alerte (
-  no_alerte bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date date, filtre text, libelle text,
-  nb_jours integer DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(),
-  type_alerte integer DEFAULT 0, valeur text
-);
-CREATE TABLE IF NOT EXISTS alerte_article (
-  no_alerte_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_debut timestamp, date_fin timestamp,
-  enalerte boolean DEFAULT false, no_alerte bigint, no_article bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS task (
-  no_task bigint PRIMARY KEY DEFAULT nextval('polaris_no'), date_modif timestamp, libelle text, no_barreent bigint,
-  no_ligvte bigint, no_magasin bigint, no_mvtmagasin bigint, no_profil bigint, no_si_entcdecli bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now(), traite boolean DEFAULT false,
-  traite2 boolean DEFAULT false, typeent integer DEFAULT 0, urllog text
-);
-CREATE TABLE IF NOT EXISTS operations (
-  no_operations bigint PRIMARY KEY DEFAULT nextval('polaris_no'), flag integer DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS definitions (
-  no_definitions bigint PRIMARY KEY DEFAULT nextval('polaris_no'), category integer DEFAULT 0, def text,
-  enabled boolean DEFAULT false, libelle text, md5 text, no_profil text, path text, protected boolean DEFAULT false,
-  quarantaine integer NOT NULL DEFAULT 0, revision integer DEFAULT 0, selector text, t_lastmodif timestamp DEFAULT now(),
-  uid text
-);
-CREATE TABLE IF NOT EXISTS mini_report_profil (
-  no_mini_report_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'), location text, no_definitions bigint,
-  no_profil bigint, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS alerte (no_alerte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE alerte
+  ADD COLUMN IF NOT EXISTS date date, ADD COLUMN IF NOT EXISTS filtre text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS nb_jours integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_alerte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS valeur text;
+CREATE TABLE IF NOT EXISTS alerte_article (no_alerte_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE alerte_article
+  ADD COLUMN IF NOT EXISTS date_debut timestamp, ADD COLUMN IF NOT EXISTS date_fin timestamp,
+  ADD COLUMN IF NOT EXISTS enalerte boolean DEFAULT false, ADD COLUMN IF NOT EXISTS no_alerte bigint,
+  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE task
+  ADD COLUMN IF NOT EXISTS date_modif timestamp, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_barreent bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint,
+  ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS traite boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS traite2 boolean DEFAULT false, ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS urllog text;
+CREATE TABLE IF NOT EXISTS operations (no_operations bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE operations
+  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS definitions (no_definitions bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE definitions
+  ADD COLUMN IF NOT EXISTS category integer DEFAULT 0, ADD COLUMN IF NOT EXISTS def text,
+  ADD COLUMN IF NOT EXISTS enabled boolean DEFAULT false, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS no_profil text, ADD COLUMN IF NOT EXISTS path text,
+  ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS revision integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS selector text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS uid text;
+CREATE TABLE IF NOT EXISTS mini_report_profil (no_mini_report_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE mini_report_profil
+  ADD COLUMN IF NOT EXISTS location text, ADD COLUMN IF NOT EXISTS no_definitions bigint,
+  ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+
+-- Column types 006's C# casts read exactly ((TypeQuarantaine)/(int) quarantaine, (int) typeent, (short) code_magasin), over earlier sections
+DROP VIEW IF EXISTS _view_magasinc, _view_magasind, _view_magasinf7;
+ALTER TABLE categorie1 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie2 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie3 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie4 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE classification ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE critmod ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE entvte ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE familleclient ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE fournisseur ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE magasin ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE marque ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE membre ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE modele ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtent ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtmagasin ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE pays ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE societe ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE sous_famille ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE task ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE tmpmodele ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE typecarte ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE vendeur ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtmagasin ALTER COLUMN typeent DROP DEFAULT, ALTER COLUMN typeent TYPE integer USING NULLIF(typeent::text, '')::integer,
+  ALTER COLUMN typeent SET DEFAULT 0;
+ALTER TABLE magasin ALTER COLUMN code_magasin TYPE smallint;
+CREATE VIEW _view_magasinc AS SELECT m.no_magasin AS no_magasinc, m.* FROM magasin AS m;
+CREATE VIEW _view_magasind AS SELECT m.no_magasin AS no_magasind, m.* FROM magasin AS m;
+CREATE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
 
 
 -- SQL functions called by 006's queries
@@ -1214,32 +1703,30 @@ CREATE OR REPLACE VIEW _view_histo_vte AS
 CREATE OR REPLACE VIEW _view_histo_traemission AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_traemissiontheorique AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_trareception AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_receptransit AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_vtegros AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 192 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 192 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_mvt AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt * COALESCE(d.t_sens, mm.sens, 1) AS qte, d.qt_mvt * COALESCE(d.t_sens, mm.sens, 1) * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 2 AND mm.maj = 2 AND NOT mm.annulation
+  WHERE mm.typeent = 2 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false)
   UNION ALL
   SELECT d.no_article, e.date_ent, d.qt_liv, d.qt_liv * d.pa
   FROM detmvt AS d JOIN ligmvt AS l USING (no_ligmvt) JOIN entmvt AS e USING (no_entmvt) WHERE NOT e.annulation AND e.quarantaine = 0;
-CREATE OR REPLACE VIEW _view_magasind AS SELECT m.no_magasin AS no_magasind, m.* FROM magasin AS m;
-CREATE OR REPLACE VIEW _view_magasinc AS SELECT m.no_magasin AS no_magasinc, m.* FROM magasin AS m;
 CREATE OR REPLACE VIEW _view_code_guid AS
   SELECT g AS no_code_guid, '*' || upper(substr(md5(random()::text || clock_timestamp()::text || g), 1, 10)) || '*' AS code
   FROM generate_series(1, 200) AS g;
