@@ -172,6 +172,7 @@ CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
 
 -- 006_norteRo
 -- Tables, views and functions read and written by part 006_norteRo (jobs N1-N38); 16384 is each table's default row.
+SET client_min_messages = warning;
 
 -- Countries, postcodes, currencies and taxes
 CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
