@@ -174,13 +174,6 @@ SET client_min_messages = warning;
 
 -- Countries, postcodes, currencies and taxes
 CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE pays
-  ADD COLUMN IF NOT EXISTS codeiso text, ADD COLUMN IF NOT EXISTS indicatif text, ADD COLUMN IF NOT EXISTS pays text,
-  ADD COLUMN IF NOT EXISTS province text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS ue boolean DEFAULT false;
-CREATE TABLE IF NOT EXISTS code_postal (no_code_postal bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE code_postal
-  ADD COLUMN IF NOT EXISTS code_poste text, ADD COLUMN IF NOT EXISTS lat double precision DEFAULT 0,
 ALTER TABLE pays ADD COLUMN IF NOT EXISTS codeiso text, ADD COLUMN IF NOT EXISTS indicatif text,
   ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS province text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -193,17 +186,6 @@ ALTER TABLE code_postal ADD COLUMN IF NOT EXISTS code_poste text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS ville text;
 CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE monnaies
-  ADD COLUMN IF NOT EXISTS code_int text, ADD COLUMN IF NOT EXISTS code_int_a text, ADD COLUMN IF NOT EXISTS nom text,
-  ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS symbole text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS groupe_taxe (no_groupe_taxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE groupe_taxe
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS taxe (no_taxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE taxe
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint,
 ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS code_int text, ADD COLUMN IF NOT EXISTS code_int_a text,
   ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS symbole text,
@@ -217,15 +199,6 @@ ALTER TABLE taxe ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS tauxtaxe (no_tauxtaxe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tauxtaxe
-  ADD COLUMN IF NOT EXISTS date_debut timestamp, ADD COLUMN IF NOT EXISTS date_fin timestamp,
-  ADD COLUMN IF NOT EXISTS no_taxe bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taux numeric DEFAULT 0;
-CREATE TABLE IF NOT EXISTS adresses (no_adresses bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE adresses
-  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS mail text, ADD COLUMN IF NOT EXISTS memo text, ADD COLUMN IF NOT EXISTS no_pays bigint,
 ALTER TABLE tauxtaxe ADD COLUMN IF NOT EXISTS date_debut timestamp,
   ADD COLUMN IF NOT EXISTS date_fin timestamp, ADD COLUMN IF NOT EXISTS no_taxe bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -243,12 +216,6 @@ ALTER TABLE adresses ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT E
 
 -- Companies, stores, users and salespeople
 CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE societe
-  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
-  ADD COLUMN IF NOT EXISTS capitalsocial numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS code_naf text,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS codefsoc text,
-  ADD COLUMN IF NOT EXISTS date_exercice timestamp, ADD COLUMN IF NOT EXISTS fact_lib text,
-  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS formejuridique text, ADD COLUMN IF NOT EXISTS mail1 text,
 ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
   ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS capitalsocial numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS code_postal text,
@@ -261,32 +228,6 @@ ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EX
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS rcs text,
   ADD COLUMN IF NOT EXISTS rm text, ADD COLUMN IF NOT EXISTS siret text,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
-  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tva_intra text, ADD COLUMN IF NOT EXISTS ville text,
-  ADD COLUMN IF NOT EXISTS villedugreffe text, ADD COLUMN IF NOT EXISTS web1 text;
-CREATE TABLE IF NOT EXISTS rev_entite (no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE rev_entite
-  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
-  ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS code_postal text,
-  ADD COLUMN IF NOT EXISTS code_poste text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS pays text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS raisonsociale text,
-  ADD COLUMN IF NOT EXISTS rcs text, ADD COLUMN IF NOT EXISTS siret text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
-  ADD COLUMN IF NOT EXISTS tva_intra text, ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE magasin
-  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
-  ADD COLUMN IF NOT EXISTS attrs integer DEFAULT 0, ADD COLUMN IF NOT EXISTS code_depot bigint,
-  ADD COLUMN IF NOT EXISTS code_magasin smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS code_postal text,
-  ADD COLUMN IF NOT EXISTS codefederal text, ADD COLUMN IF NOT EXISTS codeprovinciale text,
-  ADD COLUMN IF NOT EXISTS dimanche_hd text, ADD COLUMN IF NOT EXISTS dimanche_hf text,
-  ADD COLUMN IF NOT EXISTS enpvht boolean DEFAULT false, ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS fact_lib text, ADD COLUMN IF NOT EXISTS fax text,
-  ADD COLUMN IF NOT EXISTS iscanada boolean DEFAULT false, ADD COLUMN IF NOT EXISTS jeudi_hd text,
-  ADD COLUMN IF NOT EXISTS jeudi_hf text, ADD COLUMN IF NOT EXISTS jourouverture integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS latitude text, ADD COLUMN IF NOT EXISTS longitude text,
-  ADD COLUMN IF NOT EXISTS lundi_hd text, ADD COLUMN IF NOT EXISTS lundi_hf text, ADD COLUMN IF NOT EXISTS mail1 text,
   ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tva_intra text,
   ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS villedugreffe text,
   ADD COLUMN IF NOT EXISTS web1 text;
@@ -330,13 +271,6 @@ ALTER TABLE magasin ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EX
   ADD COLUMN IF NOT EXISTS vendredi_hd text, ADD COLUMN IF NOT EXISTS vendredi_hf text,
   ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
 CREATE TABLE IF NOT EXISTS magasinphoto (no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE magasinphoto
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS si_magasin (no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_magasin
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE magasinphoto ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -345,24 +279,6 @@ CREATE TABLE IF NOT EXISTS si_magasin (no_si_magasin bigint PRIMARY KEY DEFAULT 
 ALTER TABLE si_magasin ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
   ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS params_magasin (no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE params_magasin
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS params_key text,
-  ADD COLUMN IF NOT EXISTS params_value text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE profil
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_rev_user bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE vendeur
-  ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_code bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
-ALTER TABLE params_magasin ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
@@ -377,28 +293,6 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
 
 -- Suppliers, brands and referencing
 CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE fournisseur
-  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
-  ADD COLUMN IF NOT EXISTS affiliation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS bon_cde_def_uid text,
-  ADD COLUMN IF NOT EXISTS code_client text, ADD COLUMN IF NOT EXISTS code_compta text,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS franco numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS gdefecteux integer DEFAULT 0, ADD COLUMN IF NOT EXISTS gdefectueux integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS gln text, ADD COLUMN IF NOT EXISTS mail_sc text, ADD COLUMN IF NOT EXISTS mail_sl text,
-  ADD COLUMN IF NOT EXISTS mail_su text, ADD COLUMN IF NOT EXISTS mult numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS nom text,
-  ADD COLUMN IF NOT EXISTS paiment_lib text, ADD COLUMN IF NOT EXISTS pazero boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS siret text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text,
-  ADD COLUMN IF NOT EXISTS ville text;
-CREATE TABLE IF NOT EXISTS contactfournisseur (no_contactfournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE contactfournisseur
-  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS mail2 text, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
 ALTER TABLE fournisseur ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
   ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS affiliation boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS bon_cde_def_uid text, ADD COLUMN IF NOT EXISTS code_client text,
@@ -426,9 +320,6 @@ ALTER TABLE contactfournisseur ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUM
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
   ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text, ADD COLUMN IF NOT EXISTS ville text;
 CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE marque
-  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail_sc text,
 ALTER TABLE marque ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
   ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS code_postal text,
   ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail_sc text,
@@ -437,14 +328,6 @@ ALTER TABLE marque ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXI
   ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text,
-  ADD COLUMN IF NOT EXISTS ville text;
-CREATE TABLE IF NOT EXISTS contactmarque (no_contactmarque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE contactmarque
-  ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text, ADD COLUMN IF NOT EXISTS adresse3 text,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS mail2 text, ADD COLUMN IF NOT EXISTS no_marque bigint,
-  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
   ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS tel1 text,
   ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS ville text;
 CREATE TABLE IF NOT EXISTS contactmarque (no_contactmarque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -457,13 +340,6 @@ ALTER TABLE contactmarque ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF 
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
   ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text, ADD COLUMN IF NOT EXISTS ville text;
 CREATE TABLE IF NOT EXISTS lienfourmarque (no_lienfourmarque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lienfourmarque
-  ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_marque bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS si_marque (no_si_marque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_marque
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE lienfourmarque ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
   ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
@@ -473,24 +349,11 @@ ALTER TABLE si_marque ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF N
   ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS param_referencier (no_param_referencier bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE param_referencier
-  ADD COLUMN IF NOT EXISTS donneexml text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE param_referencier ADD COLUMN IF NOT EXISTS donneexml text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_mappage_referencier bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS ref_mapping (no_ref_mapping bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ref_mapping
-  ADD COLUMN IF NOT EXISTS code_mapping text, ADD COLUMN IF NOT EXISTS no_param_referencier bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS typemapping integer DEFAULT 0;
-
--- Product structure
-CREATE TABLE IF NOT EXISTS collection (no_collection bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE collection
-  ADD COLUMN IF NOT EXISTS analysedatedebut timestamp, ADD COLUMN IF NOT EXISTS analysedatefin timestamp,
-  ADD COLUMN IF NOT EXISTS date_debut timestamp, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS no_saison bigint, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
 ALTER TABLE ref_mapping ADD COLUMN IF NOT EXISTS code_mapping text,
   ADD COLUMN IF NOT EXISTS no_param_referencier bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -507,32 +370,6 @@ ALTER TABLE collection ADD COLUMN IF NOT EXISTS analysedatedebut timestamp,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
   ADD COLUMN IF NOT EXISTS tagmeta text;
 CREATE TABLE IF NOT EXISTS saison (no_saison bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE saison
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS niveau1 (no_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE niveau1
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS tagmeta text;
-CREATE TABLE IF NOT EXISTS niveau2 (no_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE niveau2
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS tagmeta text;
-CREATE TABLE IF NOT EXISTS niveau3 (no_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE niveau3
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS tagmeta text;
-CREATE TABLE IF NOT EXISTS niveau4 (no_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE niveau4
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS tagmeta text;
-CREATE TABLE IF NOT EXISTS si_niveau1 (no_si_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_niveau1
-  ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
 ALTER TABLE saison ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
@@ -563,32 +400,24 @@ ALTER TABLE si_niveau1 ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS si_niveau2 (no_si_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_niveau2
-  ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
 ALTER TABLE si_niveau2 ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
   ADD COLUMN IF NOT EXISTS generic_name text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_niveau2 bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS si_niveau3 (no_si_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_niveau3
-  ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
 ALTER TABLE si_niveau3 ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
   ADD COLUMN IF NOT EXISTS generic_name text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_niveau3 bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS si_niveau4 (no_si_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_niveau4
-  ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
 ALTER TABLE si_niveau4 ADD COLUMN IF NOT EXISTS code_couleur text, ADD COLUMN IF NOT EXISTS description text,
   ADD COLUMN IF NOT EXISTS generic_name text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_niveau4 bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE categorie1
-  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_gamme_prix bigint,
   ADD COLUMN IF NOT EXISTS no_gramme_prix bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
@@ -596,8 +425,6 @@ ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COL
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE categorie2
-  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_gamme_prix bigint,
   ADD COLUMN IF NOT EXISTS no_gramme_prix bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
@@ -605,8 +432,6 @@ ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COL
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE categorie3
-  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_gamme_prix bigint,
   ADD COLUMN IF NOT EXISTS no_gramme_prix bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
@@ -614,8 +439,6 @@ ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COL
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE categorie4
-  ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_gamme_prix bigint,
   ADD COLUMN IF NOT EXISTS no_gramme_prix bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
@@ -623,47 +446,26 @@ ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS annee integer DEFAULT 0, ADD COL
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS si_categorie1 (no_si_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_categorie1
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE si_categorie1 ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
   ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS si_categorie2 (no_si_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_categorie2
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE si_categorie2 ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_categorie2 bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
   ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS si_categorie3 (no_si_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_categorie3
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE si_categorie3 ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
   ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS si_categorie4 (no_si_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_categorie4
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE si_categorie4 ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_categorie4 bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
   ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE classification
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS hscode text, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS libellecourt text, ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
-  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
-  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_saison bigint,
-  ADD COLUMN IF NOT EXISTS options text, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_niveau integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tag text, ADD COLUMN IF NOT EXISTS tagmeta text,
-  ADD COLUMN IF NOT EXISTS terminal boolean DEFAULT false, ADD COLUMN IF NOT EXISTS use integer DEFAULT 0;
-CREATE TABLE IF NOT EXISTS si_classification (no_si_classification bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_classification
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS hscode text,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS libellecourt text,
   ADD COLUMN IF NOT EXISTS no_classificationlien bigint, ADD COLUMN IF NOT EXISTS no_etiquette bigint,
@@ -682,22 +484,6 @@ ALTER TABLE si_classification ADD COLUMN IF NOT EXISTS description text, ADD COL
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS smart_url text,
   ADD COLUMN IF NOT EXISTS summary text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE sous_famille
-  ADD COLUMN IF NOT EXISTS code_rfs text, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS groupetheme (no_groupetheme bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE groupetheme
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS theme (no_theme bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE theme
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_groupetheme bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS si_theme (no_si_theme bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_theme
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS code_rfs text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
@@ -715,13 +501,6 @@ ALTER TABLE si_theme ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NO
   ADD COLUMN IF NOT EXISTS no_theme bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS thememodele (no_thememodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE thememodele
-  ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS no_theme bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS etiquette (no_etiquette bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE etiquette
-  ADD COLUMN IF NOT EXISTS debut_edition double precision DEFAULT 0,
 ALTER TABLE thememodele ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS no_theme bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
@@ -731,11 +510,6 @@ ALTER TABLE etiquette ADD COLUMN IF NOT EXISTS debut_edition double precision DE
   ADD COLUMN IF NOT EXISTS defaultprinter text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS reduction double precision DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS typeetiquette integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS xml_def text;
-CREATE TABLE IF NOT EXISTS sequencephoto (no_sequencephoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE sequencephoto
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
   ADD COLUMN IF NOT EXISTS typeetiquette integer DEFAULT 0, ADD COLUMN IF NOT EXISTS xml_def text;
 CREATE TABLE IF NOT EXISTS sequencephoto (no_sequencephoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -744,37 +518,12 @@ ALTER TABLE sequencephoto ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL 
 
 -- Size, quantity and pack grids
 CREATE TABLE IF NOT EXISTS grille_taille (no_grille_taille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE grille_taille
-  ADD COLUMN IF NOT EXISTS groupeclassification text, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
 ALTER TABLE grille_taille ADD COLUMN IF NOT EXISTS groupeclassification text,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
   ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS use integer DEFAULT 0;
 CREATE TABLE IF NOT EXISTS libtaille (no_libtaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE libtaille
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
-  ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS tagmeta text;
-CREATE TABLE IF NOT EXISTS ref_taille (no_ref_taille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ref_taille
-  ADD COLUMN IF NOT EXISTS code_grille text, ADD COLUMN IF NOT EXISTS code_taille text,
-  ADD COLUMN IF NOT EXISTS libtaille text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS grille_qte (no_grille_qte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE grille_qte
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS liste_grille_qte (no_liste_grille_qte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE liste_grille_qte
-  ADD COLUMN IF NOT EXISTS no_grille_qte bigint, ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS colisgrille (no_colisgrille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE colisgrille
-  ADD COLUMN IF NOT EXISTS colors text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE libtaille ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
   ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -799,10 +548,6 @@ ALTER TABLE colisgrille ADD COLUMN IF NOT EXISTS colors text, ADD COLUMN IF NOT 
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS colistaille (no_colistaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE colistaille
-  ADD COLUMN IF NOT EXISTS codetaille text, ADD COLUMN IF NOT EXISTS libtaille text,
-  ADD COLUMN IF NOT EXISTS no_colisgrille bigint, ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS piece integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
 ALTER TABLE colistaille ADD COLUMN IF NOT EXISTS codetaille text, ADD COLUMN IF NOT EXISTS libtaille text,
   ADD COLUMN IF NOT EXISTS no_colisgrille bigint, ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS piece integer DEFAULT 0,
@@ -811,71 +556,18 @@ ALTER TABLE colistaille ADD COLUMN IF NOT EXISTS codetaille text, ADD COLUMN IF 
 
 -- Models, colours, articles and barcodes
 CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE modele
-  ADD COLUMN IF NOT EXISTS code_modele text, ADD COLUMN IF NOT EXISTS codedouane text,
-  ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS decalage integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS encombrement numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS garantiedure text,
-  ADD COLUMN IF NOT EXISTS garantielegale text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele text, ADD COLUMN IF NOT EXISTS codedouane text,
   ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS decalage integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS encombrement numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
-  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
-  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_etiquette bigint,
-  ADD COLUMN IF NOT EXISTS no_grille_taille bigint, ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint,
-  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_sous_famille bigint, ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS poids numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tailleenachat integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tailleenvente integer DEFAULT 0, ADD COLUMN IF NOT EXISTS unite integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS volume numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS zonage text;
-CREATE TABLE IF NOT EXISTS si_modele (no_si_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_modele
-  ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS no_si_site bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE critmod
-  ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS derniere_date_liv timestamp,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_colisgrille bigint,
-  ADD COLUMN IF NOT EXISTS no_colisgrille1 bigint, ADD COLUMN IF NOT EXISTS no_colisgrille2 bigint,
-  ADD COLUMN IF NOT EXISTS no_colisgrille3 bigint, ADD COLUMN IF NOT EXISTS no_colisgrille4 bigint,
-  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_modele bigint,
-  ADD COLUMN IF NOT EXISTS no_niveau1 bigint, ADD COLUMN IF NOT EXISTS no_niveau2 bigint,
-  ADD COLUMN IF NOT EXISTS no_niveau3 bigint, ADD COLUMN IF NOT EXISTS no_niveau4 bigint,
-  ADD COLUMN IF NOT EXISTS no_saison bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
-  ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false, ADD COLUMN IF NOT EXISTS premiere_date_liv timestamp,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_dispo boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS t_n_artavecstockmin integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_n_artenalerte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_n_artencde integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_n_artenstock integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_updaterecherche timestamp,
-  ADD COLUMN IF NOT EXISTS tag text, ADD COLUMN IF NOT EXISTS vrac boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS zonage text;
-CREATE TABLE IF NOT EXISTS article (no_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE article
-  ADD COLUMN IF NOT EXISTS canet numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS catheo numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS cde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS derniere_date_vte timestamp,
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_dispotaille bigint,
-  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_prelevement bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pa_hc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS paht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS premiere_date_vte timestamp,
-  ADD COLUMN IF NOT EXISTS pva numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvaht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvb numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvd numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pve numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvf numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qcde integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qcim integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qcip integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qloc integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qlv integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qrc integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qrd integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qret integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qrev integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qsm integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtraem integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qtrarep integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS poids numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_categorie1 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie2 bigint, ADD COLUMN IF NOT EXISTS no_categorie3 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie4 bigint, ADD COLUMN IF NOT EXISTS no_classification bigint,
+  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_marque bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
+  ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false, ADD COLUMN IF NOT EXISTS poids numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
   ADD COLUMN IF NOT EXISTS tailleenachat integer DEFAULT 0,
@@ -928,13 +620,6 @@ ALTER TABLE article ADD COLUMN IF NOT EXISTS canet numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS std integer DEFAULT 0, ADD COLUMN IF NOT EXISTS stock integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS code (no_code bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE code
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS iteration_peremption integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type integer DEFAULT 0;
-CREATE TABLE IF NOT EXISTS critcode (no_critcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE critcode
-  ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
 ALTER TABLE code ADD COLUMN IF NOT EXISTS code text,
   ADD COLUMN IF NOT EXISTS iteration_peremption integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -946,88 +631,6 @@ ALTER TABLE critcode ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT 
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS codemag (no_codemag bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE codemag
-  ADD COLUMN IF NOT EXISTS no_prelevement bigint, ADD COLUMN IF NOT EXISTS pva numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvaht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS dispotaille (no_dispotaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE dispotaille
-  ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS date_dispo timestamp,
-  ADD COLUMN IF NOT EXISTS date_dispopack timestamp, ADD COLUMN IF NOT EXISTS date_mep timestamp,
-  ADD COLUMN IF NOT EXISTS dispo integer DEFAULT 0, ADD COLUMN IF NOT EXISTS dispopack integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS libellefour text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
-  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_modele bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS stockfourn integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS vractaille boolean DEFAULT false, ADD COLUMN IF NOT EXISTS zonage text;
-CREATE TABLE IF NOT EXISTS libelleproduit (no_libelleproduit bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE libelleproduit
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tailleenachat integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tailleenvente integer DEFAULT 0, ADD COLUMN IF NOT EXISTS unite integer DEFAULT 0;
-CREATE TABLE IF NOT EXISTS maxtable (max_no_interne bigint);
-ALTER TABLE maxtable
-  ADD COLUMN IF NOT EXISTS nomtable text PRIMARY KEY;
-CREATE TABLE IF NOT EXISTS mappage (nomtable text);
-ALTER TABLE mappage
-  ADD COLUMN IF NOT EXISTS rno_interne bigint, ADD COLUMN IF NOT EXISTS vno_interne bigint;
-CREATE TABLE IF NOT EXISTS tabledouble (no_tabledouble bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tabledouble
-  ADD COLUMN IF NOT EXISTS no_tablefusion bigint, ADD COLUMN IF NOT EXISTS nomtable text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS refkey text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS tmpmodele (no_tmpmodele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tmpmodele
-  ADD COLUMN IF NOT EXISTS dateinsert timestamp, ADD COLUMN IF NOT EXISTS datemodification timestamp,
-  ADD COLUMN IF NOT EXISTS groupinsert text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS tableprepare (no_tableprepare bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tableprepare
-  ADD COLUMN IF NOT EXISTS annuler boolean DEFAULT false, ADD COLUMN IF NOT EXISTS dateinsert timestamp,
-  ADD COLUMN IF NOT EXISTS nbcolis integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
-  ADD COLUMN IF NOT EXISTS nomtable text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS transporteur text;
-CREATE TABLE IF NOT EXISTS tablepreparecritmod (no_tablepreparecritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tablepreparecritmod
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_tableprepare bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS dettar (no_dettar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE dettar
-  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS detplan (no_detplan bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE detplan
-  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
-  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
-  ADD COLUMN IF NOT EXISTS no_niveau1 bigint, ADD COLUMN IF NOT EXISTS no_niveau2 bigint,
-  ADD COLUMN IF NOT EXISTS no_niveau3 bigint, ADD COLUMN IF NOT EXISTS no_niveau4 bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS historique (no_historique bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE historique
-  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
-  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
-  ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS location (no_location bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE location
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS si_ligcdecli (no_si_ligcdecli bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_ligcdecli
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS si_detcdecli (no_si_detcdecli bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_detcdecli
-  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS si_critmod (no_si_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_critmod
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE codemag ADD COLUMN IF NOT EXISTS no_prelevement bigint,
   ADD COLUMN IF NOT EXISTS pva numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvaht numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -1111,29 +714,6 @@ ALTER TABLE si_critmod ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF 
 
 -- Customers and mailing
 CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE membre
-  ADD COLUMN IF NOT EXISTS aa1 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS aa2 integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS aa3 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS chef boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS crit1 text, ADD COLUMN IF NOT EXISTS crit2 text, ADD COLUMN IF NOT EXISTS crit3 text,
-  ADD COLUMN IF NOT EXISTS ident text, ADD COLUMN IF NOT EXISTS jj1 integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS jj2 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS jj3 integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS mail text, ADD COLUMN IF NOT EXISTS memo text, ADD COLUMN IF NOT EXISTS mm1 integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS mm2 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS mm3 integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS nom text,
-  ADD COLUMN IF NOT EXISTS prenom text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS sexe integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tarification integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text;
-CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE familleclient
-  ADD COLUMN IF NOT EXISTS date_create timestamp, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_adresses bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS carte (no_carte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE carte
-  ADD COLUMN IF NOT EXISTS date_emit timestamp, ADD COLUMN IF NOT EXISTS date_passage timestamp,
-  ADD COLUMN IF NOT EXISTS date_validite timestamp, ADD COLUMN IF NOT EXISTS montant_cadeaux numeric DEFAULT 0,
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS aa1 integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS aa2 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS aa3 integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS chef boolean DEFAULT false, ADD COLUMN IF NOT EXISTS crit1 text,
@@ -1162,45 +742,6 @@ ALTER TABLE carte ADD COLUMN IF NOT EXISTS date_emit timestamp,
   ADD COLUMN IF NOT EXISTS n_point numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_membre bigint,
   ADD COLUMN IF NOT EXISTS no_typecarte bigint, ADD COLUMN IF NOT EXISTS p_rem numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS total_article integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS total_passage integer DEFAULT 0, ADD COLUMN IF NOT EXISTS total_vente numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS vente numeric DEFAULT 0;
-CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE typecarte
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS cartemagasin (no_cartemagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE cartemagasin
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_typecarte bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS codecarte (no_codecarte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE codecarte
-  ADD COLUMN IF NOT EXISTS no_carte bigint, ADD COLUMN IF NOT EXISTS no_code bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS cachemembre (no_cachemembre bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE cachemembre
-  ADD COLUMN IF NOT EXISTS cle text, ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS prefix text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS re_client (champ text);
-ALTER TABLE re_client
-  ADD COLUMN IF NOT EXISTS no_membre bigint;
-CREATE TABLE IF NOT EXISTS clidiffusion (no_clidiffusion bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE clidiffusion
-  ADD COLUMN IF NOT EXISTS canal integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tagmeta text;
-CREATE TABLE IF NOT EXISTS clidiffusionlien (no_clidiffusionlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE clidiffusionlien
-  ADD COLUMN IF NOT EXISTS no_clidiffusion bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS mailing (no_mailing bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mailing
-  ADD COLUMN IF NOT EXISTS date_clo timestamp, ADD COLUMN IF NOT EXISTS date_exp timestamp,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
   ADD COLUMN IF NOT EXISTS total_article integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS total_passage integer DEFAULT 0,
@@ -1241,77 +782,23 @@ ALTER TABLE mailing ADD COLUMN IF NOT EXISTS date_clo timestamp, ADD COLUMN IF N
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS stat text,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS mailingmembre (no_mailingmembre bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mailingmembre
-  ADD COLUMN IF NOT EXISTS no_bon bigint, ADD COLUMN IF NOT EXISTS no_mailing bigint,
 ALTER TABLE mailingmembre ADD COLUMN IF NOT EXISTS no_bon bigint, ADD COLUMN IF NOT EXISTS no_mailing bigint,
   ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Sales, payments, vouchers and prepaid cards
 CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entvte
-  ADD COLUMN IF NOT EXISTS caisse integer DEFAULT 0, ADD COLUMN IF NOT EXISTS date_vte timestamp,
-  ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS ligvte (no_ligvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ligvte
-  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS n_debit bigint, ADD COLUMN IF NOT EXISTS no_carte bigint,
-  ADD COLUMN IF NOT EXISTS no_entvte bigint, ADD COLUMN IF NOT EXISTS no_ligvteann bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS signature text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS transacid text;
-CREATE TABLE IF NOT EXISTS detvte (no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE detvte
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS code_tva text,
-  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS dateliv timestamp,
-  ADD COLUMN IF NOT EXISTS defectueux boolean DEFAULT false, ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS garantiedure text,
-  ADD COLUMN IF NOT EXISTS garantielegale text, ADD COLUMN IF NOT EXISTS gdefectueux boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
-  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
-  ADD COLUMN IF NOT EXISTS no_libelleproduit bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
-  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvt numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS remise numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remiseartht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remiseartttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS service boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS taxe1_1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS taxe1_2 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS taxe2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS valeur_taxe1_1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS valeur_taxe1_2 numeric DEFAULT 0;
-CREATE TABLE IF NOT EXISTS tvavte (no_tvavte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tvavte
-  ADD COLUMN IF NOT EXISTS code_tva text, ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
-  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remiseartht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remiseartttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0;
-CREATE TABLE IF NOT EXISTS modreg (no_modreg bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE modreg
-  ADD COLUMN IF NOT EXISTS no_ligvte bigint, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
-  ADD COLUMN IF NOT EXISTS no_reglement bigint, ADD COLUMN IF NOT EXISTS no_rev_reglement bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS rg numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_reg text;
-CREATE TABLE IF NOT EXISTS reglement (no_reglement bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE reglement
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS caisse integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS ligvte (no_ligvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS keytlr bigint,
   ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false, ADD COLUMN IF NOT EXISTS n_debit bigint,
   ADD COLUMN IF NOT EXISTS no_carte bigint, ADD COLUMN IF NOT EXISTS no_entvte bigint,
-  ADD COLUMN IF NOT EXISTS no_ligvteann bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS no_ligvteann bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS signature text,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS transacid text;
 CREATE TABLE IF NOT EXISTS detvte (no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -1319,8 +806,7 @@ ALTER TABLE detvte ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS 
   ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS dateliv timestamp,
   ADD COLUMN IF NOT EXISTS defectueux boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
   ADD COLUMN IF NOT EXISTS gdefectueux boolean DEFAULT false, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_classification bigint,
   ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_libelleproduit bigint,
@@ -1362,13 +848,6 @@ ALTER TABLE reglement ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUM
   ADD COLUMN IF NOT EXISTS remiseaveugle boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_reg text;
 CREATE TABLE IF NOT EXISTS rev_reglement (no_rev_reglement bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE rev_reglement
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_reg text;
-CREATE TABLE IF NOT EXISTS bon (no_bon bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE bon
-  ADD COLUMN IF NOT EXISTS date_emis timestamp, ADD COLUMN IF NOT EXISTS date_retour timestamp,
 ALTER TABLE rev_reglement ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_reg text;
@@ -1381,7 +860,6 @@ ALTER TABLE bon ADD COLUMN IF NOT EXISTS date_emis timestamp, ADD COLUMN IF NOT 
   ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
   ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS no_modreg bigint,
   ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint,
-  ADD COLUMN IF NOT EXISTS pluscher boolean DEFAULT false, ADD COLUMN IF NOT EXISTS pourcentage numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS pluscher boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS pourcentage numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -1389,62 +867,6 @@ ALTER TABLE bon ADD COLUMN IF NOT EXISTS date_emis timestamp, ADD COLUMN IF NOT 
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS transac_guid text,
   ADD COLUMN IF NOT EXISTS type_bon integer DEFAULT 0;
 CREATE TABLE IF NOT EXISTS cp_param (no_cp_param bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE cp_param
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS cp_carte (no_cp_carte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE cp_carte
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS date_depart timestamp,
-  ADD COLUMN IF NOT EXISTS date_validite timestamp, ADD COLUMN IF NOT EXISTS no_code bigint,
-  ADD COLUMN IF NOT EXISTS no_cp_param bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS valeur numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS vendue boolean DEFAULT false, ADD COLUMN IF NOT EXISTS verrou boolean DEFAULT false;
-CREATE TABLE IF NOT EXISTS cp_magasin (no_cp_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE cp_magasin
-  ADD COLUMN IF NOT EXISTS no_cp_param bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS re_critmod (champ text);
-ALTER TABLE re_critmod
-  ADD COLUMN IF NOT EXISTS no_critmod bigint;
-
--- Sales-side services
-CREATE TABLE IF NOT EXISTS ts_params (no_ts_params bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ts_params
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
-  ADD COLUMN IF NOT EXISTS optionxml text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS ts_suivis (no_ts_suivis bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ts_suivis
-  ADD COLUMN IF NOT EXISTS datecreation timestamp, ADD COLUMN IF NOT EXISTS dateenvoie timestamp,
-  ADD COLUMN IF NOT EXISTS daterecuperation timestamp, ADD COLUMN IF NOT EXISTS dateretour timestamp,
-  ADD COLUMN IF NOT EXISTS no_detvte bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS no_ts_params bigint,
-  ADD COLUMN IF NOT EXISTS noteclient text, ADD COLUMN IF NOT EXISTS noteservice text,
-  ADD COLUMN IF NOT EXISTS pvt numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS reglementfait boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS ts_critmod (no_ts_critmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ts_critmod
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_libtaille bigint,
-  ADD COLUMN IF NOT EXISTS no_ts_suivis bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS topventeent (no_topventeent bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE topventeent
-  ADD COLUMN IF NOT EXISTS date timestamp, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS topvente (no_topvente bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE topvente
-  ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS info1 text, ADD COLUMN IF NOT EXISTS info2 text,
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_topventeent bigint,
-  ADD COLUMN IF NOT EXISTS position integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS freepry (no_freepry bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE freepry
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS codeclassification text,
 ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
@@ -1499,56 +921,6 @@ ALTER TABLE freepry ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS
   ADD COLUMN IF NOT EXISTS exclient text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS montantch numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_classification bigint,
   ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
-  ADD COLUMN IF NOT EXISTS pvttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS re_freepry (champ text);
-ALTER TABLE re_freepry
-  ADD COLUMN IF NOT EXISTS no_freepry bigint;
-CREATE TABLE IF NOT EXISTS entremisebanque (no_entremisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entremisebanque
-  ADD COLUMN IF NOT EXISTS code_remise text, ADD COLUMN IF NOT EXISTS date timestamp,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_comptebanque bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remisebanque numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS remisebanque (no_remisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE remisebanque
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS budget (no_budget bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE budget
-  ADD COLUMN IF NOT EXISTS montant numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_classification bigint,
-  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS objectif (no_objectif bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE objectif
-  ADD COLUMN IF NOT EXISTS ca_prev numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_vte timestamp,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS objectifs_vendeur (no_objectifs_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE objectifs_vendeur
-  ADD COLUMN IF NOT EXISTS ca_prev numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_vte timestamp,
-  ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS compterpassage (no_compterpassage bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE compterpassage
-  ADD COLUMN IF NOT EXISTS date timestamp, ADD COLUMN IF NOT EXISTS heure timestamp,
-  ADD COLUMN IF NOT EXISTS idcapteur integer DEFAULT 0, ADD COLUMN IF NOT EXISTS idmachine integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS passage integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS sens integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmaj timestamp, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS tagmeta text;
-
--- Store movements (mvt*)
-CREATE TABLE IF NOT EXISTS mvtent (no_mvtent bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtent
-  ADD COLUMN IF NOT EXISTS autocoef boolean DEFAULT false, ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS fraiscoef numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS multi boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS no_membrevte bigint,
-  ADD COLUMN IF NOT EXISTS optionent integer DEFAULT 0, ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS pvttc numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
@@ -1601,81 +973,6 @@ ALTER TABLE mvtent ADD COLUMN IF NOT EXISTS autocoef boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS politiqueprixboutique integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS politiqueprixcession integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tarification integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS textinfo text, ADD COLUMN IF NOT EXISTS typeventeinternet integer DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtmagasin
-  ADD COLUMN IF NOT EXISTS action boolean DEFAULT false, ADD COLUMN IF NOT EXISTS anciencode bigint,
-  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ent bigint,
-  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS coef_pa_taxe numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS date_modif timestamp,
-  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS datevaleur timestamp,
-  ADD COLUMN IF NOT EXISTS datevalidation timestamp, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0, ADD COLUMN IF NOT EXISTS heureutc timestamp,
-  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS mag bigint,
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS modifsens boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_entmvt bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasinclone bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtmagasinlien bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
-  ADD COLUMN IF NOT EXISTS print integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS sens integer DEFAULT 0, ADD COLUMN IF NOT EXISTS soustype integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS soustypeclone integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS t_qt_a integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_qt_cde integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_qt_mvt integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_qt_mvtcde integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tag text, ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS tagvte text,
-  ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtlig (no_mvtlig bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtlig
-  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ligne bigint,
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS heureutc timestamp,
-  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_entmvt bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_qt_a integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_qt_cde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_qt_mvt integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_qt_mvtcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS tag text;
-CREATE TABLE IF NOT EXISTS mvtdet (no_mvtdet bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtdet
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS manuel integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS metriquepv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS metriqueqte integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_mvtlig bigint,
-  ADD COLUMN IF NOT EXISTS ordre integer DEFAULT 0, ADD COLUMN IF NOT EXISTS paht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS paht2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pcf numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pcf2 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvht2 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvttc2 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_a integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_mvt integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_mvtcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtegratuite integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_code_tva text,
-  ADD COLUMN IF NOT EXISTS t_datevaleur timestamp, ADD COLUMN IF NOT EXISTS t_flag_type integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_maj integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_sens integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_soustype integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_taxe1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS t_taxe2 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_tva numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS t_typeent integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tarification integer DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtdetdate (no_mvtdetdate bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtdetdate
-  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS no_mvtdet bigint,
-  ADD COLUMN IF NOT EXISTS qt_mvt integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_mvtcde integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS mvtcde (no_mvtcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtcde
-  ADD COLUMN IF NOT EXISTS coefpa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_entcde bigint,
-  ADD COLUMN IF NOT EXISTS no_entmvt bigint, ADD COLUMN IF NOT EXISTS no_magasinrec bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS mvtrec (no_mvtrec bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtrec
-  ADD COLUMN IF NOT EXISTS no_entmvt bigint, ADD COLUMN IF NOT EXISTS no_magasinrec bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS mvtmagasinlien (no_mvtmagasinlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtmagasinlien
-  ADD COLUMN IF NOT EXISTS no_mvtmagasinref bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasinvers bigint,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
   ADD COLUMN IF NOT EXISTS tarification integer DEFAULT 0, ADD COLUMN IF NOT EXISTS textinfo text,
   ADD COLUMN IF NOT EXISTS typeventeinternet integer DEFAULT 0;
@@ -1759,48 +1056,6 @@ ALTER TABLE mvtmagasinlien ADD COLUMN IF NOT EXISTS no_mvtmagasinref bigint,
 
 -- Supplier orders and receptions
 CREATE TABLE IF NOT EXISTS entcde (no_entcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entcde
-  ADD COLUMN IF NOT EXISTS action integer DEFAULT 0, ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS code_ent bigint, ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS date_vte timestamp,
-  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS entmulti bigint,
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS heureutc timestamp,
-  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS majattend boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS majpv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
-  ADD COLUMN IF NOT EXISTS multi boolean DEFAULT false, ADD COLUMN IF NOT EXISTS no_collection bigint,
-  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_entcdeclone bigint,
-  ADD COLUMN IF NOT EXISTS no_entcdelien bigint, ADD COLUMN IF NOT EXISTS no_entech bigint,
-  ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_magasinlien bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
-  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS patheo_ann numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS patheo_liv numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS print integer DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_ann integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qtreel_liv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS reliquat boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS tag text, ADD COLUMN IF NOT EXISTS tagmeta text,
-  ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0;
-CREATE TABLE IF NOT EXISTS ligcde (no_ligcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ligcde
-  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ligne bigint,
-  ADD COLUMN IF NOT EXISTS date_liv timestamp, ADD COLUMN IF NOT EXISTS heureutc timestamp,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS ligmulti bigint,
-  ADD COLUMN IF NOT EXISTS no_colisgrille bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
-  ADD COLUMN IF NOT EXISTS no_entcde bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
-  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS patheo_ann numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS patheo_liv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_ann integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qtecolis integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtreel_liv integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS reliquat boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS tag text;
-CREATE TABLE IF NOT EXISTS detcde (no_detcde bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE detcde
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS metriquepv integer DEFAULT 0,
 ALTER TABLE entcde ADD COLUMN IF NOT EXISTS action integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ent bigint,
   ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_ent timestamp,
@@ -1855,27 +1110,6 @@ ALTER TABLE detcde ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS qt_lcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS qt_mvtcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_reliquat integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS qtegratuite integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS statutvte integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS taxe2 numeric DEFAULT 0;
-CREATE TABLE IF NOT EXISTS entmvt (no_entmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entmvt
-  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ent bigint,
-  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_ent timestamp,
-  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS entmulti bigint,
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS heureutc timestamp,
-  ADD COLUMN IF NOT EXISTS keytlr bigint, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS majattend boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS majpv integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
-  ADD COLUMN IF NOT EXISTS multi boolean DEFAULT false, ADD COLUMN IF NOT EXISTS no_collection bigint,
-  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_entcde bigint,
-  ADD COLUMN IF NOT EXISTS no_entech bigint, ADD COLUMN IF NOT EXISTS no_entmvtclone bigint,
-  ADD COLUMN IF NOT EXISTS no_entmvtlien bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
-  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS print integer DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS statutvte integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
@@ -1902,21 +1136,6 @@ ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tag text,
   ADD COLUMN IF NOT EXISTS tagmeta text, ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0;
 CREATE TABLE IF NOT EXISTS ligmvt (no_ligmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ligmvt
-  ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code_ligne bigint,
-  ADD COLUMN IF NOT EXISTS date_liv timestamp, ADD COLUMN IF NOT EXISTS heureutc timestamp,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS ligmulti bigint,
-  ADD COLUMN IF NOT EXISTS no_colisgrille bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
-  ADD COLUMN IF NOT EXISTS no_entmvt bigint, ADD COLUMN IF NOT EXISTS no_ligcde bigint,
-  ADD COLUMN IF NOT EXISTS no_ligmvtlien bigint, ADD COLUMN IF NOT EXISTS no_rev_profil bigint,
-  ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qtecolis integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS reliquat boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS tag text;
-CREATE TABLE IF NOT EXISTS detmvt (no_detmvt bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE detmvt
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS metriquepv integer DEFAULT 0,
 ALTER TABLE ligmvt ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS code_ligne bigint, ADD COLUMN IF NOT EXISTS date_liv timestamp,
   ADD COLUMN IF NOT EXISTS heureutc timestamp, ADD COLUMN IF NOT EXISTS libelle text,
@@ -1942,14 +1161,6 @@ ALTER TABLE detmvt ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvht2 numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS qt_ann integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_cde integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS qt_lcde integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_liv integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_reliquat integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtegratuite integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_datevaleur timestamp,
-  ADD COLUMN IF NOT EXISTS t_flag_type integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS t_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS taxe2 numeric DEFAULT 0;
-CREATE TABLE IF NOT EXISTS pamonnaies (no_pamonnaies bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE pamonnaies
-  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_detcde bigint,
   ADD COLUMN IF NOT EXISTS qt_reliquat integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS qtegratuite integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -1965,23 +1176,11 @@ ALTER TABLE pamonnaies ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS entech (no_entech bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entech
-  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE entech ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS valorisation (no_valorisation bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE valorisation
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_dispotaille bigint,
-  ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pcf numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS valorisationlien (no_valorisationlien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE valorisationlien
-  ADD COLUMN IF NOT EXISTS no_ligmvt bigint, ADD COLUMN IF NOT EXISTS no_valorisation bigint,
 ALTER TABLE valorisation ADD COLUMN IF NOT EXISTS no_critmod bigint,
   ADD COLUMN IF NOT EXISTS no_dispotaille bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
   ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pcf numeric DEFAULT 0,
@@ -1997,27 +1196,6 @@ ALTER TABLE valorisationlien ADD COLUMN IF NOT EXISTS no_ligmvt bigint,
 
 -- Barcode batches
 CREATE TABLE IF NOT EXISTS barreent (no_barreent bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE barreent
-  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date_modif timestamp,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS lienauto boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS ndemarque bigint, ADD COLUMN IF NOT EXISTS no_invent bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_membre bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
-  ADD COLUMN IF NOT EXISTS no_soldeentete bigint, ADD COLUMN IF NOT EXISTS notask bigint,
-  ADD COLUMN IF NOT EXISTS option text, ADD COLUMN IF NOT EXISTS politiquedesaisie integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS soustype integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_n_codes_maj integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_qte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS tag text,
-  ADD COLUMN IF NOT EXISTS transporteur text, ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS urllog text;
-CREATE TABLE IF NOT EXISTS barrelien (no_barrelien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE barrelien
-  ADD COLUMN IF NOT EXISTS no_barreent bigint, ADD COLUMN IF NOT EXISTS no_entcde bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS barrecode (no_barrecode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE barrecode
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS codeid text,
 ALTER TABLE barreent ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS date_modif timestamp, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS lienauto boolean DEFAULT false, ADD COLUMN IF NOT EXISTS ndemarque bigint,
@@ -2045,63 +1223,6 @@ ALTER TABLE barrecode ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXIS
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS enttrabar (no_enttrabar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE enttrabar
-  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
-  ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_collection bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS soustype integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS tracode (no_tracode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tracode
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_enttrabar bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_magasinlien bigint, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS tralienbar (no_tralienbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tralienbar
-  ADD COLUMN IF NOT EXISTS no_enttrabar bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS entrecbar (no_entrecbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entrecbar
-  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
-  ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_collection bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS reccode (no_reccode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE reccode
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_entrecbar bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS lienrecbar (no_lienrecbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lienrecbar
-  ADD COLUMN IF NOT EXISTS no_entcde bigint, ADD COLUMN IF NOT EXISTS no_entrecbar bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS entmvtbar (no_entmvtbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entmvtbar
-  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
-  ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_collection bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS mvtcode (no_mvtcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtcode
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_entmvtbar bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS entprixbar (no_entprixbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entprixbar
-  ADD COLUMN IF NOT EXISTS alsarticle bigint[], ADD COLUMN IF NOT EXISTS code text,
 ALTER TABLE enttrabar ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS date timestamp, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
@@ -2177,24 +1298,6 @@ ALTER TABLE entprixbar ADD COLUMN IF NOT EXISTS alsarticle bigint[], ADD COLUMN 
   ADD COLUMN IF NOT EXISTS sm_valide_fiche integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS prixcode (no_prixcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE prixcode
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_entprixbar bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qte_m numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS entinvbar (no_entinvbar bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE entinvbar
-  ADD COLUMN IF NOT EXISTS coef_pa numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS date timestamp,
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS memo text,
-  ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_collection bigint,
-  ADD COLUMN IF NOT EXISTS no_invent bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS invcode (no_invcode bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE invcode
-  ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS no_entinvbar bigint,
 ALTER TABLE prixcode ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS no_entprixbar bigint, ADD COLUMN IF NOT EXISTS pa numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qte_d numeric DEFAULT 0,
@@ -2217,50 +1320,6 @@ ALTER TABLE invcode ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS
 
 -- Stock counts
 CREATE TABLE IF NOT EXISTS invent (no_invent bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE invent
-  ADD COLUMN IF NOT EXISTS date timestamp, ADD COLUMN IF NOT EXISTS date_derniere_prepa timestamp,
-  ADD COLUMN IF NOT EXISTS filtre text, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS newformat boolean DEFAULT false, ADD COLUMN IF NOT EXISTS no_entmvt bigint,
-  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS percentprepa integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS priv boolean DEFAULT false, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS stat integer DEFAULT 0, ADD COLUMN IF NOT EXISTS state integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS invmagasin (no_invmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE invmagasin
-  ADD COLUMN IF NOT EXISTS no_invent bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS invarticle (no_invarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE invarticle
-  ADD COLUMN IF NOT EXISTS decote numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
-  ADD COLUMN IF NOT EXISTS no_invent bigint, ADD COLUMN IF NOT EXISTS no_invmagasin bigint,
-  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qsb integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qsi integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qsr integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qtransit integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS invcritmod (no_invcritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE invcritmod
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_invent bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS invnewarticle (no_invnewarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE invnewarticle
-  ADD COLUMN IF NOT EXISTS decote numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
-  ADD COLUMN IF NOT EXISTS no_invent bigint, ADD COLUMN IF NOT EXISTS no_invmagasin bigint,
-  ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qsb integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qsi integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qsr integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qtransit integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS invnewcritmod (no_invnewcritmod bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE invnewcritmod
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_invent bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-
--- Invoices
-CREATE TABLE IF NOT EXISTS facture (no_facture bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE facture
-  ADD COLUMN IF NOT EXISTS ac_adresse1 text, ADD COLUMN IF NOT EXISTS ac_adresse2 text,
 ALTER TABLE invent ADD COLUMN IF NOT EXISTS date timestamp,
   ADD COLUMN IF NOT EXISTS date_derniere_prepa timestamp, ADD COLUMN IF NOT EXISTS filtre text,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS newformat boolean DEFAULT false,
@@ -2314,8 +1373,6 @@ ALTER TABLE facture ADD COLUMN IF NOT EXISTS ac_adresse1 text, ADD COLUMN IF NOT
   ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS heure timestamp,
   ADD COLUMN IF NOT EXISTS heureutc timestamp, ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS montantnet numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS montantpartaux text,
-  ADD COLUMN IF NOT EXISTS montantnet numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS montantpartaux numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS n_ligne integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_familleclient bigint,
   ADD COLUMN IF NOT EXISTS no_last_facture bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS no_magasine bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
@@ -2324,17 +1381,6 @@ ALTER TABLE facture ADD COLUMN IF NOT EXISTS ac_adresse1 text, ADD COLUMN IF NOT
   ADD COLUMN IF NOT EXISTS no_societee bigint, ADD COLUMN IF NOT EXISTS nolien integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS nomlogiciel text, ADD COLUMN IF NOT EXISTS note text,
   ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS sens integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS signature text, ADD COLUMN IF NOT EXISTS t_annulation boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_no_new_facture bigint,
-  ADD COLUMN IF NOT EXISTS t_nolien integer DEFAULT 0, ADD COLUMN IF NOT EXISTS ticket integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS type integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS typeservice integer DEFAULT 0, ADD COLUMN IF NOT EXISTS typeversion integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS version bigint;
-CREATE TABLE IF NOT EXISTS facturelig (no_facturelig bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE facturelig
-  ADD COLUMN IF NOT EXISTS categorie1 text, ADD COLUMN IF NOT EXISTS categorie2 text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS sens integer DEFAULT 0, ADD COLUMN IF NOT EXISTS signature text,
@@ -2354,28 +1400,13 @@ ALTER TABLE facturelig ADD COLUMN IF NOT EXISTS categorie1 text, ADD COLUMN IF N
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
   ADD COLUMN IF NOT EXISTS libelleproduit text, ADD COLUMN IF NOT EXISTS marque text,
-  ADD COLUMN IF NOT EXISTS niveau1 text, ADD COLUMN IF NOT EXISTS niveau2 text, ADD COLUMN IF NOT EXISTS niveau3 text,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelleproduit text,
-  ADD COLUMN IF NOT EXISTS marque text, ADD COLUMN IF NOT EXISTS niveau1 text,
-  ADD COLUMN IF NOT EXISTS niveau2 text, ADD COLUMN IF NOT EXISTS niveau3 text,
-  ADD COLUMN IF NOT EXISTS niveau4 text, ADD COLUMN IF NOT EXISTS nligne integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_detvte bigint, ADD COLUMN IF NOT EXISTS no_facture bigint,
-  ADD COLUMN IF NOT EXISTS no_facturelien bigint, ADD COLUMN IF NOT EXISTS no_mvtdet bigint,
-  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS service boolean DEFAULT false, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS taille text, ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS taxe1_1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS taxe1_2 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS taxe2 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS unite text, ADD COLUMN IF NOT EXISTS valeur_taxe1_1 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS valeur_taxe1_2 numeric DEFAULT 0;
-CREATE TABLE IF NOT EXISTS facturelien (no_facturelien bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE facturelien
-  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
-  ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS niveau1 text, ADD COLUMN IF NOT EXISTS niveau2 text,
+  ADD COLUMN IF NOT EXISTS niveau3 text, ADD COLUMN IF NOT EXISTS niveau4 text,
+  ADD COLUMN IF NOT EXISTS nligne integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_detvte bigint,
+  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_facturelien bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtdet bigint, ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS service boolean DEFAULT false,
@@ -2391,38 +1422,6 @@ ALTER TABLE facturelien ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN I
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS facturemodreg (no_facturemodreg bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE facturemodreg
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_facturelien bigint,
-  ADD COLUMN IF NOT EXISTS no_modreg bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS rg numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS type_reg text;
-CREATE TABLE IF NOT EXISTS ligvtefacture (no_ligvtefacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE ligvtefacture
-  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS mvtmagasinfacture (no_mvtmagasinfacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mvtmagasinfacture
-  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS tvafacture (no_tvafacture bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE tvafacture
-  ADD COLUMN IF NOT EXISTS code_tva text, ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_facture bigint,
-  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remiseartht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remiseartttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS taxe1 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tva numeric DEFAULT 0;
-CREATE TABLE IF NOT EXISTS duplicata (no_duplicata bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE duplicata
-  ADD COLUMN IF NOT EXISTS heure timestamp, ADD COLUMN IF NOT EXISTS motif text,
-  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_rev_user bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS ticket integer DEFAULT 0,
 ALTER TABLE facturemodreg ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_facturelien bigint, ADD COLUMN IF NOT EXISTS no_modreg bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -2460,68 +1459,11 @@ ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS heure timestamp, ADD COLUMN IF NO
 
 -- Lot plans, promotions and markdowns
 CREATE TABLE IF NOT EXISTS lotplan (no_lotplan bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lotplan
-  ADD COLUMN IF NOT EXISTS datedebut timestamp, ADD COLUMN IF NOT EXISTS datefin timestamp,
 ALTER TABLE lotplan ADD COLUMN IF NOT EXISTS datedebut timestamp, ADD COLUMN IF NOT EXISTS datefin timestamp,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS no_entmvt bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS lotplanmagasin (no_lotplanmagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lotplanmagasin
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_lotplan bigint,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS stock integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS lot (no_lot bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lot
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_lotplan bigint,
-  ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS lotprix (no_lotprix bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lotprix
-  ADD COLUMN IF NOT EXISTS autoriser boolean DEFAULT false, ADD COLUMN IF NOT EXISTS newpv numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS newqte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_article bigint,
-  ADD COLUMN IF NOT EXISTS no_lottaille bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS p100 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pv numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS lottaille (no_lottaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lottaille
-  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_lot bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS lotcomposant (no_lotcomposant bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lotcomposant
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_libtaille bigint,
-  ADD COLUMN IF NOT EXISTS no_lot bigint, ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS lotcomposanttaille (no_lotcomposanttaille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE lotcomposanttaille
-  ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_lotcomposant bigint,
-  ADD COLUMN IF NOT EXISTS no_lottaille bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS promogroup (no_promogroup bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE promogroup
-  ADD COLUMN IF NOT EXISTS isdernier boolean DEFAULT false, ADD COLUMN IF NOT EXISTS isfixe boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS isnonlimite boolean DEFAULT false, ADD COLUMN IF NOT EXISTS isroundeuro boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS montantbase numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS montantremise numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS no_lotplan bigint,
-  ADD COLUMN IF NOT EXISTS pourcentage numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvfixe numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remisemontant boolean DEFAULT false, ADD COLUMN IF NOT EXISTS solde boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tousles boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS vterfs boolean DEFAULT false;
-CREATE TABLE IF NOT EXISTS promounite (no_promounite bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE promounite
-  ADD COLUMN IF NOT EXISTS filtrexml text, ADD COLUMN IF NOT EXISTS no_promogroup bigint,
-  ADD COLUMN IF NOT EXISTS qte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS soldeentete (no_soldeentete bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE soldeentete
-  ADD COLUMN IF NOT EXISTS alldate boolean DEFAULT false, ADD COLUMN IF NOT EXISTS code text,
-  ADD COLUMN IF NOT EXISTS date_debut timestamp, ADD COLUMN IF NOT EXISTS date_fin timestamp,
-  ADD COLUMN IF NOT EXISTS internet boolean DEFAULT false, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS magasin boolean DEFAULT false, ADD COLUMN IF NOT EXISTS ndemarque integer DEFAULT 0,
 ALTER TABLE lotplanmagasin ADD COLUMN IF NOT EXISTS no_critmod bigint,
   ADD COLUMN IF NOT EXISTS no_lotplan bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -2584,27 +1526,6 @@ ALTER TABLE soldeentete ADD COLUMN IF NOT EXISTS alldate boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS typearrondi text;
 CREATE TABLE IF NOT EXISTS soldemagasin (no_soldemagasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE soldemagasin
-  ADD COLUMN IF NOT EXISTS acqtet integer DEFAULT 0, ADD COLUMN IF NOT EXISTS adqet integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS apamp numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS asquet integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS date1 timestamp, ADD COLUMN IF NOT EXISTS date2 timestamp,
-  ADD COLUMN IF NOT EXISTS date3 timestamp, ADD COLUMN IF NOT EXISTS date4 timestamp,
-  ADD COLUMN IF NOT EXISTS date5 timestamp, ADD COLUMN IF NOT EXISTS date6 timestamp,
-  ADD COLUMN IF NOT EXISTS date_fin timestamp, ADD COLUMN IF NOT EXISTS description text,
-  ADD COLUMN IF NOT EXISTS dqtet integer DEFAULT 0, ADD COLUMN IF NOT EXISTS isauto boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS madate timestamp, ADD COLUMN IF NOT EXISTS maheure timestamp,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_soldeentete bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS soldeprix (no_soldeprix bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE soldeprix
-  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_soldemagasin bigint,
-  ADD COLUMN IF NOT EXISTS p1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS p2 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS p3 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS p4 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS p5 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS p6 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvs1 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvs2 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvs3 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvs4 numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvs5 numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvs6 numeric DEFAULT 0,
 ALTER TABLE soldemagasin ADD COLUMN IF NOT EXISTS acqtet integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS adqet integer DEFAULT 0, ADD COLUMN IF NOT EXISTS apamp numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS asquet integer DEFAULT 0, ADD COLUMN IF NOT EXISTS date1 timestamp,
@@ -2631,25 +1552,11 @@ ALTER TABLE soldeprix ADD COLUMN IF NOT EXISTS no_article bigint,
 
 -- Alerts, tasks, definitions and system
 CREATE TABLE IF NOT EXISTS alerte (no_alerte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE alerte
-  ADD COLUMN IF NOT EXISTS date date, ADD COLUMN IF NOT EXISTS filtre text, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS nb_jours integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS type_alerte integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS valeur text;
-CREATE TABLE IF NOT EXISTS alerte_article (no_alerte_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE alerte_article
-  ADD COLUMN IF NOT EXISTS date_debut timestamp, ADD COLUMN IF NOT EXISTS date_fin timestamp,
-  ADD COLUMN IF NOT EXISTS enalerte boolean DEFAULT false, ADD COLUMN IF NOT EXISTS no_alerte bigint,
-  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE task
-  ADD COLUMN IF NOT EXISTS date_modif timestamp, ADD COLUMN IF NOT EXISTS libelle text,
 ALTER TABLE alerte ADD COLUMN IF NOT EXISTS date date, ADD COLUMN IF NOT EXISTS filtre text,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS nb_jours integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS type_alerte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS valeur numeric DEFAULT 0;
+  ADD COLUMN IF NOT EXISTS type_alerte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS valeur text;
 CREATE TABLE IF NOT EXISTS alerte_article (no_alerte_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE alerte_article ADD COLUMN IF NOT EXISTS date_debut timestamp,
   ADD COLUMN IF NOT EXISTS date_fin timestamp, ADD COLUMN IF NOT EXISTS enalerte boolean DEFAULT false,
@@ -2662,26 +1569,26 @@ ALTER TABLE task ADD COLUMN IF NOT EXISTS date_modif timestamp, ADD COLUMN IF NO
   ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint,
   ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS traite boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS traite boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS traite2 boolean DEFAULT false, ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS urllog text;
 CREATE TABLE IF NOT EXISTS operations (no_operations bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE operations
-  ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+ALTER TABLE operations ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS definitions (no_definitions bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE definitions
-  ADD COLUMN IF NOT EXISTS category integer DEFAULT 0, ADD COLUMN IF NOT EXISTS def text,
+ALTER TABLE definitions ADD COLUMN IF NOT EXISTS category integer DEFAULT 0, ADD COLUMN IF NOT EXISTS def text,
   ADD COLUMN IF NOT EXISTS enabled boolean DEFAULT false, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS no_profil text, ADD COLUMN IF NOT EXISTS path text,
-  ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS revision integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS selector text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS uid text;
+  ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS no_profil text,
+  ADD COLUMN IF NOT EXISTS path text, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS revision integer DEFAULT 0, ADD COLUMN IF NOT EXISTS selector text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS uid text;
 CREATE TABLE IF NOT EXISTS mini_report_profil (no_mini_report_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mini_report_profil
-  ADD COLUMN IF NOT EXISTS location text, ADD COLUMN IF NOT EXISTS no_definitions bigint,
-  ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+ALTER TABLE mini_report_profil ADD COLUMN IF NOT EXISTS location text,
+  ADD COLUMN IF NOT EXISTS no_definitions bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Column types 006's C# casts read exactly ((TypeQuarantaine)/(int) quarantaine, (int) typeent, (short) code_magasin), over earlier sections
@@ -2714,28 +1621,6 @@ ALTER TABLE magasin ALTER COLUMN code_magasin TYPE smallint;
 CREATE VIEW _view_magasinc AS SELECT m.no_magasin AS no_magasinc, m.* FROM magasin AS m;
 CREATE VIEW _view_magasind AS SELECT m.no_magasin AS no_magasind, m.* FROM magasin AS m;
 CREATE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS traite boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS traite2 boolean DEFAULT false, ADD COLUMN IF NOT EXISTS typeent integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS urllog text;
-CREATE TABLE IF NOT EXISTS operations (no_operations bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE operations ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS definitions (no_definitions bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE definitions ADD COLUMN IF NOT EXISTS category integer DEFAULT 0, ADD COLUMN IF NOT EXISTS def text,
-  ADD COLUMN IF NOT EXISTS enabled boolean DEFAULT false, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS no_profil text,
-  ADD COLUMN IF NOT EXISTS path text, ADD COLUMN IF NOT EXISTS protected boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS revision integer DEFAULT 0, ADD COLUMN IF NOT EXISTS selector text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS uid text;
-CREATE TABLE IF NOT EXISTS mini_report_profil (no_mini_report_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE mini_report_profil ADD COLUMN IF NOT EXISTS location text,
-  ADD COLUMN IF NOT EXISTS no_definitions bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-
 
 -- SQL functions called by 006's queries
 CREATE OR REPLACE FUNCTION polaris_unaccent(text) RETURNS text LANGUAGE sql IMMUTABLE AS
