@@ -242,9 +242,12 @@ namespace TemplateObjet
 
         public override string ToString() => Title?.ToString() ?? "";
 
+        /// <summary>
+        /// Ends the processing. Its cancellation source is kept (it holds no timer), so children
+        /// and callers may still read the token afterwards.
+        /// </summary>
         public virtual void Dispose()
         {
-            try { _Cts.Dispose(); } catch { }
         }
     }
 }
