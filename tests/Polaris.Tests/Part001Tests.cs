@@ -73,6 +73,13 @@ namespace Polaris.Tests
             {
                 List<string> loaded = Demarrer();
                 Assert.Contains("Aidesystem", loaded);
+                // The splash window shows each plug-in's name as it loads (the last one at the end).
+                using (SplashWindow splash = new SplashWindow())
+                {
+                    splash.Show();
+                    Demarrage.ChargerPlugins(Demarrage.Reglages, delegate (string nom) { splash.PluginLoaded = nom; });
+                    Assert.Equal("Chargement de l'extension : \n«" + PluginManager.Plugins.Last().Name + "»", Find(splash, "labelPlugin").Text);
+                }
                 Assert.DoesNotContain("test-specifique", loaded);
                 Assert.DoesNotContain("test-licence", loaded);
                 Assert.Contains(PluginManager.Ecartes, e => e.StartsWith("test-licence"));
