@@ -52,9 +52,9 @@ namespace Polaris.Tests
 INSERT INTO societe (no_societe, nom) VALUES ({K(1)}, 'Nord');
 INSERT INTO magasin (no_magasin, code_magasin, nom, ville, no_societe, quarantaine) VALUES
  ({K(10)}, 801, 'Lille centre', 'Lille', {K(1)}, 0), ({K(11)}, 802, 'Arras', 'Arras', {K(1)}, 0), ({K(12)}, 803, 'Fermé', 'Douai', {K(1)}, 1);
-INSERT INTO familleclient (no_familleclient, libelle) VALUES ({K(20)}, 'Fidèles'), ({K(21)}, 'Passage');
-INSERT INTO membre (no_membre, nom, prenom, no_familleclient) VALUES
- ({K(30)}, 'Martin', 'Anne', {K(20)}), ({K(31)}, 'Durand', 'Paul', {K(20)}), ({K(32)}, 'Petit', 'Lea', {K(21)});
+INSERT INTO familleclient (no_familleclient) VALUES ({K(20)}), ({K(21)});
+INSERT INTO membre (no_membre, nom, prenom, no_familleclient, chef) VALUES
+ ({K(30)}, 'Martin', 'Anne', {K(20)}, true), ({K(31)}, 'Durand', 'Paul', {K(20)}, false), ({K(32)}, 'Petit', 'Lea', {K(21)}, true);
 INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({K(40)}, 81, 'Morel', 'Jean');
 INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte, no_membre, no_vendeur, quarantaine) VALUES
  ({K(50)}, {K(10)}, 1, '{D(hier.AddHours(10))}', {K(30)}, {K(40)}, 0),
@@ -65,7 +65,7 @@ INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte, no_membre, no_vende
 INSERT INTO classification (no_classification, t_niveau, t_coderef, libelle, no_classificationlien, terminal) VALUES
  ({K(60)}, 0, 'R81', 'Homme', NULL, false), ({K(61)}, 1, 'F81', 'Chemises', {K(60)}, false), ({K(62)}, 2, 'S81', 'Manches longues', {K(61)}, true),
  ({K(63)}, 0, 'R82', 'Femme', NULL, false), ({K(64)}, 1, 'F82', 'Robes', {K(63)}, false), ({K(65)}, 2, 'S82', 'Robes longues', {K(64)}, true);
-INSERT INTO modele (no_modele, code, libelle, no_classification, propriete1) VALUES
+INSERT INTO modele (no_modele, code_modele, libelle, no_classification, propriete1) VALUES
  ({K(70)}, 'M81', 'Chemise Oxford', {K(62)}, '1'), ({K(71)}, 'M82', 'Robe Lin', {K(65)}, '0');
 INSERT INTO critmod (no_critmod, no_modele, pva) VALUES ({K(80)}, {K(70)}, 25), ({K(81)}, {K(71)}, 5);
 INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES

@@ -13,20 +13,21 @@ namespace PlugIns
     /// The plug-ins of the program: every non-abstract Plugin class of the assemblies in the
     /// program's folder, ordered by priority. Plug-ins whose specific need the installation does
     /// not declare, or whose licence options the licence does not grant, stay out.
-    /// Declared here, below 008_Filters, which walks the loaded plug-ins (DefaultManager).
     /// </summary>
     public static partial class PluginManager
     {
+        private static readonly List<Plugin> _Plugins = new List<Plugin>();
+
+        /// <summary>The loaded plug-ins, lowest priority first.</summary>
+        public static Plugin[] Plugins
+        {
+            get { lock (_Plugins) return _Plugins.ToArray(); }
+        }
+
         /// <summary>Every entry of the loaded plug-ins, in plug-in order.</summary>
         public static PluginEntry[] Entries
         {
             get { return Plugins.SelectMany(p => p.Entries.Where(e => e != null)).ToArray(); }
-        }
-
-        /// <summary>The entries of type T of the loaded plug-ins (tasks, treatments...).</summary>
-        public static T[] EntriesOf<T>() where T : PluginEntry
-        {
-            return Entries.OfType<T>().ToArray();
         }
 
         /// <summary>Plug-ins left out, with the reason (name: reason).</summary>
