@@ -159,13 +159,17 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             }
         }
 
-        // F4: filters forced on the session (profile): every table of the forced list and every
-        // query of the session are restricted.
+        // F4: filters forced on the session (the user's profile): the business context's filter
+        // restricts every query, and the forced list of tables gets their SQL.
         [Fact]
         public void F4_ForcedSessionFilters_RestrictEveryQuery()
         {
-            string session = $"<filters quarantine=\"No\"><Magasin mode=\"Exclude\"><i>{K(10)}</i></Magasin></filters>";
-            var f = Filtre("SELECT e.no_entvte FROM entvte AS e", session);
+            var profil = new ParamsValues(new ParamsSet());
+            profil.XmlFilter = $"<filters quarantine=\"No\"><Magasin mode=\"Exclude\"><i>{K(10)}</i></Magasin></filters>";
+            var contexte = new RepGestionBase.ContexteMetier(new ProgressTraitment(), new RepGestionBase.RepEnvironment(TestDb.Pool, profil));
+
+            UserFilterComponent f = contexte.CreateFilter();
+            f.FilterQuery("SELECT e.no_entvte FROM entvte AS e");
 
             Assert.Contains("NOT IN ('" + K(10) + "')", FilterComponent.DataFilters["magasin AS mag LEFT JOIN societe AS soc ON (mag.no_societe = soc.no_societe)"]);
             Assert.False(f.IsAuthorizedByForcedFilter("Magasin", K(10).ToString()));
