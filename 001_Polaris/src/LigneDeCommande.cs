@@ -24,6 +24,27 @@ namespace Polaris
         }
 
         /// <summary>
+        /// Le lancement sans fenêtre complet : connexion, utilisateur, plug-ins, environnement et
+        /// paramètres, puis la commande. Rend le code de sortie.
+        /// </summary>
+        public static int Lancer(string[] Args, Reglages Reglages)
+        {
+            try
+            {
+                Demarrage.Connecter(Reglages);
+                Demarrage.ChargerUtilisateur(Reglages.Utilisateur);
+                Demarrage.ChargerPlugins(Reglages, null);
+                EnvironnementProgramme.Preparer(Demarrage.Pool);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 2;
+            }
+            return Executer(Args);
+        }
+
+        /// <summary>
         /// Exécute la commande ; rend le code de sortie (0 : sans erreur).
         /// </summary>
         public static int Executer(string[] Args, TextWriter Sortie = null, RepEnvironment Environnement = null)

@@ -26,6 +26,8 @@ namespace Polaris.Parametres
         readonly Dictionary<string, object> _Changements = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         bool _Remplissage;
 
+        public ParamsWindow() : this(RepEnvironment.Current) { }
+
         public ParamsWindow(RepEnvironment Environnement)
         {
             _Environnement = Environnement ?? RepEnvironment.Current;

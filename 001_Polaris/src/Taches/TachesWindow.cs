@@ -25,6 +25,8 @@ namespace Polaris.Taches
         readonly Button _Executer = new Button { Text = LoadPack.Translate("Exécuter maintenant"), Width = 170 };
         ICronConfControl _Controle;
 
+        public TachesWindow() : this(RepEnvironment.Current) { }
+
         public TachesWindow(RepEnvironment Environnement)
         {
             _Environnement = Environnement ?? RepEnvironment.Current;
