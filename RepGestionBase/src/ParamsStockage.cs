@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using RepGestionBase.Replication;
 using TemplateObjet.ParamsControl;
 
@@ -48,9 +49,9 @@ namespace RepGestionBase
         public Dictionary<string, string> Lire()
         {
             var d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            Contexte.SqlMap<string, string>("SELECT params_key, params_value FROM params_global", new object[0]).CopyTo(d);
-            Contexte.SqlMap<string, string>("SELECT params_key, params_value FROM params_magasin WHERE no_magasin = {0} AND quarantaine = 0", NoMagasin).CopyTo(d);
-            Contexte.SqlMap<string, string>("SELECT params_key, params_value FROM params_poste WHERE poste = {0}", Poste).CopyTo(d);
+            Contexte.SqlMap<string, string>("SELECT params_key, params_value FROM params_global", new object[0]).ToList().ForEach(kv => d[kv.Key] = kv.Value);
+            Contexte.SqlMap<string, string>("SELECT params_key, params_value FROM params_magasin WHERE no_magasin = {0} AND quarantaine = 0", NoMagasin).ToList().ForEach(kv => d[kv.Key] = kv.Value);
+            Contexte.SqlMap<string, string>("SELECT params_key, params_value FROM params_poste WHERE poste = {0}", Poste).ToList().ForEach(kv => d[kv.Key] = kv.Value);
             return d;
         }
 
@@ -117,14 +118,6 @@ namespace RepGestionBase
             var v = new ParamsValues(Set) { No_Profil = NoProfil, Username = Username ?? "" };
             v.SetStored(Lire());
             return v;
-        }
-    }
-
-    static class DictionaryCopy
-    {
-        public static void CopyTo(this Dictionary<string, string> Source, Dictionary<string, string> Cible)
-        {
-            foreach (var kv in Source) Cible[kv.Key] = kv.Value;
         }
     }
 }

@@ -1,14 +1,6 @@
 namespace RepMetier
 {
     /// <summary>
-    /// Objet typé au-dessus d'une ligne d'un objet métier.
-    /// </summary>
-    public partial interface IMetierData
-    {
-        TClassTable ClassTable { get; }
-    }
-
-    /// <summary>
     /// Base des objets typés au-dessus d'une ligne (Ligne, Detail...).
     /// </summary>
     public partial class MetierData : IMetierData
