@@ -18,7 +18,7 @@ namespace RepGestionBase
     /// journal. Les écritures envoyées au réplicateur (SendToReplicateur) sont appliquées à la base
     /// dans la transaction en cours, ou dans une transaction à elles.
     /// </summary>
-    public partial class ContexteMetier : IDisposable
+    public partial class ContexteMetier : IDisposable, TemplateObjet.IContexteMetier
     {
         /// <summary>
         /// Arguments de la clôture d'une transaction (validée ou annulée).
@@ -388,6 +388,20 @@ namespace RepGestionBase
             if (t.IsInstanceOfType(o)) return (T)o;
             if (t.IsEnum) return (T)Enum.ToObject(t, Convert.ToInt64(o));
             return (T)Convert.ChangeType(o, t, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        #endregion
+
+        #region Filtres
+
+        /// <summary>
+        /// Un composant de filtres (008) sur la base du contexte, pour les paramètres de son
+        /// utilisateur ; XMLSessionFilters : filtres de départ ("" aucun, null ceux de la session de
+        /// l'utilisateur).
+        /// </summary>
+        public Filters.UserFilterComponent CreateFilter(string XMLSessionFilters = null)
+        {
+            return new Filters.UserFilterComponent(this, XMLSessionFilters);
         }
 
         #endregion

@@ -30,6 +30,7 @@ namespace RepMetier
         readonly Dictionary<string, object> _Defauts = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         internal readonly List<TClassTables> _Listes = new List<TClassTables>();
         internal readonly List<TClassTable> _Liees = new List<TClassTable>();
+        readonly List<AutoCalcul> _AutoCalculs = new List<AutoCalcul>();
 
         /// <summary>
         /// Le numéro magique de la ligne (clé connue ou à allouer).
@@ -157,6 +158,16 @@ namespace RepMetier
             object v = ConvertirPourColonne(Colonne, Defaut);
             _Defauts[Colonne] = v;
             if (IsCreation && !_Valeurs.ContainsKey(Colonne)) _Valeurs[Colonne] = v;
+        }
+
+        /// <summary>
+        /// Colonne calculée à l'insertion de la ligne (numéro suivant...) ; la valeur calculée est
+        /// reprise par la ligne après la sauvegarde.
+        /// </summary>
+        public void AddAutoCalcul(AutoCalcul Auto)
+        {
+            _AutoCalculs.RemoveAll(a => string.Equals(a.Name, Auto.Name, StringComparison.OrdinalIgnoreCase));
+            _AutoCalculs.Add(Auto);
         }
 
         /// <summary>
@@ -460,6 +471,13 @@ namespace RepMetier
                 if (IsCreation ? kv.Value == null : EgalValeur(kv.Value, GetOldValue(kv.Key))) continue;
                 f.Add(new Field(kv.Key, kv.Value ?? Field.Nil));
             }
+            if (IsCreation)
+                foreach (var a in _AutoCalculs)
+                    if (this[a.Name] == null)
+                    {
+                        f.RemoveAll(x => string.Equals(x.Name, a.Name, StringComparison.OrdinalIgnoreCase));
+                        f.Add(a);
+                    }
             return f;
         }
 
@@ -550,6 +568,9 @@ namespace RepMetier
                 if (this[cl] == null && l.MagicNumber.IsAlloue && (InfoColonnes.Dernier?.ExisteColonne(Table, cl) ?? false))
                     _Valeurs[cl] = ConvertirPourColonne(cl, l.MagicNumber.Valeur);
             }
+            if (IsCreation)
+                foreach (var a in _AutoCalculs)
+                    if (this[a.Name] == null && a.Calcule != null) _Valeurs[a.Name] = ConvertirPourColonne(a.Name, a.Calcule);
             _Lues.Clear();
             foreach (var kv in _Valeurs) _Lues[kv.Key] = kv.Value;
             if (!IsDeleted) IsCreation = false;

@@ -112,6 +112,8 @@ namespace RepGestionBase.Replication
             if (!cle.GetMagicNumber().IsAlloue && Schema.ExisteColonne(Table, pk))
                 cle.GetMagicNumber().Valeur = AlloueCle().ToString();
             if (!Schema.ExisteColonne(Table, pk)) list.Remove(cle);
+            foreach (var a in list.OfType<AutoCalcul>().ToList())
+                a.Calculer(this, Table, list);
             using (var cmd = Commande(""))
             {
                 var cols = new List<string>();
