@@ -8,53 +8,36 @@ CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 -- ---------------------------------------------------------------------------------------------
 
 -- Tasks between stores (norteRo.Metier.MetierTask).
-CREATE TABLE IF NOT EXISTS task (
-  no_task bigint PRIMARY KEY,
-  no_magasin bigint,
-  no_profil bigint,
-  no_mvtmagasin bigint,
-  no_ligvte bigint,
-  no_si_entcdecli bigint,
-  no_barreent bigint,
-  typeent integer NOT NULL DEFAULT 0,
-  date_modif timestamp,
-  libelle text,
-  urllog text,
-  traite boolean NOT NULL DEFAULT false,
-  traite2 boolean NOT NULL DEFAULT false,
-  quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
+ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint, ADD COLUMN IF NOT EXISTS no_barreent bigint,
+  ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS date_modif timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS urllog text,
+  ADD COLUMN IF NOT EXISTS traite boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS traite2 boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Product seasons (norteRo.Metier.BaseSetup.MetierSaison).
-CREATE TABLE IF NOT EXISTS saison (
-  no_saison bigint PRIMARY KEY,
-  libelle text,
-  quarantaine boolean NOT NULL DEFAULT false,
-  t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS saison (no_saison bigint PRIMARY KEY);
+ALTER TABLE saison ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS quarantaine boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Sales targets per store and day / per salesperson and day (MetierObjectifMagasin/Vendeur).
-CREATE TABLE IF NOT EXISTS objectif (
-  no_objectif bigint PRIMARY KEY,
-  no_magasin bigint,
-  date_vte date,
-  ca_prev numeric(15,4)
-);
-CREATE TABLE IF NOT EXISTS objectifs_vendeur (
-  no_objectifs_vendeur bigint PRIMARY KEY,
-  no_vendeur bigint,
-  date_vte date,
-  ca_prev numeric(15,4)
-);
+CREATE TABLE IF NOT EXISTS objectif (no_objectif bigint PRIMARY KEY);
+ALTER TABLE objectif ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS date_vte date,
+  ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
+CREATE TABLE IF NOT EXISTS objectifs_vendeur (no_objectifs_vendeur bigint PRIMARY KEY);
+ALTER TABLE objectifs_vendeur ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS date_vte date, ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
 
 -- Parameter values per location: whole base, store, station (poste = station name).
 -- Keys are the parameter names in lower case.
-CREATE TABLE IF NOT EXISTS params_global (
-  no_params_global bigint PRIMARY KEY,
-  params_key text NOT NULL UNIQUE,
-  params_value text
-);
+CREATE TABLE IF NOT EXISTS params_global (no_params_global bigint PRIMARY KEY);
+ALTER TABLE params_global ADD COLUMN IF NOT EXISTS params_key text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS params_value text;
 CREATE TABLE IF NOT EXISTS params_magasin (
   no_params_magasin bigint PRIMARY KEY,
   no_magasin bigint NOT NULL,
@@ -72,24 +55,20 @@ CREATE TABLE IF NOT EXISTS params_poste (
 );
 
 -- Scheduled tasks: one row per task label with its stored arguments and last result.
-CREATE TABLE IF NOT EXISTS crontache (
-  no_crontache bigint PRIMARY KEY,
-  libelle text NOT NULL UNIQUE,
-  args text NOT NULL DEFAULT '',
-  no_profil bigint NOT NULL DEFAULT 16384,
-  actif boolean NOT NULL DEFAULT true,
-  derniere_execution timestamp,
-  derniere_execution_ok timestamp,
-  erreur boolean NOT NULL DEFAULT false,
-  message text NOT NULL DEFAULT ''
-);
+CREATE TABLE IF NOT EXISTS crontache (no_crontache bigint PRIMARY KEY);
+ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS args text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL DEFAULT 16384,
+  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true,
+  ADD COLUMN IF NOT EXISTS derniere_execution timestamp,
+  ADD COLUMN IF NOT EXISTS derniere_execution_ok timestamp,
+  ADD COLUMN IF NOT EXISTS erreur boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
 
 -- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
-CREATE TABLE IF NOT EXISTS crondateref (
-  no_crondateref bigint PRIMARY KEY,
-  nom text NOT NULL UNIQUE,
-  date_ref timestamp NOT NULL
-);
+CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
+ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
 
 -- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
@@ -145,7 +124,6 @@ CREATE TABLE IF NOT EXISTS param_maj_polaris (
     version_wanted text NOT NULL DEFAULT '',
     date_wanted    timestamp
 );
-
 
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
@@ -277,6 +255,7 @@ CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
 
 -- 006_norteRo
 -- Tables, views and functions read and written by part 006_norteRo (jobs N1-N38); 16384 is each table's default row.
+SET client_min_messages = warning;
 
 -- Countries, postcodes, currencies and taxes
 CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -386,6 +365,81 @@ ALTER TABLE si_magasin ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF 
   ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
   ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_rev_user bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
+  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS capitalsocial numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS code_postal text,
+  ADD COLUMN IF NOT EXISTS codefsoc text, ADD COLUMN IF NOT EXISTS date_exercice timestamp,
+  ADD COLUMN IF NOT EXISTS fact_lib text, ADD COLUMN IF NOT EXISTS fax text,
+  ADD COLUMN IF NOT EXISTS formejuridique text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_rev_entite bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS ordrecheque text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS rcs text,
+  ADD COLUMN IF NOT EXISTS rm text, ADD COLUMN IF NOT EXISTS siret text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
+  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tva_intra text,
+  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS villedugreffe text,
+  ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS rev_entite (no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE rev_entite ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
+  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS code_naf text,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS code_poste text,
+  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
+  ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS rcs text,
+  ADD COLUMN IF NOT EXISTS siret text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tva_intra text,
+  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
+  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS attrs integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS code_depot bigint, ADD COLUMN IF NOT EXISTS code_magasin smallint DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS codefederal text,
+  ADD COLUMN IF NOT EXISTS codeprovinciale text, ADD COLUMN IF NOT EXISTS dimanche_hd text,
+  ADD COLUMN IF NOT EXISTS dimanche_hf text, ADD COLUMN IF NOT EXISTS enpvht boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false, ADD COLUMN IF NOT EXISTS fact_lib text,
+  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS iscanada boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS jeudi_hd text, ADD COLUMN IF NOT EXISTS jeudi_hf text,
+  ADD COLUMN IF NOT EXISTS jourouverture integer DEFAULT 0, ADD COLUMN IF NOT EXISTS latitude text,
+  ADD COLUMN IF NOT EXISTS longitude text, ADD COLUMN IF NOT EXISTS lundi_hd text,
+  ADD COLUMN IF NOT EXISTS lundi_hf text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS mardi_hd text, ADD COLUMN IF NOT EXISTS mardi_hf text,
+  ADD COLUMN IF NOT EXISTS mercredi_hd text, ADD COLUMN IF NOT EXISTS mercredi_hf text,
+  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS no_rev_entite bigint,
+  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
+  ADD COLUMN IF NOT EXISTS ordermagasin smallint DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS samedi_hd text,
+  ADD COLUMN IF NOT EXISTS samedi_hf text, ADD COLUMN IF NOT EXISTS siret text,
+  ADD COLUMN IF NOT EXISTS situationgeo integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmaj timestamp,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_nomsociete text,
+  ADD COLUMN IF NOT EXISTS t_symbole text, ADD COLUMN IF NOT EXISTS taille integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text,
+  ADD COLUMN IF NOT EXISTS vendredi_hd text, ADD COLUMN IF NOT EXISTS vendredi_hf text,
+  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS magasinphoto (no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE magasinphoto ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_magasin (no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_magasin ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS params_magasin (no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE params_magasin ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
@@ -394,6 +448,8 @@ ALTER TABLE params_magasin ADD COLUMN IF NOT EXISTS no_magasin bigint,
 CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS no_rev_user bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
@@ -671,15 +727,14 @@ ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele text, ADD COLUMN IF NOT 
   ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS decalage integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS encombrement numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
-  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
-  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_etiquette bigint,
-  ADD COLUMN IF NOT EXISTS no_grille_taille bigint, ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint,
-  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_sous_famille bigint, ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS poids numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_categorie1 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie2 bigint, ADD COLUMN IF NOT EXISTS no_categorie3 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie4 bigint, ADD COLUMN IF NOT EXISTS no_classification bigint,
+  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_marque bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
+  ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false, ADD COLUMN IF NOT EXISTS poids numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
   ADD COLUMN IF NOT EXISTS tailleenachat integer DEFAULT 0,
@@ -902,14 +957,15 @@ ALTER TABLE mailingmembre ADD COLUMN IF NOT EXISTS no_bon bigint, ADD COLUMN IF 
 CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS caisse integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS ligvte (no_ligvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS keytlr bigint,
   ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false, ADD COLUMN IF NOT EXISTS n_debit bigint,
   ADD COLUMN IF NOT EXISTS no_carte bigint, ADD COLUMN IF NOT EXISTS no_entvte bigint,
-  ADD COLUMN IF NOT EXISTS no_ligvteann bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS no_ligvteann bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS signature text,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS transacid text;
 CREATE TABLE IF NOT EXISTS detvte (no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -917,8 +973,7 @@ ALTER TABLE detvte ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS 
   ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS dateliv timestamp,
   ADD COLUMN IF NOT EXISTS defectueux boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
   ADD COLUMN IF NOT EXISTS gdefectueux boolean DEFAULT false, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_classification bigint,
   ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_libelleproduit bigint,
@@ -1484,8 +1539,7 @@ ALTER TABLE facture ADD COLUMN IF NOT EXISTS ac_adresse1 text, ADD COLUMN IF NOT
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS heure timestamp,
   ADD COLUMN IF NOT EXISTS heureutc timestamp, ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS montantnet numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS montantpartaux numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS montantnet numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS montantpartaux text,
   ADD COLUMN IF NOT EXISTS n_ligne integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_familleclient bigint,
   ADD COLUMN IF NOT EXISTS no_last_facture bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS no_magasine bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
@@ -1511,16 +1565,15 @@ ALTER TABLE facturelig ADD COLUMN IF NOT EXISTS categorie1 text, ADD COLUMN IF N
   ADD COLUMN IF NOT EXISTS codeclassification text, ADD COLUMN IF NOT EXISTS coderef text,
   ADD COLUMN IF NOT EXISTS dateliv timestamp, ADD COLUMN IF NOT EXISTS ecotaxe boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelleproduit text,
-  ADD COLUMN IF NOT EXISTS marque text, ADD COLUMN IF NOT EXISTS niveau1 text,
-  ADD COLUMN IF NOT EXISTS niveau2 text, ADD COLUMN IF NOT EXISTS niveau3 text,
-  ADD COLUMN IF NOT EXISTS niveau4 text, ADD COLUMN IF NOT EXISTS nligne integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_detvte bigint, ADD COLUMN IF NOT EXISTS no_facture bigint,
-  ADD COLUMN IF NOT EXISTS no_facturelien bigint, ADD COLUMN IF NOT EXISTS no_mvtdet bigint,
-  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
+  ADD COLUMN IF NOT EXISTS libelleproduit text, ADD COLUMN IF NOT EXISTS marque text,
+  ADD COLUMN IF NOT EXISTS niveau1 text, ADD COLUMN IF NOT EXISTS niveau2 text,
+  ADD COLUMN IF NOT EXISTS niveau3 text, ADD COLUMN IF NOT EXISTS niveau4 text,
+  ADD COLUMN IF NOT EXISTS nligne integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_detvte bigint,
+  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_facturelien bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtdet bigint, ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS service boolean DEFAULT false,
@@ -1670,7 +1723,7 @@ ALTER TABLE alerte ADD COLUMN IF NOT EXISTS date date, ADD COLUMN IF NOT EXISTS 
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS nb_jours integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS type_alerte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS valeur numeric DEFAULT 0;
+  ADD COLUMN IF NOT EXISTS type_alerte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS valeur text;
 CREATE TABLE IF NOT EXISTS alerte_article (no_alerte_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE alerte_article ADD COLUMN IF NOT EXISTS date_debut timestamp,
   ADD COLUMN IF NOT EXISTS date_fin timestamp, ADD COLUMN IF NOT EXISTS enalerte boolean DEFAULT false,
@@ -1705,6 +1758,36 @@ ALTER TABLE mini_report_profil ADD COLUMN IF NOT EXISTS location text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
+-- Column types 006's C# casts read exactly ((TypeQuarantaine)/(int) quarantaine, (int) typeent, (short) code_magasin), over earlier sections
+DROP VIEW IF EXISTS _view_magasinc, _view_magasind, _view_magasinf7;
+ALTER TABLE categorie1 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie2 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie3 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie4 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE classification ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE critmod ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE entvte ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE familleclient ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE fournisseur ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE magasin ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE marque ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE membre ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE modele ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtent ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtmagasin ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE pays ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE societe ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE sous_famille ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE task ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE tmpmodele ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE typecarte ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE vendeur ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtmagasin ALTER COLUMN typeent DROP DEFAULT, ALTER COLUMN typeent TYPE integer USING NULLIF(typeent::text, '')::integer,
+  ALTER COLUMN typeent SET DEFAULT 0;
+ALTER TABLE magasin ALTER COLUMN code_magasin TYPE smallint;
+CREATE VIEW _view_magasinc AS SELECT m.no_magasin AS no_magasinc, m.* FROM magasin AS m;
+CREATE VIEW _view_magasind AS SELECT m.no_magasin AS no_magasind, m.* FROM magasin AS m;
+CREATE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
 
 -- SQL functions called by 006's queries
 CREATE OR REPLACE FUNCTION polaris_unaccent(text) RETURNS text LANGUAGE sql IMMUTABLE AS
@@ -1736,39 +1819,37 @@ $$ WITH RECURSIVE c(no, depth) AS (SELECT $1, 0 UNION ALL
 CREATE OR REPLACE FUNCTION calcpasarticle() RETURNS void LANGUAGE plpgsql AS
 $$ BEGIN END $$;
 
--- Views read by 006 (stock history since a date, store filters, movement API, auto-tags)
+-- Views read by 006 (stock history by value date: typeent 2 correction, 64 emission, 128 reception, 192 wholesale; store filters; movement API; auto-tags)
 CREATE OR REPLACE VIEW _view_histo_vte AS
   SELECT d.no_article, e.date_vte AS datevaleur, d.qt_vte AS qte, d.qt_vte * d.pamp AS paqte
   FROM detvte AS d JOIN ligvte AS l USING (no_ligvte) JOIN entvte AS e USING (no_entvte) WHERE d.quarantaine = 0;
 CREATE OR REPLACE VIEW _view_histo_traemission AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_traemissiontheorique AS
-  SELECT d.no_article, mm.datevaleur, d.qt_cde AS qte, d.qt_cde * d.paht AS paqte
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 64 AND mm.maj < 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_trareception AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_receptransit AS
-  SELECT d.no_article, mm.datevaleur, d.qt_cde AS qte, d.qt_cde * d.paht AS paqte
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 128 AND mm.maj < 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_vtegros AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 192 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 192 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_mvt AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt * COALESCE(d.t_sens, mm.sens, 1) AS qte, d.qt_mvt * COALESCE(d.t_sens, mm.sens, 1) * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 2 AND mm.maj = 2 AND NOT mm.annulation
+  WHERE mm.typeent = 2 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false)
   UNION ALL
   SELECT d.no_article, e.date_ent, d.qt_liv, d.qt_liv * d.pa
   FROM detmvt AS d JOIN ligmvt AS l USING (no_ligmvt) JOIN entmvt AS e USING (no_entmvt) WHERE NOT e.annulation AND e.quarantaine = 0;
-CREATE OR REPLACE VIEW _view_magasind AS SELECT m.no_magasin AS no_magasind, m.* FROM magasin AS m;
-CREATE OR REPLACE VIEW _view_magasinc AS SELECT m.no_magasin AS no_magasinc, m.* FROM magasin AS m;
 CREATE OR REPLACE VIEW _view_code_guid AS
   SELECT g AS no_code_guid, '*' || upper(substr(md5(random()::text || clock_timestamp()::text || g), 1, 10)) || '*' AS code
   FROM generate_series(1, 200) AS g;
@@ -2001,3 +2082,106 @@ CREATE TABLE IF NOT EXISTS audit_nf525 (
     descriptif text NOT NULL DEFAULT '',
     source text NOT NULL DEFAULT ''
 );
+-- 008_Filters (kept last: it only adds its columns to tables created above): the tables the built-in filter categories read (Categories/*.xml), the 19 tables
+-- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
+-- functions of the RFS categories. Tables other parts also use get their columns with
+-- ADD COLUMN IF NOT EXISTS, so that every part's columns are there whatever the order.
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY);
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY);
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS ville text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+-- _view_magasinc and _view_magasind (the stores as credit / debit side) are created above (006).
+CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
+CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY);
+ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
+ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS chef boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
+ALTER TABLE fournisseur ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY);
+ALTER TABLE marque ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY);
+ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY);
+ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY);
+ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY);
+ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY);
+ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_niveau integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
+  ADD COLUMN IF NOT EXISTS terminal boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY);
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classification bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
+  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
+  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY);
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS pva numeric(14,2) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvb numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pvc numeric(14,2) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvd numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pve numeric(14,2) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvf numeric(14,2) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS tmpmodele (no_tmpmodele bigint PRIMARY KEY);
+ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS modele jsonb NOT NULL DEFAULT '{}', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY);
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS caisse integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
+  ADD COLUMN IF NOT EXISTS no_typecarte bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS mvtent (no_mvtent bigint PRIMARY KEY);
+ALTER TABLE mvtent ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
+  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin bigint PRIMARY KEY);
+ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
+ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
+  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
+ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+
+-- Label of a classification node as lists show it: "<code> - <label>" (the label alone when the
+-- code is empty).
+CREATE OR REPLACE FUNCTION classLibelle(coderef text, libelle text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN COALESCE(coderef, '') = '' THEN COALESCE(libelle, '') ELSE coderef || ' - ' || COALESCE(libelle, '') END
+$$;
+-- a, sep, b joined; the separator only when both sides are present.
+CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
+$$;
+-- Every classification number under the given nodes (the nodes themselves included), so that a
+-- filter on a rayon also keeps the articles classified in its families and sub-families.
+CREATE OR REPLACE FUNCTION getsnoclassificationsfull(nos bigint[]) RETURNS bigint[] LANGUAGE sql STABLE AS $$
+  WITH RECURSIVE arbre(no) AS (
+    SELECT unnest(nos)
+    UNION
+    SELECT c.no_classification FROM classification AS c JOIN arbre AS a ON c.no_classificationlien = a.no
+  )
+  SELECT COALESCE(array_agg(no), ARRAY[]::bigint[]) FROM arbre
+$$;

@@ -13,7 +13,6 @@ namespace PlugIns
     /// The plug-ins of the program: every non-abstract Plugin class of the assemblies in the
     /// program's folder, ordered by priority. Plug-ins whose specific need the installation does
     /// not declare, or whose licence options the licence does not grant, stay out.
-    /// Declared here, below 008_Filters, which walks the loaded plug-ins (DefaultManager).
     /// </summary>
     public static partial class PluginManager
     {
@@ -29,12 +28,6 @@ namespace PlugIns
         public static PluginEntry[] Entries
         {
             get { return Plugins.SelectMany(p => p.Entries.Where(e => e != null)).ToArray(); }
-        }
-
-        /// <summary>The entries of type T of the loaded plug-ins (tasks, treatments...).</summary>
-        public static T[] EntriesOf<T>() where T : PluginEntry
-        {
-            return Entries.OfType<T>().ToArray();
         }
 
         /// <summary>Plug-ins left out, with the reason (name: reason).</summary>
