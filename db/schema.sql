@@ -221,7 +221,7 @@ CREATE OR REPLACE FUNCTION classLibelle(coderef text, libelle text) RETURNS text
 $$;
 -- a, sep, b joined; the separator only when both sides are present.
 CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
+  SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
 $$;
 -- Every classification number under the given nodes (the nodes themselves included), so that a
 -- filter on a rayon also keeps the articles classified in its families and sub-families.
@@ -2054,7 +2054,7 @@ CREATE OR REPLACE FUNCTION classLibelle(coderef text, libelle text) RETURNS text
 $$;
 -- a, sep, b joined; the separator only when both sides are present.
 CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
+  SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
 $$;
 -- Every classification number under the given nodes (the nodes themselves included), so that a
 -- filter on a rayon also keeps the articles classified in its families and sub-families.
