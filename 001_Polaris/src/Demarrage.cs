@@ -36,7 +36,7 @@ namespace Polaris
             // The NF525 audit trail is kept in the database (table audit_nf525).
             RepGestionBase.PisteAuditNF525.Brancher(pool);
             SGBDM.ListeConnexions = pool;
-            RepEnvironment.Current = new RepEnvironment(pool, null) { IOLicence = SGBDM.Replicateur.CurrentLicence, Daemon = false };
+            RepEnvironment.Current = new RepEnvironment(pool, null) { IOLicence = SGBDM.Replicateur.CurrentLicence };
             SGBDM.FournisseurConnexion = delegate (TemplateObjet.ProgressTraitment t)
             {
                 return pool.GetConnection(t ?? new TemplateObjet.ProgressTraitment());
