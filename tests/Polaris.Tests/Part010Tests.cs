@@ -248,6 +248,43 @@ INSERT INTO cpt_liencomptarfs (no_cpt_liencomptarfs, no_cpt_compte, no_sous_fami
             Assert.Contains("EURVTE", lignes[2]);
         }
 
+        // To a web address: the file is sent by PUT under its name.
+        [Fact]
+        public void EnvoiVersUneAdresseWeb()
+        {
+            Compta010.Seed(12);
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            using (var http = new System.Net.HttpListener())
+            {
+                http.Prefixes.Add($"http://127.0.0.1:{port}/depot/");
+                http.Start();
+                string chemin = null, methode = null, corps = null;
+                var recu = System.Threading.Tasks.Task.Run(() =>
+                {
+                    var c = http.GetContext();
+                    methode = c.Request.HttpMethod;
+                    chemin = c.Request.Url.AbsolutePath;
+                    using (var r = new StreamReader(c.Request.InputStream)) corps = r.ReadToEnd();
+                    c.Response.StatusCode = 201;
+                    c.Response.Close();
+                });
+                var args = Compta010.Args(12, JournauxCompta.VenteClient);
+                args.URL = new VNWURL($"http://127.0.0.1:{port}/depot");
+
+                var res = Compta010.Run(args);
+
+                Assert.False(res.IsError, res.Message);
+                Assert.True(recu.Wait(10000));
+                Assert.Equal("PUT", methode);
+                Assert.Matches(@"^/depot/Compta-\d{8}-\d{6}\.csv$", chemin);
+                Assert.Contains("VTE;2026-12-10;10;;Magasin 912, Caisse 1, Débit 1001", corps);
+                Assert.True(Compta010.Comptabilisee(12));
+            }
+        }
+
         // By e-mail: the file goes as an attachment through the mail server (SMTP stand-in).
         [Fact]
         public void EnvoiParEmail()
