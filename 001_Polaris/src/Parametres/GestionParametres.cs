@@ -101,6 +101,17 @@ namespace Polaris.Parametres
                     Erreurs.Add(p.Name + " : " + e.Message);
                 }
             }
+            // Les valeurs sont celles de l'utilisateur courant, et le catalogue des filtres de
+            // données (008) se reconstruit sur elles (catégories, propriétés, classification).
+            Parametre.CurrentUser.Init(Valeurs, Valeurs.Username);
+            try
+            {
+                Filters.FilterComponent.ReconstructBuildinCategories(Valeurs);
+            }
+            catch (Exception e)
+            {
+                Erreurs.Add("Filters : " + e.Message);
+            }
         }
 
         /// <summary>
