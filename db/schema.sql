@@ -1382,3 +1382,5 @@ CREATE OR REPLACE FUNCTION getsnoclassificationsfull(nos bigint[]) RETURNS bigin
   )
   SELECT COALESCE(array_agg(no), ARRAY[]::bigint[]) FROM arbre
 $$;
+-- Data filters forced on the sessions of a profile (saved filter XML of 008; '' = none).
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS filtre_xml text NOT NULL DEFAULT '';

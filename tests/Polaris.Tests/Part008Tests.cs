@@ -159,21 +159,33 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             }
         }
 
-        // F4: filters forced on the session (the user's profile): the business context's filter
-        // restricts every query, and the forced list of tables gets their SQL.
+        // F4: filters forced on the sessions of a profile: the program reads them with the
+        // parameters; the business context's filters then restrict every query, and the forced
+        // list of tables gets their SQL.
         [Fact]
         public void F4_ForcedSessionFilters_RestrictEveryQuery()
         {
-            var profil = new ParamsValues(new ParamsSet());
-            profil.XmlFilter = $"<filters quarantine=\"No\"><Magasin mode=\"Exclude\"><i>{K(10)}</i></Magasin></filters>";
-            var contexte = new RepGestionBase.ContexteMetier(new ProgressTraitment(), new RepGestionBase.RepEnvironment(TestDb.Pool, profil));
+            TestDb.Exec($@"INSERT INTO profil (no_profil, filtre_xml) VALUES ({K(100)},
+ '<filters quarantine=""No""><Magasin mode=""Exclude""><i>{K(10)}</i></Magasin></filters>')");
+            var env = new RepGestionBase.RepEnvironment(TestDb.Pool, null);
+            try
+            {
+                Polaris.Parametres.GestionParametres.Initialiser(env, K(10), "poste008", K(100).ToString(), "test008");
+                var contexte = new RepGestionBase.ContexteMetier(new ProgressTraitment(), env);
 
-            UserFilterComponent f = contexte.CreateFilter();
-            f.FilterQuery("SELECT e.no_entvte FROM entvte AS e");
+                UserFilterComponent f = contexte.CreateFilter();
+                f.FilterQuery("SELECT e.no_entvte FROM entvte AS e");
 
-            Assert.Contains("NOT IN ('" + K(10) + "')", FilterComponent.DataFilters["magasin AS mag LEFT JOIN societe AS soc ON (mag.no_societe = soc.no_societe)"]);
-            Assert.False(f.IsAuthorizedByForcedFilter("Magasin", K(10).ToString()));
-            Assert.Equal(Sel(K(52), K(54)), Sel(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", f, 50, 59).ToArray()));
+                Assert.Contains("NOT IN ('" + K(10) + "')", FilterComponent.DataFilters["magasin AS mag LEFT JOIN societe AS soc ON (mag.no_societe = soc.no_societe)"]);
+                Assert.False(f.IsAuthorizedByForcedFilter("Magasin", K(10).ToString()));
+                Assert.Equal(Sel(K(52), K(54)), Sel(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", f, 50, 59).ToArray()));
+            }
+            finally
+            {
+                // The other tests read the catalogue built on this class's parameters.
+                Parametre.CurrentUser.Init(F.Params, "test008");
+                FilterComponent.ReconstructBuildinCategories(F.Params);
+            }
         }
 
         // F5: nested dynamic filters: clients who bought in store B and are in family Y (INTERSECT);

@@ -80,7 +80,14 @@ namespace Polaris.Parametres
         public static void Recharger(RepEnvironment Environnement)
         {
             using (var ctx = Contexte(Environnement))
+            {
                 Valeurs.SetStored(new ParamsStockage(ctx, NoMagasin, Poste).Lire());
+                // Filtres de données imposés par le profil de l'utilisateur (filtres de session, 008).
+                long noProfil;
+                List<string> filtre = long.TryParse(Valeurs.No_Profil, out noProfil)
+                    ? ctx.SqlList<string>("SELECT filtre_xml FROM profil WHERE no_profil = {0}", noProfil) : new List<string>();
+                Valeurs.XmlFilter = filtre.Count > 0 && filtre[0] != null ? filtre[0] : "";
+            }
             Appliquer();
         }
 
