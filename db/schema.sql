@@ -1964,6 +1964,9 @@ CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS chef boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS collection (no_collection bigint PRIMARY KEY);
+ALTER TABLE collection ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS date_debut timestamp,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
 ALTER TABLE fournisseur ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY);
