@@ -267,6 +267,22 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             Assert.Equal(Sel(K(50), K(52), K(53), K(54)), Sel(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", g, 50, 59).ToArray()));
         }
 
+        // Rule: a year offset on "this week" gives the same week number a year earlier, starting
+        // on the first day of the week of the parameters (Monday by default).
+        [Fact]
+        public void DateComplexe_YearOffset_KeepsWeekNumber()
+        {
+            var cetteSemaine = new Filters.Data.DateComplexe { Mode = FilterDateData.CurrentWeek };
+            var anDernier = new Filters.Data.DateComplexe { Mode = FilterDateData.CurrentWeek, AnneeX = -1 };
+            DateTime debut = anDernier.CalculDateDebut();
+
+            Assert.Equal(DayOfWeek.Monday, debut.DayOfWeek);
+            Assert.Equal(debut.AddDays(7).AddMilliseconds(-1), anDernier.CalculDateFin());
+            int n0 = cetteSemaine.SemaineNumber(cetteSemaine.CalculDateDebut()), n1 = anDernier.SemaineNumber(debut);
+            Assert.True(n0 == n1 || (n0 >= 52 && n1 >= 52), n0 + " / " + n1);
+            Assert.InRange((cetteSemaine.CalculDateDebut() - debut).TotalDays, 357, 371);
+        }
+
         // Rule: quarantined rows are hidden by default, shown with Yes, alone with Only.
         [Fact]
         public void Quarantine_States()
