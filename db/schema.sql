@@ -8,53 +8,36 @@ CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 -- ---------------------------------------------------------------------------------------------
 
 -- Tasks between stores (norteRo.Metier.MetierTask).
-CREATE TABLE IF NOT EXISTS task (
-  no_task bigint PRIMARY KEY,
-  no_magasin bigint,
-  no_profil bigint,
-  no_mvtmagasin bigint,
-  no_ligvte bigint,
-  no_si_entcdecli bigint,
-  no_barreent bigint,
-  typeent integer NOT NULL DEFAULT 0,
-  date_modif timestamp,
-  libelle text,
-  urllog text,
-  traite boolean NOT NULL DEFAULT false,
-  traite2 boolean NOT NULL DEFAULT false,
-  quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
+ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint, ADD COLUMN IF NOT EXISTS no_barreent bigint,
+  ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS date_modif timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS urllog text,
+  ADD COLUMN IF NOT EXISTS traite boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS traite2 boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Product seasons (norteRo.Metier.BaseSetup.MetierSaison).
-CREATE TABLE IF NOT EXISTS saison (
-  no_saison bigint PRIMARY KEY,
-  libelle text,
-  quarantaine boolean NOT NULL DEFAULT false,
-  t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS saison (no_saison bigint PRIMARY KEY);
+ALTER TABLE saison ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS quarantaine boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Sales targets per store and day / per salesperson and day (MetierObjectifMagasin/Vendeur).
-CREATE TABLE IF NOT EXISTS objectif (
-  no_objectif bigint PRIMARY KEY,
-  no_magasin bigint,
-  date_vte date,
-  ca_prev numeric(15,4)
-);
-CREATE TABLE IF NOT EXISTS objectifs_vendeur (
-  no_objectifs_vendeur bigint PRIMARY KEY,
-  no_vendeur bigint,
-  date_vte date,
-  ca_prev numeric(15,4)
-);
+CREATE TABLE IF NOT EXISTS objectif (no_objectif bigint PRIMARY KEY);
+ALTER TABLE objectif ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS date_vte date,
+  ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
+CREATE TABLE IF NOT EXISTS objectifs_vendeur (no_objectifs_vendeur bigint PRIMARY KEY);
+ALTER TABLE objectifs_vendeur ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS date_vte date, ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
 
 -- Parameter values per location: whole base, store, station (poste = station name).
 -- Keys are the parameter names in lower case.
-CREATE TABLE IF NOT EXISTS params_global (
-  no_params_global bigint PRIMARY KEY,
-  params_key text NOT NULL UNIQUE,
-  params_value text
-);
+CREATE TABLE IF NOT EXISTS params_global (no_params_global bigint PRIMARY KEY);
+ALTER TABLE params_global ADD COLUMN IF NOT EXISTS params_key text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS params_value text;
 CREATE TABLE IF NOT EXISTS params_magasin (
   no_params_magasin bigint PRIMARY KEY,
   no_magasin bigint NOT NULL,
@@ -72,24 +55,20 @@ CREATE TABLE IF NOT EXISTS params_poste (
 );
 
 -- Scheduled tasks: one row per task label with its stored arguments and last result.
-CREATE TABLE IF NOT EXISTS crontache (
-  no_crontache bigint PRIMARY KEY,
-  libelle text NOT NULL UNIQUE,
-  args text NOT NULL DEFAULT '',
-  no_profil bigint NOT NULL DEFAULT 16384,
-  actif boolean NOT NULL DEFAULT true,
-  derniere_execution timestamp,
-  derniere_execution_ok timestamp,
-  erreur boolean NOT NULL DEFAULT false,
-  message text NOT NULL DEFAULT ''
-);
+CREATE TABLE IF NOT EXISTS crontache (no_crontache bigint PRIMARY KEY);
+ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS args text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL DEFAULT 16384,
+  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true,
+  ADD COLUMN IF NOT EXISTS derniere_execution timestamp,
+  ADD COLUMN IF NOT EXISTS derniere_execution_ok timestamp,
+  ADD COLUMN IF NOT EXISTS erreur boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
 
 -- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
-CREATE TABLE IF NOT EXISTS crondateref (
-  no_crondateref bigint PRIMARY KEY,
-  nom text NOT NULL UNIQUE,
-  date_ref timestamp NOT NULL
-);
+CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
+ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
 
 -- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
@@ -378,55 +357,88 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS societe (
-  no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  capitalsocial numeric DEFAULT 0, code_naf text, code_postal text, codefsoc text, date_exercice timestamp,
-  fact_lib text, fax text, formejuridique text, mail1 text, no_monnaies bigint, no_pays bigint, no_rev_entite bigint,
-  no_sequencephoto bigint, nom text, ordrecheque text, quarantaine integer NOT NULL DEFAULT 0, rcs text, rm text,
-  siret text, t_lastmodif timestamp DEFAULT now(), tel1 text, tel2 text, tva_intra text, ville text, villedugreffe text,
-  web1 text
-);
-CREATE TABLE IF NOT EXISTS rev_entite (
-  no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  code_naf text, code_postal text, code_poste text, fax text, mail1 text, no_magasin bigint, no_pays bigint,
-  no_societe bigint, nom text, pays text, quarantaine integer NOT NULL DEFAULT 0, raisonsociale text, rcs text,
-  siret text, t_lastmodif timestamp DEFAULT now(), tel1 text, tva_intra text, ville text, web1 text
-);
-CREATE TABLE IF NOT EXISTS magasin (
-  no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
-  attrs integer DEFAULT 0, code_depot bigint, code_magasin smallint DEFAULT 0, code_postal text, codefederal text,
-  codeprovinciale text, dimanche_hd text, dimanche_hf text, enpvht boolean DEFAULT false,
-  exterieur boolean DEFAULT false, fact_lib text, fax text, iscanada boolean DEFAULT false, jeudi_hd text, jeudi_hf text,
-  jourouverture integer DEFAULT 0, latitude text, longitude text, lundi_hd text, lundi_hf text, mail1 text,
-  mardi_hd text, mardi_hf text, mercredi_hd text, mercredi_hf text, no_double_monnaie bigint, no_monnaies bigint,
-  no_pays bigint, no_rev_entite bigint, no_societe bigint, nom text, ordermagasin smallint DEFAULT 0,
-  quarantaine integer NOT NULL DEFAULT 0, samedi_hd text, samedi_hf text, siret text, situationgeo integer DEFAULT 0,
-  t_lastmaj timestamp, t_lastmodif timestamp DEFAULT now(), t_nomsociete text, t_symbole text, taille integer DEFAULT 0,
-  tel1 text, tel2 text, tel3 text, vendredi_hd text, vendredi_hf text, ville text, web1 text
-);
-CREATE TABLE IF NOT EXISTS magasinphoto (
-  no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_magasin bigint, no_sequencephoto bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS si_magasin (
-  no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text, no_magasin bigint,
-  no_sequencephoto bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
-  t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS params_magasin (
-  no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_magasin bigint, params_key text,
-  params_value text, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS profil (
-  no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_magasin bigint, no_rev_user bigint,
-  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
+  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS capitalsocial numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS code_postal text,
+  ADD COLUMN IF NOT EXISTS codefsoc text, ADD COLUMN IF NOT EXISTS date_exercice timestamp,
+  ADD COLUMN IF NOT EXISTS fact_lib text, ADD COLUMN IF NOT EXISTS fax text,
+  ADD COLUMN IF NOT EXISTS formejuridique text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_rev_entite bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS ordrecheque text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS rcs text,
+  ADD COLUMN IF NOT EXISTS rm text, ADD COLUMN IF NOT EXISTS siret text,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
+  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tva_intra text,
+  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS villedugreffe text,
+  ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS rev_entite (no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE rev_entite ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
+  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS code_naf text,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS code_poste text,
+  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
+  ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS rcs text,
+  ADD COLUMN IF NOT EXISTS siret text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tva_intra text,
+  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
+  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS attrs integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS code_depot bigint, ADD COLUMN IF NOT EXISTS code_magasin smallint DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS codefederal text,
+  ADD COLUMN IF NOT EXISTS codeprovinciale text, ADD COLUMN IF NOT EXISTS dimanche_hd text,
+  ADD COLUMN IF NOT EXISTS dimanche_hf text, ADD COLUMN IF NOT EXISTS enpvht boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false, ADD COLUMN IF NOT EXISTS fact_lib text,
+  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS iscanada boolean DEFAULT false,
+  ADD COLUMN IF NOT EXISTS jeudi_hd text, ADD COLUMN IF NOT EXISTS jeudi_hf text,
+  ADD COLUMN IF NOT EXISTS jourouverture integer DEFAULT 0, ADD COLUMN IF NOT EXISTS latitude text,
+  ADD COLUMN IF NOT EXISTS longitude text, ADD COLUMN IF NOT EXISTS lundi_hd text,
+  ADD COLUMN IF NOT EXISTS lundi_hf text, ADD COLUMN IF NOT EXISTS mail1 text,
+  ADD COLUMN IF NOT EXISTS mardi_hd text, ADD COLUMN IF NOT EXISTS mardi_hf text,
+  ADD COLUMN IF NOT EXISTS mercredi_hd text, ADD COLUMN IF NOT EXISTS mercredi_hf text,
+  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS no_rev_entite bigint,
+  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
+  ADD COLUMN IF NOT EXISTS ordermagasin smallint DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS samedi_hd text,
+  ADD COLUMN IF NOT EXISTS samedi_hf text, ADD COLUMN IF NOT EXISTS siret text,
+  ADD COLUMN IF NOT EXISTS situationgeo integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmaj timestamp,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_nomsociete text,
+  ADD COLUMN IF NOT EXISTS t_symbole text, ADD COLUMN IF NOT EXISTS taille integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text,
+  ADD COLUMN IF NOT EXISTS vendredi_hd text, ADD COLUMN IF NOT EXISTS vendredi_hf text,
+  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
+CREATE TABLE IF NOT EXISTS magasinphoto (no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE magasinphoto ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS si_magasin (no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE si_magasin ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
+  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS params_magasin (no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE params_magasin ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS no_rev_user bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS vendeur (
-  no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_vendeur integer DEFAULT 0, no_code bigint,
-  no_magasin bigint, nom text, prenom text, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
-);
+CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
+  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Suppliers, brands and referencing
 CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
