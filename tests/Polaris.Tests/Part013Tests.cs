@@ -106,6 +106,29 @@ namespace Polaris.Tests
             Assert.Equal(0, pool.NbActiveConnections);
         }
 
+        // The settings file beside the program gives the values that the environment leaves unset.
+        [Fact]
+        public void R1_SettingsFileOverriddenByEnvironment()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(file,
+                    "<configuration><appSettings><add key=\"db.name\" value=\"autre_base\" /><add key=\"db.maxconnections\" value=\"3\" /></appSettings></configuration>");
+                SqlConnectionSettings s = SqlConnectionSettings.Load(file);
+                Assert.Equal(file, s.ConfigFile);
+                Assert.Equal(3, s.MaxConnections);
+                string envName = Environment.GetEnvironmentVariable("POLARIS_DB_NAME");
+                Assert.Equal(string.IsNullOrEmpty(envName) ? "autre_base" : envName, s.Database);
+                Assert.Equal("postgresql", s.ToURL().Protocol);
+                Assert.Contains(":****@", s.ToString());
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
         // R2: queries of several kinds on one pooled connection, then a SELECT built from fields
         // with its GROUP BY and its totals query.
         [Fact]
