@@ -73,9 +73,19 @@ namespace Polaris.Tests
             {
                 List<string> loaded = Demarrer();
                 Assert.Contains("Aidesystem", loaded);
+                // The splash window shows each plug-in's name as it loads (the last one at the end).
+                using (SplashWindow splash = new SplashWindow())
+                {
+                    splash.Show();
+                    Demarrage.ChargerPlugins(Demarrage.Reglages, delegate (string nom) { splash.PluginLoaded = nom; });
+                    Assert.Equal("Chargement de l'extension : \n«" + PluginManager.Plugins.Last().Name + "»", Find(splash, "labelPlugin").Text);
+                }
                 Assert.DoesNotContain("test-specifique", loaded);
                 Assert.DoesNotContain("test-licence", loaded);
                 Assert.Contains(PluginManager.Ecartes, e => e.StartsWith("test-licence"));
+                // The user's parameters are set (plug-ins' SetParamsList / ApplyParams).
+                Assert.True(Parametre.CurrentUser.IsSet);
+                Assert.Same(Demarrage.Params, Parametre.CurrentUser.Params);
                 // By priority: the help plug-in (10000) comes after the others.
                 Assert.Equal("Aidesystem", PluginManager.Plugins.Last(p => p.Priority <= 10000 && p.Name == "Aidesystem").Name);
                 using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
@@ -260,6 +270,42 @@ namespace Polaris.Tests
                     Assert.Contains("TB_REFERENCER : Non accordée", l.TexteAffiche);
                     Assert.DoesNotContain("Accordée\n", l.TexteAffiche + "\n");
                     f.Close();
+                }
+            }
+        }
+
+        // P5: MasterPluginCCV's two "Showroom-CCV (Web-App)" entries open WebAppShowroomCCV;
+        // each needs its own right.
+        [Fact]
+        public void P5_ShowroomCCV_DeuxEntrees()
+        {
+            lock (_Sync)
+            {
+                Demarrer();
+                using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
+                {
+                    w.Show();
+                    Assert.NotNull(w.FindItem("&Stock|Showroom-CCV-1 (Web-App)"));
+                    WebAppShowroomCCV.Adresse = "http://127.0.0.1/showroom";
+                    Form f = w.Ouvrir((PluginEntry)w.FindItem("&Stock|Showroom-CCV-2 (Web-App)").Tag);
+                    WebAppShowroomCCV web = Assert.IsType<WebAppShowroomCCV>(f);
+                    Assert.Equal("La Web-App Showroom-CCV s'ouvre dans le navigateur : http://127.0.0.1/showroom", web.TexteAffiche);
+                    f.Close();
+                }
+                TestDb.Exec("DELETE FROM profil_droit WHERE no_profil = 16384 AND droit = 'WebAppShowroomCCV2'");
+                try
+                {
+                    Demarrer();
+                    using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
+                    {
+                        Assert.NotNull(w.FindItem("&Stock|Showroom-CCV-1 (Web-App)"));
+                        Assert.Null(w.FindItem("&Stock|Showroom-CCV-2 (Web-App)"));
+                    }
+                }
+                finally
+                {
+                    TestDb.Exec("INSERT INTO profil_droit (no_profil, droit) VALUES (16384, 'WebAppShowroomCCV2') ON CONFLICT DO NOTHING");
+                    Demarrer();
                 }
             }
         }
