@@ -49,6 +49,11 @@ namespace RepGestionBase.Replication
 
         public bool IsNew => !_MagicNumber.IsAlloue;
 
+        /// <summary>
+        /// La clé du numéro magique (texte ; null tant qu'elle n'est pas allouée).
+        /// </summary>
+        public string MagicID => _MagicNumber.Valeur;
+
         public override object GetValeur()
         {
             if (!_MagicNumber.IsAlloue)
