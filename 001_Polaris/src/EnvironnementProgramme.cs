@@ -32,6 +32,7 @@ namespace Polaris
             {
                 IOLicence = SGBDM.Replicateur.CurrentLicence,
                 NUR = long.TryParse(Reglage("NUR", "POLARIS_NUR", "0"), out long nur) ? nur : 0,
+                IsAdmin = SGBDM.Replicateur.CurrentRights != null && SGBDM.Replicateur.CurrentRights.ContainsAll(new[] { IOLicence.CSTRights.ADMIN }),
                 IsTLR = !string.Equals(Reglage("TLR", "POLARIS_TLR", "true"), "false", StringComparison.OrdinalIgnoreCase),
             };
             RepEnvironment.Current = env;

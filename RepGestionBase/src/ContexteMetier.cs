@@ -114,6 +114,15 @@ namespace RepGestionBase
 
         public IOLicence.IOLicence IOLicence => RepEnvironment.IOLicence;
 
+        public bool IsAdmin => RepEnvironment.IsAdmin;
+
+        /// <summary>
+        /// Vrai si l'utilisateur ne voit que certains magasins (MagasinsSegmentation).
+        /// </summary>
+        public bool IsSegmentation => RepEnvironment.MagasinsSegmentation.Count > 0;
+
+        public List<long> MagasinsSegmentation => RepEnvironment.MagasinsSegmentation;
+
         #endregion
 
         #region Journal
@@ -155,6 +164,14 @@ namespace RepGestionBase
             var log = new ULog(Name) { Parent = Logs };
             _Logs.Push(log);
             return new Portee(() => { if (_Logs.Count > 0 && _Logs.Peek() == log) _Logs.Pop(); });
+        }
+
+        /// <summary>
+        /// Ajoute un avertissement au journal du traitement.
+        /// </summary>
+        public void AddLogWarning(string Message)
+        {
+            Logs.Warning("{0}", Message);
         }
 
         /// <summary>

@@ -40,6 +40,17 @@ namespace RepGestionBase
 
         public IOLicence.IOLicence IOLicence;
 
+        /// <summary>
+        /// Vrai si l'utilisateur a le droit ADMIN.
+        /// </summary>
+        public bool IsAdmin;
+
+        /// <summary>
+        /// Magasins que l'utilisateur voit quand la segmentation par magasin est active (vide :
+        /// pas de segmentation, tous les magasins).
+        /// </summary>
+        public System.Collections.Generic.List<long> MagasinsSegmentation = new System.Collections.Generic.List<long>();
+
         public RepEnvironment() { }
 
         public RepEnvironment(ISqlConnectionsPool Pool, IParamsValues UserParams)
