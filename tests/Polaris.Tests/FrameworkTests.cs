@@ -185,6 +185,7 @@ namespace Polaris.Tests
             protected override PluginEntry[] GetEntries() => new PluginEntry[]
             {
                 new PluginCronTache("Tâche d'essai du cadre", typeof(TacheEssai), "", LoadResources.LoadPack.Translate("Système"), CSTRights.ADMIN),
+                new PluginCronTache("Tâche d'essai réglée", typeof(TacheEssai), "Polaris.Tests.FrameworkTests+ReglageEssai, Polaris.Tests", CSTRights.ADMIN),
             };
 
             public override void SetParamsList(ParamsSet Params)
@@ -210,6 +211,23 @@ namespace Polaris.Tests
                 CronTache.InserDateRef(ctx, "essai-" + _Configuration.Nom, new DateTime(2027, 1, 2));
                 OutArgs.Message = "Référence gardée pour " + _Configuration.Nom;
             }
+        }
+
+        /// <summary>
+        /// Settings control of the test task, named by its PluginCronTache string.
+        /// </summary>
+        public class ReglageEssai : UserControl, RepGestionBase.Utilitaire.TacheCron.ICronConfControl
+        {
+            public readonly TextBox Nom = new TextBox();
+            public string ProfilRecu;
+
+            public ReglageEssai() { Controls.Add(Nom); }
+
+            public void LoadFromString(string XML) => Nom.Text = ArgsEssai.LoadFromXML(XML).Nom;
+
+            public string SaveToString() => new ArgsEssai { Nom = Nom.Text }.ToXml();
+
+            public void PostData(string NoProfil) => ProfilRecu = NoProfil;
         }
 
         static RepEnvironment ProgrammeAvecPluginEssai()
@@ -251,6 +269,27 @@ namespace Polaris.Tests
             Assert.Equal("Référence gardée pour cadre", sortie.ToString().Trim());
             Assert.Equal(new DateTime(2027, 1, 2), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'essai-cadre'"));
             Assert.Equal("Référence gardée pour cadre", TestDb.Scalar("SELECT message FROM crontache WHERE libelle = 'Tâche d''essai du cadre'"));
+        }
+
+        [Fact]
+        public void EcranTaches_ReglageGardeEtExecutionMontreLeMessage()
+        {
+            var env = ProgrammeAvecPluginEssai();
+            GestionTaches.EnregistrerArgs(env, "Tâche d'essai réglée", new ArgsEssai { Nom = "avant" }.ToXml());
+            using (var w = new TachesWindow(env))
+            {
+                w.Show();
+                w.Choisir("Tâche d'essai réglée");
+                var reglage = Assert.IsType<ReglageEssai>(w.Controle);
+                Assert.Equal("avant", reglage.Nom.Text);
+                reglage.Nom.Text = "écran";
+                w.Enregistrer();
+                Assert.Equal("16384", reglage.ProfilRecu);
+                w.ExecuterMaintenant();
+                Assert.Equal("Référence gardée pour écran", w.Message);
+            }
+            Assert.Equal("écran", ArgsEssai.LoadFromXML(GestionTaches.LireArgs(env, "Tâche d'essai réglée")).Nom);
+            Assert.Equal(new DateTime(2027, 1, 2), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'essai-écran'"));
         }
 
         [Fact]
