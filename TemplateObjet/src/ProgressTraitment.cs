@@ -77,16 +77,23 @@ namespace TemplateObjet
                 _Parent = value;
                 _Logs.Parent = value != null ? value.Logs : ULog.AppLog;
                 if (value != null)
-                {
                     _Logs.DebugMode = value.Logs.DebugMode;
-                    var old = _Cts;
-                    _Cts = CancellationTokenSource.CreateLinkedTokenSource(value.CancellationToken);
-                    if (old.IsCancellationRequested) _Cts.Cancel();
-                }
             }
         }
 
-        public CancellationToken CancellationToken => _Cts.Token;
+        /// <summary>
+        /// Token cancelled with the processing: its own until it has a parent, then the parent's
+        /// (so cancelling the root reaches every child); an already cancelled token once this
+        /// processing is cancelled.
+        /// </summary>
+        public CancellationToken CancellationToken
+        {
+            get
+            {
+                if (_Canceled) return new CancellationToken(true);
+                return _Parent != null ? _Parent.CancellationToken : _Cts.Token;
+            }
+        }
 
         /// <summary>True once this processing or one of its parents is cancelled</summary>
         public bool IsCanceled
@@ -235,9 +242,12 @@ namespace TemplateObjet
 
         public override string ToString() => Title?.ToString() ?? "";
 
+        /// <summary>
+        /// Ends the processing. Its cancellation source is kept (it holds no timer), so children
+        /// and callers may still read the token afterwards.
+        /// </summary>
         public virtual void Dispose()
         {
-            try { _Cts.Dispose(); } catch { }
         }
     }
 }
