@@ -7,8 +7,6 @@ using LienSGBDM;
 using RepGestionSQL;
 using PlugIns;
 using RepClient;
-using RepGestionBase;
-using TemplateObjet.ParamsControl;
 
 namespace Polaris
 {
@@ -19,9 +17,6 @@ namespace Polaris
     public static class Demarrage
     {
         public static Reglages Reglages { get; private set; }
-
-        /// <summary>The parameters of the plug-ins and the user's values (after ChargerPlugins).</summary>
-        public static ParamsValues Params { get; private set; }
 
         /// <summary>The program's connection pool (part 013).</summary>
         public static SqlConnectionsPool Pool { get; private set; }
@@ -34,7 +29,6 @@ namespace Polaris
             SqlConnectionsPool pool = reglages.Base.CreatePool();
             Pool = pool;
             SGBDM.ListeConnexions = pool;
-            RepEnvironment.Current = new RepEnvironment(pool, null) { IOLicence = SGBDM.Replicateur.CurrentLicence, Daemon = false };
             SGBDM.FournisseurConnexion = delegate (TemplateObjet.ProgressTraitment t)
             {
                 return pool.GetConnection(t ?? new TemplateObjet.ProgressTraitment());
@@ -60,16 +54,11 @@ namespace Polaris
             {
                 using (DbCommand cmd = cnx.CreateCommand())
                 {
-                    cmd.CommandText = "SELECT u.no_utilisateur, u.login, u.nom, u.no_profil, p.no_magasin FROM utilisateur u JOIN profil p ON p.no_profil = u.no_profil WHERE u.login = @login AND u.actif";
+                    cmd.CommandText = "SELECT u.no_utilisateur, u.login, u.nom, u.no_profil FROM utilisateur u WHERE u.login = @login AND u.actif";
                     SGBDM.AddParam(cmd, "login", login);
                     using (DbDataReader r = cmd.ExecuteReader())
                         if (r.Read())
-                        {
                             user = new RepUser { No = r.GetInt64(0), Login = r.GetString(1), Nom = r.GetString(2), NoProfil = r.GetInt64(3), ProfilToken = r.GetInt64(3).ToString() };
-                            // The station works for the store of the user's profile.
-                            if (RepEnvironment.Current != null)
-                                RepEnvironment.Current.NoMagasin = r.GetInt64(4);
-                        }
                 }
                 if (user == null)
                     throw new Exception(LoadResources.LoadPack.StringFormat("Utilisateur inconnu ou inactif : {0}", login));
@@ -104,14 +93,10 @@ namespace Polaris
         public static Plugin[] ChargerPlugins(Reglages reglages, Action<string> onLoading)
         {
             Plugin[] plugins = PluginManager.LoadFromFolder(DossierProgramme, reglages.SpecificsNeeds, SGBDM.Replicateur.CurrentLicence, onLoading);
-            // Parameters: the tree of the plug-ins' parameters (SetParamsList), the values stored
-            // for this station and its store, handed to each plug-in (ApplyParams); they become the
-            // parameters of the user (Parametre.CurrentUser).
-            RepUser user = SGBDM.Replicateur.CurrentUser;
-            ParamsValues values = Polaris.Parametres.GestionParametres.Initialiser(RepEnvironment.Current, RepEnvironment.Current.NoMagasin,
-                Environment.MachineName, user == null ? "16384" : user.NoProfil.ToString(), user == null ? "" : user.Login);
-            Params = values;
-            Parametre.CurrentUser.Init(values, user == null ? "" : user.Nom);
+            // Parameters: each plug-in declares its parameters (SetParamsList) and receives the
+            // stored values (ApplyParams). The parameter set and its storage per location are
+            // written with the parameters screen (TemplateObjet.ParamsControl): call
+            // PluginManager.SetParamsList(set) and PluginManager.ApplyParams(values) here.
             return plugins;
         }
     }

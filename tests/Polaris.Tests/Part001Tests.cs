@@ -83,9 +83,6 @@ namespace Polaris.Tests
                 Assert.DoesNotContain("test-specifique", loaded);
                 Assert.DoesNotContain("test-licence", loaded);
                 Assert.Contains(PluginManager.Ecartes, e => e.StartsWith("test-licence"));
-                // The user's parameters are set (plug-ins' SetParamsList / ApplyParams).
-                Assert.True(Parametre.CurrentUser.IsSet);
-                Assert.Same(Demarrage.Params, Parametre.CurrentUser.Params);
                 // By priority: the help plug-in (10000) comes after the others.
                 Assert.Equal("Aidesystem", PluginManager.Plugins.Last(p => p.Priority <= 10000 && p.Name == "Aidesystem").Name);
                 using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
