@@ -251,6 +251,30 @@ namespace Polaris.Tests
             }
         }
 
+        // P2: the About window hands over to UpdateWindow (ShowOwned over the main window) and
+        // closes itself (Kill) once the update window has closed and the main window is active.
+        [Fact]
+        public void P2_UpdateWindow_RendLaMainEtFermeAPropos()
+        {
+            lock (_Sync)
+            {
+                Demarrer();
+                GestionMiseAJour.UpdateServerURL = "http://127.0.0.1:9";
+                using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
+                {
+                    w.Show();
+                    AboutWindow about = new AboutWindow();
+                    about.Show(w);
+                    UpdateWindow u = new UpdateWindow("9.01.0.00000", new ParamMajPolaris());
+                    u.ShowOwned(AvForm.WindowsManager.Manager.MainWindow);
+                    u.ApresParentReactive += delegate { about.Kill(); };
+                    Assert.Same(w, u.Owner);
+                    u.Close();
+                    Assert.True(WaitFor(() => about.IsDisposed, d => d));
+                }
+            }
+        }
+
         // P3: the licence information shows the unlicensed state, every option closed.
         [Fact]
         public void P3_InformationsLicence_SansLicence()
