@@ -103,6 +103,26 @@ namespace Polaris.Tests
             }
         }
 
+        // A menu entry naming a control opens it in a window titled after the item; a unique
+        // entry brings its open window forward instead of opening another.
+        [Fact]
+        public void P1_EntreeControle_OuvreUneFenetreUnique()
+        {
+            using (Form main = new Form())
+            {
+                main.Show();
+                AvForm.PluginMenuEntry e = new AvForm.PluginMenuEntry("", "&Test|&Contrôle", typeof(VegaControl.VUserControl), true);
+                Form f = e.Open(main);
+                AvForm.VForm v = Assert.IsType<AvForm.VForm>(f);
+                Assert.Equal("Contrôle", v.Text);
+                Assert.IsType<VegaControl.VUserControl>(v.Controls[0]);
+                Assert.Same(main, v.Owner);
+                Assert.Same(f, e.Open(main));
+                f.Close();
+                Assert.NotSame(f, e.Open(main));
+            }
+        }
+
         // A specific need declared in the settings lets its plug-in in.
         [Fact]
         public void P1_BesoinSpecifiqueDeclare_ChargeLePlugin()
