@@ -292,6 +292,14 @@ namespace RepMetier
         }
 
         /// <summary>
+        /// Fait de l'objet une copie nouvelle (nouvelles clés) : la sauvegarde suivante insère la copie.
+        /// </summary>
+        public virtual void CloneNew()
+        {
+            foreach (var t in _ClassTables) t.CloneNew();
+        }
+
+        /// <summary>
         /// Champ magique de la clé de la ligne principale.
         /// </summary>
         public MagicField GetPrincipalMagicField(string Colonne)

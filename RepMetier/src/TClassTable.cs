@@ -301,6 +301,22 @@ namespace RepMetier
             foreach (var l in _Listes) l.RemoveAll();
         }
 
+        /// <summary>
+        /// Fait de la ligne (et de ses lignes filles) une copie nouvelle : mêmes valeurs, nouvelle
+        /// clé à allouer ; la sauvegarde suivante l'insère. Les lignes liées (références) restent.
+        /// </summary>
+        public virtual void CloneNew()
+        {
+            string cle = _Comportement.NomNo_Interne;
+            _Valeurs.Remove(cle);
+            if (_Parent != null && _ParentList != null) _Valeurs.Remove(_Parent._Comportement.NomNo_Interne);
+            _Lues.Clear();
+            MagicNumber = new MagicNumber();
+            IsCreation = true;
+            IsDeleted = false;
+            foreach (var l in _Listes) l.CloneNew();
+        }
+
         #endregion
 
         #region Lecture

@@ -122,6 +122,15 @@ namespace RepMetier
             foreach (var l in _Lignes) l.Ecritures(Liste, ErreurStop);
         }
 
+        /// <summary>
+        /// Chaque ligne devient une copie nouvelle ; les lignes retirées sont oubliées.
+        /// </summary>
+        internal void CloneNew()
+        {
+            _Supprimees.Clear();
+            foreach (var l in _Lignes) l.CloneNew();
+        }
+
         internal void Valider()
         {
             _Supprimees.Clear();

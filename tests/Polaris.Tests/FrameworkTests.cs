@@ -37,6 +37,11 @@ namespace Polaris.Tests
         static long Compte(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
 
         /// <summary>
+        /// A suffix that keeps each run's rows apart (the database may be kept between runs).
+        /// </summary>
+        static readonly string U = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        /// <summary>
         /// A season and a task saved together: used by the transaction tests (two root tables).
         /// </summary>
         class MetierSaisonTache : CMetier
@@ -116,6 +121,19 @@ namespace Polaris.Tests
         }
 
         [Fact]
+        public void CloneNew_InsereUneCopieSousUneNouvelleCle()
+        {
+            using (var ctx = Contexte())
+            {
+                var t = new MetierTask { Libelle = "À copier " + U, NoMagasin = 16384 };
+                t.Sauvegarde(ctx);
+                t.CloneNew();
+                t.Sauvegarde(ctx);
+                Assert.Equal(2L, Compte("SELECT count(DISTINCT no_task) FROM task WHERE libelle = 'À copier " + U + "' AND no_magasin = 16384"));
+            }
+        }
+
+        [Fact]
         public void Sauvegarde_CodeErreur_RienNestEcrit()
         {
             using (var ctx = Contexte())
@@ -136,18 +154,18 @@ namespace Polaris.Tests
             using (var ctx = Contexte())
             {
                 var m = new MetierSaisonTache();
-                m.Saison["libelle"] = "hiver annulé";
-                m.Tache["libelle"] = "tâche annulée";
+                m.Saison["libelle"] = "hiver annulé " + U;
+                m.Tache["libelle"] = "tâche annulée " + U;
                 m.Tache["typeent"] = "pas un nombre";
                 Assert.ThrowsAny<Exception>(() => m.Sauvegarde(ctx));
-                Assert.Equal(0L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé'"));
+                Assert.Equal(0L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé " + U + "'"));
                 Assert.True(m.Saison.IsCreation);
                 Assert.False(ctx.EnTransaction);
 
                 m.Tache["typeent"] = 1;
                 m.Sauvegarde(ctx);
-                Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé'"));
-                Assert.Equal(1L, Compte("SELECT count(*) FROM task WHERE libelle = 'tâche annulée' AND typeent = 1"));
+                Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé " + U + "'"));
+                Assert.Equal(1L, Compte("SELECT count(*) FROM task WHERE libelle = 'tâche annulée " + U + "' AND typeent = 1"));
             }
         }
 
@@ -234,7 +252,7 @@ namespace Polaris.Tests
         {
             var env = Environnement();
             PluginManager.Register(new PluginEssai());
-            GestionParametres.Initialiser(env, 16384, "poste-essai");
+            GestionParametres.Initialiser(env, 16384, "poste-" + U);
             return env;
         }
 
@@ -252,7 +270,7 @@ namespace Polaris.Tests
                 ((ComboBox)w.Editeur("EssaiMode")).SelectedItem = ModeTest.Complet;
                 w.Enregistrer();
             }
-            Assert.Equal("True", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-essai' AND params_key = 'essaiactif'"));
+            Assert.Equal("True", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-" + U + "' AND params_key = 'essaiactif'"));
             Assert.Equal("Complet", TestDb.Scalar("SELECT params_value FROM params_global WHERE params_key = 'essaimode'"));
             Assert.True(PluginEssai.Recu.GetBool("EssaiActif"));
             Assert.Equal(ModeTest.Complet, PluginEssai.Recu.GetValue("EssaiMode"));
