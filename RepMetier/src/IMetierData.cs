@@ -1,10 +1,9 @@
 namespace RepMetier
 {
     /// <summary>
-    /// Objet typé au-dessus d'une ligne d'un objet métier.
+    /// Marque les objets typés au-dessus des lignes d'un objet métier (lignes, détails, périodes...).
     /// </summary>
     public partial interface IMetierData
     {
-        TClassTable ClassTable { get; }
     }
 }
