@@ -77,12 +77,10 @@ CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
   ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
-CREATE TABLE IF NOT EXISTS profil (
-    no_profil   bigint PRIMARY KEY,
-    nom         text NOT NULL DEFAULT '',
-    no_magasin  bigint NOT NULL DEFAULT 16384,
-    no_rev_user bigint NOT NULL DEFAULT 16384
-);
+CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
+  ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
 CREATE TABLE IF NOT EXISTS profil_droit (
     no_profil bigint NOT NULL REFERENCES profil(no_profil) ON DELETE CASCADE,
     droit     text NOT NULL,
@@ -93,13 +91,11 @@ ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
   ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
-CREATE TABLE IF NOT EXISTS utilisateur (
-    no_utilisateur bigint PRIMARY KEY,
-    login          text NOT NULL UNIQUE,
-    nom            text NOT NULL DEFAULT '',
-    no_profil      bigint NOT NULL REFERENCES profil(no_profil),
-    actif          boolean NOT NULL DEFAULT true
-);
+CREATE TABLE IF NOT EXISTS utilisateur (no_utilisateur bigint PRIMARY KEY);
+ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
+  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
 -- Default rows: the administrator profile (every right) and its user "admin".
 INSERT INTO profil (no_profil, nom) VALUES (16384, 'Administrateur') ON CONFLICT DO NOTHING;
 INSERT INTO profil_droit (no_profil, droit)
@@ -119,11 +115,9 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES (16384, '
 CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
-CREATE TABLE IF NOT EXISTS param_maj_polaris (
-    no_param_maj   bigint PRIMARY KEY,
-    version_wanted text NOT NULL DEFAULT '',
-    date_wanted    timestamp
-);
+CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
+ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
@@ -1993,6 +1987,9 @@ CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS chef boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS collection (no_collection bigint PRIMARY KEY);
+ALTER TABLE collection ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS date_debut timestamp,
+  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
 ALTER TABLE fournisseur ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY);
@@ -2066,6 +2063,8 @@ CREATE OR REPLACE FUNCTION getsnoclassificationsfull(nos bigint[]) RETURNS bigin
   )
   SELECT COALESCE(array_agg(no), ARRAY[]::bigint[]) FROM arbre
 $$;
+-- Data filters forced on the sessions of a profile (saved filter XML of 008; '' = none).
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS filtre_xml text NOT NULL DEFAULT '';
 
 -- ---------------------------------------------------------------------------------------------
 -- Accounting export (010_valsaNo TacheCompta and its journals). Shared tables are created if
@@ -2178,11 +2177,8 @@ ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_cpt_compte bigint;
 ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_sous_famille bigint;
 
 -- NF525 audit trail kept in the database (RepGestionBase.PisteAuditNF525, fed by ULog.NF525).
-CREATE TABLE IF NOT EXISTS audit_nf525 (
-    no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-    date_audit timestamp NOT NULL DEFAULT now(),
-    code integer NOT NULL,
-    evenement text NOT NULL DEFAULT '',
-    descriptif text NOT NULL DEFAULT '',
-    source text NOT NULL DEFAULT ''
-);
+CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';
