@@ -93,10 +93,8 @@ namespace Polaris
         public static Plugin[] ChargerPlugins(Reglages reglages, Action<string> onLoading)
         {
             Plugin[] plugins = PluginManager.LoadFromFolder(DossierProgramme, reglages.SpecificsNeeds, SGBDM.Replicateur.CurrentLicence, onLoading);
-            // Parameters: each plug-in declares its parameters (SetParamsList) and receives the
-            // stored values (ApplyParams). The parameter set and its storage per location are
-            // written with the parameters screen (TemplateObjet.ParamsControl): call
-            // PluginManager.SetParamsList(set) and PluginManager.ApplyParams(values) here.
+            // Parameters (SetParamsList, stored values, ApplyParams) and the business environment
+            // come next, with EnvironnementProgramme.Preparer.
             return plugins;
         }
     }

@@ -42,6 +42,8 @@ namespace Polaris
                 env.NoMagasin = l.FirstOrDefault() ?? 16384;
             }
             GestionParametres.Initialiser(env, env.NoMagasin, Reglage("Poste", "POLARIS_POSTE", Environment.MachineName), noProfil.ToString(), user?.Login ?? "");
+            // The same values are the parameters of the session's user (Parametre.CurrentUser).
+            Parametre.CurrentUser.Init(env.UserParams, user?.Nom ?? "");
             return env;
         }
 

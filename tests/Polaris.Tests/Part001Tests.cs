@@ -43,6 +43,7 @@ namespace Polaris.Tests
             Demarrage.ChargerUtilisateur(login);
             List<string> loaded = new List<string>();
             Demarrage.ChargerPlugins(r, loaded.Add);
+            EnvironnementProgramme.Preparer(Demarrage.Pool);
             return loaded;
         }
 
@@ -83,6 +84,8 @@ namespace Polaris.Tests
                 Assert.DoesNotContain("test-specifique", loaded);
                 Assert.DoesNotContain("test-licence", loaded);
                 Assert.Contains(PluginManager.Ecartes, e => e.StartsWith("test-licence"));
+                // The user's parameters are those of the environment (plug-ins' parameters applied).
+                Assert.Same(RepGestionBase.RepEnvironment.Current.UserParams, Parametre.CurrentUser.Params);
                 // By priority: the help plug-in (10000) comes after the others.
                 Assert.Equal("Aidesystem", PluginManager.Plugins.Last(p => p.Priority <= 10000 && p.Name == "Aidesystem").Name);
                 using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
