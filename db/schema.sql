@@ -107,114 +107,6 @@ CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
--- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
--- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
--- functions of the RFS categories. Tables other parts also use get their columns with
--- ADD COLUMN IF NOT EXISTS, so that every part's columns are there whatever the order.
--- ---------------------------------------------------------------------------------------------
-CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY);
-ALTER TABLE pays ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS monnaie (no_monnaie bigint PRIMARY KEY);
-ALTER TABLE monnaie ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
-ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_monnaie bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
-ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ville text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT no_magasin AS no_magasinf7, code_magasin, nom, ville, no_societe, quarantaine FROM magasin;
-CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY);
-ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
-ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
-ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
-ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
-ALTER TABLE fournisseur ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY);
-ALTER TABLE marque ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY);
-ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY);
-ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY);
-ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY);
-ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY);
-ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_niveau integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
-  ADD COLUMN IF NOT EXISTS terminal boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY);
-ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classification bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
-ALTER TABLE modele ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
-  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
-  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
-  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY);
-ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS pva numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvb numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pvc numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvd numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pve numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvf numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS tmpmodele (no_tmpmodele bigint PRIMARY KEY);
-ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS modele jsonb NOT NULL DEFAULT '{}', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY);
-ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS caisse integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
-  ADD COLUMN IF NOT EXISTS no_typecarte bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtent (no_mvtent bigint PRIMARY KEY);
-ALTER TABLE mvtent ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin bigint PRIMARY KEY);
-ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
-ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
-ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
-  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-
--- Label of a classification node as lists show it: "<code> - <label>" (the label alone when the
--- code is empty).
-CREATE OR REPLACE FUNCTION classLibelle(coderef text, libelle text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN COALESCE(coderef, '') = '' THEN COALESCE(libelle, '') ELSE coderef || ' - ' || COALESCE(libelle, '') END
-$$;
--- a, sep, b joined; the separator only when both sides are present.
-CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
-$$;
--- Every classification number under the given nodes (the nodes themselves included), so that a
--- filter on a rayon also keeps the articles classified in its families and sub-families.
-CREATE OR REPLACE FUNCTION getsnoclassificationsfull(nos bigint[]) RETURNS bigint[] LANGUAGE sql STABLE AS $$
-  WITH RECURSIVE arbre(no) AS (
-    SELECT unnest(nos)
-    UNION
-    SELECT c.no_classification FROM classification AS c JOIN arbre AS a ON c.no_classificationlien = a.no
-  )
-  SELECT COALESCE(array_agg(no), ARRAY[]::bigint[]) FROM arbre
-$$;
 -- 013_RepGestionSQL ------------------------------------------------------------------------
 -- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
 CREATE TABLE IF NOT EXISTS tableversion (nomtable varchar(128) PRIMARY KEY);
@@ -1969,7 +1861,9 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAU
   ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
-ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS no_adresses bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS adresses (no_adresses bigint PRIMARY KEY);
+ALTER TABLE adresses ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS ville text;
 CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);

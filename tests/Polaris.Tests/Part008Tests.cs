@@ -52,7 +52,8 @@ namespace Polaris.Tests
 INSERT INTO societe (no_societe, nom) VALUES ({K(1)}, 'Nord');
 INSERT INTO magasin (no_magasin, code_magasin, nom, ville, no_societe, quarantaine) VALUES
  ({K(10)}, 801, 'Lille centre', 'Lille', {K(1)}, 0), ({K(11)}, 802, 'Arras', 'Arras', {K(1)}, 0), ({K(12)}, 803, 'Fermé', 'Douai', {K(1)}, 1);
-INSERT INTO familleclient (no_familleclient) VALUES ({K(20)}), ({K(21)});
+INSERT INTO adresses (no_adresses, code_postal, ville) VALUES ({K(25)}, '59800', 'Lille'), ({K(26)}, '62000', 'Arras');
+INSERT INTO familleclient (no_familleclient, no_adresses) VALUES ({K(20)}, {K(25)}), ({K(21)}, {K(26)});
 INSERT INTO membre (no_membre, nom, prenom, no_familleclient, chef) VALUES
  ({K(30)}, 'Martin', 'Anne', {K(20)}, true), ({K(31)}, 'Durand', 'Paul', {K(20)}, false), ({K(32)}, 'Petit', 'Lea', {K(21)}, true);
 INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({K(40)}, 81, 'Morel', 'Jean');
@@ -303,6 +304,21 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             f.Exclude("Caisse", "2");
             Assert.Contains("e.caisse NOT IN ('2')", f.SQLFilter);
             Assert.Equal(Sel(K(50), K(52), K(54)), Sel(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", f, 50, 59).ToArray()));
+        }
+
+        // Rule: a category mapped through a sub-query (postcode of the household) selects, and
+        // excludes, through that sub-query.
+        [Fact]
+        public void SubQueryCategory_IncludesAndExcludes()
+        {
+            var f = Filtre("SELECT m.no_membre FROM membre AS m");
+            f.ForceSelectListe("CodesPostauxClient", new List<string> { "59800" });
+            Assert.Equal(Sel(K(30), K(31)), Sel(Rows("SELECT m.no_membre FROM membre AS m", "m.no_membre", f, 30, 39).ToArray()));
+            f.RAWFilter["CodesPostauxClient"].SaveMode = Filter.FilterMode.Exclude;
+            f.RAWFilter["CodesPostauxClient"]["59800"] = Filter.FilterMode.Exclude;
+            f.Invalidate();
+            Assert.Contains(" not in (", f.SQLFilter);
+            Assert.Equal(Sel(K(32)), Sel(Rows("SELECT m.no_membre FROM membre AS m", "m.no_membre", f, 30, 39).ToArray()));
         }
 
         // Rule: the Include/Exclude lists of categories restrict what the query offers.
