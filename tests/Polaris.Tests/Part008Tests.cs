@@ -102,7 +102,7 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
 
         static string Sel(params long[] keys) => string.Join(",", keys);
 
-        // F1: a saved filter (XML) turned into the WHERE of a query over the sales.
+        // F1: a saved filter (XML) turned into the WHERE (and HAVING) of a query over the sales.
         [Fact]
         public void F1_SavedFilterXml_GivesWhereOfQuery()
         {
@@ -112,6 +112,18 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             Assert.Contains("e.no_magasin ", f.SQLFilter);
             // Store A's sales, without the quarantined one.
             Assert.Equal(Sel(K(50), K(51)), Sel(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", f, 50, 59).ToArray()));
+
+            // HAVING side: the clients with at least two sales.
+            var g = new UserFilterComponent(TestDb.Pool, F.Params, "") { ActiveHaving = true };
+            g.FilterQuery("SELECT e.no_membre FROM entvte AS e");
+            g.XMLFilter = "<filters quarantine=\"No\"><Decimal.NbVentes imode=\"Include\" dmode=\"Superieur\" pstart=\"2\" pend=\"0\" /></filters>";
+            Assert.Contains("(COUNT(DISTINCT e.no_entvte))>='2'", g.SQLFilterHaving);
+            Assert.DoesNotContain("COUNT", g.SQLFilter);
+            var clients = new List<long>();
+            var r = new SQLDirectReader(TestDb.Pool, $"SELECT e.no_membre FROM entvte AS e WHERE e.no_entvte BETWEEN {K(50)} AND {K(59)} AND {g.SQLFilter} GROUP BY e.no_membre HAVING {g.SQLFilterHaving}");
+            r.DatasTraitment += (rd, res) => { while (res.DataReader.Read()) clients.Add(Convert.ToInt64(res.DataReader.GetValue(0))); };
+            r.Execute(new ProgressTraitment());
+            Assert.Equal(Sel(K(31)), Sel(clients.ToArray()));
         }
 
         // F2: the catalogue of built-in categories: data files, user parameters (property slots,
