@@ -28,13 +28,13 @@ namespace Polaris
         public static RepEnvironment Preparer(ISqlConnectionsPool Pool)
         {
             RepUser user = SGBDM.Replicateur.CurrentUser;
-            var env = new RepEnvironment(Pool, new ParamsValues(new ParamsSet()))
-            {
-                IOLicence = SGBDM.Replicateur.CurrentLicence,
-                NUR = long.TryParse(Reglage("NUR", "POLARIS_NUR", "0"), out long nur) ? nur : 0,
-                IsAdmin = SGBDM.Replicateur.CurrentRights != null && SGBDM.Replicateur.CurrentRights.ContainsAll(new[] { IOLicence.CSTRights.ADMIN }),
-                IsTLR = !string.Equals(Reglage("TLR", "POLARIS_TLR", "true"), "false", StringComparison.OrdinalIgnoreCase),
-            };
+            // The environment set up by Demarrage.Connecter is kept (its other settings stay).
+            var env = RepEnvironment.Current ?? new RepEnvironment();
+            env.Pool = Pool;
+            env.IOLicence = SGBDM.Replicateur.CurrentLicence;
+            env.NUR = long.TryParse(Reglage("NUR", "POLARIS_NUR", "0"), out long nur) ? nur : 0;
+            env.IsAdmin = SGBDM.Replicateur.CurrentRights != null && SGBDM.Replicateur.CurrentRights.ContainsAll(new[] { IOLicence.CSTRights.ADMIN });
+            env.IsTLR = !string.Equals(Reglage("TLR", "POLARIS_TLR", "true"), "false", StringComparison.OrdinalIgnoreCase);
             RepEnvironment.Current = env;
             long noProfil = user?.NoProfil ?? 16384;
             using (var ctx = new ContexteMetier(new ProgressTraitment(), env))
