@@ -1980,7 +1980,9 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAU
   ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
-ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS no_adresses bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS adresses (no_adresses bigint PRIMARY KEY);
+ALTER TABLE adresses ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS ville text;
 CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
