@@ -1673,7 +1673,7 @@ namespace Filters
             string Xml = "";
             switch (Type)
             {
-                case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.tpBooleen:
+                case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.BOOLEEN:
                     // Boolean properties are a special category with two fixed rows, true and
                     // false. The condition column is "<table>.ProprieteN = '1'".
                     Xml = string.Format(@"<?xml version=""1.0""?>
@@ -1708,9 +1708,9 @@ namespace Filters
   </CustomizedDatas>
 </ExtractCategoryInfos>", PropName, isMod ? "modele" : "critmod", "Propriete" + niveau.ToString(), nom);
                     break;
-                case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.tpAlphanum:
+                case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.TEXT:
                 case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.tpCommentaire:
-                case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.tpNumerique:
+                case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.NUMERIQUE:
                     // Text properties list the distinct values found in the table. {4} is passed
                     // as the literal "{0}" so the selection list can be inserted later. {5} is
                     // niveau-1, the zero-based index into the JSON property array of tmpmodele.
@@ -1797,7 +1797,7 @@ namespace Filters
   <bNeedCache>false</bNeedCache>
 </ExtractCategoryInfos>", PropName, isMod ? "modele" : "critmod", "Propriete" + niveau.ToString(), nom);
                     break;
-                case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.tpDate:
+                case TemplateObjet.ParamsControl.LocalComportement.TypePropriete.DATE:
                     // Empty text becomes NULL before the cast to date, so missing values do not
                     // make the cast fail. The ID is prefixed "Date.".
                     Xml = string.Format(@"<?xml version=""1.0""?>

@@ -33,7 +33,7 @@ namespace Polaris.Tests
             for (int i = 1; i <= 60; i++) v["ParamsModUsePropriete" + i] = "-1";
             for (int i = 1; i <= 40; i++) v["ParamsCritUsePropriete" + i] = "-1";
             v["ParamsModUsePropriete1"] = "1";
-            v["ParamsModTypePropriete1"] = ((int)LocalComportement.TypePropriete.tpBooleen).ToString();
+            v["ParamsModTypePropriete1"] = ((int)LocalComportement.TypePropriete.BOOLEEN).ToString();
             v["ParamsModNamePropriete1"] = "Soldé";
             v["ParamsClassUseCat1"] = "1";
             v["ParamsClassUseCat2"] = "-1";

@@ -29,15 +29,10 @@ namespace TemplateObjet.ParamsControl
             DATE,
             BOOLEEN,
             LISTE,
-            // Names the filters of 008 give these types (same values as above where one
-            // stands for them).
-            tpAlphanum = TEXT,
-            tpNumerique = NUMERIQUE,
-            tpDate = DATE,
-            tpBooleen = BOOLEEN,
-            tpCommentaire = 5,
-            tpDecimaux = 6,
-            tpEntiers = 7,
+            // Further types the filters of 008 know (comment, decimal and whole numbers).
+            tpCommentaire,
+            tpDecimaux,
+            tpEntiers,
         }
 
         protected readonly IParamsValues _Params;
