@@ -190,6 +190,21 @@ namespace Polaris.Tests
             }
         }
 
+        [Fact]
+        public void SGBDM_SendToReplicateur_Code250OuErreurSansEcriture()
+        {
+            Environnement();
+            var ok = LienSGBDM.SGBDM.SendToReplicateur(new ProgressTraitment(), new Instructions { new InstructionInsert("saison", new Field("no_saison", ""), new Field("libelle", "rep " + U)) });
+            Assert.Equal(250, ok.AnswerCode);
+            var ko = LienSGBDM.SGBDM.SendToReplicateur(new ProgressTraitment(), new Instructions
+            {
+                new InstructionInsert("saison", new Field("libelle", "rep refusé " + U)),
+                new InstSQL("UPDATE table_absente SET x = 1"),
+            });
+            Assert.NotEqual(250, ko.AnswerCode);
+            Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle LIKE 'rep %" + U + "'"));
+        }
+
         // ---- Parameters screen and scheduled tasks, through a plug-in as the program loads it ----
 
         public enum ModeTest { Aucun, Complet }
