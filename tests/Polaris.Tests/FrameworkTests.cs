@@ -218,6 +218,7 @@ namespace Polaris.Tests
             protected override PluginEntry[] GetEntries() => new PluginEntry[]
             {
                 new PluginCronTache("Tâche d'essai du cadre", typeof(TacheEssai), "", LoadResources.LoadPack.Translate("Système"), CSTRights.ADMIN),
+                new PluginMAJTraitment("MAJESSAI", typeof(MAJEssai), CSTRights.ADMIN),
                 new PluginCronTache("Tâche d'essai réglée", typeof(TacheEssai), "Polaris.Tests.FrameworkTests+ReglageEssai, Polaris.Tests", CSTRights.ADMIN),
             };
 
@@ -243,6 +244,27 @@ namespace Polaris.Tests
             {
                 CronTache.InserDateRef(ctx, "essai-" + _Configuration.Nom, new DateTime(2027, 1, 2));
                 OutArgs.Message = "Référence gardée pour " + _Configuration.Nom;
+            }
+        }
+
+        /// <summary>
+        /// Update treatment of the test plug-in: keeps the reference date named by its first argument.
+        /// </summary>
+        public class MAJEssai : RepGestionBase.Utilitaire.MAJGeneric
+        {
+            string _Nom;
+
+            protected override void SetParams(string Args) => _Nom = Args.Split(' ')[0];
+
+            public override CSTRights[] NeedRights() => new[] { CSTRights.ADMIN };
+
+            public override string GetTraitmentName() => "Essai";
+
+            protected override TemplateObjet.API.ULogInfo Run()
+            {
+                CronTache.InserDateRef(_ContexteReplicateur, "maj-" + _Nom, new DateTime(2027, 3, 4));
+                _ContexteReplicateur.Logs.Info("Date gardée pour {0}", _Nom);
+                return TemplateObjet.API.SUlogInfo.GetUlogInfo(_ContexteReplicateur.Logs);
             }
         }
 
@@ -323,6 +345,16 @@ namespace Polaris.Tests
             }
             Assert.Equal("écran", ArgsEssai.LoadFromXML(GestionTaches.LireArgs(env, "Tâche d'essai réglée")).Nom);
             Assert.Equal(new DateTime(2027, 1, 2), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'essai-écran'"));
+        }
+
+        [Fact]
+        public void MAJ_ParSonNomAvecSesArguments()
+        {
+            var env = ProgrammeAvecPluginEssai();
+            var sortie = new StringWriter();
+            Assert.Equal(0, LigneDeCommande.Executer(new[] { "--maj", "majessai", "lot" + U + " on" }, sortie, env));
+            Assert.Contains("Date gardée pour lot" + U, sortie.ToString());
+            Assert.Equal(new DateTime(2027, 3, 4), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'maj-lot" + U + "'"));
         }
 
         [Fact]
