@@ -1,0 +1,75 @@
+using System;
+
+namespace norteRo.StockMini
+{
+    /// <summary>
+    /// One article line (critmod, size, store) with its stock, its ideal (minimum) stock and the
+    /// quantities the restock computes for it. NoArticle is "" for a line that does not exist in
+    /// the database yet (built with the number 0): saving it inserts a new article row.
+    /// </summary>
+    [Serializable]
+    public class StockArticle
+    {
+        public readonly ArticleKey Key;
+
+        /// <summary>Number of the article row ("" while the line is still to be created).</summary>
+        public string NoArticle = "";
+
+        public string No_Magasin = "";
+
+        public int Stock;
+
+        /// <summary>Ideal (minimum) stock of the line.</summary>
+        public int StockIdeal;
+
+        /// <summary>Ideal stock as loaded: a line is saved only when StockIdeal differs from it.</summary>
+        public int StockIdealOrigin;
+
+        public int QteVendue;
+
+        public decimal PA;
+
+        public decimal PAHC;
+
+        public decimal PV;
+
+        public decimal PVHT;
+
+        public string NoMarque = "";
+
+        /// <summary>Quantity still to come from orders already placed.</summary>
+        public int QteAlreadyOrdered;
+
+        /// <summary>Safety quantity kept above the ideal stock.</summary>
+        public int QteReserve;
+
+        /// <summary>Quantity missing to reach the ideal stock plus the reserve.</summary>
+        public int QteNeeded;
+
+        /// <summary>Quantity above the ideal stock plus the reserve, that can be given away.</summary>
+        public int QteDispo;
+
+        /// <summary>Article of the same line in the depot store (null when none).</summary>
+        public string No_Article_Depot;
+
+        public bool SansMouvement;
+
+        /// <summary>Priority order of the line (size order) in the restock.</summary>
+        public int OrdrePrio;
+
+        /// <summary>A line loaded from the database, with its article number.</summary>
+        public StockArticle(ArticleKey Key, string NoArticle)
+        {
+            this.Key = Key;
+            this.NoArticle = NoArticle ?? "";
+        }
+
+        /// <summary>
+        /// A line by article number as a number: 0 is a line still to be created (NoArticle "").
+        /// </summary>
+        public StockArticle(ArticleKey Key, long NoArticle)
+            : this(Key, NoArticle == 0 ? "" : NoArticle.ToString())
+        {
+        }
+    }
+}
