@@ -1,0 +1,132 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using IOLicence;
+using LoadResources;
+using norteRo.Utilitaire;
+using Polaris;
+using PlugIns;
+using RepGestionBase;
+using TemplateObjet.ParamsControl;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// Scheduled tasks and periodic treatments of part 006 (jobs N2-N13), each started the way the
+    /// program starts it: the task by its label (--tache), the treatments by a daemon pass (--daemon).
+    /// </summary>
+    public class Part006TachesTests
+    {
+        static long K(int n) => 60600000000L + n * 16384L;
+
+        static RepEnvironment Environnement()
+        {
+            var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
+            RepEnvironment.Current = env;
+            return env;
+        }
+
+        /// <summary>
+        /// The tasks of PluginGestionStock.GetEntries whose classes compile while that plug-in still
+        /// waits for the rest of the part (same label, class, settings control and right).
+        /// </summary>
+        public class PluginTachesStockEssai : Plugin
+        {
+            protected override string GetName() => "essai-norteRo-taches";
+
+            protected override PluginEntry[] GetEntries() => new PluginEntry[]
+            {
+                new PluginCronTache(LoadPack.Translate("Localisation de villes"), Type.GetType("norteRo.GeoLocalisation.TacheCronCoordonnees, norteRo", true), "", CSTRights.GEOLOCALISATION),
+            };
+        }
+
+        static RepEnvironment Programme()
+        {
+            var env = Environnement();
+            if (!PluginManager.Plugins.OfType<PluginTachesStockEssai>().Any())
+                PluginManager.Register(new PluginTachesStockEssai());
+            // The loader hands each plug-in its parameters: PluginTraitementsStock inscribes its
+            // periodic treatments then.
+            var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
+            if (traitements == null)
+                PluginManager.Register(traitements = new PluginTraitementsStock());
+            traitements.ApplyParams(env.UserParams);
+            return env;
+        }
+
+        static string RepoRoot()
+        {
+            var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (d != null && !Directory.Exists(Path.Combine(d.FullName, "stubs"))) d = d.Parent;
+            return d?.FullName;
+        }
+
+        static Process StartStub(string script, string arg, out string url)
+        {
+            var psi = new ProcessStartInfo("python3", $"\"{Path.Combine(RepoRoot(), "stubs", script)}\" \"{arg}\" 0")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            Process p = Process.Start(psi);
+            url = "http://127.0.0.1:" + p.StandardOutput.ReadLine().Trim();
+            return p;
+        }
+
+        // N3: the task geocodes the towns without coordinates through the geocoding service; a
+        // town the service does not know keeps 0,0 (tried again next time).
+        [Fact]
+        public void N3_LocalisationDeVilles_ParLeServiceDeGeocodage()
+        {
+            var env = Programme();
+            TestDb.Exec($@"
+INSERT INTO pays (no_pays, pays, codeiso) VALUES ({K(1)}, 'France', 'FR');
+INSERT INTO code_postal (no_code_postal, code_poste, ville, no_pays, lat, lng) VALUES
+ ({K(2)}, '42000', 'St Etienne', {K(1)}, 0, 0),
+ ({K(3)}, '29999', 'Nulle-Part', {K(1)}, 0, 0);");
+            string gazetteer = Path.GetTempFileName();
+            File.WriteAllText(gazetteer, "42000;Saint-Étienne;FR;45.4397;4.3872\n75001;Paris;FR;48.8606;2.3376\n");
+            Process stub = StartStub("geocoding_server.py", gazetteer, out string url);
+            Environment.SetEnvironmentVariable("POLARIS_GEOCODING_URL", url);
+            try
+            {
+                var sortie = new StringWriter();
+                int code = LigneDeCommande.Executer(new[] { "--tache", "Localisation de villes" }, sortie, env);
+                Assert.Equal(0, code);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("POLARIS_GEOCODING_URL", null);
+                stub.Kill();
+            }
+            Assert.Equal(45.4397, Convert.ToDouble(TestDb.Scalar($"SELECT lat FROM code_postal WHERE no_code_postal = {K(2)}")), 4);
+            Assert.Equal(4.3872, Convert.ToDouble(TestDb.Scalar($"SELECT lng FROM code_postal WHERE no_code_postal = {K(2)}")), 4);
+            Assert.Equal(0.0, Convert.ToDouble(TestDb.Scalar($"SELECT lat FROM code_postal WHERE no_code_postal = {K(3)}")));
+            Assert.False((bool)TestDb.Scalar("SELECT erreur FROM crontache WHERE libelle = 'Localisation de villes'"));
+        }
+
+        // N12: a daemon pass builds and refreshes the showroom statistics views: the stock value of
+        // an article is its stock times its average cost, by store and collection.
+        [Fact]
+        public void N12_VuesShowroom_ParUnPassageDuDemon()
+        {
+            var env = Programme();
+            TestDb.Exec($@"
+INSERT INTO collection (no_collection) VALUES ({K(10)});
+INSERT INTO classification (no_classification, no_classificationlien) VALUES ({K(11)}, {K(11)});
+INSERT INTO modele (no_modele, no_classification, no_marque) VALUES ({K(12)}, {K(11)}, {K(13)});
+INSERT INTO critmod (no_critmod, no_modele, no_saison, quarantaine) VALUES ({K(14)}, {K(12)}, 16384, 0);
+INSERT INTO article (no_article, no_critmod, no_magasin, stock, pamp) VALUES ({K(15)}, {K(14)}, {K(16)}, 4, 12.5);
+INSERT INTO entmvt (no_entmvt, no_collection, quarantaine, annulation, maj, flag_type) VALUES ({K(17)}, {K(10)}, 0, false, 2, 1);
+INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, qt_liv) VALUES ({K(18)}, {K(17)}, {K(14)}, 3);");
+            var sortie = new StringWriter();
+            LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+            Assert.Contains("Vues matérialisées showroom", sortie.ToString());
+            Assert.DoesNotContain("ERREUR Vues matérialisées showroom", sortie.ToString());
+            Assert.Equal(50m, Convert.ToDecimal(TestDb.Scalar($"SELECT pastock FROM showroom_hierarchie_stock WHERE no_magasin = {K(16)} AND no_collection = {K(10)}")));
+            Assert.Equal(3m, Convert.ToDecimal(TestDb.Scalar($"SELECT qt_liv FROM showroom_commande_n_liv WHERE no_marque = {K(13)} AND no_collection = {K(10)}")));
+        }
+    }
+}
