@@ -2490,3 +2490,25 @@ INSERT INTO etiquette (no_etiquette, libelle) VALUES (16384, '') ON CONFLICT DO 
 INSERT INTO theme (no_theme, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
 INSERT INTO groupetheme (no_groupetheme, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
 
+
+-- 013_RepGestionSQL ------------------------------------------------------------------------
+-- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
+CREATE TABLE IF NOT EXISTS tableversion (
+    nomtable varchar(128) PRIMARY KEY,
+    version numeric(18,4) NOT NULL DEFAULT 0
+);
+
+-- Ordered photos of a photo sequence (AutoSql macros @photos(...) / @photo(...)).
+CREATE TABLE IF NOT EXISTS listesequencephoto (
+    no_sequencephoto bigint NOT NULL,
+    no_photo bigint NOT NULL,
+    index integer NOT NULL DEFAULT 0,
+    PRIMARY KEY (no_sequencephoto, no_photo)
+);
+
+-- array_accum(x): the values of the group gathered in an array (the code's aggregate).
+CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
+    SFUNC = array_append,
+    STYPE = anycompatiblearray,
+    INITCOND = '{}'
+);
