@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RepMetier;
 using RepGestionBase;
 using RepGestionSQL;
-using RepMetier.Vues;
 using norteRo.Metier;
 using TemplateObjet.API;
 using norteRo.Metier.BaseSetup;

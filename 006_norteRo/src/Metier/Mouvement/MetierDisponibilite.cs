@@ -1,15 +1,5 @@
 using Newtonsoft.Json;
 using torbeZo;
-using torbeZo.Metier;
-using torbeZo.Metier.Donnee;
-using norteRo.Metier.Donnee;
-using norteRo.Metier.Donnee.Stockage;
-using norteRo.Metier.Parametrages;
-using norteRo.Metier.Parametres;
-using norteRo.Metier.Reglement;
-using norteRo.Metier.Referentiels;
-using norteRo.Referentiel;
-using norteRo.Referentiel.Record;
 using ralrifen_Systeme;
 using RepCommon;
 using RepGestionBase;
@@ -29,7 +19,6 @@ using static norteRo.Metier.Mouvement.MetierCMDFour.TRefCommande;
 using static norteRo.Metier.Mouvement.MetierCMDFour.THistoCMD;
 using static norteRo.Metier.Mouvement.MetierCMDFour.TLitigeCMD;
 using static norteRo.Referentiel.Record.TFCDesc;
-using torbeZo.Services;
 using norteRo.Metier.Mouvement;
 namespace norteRo.Metier.Mouvement
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RepGestionBase;
-using RepGestionBase.Common.Attribut;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using TemplateObjet.API;
@@ -11,8 +10,6 @@ using System.Text;
 using RepCommon;
 using RepMetier;
 using TypeMvt = RepCommon.MouvType;
-using RepGestionBase.Mouvement.Document;
-using RepGestionBase.Logs;
 
 namespace norteRo.Metier.Mouvement
 {

@@ -1,4 +1,3 @@
-using Gestion.Objet;
 using logger;
 using RepCommon;
 using RepGestionBase;

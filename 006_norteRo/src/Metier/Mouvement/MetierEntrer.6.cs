@@ -1,5 +1,3 @@
-using norteRo.Base;
-using norteRo.Metier.Stock;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;

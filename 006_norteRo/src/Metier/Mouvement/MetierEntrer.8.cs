@@ -4,16 +4,13 @@ using RepGestionBase;
 using System;
 using RepGestionBase.Replication;
 using System.Collections.Generic;
-using RepGestionSQL.QueryBase;
 using RepGestionSQL;
 using System.Data;
 using System.Text;
-using RepGestionBase.API;
 using TemplateObjet.API;
 using TemplateObjet;
 using System.Linq;
 using RepCommon.Constantes;
-using RepGestionBase.Attributes;
 using RepMetier;
 
 namespace norteRo.Metier.Mouvement

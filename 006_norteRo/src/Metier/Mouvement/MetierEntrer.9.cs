@@ -5,11 +5,9 @@ using norteRo.Metier.BaseSetup;
 using RepGestionBase;
 using RepGestionSQL;
 using RepCommon;
-using RepWeb;
 using LoadResources;
 using TemplateObjet.ParamsControl;
 using RepGestionBase.Replication;
-using TLog;
 using RepMetier;
 
 namespace norteRo.Metier.Mouvement

@@ -2,16 +2,10 @@ namespace norteRo.Metier.Mouvement
 {
     using logger;
     using norteRo.Metier.BaseSetup;
-    using norteRo.Metier.Fonction.ProductionEtLivraisonLogistique;
     using RepCommon;
-    using RepCommon.ExtensionClasses;
     using RepGestionBase;
-    using RepGestionBase.GestionEntiteE;
-    using RepGestionBase.Modereg;
     using RepGestionBase.Replication;
     using RepGestionSQL;
-    using RepGestionSQL.Routine;
-    using RepGestionSQL.SQLReader;
     using RepMetier;
     using System;
     using System.Collections.Generic;

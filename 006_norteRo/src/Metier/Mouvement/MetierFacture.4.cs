@@ -8,10 +8,8 @@ using RepMetier;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using torbeZo;
-using RepGestionBase.Workflow;
 using logger;
 using Filters;
-using MagicODBC;
 
 namespace norteRo.Metier.Mouvement
 {

@@ -3,14 +3,9 @@ using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
-using ralrifen_Client;
 using norteRo;
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.Ecriture;
-using norteRo.Metier.Gestion;
 using norteRo.Metier.Mouvement;
-using norteRo.Metier.Traitement;
-using norteRo.Metier.VendreAchatter;
 using System;
 using System.ComponentModel;
 

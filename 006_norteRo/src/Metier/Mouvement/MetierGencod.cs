@@ -5,10 +5,7 @@ using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
-using RepClient.ADO;
-using RepClient.Rights;
 using System.Data;
-using RepMetier.GestionSQL;
 using RepCommon;
 using logger;
 

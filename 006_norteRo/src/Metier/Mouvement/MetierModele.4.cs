@@ -1,22 +1,13 @@
-using ralrifen_Systeme.Params;
 using RepCommon;
-using RepCommon.Context;
-using RepCommon.Wrapper;
-using RepConverge;
-using RepFichevente;
 using RepGestionBase;
 using RepGestionSQL;
-using RepGestionStock;
-using RepTransport;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using ralrifen_Systeme;
-using RepMetier.Param;
 using norteRo;
 using ralrifen_Systeme.MetaCentral;
 using System.Diagnostics.CodeAnalysis;
-using RepGestionBase.wrapper;
 
 namespace norteRo.Metier.Mouvement
 {

@@ -11,8 +11,6 @@ using RepGestionBase;
 using RepGestionSQL;
 using RepMetier;
 using RepGestionBase.Replication;
-using norteRo.Repertoires.ralrifenProduit;
-using norteRo.Repertoires.ralrifenReferenceFournisseur;
 using LoadResources;
 
 namespace norteRo.Metier.Mouvement

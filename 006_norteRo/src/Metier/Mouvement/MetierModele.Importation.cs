@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using RepCommon;
-using RepCommon.Exceptions;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using RepCommon;
-using RepDbType;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
-using RepMetier.Common;
-using ralrifen_Systeme.Parametre.Classes;
-using RepMetier.Utilitaires;
 using ralrifen_Systeme.Parametre;
 using ralrifen_Systeme.Utilitaire;
 

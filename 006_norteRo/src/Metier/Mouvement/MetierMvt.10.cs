@@ -3,7 +3,6 @@ using LoadResources;
 using logger;
 using RepCommon;
 using RepGestionBase;
-using RepGestionBase.Common.RechercheList;
 using RepGestionBase.Replication;
 using RepMetier;
 using System;

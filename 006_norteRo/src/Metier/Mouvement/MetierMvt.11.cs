@@ -7,7 +7,6 @@ using RepMetier;
 using RepGestionBase;
 using RepCommon;
 using RepGestionBase.Replication;
-using RepGestionBase.Global;
 using TemplateObjet.ParamsControl;
 using TemplateObjet.ParamsControl.TypeParametre;
 using norteRo.Metier.BaseSetup;

@@ -1,9 +1,7 @@
 using LoadResources;
 using logger;
 using RepCommon;
-using RepCommon.Reporting;
 using RepGestionBase;
-using RepGestionBase.Model;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
@@ -15,8 +13,6 @@ using TemplateObjet;
 using MetierModele;
 using Newtonsoft;
 using Newtonsoft.Json;
-using RepReports;
-using ReportingSystem;
 
 namespace norteRo.Metier.Mouvement
 {

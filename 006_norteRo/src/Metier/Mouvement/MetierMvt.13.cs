@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using norteRo.Metier.View;
 using norteRo.Metier.Mouvement;
-using norteRo.Metier.Dossier;
-using norteRo.Metier.Article;
-using norteRo.Metier.Membre;
-using norteRo.Metier.Divers;
 
 using logger;
 
@@ -17,25 +12,14 @@ using RepGestionSQL;
 using RepMetier;
 using RepClient;
 
-using ralrifen_Controles.Global;
 
 using TemplateObjet;
 
 using MetierModele;
 
 using LoadResources;
-using ralrifen_Systeme.Licence;
-using MetierModeles;
 
 using static norteRo.Metier.Mouvement.MetierMvt;
-using MetierObjet;
-using RepGestionSQL.CoreObjetGestion.Types;
-using norteRo.GesJNSQL;
-using RepMetier.JDocument.Template;
-using LienSGBD;
-using InfosReaders;
-using norteRo.Metier.Outils.System;
-using norteRo.GesJNSQL.Synchronisation.Ralrifen;
 
 namespace norteRo.Metier.Mouvement
 {

@@ -6,27 +6,12 @@ using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepCommon.Constantes;
-using RepCommon.PlugIns;
 using RepMetier;
 using logger;
 using Newtonsoft.Json;
 using RepClient;
-using RepCommon.Log;
-using RepCommon.Web;
 using LoadResources;
-using torbeZo.Metier.Tarification;
-using torbeZo.Metier;
 using torbeZo;
-using torbeZo.Metier.Tarification.Formule;
-using RepClient.Chrono;
-using torbeZo.Metier.Promotions.FilesManagers;
-using torbeZo.Metier.Tourneeset;
-using norteRo.Metier.Article;
-using torbeZo.Metier.Tarification.PolitiqueCommercialeCadeau;
-using norteRo.Metier.Promotions;
-using norteRo.Metier.RepriseArticle;
-using RepGestionSQL.MagicPheno;
-using norteRo.Metier.MouvementExterne.RelInterMetier;
 namespace norteRo.Metier.Mouvement
 {
     public partial class MetierMvt : CMetier, IOptionOArondi

@@ -1,6 +1,4 @@
-using MetierCachees;
 using MetierModele;
-using MetierPersonnalise;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;

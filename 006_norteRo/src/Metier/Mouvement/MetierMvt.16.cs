@@ -10,9 +10,7 @@ using RepMetier;
 using Filters;
 using norteRo.Metier.BaseSetup;
 using RepGestionBase.Replication;
-using norteRo.OCX;
 using System.Data.SqlClient;
-using norteRo.Metier.Commerce;
 
 namespace norteRo.Metier.Mouvement
 {

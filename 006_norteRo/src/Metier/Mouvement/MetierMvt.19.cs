@@ -7,27 +7,19 @@ using RepGestionSQL;
 using RepCommon;
 using LoadResources;
 using RepGestionBase;
-using RepGestionBase.Replication.MetaChecksum;
-using RepGestionBase.Context;
 using TemplateObjet;
 using TemplateObjet.API;
-using TemplateObjet.DataSetObjet;
 using RepMetier;
 using RepGestionSQL.AutoSql;
 using System.Linq;
 using TemplateObjet.SystemCaches;
-using RepGestionBase.Replication.MetaChecksum.Changes;
 using System.Linq.Expressions;
-using RepGestionBase.Aspects;
 using RepGestionBase.Replication;
-using RepGestionBase.GestionScheduler.Job;
 using IOLicence;
 using torbeZo;
-using RepGestionBase.Logs;
 using CustomReports;
 using System.Net.Http;
 using RepClient;
-using RepGestionBase.Framework.FileProcess;
 using LienSGBDM;
 
 

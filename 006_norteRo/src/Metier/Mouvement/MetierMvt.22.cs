@@ -9,7 +9,6 @@ using RepGestionBase.Replication;
 
 using RepMetier;
 
-using LogDepot;
 
 namespace norteRo.Metier.Mouvement
 {

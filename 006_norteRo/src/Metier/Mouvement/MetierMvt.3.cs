@@ -2,30 +2,20 @@ using System;
 using System.Text;
 using RepCommon;
 using RepGestionBase;
-using RepGestionBase.Dico;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
 using TemplateObjet;
 using TemplateObjet.API;
-using TemplateObjet.Editions.Filtres;
-using TemplateObjet.Editions.Filtres.Filtre;
-using TemplateObjet.Editions.Filtres.ValeursEntitesFilters;
 using System.Collections.Generic;
 using static RepClient.RepClientUti;
 using static TemplateObjet.API.SMessageBox;
 using Field = RepGestionBase.Replication.Field;
 using logger;
 using Filters;
-using TemplateObjet.API.AssistantAPI;
-using ralrifen_Systeme.Exceptions;
-using ralrifen_Gestion.Commun;
-using norteRo.Interface.Serveur;
-using ralrifen_Systeme.Log;
 using TypeForm = ralrifen_Systeme.Log.TypeForm;
 using LoadResources;
 using RepClient;
-using TemplateObjet.Editions;
 
 namespace norteRo.Metier.Mouvement
 {

@@ -8,27 +8,12 @@ using TemplateObjet;
 using LoadResources;
 using RepGestionSQL;
 using RepCommon;
-using TemplateObjet.Extensions;
-using RepCommon.Core;
 using RepMetier;
-using norteRo.Metier.Produit;
 using norteRo.Metier.Mouvement.Barre;
 using RepGestionBase.Replication;
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.Mouvement.Barre.Lien;
-using norteRo.Metier.Contact.Magasin;
-using norteRo.Metier.Mouvement.Demande;
 using IOLicence;
-using norteRo.Metier.Mouvement.Pda;
-using RepCommon.REST;
-using RepClient.REST;
-using norteRo.Metier.Parametres;
-using RepGestionBase.Utils;
 using Newtonsoft.Json;
-using norteRo.Metier.Mouvement.Commands;
-using norteRo.Metier.Contact;
-using RepCommon.BarreApi;
-using norteRo.Metier.Commun;
 
 namespace norteRo.Metier.Mouvement
 {

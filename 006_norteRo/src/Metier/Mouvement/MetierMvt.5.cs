@@ -1,14 +1,7 @@
 using LoadResources;
 using logger;
-using norteRo.Metier.Mouvement.Constant;
-using norteRo.Metier.Outil;
-using norteRo.SQL;
-using norteRo.SQL.Article.RechArticle;
-using RepClient.Objet.ModeleMvt;
 using RepCommon;
 using RepGestionBase;
-using RepGestionBase.Metier.EntMvtAFEMvt;
-using RepGestionBase.Objets;
 using RepGestionBase.Replication;
 using RepGestionBase.Utilitaire;
 using RepGestionSQL;
@@ -23,10 +16,6 @@ using static RepMetier.CMetier;
 using static RepGestionBase.Contexteserveur;
 using static RepGestionBase.ReplicationExecute;
 using TemplateObjet.API;
-using RepGestionBase.Metier.Collection;
-using RepGestionSQL.Type;
-using RepClient.Objet;
-using norteRo.ApiRest;
 using System.Net.Http;
 using Newtonsoft.Json;
 

@@ -8,8 +8,6 @@ using RepGestionSQL;
 using RepMetier;
 using LoadResources;
 using System.Text;
-using DataObjet;
-using HTTPInterface;
 using TemplateObjet;
 using TemplateObjet.API;
 

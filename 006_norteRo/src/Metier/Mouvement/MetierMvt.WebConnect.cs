@@ -12,7 +12,6 @@ using TemplateObjet.API;
 using RepGestionSQL;
 using LoadResources;
 using Newtonsoft.Json;
-using CommonGestionStock;
 using torbeZo;
 using TemplateObjet.SystemCaches;
 

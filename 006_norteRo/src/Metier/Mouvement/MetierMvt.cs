@@ -4,95 +4,52 @@ using System.Data;
 
 using RepGestionSQL;
 using RepCommon;
-using RepGestionBase.InfosReaders;
-using RepMetier.InfosReaders;
 using TemplateObjet.ParamsControl;
 using logger;
 using RepGestionBase;
-using GestionClasses;
-using RepGestionSQL.Constantes;
 
 using norteRo.Metier;
 
 using Dictionary = System.Collections.Generic.Dictionary<string, object>;
 
-using TemplateObjet.InfosReaders;
-using RepGestionTarif;
-using RepGestionTarif.TypesPrix;
 using norteRo.Metier.BaseSetup;
 using System.Linq;
-using RepGestionBase.interfaces;
-using RepGestionBase.Csv;
 using System.Text;
 using System.Drawing;
 using LoadResources;
-using PlugIns.Collections;
-using PlugIns.Releve;
 using RepClient;
-using HttpClient;
 
 
 
-using FreeMarker;
-using torbeZo.Sav;
-using Releve.Modeles;
 using readerconstantes = GestionClasses.ReaderConstantes;
-using RepGestionBase.GestionWebclient;
-using multi_fuseau;
-using norteRo.Metier.MouvementJs;
-using RepGestionSQL.interfaces;
 
 using System.Collections.Concurrent;
-using RepMetier.Repository;
 
 using static RepGestionBase.LogFonction;
 
-using RepGestionSQL.Constantes;
-using EmbeddedHttpServer;
 using LienSGBDM;
 using LoadResources;
 using PlugIns;
 using RepClient;
 using RepGestionBase;
-using RepGestionBase.Cartonnages;
-using RepGestionBase.InfosReaders;
-using RepGestionBase.SpecControles;
 using RepGestionSQL;
-using RepGestionSQL.Constantes;
-using RepGestionSQL.PhpSerialisation;
-using RepGestionTarif;
-using RepGestionTarif.TypesPrix;
 using RepMetier;
-using RepMetier.InfosReaders;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using RepGestionBase.GestionLicences;
-using RepGestionSQL.SGBD;
 
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.MouvementJs;
 
-using Gestion2._0.Metier.JsRep;
-using Gestion2._0.Metier.MouvementJs;
-using Gestion2._0.MouvementJs.JsRep;
-using InfosReaders;
 using WebServiceCore;
 using Newtonsoft.Json;
-using RepGestionBase.WebService.Rest;
 using System.Runtime;
 using System.Text;
-using TemplateObjet.InfosReaders;
 using ManagedReports;
-using ManagedReports.Common;
-using ManagedReports.Spooler;
 using System.Net.Http;
 using CustomReports;
 using RepGestionBase.Utilitaire;
-using RepGestionBase.GestionWebclient.ObjetsCommun;
-using RepGestionBase.Resources;
 
 namespace norteRo.Metier.Mouvement
 {

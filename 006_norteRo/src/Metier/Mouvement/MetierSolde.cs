@@ -22,7 +22,6 @@ using TemplateObjet;
 using System.Globalization;
 using TemplateObjet.API;
 using TemplateObjet.ParamsControl;
-using ralrifen_Systeme.Cassep;
 
 namespace norteRo.Metier.Mouvement
 {

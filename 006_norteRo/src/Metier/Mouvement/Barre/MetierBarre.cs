@@ -20,7 +20,6 @@ using TemplateObjet.SystemCaches;
 using TemplateObjet.ProgressTraitment;
 using Filters;
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.BaseSetup.Parametrage.misc;
 using TemplateObjet;
 using WebServiceCore.SQL;
 using norteRo.Utilitaire.Inventaires;
