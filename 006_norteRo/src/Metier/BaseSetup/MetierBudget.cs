@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using RepGestionBase;
-using RepGestionBase.DOD;
 using RepCommon;
 using LoadResources;
 using RepMetier;
 using logger;
 using RepGestionBase.Replication;
-using RepGestionBase.General;
-using RepCommon.MetierCollection;
 
 namespace norteRo.Metier.BaseSetup
 {

@@ -1,4 +1,3 @@
-using RepCommon.MetierCollection;
 using RepGestionBase;
 using RepGestionSQL.AutoSql;
 using RepMetier;
