@@ -116,7 +116,7 @@ namespace RepMetier
         /// Valeur d'une colonne (null si NULL ou inconnue). L'écriture convertit la valeur vers le
         /// type de la colonne quand le schéma est connu.
         /// </summary>
-        public object this[string Colonne]
+        public virtual object this[string Colonne]
         {
             get
             {
@@ -467,7 +467,7 @@ namespace RepMetier
         /// Ajoute les instructions de la ligne et de ses filles : lignes liées portées par cette
         /// ligne d'abord, puis la ligne, puis les listes filles (qui portent sa clé).
         /// </summary>
-        internal void Ecritures(List<Instruction> Liste, bool ErreurStop)
+        internal virtual void Ecritures(List<Instruction> Liste, bool ErreurStop)
         {
             var schema = InfoColonnes.Dernier;
             var tardives = new List<TClassTable>();
@@ -533,7 +533,7 @@ namespace RepMetier
         /// <summary>
         /// Après une sauvegarde réussie : la ligne prend sa clé allouée et devient une ligne lue.
         /// </summary>
-        internal void Valider()
+        internal virtual void Valider()
         {
             string cle = _Comportement.NomNo_Interne;
             if (MagicNumber.IsAlloue && this[cle] == null) _Valeurs[cle] = ConvertirPourColonne(cle, MagicNumber.Valeur);

@@ -9,12 +9,8 @@ namespace RepMetier
     /// <summary>
     /// Liste des lignes filles d'une table sous une ligne parente (les lignes qui portent sa clé).
     /// </summary>
-    public partial class TClassTables : IEnumerable<TClassTable>
+    public partial class TClassTables : TClassTable, IEnumerable<TClassTable>
     {
-        protected TClassTable _Parent;
-        protected TRefTable _RefTable;
-        protected CMetier.ContexteCMetier _ContexteCMetier;
-
         readonly List<TClassTable> _Lignes = new List<TClassTable>();
         readonly List<TClassTable> _Supprimees = new List<TClassTable>();
 
@@ -31,11 +27,7 @@ namespace RepMetier
             _ContexteCMetier = ContexteCMetier ?? _ContexteCMetier;
         }
 
-        public TRefTable RefTable => _RefTable;
-
-        public TClassTable Parent => _Parent;
-
-        public Comportement Comportement => new Comportement(_RefTable);
+        public new Comportement Comportement => new Comportement(_RefTable);
 
         /// <summary>
         /// Nouvelle ligne de la liste (les classes dérivées rendent leur type de ligne).
@@ -116,13 +108,13 @@ namespace RepMetier
             }
         }
 
-        internal void Ecritures(List<Instruction> Liste, bool ErreurStop)
+        internal override void Ecritures(List<Instruction> Liste, bool ErreurStop)
         {
             foreach (var l in _Supprimees) l.Ecritures(Liste, ErreurStop);
             foreach (var l in _Lignes) l.Ecritures(Liste, ErreurStop);
         }
 
-        internal void Valider()
+        internal override void Valider()
         {
             _Supprimees.Clear();
             foreach (var l in _Lignes) l.Valider();

@@ -3,22 +3,13 @@ using torbeZo;
 using ralrifen_Systeme;
 using RepCommon;
 using RepGestionBase;
+using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using static norteRo.Metier.Donnee.MetierArticleImports;
-using static norteRo.Metier.Mouvement.MetierAvoirClient;
-using static norteRo.Metier.Mouvement.MetierCMDFour;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TArticleCalcul;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TCMDFourReference;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TCMDFourSituation;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TRefCommande;
-using static norteRo.Metier.Mouvement.MetierCMDFour.THistoCMD;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TLitigeCMD;
-using static norteRo.Referentiel.Record.TFCDesc;
 using norteRo.Metier.Mouvement;
 namespace norteRo.Metier.Mouvement
 {
