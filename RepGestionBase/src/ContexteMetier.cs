@@ -290,13 +290,17 @@ namespace RepGestionBase
         }
 
         /// <summary>
-        /// Exécute une requête et passe son résultat (lecteur) au traitement.
+        /// Exécute une requête et passe chacune de ses lignes (le lecteur placé dessus) au traitement.
         /// </summary>
         public void SQLReader(string Query, Action<SQLReaderResult> Traitement)
         {
             using (var cmd = Commande(Query))
             using (var reader = new DataVega(cmd.ExecuteReader()))
-                Traitement(new SQLReaderResult(new SQLQuery(0, TypeQuery.Query, Query), reader));
+            {
+                // (h7) The callers read the current row: the treatment is called once per row.
+                var res = new SQLReaderResult(new SQLQuery(0, TypeQuery.Query, Query), reader);
+                while (reader.Read()) Traitement(res);
+            }
         }
 
         /// <summary>
