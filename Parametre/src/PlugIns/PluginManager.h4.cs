@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace PlugIns
 {
-    // h4 part: plug-ins registered by the caller.
+    // h4 part: the scheduled tasks and update treatments of the loaded plug-ins.
     public static partial class PluginManager
     {
         /// <summary>Adds a plug-in built by the caller (after LoadFromFolder).</summary>
