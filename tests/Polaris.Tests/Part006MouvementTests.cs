@@ -42,5 +42,49 @@ namespace Polaris.Tests
             Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM dispotaille WHERE no_critmod = {critmod}")));
             Assert.Equal((int)MetierDisponibilite.TypeDispo.PeuDisponible, Convert.ToInt32(TestDb.Scalar($"SELECT dispo FROM dispotaille WHERE no_critmod = {critmod} AND no_libtaille = {t1}")));
         }
+
+        // N37: price valuation of a profile for a colour: the valuation and its link to a
+        // reception line are written; the link is taken off again on a later save.
+        [Fact]
+        public void N37_Valorisation_EcriteAvecSonLienPuisLienRetire()
+        {
+            long profil = NouveauNo(), critmod = NouveauNo(), ligmvt = NouveauNo();
+            var val = MetierValorisation.LoadValorisation(Contexte(), profil, critmod, null);
+            Assert.Null(val.NoValorisation);
+            val.Pa = 12.5m;
+            val.PVTTC = 29.9m;
+            val.AddLigMvt(ligmvt);
+            val.Sauvegarde(Contexte());
+
+            object no = TestDb.Scalar($"SELECT no_valorisation FROM valorisation WHERE no_profil = {profil} AND no_critmod = {critmod}");
+            Assert.NotNull(no);
+            Assert.Equal(0, Convert.ToInt64(no) % 16384);
+            Assert.Equal(12.5m, Convert.ToDecimal(TestDb.Scalar($"SELECT pa FROM valorisation WHERE no_valorisation = {no}")));
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM valorisationlien WHERE no_valorisation = {no} AND no_ligmvt = {ligmvt}")));
+
+            var relue = MetierValorisation.LoadValorisation(Contexte(), profil, critmod, null);
+            Assert.Equal(Convert.ToInt64(no), relue.NoValorisation);
+            Assert.Equal(29.9m, relue.PVTTC);
+            relue.RemoveLigMvt(ligmvt);
+            relue.Sauvegarde(Contexte());
+            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM valorisationlien WHERE no_valorisation = {no}")));
+        }
+
+        // N38: a temporary model row is loaded, given its colour and saved: the save stamps
+        // its modification time.
+        [Fact]
+        public void N38_ModeleTemporaire_ChargeModifieSauve()
+        {
+            long no = NouveauNo(), critmod = NouveauNo();
+            TestDb.Exec($"INSERT INTO tmpmodele (no_tmpmodele, groupinsert) VALUES ({no}, 'import')");
+            var tmp = MetierTmpModele.LoadFromTmpModele(Contexte(), no);
+            Assert.Equal(no, tmp.NoTmpModele);
+            Assert.Equal("import", tmp.GroupInsert);
+            tmp.NoCritMod = critmod;
+            tmp.Sauvegarde(Contexte());
+            Assert.Equal(critmod, Convert.ToInt64(TestDb.Scalar($"SELECT no_critmod FROM tmpmodele WHERE no_tmpmodele = {no}")));
+            Assert.NotNull(TestDb.Scalar($"SELECT datemodification FROM tmpmodele WHERE no_tmpmodele = {no}"));
+            Assert.Null(TestDb.Scalar($"SELECT dateinsert FROM tmpmodele WHERE no_tmpmodele = {no}"));
+        }
     }
 }
