@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Common;
 using logger;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using TemplateObjet;
@@ -300,6 +300,19 @@ namespace RepGestionBase
                 // (h7) The callers read the current row: the treatment is called once per row.
                 var res = new SQLReaderResult(new SQLQuery(0, TypeQuery.Query, Query), reader);
                 while (reader.Read()) Traitement(res);
+            }
+        }
+
+        /// <summary>
+        /// Même lecture, les {0}, {1}... de la requête recevant les arguments en paramètres.
+        /// </summary>
+        public void SQLReader(string Query, Action<SQLReaderResult> Traitement, params object[] Args)
+        {
+            using (var cmd = Commande(""))
+            {
+                cmd.CommandText = FormatParametres(cmd, Query, Args);
+                using (var reader = new DataVega(cmd.ExecuteReader()))
+                    Traitement(new SQLReaderResult(new SQLQuery(0, TypeQuery.Query, Query), reader));
             }
         }
 
