@@ -1,14 +1,6 @@
 namespace RepMetier
 {
     /// <summary>
-    /// Marque des objets typés d'un objet métier (lignes, détails, vues de saisie) : les classes
-    /// qui la portent n'ont pas de membre commun (certaines n'enveloppent aucune ligne).
-    /// </summary>
-    public partial interface IMetierData
-    {
-    }
-
-    /// <summary>
     /// Base des objets typés au-dessus d'une ligne (Ligne, Detail...).
     /// </summary>
     public partial class MetierData : IMetierData

@@ -1,0 +1,137 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using LoadResources;
+using PlugIns;
+using RepGestionBase;
+using RepGestionBase.Utilitaire.TacheCron;
+
+namespace Polaris.Taches
+{
+    /// <summary>
+    /// L'écran des tâches planifiées : les tâches de tous les plug-ins par catégorie ; pour la
+    /// tâche choisie, son contrôle de réglage (chargé depuis le nom que donne son PluginCronTache)
+    /// reçoit les arguments gardés ; Enregistrer garde ce qu'il rend ; Exécuter maintenant lance la
+    /// tâche et montre son message.
+    /// </summary>
+    public class TachesWindow : Form
+    {
+        readonly RepEnvironment _Environnement;
+        readonly ListBox _Liste = new ListBox { Dock = DockStyle.Left, Width = 320 };
+        readonly Panel _Reglage = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
+        readonly TextBox _Message = new TextBox { Dock = DockStyle.Bottom, Height = 90, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
+        readonly Button _Enregistrer = new Button { Text = LoadPack.Translate("Enregistrer les réglages"), Width = 170 };
+        readonly Button _Executer = new Button { Text = LoadPack.Translate("Exécuter maintenant"), Width = 170 };
+        ICronConfControl _Controle;
+
+        public TachesWindow() : this(RepEnvironment.Current) { }
+
+        public TachesWindow(RepEnvironment Environnement)
+        {
+            _Environnement = Environnement ?? RepEnvironment.Current;
+            Text = LoadPack.Translate("Tâches planifiées");
+            Size = new Size(980, 640);
+            StartPosition = FormStartPosition.CenterParent;
+            var bas = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft };
+            bas.Controls.Add(_Executer);
+            bas.Controls.Add(_Enregistrer);
+            Controls.Add(_Reglage);
+            Controls.Add(_Liste);
+            Controls.Add(_Message);
+            Controls.Add(bas);
+            foreach (var t in PluginTaches.CronTaches.OrderBy(t => t.Categorie).ThenBy(t => t.Label))
+                _Liste.Items.Add(new Element(t));
+            _Liste.SelectedIndexChanged += (s, e) => Afficher();
+            _Enregistrer.Click += (s, e) => Enregistrer();
+            _Executer.Click += (s, e) => ExecuterMaintenant();
+            _Enregistrer.Enabled = _Executer.Enabled = false;
+        }
+
+        sealed class Element
+        {
+            public readonly PluginCronTache Tache;
+            public Element(PluginCronTache t) { Tache = t; }
+            public override string ToString() => (Tache.Categorie == "" ? "" : Tache.Categorie + " / ") + Tache.Label;
+        }
+
+        public PluginCronTache TacheChoisie => (_Liste.SelectedItem as Element)?.Tache;
+
+        /// <summary>
+        /// Le contrôle de réglage de la tâche choisie (null si elle n'en a pas).
+        /// </summary>
+        public ICronConfControl Controle => _Controle;
+
+        /// <summary>
+        /// Le message de la dernière exécution.
+        /// </summary>
+        public string Message => _Message.Text;
+
+        /// <summary>
+        /// Choisit la tâche de ce libellé.
+        /// </summary>
+        public void Choisir(string Libelle)
+        {
+            for (int i = 0; i < _Liste.Items.Count; i++)
+                if (((Element)_Liste.Items[i]).Tache.Label == Libelle) { _Liste.SelectedIndex = i; return; }
+            throw new ArgumentException(LoadPack.StringFormat("Tâche inconnue : {0}", Libelle));
+        }
+
+        void Afficher()
+        {
+            _Reglage.Controls.Clear();
+            _Controle = null;
+            var t = TacheChoisie;
+            _Enregistrer.Enabled = _Executer.Enabled = t != null;
+            if (t == null) return;
+            try
+            {
+                _Controle = t.CreateConfControl();
+                if (_Controle != null)
+                {
+                    _Controle.LoadFromString(GestionTaches.LireArgs(_Environnement, t.Label));
+                    if (_Controle is Control c) { c.Dock = DockStyle.Fill; _Reglage.Controls.Add(c); }
+                }
+                else if (t.ConfControl != "")
+                    _Reglage.Controls.Add(new Label { AutoSize = true, Text = LoadPack.StringFormat("Contrôle de réglage introuvable : {0}", t.ConfControl) });
+            }
+            catch (Exception e)
+            {
+                _Controle = null;
+                _Reglage.Controls.Add(new Label { AutoSize = true, Text = e.Message });
+            }
+        }
+
+        /// <summary>
+        /// Garde les arguments rendus par le contrôle de réglage.
+        /// </summary>
+        public void Enregistrer()
+        {
+            var t = TacheChoisie;
+            if (t == null) return;
+            long profil = GestionTaches.LireProfil(_Environnement, t.Label);
+            GestionTaches.EnregistrerArgs(_Environnement, t.Label, _Controle?.SaveToString() ?? GestionTaches.LireArgs(_Environnement, t.Label), profil);
+            _Controle?.PostData(profil.ToString());
+            _Message.Text = LoadPack.Translate("Réglages enregistrés");
+        }
+
+        /// <summary>
+        /// Exécute la tâche choisie et montre son message.
+        /// </summary>
+        public void ExecuterMaintenant()
+        {
+            var t = TacheChoisie;
+            if (t == null) return;
+            Cursor = Cursors.WaitCursor;
+            try
+            {
+                var r = GestionTaches.Executer(_Environnement, t.Label);
+                _Message.Text = (r.IsError ? LoadPack.Translate("Erreur") + " : " : "") + r.Message;
+            }
+            finally
+            {
+                Cursor = Cursors.Default;
+            }
+        }
+    }
+}
