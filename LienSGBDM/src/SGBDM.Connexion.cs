@@ -6,6 +6,9 @@ namespace LienSGBDM
 {
     public static partial class SGBDM
     {
+        /// <summary>The program's connection pool (part 013), set by the program's start.</summary>
+        public static RepGestionSQL.ISqlConnectionsPool ListeConnexions { get; set; }
+
         /// <summary>
         /// Gives a connection to the program's database (set by the program's start from its
         /// connection pool); the caller hands it back with RendreConnexion.
