@@ -169,11 +169,11 @@ namespace norteRo.Metier.BaseSetup
 			{
 				return WebConnectItem.LoadAsync<ApiRFIDNiveau>(
 					ctx: ctx,
-					table: $"niveau{noNiveau} n{noNiveau}",
-					filtreId: filtreNoNiveau,
+					fromSQL: $"niveau{noNiveau} n{noNiveau}",
+					filtreNo: filtreNoNiveau,
 					depuisDerniereModification: depuisDerniereModification,
 					pager: pager,
-					onQuery:query =>
+					queryCallback: query =>
 					{
 						query.SetCustomMacro("typeNiveau", noNiveau.ToString());
 					}
@@ -222,11 +222,11 @@ namespace norteRo.Metier.BaseSetup
             {
                 return WebConnectItem.LoadAsync<WebConnectNiveau>(
                     ctx: ctx,
-                    table: $"niveau{noNiveau} n LEFT JOIN si_niveau{noNiveau} s ON (s.no_niveau{noNiveau} = n.no_niveau{noNiveau} AND s.no_si_site = {(noSite ?? 0)})",
-                    filtreId: filtreNoNiveau,
+                    fromSQL: $"niveau{noNiveau} n LEFT JOIN si_niveau{noNiveau} s ON (s.no_niveau{noNiveau} = n.no_niveau{noNiveau} AND s.no_si_site = {(noSite ?? 0)})",
+                    filtreNo: filtreNoNiveau,
                     depuisDerniereModification: depuisDerniereModification,
                     pager: pager,
-                    onQuery: query =>
+                    queryCallback: query =>
                     {
                         query.SetCustomMacro("typeNiveau", noNiveau.ToString());
                     }
@@ -247,11 +247,11 @@ namespace norteRo.Metier.BaseSetup
             {
                 return WebConnectItem.LoadAsync<WebConnectNiveauComplete>(
                     ctx: ctx,
-                    table: $"niveau{noNiveau} n LEFT JOIN si_niveau{noNiveau} s ON (s.no_niveau{noNiveau} = n.no_niveau{noNiveau} AND s.no_si_site = {(noSite ?? 0)})",
-                    filtreId: filtreNoNiveau,
+                    fromSQL: $"niveau{noNiveau} n LEFT JOIN si_niveau{noNiveau} s ON (s.no_niveau{noNiveau} = n.no_niveau{noNiveau} AND s.no_si_site = {(noSite ?? 0)})",
+                    filtreNo: filtreNoNiveau,
                     depuisDerniereModification: depuisDerniereModification,
                     pager: pager,
-                    onQuery: query =>
+                    queryCallback: query =>
                     {
                         query.SetCustomMacro("typeNiveau", noNiveau.ToString());
                     }

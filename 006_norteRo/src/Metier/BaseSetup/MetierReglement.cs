@@ -3,7 +3,6 @@ using logger;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionSQL.DataFactory.Operateurs;
 using RepGestionSQL.AutoSql;
 using RepMetier;
 using System;
@@ -11,7 +10,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using WebServiceCore.SQL;
-using RepGestionSQL.DataFactory;
 
 namespace norteRo.Metier.BaseSetup
 {
@@ -274,7 +272,7 @@ namespace norteRo.Metier.BaseSetup
 			public static List<WebConnectReglement> Load(ContexteMetier ctx)
 			{
 				var query = new AutoSqlQuery<WebConnectReglement>(
-					table: "reglement r",
+					from: "reglement r",
 					where: "r.quarantaine = 0"
 				);
 

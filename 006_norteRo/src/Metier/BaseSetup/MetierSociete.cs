@@ -48,7 +48,7 @@ namespace norteRo.Metier.BaseSetup
 
             // Runs after the save but before the commit, so the audit entries below are written in
             // the same transaction as the company change and roll back with it.
-            this.EvApresSauvegardeAvantCommit += delegate (object sender, CMetier.ContexteMetierNoReturnsEnTransactionEventArgs e)
+            this.EvApresSauvegardeAvantCommit += delegate (object sender, ContexteMetierNoReturnsEnTransactionEventArgs e)
             {
                 // The cheque payee log is skipped on creation, because there is no previous value
                 // to report. It is also skipped when no handler is subscribed.

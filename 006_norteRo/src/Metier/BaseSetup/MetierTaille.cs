@@ -39,9 +39,9 @@ namespace norteRo.Metier.BaseSetup
             public static async Task<PagedResult<ApiRFIDTaille>> LoadAsync(ContexteMetier ctx, string filtreNomTaille, DateTime? depuisDerniereModification = null, PagerConfig pager = null)
             {
                 var query = new AutoSqlQuery<ApiRFIDTaille>(
-                    table: "libtaille t",
+                    from: "libtaille t",
                     where: filtreNomTaille == null ? null : $"@@Nom IN ({filtreNomTaille})",
-                    order: "@@Nom"
+                    orderBy: "@@Nom"
                 );
 
                 if (depuisDerniereModification.HasValue)
@@ -68,9 +68,9 @@ namespace norteRo.Metier.BaseSetup
             public static async Task<PagedResult<WebConnectTaille>> LoadAsync(ContexteMetier ctx, long? noSite, string filtreNomTaille, DateTime? depuisDerniereModification = null, PagerConfig pager = null)
             {
                 var query = new AutoSqlQuery<WebConnectTaille>(
-                    table: "libtaille t",
+                    from: "libtaille t",
                     where: filtreNomTaille == null ? null : $"@@Nom IN ({filtreNomTaille})",
-                    order: "@@Nom"
+                    orderBy: "@@Nom"
                 );
 
                 if (depuisDerniereModification.HasValue)

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace RepMetier
+{
+    public abstract partial class CMetier
+    {
+        /// <summary>
+        /// Name of the user journal in which the changes of this object are recorded (the
+        /// subclasses that keep one name it, "OrdreCh" for the cheque payee of a company).
+        /// </summary>
+        protected virtual string Journal { get { return GetType().Name; } }
+
+        /// <summary>
+        /// With business plug-ins; Construire = false: the derived class calls NewMetier() itself
+        /// once its own fields are set.
+        /// </summary>
+        protected CMetier(List<PluginMetier> PluginMetiers, bool Construire) : this(false)
+        {
+            if (PluginMetiers != null) _PluginMetiers.AddRange(PluginMetiers.Where(p => p != null));
+            if (Construire) NewMetier();
+        }
+
+        /// <summary>True while the object has not been saved yet (its first row is new).</summary>
+        public bool IsCreation()
+        {
+            return _ClassTables.Length == 0 || _ClassTables[0].IsCreation;
+        }
+    }
+}
