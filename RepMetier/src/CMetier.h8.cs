@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using logger;
 
 namespace RepMetier
 {
@@ -20,6 +21,9 @@ namespace RepMetier
             if (PluginMetiers != null) _PluginMetiers.AddRange(PluginMetiers.Where(p => p != null));
             if (Construire) NewMetier();
         }
+
+        /// <summary>Log of the object's messages (the program's log).</summary>
+        public ULog Logs { get { return ULog.AppLog; } }
 
         /// <summary>True while the object has not been saved yet (its first row is new).</summary>
         public bool IsCreation()
