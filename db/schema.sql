@@ -1878,6 +1878,12 @@ INSERT INTO theme (no_theme, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
 INSERT INTO groupetheme (no_groupetheme, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
 DO $$ BEGIN IF (SELECT last_value FROM polaris_no) < 49152 THEN PERFORM setval('polaris_no', 49152, false); END IF; END $$;
 
+-- System-information lists the profiles subscribe to (ralrifen_Systeme.IMail.MetierMsg.SystemSend:
+-- the stock alerts of ScanStockIdealAlerts...) and the address the messages go to.
+CREATE TABLE IF NOT EXISTS profil_infosyst (no_profil_infosyst bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE profil_infosyst ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUMN IF NOT EXISTS type_info integer NOT NULL DEFAULT 0;
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS mail text;
+
 -- end of 006_norteRo
 -- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks (H4)
 -- ---------------------------------------------------------------------------------------------

@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using IOLicence;
 using LoadResources;
+using norteRo.StockMini;
 using norteRo.Utilitaire;
 using Polaris;
 using PlugIns;
@@ -127,6 +129,60 @@ INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, qt_liv) VALUES ({K(18)}, {
             Assert.DoesNotContain("ERREUR Vues matérialisées showroom", sortie.ToString());
             Assert.Equal(50m, Convert.ToDecimal(TestDb.Scalar($"SELECT pastock FROM showroom_hierarchie_stock WHERE no_magasin = {K(16)} AND no_collection = {K(10)}")));
             Assert.Equal(3m, Convert.ToDecimal(TestDb.Scalar($"SELECT qt_liv FROM showroom_commande_n_liv WHERE no_marque = {K(13)} AND no_collection = {K(10)}")));
+        }
+
+        // N10: a daemon pass scans the stock alerts: an article of the alert's stores that sold
+        // more than the alert's share of its stock is recorded in alerte_article, and the alert
+        // list is mailed to the profiles subscribed to the alerts.
+        [Fact]
+        public void N10_AlertesDeStock_ParUnPassageDuDemon()
+        {
+            var env = Programme();
+            ((ParamsValues)env.UserParams).SetStored(new System.Collections.Generic.Dictionary<string, string> { { "IntervalleVerifAlertesStock", "1" } });
+            // The filter catalogue, as the program builds it on the applied parameters.
+            Filters.Extractor.ExtractCategory.BaseCachePath = Path.Combine(Path.GetTempPath(), "polaris-filtercache-n10-{0}.xml");
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            string filtre = $"<filters quarantine=\"No\"><Magasin mode=\"Include\" MD=\"False\" CD=\"False\"><i>{K(20)}</i></Magasin></filters>";
+            string valeur = new ParamsAlerte { Coefficient = 0.5m, TypeAlerte = (int)TypeAlerte.PourcentVentesStock }.ToXml();
+            TestDb.Exec($@"
+INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({K(20)}, 610, 'Boutique N10');
+INSERT INTO modele (no_modele, code_modele) VALUES ({K(21)}, 'M-N10');
+INSERT INTO critmod (no_critmod, no_modele, quarantaine) VALUES ({K(22)}, {K(21)}, 0);
+INSERT INTO libtaille (no_libtaille, libelle) VALUES ({K(23)}, 'T40');
+INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin, stock) VALUES ({K(24)}, {K(22)}, {K(23)}, {K(20)}, 4);
+INSERT INTO detvte (no_detvte, no_article, qt_vte, maj, date_vte) VALUES ({K(25)}, {K(24)}, 6, 2, now());
+INSERT INTO alerte (no_alerte, date, filtre, nb_jours, type_alerte, valeur, libelle, quarantaine)
+  VALUES ({K(26)}, current_date - 1, '{filtre}', 30, 0, '{valeur.Replace("'", "''")}', 'Rupture N10', 0);
+INSERT INTO profil (no_profil, mail) VALUES ({K(27)}, 'stock@boutique.test');
+INSERT INTO profil_infosyst (no_profil_infosyst, no_profil, type_info) VALUES ({K(28)}, {K(27)}, 1);");
+            string dir = Path.Combine(Path.GetTempPath(), "polaris-n10-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Process smtp = StartStub("smtp_server.py", dir, out string url);
+            Environment.SetEnvironmentVariable("POLARIS_SMTP_HOST", "127.0.0.1");
+            Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", new Uri(url).Port.ToString());
+            var sortie = new StringWriter();
+            try
+            {
+                LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("POLARIS_SMTP_HOST", null);
+                Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", null);
+                smtp.Kill();
+            }
+            Assert.True(sortie.ToString().Contains("Alertes de stock") && !sortie.ToString().Contains("ERREUR Alertes de stock"), sortie.ToString());
+            Assert.Contains("Alertes de stock", sortie.ToString());
+            Assert.DoesNotContain("ERREUR Alertes de stock", sortie.ToString());
+            Assert.Equal(true, TestDb.Scalar($"SELECT enalerte FROM alerte_article WHERE no_alerte = {K(26)} AND no_article = {K(24)}"));
+            string eml = File.ReadAllText(Directory.GetFiles(dir).Single());
+            Assert.Contains("stock@boutique.test", eml);
+            string corps = eml.Substring(eml.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4);
+            if (eml.IndexOf("base64", StringComparison.OrdinalIgnoreCase) >= 0)
+                corps = Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(corps.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))));
+            Assert.Contains("Rupture N10", corps);
+            Assert.Contains("M-N10", corps);
+            Assert.Contains("Boutique N10", corps);
         }
     }
 }

@@ -2,7 +2,6 @@ using logger;
 using Filters;
 using RepCommon;
 using RepGestionBase;
-using RepGestionBase.Data;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using System;
@@ -12,14 +11,7 @@ using System.Linq;
 using System.Text;
 using TemplateObjet;
 using System.Data;
-using RepGestionBase.DataProxy;
 using norteRo.Metier.Mouvement;
-using norteRo.Metier.Article.ModeleType;
-using norteRo.Metier.StockIdeal;
-using norteRo.Metier.Article;
-using norteRo.Metier.Enum;
-using InfosReaders;
-using RepGestionBase.DataProxyV2.Links;
 
 namespace norteRo.StockMini
 {
@@ -209,7 +201,7 @@ namespace norteRo.StockMini
                                             kvp.Value.libelle, SqlDataResult.DataReader.GetString(4), SqlDataResult.DataReader.GetString(5), SqlDataResult.DataReader.GetString(6)));
                                         // With no existing link row a new one is inserted;
                                         // otherwise the existing one is updated.
-                                        if (noalerteArt == null)
+                                        if (string.IsNullOrEmpty(noalerteArt))
                                         {
                                             instructionsAlertes.Add(new InstructionInsert("alerte_article", champsInsert));
                                         }
@@ -227,7 +219,7 @@ namespace norteRo.StockMini
                                     {
                                         listeAlertes.Add(string.Format("Une alerte de type '{0}' a été déclenchée sur le modèle {1} de taille {2} pour le magasin {3}.",
                                             kvp.Value.libelle, SqlDataResult.DataReader.GetString(4), SqlDataResult.DataReader.GetString(5), SqlDataResult.DataReader.GetString(6)));
-                                        if (noalerteArt == null)
+                                        if (string.IsNullOrEmpty(noalerteArt))
                                         {
                                             instructionsAlertes.Add(new InstructionInsert("alerte_article", champsInsert));
                                         }

@@ -1,5 +1,6 @@
-using IOLicence;
+using norteRo.StockMini;
 using PlugIns;
+using RepGestionBase;
 using RepGestionBase.Utilitaire;
 using TemplateObjet.ParamsControl;
 
@@ -7,8 +8,10 @@ namespace norteRo.Utilitaire
 {
     /// <summary>
     /// Inscribes the periodic treatments of stock management that nothing else calls, so that the
-    /// daemon (--daemon) runs them once a pass: the showroom statistics views (MaterialView). It
-    /// offers no menu entry; PluginGestionStock offers the tasks.
+    /// daemon (--daemon) runs them once a pass: the stock-alert scan (ScanStockIdealAlerts, which
+    /// itself runs once every IntervalleVerifAlertesStock passes of the same daemon) and the
+    /// showroom statistics views (MaterialView). It offers no menu entry; PluginGestionStock offers
+    /// the tasks.
     /// </summary>
     public class PluginTraitementsStock : Plugin
     {
@@ -27,9 +30,18 @@ namespace norteRo.Utilitaire
             Inscrire();
         }
 
+        static ScanStockIdealAlerts _ScanAlertes;
+
         /// <summary>Inscribes the treatments (again: each name once).</summary>
         public static void Inscrire()
         {
+            // One scanner for the life of the daemon: it counts the passes between two scans.
+            TraitementsPeriodiques.Ajouter("Alertes de stock", ctx =>
+            {
+                if (_ScanAlertes == null)
+                    _ScanAlertes = new ScanStockIdealAlerts(ctx.ProgressTraitment, new ReplicationDaemon(ctx.RepEnvironment));
+                _ScanAlertes.EntryPoint();
+            });
             TraitementsPeriodiques.Ajouter("Vues matérialisées showroom", ctx => MaterialView.traitement(ctx));
         }
     }
