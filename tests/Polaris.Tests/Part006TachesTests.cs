@@ -8,6 +8,7 @@ using LoadResources;
 using norteRo.StockMini;
 using norteRo.Utilitaire;
 using Polaris;
+using Polaris.Taches;
 using PlugIns;
 using RepGestionBase;
 using TemplateObjet.ParamsControl;
@@ -41,6 +42,7 @@ namespace Polaris.Tests
             protected override PluginEntry[] GetEntries() => new PluginEntry[]
             {
                 new PluginCronTache(LoadPack.Translate("Localisation de villes"), Type.GetType("norteRo.GeoLocalisation.TacheCronCoordonnees, norteRo", true), "", CSTRights.GEOLOCALISATION),
+                new PluginCronTache(LoadPack.Translate("Fusion de clients(obsolète)"), typeof(torbeZo.TacheFusion), "CronDesigner.CronTabConfControls.ArgsFusion,CronDesigner", LoadPack.Translate("Système"), CSTRights.FUSION_CLIENTS),
             };
         }
 
@@ -183,6 +185,30 @@ INSERT INTO profil_infosyst (no_profil_infosyst, no_profil, type_info) VALUES ({
             Assert.Contains("Rupture N10", corps);
             Assert.Contains("M-N10", corps);
             Assert.Contains("Boutique N10", corps);
+        }
+
+        // N9: the task merges the customers that share an e-mail address: the one of the newest
+        // household is kept, the
+        // sales of the older one now point at it, it takes the phone it lacked, and the older one
+        // goes to quarantine.
+        [Fact]
+        public void N9_FusionDeClients_ParEmail()
+        {
+            var env = Programme();
+            TestDb.Exec($@"
+INSERT INTO familleclient (no_familleclient, date_create) VALUES ({K(33)}, '2026-11-01'), ({K(34)}, '2025-03-01');
+INSERT INTO membre (no_membre, nom, prenom, mail, tel1, no_familleclient, quarantaine) VALUES
+ ({K(30)}, 'Dupont', 'Marie', 'marie.dupont@exemple.fr', '', {K(33)}, 0),
+ ({K(31)}, 'DUPONT', 'Marie', 'marie.dupont@exemple.fr', '0611223344', {K(34)}, 0);
+INSERT INTO entvte (no_entvte, no_membre, quarantaine) VALUES ({K(32)}, {K(31)}, 0);");
+            GestionTaches.EnregistrerArgs(env, "Fusion de clients(obsolète)", new torbeZo.CronArgsFusion { Email = true }.ToXml());
+            var sortie = new StringWriter();
+            int code = LigneDeCommande.Executer(new[] { "--tache", "Fusion de clients(obsolète)" }, sortie, env);
+            Assert.True(code == 0, sortie.ToString());
+            Assert.Equal(K(30), Convert.ToInt64(TestDb.Scalar($"SELECT no_membre FROM entvte WHERE no_entvte = {K(32)}")));
+            Assert.Equal(1, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM membre WHERE no_membre = {K(31)}")));
+            Assert.Equal(0, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM membre WHERE no_membre = {K(30)}")));
+            Assert.Equal("0611223344", TestDb.Scalar($"SELECT tel1 FROM membre WHERE no_membre = {K(30)}"));
         }
     }
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using LoadResources;
 using TemplateObjet;
-using TemplateObjet.IO;
 using ralrifen_Systeme.Utilitaire;
 using System.Text;
 
