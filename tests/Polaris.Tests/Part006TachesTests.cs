@@ -187,7 +187,7 @@ INSERT INTO profil_infosyst (no_profil_infosyst, no_profil, type_info) VALUES ({
             Assert.Contains("Boutique N10", corps);
         }
 
-        // N9: the task merges the customers that share an e-mail address: the one of the newest
+        // N9 (from the tasks screen, with its settings control): the task merges the customers that share an e-mail address: the one of the newest
         // household is kept, the
         // sales of the older one now point at it, it takes the phone it lacked, and the older one
         // goes to quarantine.
@@ -201,10 +201,18 @@ INSERT INTO membre (no_membre, nom, prenom, mail, tel1, no_familleclient, quaran
  ({K(30)}, 'Dupont', 'Marie', 'marie.dupont@exemple.fr', '', {K(33)}, 0),
  ({K(31)}, 'DUPONT', 'Marie', 'marie.dupont@exemple.fr', '0611223344', {K(34)}, 0);
 INSERT INTO entvte (no_entvte, no_membre, quarantaine) VALUES ({K(32)}, {K(31)}, 0);");
-            GestionTaches.EnregistrerArgs(env, "Fusion de clients(obsolète)", new torbeZo.CronArgsFusion { Email = true }.ToXml());
-            var sortie = new StringWriter();
-            int code = LigneDeCommande.Executer(new[] { "--tache", "Fusion de clients(obsolète)" }, sortie, env);
-            Assert.True(code == 0, sortie.ToString());
+            // From the tasks screen: its settings control (CronDesigner ArgsFusion), saved, then run.
+            using (var w = new TachesWindow(env))
+            {
+                w.Show();
+                w.Choisir("Fusion de clients(obsolète)");
+                var reglage = Assert.IsType<CronDesigner.CronTabConfControls.ArgsFusion>(w.Controle);
+                reglage.Email.Checked = true;
+                w.Enregistrer();
+                Assert.True(torbeZo.CronArgsFusion.LoadFromXML(GestionTaches.LireArgs(env, "Fusion de clients(obsolète)")).Email);
+                w.ExecuterMaintenant();
+                Assert.False((bool)TestDb.Scalar("SELECT erreur FROM crontache WHERE libelle = 'Fusion de clients(obsolète)'"), w.Message);
+            }
             Assert.Equal(K(30), Convert.ToInt64(TestDb.Scalar($"SELECT no_membre FROM entvte WHERE no_entvte = {K(32)}")));
             Assert.Equal(1, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM membre WHERE no_membre = {K(31)}")));
             Assert.Equal(0, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM membre WHERE no_membre = {K(30)}")));
