@@ -7,8 +7,6 @@ using LienSGBDM;
 using RepGestionSQL;
 using PlugIns;
 using RepClient;
-using RepGestionBase;
-using TemplateObjet.ParamsControl;
 
 namespace Polaris
 {
@@ -20,9 +18,6 @@ namespace Polaris
     {
         public static Reglages Reglages { get; private set; }
 
-        /// <summary>The parameters of the plug-ins and the user's values (after ChargerPlugins).</summary>
-        public static ParamsValues Params { get; private set; }
-
         /// <summary>The program's connection pool (part 013).</summary>
         public static SqlConnectionsPool Pool { get; private set; }
 
@@ -33,8 +28,9 @@ namespace Polaris
             // The connection pool of part 013 on PostgreSQL.
             SqlConnectionsPool pool = reglages.Base.CreatePool();
             Pool = pool;
+            // The NF525 audit trail is kept in the database (table audit_nf525).
+            RepGestionBase.PisteAuditNF525.Brancher(pool);
             SGBDM.ListeConnexions = pool;
-            RepEnvironment.Current = new RepEnvironment(pool, null) { IOLicence = SGBDM.Replicateur.CurrentLicence };
             SGBDM.FournisseurConnexion = delegate (TemplateObjet.ProgressTraitment t)
             {
                 return pool.GetConnection(t ?? new TemplateObjet.ProgressTraitment());
@@ -60,16 +56,11 @@ namespace Polaris
             {
                 using (DbCommand cmd = cnx.CreateCommand())
                 {
-                    cmd.CommandText = "SELECT u.no_utilisateur, u.login, u.nom, u.no_profil, p.no_magasin FROM utilisateur u JOIN profil p ON p.no_profil = u.no_profil WHERE u.login = @login AND u.actif";
+                    cmd.CommandText = "SELECT u.no_utilisateur, u.login, u.nom, u.no_profil FROM utilisateur u WHERE u.login = @login AND u.actif";
                     SGBDM.AddParam(cmd, "login", login);
                     using (DbDataReader r = cmd.ExecuteReader())
                         if (r.Read())
-                        {
                             user = new RepUser { No = r.GetInt64(0), Login = r.GetString(1), Nom = r.GetString(2), NoProfil = r.GetInt64(3), ProfilToken = r.GetInt64(3).ToString() };
-                            // The station works for the store of the user's profile.
-                            if (RepEnvironment.Current != null)
-                                RepEnvironment.Current.NoMagasin = r.GetInt64(4);
-                        }
                 }
                 if (user == null)
                     throw new Exception(LoadResources.LoadPack.StringFormat("Utilisateur inconnu ou inactif : {0}", login));
@@ -104,14 +95,8 @@ namespace Polaris
         public static Plugin[] ChargerPlugins(Reglages reglages, Action<string> onLoading)
         {
             Plugin[] plugins = PluginManager.LoadFromFolder(DossierProgramme, reglages.SpecificsNeeds, SGBDM.Replicateur.CurrentLicence, onLoading);
-            // Parameters: the tree of the plug-ins' parameters (SetParamsList), the values stored
-            // for this station and its store, handed to each plug-in (ApplyParams); they become the
-            // parameters of the user (Parametre.CurrentUser).
-            RepUser user = SGBDM.Replicateur.CurrentUser;
-            ParamsValues values = Polaris.Parametres.GestionParametres.Initialiser(RepEnvironment.Current, RepEnvironment.Current.NoMagasin,
-                Environment.MachineName, user == null ? "16384" : user.NoProfil.ToString(), user == null ? "" : user.Login);
-            Params = values;
-            Parametre.CurrentUser.Init(values, user == null ? "" : user.Nom);
+            // Parameters (SetParamsList, stored values, ApplyParams) and the business environment
+            // come next, with EnvironnementProgramme.Preparer.
             return plugins;
         }
     }

@@ -37,6 +37,11 @@ namespace Polaris.Tests
         static long Compte(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
 
         /// <summary>
+        /// A suffix that keeps each run's rows apart (the database may be kept between runs).
+        /// </summary>
+        static readonly string U = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        /// <summary>
         /// A season and a task saved together: used by the transaction tests (two root tables).
         /// </summary>
         class MetierSaisonTache : CMetier
@@ -116,6 +121,19 @@ namespace Polaris.Tests
         }
 
         [Fact]
+        public void CloneNew_InsereUneCopieSousUneNouvelleCle()
+        {
+            using (var ctx = Contexte())
+            {
+                var t = new MetierTask { Libelle = "À copier " + U, NoMagasin = 16384 };
+                t.Sauvegarde(ctx);
+                t.CloneNew();
+                t.Sauvegarde(ctx);
+                Assert.Equal(2L, Compte("SELECT count(DISTINCT no_task) FROM task WHERE libelle = 'À copier " + U + "' AND no_magasin = 16384"));
+            }
+        }
+
+        [Fact]
         public void Sauvegarde_CodeErreur_RienNestEcrit()
         {
             using (var ctx = Contexte())
@@ -136,18 +154,18 @@ namespace Polaris.Tests
             using (var ctx = Contexte())
             {
                 var m = new MetierSaisonTache();
-                m.Saison["libelle"] = "hiver annulé";
-                m.Tache["libelle"] = "tâche annulée";
+                m.Saison["libelle"] = "hiver annulé " + U;
+                m.Tache["libelle"] = "tâche annulée " + U;
                 m.Tache["typeent"] = "pas un nombre";
                 Assert.ThrowsAny<Exception>(() => m.Sauvegarde(ctx));
-                Assert.Equal(0L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé'"));
+                Assert.Equal(0L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé " + U + "'"));
                 Assert.True(m.Saison.IsCreation);
                 Assert.False(ctx.EnTransaction);
 
                 m.Tache["typeent"] = 1;
                 m.Sauvegarde(ctx);
-                Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé'"));
-                Assert.Equal(1L, Compte("SELECT count(*) FROM task WHERE libelle = 'tâche annulée' AND typeent = 1"));
+                Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé " + U + "'"));
+                Assert.Equal(1L, Compte("SELECT count(*) FROM task WHERE libelle = 'tâche annulée " + U + "' AND typeent = 1"));
             }
         }
 
@@ -172,6 +190,21 @@ namespace Polaris.Tests
             }
         }
 
+        [Fact]
+        public void SGBDM_SendToReplicateur_Code250OuErreurSansEcriture()
+        {
+            Environnement();
+            var ok = LienSGBDM.SGBDM.SendToReplicateur(new ProgressTraitment(), new Instructions { new InstructionInsert("saison", new Field("no_saison", ""), new Field("libelle", "rep " + U)) });
+            Assert.Equal(250, ok.AnswerCode);
+            var ko = LienSGBDM.SGBDM.SendToReplicateur(new ProgressTraitment(), new Instructions
+            {
+                new InstructionInsert("saison", new Field("libelle", "rep refusé " + U)),
+                new InstSQL("UPDATE table_absente SET x = 1"),
+            });
+            Assert.NotEqual(250, ko.AnswerCode);
+            Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle LIKE 'rep %" + U + "'"));
+        }
+
         // ---- Parameters screen and scheduled tasks, through a plug-in as the program loads it ----
 
         public enum ModeTest { Aucun, Complet }
@@ -185,6 +218,7 @@ namespace Polaris.Tests
             protected override PluginEntry[] GetEntries() => new PluginEntry[]
             {
                 new PluginCronTache("Tâche d'essai du cadre", typeof(TacheEssai), "", LoadResources.LoadPack.Translate("Système"), CSTRights.ADMIN),
+                new PluginCronTache("Tâche d'essai réglée", typeof(TacheEssai), "Polaris.Tests.FrameworkTests+ReglageEssai, Polaris.Tests", CSTRights.ADMIN),
             };
 
             public override void SetParamsList(ParamsSet Params)
@@ -212,11 +246,28 @@ namespace Polaris.Tests
             }
         }
 
+        /// <summary>
+        /// Settings control of the test task, named by its PluginCronTache string.
+        /// </summary>
+        public class ReglageEssai : UserControl, RepGestionBase.Utilitaire.TacheCron.ICronConfControl
+        {
+            public readonly TextBox Nom = new TextBox();
+            public string ProfilRecu;
+
+            public ReglageEssai() { Controls.Add(Nom); }
+
+            public void LoadFromString(string XML) => Nom.Text = ArgsEssai.LoadFromXML(XML).Nom;
+
+            public string SaveToString() => new ArgsEssai { Nom = Nom.Text }.ToXml();
+
+            public void PostData(string NoProfil) => ProfilRecu = NoProfil;
+        }
+
         static RepEnvironment ProgrammeAvecPluginEssai()
         {
             var env = Environnement();
             PluginManager.Register(new PluginEssai());
-            GestionParametres.Initialiser(env, 16384, "poste-essai");
+            GestionParametres.Initialiser(env, 16384, "poste-" + U);
             return env;
         }
 
@@ -234,7 +285,7 @@ namespace Polaris.Tests
                 ((ComboBox)w.Editeur("EssaiMode")).SelectedItem = ModeTest.Complet;
                 w.Enregistrer();
             }
-            Assert.Equal("True", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-essai' AND params_key = 'essaiactif'"));
+            Assert.Equal("True", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-" + U + "' AND params_key = 'essaiactif'"));
             Assert.Equal("Complet", TestDb.Scalar("SELECT params_value FROM params_global WHERE params_key = 'essaimode'"));
             Assert.True(PluginEssai.Recu.GetBool("EssaiActif"));
             Assert.Equal(ModeTest.Complet, PluginEssai.Recu.GetValue("EssaiMode"));
@@ -251,6 +302,27 @@ namespace Polaris.Tests
             Assert.Equal("Référence gardée pour cadre", sortie.ToString().Trim());
             Assert.Equal(new DateTime(2027, 1, 2), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'essai-cadre'"));
             Assert.Equal("Référence gardée pour cadre", TestDb.Scalar("SELECT message FROM crontache WHERE libelle = 'Tâche d''essai du cadre'"));
+        }
+
+        [Fact]
+        public void EcranTaches_ReglageGardeEtExecutionMontreLeMessage()
+        {
+            var env = ProgrammeAvecPluginEssai();
+            GestionTaches.EnregistrerArgs(env, "Tâche d'essai réglée", new ArgsEssai { Nom = "avant" }.ToXml());
+            using (var w = new TachesWindow(env))
+            {
+                w.Show();
+                w.Choisir("Tâche d'essai réglée");
+                var reglage = Assert.IsType<ReglageEssai>(w.Controle);
+                Assert.Equal("avant", reglage.Nom.Text);
+                reglage.Nom.Text = "écran";
+                w.Enregistrer();
+                Assert.Equal("16384", reglage.ProfilRecu);
+                w.ExecuterMaintenant();
+                Assert.Equal("Référence gardée pour écran", w.Message);
+            }
+            Assert.Equal("écran", ArgsEssai.LoadFromXML(GestionTaches.LireArgs(env, "Tâche d'essai réglée")).Nom);
+            Assert.Equal(new DateTime(2027, 1, 2), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'essai-écran'"));
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace Polaris.Parametres
                 }
             }
             set.CurrentOwner = "";
-            foreach (string orpheline in set.CategoriesOrphelines())
+            foreach (string orpheline in new List<string>(set.CategoriesOrphelines()))
                 set.AddCategory(new ParamCategory("", orpheline, orpheline, ""));
             Set = set;
             Valeurs = new ParamsValues(set) { No_Profil = NoProfil, Username = Username ?? "" };
@@ -80,7 +80,14 @@ namespace Polaris.Parametres
         public static void Recharger(RepEnvironment Environnement)
         {
             using (var ctx = Contexte(Environnement))
+            {
                 Valeurs.SetStored(new ParamsStockage(ctx, NoMagasin, Poste).Lire());
+                // Filtres de données imposés par le profil de l'utilisateur (filtres de session, 008).
+                long noProfil;
+                List<string> filtre = long.TryParse(Valeurs.No_Profil, out noProfil)
+                    ? ctx.SqlList<string>("SELECT filtre_xml FROM profil WHERE no_profil = {0}", noProfil) : new List<string>();
+                Valeurs.XmlFilter = filtre.Count > 0 && filtre[0] != null ? filtre[0] : "";
+            }
             Appliquer();
         }
 
@@ -100,6 +107,17 @@ namespace Polaris.Parametres
                 {
                     Erreurs.Add(p.Name + " : " + e.Message);
                 }
+            }
+            // Les valeurs sont celles de l'utilisateur courant, et le catalogue des filtres de
+            // données (008) se reconstruit sur elles (catégories, propriétés, classification).
+            Parametre.CurrentUser.Init(Valeurs, Valeurs.Username);
+            try
+            {
+                Filters.FilterComponent.ReconstructBuildinCategories(Valeurs);
+            }
+            catch (Exception e)
+            {
+                Erreurs.Add("Filters : " + e.Message);
             }
         }
 
