@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using norteRo.Metier.Mouvement;
 using norteRo.Metier.Mouvement.Entrer;
 using RepGestionBase;
@@ -21,26 +20,30 @@ namespace Polaris.Tests
 
         static long NouveauNo() => Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
 
+        static long Compte(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
+
         // N34: size availability of a colour (critmod): one dispotaille row per size, written,
         // read back, then updated without a second row for the same size.
         [Fact]
         public void N34_DisponibiliteParTaille_EcriteEtRelue()
         {
             long critmod = NouveauNo(), t1 = NouveauNo(), t2 = NouveauNo();
-            var ctx = Contexte();
-            var dispo = MetierDisponibilite.LoadFromCritmod(ctx, critmod);
-            dispo.AddDispo(t1, MetierDisponibilite.TypeDispo.Disponible, stockfourn: 12);
-            dispo.AddDispo(t2, MetierDisponibilite.TypeDispo.InDisponible);
-            dispo.Sauvegarde(ctx);
+            using (var ctx = Contexte())
+            {
+                var dispo = MetierDisponibilite.LoadFromCritmod(ctx, critmod);
+                dispo.AddDispo(t1, MetierDisponibilite.TypeDispo.Disponible, stockfourn: 12);
+                dispo.AddDispo(t2, MetierDisponibilite.TypeDispo.InDisponible);
+                dispo.Sauvegarde(ctx);
 
-            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM dispotaille WHERE no_critmod = {critmod}")));
-            Assert.Equal(12, Convert.ToInt32(TestDb.Scalar($"SELECT stockfourn FROM dispotaille WHERE no_critmod = {critmod} AND no_libtaille = {t1}")));
+                Assert.Equal(2L, Compte($"SELECT count(*) FROM dispotaille WHERE no_critmod = {critmod}"));
+                Assert.Equal(12L, Compte($"SELECT stockfourn FROM dispotaille WHERE no_critmod = {critmod} AND no_libtaille = {t1}"));
 
-            var relu = MetierDisponibilite.LoadFromCritmod(Contexte(), critmod);
-            relu.AddDispo(t1, MetierDisponibilite.TypeDispo.PeuDisponible, stockfourn: 3);
-            relu.Sauvegarde(Contexte());
-            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM dispotaille WHERE no_critmod = {critmod}")));
-            Assert.Equal((int)MetierDisponibilite.TypeDispo.PeuDisponible, Convert.ToInt32(TestDb.Scalar($"SELECT dispo FROM dispotaille WHERE no_critmod = {critmod} AND no_libtaille = {t1}")));
+                var relu = MetierDisponibilite.LoadFromCritmod(ctx, critmod);
+                relu.AddDispo(t1, MetierDisponibilite.TypeDispo.PeuDisponible, stockfourn: 3);
+                relu.Sauvegarde(ctx);
+                Assert.Equal(2L, Compte($"SELECT count(*) FROM dispotaille WHERE no_critmod = {critmod}"));
+                Assert.Equal((long)MetierDisponibilite.TypeDispo.PeuDisponible, Compte($"SELECT dispo FROM dispotaille WHERE no_critmod = {critmod} AND no_libtaille = {t1}"));
+            }
         }
 
         // N37: price valuation of a profile for a colour: the valuation and its link to a
@@ -49,42 +52,48 @@ namespace Polaris.Tests
         public void N37_Valorisation_EcriteAvecSonLienPuisLienRetire()
         {
             long profil = NouveauNo(), critmod = NouveauNo(), ligmvt = NouveauNo();
-            var val = MetierValorisation.LoadValorisation(Contexte(), profil, critmod, null);
-            Assert.Null(val.NoValorisation);
-            val.Pa = 12.5m;
-            val.PVTTC = 29.9m;
-            val.AddLigMvt(ligmvt);
-            val.Sauvegarde(Contexte());
+            using (var ctx = Contexte())
+            {
+                var val = MetierValorisation.LoadValorisation(ctx, profil, critmod, null);
+                Assert.Null(val.NoValorisation);
+                val.Pa = 12.5m;
+                val.PVTTC = 29.9m;
+                val.AddLigMvt(ligmvt);
+                val.Sauvegarde(ctx);
 
-            object no = TestDb.Scalar($"SELECT no_valorisation FROM valorisation WHERE no_profil = {profil} AND no_critmod = {critmod}");
-            Assert.NotNull(no);
-            Assert.Equal(0, Convert.ToInt64(no) % 16384);
-            Assert.Equal(12.5m, Convert.ToDecimal(TestDb.Scalar($"SELECT pa FROM valorisation WHERE no_valorisation = {no}")));
-            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM valorisationlien WHERE no_valorisation = {no} AND no_ligmvt = {ligmvt}")));
+                object no = TestDb.Scalar($"SELECT no_valorisation FROM valorisation WHERE no_profil = {profil} AND no_critmod = {critmod}");
+                Assert.NotNull(no);
+                Assert.Equal(0, Convert.ToInt64(no) % 16384);
+                Assert.Equal(12.5m, Convert.ToDecimal(TestDb.Scalar($"SELECT pa FROM valorisation WHERE no_valorisation = {no}")));
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM valorisationlien WHERE no_valorisation = {no} AND no_ligmvt = {ligmvt}"));
 
-            var relue = MetierValorisation.LoadValorisation(Contexte(), profil, critmod, null);
-            Assert.Equal(Convert.ToInt64(no), relue.NoValorisation);
-            Assert.Equal(29.9m, relue.PVTTC);
-            relue.RemoveLigMvt(ligmvt);
-            relue.Sauvegarde(Contexte());
-            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM valorisationlien WHERE no_valorisation = {no}")));
+                var relue = MetierValorisation.LoadValorisation(ctx, profil, critmod, null);
+                Assert.Equal(Convert.ToInt64(no), relue.NoValorisation);
+                Assert.Equal(29.9m, relue.PVTTC);
+                relue.RemoveLigMvt(ligmvt);
+                relue.Sauvegarde(ctx);
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM valorisationlien WHERE no_valorisation = {no}"));
+            }
         }
 
-        // N38: a temporary model row is loaded, given its colour and saved: the save stamps
-        // its modification time.
+        // N38: a temporary model row is loaded, given its colour and saved: the save stamps its
+        // modification time, not its insertion time (the row already exists).
         [Fact]
         public void N38_ModeleTemporaire_ChargeModifieSauve()
         {
             long no = NouveauNo(), critmod = NouveauNo();
             TestDb.Exec($"INSERT INTO tmpmodele (no_tmpmodele, groupinsert) VALUES ({no}, 'import')");
-            var tmp = MetierTmpModele.LoadFromTmpModele(Contexte(), no);
-            Assert.Equal(no, tmp.NoTmpModele);
-            Assert.Equal("import", tmp.GroupInsert);
-            tmp.NoCritMod = critmod;
-            tmp.Sauvegarde(Contexte());
-            Assert.Equal(critmod, Convert.ToInt64(TestDb.Scalar($"SELECT no_critmod FROM tmpmodele WHERE no_tmpmodele = {no}")));
-            Assert.NotNull(TestDb.Scalar($"SELECT datemodification FROM tmpmodele WHERE no_tmpmodele = {no}"));
-            Assert.Null(TestDb.Scalar($"SELECT dateinsert FROM tmpmodele WHERE no_tmpmodele = {no}"));
+            using (var ctx = Contexte())
+            {
+                var tmp = MetierTmpModele.LoadFromTmpModele(ctx, no);
+                Assert.Equal(no, tmp.NoTmpModele);
+                Assert.Equal("import", tmp.GroupInsert);
+                tmp.NoCritMod = critmod;
+                tmp.Sauvegarde(ctx);
+                Assert.Equal(critmod, Compte($"SELECT no_critmod FROM tmpmodele WHERE no_tmpmodele = {no}"));
+                Assert.NotNull(TestDb.Scalar($"SELECT datemodification FROM tmpmodele WHERE no_tmpmodele = {no}"));
+                Assert.Null(TestDb.Scalar($"SELECT dateinsert FROM tmpmodele WHERE no_tmpmodele = {no}"));
+            }
         }
     }
 }
