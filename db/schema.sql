@@ -2049,3 +2049,120 @@ CREATE OR REPLACE FUNCTION getsnoclassificationsfull(nos bigint[]) RETURNS bigin
   )
   SELECT COALESCE(array_agg(no), ARRAY[]::bigint[]) FROM arbre
 $$;
+
+-- ---------------------------------------------------------------------------------------------
+-- Accounting export (010_valsaNo TacheCompta and its journals). Shared tables are created if
+-- absent and given the columns these jobs read (other parts add theirs the same way).
+-- ---------------------------------------------------------------------------------------------
+
+-- ADDSTR(a, sep, b) (also defined above for the filters): a and b joined by sep, the empty one
+-- left out; NULL when both are NULL, so that a LEFT JOIN that found no account gives NULL (the
+-- export's "addstr(compte, '|', libelle) IS NOT NULL").
+CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
+$$;
+
+CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
+CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_societe bigint;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_monnaies bigint;
+
+CREATE TABLE IF NOT EXISTS reglement (no_reglement bigint PRIMARY KEY);
+ALTER TABLE reglement ADD COLUMN IF NOT EXISTS type_reg varchar(10);
+ALTER TABLE reglement ADD COLUMN IF NOT EXISTS libelle varchar(100);
+ALTER TABLE reglement ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+
+CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS no_familleclient bigint;
+CREATE TABLE IF NOT EXISTS carte (no_carte bigint PRIMARY KEY);
+ALTER TABLE carte ADD COLUMN IF NOT EXISTS no_membre bigint;
+
+CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
+CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY);
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_modele bigint;
+CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY);
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
+
+CREATE TABLE IF NOT EXISTS code (no_code bigint PRIMARY KEY);
+ALTER TABLE code ADD COLUMN IF NOT EXISTS code varchar(50);
+CREATE TABLE IF NOT EXISTS bon (no_bon bigint PRIMARY KEY);
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS no_code bigint;
+
+-- Sale header: cloture = day closed, compta = already exported to accounting.
+CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY);
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS date_vte date;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS caisse smallint NOT NULL DEFAULT 0;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS cloture boolean NOT NULL DEFAULT false;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS compta boolean NOT NULL DEFAULT false;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+
+CREATE TABLE IF NOT EXISTS ligvte (no_ligvte bigint PRIMARY KEY);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_entvte bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS n_debit bigint NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_carte bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS typevente integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS libelle varchar(100) NOT NULL DEFAULT '';
+
+CREATE TABLE IF NOT EXISTS detvte (no_detvte bigint PRIMARY KEY);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_ligvte bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_critmod bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_sous_famille bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvtttc numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvtht numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS tva numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS taxe1 numeric(9,4) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+
+-- Payments of a sale line.
+CREATE TABLE IF NOT EXISTS modreg (no_modreg bigint PRIMARY KEY);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_ligvte bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_reglement bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_bon bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS rg numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+
+-- Till management of a day: cash banked per currency.
+CREATE TABLE IF NOT EXISTS gestioncaisse (no_gestioncaisse bigint PRIMARY KEY);
+ALTER TABLE gestioncaisse ADD COLUMN IF NOT EXISTS no_entvte bigint;
+ALTER TABLE gestioncaisse ADD COLUMN IF NOT EXISTS no_monnaies bigint;
+ALTER TABLE gestioncaisse ADD COLUMN IF NOT EXISTS remiseespece numeric(15,4) NOT NULL DEFAULT 0;
+
+CREATE TABLE IF NOT EXISTS entmvt (no_entmvt bigint PRIMARY KEY);
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS compta boolean NOT NULL DEFAULT false;
+
+-- Journal codes per journal type (RepCommon.JournauxCompta), store or company, till (-1: all).
+CREATE TABLE IF NOT EXISTS cpt_journal (no_cpt_journal bigint PRIMARY KEY);
+ALTER TABLE cpt_journal ADD COLUMN IF NOT EXISTS codejournal varchar(10);
+ALTER TABLE cpt_journal ADD COLUMN IF NOT EXISTS type integer NOT NULL DEFAULT 0;
+ALTER TABLE cpt_journal ADD COLUMN IF NOT EXISTS no_magasin bigint;
+ALTER TABLE cpt_journal ADD COLUMN IF NOT EXISTS no_societe bigint;
+ALTER TABLE cpt_journal ADD COLUMN IF NOT EXISTS caisse integer NOT NULL DEFAULT -1;
+ALTER TABLE cpt_journal ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+
+-- Chart of accounts: an account ties to a payment mode, member, customer family, tax group or
+-- (through cpt_liencomptarfs) sub-families; generic ones carry lien (RepCommon.CptCompte.Liens).
+CREATE TABLE IF NOT EXISTS cpt_compte (no_cpt_compte bigint PRIMARY KEY);
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS compte varchar(20);
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS libelle varchar(100);
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS no_magasin bigint;
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS no_societe bigint;
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS no_reglement bigint;
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS no_membre bigint;
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS no_familleclient bigint;
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS lien integer;
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS sens integer NOT NULL DEFAULT 0;
+ALTER TABLE cpt_compte ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS cpt_liencomptarfs (no_cpt_liencomptarfs bigint PRIMARY KEY);
+ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_cpt_compte bigint;
+ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_sous_famille bigint;
+
+-- NF525 audit trail kept in the database (RepGestionBase.PisteAuditNF525, fed by ULog.NF525).
+CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';

@@ -37,7 +37,7 @@ namespace norteRo.Metier.Mouvement
 
         private TClassTables _Entete = null;
 
-        private TypeEntrer _TypeEntrer = TypeEntrer.None;
+        private TypeEntrer _TypeEntrer = TypeEntrer.Aucun;
 
         private IParamsValues _UserParams = null;
         public bool ForceCreatePrix = false;

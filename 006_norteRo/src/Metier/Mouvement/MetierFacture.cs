@@ -142,7 +142,7 @@ namespace norteRo.Metier.Mouvement
 
             // Member and family recipients get the wholesale template as soon as any shop movement
             // is attached. Every other recipient type gets the internal template.
-            if (Infos.Type == MetierFacture.TypeRecepteurFacture.Membre || Infos.Type == MetierFacture.TypeRecepteurFacture.Famille)
+            if (Infos.Type == MetierFacture.TypeRecepteurFacture.Client || Infos.Type == MetierFacture.TypeRecepteurFacture.Famille)
             {
                 if (Infos.NbMvtMagasin > 0)
                 {
@@ -761,7 +761,7 @@ namespace norteRo.Metier.Mouvement
                     // With a daily interval, the 59 previous days are also processed, so days
                     // missed by earlier runs are caught up. Days already invoiced must yield
                     // nothing on a second pass.
-                    if (intervale == IntervaleFacturation.Quotidien)
+                    if (intervale == IntervaleFacturation.Journaliere)
                     {
                         for (int i = 1; i < 60; ++i)
                         {
@@ -783,7 +783,7 @@ namespace norteRo.Metier.Mouvement
                     int factTraDelay = Contexte.UserParams.GetInt32("FactTraDelay");
                     var dates = GetDatesWithIntervaleFacturation(intervaleTra, dateNow, FactTraStartWeek, FactTraMonthStart);
                     FactureTraGenerateds.AddRange(AutoCreateFactTra(Contexte, dates.Item1, dates.Item2, modeTra, factTraDelay, false, autoFactTra, autoFactTraNoCoef));
-                    if (intervaleTra == IntervaleFacturation.Quotidien)
+                    if (intervaleTra == IntervaleFacturation.Journaliere)
                     {
                         for (int i = 1; i < 60; ++i)
                         {
@@ -805,7 +805,7 @@ namespace norteRo.Metier.Mouvement
                     // catch-up loop passes DateTime.Today explicitly.
                     var dates = GetDatesWithIntervaleFacturation(intervaleTraGros, FactTraMembreStartWeek, FactTraMembreMonthStart);
                     FactureGrosGenerateds.AddRange(AutoCreateFactTra(Contexte, dates.Item1, dates.Item2, modeTraGros, factTraMembreDelay, true));
-                    if (intervaleTraGros == IntervaleFacturation.Quotidien)
+                    if (intervaleTraGros == IntervaleFacturation.Journaliere)
                     {
                         for (int i = 1; i < 60; ++i)
                         {

@@ -94,7 +94,7 @@ namespace norteRo.Metier.Mouvement
                     else
                         metierFacture.SetFactureNoMagasinE(tra.NoEmet);
 
-                    if (tra.Type == TypeRecepteurFacture.Membre)
+                    if (tra.Type == TypeRecepteurFacture.Client)
                         metierFacture.SetFactureNoMembre(Contexte, tra.NoRecept);
                     else
                         metierFacture.SetFactureNoFamilleClient(Contexte, tra.NoRecept);

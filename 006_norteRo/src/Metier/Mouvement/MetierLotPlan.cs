@@ -4,7 +4,7 @@ using System.Linq;
 using RepMetier;
 using RepCommon;
 using RepGestionBase;
-using norteRo.Metier.BaseSetup.MetierMagasin;
+using static norteRo.Metier.BaseSetup.MetierMagasin;
 using RepGestionBase.Replication;
 using LoadResources;
 

@@ -486,13 +486,13 @@ namespace norteRo.Metier.Mouvement
                                 pModele.SetModeleTailleEnVente(modele.TailleEnAchat.Value, pModele.GetModeleUnite());
 
                             if (modele.Niveau1 != null)
-                                pCritMod.SetNiveau(1, null, modele.Niveau1);
+                                pCritMod.SetNiveau(1, (long?)null, modele.Niveau1);
                             if (modele.Niveau2 != null)
-                                pCritMod.SetNiveau(2, null, modele.Niveau2);
+                                pCritMod.SetNiveau(2, (long?)null, modele.Niveau2);
                             if (modele.Niveau3 != null)
-                                pCritMod.SetNiveau(3, null, modele.Niveau3);
+                                pCritMod.SetNiveau(3, (long?)null, modele.Niveau3);
                             if (modele.Niveau4 != null)
-                                pCritMod.SetNiveau(4, null, modele.Niveau4);
+                                pCritMod.SetNiveau(4, (long?)null, modele.Niveau4);
                             if (modele.LibelleCritere != null)
                                 pCritMod.SetLibelle(modele.LibelleCritere);
 

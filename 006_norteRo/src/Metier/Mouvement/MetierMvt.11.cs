@@ -444,7 +444,7 @@ namespace norteRo.Metier.Mouvement
 
             foreach (TypeUniversalMvt PartialType in Enum.GetValues(typeof(TypeUniversalMvt)))
             {
-                if (TypeRealMvt != TypeRealMvt.Aucun)
+                if (TypeRealMvt != TypeRealMvt.Aucune)
                 {
                     // Il y a un bug dans la requete, il manque les retours de stock (à cause de la modification des types transfert)
                     if (((int)PartialType >> 16) == (int)TypeRealMvt || (((int)PartialType >> 16) == 0xF1 && TypeRealMvt == TypeRealMvt.EmissionStock))
@@ -748,13 +748,13 @@ namespace norteRo.Metier.Mouvement
             {
                 // This sets the Pv bit exactly once: it is cleared, then added. The other bits are
                 // kept.
-                MvtDet["manuel"] = ((int)MvtDet["manuel"] & ~(int)SaisiePrix.Pv) + (int)SaisiePrix.Pv;
+                MvtDet["manuel"] = ((int)MvtDet["manuel"] & ~(int)SaisiePrix.FixePv) + (int)SaisiePrix.Pv;
                 MvtDet["pvttc"] = ArticleLien["pva"];
             }
             else
             {
                 // This clears only the Pv bit.
-                MvtDet["manuel"] = ((int)MvtDet["manuel"] & ~(int)SaisiePrix.Pv);
+                MvtDet["manuel"] = ((int)MvtDet["manuel"] & ~(int)SaisiePrix.FixePv);
             }
         }
 

@@ -11,20 +11,12 @@ namespace norteRo.Metier.Mouvement
     public partial class MetierMvt : CMetier, IOptionOArondi
     {
         #region Membres
-        private TClassTable _MvtEnt;
-        private TClassTable _ModeleEnCours;
-        private readonly TemplateObjet.ParamsControl.IParamsValues _ParamsValues;
-        private int _NLigne = 0;
-        private List<MvtTaille> _Listaille = null;
-        private HashSet<long> _HashMagasin = null;
-        private List<long> _Magasins = null;
-        private Dictionary<string, TClassTable> _DicDispo = null;
-        private Dictionary<long, Dictionary<long, Dictionary<int, int>>> _DicCritModMagPosTailleQteCde = null;
+        // Fields declared in MetierMvt.cs and MetierMvt.8.cs (initialised there).
         
         #endregion
         #region Property
 
-        public bool allMagasinPrix { get { return _ParamsValues.LocalComportement.SaisieMagInactif_mode; } }
+        // allMagasinPrix: MetierMvt.11.cs (by the movement's sub-type).
         #endregion
         /// <summary>
         /// When incoming stock is requested through transfer orders, the order columns follow the
