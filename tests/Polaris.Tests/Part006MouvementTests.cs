@@ -1,6 +1,7 @@
 using System;
 using norteRo.Metier.Mouvement;
 using norteRo.Metier.Mouvement.Entrer;
+using norteRo.Metier.Mouvement.TablePrepare;
 using RepGestionBase;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
@@ -94,6 +95,35 @@ namespace Polaris.Tests
                 Assert.NotNull(TestDb.Scalar($"SELECT datemodification FROM tmpmodele WHERE no_tmpmodele = {no}"));
                 Assert.Null(TestDb.Scalar($"SELECT dateinsert FROM tmpmodele WHERE no_tmpmodele = {no}"));
             }
+        }
+
+        // N38: a preparation table of colours is saved with its colours, under the user's
+        // profile (audit user read from the profile cache), and tagged from the date.
+        [Fact]
+        public void N38_TablePreparation_SauveeAvecSesCouleursEtSonTag()
+        {
+            long fournisseur = NouveauNo(), c1 = NouveauNo(), c2 = NouveauNo();
+            using (var ctx = Contexte())
+            {
+                string tag = new MetierTablePrepare().Sauvegarde(ctx, "prep_h7", 3, "Transporteur A", fournisseur, new[] { c1, c2 });
+                Assert.Matches(@"^[A-Z]{3}-\d{4}-\d{2}$", tag);
+                object no = TestDb.Scalar($"SELECT no_tableprepare FROM tableprepare WHERE no_fournisseur = {fournisseur}");
+                Assert.NotNull(no);
+                Assert.Equal(tag, TestDb.Scalar($"SELECT tag FROM tableprepare WHERE no_tableprepare = {no}"));
+                Assert.Equal(3L, Compte($"SELECT nbcolis FROM tableprepare WHERE no_tableprepare = {no}"));
+                Assert.Equal(16384L, Compte($"SELECT no_rev_profil FROM tableprepare WHERE no_tableprepare = {no}"));
+                Assert.Equal(2L, Compte($"SELECT count(*) FROM tablepreparecritmod WHERE no_tableprepare = {no} AND no_critmod IN ({c1}, {c2})"));
+            }
+        }
+
+        // N38 rule: without colours nothing is saved and no tag is given.
+        [Fact]
+        public void N38_TablePreparation_SansCouleur_RienNestSauve()
+        {
+            long fournisseur = NouveauNo();
+            using (var ctx = Contexte())
+                Assert.Null(new MetierTablePrepare().Sauvegarde(ctx, "prep_h7", 1, "", fournisseur, new long[0]));
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM tableprepare WHERE no_fournisseur = {fournisseur}"));
         }
     }
 }

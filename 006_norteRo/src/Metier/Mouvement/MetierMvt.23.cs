@@ -1,4 +1,4 @@
-#region usings
+﻿#region usings
 using System;
 using System.Collections; // pour ArrayList
 using System.Collections.Generic;
@@ -299,6 +299,10 @@ namespace norteRo.Metier.Mouvement
 			ManuelPa,
 			[Description("Manuel (Prix de vente boutique x Coefficient)")]
 			ManuelPva = 261,
+			// (h7) Named by the callers (MetierMvt.9, .10) but missing here: the bit of the manual
+			// modes (ManuelX = ModeEnCours | X), and the policy of the types that have none.
+			ModeEnCours = 0x100,
+			Indefini = -1,
 		}
 
 		/// <summary>
