@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using RepMetier;
-using RepMetier.Helper.DataReader;
 using RepGestionBase;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
-using TemplateObjet.Errors;
 using RepCommon;
 using System.Data;
 using System.Globalization;
@@ -39,7 +37,7 @@ namespace norteRo.Metier.Mouvement
 
         private TClassTables _Entete = null;
 
-        private TypeEntrer _TypeEntrer = TypeEntrer.None;
+        private TypeEntrer _TypeEntrer = TypeEntrer.Aucun;
 
         private IParamsValues _UserParams = null;
         public bool ForceCreatePrix = false;
