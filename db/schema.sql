@@ -2191,3 +2191,9 @@ ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL D
   ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';
+
+-- 002_StockIdeal: replenishment priority code per model (store codes joined by dots)
+CREATE TABLE IF NOT EXISTS prioreappro (no_prioreappro bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE prioreappro ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS code_reappro text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();

@@ -8,22 +8,22 @@ namespace Listes
     /// </summary>
     public partial class BListViewItem
     {
-        public BListViewItemData[] data;
+        public BListViewModule[] data;
 
         public BListViewItem() : this(0) { }
 
         public BListViewItem(int NbColonnes)
         {
-            data = new BListViewItemData[NbColonnes + 1];
-            for (int i = 0; i < data.Length; i++) data[i] = new BListViewItemData();
+            data = new BListViewModule[NbColonnes + 1];
         }
     }
 
-    /// <summary>One cell of a list line: its value, a tag, and its check box state.</summary>
-    public partial class BListViewItemData
+    /// <summary>One cell of a list line: its value, a tag, and its check box state (a value
+    /// type: a new line's cells are usable as soon as the array is made).</summary>
+    public partial struct BListViewModule
     {
         public object donnee;
         public object Tag;
-        public CheckState Check = CheckState.Unchecked;
+        public CheckState Check;
     }
 }

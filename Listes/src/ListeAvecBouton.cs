@@ -1,0 +1,45 @@
+using System;
+using System.Windows.Forms;
+
+namespace Listes
+{
+    /// <summary>
+    /// A list tied to action buttons (create, modify, clone, delete, select) placed elsewhere on
+    /// the form; a button given is enabled only when its action applies to the selected line.
+    /// ApresConstructionListe is raised each time the lines have been rebuilt.
+    /// </summary>
+    public partial class ListeAvecBouton : BListView
+    {
+        public event EventHandler<EventBrowseArgs> ApresConstructionListe;
+
+        public Control BClone { get; set; }
+        public Control BCreer { get; set; }
+        public Control BModifier { get; set; }
+        public Control BSelect { get; set; }
+        public Control BSupprimer { get; set; }
+
+        /// <summary>Name of the entry form that the buttons open.</summary>
+        public string TypeFormSaisie { get; set; } = "";
+
+        public ListeAvecBouton()
+        {
+            SelectedIndexChanged += (s, e) => EtatBoutons();
+        }
+
+        void EtatBoutons()
+        {
+            bool ligne = SelectedIndex >= 0;
+            if (BModifier != null) BModifier.Enabled = ligne;
+            if (BClone != null) BClone.Enabled = ligne;
+            if (BSupprimer != null) BSupprimer.Enabled = ligne;
+            if (BSelect != null) BSelect.Enabled = ligne;
+        }
+
+        protected override void Rafraichir()
+        {
+            base.Rafraichir();
+            EtatBoutons();
+            ApresConstructionListe?.Invoke(this, new EventBrowseArgs(this, Items.Count));
+        }
+    }
+}
