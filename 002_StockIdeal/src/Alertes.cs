@@ -20,13 +20,13 @@ namespace StockIdeal
     /// </summary>
     public class Alertes : AvForm.VForm
     {
-        internal readonly BListView ListeAlertes = new BListView();
-        internal readonly TextBox vLibelle = new TextBox();
-        internal readonly ComboBox vType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
-        internal readonly NumericUpDown vCoefficient = new NumericUpDown { DecimalPlaces = 2, Increment = 0.05m, Maximum = 1000 };
-        internal readonly DateTimePicker vDate = new DateTimePicker { Format = DateTimePickerFormat.Short };
-        internal readonly NumericUpDown vJours = new NumericUpDown { Maximum = 3650 };
-        internal readonly TextBox vFiltre = new TextBox();
+        public readonly BListView ListeAlertes = new BListView();
+        public readonly TextBox vLibelle = new TextBox();
+        public readonly ComboBox vType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        public readonly NumericUpDown vCoefficient = new NumericUpDown { DecimalPlaces = 2, Increment = 0.05m, Maximum = 1000 };
+        public readonly DateTimePicker vDate = new DateTimePicker { Format = DateTimePickerFormat.Short };
+        public readonly NumericUpDown vJours = new NumericUpDown { Maximum = 3650 };
+        public readonly TextBox vFiltre = new TextBox();
         readonly Button _Nouveau = new Button { Text = "Nouveau", AutoSize = true };
         readonly Button _Enregistrer = new Button { Text = "Enregistrer", AutoSize = true };
         readonly Button _Supprimer = new Button { Text = "Supprimer", AutoSize = true };

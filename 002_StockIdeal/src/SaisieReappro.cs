@@ -23,7 +23,7 @@ namespace StockIdeal
         readonly TextBox _Criteres = new TextBox();
         readonly Button _Rechercher = new Button();
         readonly Button _Priorites = new Button();
-        internal readonly BListView ListeModeles = new BListView();
+        public readonly BListView ListeModeles = new BListView();
 
         public SaisieReappro()
         {

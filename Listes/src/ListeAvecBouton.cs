@@ -6,7 +6,8 @@ namespace Listes
     /// <summary>
     /// A list tied to action buttons (create, modify, clone, delete, select) placed elsewhere on
     /// the form; a button given is enabled only when its action applies to the selected line.
-    /// ApresConstructionListe is raised each time the lines have been rebuilt.
+    /// ApresConstructionListe is raised once the list itself is built (its window created), so
+    /// that the owner fills it then; filling Items later does not raise it again.
     /// </summary>
     public partial class ListeAvecBouton : BListView
     {
@@ -39,6 +40,11 @@ namespace Listes
         {
             base.Rafraichir();
             EtatBoutons();
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
             ApresConstructionListe?.Invoke(this, new EventBrowseArgs(this, Items.Count));
         }
     }

@@ -16,8 +16,8 @@ namespace StockIdeal.StockAlerte
     /// </summary>
     public class JournalAlertes : AvForm.VForm
     {
-        internal readonly BListView ListeJournal = new BListView();
-        internal readonly CheckBox vEnAlerte = new CheckBox { Text = "Seulement en alerte", Checked = true, AutoSize = true };
+        public readonly BListView ListeJournal = new BListView();
+        public readonly CheckBox vEnAlerte = new CheckBox { Text = "Seulement en alerte", Checked = true, AutoSize = true };
         readonly Button _Actualiser = new Button { Text = "Actualiser", AutoSize = true };
 
         public JournalAlertes()
