@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 using Listes;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionSQL;
 using LienSGBDM;
 

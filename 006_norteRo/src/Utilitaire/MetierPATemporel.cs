@@ -5,7 +5,7 @@ using System.Text;
 using RepGestionBase;
 using TemplateObjet;
 using TemplateObjet.SystemCaches;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionSQL;
 using static norteRo.Metier.Mouvement.MetierMvt;
 using RepCommon;

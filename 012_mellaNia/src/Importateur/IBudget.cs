@@ -18,7 +18,7 @@ using RepGestionBase.Replication.Applicative.CrudPatch;
 using RepCommon.Filtres;
 using RepCommon.Infos;
 using RepMetier.PdtImagesLiaisons.Images;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionBase.Metier.Common.Paiments;
 
 using ralrifen_interfMetier;

@@ -5,7 +5,7 @@ using TemplateObjet.ParamsControl;
 using LoadResources;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionSQL;
 using mellaNia.Utilitaire;
 using mellaNia.Common;

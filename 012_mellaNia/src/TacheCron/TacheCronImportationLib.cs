@@ -22,7 +22,7 @@ using System.Data;
 using RepClient.Helpers;
 using System.Drawing;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepCommon.DA;
 using TemplateObjet;
 using System.Linq.Expressions;

@@ -12,7 +12,7 @@ using logger;
 using Parametre;
 using Port;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;

@@ -8,7 +8,7 @@ using logger;
 using LoadResources;
 using ralrifen_Systeme.Parametre;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepCommon.TransformToString;
 using RepGestionBase;
 using RepGestionBase.Replication;

@@ -12,7 +12,7 @@ using RepGestionBase.API;
 using TemplateObjet.API;
 using TemplateObjet;
 using System.Linq;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionBase.Attributes;
 using RepMetier;
 

@@ -11,7 +11,7 @@ using RepGestionBase.Replication;
 using System.Windows.Forms;
 using CustomReports;
 using LoadResources;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 
 namespace norteRo.Metier.Mouvement
 {

@@ -14,7 +14,7 @@ using RepMetier;
 using RepGestionBase.Types;
 using RepGestionBase.Replication;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepMetier.CMetier;
 using PlugIns;
 using PlugIns.Hookeds;

@@ -5,7 +5,7 @@ using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepCommon.PlugIns;
 using RepMetier;
 using logger;

@@ -12,7 +12,7 @@ namespace norteRo.Metier.Mouvement
 	using RepGestionBase;
 	using RepGestionBase.Replication;
 	using RepCommon;
-	using RepCommon.Constantes;
+	using static RepCommon.Constantes;
 	using System.Data.SqlTypes;
 	using System;
 	using System.Threading;

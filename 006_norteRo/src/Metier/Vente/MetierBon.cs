@@ -10,7 +10,7 @@ using TemplateObjet;
 using RepGestionBase;
 using RepCommon;
 using RepMetier;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionBase.Replication;
 using TemplateObjet.ParamsControl.TypeParametre;
 using System.ComponentModel.Design;

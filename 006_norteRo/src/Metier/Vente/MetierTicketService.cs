@@ -10,7 +10,7 @@ using RepGestionBase.Replication;
 using torbeZo;
 using norteRo.Metier.BaseSetup;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 
 namespace norteRo.Metier.Vente
 {

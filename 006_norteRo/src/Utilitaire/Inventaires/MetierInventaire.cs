@@ -7,7 +7,7 @@ using Filters;
 using TemplateObjet;
 using TemplateObjet.VisionnageAPI;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;

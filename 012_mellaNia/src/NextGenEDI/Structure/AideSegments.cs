@@ -6,7 +6,7 @@ using System.Reflection;
 using System.IO;
 using System.Xml.Serialization;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepCommon.Filtres;
 using RepCommon.Infos;
 using RepCommon.Parametrages;

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepCommon.Filtres;
 using RepCommon.Infos;
 using RepCommon.Parametrages;
