@@ -78,8 +78,24 @@ namespace RepMetier
         void Construction()
         {
             _Comportement = new Comportement(_RefTable);
-            _RefTable.RaiseConstruction(this);
+            _EnConstruction = true;
+            try
+            {
+                _RefTable.RaiseConstruction(this);
+            }
+            finally
+            {
+                _EnConstruction = false;
+            }
         }
+
+        bool _EnConstruction;
+
+        /// <summary>
+        /// Vrai quand une valeur a été donnée à la ligne hors de sa construction : une ligne liée
+        /// nouvelle (référence non trouvée) n'est insérée que si elle a été remplie.
+        /// </summary>
+        bool _Remplie;
 
         #region Description
 
@@ -126,6 +142,7 @@ namespace RepMetier
             set
             {
                 _Valeurs[Colonne] = ConvertirPourColonne(Colonne, value);
+                if (!_EnConstruction) _Remplie = true;
                 Metier?.RaiseMiseAJourVariable(this, Colonne);
             }
         }
@@ -519,7 +536,8 @@ namespace RepMetier
                 if (!IsCreation && PeutEcrire) Liste.Add(new InstructionDelete(Table, MagicNumber) { ErreurStop = ErreurStop });
                 return;
             }
-            if (PeutEcrire)
+            bool lieeVide = IsCreation && _Parent != null && _ParentList == null && !_Remplie && _AutoCalculs.Count == 0;
+            if (PeutEcrire && !lieeVide)
             {
                 var champs = ChampsAEcrire();
                 AjouteCles(champs, schema);
@@ -556,7 +574,7 @@ namespace RepMetier
             foreach (var l in _Liees)
             {
                 string cl = l._Comportement.NomNo_Interne;
-                if (Schema != null && Schema.ExisteColonne(Table, cl) && this[cl] == null && l.IsCreation && !l.IsDeleted && l.IsModification)
+                if (Schema != null && Schema.ExisteColonne(Table, cl) && this[cl] == null && l.IsCreation && !l.IsDeleted && l._Remplie)
                 {
                     Champs.RemoveAll(f => f.Name == cl);
                     Champs.Add(new MagicField(cl, "", l.MagicNumber));
