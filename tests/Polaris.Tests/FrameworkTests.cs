@@ -77,6 +77,70 @@ namespace Polaris.Tests
             }
         }
 
+        /// <summary>
+        /// A size grid with its sizes (parent row and child rows carrying its key).
+        /// </summary>
+        class MetierGrille : CMetier
+        {
+            class Ref_LibTaille : TRefTable
+            {
+                public Ref_LibTaille() : base("libtaille")
+                {
+                    EvConstruction += (s, e) => e.Parent.SetLecture("ordre", 0);
+                }
+            }
+
+            class Ref_Grille : TRefTable
+            {
+                public Ref_Grille() : base("grille_taille")
+                {
+                    EvConstruction += (s, e) => new TClassTables(e.Parent, new Ref_LibTaille());
+                }
+            }
+
+            public TClassTable Grille;
+
+            protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier CC)
+            {
+                Grille = new TClassTable(Parent, new Ref_Grille(), CC);
+                return new[] { Grille };
+            }
+
+            public static MetierGrille Charger(ContexteMetier C, long No)
+            {
+                var m = new MetierGrille();
+                m.Load(C, new ChampWhere("grille_taille", "grille_taille.no_grille_taille = " + No), new ChampWhere("libtaille", "", "libtaille.ordre"));
+                return m;
+            }
+        }
+
+        [Fact]
+        public void LignesFilles_PortentLaCleDuParent_ChargeesEtSupprimees()
+        {
+            using (var ctx = Contexte())
+            {
+                var m = new MetierGrille();
+                m.Grille["libelle"] = "grille " + U;
+                foreach (var (t, o) in new[] { ("M", 2), ("S", 1), ("L", 3) })
+                {
+                    var l = m.Grille.GetTables("libtaille").AddNewClassTable();
+                    l["libelle"] = t;
+                    l["ordre"] = o;
+                }
+                m.Sauvegarde(ctx);
+                long no = m.Grille.PrimaryKey;
+                Assert.Equal(3L, Compte($"SELECT count(*) FROM libtaille WHERE no_grille_taille = {no}"));
+
+                var lu = MetierGrille.Charger(ctx, no);
+                Assert.Equal(new[] { "S", "M", "L" }, lu.Grille.GetTables("libtaille").Select(l => (string)l["libelle"]).ToArray());
+                var tailles = lu.Grille.GetTables("libtaille");
+                tailles.Delete(tailles.First(l => (string)l["libelle"] == "M").MagicNumber);
+                tailles.First(l => (string)l["libelle"] == "L")["ordre"] = 2;
+                lu.Sauvegarde(ctx);
+                Assert.Equal("S,L", TestDb.Scalar($"SELECT string_agg(libelle, ',' ORDER BY ordre) FROM libtaille WHERE no_grille_taille = {no}"));
+            }
+        }
+
         [Fact]
         public void MetierTask_SauvegardeEtRecharge()
         {
