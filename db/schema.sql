@@ -4,79 +4,9 @@
 CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 
 -- ---------------------------------------------------------------------------------------------
--- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks (H4)
--- ---------------------------------------------------------------------------------------------
-
--- Tasks between stores (norteRo.Metier.MetierTask).
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
-ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
-  ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint, ADD COLUMN IF NOT EXISTS no_barreent bigint,
-  ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS date_modif timestamp,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS urllog text,
-  ADD COLUMN IF NOT EXISTS traite boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS traite2 boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-
--- Product seasons (norteRo.Metier.BaseSetup.MetierSaison).
-CREATE TABLE IF NOT EXISTS saison (no_saison bigint PRIMARY KEY);
-ALTER TABLE saison ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS quarantaine boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-
--- Sales targets per store and day / per salesperson and day (MetierObjectifMagasin/Vendeur).
-CREATE TABLE IF NOT EXISTS objectif (no_objectif bigint PRIMARY KEY);
-ALTER TABLE objectif ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS date_vte date,
-  ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
-CREATE TABLE IF NOT EXISTS objectifs_vendeur (no_objectifs_vendeur bigint PRIMARY KEY);
-ALTER TABLE objectifs_vendeur ADD COLUMN IF NOT EXISTS no_vendeur bigint,
-  ADD COLUMN IF NOT EXISTS date_vte date, ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
-
--- Parameter values per location: whole base, store, station (poste = station name).
--- Keys are the parameter names in lower case.
-CREATE TABLE IF NOT EXISTS params_global (no_params_global bigint PRIMARY KEY);
-ALTER TABLE params_global ADD COLUMN IF NOT EXISTS params_key text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS params_value text;
-CREATE TABLE IF NOT EXISTS params_magasin (
-  no_params_magasin bigint PRIMARY KEY,
-  no_magasin bigint NOT NULL,
-  params_key text NOT NULL,
-  params_value text,
-  quarantaine integer NOT NULL DEFAULT 0,
-  UNIQUE (no_magasin, params_key)
-);
-CREATE TABLE IF NOT EXISTS params_poste (
-  no_params_poste bigint PRIMARY KEY,
-  poste text NOT NULL,
-  params_key text NOT NULL,
-  params_value text,
-  UNIQUE (poste, params_key)
-);
-
--- Scheduled tasks: one row per task label with its stored arguments and last result.
-CREATE TABLE IF NOT EXISTS crontache (no_crontache bigint PRIMARY KEY);
-ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS args text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL DEFAULT 16384,
-  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true,
-  ADD COLUMN IF NOT EXISTS derniere_execution timestamp,
-  ADD COLUMN IF NOT EXISTS derniere_execution_ok timestamp,
-  ADD COLUMN IF NOT EXISTS erreur boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
-
--- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
-CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
-ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
-
 -- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
 -- A profile groups users of one store; its rights are held by name (the CSTRights names).
-CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
-ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
-  ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
 CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
@@ -86,11 +16,6 @@ CREATE TABLE IF NOT EXISTS profil_droit (
     droit     text NOT NULL,
     PRIMARY KEY (no_profil, droit)
 );
-CREATE TABLE IF NOT EXISTS utilisateur (no_utilisateur bigint PRIMARY KEY);
-ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
-  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
 CREATE TABLE IF NOT EXISTS utilisateur (no_utilisateur bigint PRIMARY KEY);
 ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
@@ -115,118 +40,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES (16384, '
 CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
-CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
-ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
--- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
--- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
--- functions of the RFS categories. Tables other parts also use get their columns with
--- ADD COLUMN IF NOT EXISTS, so that every part's columns are there whatever the order.
--- ---------------------------------------------------------------------------------------------
-CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY);
-ALTER TABLE pays ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS monnaie (no_monnaie bigint PRIMARY KEY);
-ALTER TABLE monnaie ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
-ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_monnaie bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
-ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ville text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT no_magasin AS no_magasinf7, code_magasin, nom, ville, no_societe, quarantaine FROM magasin;
-CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY);
-ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
-ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
-ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
-ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
-ALTER TABLE fournisseur ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY);
-ALTER TABLE marque ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY);
-ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY);
-ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY);
-ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY);
-ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY);
-ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_niveau integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
-  ADD COLUMN IF NOT EXISTS terminal boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY);
-ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classification bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
-ALTER TABLE modele ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
-  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
-  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
-  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY);
-ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS pva numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvb numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pvc numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvd numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pve numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvf numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS tmpmodele (no_tmpmodele bigint PRIMARY KEY);
-ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS modele jsonb NOT NULL DEFAULT '{}', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY);
-ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS caisse integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
-  ADD COLUMN IF NOT EXISTS no_typecarte bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtent (no_mvtent bigint PRIMARY KEY);
-ALTER TABLE mvtent ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin bigint PRIMARY KEY);
-ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
-ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
-ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
-  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-
--- Label of a classification node as lists show it: "<code> - <label>" (the label alone when the
--- code is empty).
-CREATE OR REPLACE FUNCTION classLibelle(coderef text, libelle text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN COALESCE(coderef, '') = '' THEN COALESCE(libelle, '') ELSE coderef || ' - ' || COALESCE(libelle, '') END
-$$;
--- a, sep, b joined; the separator only when both sides are present.
-CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
-$$;
--- Every classification number under the given nodes (the nodes themselves included), so that a
--- filter on a rayon also keeps the articles classified in its families and sub-families.
-CREATE OR REPLACE FUNCTION getsnoclassificationsfull(nos bigint[]) RETURNS bigint[] LANGUAGE sql STABLE AS $$
-  WITH RECURSIVE arbre(no) AS (
-    SELECT unnest(nos)
-    UNION
-    SELECT c.no_classification FROM classification AS c JOIN arbre AS a ON c.no_classificationlien = a.no
-  )
-  SELECT COALESCE(array_agg(no), ARRAY[]::bigint[]) FROM arbre
-$$;
 -- 013_RepGestionSQL ------------------------------------------------------------------------
 -- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
 CREATE TABLE IF NOT EXISTS tableversion (nomtable varchar(128) PRIMARY KEY);
@@ -369,87 +183,12 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
-  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS capitalsocial numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS code_postal text,
-  ADD COLUMN IF NOT EXISTS codefsoc text, ADD COLUMN IF NOT EXISTS date_exercice timestamp,
-  ADD COLUMN IF NOT EXISTS fact_lib text, ADD COLUMN IF NOT EXISTS fax text,
-  ADD COLUMN IF NOT EXISTS formejuridique text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_rev_entite bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
-  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS ordrecheque text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS rcs text,
-  ADD COLUMN IF NOT EXISTS rm text, ADD COLUMN IF NOT EXISTS siret text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
-  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tva_intra text,
-  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS villedugreffe text,
-  ADD COLUMN IF NOT EXISTS web1 text;
-CREATE TABLE IF NOT EXISTS rev_entite (no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE rev_entite ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
-  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS code_naf text,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS code_poste text,
-  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
-  ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS rcs text,
-  ADD COLUMN IF NOT EXISTS siret text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tva_intra text,
-  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE magasin ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
-  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS attrs integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS code_depot bigint, ADD COLUMN IF NOT EXISTS code_magasin smallint DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS codefederal text,
-  ADD COLUMN IF NOT EXISTS codeprovinciale text, ADD COLUMN IF NOT EXISTS dimanche_hd text,
-  ADD COLUMN IF NOT EXISTS dimanche_hf text, ADD COLUMN IF NOT EXISTS enpvht boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false, ADD COLUMN IF NOT EXISTS fact_lib text,
-  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS iscanada boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS jeudi_hd text, ADD COLUMN IF NOT EXISTS jeudi_hf text,
-  ADD COLUMN IF NOT EXISTS jourouverture integer DEFAULT 0, ADD COLUMN IF NOT EXISTS latitude text,
-  ADD COLUMN IF NOT EXISTS longitude text, ADD COLUMN IF NOT EXISTS lundi_hd text,
-  ADD COLUMN IF NOT EXISTS lundi_hf text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS mardi_hd text, ADD COLUMN IF NOT EXISTS mardi_hf text,
-  ADD COLUMN IF NOT EXISTS mercredi_hd text, ADD COLUMN IF NOT EXISTS mercredi_hf text,
-  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
-  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS no_rev_entite bigint,
-  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
-  ADD COLUMN IF NOT EXISTS ordermagasin smallint DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS samedi_hd text,
-  ADD COLUMN IF NOT EXISTS samedi_hf text, ADD COLUMN IF NOT EXISTS siret text,
-  ADD COLUMN IF NOT EXISTS situationgeo integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmaj timestamp,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_nomsociete text,
-  ADD COLUMN IF NOT EXISTS t_symbole text, ADD COLUMN IF NOT EXISTS taille integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text,
-  ADD COLUMN IF NOT EXISTS vendredi_hd text, ADD COLUMN IF NOT EXISTS vendredi_hf text,
-  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
-CREATE TABLE IF NOT EXISTS magasinphoto (no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE magasinphoto ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS si_magasin (no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_magasin ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
-  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS params_magasin (no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE params_magasin ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_rev_user bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Suppliers, brands and referencing
@@ -2042,7 +1781,6 @@ CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
 ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
   ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
 ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
   ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 
@@ -2076,12 +1814,7 @@ ALTER TABLE profil ADD COLUMN IF NOT EXISTS filtre_xml text NOT NULL DEFAULT '';
 -- ADDSTR(a, sep, b) (also defined above for the filters): a and b joined by sep, the empty one
 -- left out; NULL when both are NULL, so that a LEFT JOIN that found no account gives NULL (the
 -- export's "addstr(compte, '|', libelle) IS NOT NULL").
-CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
-$$;
 
-CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer;
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_societe bigint;
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_monnaies bigint;
@@ -2091,16 +1824,12 @@ ALTER TABLE reglement ADD COLUMN IF NOT EXISTS type_reg varchar(10);
 ALTER TABLE reglement ADD COLUMN IF NOT EXISTS libelle varchar(100);
 ALTER TABLE reglement ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
 
-CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS no_familleclient bigint;
 CREATE TABLE IF NOT EXISTS carte (no_carte bigint PRIMARY KEY);
 ALTER TABLE carte ADD COLUMN IF NOT EXISTS no_membre bigint;
 
-CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
-CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY);
 ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_modele bigint;
-CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY);
 ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
 
 CREATE TABLE IF NOT EXISTS code (no_code bigint PRIMARY KEY);
@@ -2109,7 +1838,6 @@ CREATE TABLE IF NOT EXISTS bon (no_bon bigint PRIMARY KEY);
 ALTER TABLE bon ADD COLUMN IF NOT EXISTS no_code bigint;
 
 -- Sale header: cloture = day closed, compta = already exported to accounting.
-CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY);
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint;
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS date_vte date;
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS caisse smallint NOT NULL DEFAULT 0;
