@@ -247,7 +247,7 @@ namespace RepMetier
                 var blocs = TailleBloc > 0 ? instructions.Blocs(TailleBloc) : new List<Instructions> { instructions };
                 foreach (var b in blocs)
                     retours.Add(ContexteMetier.SendToReplicateur(b, RepPriorities, JobTypes));
-                var args = new ContexteMetierNoReturnsEnTransactionEventArgs(ContexteMetier, this, retours);
+                var args = new ContexteMetierNoReturnsEnTransactionEventArgs(ContexteMetier, this, retours) { ContextTransaction = _Transaction ?? new ContextTransaction(ContexteMetier, ct) };
                 EvApresSauvegardeAvantCommit?.Invoke(this, args);
                 ContexteMetier.Commit();
             }
@@ -259,6 +259,54 @@ namespace RepMetier
             foreach (var t in _ClassTables) t.Valider();
             if (Reload) Recharger(ContexteMetier);
             EvApresSauvegarde?.Invoke(this, new ContexteMetierNoReturnsEventArgs(ContexteMetier, this, retours));
+        }
+
+        ContextTransaction _Transaction;
+
+        /// <summary>
+        /// Ouvre (ou rejoint) une transaction du contexte pour des sauvegardes par blocs
+        /// (BlockSauvegarde) validées ensemble par Commit, ou toutes annulées par RollBack.
+        /// </summary>
+        public ContextTransaction BeginTransation(ContexteMetier ContexteMetier, bool Exclusive = false, bool ParBlocs = false)
+        {
+            var ct = ContexteMetier.Transaction(Exclusive);
+            if (EvCloture != null) ct.EvCloture += (s, e) => EvCloture?.Invoke(this, e);
+            return _Transaction = new ContextTransaction(ContexteMetier, ct);
+        }
+
+        /// <summary>
+        /// La transaction ouverte par BeginTransation (null sinon).
+        /// </summary>
+        public ContextTransaction Transaction => _Transaction;
+
+        /// <summary>
+        /// Écrit les changements en cours dans la transaction ouverte par BeginTransation (sans la
+        /// valider) : les lignes prennent leurs clés ; une erreur de contrôle lève CheckDataException.
+        /// </summary>
+        protected virtual void BlockSauvegarde()
+        {
+            if (_Transaction == null) throw new InvalidOperationException("BlockSauvegarde sans BeginTransation");
+            Sauvegarde(_Transaction.ContexteMetier, false, TailleBlockInstructions);
+        }
+
+        /// <summary>
+        /// Valide la transaction ouverte par BeginTransation.
+        /// </summary>
+        public virtual void Commit()
+        {
+            var t = _Transaction;
+            _Transaction = null;
+            t?.ContexteMetier.Commit();
+        }
+
+        /// <summary>
+        /// Annule la transaction ouverte par BeginTransation (toutes les sauvegardes par blocs).
+        /// </summary>
+        public virtual void RollBack()
+        {
+            var t = _Transaction;
+            _Transaction = null;
+            t?.ContexteMetier.RollBack();
         }
 
         /// <summary>

@@ -9,6 +9,11 @@ namespace RepMetier
     /// </summary>
     public partial class ContexteMetierNoReturnsEnTransactionEventArgs : ContexteMetierNoReturnsEventArgs
     {
+        /// <summary>
+        /// La transaction de la sauvegarde.
+        /// </summary>
+        public ContextTransaction ContextTransaction { get; set; }
+
         public ContexteMetierNoReturnsEnTransactionEventArgs(ContexteMetier ContexteMetier, CMetier Metier, NoReturns NoReturns) : base(ContexteMetier, Metier, NoReturns) { }
     }
 }

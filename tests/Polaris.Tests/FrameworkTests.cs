@@ -106,6 +106,8 @@ namespace Polaris.Tests
                 return new[] { Grille };
             }
 
+            public void Bloc() => BlockSauvegarde();
+
             public static MetierGrille Charger(ContexteMetier C, long No)
             {
                 var m = new MetierGrille();
@@ -138,6 +140,32 @@ namespace Polaris.Tests
                 tailles.First(l => (string)l["libelle"] == "L")["ordre"] = 2;
                 lu.Sauvegarde(ctx);
                 Assert.Equal("S,L", TestDb.Scalar($"SELECT string_agg(libelle, ',' ORDER BY ordre) FROM libtaille WHERE no_grille_taille = {no}"));
+            }
+        }
+
+        [Fact]
+        public void SauvegardeParBlocs_RollBackAnnuleTousLesBlocs()
+        {
+            using (var ctx = Contexte())
+            {
+                var m = new MetierGrille();
+                m.BeginTransation(ctx, true, true);
+                m.Grille["libelle"] = "blocs " + U;
+                m.Bloc();
+                m.Grille.GetTables("libtaille").AddNewClassTable()["libelle"] = "XL";
+                m.Bloc();
+                long no = m.Grille.PrimaryKey;
+                m.RollBack();
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM grille_taille WHERE no_grille_taille = {no}"));
+
+                var n = new MetierGrille();
+                n.BeginTransation(ctx, true, true);
+                n.Grille["libelle"] = "blocs validés " + U;
+                n.Bloc();
+                n.Grille.GetTables("libtaille").AddNewClassTable()["libelle"] = "XL";
+                n.Bloc();
+                n.Commit();
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM libtaille WHERE no_grille_taille = {n.Grille.PrimaryKey} AND libelle = 'XL'"));
             }
         }
 
