@@ -43,6 +43,7 @@ namespace Polaris.Tests
             Demarrage.ChargerUtilisateur(login);
             List<string> loaded = new List<string>();
             Demarrage.ChargerPlugins(r, loaded.Add);
+            EnvironnementProgramme.Preparer(Demarrage.Pool);
             return loaded;
         }
 
@@ -83,9 +84,8 @@ namespace Polaris.Tests
                 Assert.DoesNotContain("test-specifique", loaded);
                 Assert.DoesNotContain("test-licence", loaded);
                 Assert.Contains(PluginManager.Ecartes, e => e.StartsWith("test-licence"));
-                // The user's parameters are set (plug-ins' SetParamsList / ApplyParams).
-                Assert.True(Parametre.CurrentUser.IsSet);
-                Assert.Same(Demarrage.Params, Parametre.CurrentUser.Params);
+                // The user's parameters are those of the environment (plug-ins' parameters applied).
+                Assert.Same(RepGestionBase.RepEnvironment.Current.UserParams, Parametre.CurrentUser.Params);
                 // By priority: the help plug-in (10000) comes after the others.
                 Assert.Equal("Aidesystem", PluginManager.Plugins.Last(p => p.Priority <= 10000 && p.Name == "Aidesystem").Name);
                 using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
@@ -103,6 +103,26 @@ namespace Polaris.Tests
                     Assert.IsNotType<ToolStripSeparator>(items[items.Count - 1]);
                     w.Close();
                 }
+            }
+        }
+
+        // A menu entry naming a control opens it in a window titled after the item; a unique
+        // entry brings its open window forward instead of opening another.
+        [Fact]
+        public void P1_EntreeControle_OuvreUneFenetreUnique()
+        {
+            using (Form main = new Form())
+            {
+                main.Show();
+                AvForm.PluginMenuEntry e = new AvForm.PluginMenuEntry("", "&Test|&Contrôle", typeof(VegaControl.VUserControl), true);
+                Form f = e.Open(main);
+                AvForm.VForm v = Assert.IsType<AvForm.VForm>(f);
+                Assert.Equal("Contrôle", v.Text);
+                Assert.IsType<VegaControl.VUserControl>(v.Controls[0]);
+                Assert.Same(main, v.Owner);
+                Assert.Same(f, e.Open(main));
+                f.Close();
+                Assert.NotSame(f, e.Open(main));
             }
         }
 
@@ -251,6 +271,30 @@ namespace Polaris.Tests
                     u.Valider();
                 }
                 Assert.Equal(when.ToUniversalTime(), DateTime.SpecifyKind((DateTime)TestDb.Scalar("SELECT date_wanted FROM param_maj_polaris WHERE no_param_maj = 16384"), DateTimeKind.Utc));
+            }
+        }
+
+        // P2: the About window hands over to UpdateWindow (ShowOwned over the main window) and
+        // closes itself (Kill) once the update window has closed and the main window is active.
+        [Fact]
+        public void P2_UpdateWindow_RendLaMainEtFermeAPropos()
+        {
+            lock (_Sync)
+            {
+                Demarrer();
+                GestionMiseAJour.UpdateServerURL = "http://127.0.0.1:9";
+                using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
+                {
+                    w.Show();
+                    AboutWindow about = new AboutWindow();
+                    about.Show(w);
+                    UpdateWindow u = new UpdateWindow("9.01.0.00000", new ParamMajPolaris());
+                    u.ShowOwned(AvForm.WindowsManager.Manager.MainWindow);
+                    u.ApresParentReactive += delegate { about.Kill(); };
+                    Assert.Same(w, u.Owner);
+                    u.Close();
+                    Assert.True(WaitFor(() => about.IsDisposed, d => d));
+                }
             }
         }
 
