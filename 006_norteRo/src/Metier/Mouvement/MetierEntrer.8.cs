@@ -10,7 +10,7 @@ using System.Text;
 using TemplateObjet.API;
 using TemplateObjet;
 using System.Linq;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepMetier;
 
 namespace norteRo.Metier.Mouvement
