@@ -121,6 +121,91 @@ $$;
 -- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
 CREATE TABLE IF NOT EXISTS tableversion (nomtable varchar(128) PRIMARY KEY);
 ALTER TABLE tableversion ADD COLUMN IF NOT EXISTS version numeric(18,4) NOT NULL DEFAULT 0;
+-- Tasks between stores (norteRo.Metier.MetierTask).
+CREATE TABLE IF NOT EXISTS task (
+  no_task bigint PRIMARY KEY,
+  no_magasin bigint,
+  no_profil bigint,
+  no_mvtmagasin bigint,
+  no_ligvte bigint,
+  no_si_entcdecli bigint,
+  no_barreent bigint,
+  typeent integer NOT NULL DEFAULT 0,
+  date_modif timestamp,
+  libelle text,
+  urllog text,
+  traite boolean NOT NULL DEFAULT false,
+  traite2 boolean NOT NULL DEFAULT false,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+
+-- Product seasons (norteRo.Metier.BaseSetup.MetierSaison).
+CREATE TABLE IF NOT EXISTS saison (
+  no_saison bigint PRIMARY KEY,
+  libelle text,
+  quarantaine boolean NOT NULL DEFAULT false,
+  t_lastmodif timestamp DEFAULT now()
+);
+
+-- Sales targets per store and day / per salesperson and day (MetierObjectifMagasin/Vendeur).
+CREATE TABLE IF NOT EXISTS objectif (
+  no_objectif bigint PRIMARY KEY,
+  no_magasin bigint,
+  date_vte date,
+  ca_prev numeric(15,4)
+);
+CREATE TABLE IF NOT EXISTS objectifs_vendeur (
+  no_objectifs_vendeur bigint PRIMARY KEY,
+  no_vendeur bigint,
+  date_vte date,
+  ca_prev numeric(15,4)
+);
+
+-- Parameter values per location: whole base, store, station (poste = station name).
+-- Keys are the parameter names in lower case.
+CREATE TABLE IF NOT EXISTS params_global (
+  no_params_global bigint PRIMARY KEY,
+  params_key text NOT NULL UNIQUE,
+  params_value text
+);
+CREATE TABLE IF NOT EXISTS params_magasin (
+  no_params_magasin bigint PRIMARY KEY,
+  no_magasin bigint NOT NULL,
+  params_key text NOT NULL,
+  params_value text,
+  quarantaine integer NOT NULL DEFAULT 0,
+  UNIQUE (no_magasin, params_key)
+);
+CREATE TABLE IF NOT EXISTS params_poste (
+  no_params_poste bigint PRIMARY KEY,
+  poste text NOT NULL,
+  params_key text NOT NULL,
+  params_value text,
+  UNIQUE (poste, params_key)
+);
+
+-- Scheduled tasks: one row per task label with its stored arguments and last result.
+CREATE TABLE IF NOT EXISTS crontache (
+  no_crontache bigint PRIMARY KEY,
+  libelle text NOT NULL UNIQUE,
+  args text NOT NULL DEFAULT '',
+  no_profil bigint NOT NULL DEFAULT 16384,
+  actif boolean NOT NULL DEFAULT true,
+  derniere_execution timestamp,
+  derniere_execution_ok timestamp,
+  erreur boolean NOT NULL DEFAULT false,
+  message text NOT NULL DEFAULT ''
+);
+
+-- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
+CREATE TABLE IF NOT EXISTS crondateref (
+  no_crondateref bigint PRIMARY KEY,
+  nom text NOT NULL UNIQUE,
+  date_ref timestamp NOT NULL
+);
+
+-- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
 -- A profile groups users of one store; its rights are held by name (the CSTRights names).
 CREATE TABLE IF NOT EXISTS profil (
@@ -2329,6 +2414,55 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS societe (
+  no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
+  capitalsocial numeric DEFAULT 0, code_naf text, code_postal text, codefsoc text, date_exercice timestamp,
+  fact_lib text, fax text, formejuridique text, mail1 text, no_monnaies bigint, no_pays bigint, no_rev_entite bigint,
+  no_sequencephoto bigint, nom text, ordrecheque text, quarantaine integer NOT NULL DEFAULT 0, rcs text, rm text,
+  siret text, t_lastmodif timestamp DEFAULT now(), tel1 text, tel2 text, tva_intra text, ville text, villedugreffe text,
+  web1 text
+);
+CREATE TABLE IF NOT EXISTS rev_entite (
+  no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
+  code_naf text, code_postal text, code_poste text, fax text, mail1 text, no_magasin bigint, no_pays bigint,
+  no_societe bigint, nom text, pays text, quarantaine integer NOT NULL DEFAULT 0, raisonsociale text, rcs text,
+  siret text, t_lastmodif timestamp DEFAULT now(), tel1 text, tva_intra text, ville text, web1 text
+);
+CREATE TABLE IF NOT EXISTS magasin (
+  no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), adresse1 text, adresse2 text, adresse3 text,
+  attrs integer DEFAULT 0, code_depot bigint, code_magasin smallint DEFAULT 0, code_postal text, codefederal text,
+  codeprovinciale text, dimanche_hd text, dimanche_hf text, enpvht boolean DEFAULT false,
+  exterieur boolean DEFAULT false, fact_lib text, fax text, iscanada boolean DEFAULT false, jeudi_hd text, jeudi_hf text,
+  jourouverture integer DEFAULT 0, latitude text, longitude text, lundi_hd text, lundi_hf text, mail1 text,
+  mardi_hd text, mardi_hf text, mercredi_hd text, mercredi_hf text, no_double_monnaie bigint, no_monnaies bigint,
+  no_pays bigint, no_rev_entite bigint, no_societe bigint, nom text, ordermagasin smallint DEFAULT 0,
+  quarantaine integer NOT NULL DEFAULT 0, samedi_hd text, samedi_hf text, siret text, situationgeo integer DEFAULT 0,
+  t_lastmaj timestamp, t_lastmodif timestamp DEFAULT now(), t_nomsociete text, t_symbole text, taille integer DEFAULT 0,
+  tel1 text, tel2 text, tel3 text, vendredi_hd text, vendredi_hf text, ville text, web1 text
+);
+CREATE TABLE IF NOT EXISTS magasinphoto (
+  no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_magasin bigint, no_sequencephoto bigint,
+  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS si_magasin (
+  no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), description text, libelle text, no_magasin bigint,
+  no_sequencephoto bigint, no_si_site bigint, quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS params_magasin (
+  no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'), no_magasin bigint, params_key text,
+  params_value text, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS profil (
+  no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'), libelle text, no_magasin bigint, no_rev_user bigint,
+  quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+CREATE TABLE IF NOT EXISTS vendeur (
+  no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'), code_vendeur integer DEFAULT 0, no_code bigint,
+  no_magasin bigint, nom text, prenom text, quarantaine integer NOT NULL DEFAULT 0, t_lastmodif timestamp DEFAULT now()
+);
 
 -- Suppliers, brands and referencing
 CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -3746,6 +3880,8 @@ DO $$ BEGIN IF (SELECT last_value FROM polaris_no) < 49152 THEN PERFORM setval('
 -- end of 006_norteRo
 
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
+-- ---------------------------------------------------------------------------------------------
+-- 008_Filters (kept last: it only adds its columns to tables created above): the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
 -- functions of the RFS categories. Tables other parts also use get their columns with
 -- ADD COLUMN IF NOT EXISTS, so that every part's columns are there whatever the order.
@@ -3759,11 +3895,19 @@ ALTER TABLE monnaie ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD 
 CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
 ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
   ADD COLUMN IF NOT EXISTS no_monnaie bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY);
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS ville text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT no_magasin AS no_magasinf7, code_magasin, nom, ville, no_societe, quarantaine FROM magasin;
+-- _view_magasinc and _view_magasind (the stores as credit / debit side) are created above (006).
+CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
 CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY);
 ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
@@ -3774,6 +3918,11 @@ CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '',
+ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS chef boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
@@ -3784,6 +3933,15 @@ CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY, libelle
 CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine smallint NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine smallint NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine smallint NOT NULL DEFAULT 0);
+ALTER TABLE marque ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY);
+ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY);
+ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY);
+ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY);
+ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY);
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_niveau integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
@@ -3793,6 +3951,7 @@ ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT 
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
   ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
   ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
