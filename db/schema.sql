@@ -2290,6 +2290,7 @@ CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
 
 -- 006_norteRo
 -- Tables, views and functions read and written by part 006_norteRo (jobs N1-N38); 16384 is each table's default row.
+SET client_min_messages = warning;
 
 -- Countries, postcodes, currencies and taxes
 CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -2398,11 +2399,6 @@ CREATE TABLE IF NOT EXISTS si_magasin (no_si_magasin bigint PRIMARY KEY DEFAULT 
 ALTER TABLE si_magasin ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
   ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
   ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS params_magasin (no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE params_magasin ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
@@ -2733,15 +2729,14 @@ ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele text, ADD COLUMN IF NOT 
   ADD COLUMN IF NOT EXISTS coderef integer DEFAULT 0, ADD COLUMN IF NOT EXISTS decalage integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS encombrement numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
-  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
-  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_etiquette bigint,
-  ADD COLUMN IF NOT EXISTS no_grille_taille bigint, ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint,
-  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_sous_famille bigint, ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS poids numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_categorie1 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie2 bigint, ADD COLUMN IF NOT EXISTS no_categorie3 bigint,
+  ADD COLUMN IF NOT EXISTS no_categorie4 bigint, ADD COLUMN IF NOT EXISTS no_classification bigint,
+  ADD COLUMN IF NOT EXISTS no_etiquette bigint, ADD COLUMN IF NOT EXISTS no_grille_taille bigint,
+  ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint, ADD COLUMN IF NOT EXISTS no_marque bigint,
+  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
+  ADD COLUMN IF NOT EXISTS pm boolean DEFAULT false, ADD COLUMN IF NOT EXISTS poids numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
   ADD COLUMN IF NOT EXISTS tailleenachat integer DEFAULT 0,
@@ -2964,14 +2959,15 @@ ALTER TABLE mailingmembre ADD COLUMN IF NOT EXISTS no_bon bigint, ADD COLUMN IF 
 CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS caisse integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS ligvte (no_ligvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS flag integer DEFAULT 0, ADD COLUMN IF NOT EXISTS keytlr bigint,
   ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false, ADD COLUMN IF NOT EXISTS n_debit bigint,
   ADD COLUMN IF NOT EXISTS no_carte bigint, ADD COLUMN IF NOT EXISTS no_entvte bigint,
-  ADD COLUMN IF NOT EXISTS no_ligvteann bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS no_ligvteann bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS signature text,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS transacid text;
 CREATE TABLE IF NOT EXISTS detvte (no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -2979,8 +2975,7 @@ ALTER TABLE detvte ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS 
   ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS dateliv timestamp,
   ADD COLUMN IF NOT EXISTS defectueux boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
   ADD COLUMN IF NOT EXISTS gdefectueux boolean DEFAULT false, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_classification bigint,
   ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS no_libelleproduit bigint,
@@ -3546,8 +3541,7 @@ ALTER TABLE facture ADD COLUMN IF NOT EXISTS ac_adresse1 text, ADD COLUMN IF NOT
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS heure timestamp,
   ADD COLUMN IF NOT EXISTS heureutc timestamp, ADD COLUMN IF NOT EXISTS modeecole boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS montantnet numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS montantpartaux numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS montantnet numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS montantpartaux text,
   ADD COLUMN IF NOT EXISTS n_ligne integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_familleclient bigint,
   ADD COLUMN IF NOT EXISTS no_last_facture bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS no_magasine bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
@@ -3573,16 +3567,15 @@ ALTER TABLE facturelig ADD COLUMN IF NOT EXISTS categorie1 text, ADD COLUMN IF N
   ADD COLUMN IF NOT EXISTS codeclassification text, ADD COLUMN IF NOT EXISTS coderef text,
   ADD COLUMN IF NOT EXISTS dateliv timestamp, ADD COLUMN IF NOT EXISTS ecotaxe boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS ecotaxeht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS ecotaxettc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantiedure integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS garantielegale integer DEFAULT 0, ADD COLUMN IF NOT EXISTS libelleproduit text,
-  ADD COLUMN IF NOT EXISTS marque text, ADD COLUMN IF NOT EXISTS niveau1 text,
-  ADD COLUMN IF NOT EXISTS niveau2 text, ADD COLUMN IF NOT EXISTS niveau3 text,
-  ADD COLUMN IF NOT EXISTS niveau4 text, ADD COLUMN IF NOT EXISTS nligne integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_detvte bigint, ADD COLUMN IF NOT EXISTS no_facture bigint,
-  ADD COLUMN IF NOT EXISTS no_facturelien bigint, ADD COLUMN IF NOT EXISTS no_mvtdet bigint,
-  ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS garantiedure text, ADD COLUMN IF NOT EXISTS garantielegale text,
+  ADD COLUMN IF NOT EXISTS libelleproduit text, ADD COLUMN IF NOT EXISTS marque text,
+  ADD COLUMN IF NOT EXISTS niveau1 text, ADD COLUMN IF NOT EXISTS niveau2 text,
+  ADD COLUMN IF NOT EXISTS niveau3 text, ADD COLUMN IF NOT EXISTS niveau4 text,
+  ADD COLUMN IF NOT EXISTS nligne integer DEFAULT 0, ADD COLUMN IF NOT EXISTS no_detvte bigint,
+  ADD COLUMN IF NOT EXISTS no_facture bigint, ADD COLUMN IF NOT EXISTS no_facturelien bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtdet bigint, ADD COLUMN IF NOT EXISTS pvtht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvtttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS pvuht numeric DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pvuttc numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS qt_vte integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS remiseht numeric DEFAULT 0, ADD COLUMN IF NOT EXISTS remisettc numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS service boolean DEFAULT false,
@@ -3732,7 +3725,7 @@ ALTER TABLE alerte ADD COLUMN IF NOT EXISTS date date, ADD COLUMN IF NOT EXISTS 
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS nb_jours integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS type_alerte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS valeur numeric DEFAULT 0;
+  ADD COLUMN IF NOT EXISTS type_alerte integer DEFAULT 0, ADD COLUMN IF NOT EXISTS valeur text;
 CREATE TABLE IF NOT EXISTS alerte_article (no_alerte_article bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE alerte_article ADD COLUMN IF NOT EXISTS date_debut timestamp,
   ADD COLUMN IF NOT EXISTS date_fin timestamp, ADD COLUMN IF NOT EXISTS enalerte boolean DEFAULT false,
@@ -3767,6 +3760,36 @@ ALTER TABLE mini_report_profil ADD COLUMN IF NOT EXISTS location text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
+-- Column types 006's C# casts read exactly ((TypeQuarantaine)/(int) quarantaine, (int) typeent, (short) code_magasin), over earlier sections
+DROP VIEW IF EXISTS _view_magasinc, _view_magasind, _view_magasinf7;
+ALTER TABLE categorie1 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie2 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie3 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE categorie4 ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE classification ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE critmod ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE entvte ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE familleclient ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE fournisseur ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE magasin ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE marque ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE membre ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE modele ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtent ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtmagasin ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE pays ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE societe ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE sous_famille ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE task ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE tmpmodele ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE typecarte ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE vendeur ALTER COLUMN quarantaine TYPE integer;
+ALTER TABLE mvtmagasin ALTER COLUMN typeent DROP DEFAULT, ALTER COLUMN typeent TYPE integer USING NULLIF(typeent::text, '')::integer,
+  ALTER COLUMN typeent SET DEFAULT 0;
+ALTER TABLE magasin ALTER COLUMN code_magasin TYPE smallint;
+CREATE VIEW _view_magasinc AS SELECT m.no_magasin AS no_magasinc, m.* FROM magasin AS m;
+CREATE VIEW _view_magasind AS SELECT m.no_magasin AS no_magasind, m.* FROM magasin AS m;
+CREATE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
 
 -- SQL functions called by 006's queries
 CREATE OR REPLACE FUNCTION polaris_unaccent(text) RETURNS text LANGUAGE sql IMMUTABLE AS
@@ -3798,39 +3821,37 @@ $$ WITH RECURSIVE c(no, depth) AS (SELECT $1, 0 UNION ALL
 CREATE OR REPLACE FUNCTION calcpasarticle() RETURNS void LANGUAGE plpgsql AS
 $$ BEGIN END $$;
 
--- Views read by 006 (stock history since a date, store filters, movement API, auto-tags)
+-- Views read by 006 (stock history by value date: typeent 2 correction, 64 emission, 128 reception, 192 wholesale; store filters; movement API; auto-tags)
 CREATE OR REPLACE VIEW _view_histo_vte AS
   SELECT d.no_article, e.date_vte AS datevaleur, d.qt_vte AS qte, d.qt_vte * d.pamp AS paqte
   FROM detvte AS d JOIN ligvte AS l USING (no_ligvte) JOIN entvte AS e USING (no_entvte) WHERE d.quarantaine = 0;
 CREATE OR REPLACE VIEW _view_histo_traemission AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_traemissiontheorique AS
-  SELECT d.no_article, mm.datevaleur, d.qt_cde AS qte, d.qt_cde * d.paht AS paqte
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 64 AND mm.maj < 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 64 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_trareception AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_receptransit AS
-  SELECT d.no_article, mm.datevaleur, d.qt_cde AS qte, d.qt_cde * d.paht AS paqte
+  SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 128 AND mm.maj < 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 128 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_vtegros AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt AS qte, d.qt_mvt * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 192 AND mm.maj = 2 AND NOT mm.annulation;
+  WHERE mm.typeent = 192 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false);
 CREATE OR REPLACE VIEW _view_histo_mvt AS
   SELECT d.no_article, mm.datevaleur, d.qt_mvt * COALESCE(d.t_sens, mm.sens, 1) AS qte, d.qt_mvt * COALESCE(d.t_sens, mm.sens, 1) * d.paht AS paqte
   FROM mvtdet AS d JOIN mvtlig AS l USING (no_mvtlig) JOIN mvtmagasin AS mm ON mm.no_mvtmagasin = l.no_mvtmagasin
-  WHERE mm.typeent = 2 AND mm.maj = 2 AND NOT mm.annulation
+  WHERE mm.typeent = 2 AND mm.maj = 2 AND NOT COALESCE(mm.annulation, false)
   UNION ALL
   SELECT d.no_article, e.date_ent, d.qt_liv, d.qt_liv * d.pa
   FROM detmvt AS d JOIN ligmvt AS l USING (no_ligmvt) JOIN entmvt AS e USING (no_entmvt) WHERE NOT e.annulation AND e.quarantaine = 0;
-CREATE OR REPLACE VIEW _view_magasind AS SELECT m.no_magasin AS no_magasind, m.* FROM magasin AS m;
-CREATE OR REPLACE VIEW _view_magasinc AS SELECT m.no_magasin AS no_magasinc, m.* FROM magasin AS m;
 CREATE OR REPLACE VIEW _view_code_guid AS
   SELECT g AS no_code_guid, '*' || upper(substr(md5(random()::text || clock_timestamp()::text || g), 1, 10)) || '*' AS code
   FROM generate_series(1, 200) AS g;
