@@ -25,10 +25,5 @@ namespace RepMetier
         /// <summary>Log of the object's messages (the program's log).</summary>
         public ULog Logs { get { return ULog.AppLog; } }
 
-        /// <summary>True while the object has not been saved yet (its first row is new).</summary>
-        public bool IsCreation()
-        {
-            return _ClassTables.Length == 0 || _ClassTables[0].IsCreation;
-        }
     }
 }
