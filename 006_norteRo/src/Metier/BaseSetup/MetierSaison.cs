@@ -129,8 +129,8 @@ namespace norteRo.Metier.BaseSetup
 			{
 				return WebConnectItem.LoadAsync<ApiRFIDSaison>(
 					ctx: ctx,
-					table: "saison s",
-					filtreId: filtreNoSaison,
+					fromSQL: "saison s",
+					filtreNo: filtreNoSaison,
 					depuisDerniereModification: depuisDerniereModification,
 					pager: pager
 				);
@@ -156,8 +156,8 @@ namespace norteRo.Metier.BaseSetup
             {
                 return WebConnectItem.LoadAsync<WebConnectSaison>(
                     ctx: ctx,
-                    table: "saison s",
-                    filtreId: filtreNoSaison,
+                    fromSQL: "saison s",
+                    filtreNo: filtreNoSaison,
                     depuisDerniereModification: depuisDerniereModification,
                     pager: pager
 					);
