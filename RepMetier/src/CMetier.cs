@@ -238,12 +238,13 @@ namespace RepMetier
             var erreurs = CheckData(ContexteMetier);
             if (erreurs.Count > 0) throw new CheckDataException(this, erreurs);
 
-            var instructions = GetInstructions();
             var retours = new NoReturns();
             var ct = ContexteMetier.Transaction(true);
             if (EvCloture != null) ct.EvCloture += (s, e) => EvCloture?.Invoke(this, e);
             try
             {
+                EvAvantSauvegardeBlock?.Invoke(this, new ContexteMetierNoReturnsEnTransactionEventArgs(ContexteMetier, this, retours));
+                var instructions = GetInstructions();
                 var blocs = TailleBloc > 0 ? instructions.Blocs(TailleBloc) : new List<Instructions> { instructions };
                 foreach (var b in blocs)
                     retours.Add(ContexteMetier.SendToReplicateur(b, RepPriorities, JobTypes));

@@ -22,6 +22,12 @@ namespace RepMetier
             if (Construire) NewMetier();
         }
 
+        /// <summary>
+        /// Raised in the save transaction before the instructions are built: the handler may change
+        /// rows (they are then written) or save other objects in the same transaction.
+        /// </summary>
+        public event System.EventHandler<ContexteMetierNoReturnsEnTransactionEventArgs> EvAvantSauvegardeBlock;
+
         /// <summary>Log of the object's messages (the program's log).</summary>
         public ULog Logs { get { return ULog.AppLog; } }
 
