@@ -73,9 +73,19 @@ namespace Polaris.Tests
             {
                 List<string> loaded = Demarrer();
                 Assert.Contains("Aidesystem", loaded);
+                // The splash window shows each plug-in's name as it loads (the last one at the end).
+                using (SplashWindow splash = new SplashWindow())
+                {
+                    splash.Show();
+                    Demarrage.ChargerPlugins(Demarrage.Reglages, delegate (string nom) { splash.PluginLoaded = nom; });
+                    Assert.Equal("Chargement de l'extension : \n«" + PluginManager.Plugins.Last().Name + "»", Find(splash, "labelPlugin").Text);
+                }
                 Assert.DoesNotContain("test-specifique", loaded);
                 Assert.DoesNotContain("test-licence", loaded);
                 Assert.Contains(PluginManager.Ecartes, e => e.StartsWith("test-licence"));
+                // The user's parameters are set (plug-ins' SetParamsList / ApplyParams).
+                Assert.True(Parametre.CurrentUser.IsSet);
+                Assert.Same(Demarrage.Params, Parametre.CurrentUser.Params);
                 // By priority: the help plug-in (10000) comes after the others.
                 Assert.Equal("Aidesystem", PluginManager.Plugins.Last(p => p.Priority <= 10000 && p.Name == "Aidesystem").Name);
                 using (MainWindow w = new MainWindow(PluginManager.Entries, SGBDM.Replicateur.CurrentRights))
