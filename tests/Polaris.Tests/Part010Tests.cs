@@ -67,7 +67,7 @@ INSERT INTO cpt_liencomptarfs (no_cpt_liencomptarfs, no_cpt_compte, no_sous_fami
             if (!PluginManager.Plugins.OfType<valsaNo.PlugInfos>().Any())
                 PluginManager.Register(new valsaNo.PlugInfos());
             PisteAuditNF525.Brancher(TestDb.Pool);
-            PluginCronTache entree = PluginCronTache.FindCronTache("Exportation comptabilité");
+            PluginCronTache entree = PluginTaches.FindCronTache("Exportation comptabilité");
             CronTache tache = entree.CreateTache();
             tache.SetArgs(Args.ToXml());
             var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet()));
