@@ -441,17 +441,20 @@ namespace RepMetier
         protected virtual void ConstructionWrite(Fields Fields, List<Instruction> EnCours, int Pos, bool ErreurStop)
         {
             string cle = _Comportement.NomNo_Interne;
+            var sansCle = Fields.Where(f => !string.Equals(f.Name, cle, StringComparison.OrdinalIgnoreCase)).ToList();
+            // The subclasses that add instructions read the row's number from Fields (ReturnObject).
+            if (cle != null && Fields.ReturnObject(cle) == null) Fields.Add(new MagicField(cle, this[cle] ?? "", MagicNumber));
             if (IsCreation)
             {
                 var champs = new List<Field> { new MagicField(cle, this[cle] ?? "", MagicNumber) };
-                champs.AddRange(Fields.Where(f => !string.Equals(f.Name, cle, StringComparison.OrdinalIgnoreCase)));
+                champs.AddRange(sansCle);
                 if (_RefTable.TypeInsWrite == TypeInsWrite.TYPE_INSERTTOUPDATE)
                     _Instruction = new InstInsertToUpdateMagic(Table, champs);
                 else
                     _Instruction = new InsInsertMagic(Table, champs.ToArray());
             }
             else
-                _Instruction = new InsUpdateMagic(Table, Fields, MagicNumber);
+                _Instruction = new InsUpdateMagic(Table, sansCle, MagicNumber);
             _Instruction.ErreurStop = ErreurStop;
             EnCours.Add(_Instruction);
         }

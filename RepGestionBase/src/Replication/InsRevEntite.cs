@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
+using System.Linq;
 
 namespace RepGestionBase.Replication
 {
     /// <summary>
-    /// Notes a revision of an entity (company, store...) whose identity or legal fields changed:
-    /// the revision number of (key column, number) in rev_entite goes up by one, with its date,
-    /// which is how the copies of the other sites learn that they must read the entity again.
-    /// The field gives the key column and the number (a magic field is resolved once its row is
-    /// written).
+    /// New revision of a legal entity (company or store) whose identity or legal fields changed:
+    /// a rev_entite row is written with a copy of the entity's fields (the columns rev_entite and
+    /// the entity's table share; raisonsociale takes the name), and the entity points at it
+    /// (no_rev_entite), so that the documents made from now on (invoices) carry the new legal
+    /// mentions and the older ones keep theirs. The field gives the key column of the entity
+    /// (no_societe, no_magasin...) and its number (a magic field is resolved once its row is written).
     /// </summary>
     public partial class InsRevEntite : Instruction
     {
@@ -19,24 +22,50 @@ namespace RepGestionBase.Replication
             this.Cle = Cle;
         }
 
+        /// <summary>Table of the entity: the key column without its "no_".</summary>
+        protected virtual string TableEntite => Cle.Name.StartsWith("no_") ? Cle.Name.Substring(3) : Cle.Name;
+
         public override void Appliquer(ExecutionReplication X)
         {
             object no = Cle?.GetValeur();
-            if (no == null)
+            if (no == null || !X.Schema.ExisteTable(Table) || !X.Schema.ExisteTable(TableEntite))
                 return;
-            using (DbCommand cmd = X.Commande(@"INSERT INTO rev_entite (champ, no, no_rev, date_rev) VALUES (@champ, @no, 1, now())
-ON CONFLICT (champ, no) DO UPDATE SET no_rev = rev_entite.no_rev + 1, date_rev = now()"))
+            long noRev = X.AlloueCle();
+            var exclues = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "no_rev_entite", "quarantaine", "t_lastmodif", Cle.Name };
+            List<string> communes = X.Schema.Tables[Table].Keys
+                .Where(c => !exclues.Contains(c) && X.Schema.ExisteColonne(TableEntite, c)).ToList();
+            var cols = new List<string> { "no_rev_entite", Cle.Name };
+            var vals = new List<string> { "@rev", "e." + Cle.Name };
+            cols.AddRange(communes);
+            vals.AddRange(communes.Select(c => "e." + c));
+            if (!communes.Contains("raisonsociale", StringComparer.OrdinalIgnoreCase) && X.Schema.ExisteColonne(Table, "raisonsociale") && X.Schema.ExisteColonne(TableEntite, "nom"))
             {
-                DbParameter p = cmd.CreateParameter();
-                p.ParameterName = "champ";
-                p.Value = Cle.Name;
-                cmd.Parameters.Add(p);
-                p = cmd.CreateParameter();
-                p.ParameterName = "no";
-                p.Value = Convert.ToInt64(no);
-                cmd.Parameters.Add(p);
-                X.Execute(cmd);
+                cols.Add("raisonsociale");
+                vals.Add("e.nom");
             }
+            using (DbCommand cmd = X.Commande("INSERT INTO " + Table + " (" + string.Join(", ", cols) + ") SELECT " + string.Join(", ", vals)
+                + " FROM " + TableEntite + " e WHERE e." + Cle.Name + " = @no"))
+            {
+                Ajoute(cmd, "rev", noRev);
+                Ajoute(cmd, "no", Convert.ToInt64(no));
+                if (X.Execute(cmd) == 0)
+                    return;
+            }
+            if (X.Schema.ExisteColonne(TableEntite, "no_rev_entite"))
+                using (DbCommand cmd = X.Commande("UPDATE " + TableEntite + " SET no_rev_entite = @rev WHERE " + Cle.Name + " = @no"))
+                {
+                    Ajoute(cmd, "rev", noRev);
+                    Ajoute(cmd, "no", Convert.ToInt64(no));
+                    X.Execute(cmd);
+                }
+        }
+
+        static void Ajoute(DbCommand Cmd, string Nom, object Valeur)
+        {
+            DbParameter p = Cmd.CreateParameter();
+            p.ParameterName = Nom;
+            p.Value = Valeur;
+            Cmd.Parameters.Add(p);
         }
     }
 }

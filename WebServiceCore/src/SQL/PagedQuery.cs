@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using RepGestionBase;
 using RepGestionSQL.AutoSql;
@@ -18,6 +19,10 @@ namespace WebServiceCore.SQL
             if (pager == null)
                 pager = new PagerConfig();
             PagedResult<T> result = new PagedResult<T> { Page = pager.Page, Nb = pager.Nb };
+            // With aggregated columns (MAX(...), Aggregate = true) the rows are grouped by the key
+            // columns (those declared before the first aggregate).
+            if (query.HaveAggregat && string.IsNullOrEmpty(query.GroupBy))
+                query.GroupBy = string.Join(", ", query.PrimaryKey.Where(k => k != null).Select(k => "@" + k));
 
             string sql = query.BuildQuery(null, OrderBy(query, pager.Sort));
             if (pager.Nb > 0)

@@ -607,7 +607,7 @@ namespace norteRo.Metier.BaseSetup
             // The country code comes from the table, not from the number typed in, so the URL
             // always targets the country of NoPays. The number is URL-encoded because some
             // patterns allow spaces or dots.
-            var url = $"https://ec.europa.eu/taxation_customs/vies/rest-api/ms/{ CodePays}/vat/{WebUtility.UrlEncode(codeTVA)}";
+            var url = $"{ServicesExterieurs.ViesURL}/ms/{ CodePays}/vat/{WebUtility.UrlEncode(codeTVA)}";
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
