@@ -8,8 +8,9 @@ using RepGestionBase;
 using RepCommon;
 using TemplateObjet;
 using System.ComponentModel;
-using LienSgbdM;
+using LienSGBDM;
 using TemplateObjet.API;
+using TemplateObjet.ParamsControl.TypeParametre;
 using System.Security.Cryptography;
 
 namespace norteRo
@@ -45,7 +46,7 @@ namespace norteRo
         /// Action à faire
         /// </summary>
         [Flags]
-        public enum TAction
+        public enum TAction : long
         {
             /// <summary>
             /// Aucune action
@@ -163,6 +164,103 @@ namespace norteRo
             /// Chèque cadeau
             /// </summary>
             ChequeCadeau = 268435456,
+            /// <summary>
+            /// Chèque cadeau (nom employé par la vente)
+            /// </summary>
+            ChequeKdo = ChequeCadeau,
+            /// <summary>
+            /// Vente simple de l'article (aucune action particulière)
+            /// </summary>
+            Vente = Indeterminer,
+            VENDRE = Indeterminer,
+            /// <summary>
+            /// Ajout sans ticket service
+            /// </summary>
+            AjouteSansTicketService = 1L << 29,
+            /// <summary>
+            /// Ajouter l'article
+            /// </summary>
+            Ajouter = 1L << 30,
+            /// <summary>
+            /// Annuler le produit
+            /// </summary>
+            AnnuleProduit = 1L << 31,
+            /// <summary>
+            /// Avoir
+            /// </summary>
+            Avoir = 1L << 32,
+            /// <summary>
+            /// Changer le facteur
+            /// </summary>
+            ChangeFacteur = 1L << 33,
+            /// <summary>
+            /// Changer la quantité
+            /// </summary>
+            ChangeQte = 1L << 34,
+            /// <summary>
+            /// Changer le tarif
+            /// </summary>
+            ChangeTarif = 1L << 35,
+            /// <summary>
+            /// Quantité en erreur
+            /// </summary>
+            ErreurQuantite = 1L << 36,
+            /// <summary>
+            /// Remise en euros
+            /// </summary>
+            Euro = 1L << 37,
+            /// <summary>
+            /// Factorisation
+            /// </summary>
+            Facto = 1L << 38,
+            /// <summary>
+            /// Forçage du taux de remise générale
+            /// </summary>
+            ForcageTauxRemiseGene = 1L << 39,
+            /// <summary>
+            /// Forcer la reprise de marchandise
+            /// </summary>
+            ForceRepriseMarchandise = 1L << 40,
+            /// <summary>
+            /// Forcer le solde
+            /// </summary>
+            ForceSolde = 1L << 41,
+            /// <summary>
+            /// Libellé dans la vente
+            /// </summary>
+            LibelleDansVente = 1L << 42,
+            /// <summary>
+            /// Modification du prix de vente
+            /// </summary>
+            ModificationPVT = 1L << 43,
+            /// <summary>
+            /// Numéro de remboursement
+            /// </summary>
+            NumeroRemboursement = 1L << 44,
+            /// <summary>
+            /// Remise en pourcentage
+            /// </summary>
+            Pourcentage = 1L << 45,
+            /// <summary>
+            /// Remboursement
+            /// </summary>
+            Remboursement = 1L << 46,
+            /// <summary>
+            /// Saisir
+            /// </summary>
+            Saisir = 1L << 47,
+            /// <summary>
+            /// Seuil
+            /// </summary>
+            Seuil = 1L << 48,
+            /// <summary>
+            /// Valeur pour toutes les tailles
+            /// </summary>
+            ValeurToutesTailles = 1L << 49,
+            /// <summary>
+            /// Vente libre
+            /// </summary>
+            VenteLibre = 1L << 50,
         }
         public abstract class RetourRecherche
         {

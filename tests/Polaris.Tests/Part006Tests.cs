@@ -32,17 +32,20 @@ namespace Polaris.Tests
             var col = new MetierCollection();
             col.SetCollectionLibelle(libelle);
             col.SetCollectionDateDebut(new DateTime(2026, 3, 1));
-            col.Sauvegarde(Contexte());
+            using (var ctx = Contexte())
+                col.Sauvegarde(ctx);
 
             object no = TestDb.Scalar($"SELECT no_collection FROM collection WHERE libelle = '{libelle}'");
             Assert.NotNull(no);
             Assert.Equal(0L, Convert.ToInt64(no) % 16384);
 
-            var relue = MetierCollection.LoadFromCollection(Contexte(), Convert.ToString(no), null);
-            Assert.Equal(libelle, relue.GetCollectionLibelle());
-            Assert.Equal(new DateTime(2026, 3, 1), (DateTime)relue.GetCollectionDateDebut());
-
-            relue.Delete(Contexte());
+            using (var ctx = Contexte())
+            {
+                var relue = MetierCollection.LoadFromCollection(ctx, Convert.ToString(no), null);
+                Assert.Equal(libelle, relue.GetCollectionLibelle());
+                Assert.Equal(new DateTime(2026, 3, 1), (DateTime)relue.GetCollectionDateDebut());
+                relue.Delete(ctx);
+            }
             Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM collection WHERE no_collection = {no}")));
         }
 
@@ -54,8 +57,11 @@ namespace Polaris.Tests
             long avant = Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM collection"));
             var col = new MetierCollection();
             col.SetCollectionDateDebut(new DateTime(1850, 1, 1));
-            Assert.Equal(new[] { 1, 2 }, col.ListCheckData(Contexte()).OrderBy(i => i).ToArray());
-            Assert.Throws<CheckDataException>(() => col.Sauvegarde(Contexte()));
+            using (var ctx = Contexte())
+            {
+                Assert.Equal(new[] { 1, 2 }, col.ListCheckData(ctx).OrderBy(i => i).ToArray());
+                Assert.Throws<CheckDataException>(() => col.Sauvegarde(ctx));
+            }
             Assert.Equal(avant, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM collection")));
         }
 
@@ -72,7 +78,8 @@ namespace Polaris.Tests
             soc.SetSocietesDateExercice(new DateTime(2026, 12, 31));
             soc.SetSocietesSiret("123456789");
             soc.SetSocietesVille("Lyon");
-            soc.Sauvegarde(Contexte());
+            using (var ctx = Contexte())
+                soc.Sauvegarde(ctx);
 
             object no = TestDb.Scalar($"SELECT no_societe FROM societe WHERE nom = '{nom}'");
             Assert.NotNull(no);
@@ -124,7 +131,9 @@ namespace Polaris.Tests
             foreach (string s in new[] { "A", "B", "C" })
                 TestDb.Exec($"INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES (nextval('polaris_no'), '{p}{s}', 0)");
 
-            var page = MetierTaille.ApiRFIDTaille.LoadAsync(Contexte(), $"'{p}A','{p}B','{p}C'", null, new PagerConfig { Nb = 2 }).Result;
+            PagedResult<MetierTaille.ApiRFIDTaille> page;
+            using (var ctx = Contexte())
+                page = MetierTaille.ApiRFIDTaille.LoadAsync(ctx, $"'{p}A','{p}B','{p}C'", null, new PagerConfig { Nb = 2 }).Result;
             Assert.Equal(new[] { p + "A", p + "B" }, page.Items.Select(t => t.Nom).ToArray());
             Assert.Equal(3L, page.TotalItems);
             Assert.True(page.HasMore);
