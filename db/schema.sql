@@ -4,72 +4,6 @@
 CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 
 -- ---------------------------------------------------------------------------------------------
--- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks (H4)
--- ---------------------------------------------------------------------------------------------
-
--- Tasks between stores (norteRo.Metier.MetierTask).
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
-ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
-  ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint, ADD COLUMN IF NOT EXISTS no_barreent bigint,
-  ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS date_modif timestamp,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS urllog text,
-  ADD COLUMN IF NOT EXISTS traite boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS traite2 boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-
--- Product seasons (norteRo.Metier.BaseSetup.MetierSaison).
-CREATE TABLE IF NOT EXISTS saison (no_saison bigint PRIMARY KEY);
-ALTER TABLE saison ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS quarantaine boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-
--- Sales targets per store and day / per salesperson and day (MetierObjectifMagasin/Vendeur).
-CREATE TABLE IF NOT EXISTS objectif (no_objectif bigint PRIMARY KEY);
-ALTER TABLE objectif ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS date_vte date,
-  ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
-CREATE TABLE IF NOT EXISTS objectifs_vendeur (no_objectifs_vendeur bigint PRIMARY KEY);
-ALTER TABLE objectifs_vendeur ADD COLUMN IF NOT EXISTS no_vendeur bigint,
-  ADD COLUMN IF NOT EXISTS date_vte date, ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
-
--- Parameter values per location: whole base, store, station (poste = station name).
--- Keys are the parameter names in lower case.
-CREATE TABLE IF NOT EXISTS params_global (no_params_global bigint PRIMARY KEY);
-ALTER TABLE params_global ADD COLUMN IF NOT EXISTS params_key text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS params_value text;
-CREATE TABLE IF NOT EXISTS params_magasin (
-  no_params_magasin bigint PRIMARY KEY,
-  no_magasin bigint NOT NULL,
-  params_key text NOT NULL,
-  params_value text,
-  quarantaine integer NOT NULL DEFAULT 0,
-  UNIQUE (no_magasin, params_key)
-);
-CREATE TABLE IF NOT EXISTS params_poste (
-  no_params_poste bigint PRIMARY KEY,
-  poste text NOT NULL,
-  params_key text NOT NULL,
-  params_value text,
-  UNIQUE (poste, params_key)
-);
-
--- Scheduled tasks: one row per task label with its stored arguments and last result.
-CREATE TABLE IF NOT EXISTS crontache (no_crontache bigint PRIMARY KEY);
-ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS args text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL DEFAULT 16384,
-  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true,
-  ADD COLUMN IF NOT EXISTS derniere_execution timestamp,
-  ADD COLUMN IF NOT EXISTS derniere_execution_ok timestamp,
-  ADD COLUMN IF NOT EXISTS erreur boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
-
--- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
-CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
-ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
-
 -- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
 -- A profile groups users of one store; its rights are held by name (the CSTRights names).
@@ -375,87 +309,12 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
-  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS capitalsocial numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS code_postal text,
-  ADD COLUMN IF NOT EXISTS codefsoc text, ADD COLUMN IF NOT EXISTS date_exercice timestamp,
-  ADD COLUMN IF NOT EXISTS fact_lib text, ADD COLUMN IF NOT EXISTS fax text,
-  ADD COLUMN IF NOT EXISTS formejuridique text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_rev_entite bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
-  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS ordrecheque text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS rcs text,
-  ADD COLUMN IF NOT EXISTS rm text, ADD COLUMN IF NOT EXISTS siret text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS tel1 text,
-  ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tva_intra text,
-  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS villedugreffe text,
-  ADD COLUMN IF NOT EXISTS web1 text;
-CREATE TABLE IF NOT EXISTS rev_entite (no_rev_entite bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE rev_entite ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
-  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS code_naf text,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS code_poste text,
-  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
-  ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS rcs text,
-  ADD COLUMN IF NOT EXISTS siret text, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tva_intra text,
-  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE magasin ADD COLUMN IF NOT EXISTS adresse1 text, ADD COLUMN IF NOT EXISTS adresse2 text,
-  ADD COLUMN IF NOT EXISTS adresse3 text, ADD COLUMN IF NOT EXISTS attrs integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS code_depot bigint, ADD COLUMN IF NOT EXISTS code_magasin smallint DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS codefederal text,
-  ADD COLUMN IF NOT EXISTS codeprovinciale text, ADD COLUMN IF NOT EXISTS dimanche_hd text,
-  ADD COLUMN IF NOT EXISTS dimanche_hf text, ADD COLUMN IF NOT EXISTS enpvht boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false, ADD COLUMN IF NOT EXISTS fact_lib text,
-  ADD COLUMN IF NOT EXISTS fax text, ADD COLUMN IF NOT EXISTS iscanada boolean DEFAULT false,
-  ADD COLUMN IF NOT EXISTS jeudi_hd text, ADD COLUMN IF NOT EXISTS jeudi_hf text,
-  ADD COLUMN IF NOT EXISTS jourouverture integer DEFAULT 0, ADD COLUMN IF NOT EXISTS latitude text,
-  ADD COLUMN IF NOT EXISTS longitude text, ADD COLUMN IF NOT EXISTS lundi_hd text,
-  ADD COLUMN IF NOT EXISTS lundi_hf text, ADD COLUMN IF NOT EXISTS mail1 text,
-  ADD COLUMN IF NOT EXISTS mardi_hd text, ADD COLUMN IF NOT EXISTS mardi_hf text,
-  ADD COLUMN IF NOT EXISTS mercredi_hd text, ADD COLUMN IF NOT EXISTS mercredi_hf text,
-  ADD COLUMN IF NOT EXISTS no_double_monnaie bigint, ADD COLUMN IF NOT EXISTS no_monnaies bigint,
-  ADD COLUMN IF NOT EXISTS no_pays bigint, ADD COLUMN IF NOT EXISTS no_rev_entite bigint,
-  ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS nom text,
-  ADD COLUMN IF NOT EXISTS ordermagasin smallint DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS samedi_hd text,
-  ADD COLUMN IF NOT EXISTS samedi_hf text, ADD COLUMN IF NOT EXISTS siret text,
-  ADD COLUMN IF NOT EXISTS situationgeo integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmaj timestamp,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS t_nomsociete text,
-  ADD COLUMN IF NOT EXISTS t_symbole text, ADD COLUMN IF NOT EXISTS taille integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS tel1 text, ADD COLUMN IF NOT EXISTS tel2 text, ADD COLUMN IF NOT EXISTS tel3 text,
-  ADD COLUMN IF NOT EXISTS vendredi_hd text, ADD COLUMN IF NOT EXISTS vendredi_hf text,
-  ADD COLUMN IF NOT EXISTS ville text, ADD COLUMN IF NOT EXISTS web1 text;
-CREATE TABLE IF NOT EXISTS magasinphoto (no_magasinphoto bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE magasinphoto ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS si_magasin (no_si_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE si_magasin ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_sequencephoto bigint,
-  ADD COLUMN IF NOT EXISTS no_si_site bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS params_magasin (no_params_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE params_magasin ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS no_rev_user bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
-CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_code bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS prenom text,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Suppliers, brands and referencing
@@ -1987,6 +1846,9 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAU
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
 ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS no_adresses bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS adresses (no_adresses bigint PRIMARY KEY);
+ALTER TABLE adresses ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS ville text;
 CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
@@ -2046,7 +1908,6 @@ CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
 ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
   ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
 ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
   ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 
@@ -2080,12 +1941,7 @@ ALTER TABLE profil ADD COLUMN IF NOT EXISTS filtre_xml text NOT NULL DEFAULT '';
 -- ADDSTR(a, sep, b) (also defined above for the filters): a and b joined by sep, the empty one
 -- left out; NULL when both are NULL, so that a LEFT JOIN that found no account gives NULL (the
 -- export's "addstr(compte, '|', libelle) IS NOT NULL").
-CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
-$$;
 
-CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer;
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_societe bigint;
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_monnaies bigint;
@@ -2095,16 +1951,12 @@ ALTER TABLE reglement ADD COLUMN IF NOT EXISTS type_reg varchar(10);
 ALTER TABLE reglement ADD COLUMN IF NOT EXISTS libelle varchar(100);
 ALTER TABLE reglement ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
 
-CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS no_familleclient bigint;
 CREATE TABLE IF NOT EXISTS carte (no_carte bigint PRIMARY KEY);
 ALTER TABLE carte ADD COLUMN IF NOT EXISTS no_membre bigint;
 
-CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
-CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY);
 ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_modele bigint;
-CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY);
 ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
 
 CREATE TABLE IF NOT EXISTS code (no_code bigint PRIMARY KEY);
@@ -2113,7 +1965,6 @@ CREATE TABLE IF NOT EXISTS bon (no_bon bigint PRIMARY KEY);
 ALTER TABLE bon ADD COLUMN IF NOT EXISTS no_code bigint;
 
 -- Sale header: cloture = day closed, compta = already exported to accounting.
-CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY);
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint;
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS date_vte date;
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS caisse smallint NOT NULL DEFAULT 0;
@@ -2183,11 +2034,8 @@ ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_cpt_compte bigint;
 ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_sous_famille bigint;
 
 -- NF525 audit trail kept in the database (RepGestionBase.PisteAuditNF525, fed by ULog.NF525).
-CREATE TABLE IF NOT EXISTS audit_nf525 (
-    no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-    date_audit timestamp NOT NULL DEFAULT now(),
-    code integer NOT NULL,
-    evenement text NOT NULL DEFAULT '',
-    descriptif text NOT NULL DEFAULT '',
-    source text NOT NULL DEFAULT ''
-);
+CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';
