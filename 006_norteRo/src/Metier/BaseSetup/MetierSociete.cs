@@ -48,7 +48,7 @@ namespace norteRo.Metier.BaseSetup
 
             // Runs after the save but before the commit, so the audit entries below are written in
             // the same transaction as the company change and roll back with it.
-            this.EvApresSauvegardeAvantCommit += delegate (object sender, CMetier.ContexteMetierNoReturnsEnTransactionEventArgs e)
+            this.EvApresSauvegardeAvantCommit += delegate (object sender, ContexteMetierNoReturnsEnTransactionEventArgs e)
             {
                 // The cheque payee log is skipped on creation, because there is no previous value
                 // to report. It is also skipped when no handler is subscribed.
@@ -607,7 +607,7 @@ namespace norteRo.Metier.BaseSetup
             // The country code comes from the table, not from the number typed in, so the URL
             // always targets the country of NoPays. The number is URL-encoded because some
             // patterns allow spaces or dots.
-            var url = $"https://ec.europa.eu/taxation_customs/vies/rest-api/ms/{ CodePays}/vat/{WebUtility.UrlEncode(codeTVA)}";
+            var url = $"{ServicesExterieurs.ViesURL}/ms/{ CodePays}/vat/{WebUtility.UrlEncode(codeTVA)}";
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";

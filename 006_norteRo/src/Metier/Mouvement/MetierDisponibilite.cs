@@ -1,35 +1,15 @@
 using Newtonsoft.Json;
 using torbeZo;
-using torbeZo.Metier;
-using torbeZo.Metier.Donnee;
-using norteRo.Metier.Donnee;
-using norteRo.Metier.Donnee.Stockage;
-using norteRo.Metier.Parametrages;
-using norteRo.Metier.Parametres;
-using norteRo.Metier.Reglement;
-using norteRo.Metier.Referentiels;
-using norteRo.Referentiel;
-using norteRo.Referentiel.Record;
 using ralrifen_Systeme;
 using RepCommon;
 using RepGestionBase;
+using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using static norteRo.Metier.Donnee.MetierArticleImports;
-using static norteRo.Metier.Mouvement.MetierAvoirClient;
-using static norteRo.Metier.Mouvement.MetierCMDFour;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TArticleCalcul;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TCMDFourReference;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TCMDFourSituation;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TRefCommande;
-using static norteRo.Metier.Mouvement.MetierCMDFour.THistoCMD;
-using static norteRo.Metier.Mouvement.MetierCMDFour.TLitigeCMD;
-using static norteRo.Referentiel.Record.TFCDesc;
-using torbeZo.Services;
 using norteRo.Metier.Mouvement;
 namespace norteRo.Metier.Mouvement
 {
