@@ -77,12 +77,10 @@ CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
   ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
-CREATE TABLE IF NOT EXISTS profil (
-    no_profil   bigint PRIMARY KEY,
-    nom         text NOT NULL DEFAULT '',
-    no_magasin  bigint NOT NULL DEFAULT 16384,
-    no_rev_user bigint NOT NULL DEFAULT 16384
-);
+CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
+  ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
 CREATE TABLE IF NOT EXISTS profil_droit (
     no_profil bigint NOT NULL REFERENCES profil(no_profil) ON DELETE CASCADE,
     droit     text NOT NULL,
@@ -93,13 +91,11 @@ ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
   ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
-CREATE TABLE IF NOT EXISTS utilisateur (
-    no_utilisateur bigint PRIMARY KEY,
-    login          text NOT NULL UNIQUE,
-    nom            text NOT NULL DEFAULT '',
-    no_profil      bigint NOT NULL REFERENCES profil(no_profil),
-    actif          boolean NOT NULL DEFAULT true
-);
+CREATE TABLE IF NOT EXISTS utilisateur (no_utilisateur bigint PRIMARY KEY);
+ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
+  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
 -- Default rows: the administrator profile (every right) and its user "admin".
 INSERT INTO profil (no_profil, nom) VALUES (16384, 'Administrateur') ON CONFLICT DO NOTHING;
 INSERT INTO profil_droit (no_profil, droit)
@@ -120,11 +116,9 @@ CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
-CREATE TABLE IF NOT EXISTS param_maj_polaris (
-    no_param_maj   bigint PRIMARY KEY,
-    version_wanted text NOT NULL DEFAULT '',
-    date_wanted    timestamp
-);
+CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
+ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
@@ -211,7 +205,6 @@ CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
 ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
   ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
 ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
   ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 
@@ -1827,177 +1820,53 @@ DO $$ BEGIN IF (SELECT last_value FROM polaris_no) < 49152 THEN PERFORM setval('
 -- ---------------------------------------------------------------------------------------------
 
 -- Tasks between stores (norteRo.Metier.MetierTask).
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
-ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
-  ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint, ADD COLUMN IF NOT EXISTS no_barreent bigint,
-  ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS date_modif timestamp,
-  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS urllog text,
-  ADD COLUMN IF NOT EXISTS traite boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS traite2 boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Product seasons (norteRo.Metier.BaseSetup.MetierSaison).
-CREATE TABLE IF NOT EXISTS saison (no_saison bigint PRIMARY KEY);
-ALTER TABLE saison ADD COLUMN IF NOT EXISTS libelle text,
-  ADD COLUMN IF NOT EXISTS quarantaine boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
 -- Sales targets per store and day / per salesperson and day (MetierObjectifMagasin/Vendeur).
-CREATE TABLE IF NOT EXISTS objectif (no_objectif bigint PRIMARY KEY);
-ALTER TABLE objectif ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS date_vte date,
-  ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
-CREATE TABLE IF NOT EXISTS objectifs_vendeur (no_objectifs_vendeur bigint PRIMARY KEY);
-ALTER TABLE objectifs_vendeur ADD COLUMN IF NOT EXISTS no_vendeur bigint,
-  ADD COLUMN IF NOT EXISTS date_vte date, ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
 
 -- Parameter values per location: whole base, store, station (poste = station name).
 -- Keys are the parameter names in lower case.
-CREATE TABLE IF NOT EXISTS params_global (no_params_global bigint PRIMARY KEY);
-ALTER TABLE params_global ADD COLUMN IF NOT EXISTS params_key text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS params_value text;
-CREATE TABLE IF NOT EXISTS params_magasin (
-  no_params_magasin bigint PRIMARY KEY,
-  no_magasin bigint NOT NULL,
-  params_key text NOT NULL,
-  params_value text,
-  quarantaine integer NOT NULL DEFAULT 0,
-  UNIQUE (no_magasin, params_key)
-);
-CREATE TABLE IF NOT EXISTS params_poste (
-  no_params_poste bigint PRIMARY KEY,
-  poste text NOT NULL,
-  params_key text NOT NULL,
-  params_value text,
-  UNIQUE (poste, params_key)
-);
 
 -- Scheduled tasks: one row per task label with its stored arguments and last result.
-CREATE TABLE IF NOT EXISTS crontache (no_crontache bigint PRIMARY KEY);
-ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS args text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL DEFAULT 16384,
-  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true,
-  ADD COLUMN IF NOT EXISTS derniere_execution timestamp,
-  ADD COLUMN IF NOT EXISTS derniere_execution_ok timestamp,
-  ADD COLUMN IF NOT EXISTS erreur boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
 
 -- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
-CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
-ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
 
 -- 008_Filters (kept last: it only adds its columns to tables created above): the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
 -- functions of the RFS categories. Tables other parts also use get their columns with
 -- ADD COLUMN IF NOT EXISTS, so that every part's columns are there whatever the order.
 -- ---------------------------------------------------------------------------------------------
-CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY);
 ALTER TABLE pays ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY);
 ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
 ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
   ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
-ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ville text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 -- _view_magasinc and _view_magasind (the stores as credit / debit side) are created above (006).
 CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
-CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY);
-ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
 ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS no_adresses bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS adresses (no_adresses bigint PRIMARY KEY);
 ALTER TABLE adresses ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS ville text;
-CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
-ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS chef boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS collection (no_collection bigint PRIMARY KEY);
 ALTER TABLE collection ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS date_debut timestamp,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
-ALTER TABLE fournisseur ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY);
 ALTER TABLE marque ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY);
-ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY);
-ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY);
-ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY);
-ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY);
-ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_niveau integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
-  ADD COLUMN IF NOT EXISTS terminal boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY);
-ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classification bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
   ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
   ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
   ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY);
-ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS pva numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvb numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pvc numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvd numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pve numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvf numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS tmpmodele (no_tmpmodele bigint PRIMARY KEY);
-ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS modele jsonb NOT NULL DEFAULT '{}', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY);
-ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS caisse integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
-  ADD COLUMN IF NOT EXISTS no_typecarte bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtent (no_mvtent bigint PRIMARY KEY);
-ALTER TABLE mvtent ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin bigint PRIMARY KEY);
-ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
-ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
-ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
-  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 
 -- Label of a classification node as lists show it: "<code> - <label>" (the label alone when the
 -- code is empty).
-CREATE OR REPLACE FUNCTION classLibelle(coderef text, libelle text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN COALESCE(coderef, '') = '' THEN COALESCE(libelle, '') ELSE coderef || ' - ' || COALESCE(libelle, '') END
-$$;
 -- a, sep, b joined; the separator only when both sides are present.
-CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
-$$;
 -- Every classification number under the given nodes (the nodes themselves included), so that a
 -- filter on a rayon also keeps the articles classified in its families and sub-families.
-CREATE OR REPLACE FUNCTION getsnoclassificationsfull(nos bigint[]) RETURNS bigint[] LANGUAGE sql STABLE AS $$
-  WITH RECURSIVE arbre(no) AS (
-    SELECT unnest(nos)
-    UNION
-    SELECT c.no_classification FROM classification AS c JOIN arbre AS a ON c.no_classificationlien = a.no
-  )
-  SELECT COALESCE(array_agg(no), ARRAY[]::bigint[]) FROM arbre
-$$;
 -- Data filters forced on the sessions of a profile (saved filter XML of 008; '' = none).
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS filtre_xml text NOT NULL DEFAULT '';
 
@@ -2107,11 +1976,8 @@ ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL D
   ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';
-CREATE TABLE IF NOT EXISTS audit_nf525 (
-    no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-    date_audit timestamp NOT NULL DEFAULT now(),
-    code integer NOT NULL,
-    evenement text NOT NULL DEFAULT '',
-    descriptif text NOT NULL DEFAULT '',
-    source text NOT NULL DEFAULT ''
-);
+CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
+  ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';
