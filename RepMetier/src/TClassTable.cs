@@ -78,8 +78,24 @@ namespace RepMetier
         void Construction()
         {
             _Comportement = new Comportement(_RefTable);
-            _RefTable.RaiseConstruction(this);
+            _EnConstruction = true;
+            try
+            {
+                _RefTable.RaiseConstruction(this);
+            }
+            finally
+            {
+                _EnConstruction = false;
+            }
         }
+
+        bool _EnConstruction;
+
+        /// <summary>
+        /// Vrai quand une valeur a été donnée à la ligne hors de sa construction : une ligne liée
+        /// nouvelle (référence non trouvée) n'est insérée que si elle a été remplie.
+        /// </summary>
+        bool _Remplie;
 
         #region Description
 
@@ -126,6 +142,7 @@ namespace RepMetier
             set
             {
                 _Valeurs[Colonne] = ConvertirPourColonne(Colonne, value);
+                if (!_EnConstruction) _Remplie = true;
                 Metier?.RaiseMiseAJourVariable(this, Colonne);
             }
         }
@@ -457,17 +474,20 @@ namespace RepMetier
         protected virtual void ConstructionWrite(Fields Fields, List<Instruction> EnCours, int Pos, bool ErreurStop)
         {
             string cle = _Comportement.NomNo_Interne;
+            var sansCle = Fields.Where(f => !string.Equals(f.Name, cle, StringComparison.OrdinalIgnoreCase)).ToList();
+            // The subclasses that add instructions read the row's number from Fields (ReturnObject).
+            if (cle != null && Fields.ReturnObject(cle) == null) Fields.Add(new MagicField(cle, this[cle] ?? "", MagicNumber));
             if (IsCreation)
             {
                 var champs = new List<Field> { new MagicField(cle, this[cle] ?? "", MagicNumber) };
-                champs.AddRange(Fields.Where(f => !string.Equals(f.Name, cle, StringComparison.OrdinalIgnoreCase)));
+                champs.AddRange(sansCle);
                 if (_RefTable.TypeInsWrite == TypeInsWrite.TYPE_INSERTTOUPDATE)
                     _Instruction = new InstInsertToUpdateMagic(Table, champs);
                 else
                     _Instruction = new InsInsertMagic(Table, champs.ToArray());
             }
             else
-                _Instruction = new InsUpdateMagic(Table, Fields, MagicNumber);
+                _Instruction = new InsUpdateMagic(Table, sansCle, MagicNumber);
             _Instruction.ErreurStop = ErreurStop;
             EnCours.Add(_Instruction);
         }
@@ -519,7 +539,8 @@ namespace RepMetier
                 if (!IsCreation && PeutEcrire) Liste.Add(new InstructionDelete(Table, MagicNumber) { ErreurStop = ErreurStop });
                 return;
             }
-            if (PeutEcrire)
+            bool lieeVide = IsCreation && _Parent != null && _ParentList == null && !_Remplie && _AutoCalculs.Count == 0;
+            if (PeutEcrire && !lieeVide)
             {
                 var champs = ChampsAEcrire();
                 AjouteCles(champs, schema);
@@ -556,7 +577,7 @@ namespace RepMetier
             foreach (var l in _Liees)
             {
                 string cl = l._Comportement.NomNo_Interne;
-                if (Schema != null && Schema.ExisteColonne(Table, cl) && this[cl] == null && l.IsCreation && !l.IsDeleted && l.IsModification)
+                if (Schema != null && Schema.ExisteColonne(Table, cl) && this[cl] == null && l.IsCreation && !l.IsDeleted && l._Remplie)
                 {
                     Champs.RemoveAll(f => f.Name == cl);
                     Champs.Add(new MagicField(cl, "", l.MagicNumber));
