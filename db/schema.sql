@@ -4,6 +4,72 @@
 CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 
 -- ---------------------------------------------------------------------------------------------
+-- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks (H4)
+-- ---------------------------------------------------------------------------------------------
+
+-- Tasks between stores (norteRo.Metier.MetierTask).
+CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
+ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
+  ADD COLUMN IF NOT EXISTS no_mvtmagasin bigint, ADD COLUMN IF NOT EXISTS no_ligvte bigint,
+  ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint, ADD COLUMN IF NOT EXISTS no_barreent bigint,
+  ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS date_modif timestamp,
+  ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS urllog text,
+  ADD COLUMN IF NOT EXISTS traite boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS traite2 boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+
+-- Product seasons (norteRo.Metier.BaseSetup.MetierSaison).
+CREATE TABLE IF NOT EXISTS saison (no_saison bigint PRIMARY KEY);
+ALTER TABLE saison ADD COLUMN IF NOT EXISTS libelle text,
+  ADD COLUMN IF NOT EXISTS quarantaine boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+
+-- Sales targets per store and day / per salesperson and day (MetierObjectifMagasin/Vendeur).
+CREATE TABLE IF NOT EXISTS objectif (no_objectif bigint PRIMARY KEY);
+ALTER TABLE objectif ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS date_vte date,
+  ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
+CREATE TABLE IF NOT EXISTS objectifs_vendeur (no_objectifs_vendeur bigint PRIMARY KEY);
+ALTER TABLE objectifs_vendeur ADD COLUMN IF NOT EXISTS no_vendeur bigint,
+  ADD COLUMN IF NOT EXISTS date_vte date, ADD COLUMN IF NOT EXISTS ca_prev numeric(15,4);
+
+-- Parameter values per location: whole base, store, station (poste = station name).
+-- Keys are the parameter names in lower case.
+CREATE TABLE IF NOT EXISTS params_global (no_params_global bigint PRIMARY KEY);
+ALTER TABLE params_global ADD COLUMN IF NOT EXISTS params_key text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS params_value text;
+CREATE TABLE IF NOT EXISTS params_magasin (
+  no_params_magasin bigint PRIMARY KEY,
+  no_magasin bigint NOT NULL,
+  params_key text NOT NULL,
+  params_value text,
+  quarantaine integer NOT NULL DEFAULT 0,
+  UNIQUE (no_magasin, params_key)
+);
+CREATE TABLE IF NOT EXISTS params_poste (
+  no_params_poste bigint PRIMARY KEY,
+  poste text NOT NULL,
+  params_key text NOT NULL,
+  params_value text,
+  UNIQUE (poste, params_key)
+);
+
+-- Scheduled tasks: one row per task label with its stored arguments and last result.
+CREATE TABLE IF NOT EXISTS crontache (no_crontache bigint PRIMARY KEY);
+ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS args text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL DEFAULT 16384,
+  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true,
+  ADD COLUMN IF NOT EXISTS derniere_execution timestamp,
+  ADD COLUMN IF NOT EXISTS derniere_execution_ok timestamp,
+  ADD COLUMN IF NOT EXISTS erreur boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
+
+-- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
+CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
+ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
+
 -- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
 -- A profile groups users of one store; its rights are held by name (the CSTRights names).
@@ -65,6 +131,7 @@ ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT N
 CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
+
 CREATE TABLE IF NOT EXISTS param_maj_polaris (
     no_param_maj   bigint PRIMARY KEY,
     version_wanted text NOT NULL DEFAULT '',
@@ -1818,6 +1885,7 @@ CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
 ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
   ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
 ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
   ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 

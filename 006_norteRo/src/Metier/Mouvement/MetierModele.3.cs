@@ -13,7 +13,7 @@ using RepGestionSQL;
 using RepMetier;
 using RepGestionBase.Replication;
 using RepCommon;
-using RepCommon.Constantes;
+using static RepCommon.Constantes;
 using RepMetier.CMetier;
 using PlugIns;
 using VReport;
