@@ -81,6 +81,12 @@ CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
   ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
+CREATE TABLE IF NOT EXISTS profil (
+    no_profil   bigint PRIMARY KEY,
+    nom         text NOT NULL DEFAULT '',
+    no_magasin  bigint NOT NULL DEFAULT 16384,
+    no_rev_user bigint NOT NULL DEFAULT 16384
+);
 CREATE TABLE IF NOT EXISTS profil_droit (
     no_profil bigint NOT NULL REFERENCES profil(no_profil) ON DELETE CASCADE,
     droit     text NOT NULL,
@@ -96,6 +102,13 @@ ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
   ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
+CREATE TABLE IF NOT EXISTS utilisateur (
+    no_utilisateur bigint PRIMARY KEY,
+    login          text NOT NULL UNIQUE,
+    nom            text NOT NULL DEFAULT '',
+    no_profil      bigint NOT NULL REFERENCES profil(no_profil),
+    actif          boolean NOT NULL DEFAULT true
+);
 -- Default rows: the administrator profile (every right) and its user "admin".
 INSERT INTO profil (no_profil, nom) VALUES (16384, 'Administrateur') ON CONFLICT DO NOTHING;
 INSERT INTO profil_droit (no_profil, droit)
@@ -112,6 +125,9 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES (16384, '
 
 -- Planned update of the program (About window / UpdateWindow): one row, 16384.
 -- date_wanted NULL with version_wanted set: that version is ignored; 0001-01-01: the update is running.
+CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
+ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
