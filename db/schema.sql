@@ -116,9 +116,6 @@ CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
-CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
-ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
@@ -1815,6 +1812,12 @@ INSERT INTO theme (no_theme, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
 INSERT INTO groupetheme (no_groupetheme, libelle) VALUES (16384, '') ON CONFLICT DO NOTHING;
 DO $$ BEGIN IF (SELECT last_value FROM polaris_no) < 49152 THEN PERFORM setval('polaris_no', 49152, false); END IF; END $$;
 
+-- System-information lists the profiles subscribe to (ralrifen_Systeme.IMail.MetierMsg.SystemSend:
+-- the stock alerts of ScanStockIdealAlerts...) and the address the messages go to.
+CREATE TABLE IF NOT EXISTS profil_infosyst (no_profil_infosyst bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE profil_infosyst ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUMN IF NOT EXISTS type_info integer NOT NULL DEFAULT 0;
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS mail text;
+
 -- end of 006_norteRo
 -- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks (H4)
 -- ---------------------------------------------------------------------------------------------
@@ -1971,11 +1974,6 @@ ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_cpt_compte bigint;
 ALTER TABLE cpt_liencomptarfs ADD COLUMN IF NOT EXISTS no_sous_famille bigint;
 
 -- NF525 audit trail kept in the database (RepGestionBase.PisteAuditNF525, fed by ULog.NF525).
-CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';
 CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
   ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
