@@ -121,6 +121,91 @@ $$;
 -- Version of each table/file of the base (SqlConnectionsPool.ForceRemiseAJour upserts on nomtable).
 CREATE TABLE IF NOT EXISTS tableversion (nomtable varchar(128) PRIMARY KEY);
 ALTER TABLE tableversion ADD COLUMN IF NOT EXISTS version numeric(18,4) NOT NULL DEFAULT 0;
+-- Tasks between stores (norteRo.Metier.MetierTask).
+CREATE TABLE IF NOT EXISTS task (
+  no_task bigint PRIMARY KEY,
+  no_magasin bigint,
+  no_profil bigint,
+  no_mvtmagasin bigint,
+  no_ligvte bigint,
+  no_si_entcdecli bigint,
+  no_barreent bigint,
+  typeent integer NOT NULL DEFAULT 0,
+  date_modif timestamp,
+  libelle text,
+  urllog text,
+  traite boolean NOT NULL DEFAULT false,
+  traite2 boolean NOT NULL DEFAULT false,
+  quarantaine integer NOT NULL DEFAULT 0,
+  t_lastmodif timestamp DEFAULT now()
+);
+
+-- Product seasons (norteRo.Metier.BaseSetup.MetierSaison).
+CREATE TABLE IF NOT EXISTS saison (
+  no_saison bigint PRIMARY KEY,
+  libelle text,
+  quarantaine boolean NOT NULL DEFAULT false,
+  t_lastmodif timestamp DEFAULT now()
+);
+
+-- Sales targets per store and day / per salesperson and day (MetierObjectifMagasin/Vendeur).
+CREATE TABLE IF NOT EXISTS objectif (
+  no_objectif bigint PRIMARY KEY,
+  no_magasin bigint,
+  date_vte date,
+  ca_prev numeric(15,4)
+);
+CREATE TABLE IF NOT EXISTS objectifs_vendeur (
+  no_objectifs_vendeur bigint PRIMARY KEY,
+  no_vendeur bigint,
+  date_vte date,
+  ca_prev numeric(15,4)
+);
+
+-- Parameter values per location: whole base, store, station (poste = station name).
+-- Keys are the parameter names in lower case.
+CREATE TABLE IF NOT EXISTS params_global (
+  no_params_global bigint PRIMARY KEY,
+  params_key text NOT NULL UNIQUE,
+  params_value text
+);
+CREATE TABLE IF NOT EXISTS params_magasin (
+  no_params_magasin bigint PRIMARY KEY,
+  no_magasin bigint NOT NULL,
+  params_key text NOT NULL,
+  params_value text,
+  quarantaine integer NOT NULL DEFAULT 0,
+  UNIQUE (no_magasin, params_key)
+);
+CREATE TABLE IF NOT EXISTS params_poste (
+  no_params_poste bigint PRIMARY KEY,
+  poste text NOT NULL,
+  params_key text NOT NULL,
+  params_value text,
+  UNIQUE (poste, params_key)
+);
+
+-- Scheduled tasks: one row per task label with its stored arguments and last result.
+CREATE TABLE IF NOT EXISTS crontache (
+  no_crontache bigint PRIMARY KEY,
+  libelle text NOT NULL UNIQUE,
+  args text NOT NULL DEFAULT '',
+  no_profil bigint NOT NULL DEFAULT 16384,
+  actif boolean NOT NULL DEFAULT true,
+  derniere_execution timestamp,
+  derniere_execution_ok timestamp,
+  erreur boolean NOT NULL DEFAULT false,
+  message text NOT NULL DEFAULT ''
+);
+
+-- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
+CREATE TABLE IF NOT EXISTS crondateref (
+  no_crondateref bigint PRIMARY KEY,
+  nom text NOT NULL UNIQUE,
+  date_ref timestamp NOT NULL
+);
+
+-- ---------------------------------------------------------------------------------------------
 -- Start of the program (001): users, profiles and their rights (H2)
 -- A profile groups users of one store; its rights are held by name (the CSTRights names).
 CREATE TABLE IF NOT EXISTS profil (
@@ -3828,6 +3913,8 @@ DO $$ BEGIN IF (SELECT last_value FROM polaris_no) < 49152 THEN PERFORM setval('
 -- end of 006_norteRo
 
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
+-- ---------------------------------------------------------------------------------------------
+-- 008_Filters (kept last: it only adds its columns to tables created above): the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
 -- functions of the RFS categories. Tables other parts also use get their columns with
 -- ADD COLUMN IF NOT EXISTS, so that every part's columns are there whatever the order.
@@ -3841,11 +3928,19 @@ ALTER TABLE monnaie ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD 
 CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
 ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
   ADD COLUMN IF NOT EXISTS no_monnaie bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY);
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
+  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS ville text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT no_magasin AS no_magasinf7, code_magasin, nom, ville, no_societe, quarantaine FROM magasin;
+-- _view_magasinc and _view_magasind (the stores as credit / debit side) are created above (006).
+CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
 CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY);
 ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
@@ -3856,6 +3951,11 @@ CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '',
+ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS chef boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
@@ -3866,6 +3966,15 @@ CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY, libelle
 CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine smallint NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine smallint NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine smallint NOT NULL DEFAULT 0);
+ALTER TABLE marque ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY);
+ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY);
+ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY);
+ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY);
+ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY);
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_niveau integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
@@ -3875,6 +3984,7 @@ ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT 
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS code text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
   ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
   ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
@@ -4155,108 +4265,3 @@ ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
 CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
 ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
-
--- ---------------------------------------------------------------------------------------------
--- 008_Filters (kept last: it only adds its columns to tables created above): the tables the built-in filter categories read (Categories/*.xml), the 19 tables
--- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
--- functions of the RFS categories. Tables other parts also use get their columns with
--- ADD COLUMN IF NOT EXISTS, so that every part's columns are there whatever the order.
--- ---------------------------------------------------------------------------------------------
-CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY);
-ALTER TABLE pays ADD COLUMN IF NOT EXISTS pays text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY);
-ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS nom text, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS societe (no_societe bigint PRIMARY KEY);
-ALTER TABLE societe ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS magasin (no_magasin bigint PRIMARY KEY);
-ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ville text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_societe bigint, ADD COLUMN IF NOT EXISTS no_pays bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
--- _view_magasinc and _view_magasind (the stores as credit / debit side) are created above (006).
-CREATE OR REPLACE VIEW _view_magasinf7 AS SELECT m.no_magasin AS no_magasinf7, m.* FROM magasin AS m;
-CREATE TABLE IF NOT EXISTS vendeur (no_vendeur bigint PRIMARY KEY);
-ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
-ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
-ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
-ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS chef boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur bigint PRIMARY KEY);
-ALTER TABLE fournisseur ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY);
-ALTER TABLE marque ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 bigint PRIMARY KEY);
-ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 bigint PRIMARY KEY);
-ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 bigint PRIMARY KEY);
-ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 bigint PRIMARY KEY);
-ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS classification (no_classification bigint PRIMARY KEY);
-ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_niveau integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_coderef text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classificationlien bigint,
-  ADD COLUMN IF NOT EXISTS terminal boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY);
-ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_classification bigint,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS modele (no_modele bigint PRIMARY KEY);
-ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_sous_famille bigint,
-  ADD COLUMN IF NOT EXISTS no_classification bigint, ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS no_categorie2 bigint,
-  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS no_categorie4 bigint,
-  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS critmod (no_critmod bigint PRIMARY KEY);
-ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_modele bigint, ADD COLUMN IF NOT EXISTS pva numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvb numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pvc numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvd numeric(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS pve numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS pvf numeric(14,2) NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS propriete1 text, ADD COLUMN IF NOT EXISTS propriete2 text, ADD COLUMN IF NOT EXISTS propriete3 text,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS tmpmodele (no_tmpmodele bigint PRIMARY KEY);
-ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS modele jsonb NOT NULL DEFAULT '{}', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS entvte (no_entvte bigint PRIMARY KEY);
-ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS caisse integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS no_vendeur bigint, ADD COLUMN IF NOT EXISTS no_membre bigint,
-  ADD COLUMN IF NOT EXISTS no_typecarte bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtent (no_mvtent bigint PRIMARY KEY);
-ALTER TABLE mvtent ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_fournisseur bigint,
-  ADD COLUMN IF NOT EXISTS date_ent timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin bigint PRIMARY KEY);
-ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_mvtent bigint, ADD COLUMN IF NOT EXISTS typeent integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS datevaleur timestamp, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS ligtra (no_ligtra bigint PRIMARY KEY);
-ALTER TABLE ligtra ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_magasinlien bigint,
-  ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS task (no_task bigint PRIMARY KEY);
-ALTER TABLE task ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_vendeur bigint,
-  ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
-
--- Label of a classification node as lists show it: "<code> - <label>" (the label alone when the
--- code is empty).
-CREATE OR REPLACE FUNCTION classLibelle(coderef text, libelle text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN COALESCE(coderef, '') = '' THEN COALESCE(libelle, '') ELSE coderef || ' - ' || COALESCE(libelle, '') END
-$$;
--- a, sep, b joined; the separator only when both sides are present.
-CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
-$$;
--- Every classification number under the given nodes (the nodes themselves included), so that a
--- filter on a rayon also keeps the articles classified in its families and sub-families.
-CREATE OR REPLACE FUNCTION getsnoclassificationsfull(nos bigint[]) RETURNS bigint[] LANGUAGE sql STABLE AS $$
-  WITH RECURSIVE arbre(no) AS (
-    SELECT unnest(nos)
-    UNION
-    SELECT c.no_classification FROM classification AS c JOIN arbre AS a ON c.no_classificationlien = a.no
-  )
-  SELECT COALESCE(array_agg(no), ARRAY[]::bigint[]) FROM arbre
-$$;
