@@ -34,7 +34,7 @@ namespace Polaris
             SqlConnectionsPool pool = reglages.Base.CreatePool();
             Pool = pool;
             SGBDM.ListeConnexions = pool;
-            RepEnvironment.Current = new RepEnvironment(pool, null) { IOLicence = SGBDM.Replicateur.CurrentLicence, Daemon = false };
+            RepEnvironment.Current = new RepEnvironment(pool, null) { IOLicence = SGBDM.Replicateur.CurrentLicence };
             SGBDM.FournisseurConnexion = delegate (TemplateObjet.ProgressTraitment t)
             {
                 return pool.GetConnection(t ?? new TemplateObjet.ProgressTraitment());
