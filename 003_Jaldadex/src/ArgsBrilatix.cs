@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using AvControls;
 using AvForm;
 using AvTextBox;
 using Browse;
@@ -10,9 +9,7 @@ using CronDesigner.LocalControls;
 using Listes;
 using RepGestionBase.Utilitaire.TacheCron;
 using velleMex;
-using velleMex.ImportDataSG;
 using RepCommon;
-using RepCommon.ExceptionHandle;
 using TemplateObjet;
 using VegaControl;
 
