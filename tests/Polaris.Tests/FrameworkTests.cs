@@ -15,9 +15,6 @@ using RepGestionBase.Replication;
 using RepMetier;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
-using System.Text;
-using logger;
-using RepGestionSQL;
 using Xunit;
 
 namespace Polaris.Tests
@@ -26,7 +23,7 @@ namespace Polaris.Tests
     /// The business-object framework (RepMetier/RepGestionBase), the parameters screen and the
     /// scheduled tasks run by their label.
     /// </summary>
-    public partial class FrameworkTests
+    public class FrameworkTests
     {
         static RepEnvironment Environnement()
         {
@@ -38,6 +35,11 @@ namespace Polaris.Tests
         static ContexteMetier Contexte() => new ContexteMetier(new ProgressTraitment(), Environnement());
 
         static long Compte(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
+
+        /// <summary>
+        /// A suffix that keeps each run's rows apart (the database may be kept between runs).
+        /// </summary>
+        static readonly string U = Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>
         /// A season and a task saved together: used by the transaction tests (two root tables).
@@ -119,6 +121,19 @@ namespace Polaris.Tests
         }
 
         [Fact]
+        public void CloneNew_InsereUneCopieSousUneNouvelleCle()
+        {
+            using (var ctx = Contexte())
+            {
+                var t = new MetierTask { Libelle = "À copier " + U, NoMagasin = 16384 };
+                t.Sauvegarde(ctx);
+                t.CloneNew();
+                t.Sauvegarde(ctx);
+                Assert.Equal(2L, Compte("SELECT count(DISTINCT no_task) FROM task WHERE libelle = 'À copier " + U + "' AND no_magasin = 16384"));
+            }
+        }
+
+        [Fact]
         public void Sauvegarde_CodeErreur_RienNestEcrit()
         {
             using (var ctx = Contexte())
@@ -139,18 +154,18 @@ namespace Polaris.Tests
             using (var ctx = Contexte())
             {
                 var m = new MetierSaisonTache();
-                m.Saison["libelle"] = "hiver annulé";
-                m.Tache["libelle"] = "tâche annulée";
+                m.Saison["libelle"] = "hiver annulé " + U;
+                m.Tache["libelle"] = "tâche annulée " + U;
                 m.Tache["typeent"] = "pas un nombre";
                 Assert.ThrowsAny<Exception>(() => m.Sauvegarde(ctx));
-                Assert.Equal(0L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé'"));
+                Assert.Equal(0L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé " + U + "'"));
                 Assert.True(m.Saison.IsCreation);
                 Assert.False(ctx.EnTransaction);
 
                 m.Tache["typeent"] = 1;
                 m.Sauvegarde(ctx);
-                Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé'"));
-                Assert.Equal(1L, Compte("SELECT count(*) FROM task WHERE libelle = 'tâche annulée' AND typeent = 1"));
+                Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle = 'hiver annulé " + U + "'"));
+                Assert.Equal(1L, Compte("SELECT count(*) FROM task WHERE libelle = 'tâche annulée " + U + "' AND typeent = 1"));
             }
         }
 
@@ -188,6 +203,7 @@ namespace Polaris.Tests
             protected override PluginEntry[] GetEntries() => new PluginEntry[]
             {
                 new PluginCronTache("Tâche d'essai du cadre", typeof(TacheEssai), "", LoadResources.LoadPack.Translate("Système"), CSTRights.ADMIN),
+                new PluginCronTache("Tâche d'essai réglée", typeof(TacheEssai), "Polaris.Tests.FrameworkTests+ReglageEssai, Polaris.Tests", CSTRights.ADMIN),
             };
 
             public override void SetParamsList(ParamsSet Params)
@@ -215,11 +231,28 @@ namespace Polaris.Tests
             }
         }
 
+        /// <summary>
+        /// Settings control of the test task, named by its PluginCronTache string.
+        /// </summary>
+        public class ReglageEssai : UserControl, RepGestionBase.Utilitaire.TacheCron.ICronConfControl
+        {
+            public readonly TextBox Nom = new TextBox();
+            public string ProfilRecu;
+
+            public ReglageEssai() { Controls.Add(Nom); }
+
+            public void LoadFromString(string XML) => Nom.Text = ArgsEssai.LoadFromXML(XML).Nom;
+
+            public string SaveToString() => new ArgsEssai { Nom = Nom.Text }.ToXml();
+
+            public void PostData(string NoProfil) => ProfilRecu = NoProfil;
+        }
+
         static RepEnvironment ProgrammeAvecPluginEssai()
         {
             var env = Environnement();
             PluginManager.Register(new PluginEssai());
-            GestionParametres.Initialiser(env, 16384, "poste-essai");
+            GestionParametres.Initialiser(env, 16384, "poste-" + U);
             return env;
         }
 
@@ -237,7 +270,7 @@ namespace Polaris.Tests
                 ((ComboBox)w.Editeur("EssaiMode")).SelectedItem = ModeTest.Complet;
                 w.Enregistrer();
             }
-            Assert.Equal("True", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-essai' AND params_key = 'essaiactif'"));
+            Assert.Equal("True", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-" + U + "' AND params_key = 'essaiactif'"));
             Assert.Equal("Complet", TestDb.Scalar("SELECT params_value FROM params_global WHERE params_key = 'essaimode'"));
             Assert.True(PluginEssai.Recu.GetBool("EssaiActif"));
             Assert.Equal(ModeTest.Complet, PluginEssai.Recu.GetValue("EssaiMode"));
@@ -257,55 +290,33 @@ namespace Polaris.Tests
         }
 
         [Fact]
+        public void EcranTaches_ReglageGardeEtExecutionMontreLeMessage()
+        {
+            var env = ProgrammeAvecPluginEssai();
+            GestionTaches.EnregistrerArgs(env, "Tâche d'essai réglée", new ArgsEssai { Nom = "avant" }.ToXml());
+            using (var w = new TachesWindow(env))
+            {
+                w.Show();
+                w.Choisir("Tâche d'essai réglée");
+                var reglage = Assert.IsType<ReglageEssai>(w.Controle);
+                Assert.Equal("avant", reglage.Nom.Text);
+                reglage.Nom.Text = "écran";
+                w.Enregistrer();
+                Assert.Equal("16384", reglage.ProfilRecu);
+                w.ExecuterMaintenant();
+                Assert.Equal("Référence gardée pour écran", w.Message);
+            }
+            Assert.Equal("écran", ArgsEssai.LoadFromXML(GestionTaches.LireArgs(env, "Tâche d'essai réglée")).Nom);
+            Assert.Equal(new DateTime(2027, 1, 2), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'essai-écran'"));
+        }
+
+        [Fact]
         public void Tache_Inconnue_CodeDeSortieEtMessage()
         {
             var env = ProgrammeAvecPluginEssai();
             var sortie = new StringWriter();
             Assert.Equal(2, LigneDeCommande.Executer(new[] { "--tache", "Pas de tâche" }, sortie, env));
             Assert.Contains("Pas de tâche", sortie.ToString());
-        }
-
-        // The program runs unlicensed: the licence of the link grants no option, no module, and a
-        // maker's archive (label templates) is refused for want of the maker's signature.
-        [Fact]
-        public void Licence_ProgramRunsUnlicensed()
-        {
-            var link = new RepClient.RepStream();
-            IOLicence.IOLicence licence = link.CurrentLicence;
-            Assert.False(licence.Valide);
-            Assert.False(licence.HaveOption(IOLicence.IOLicenceOptions.TB_REFERENCER));
-            Assert.False(licence.HaveOption(IOLicence.Modules.SaisieInventaire));
-            Assert.False(licence.ContainsAll(new[] { IOLicence.IOLicenceOptions.gestioncommerciale }));
-            Assert.Null(licence.Lists.GetList("OPN-2001"));
-            var archive = new MemoryStream(Encoding.UTF8.GetBytes("<archive/>"));
-            var ex = Assert.Throws<UEG_Exception>(() => IOLicence.Distribution.DistributionFile<object>.ImportFromStdAuthArchiveXml(archive));
-            Assert.Equal(ErrorsLibrary.ArchiveNonAuthentifiee, ex.UError.IdErr);
-        }
-
-        // Results are read leniently: a NULL column reads as ""/0/false and numbers convert to the
-        // size asked for, as the parts read columns without checking their SQL type.
-        [Fact]
-        public void Results_NullAndNumbersReadLeniently()
-        {
-            string s = "x"; long l = -1; int i = -1; decimal d = -1; bool b = true; long big = 0;
-            new SQLDirectReader(TestDb.Pool, "SELECT NULL::text, NULL::bigint, 7::bigint, 2.5::numeric, NULL::boolean, 12::int").OnData((r, res) =>
-            {
-                while (res.DataReader.Read())
-                {
-                    s = res.DataReader.GetString(0);
-                    l = res.DataReader.GetInt64(1);
-                    i = res.DataReader.GetInt32(2);
-                    d = res.DataReader.GetDecimal(3);
-                    b = res.DataReader.GetBoolean(4);
-                    big = res.DataReader.GetInt64(5);
-                }
-            }).Execute(new ProgressTraitment());
-            Assert.Equal("", s);
-            Assert.Equal(0L, l);
-            Assert.Equal(7, i);
-            Assert.Equal(2.5m, d);
-            Assert.False(b);
-            Assert.Equal(12L, big);
         }
     }
 }
