@@ -1,8 +1,18 @@
+using System.Drawing.Imaging;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System;
+using Jaldadex;
 using NetworkLayer.Utilitaires;
 using PlugIns;
 using RepGestionBase.Utilitaire.TacheCron;
-using velleMex;
+using RepGestionBase;
+using TemplateObjet.ParamsControl;
+using TemplateObjet;
 using Xunit;
+using velleMex;
 
 namespace Polaris.Tests
 {
@@ -48,6 +58,74 @@ namespace Polaris.Tests
             Assert.Equal("", relu.CheminFichier);
             Assert.False(relu.DeleteServeur);
             Assert.True(relu.Archive);
+        }
+    }
+
+    /// <summary>Part 003_Jaldadex: "Top photos" (J1).</summary>
+    public class Part003TopPhotosTests
+    {
+        const long K = 7_300_000_000L; // keys of this test's rows
+
+        static void Donnees()
+        {
+            TestDb.Exec($"DELETE FROM detvte WHERE no_detvte BETWEEN {K} AND {K + 99}; DELETE FROM ligvte WHERE no_ligvte BETWEEN {K} AND {K + 99}; DELETE FROM entvte WHERE no_entvte BETWEEN {K} AND {K + 99};" +
+                $"DELETE FROM article WHERE no_article BETWEEN {K} AND {K + 99}; DELETE FROM critmod WHERE no_critmod BETWEEN {K} AND {K + 99}; DELETE FROM modele WHERE no_modele BETWEEN {K} AND {K + 99};" +
+                $"DELETE FROM listesequencephoto WHERE no_sequencephoto BETWEEN {K} AND {K + 99}; DELETE FROM photo WHERE no_photo BETWEEN {K} AND {K + 99};");
+            // Three models: A sells 5, B sells 9 (with a photo), C sells 2 but out of the period.
+            TestDb.Exec($"INSERT INTO modele (no_modele, code_modele, libelle) VALUES ({K + 1}, 'TPA', 'Robe A'), ({K + 2}, 'TPB', 'Veste B'), ({K + 3}, 'TPC', 'Jupe C');" +
+                $"INSERT INTO critmod (no_critmod, no_modele, no_sequencephoto) VALUES ({K + 1}, {K + 1}, NULL), ({K + 2}, {K + 2}, {K + 2}), ({K + 3}, {K + 3}, NULL);" +
+                $"INSERT INTO article (no_article, no_critmod) VALUES ({K + 1}, {K + 1}), ({K + 2}, {K + 2}), ({K + 3}, {K + 3});" +
+                $"INSERT INTO entvte (no_entvte, date_vte) VALUES ({K + 1}, '2031-03-10'), ({K + 2}, '2031-03-12'), ({K + 3}, '2031-04-01');" +
+                $"INSERT INTO ligvte (no_ligvte, no_entvte) VALUES ({K + 1}, {K + 1}), ({K + 2}, {K + 2}), ({K + 3}, {K + 3});" +
+                $"INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pvt) VALUES ({K + 1}, {K + 1}, {K + 1}, 3, 60), ({K + 2}, {K + 2}, {K + 1}, 2, 40)," +
+                $" ({K + 3}, {K + 1}, {K + 2}, 9, 450), ({K + 4}, {K + 3}, {K + 3}, 2, 30);" +
+                $"INSERT INTO listesequencephoto (no_sequencephoto, no_photo, index) VALUES ({K + 2}, {K + 2}, 0);");
+            byte[] png;
+            using (var b = new Bitmap(8, 8))
+            using (var ms = new MemoryStream())
+            {
+                using (var g = Graphics.FromImage(b)) g.Clear(Color.Red);
+                b.Save(ms, ImageFormat.Png);
+                png = ms.ToArray();
+            }
+            TestDb.Exec($"INSERT INTO photo (no_photo, md5, size, image) VALUES ({K + 2}, 'x', {png.Length}, decode('{Convert.ToBase64String(png)}', 'base64'))");
+        }
+
+        // J1: the menu entry of the "jaldadex" plug-in opens "Top photos", which lists the models
+        // of the period by quantity sold, with the model's photo (blank when it has none).
+        [Fact]
+        public void J1_TopPhotos_FromTheMenuEntry_ListsTheBestSellers()
+        {
+            RepEnvironment.Current = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
+            Donnees();
+            var plugin = new PluginParametrage();
+            Assert.Equal("jaldadex", plugin.SpecificsNeed);
+            var entree = plugin.Entries.OfType<VFormPluginEntry>().Single(e => e.Label.EndsWith("&Top photos"));
+            var f = (EditionsPhotoTop)entree.Open(null);
+            try
+            {
+                f.Du = new DateTime(2031, 3, 1);
+                f.Au = new DateTime(2031, 3, 31);
+                f.Calculer();
+                Assert.Equal(new[] { "TPB", "TPA" }, f.Lignes.Select(l => l.Code_Modele).ToArray());
+                Assert.Equal(9m, f.Lignes[0].Quantite);
+                Assert.Equal(100m, f.Lignes[1].ChiffreAffaires);
+                Assert.Equal(Color.Red.ToArgb(), ((Bitmap)f.Lignes[0].Photo).GetPixel(40, 40).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), ((Bitmap)f.Lignes[1].Photo).GetPixel(40, 40).ToArgb());
+                var liste = (ListView)f.Controls.Find("vListeTop", true)[0];
+                Assert.Equal("1. TPB Veste B (9)", liste.Items[0].Text);
+                Assert.Equal(2, liste.Items.Count);
+            }
+            finally { f.Close(); }
+        }
+
+        // A period that ends before it starts is refused.
+        [Fact]
+        public void J1_TopPhotos_PeriodReversed_Refused()
+        {
+            RepEnvironment.Current = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
+            using (var f = new EditionsPhotoTop { Du = new DateTime(2031, 3, 31), Au = new DateTime(2031, 3, 1) })
+                Assert.Throws<ArgumentException>(() => f.Calculer());
         }
     }
 }
