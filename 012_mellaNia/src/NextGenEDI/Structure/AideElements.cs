@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
 using System.Xml.Serialization;
-using RepCommon.Filtres;
-using RepCommon.Infos;
 
 using TemplateObjet;
 
