@@ -10,7 +10,6 @@ using ContexteMetier = RepGestionBase.ContexteMetier;
 using RepCommon;
 using TemplateObjet;
 using TemplateObjet.API;
-using Logs = TemplateObjet.API.Logs;
 using ralrifen_Systeme.Utilitaire;
 using NetworkLayer.Utilitaires;
 using ICSharpCode.SharpZipLib.Zip;
