@@ -77,6 +77,98 @@ namespace Polaris.Tests
             }
         }
 
+        /// <summary>
+        /// A size grid with its sizes (parent row and child rows carrying its key).
+        /// </summary>
+        class MetierGrille : CMetier
+        {
+            class Ref_LibTaille : TRefTable
+            {
+                public Ref_LibTaille() : base("libtaille")
+                {
+                    EvConstruction += (s, e) => e.Parent.SetLecture("ordre", 0);
+                }
+            }
+
+            class Ref_Grille : TRefTable
+            {
+                public Ref_Grille() : base("grille_taille")
+                {
+                    EvConstruction += (s, e) => new TClassTables(e.Parent, new Ref_LibTaille());
+                }
+            }
+
+            public TClassTable Grille;
+
+            protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier CC)
+            {
+                Grille = new TClassTable(Parent, new Ref_Grille(), CC);
+                return new[] { Grille };
+            }
+
+            public void Bloc() => BlockSauvegarde();
+
+            public static MetierGrille Charger(ContexteMetier C, long No)
+            {
+                var m = new MetierGrille();
+                m.Load(C, new ChampWhere("grille_taille", "grille_taille.no_grille_taille = " + No), new ChampWhere("libtaille", "", "libtaille.ordre"));
+                return m;
+            }
+        }
+
+        [Fact]
+        public void LignesFilles_PortentLaCleDuParent_ChargeesEtSupprimees()
+        {
+            using (var ctx = Contexte())
+            {
+                var m = new MetierGrille();
+                m.Grille["libelle"] = "grille " + U;
+                foreach (var (t, o) in new[] { ("M", 2), ("S", 1), ("L", 3) })
+                {
+                    var l = m.Grille.GetTables("libtaille").AddNewClassTable();
+                    l["libelle"] = t;
+                    l["ordre"] = o;
+                }
+                m.Sauvegarde(ctx);
+                long no = m.Grille.PrimaryKey;
+                Assert.Equal(3L, Compte($"SELECT count(*) FROM libtaille WHERE no_grille_taille = {no}"));
+
+                var lu = MetierGrille.Charger(ctx, no);
+                Assert.Equal(new[] { "S", "M", "L" }, lu.Grille.GetTables("libtaille").Select(l => (string)l["libelle"]).ToArray());
+                var tailles = lu.Grille.GetTables("libtaille");
+                tailles.Delete(tailles.First(l => (string)l["libelle"] == "M").MagicNumber);
+                tailles.First(l => (string)l["libelle"] == "L")["ordre"] = 2;
+                lu.Sauvegarde(ctx);
+                Assert.Equal("S,L", TestDb.Scalar($"SELECT string_agg(libelle, ',' ORDER BY ordre) FROM libtaille WHERE no_grille_taille = {no}"));
+            }
+        }
+
+        [Fact]
+        public void SauvegardeParBlocs_RollBackAnnuleTousLesBlocs()
+        {
+            using (var ctx = Contexte())
+            {
+                var m = new MetierGrille();
+                m.BeginTransation(ctx, true, true);
+                m.Grille["libelle"] = "blocs " + U;
+                m.Bloc();
+                m.Grille.GetTables("libtaille").AddNewClassTable()["libelle"] = "XL";
+                m.Bloc();
+                long no = m.Grille.PrimaryKey;
+                m.RollBack();
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM grille_taille WHERE no_grille_taille = {no}"));
+
+                var n = new MetierGrille();
+                n.BeginTransation(ctx, true, true);
+                n.Grille["libelle"] = "blocs validés " + U;
+                n.Bloc();
+                n.Grille.GetTables("libtaille").AddNewClassTable()["libelle"] = "XL";
+                n.Bloc();
+                n.Commit();
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM libtaille WHERE no_grille_taille = {n.Grille.PrimaryKey} AND libelle = 'XL'"));
+            }
+        }
+
         [Fact]
         public void MetierTask_SauvegardeEtRecharge()
         {
@@ -190,6 +282,21 @@ namespace Polaris.Tests
             }
         }
 
+        [Fact]
+        public void SGBDM_SendToReplicateur_Code250OuErreurSansEcriture()
+        {
+            Environnement();
+            var ok = LienSGBDM.SGBDM.SendToReplicateur(new ProgressTraitment(), new Instructions { new InstructionInsert("saison", new Field("no_saison", ""), new Field("libelle", "rep " + U)) });
+            Assert.Equal(250, ok.AnswerCode);
+            var ko = LienSGBDM.SGBDM.SendToReplicateur(new ProgressTraitment(), new Instructions
+            {
+                new InstructionInsert("saison", new Field("libelle", "rep refusé " + U)),
+                new InstSQL("UPDATE table_absente SET x = 1"),
+            });
+            Assert.NotEqual(250, ko.AnswerCode);
+            Assert.Equal(1L, Compte("SELECT count(*) FROM saison WHERE libelle LIKE 'rep %" + U + "'"));
+        }
+
         // ---- Parameters screen and scheduled tasks, through a plug-in as the program loads it ----
 
         public enum ModeTest { Aucun, Complet }
@@ -203,6 +310,7 @@ namespace Polaris.Tests
             protected override PluginEntry[] GetEntries() => new PluginEntry[]
             {
                 new PluginCronTache("Tâche d'essai du cadre", typeof(TacheEssai), "", LoadResources.LoadPack.Translate("Système"), CSTRights.ADMIN),
+                new PluginMAJTraitment("MAJESSAI", typeof(MAJEssai), CSTRights.ADMIN),
                 new PluginCronTache("Tâche d'essai réglée", typeof(TacheEssai), "Polaris.Tests.FrameworkTests+ReglageEssai, Polaris.Tests", CSTRights.ADMIN),
             };
 
@@ -228,6 +336,27 @@ namespace Polaris.Tests
             {
                 CronTache.InserDateRef(ctx, "essai-" + _Configuration.Nom, new DateTime(2027, 1, 2));
                 OutArgs.Message = "Référence gardée pour " + _Configuration.Nom;
+            }
+        }
+
+        /// <summary>
+        /// Update treatment of the test plug-in: keeps the reference date named by its first argument.
+        /// </summary>
+        public class MAJEssai : RepGestionBase.Utilitaire.MAJGeneric
+        {
+            string _Nom;
+
+            protected override void SetParams(string Args) => _Nom = Args.Split(' ')[0];
+
+            public override CSTRights[] NeedRights() => new[] { CSTRights.ADMIN };
+
+            public override string GetTraitmentName() => "Essai";
+
+            protected override TemplateObjet.API.ULogInfo Run()
+            {
+                CronTache.InserDateRef(_ContexteReplicateur, "maj-" + _Nom, new DateTime(2027, 3, 4));
+                _ContexteReplicateur.Logs.Info("Date gardée pour {0}", _Nom);
+                return TemplateObjet.API.SUlogInfo.GetUlogInfo(_ContexteReplicateur.Logs);
             }
         }
 
@@ -308,6 +437,16 @@ namespace Polaris.Tests
             }
             Assert.Equal("écran", ArgsEssai.LoadFromXML(GestionTaches.LireArgs(env, "Tâche d'essai réglée")).Nom);
             Assert.Equal(new DateTime(2027, 1, 2), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'essai-écran'"));
+        }
+
+        [Fact]
+        public void MAJ_ParSonNomAvecSesArguments()
+        {
+            var env = ProgrammeAvecPluginEssai();
+            var sortie = new StringWriter();
+            Assert.Equal(0, LigneDeCommande.Executer(new[] { "--maj", "majessai", "lot" + U + " on" }, sortie, env));
+            Assert.Contains("Date gardée pour lot" + U, sortie.ToString());
+            Assert.Equal(new DateTime(2027, 3, 4), TestDb.Scalar("SELECT date_ref FROM crondateref WHERE nom = 'maj-lot" + U + "'"));
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.IO;
 using System.Xml.Serialization;
 using RepCommon;
+using static RepCommon.Constantes;
 using RepGestionBase;
 
 namespace mellaNia.NextGenEDI.Structure

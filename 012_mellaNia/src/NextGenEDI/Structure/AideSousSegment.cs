@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using RepCommon;
+using static RepCommon.Constantes;
 using RepGestionBase;
 
 namespace mellaNia.NextGenEDI.Structure
