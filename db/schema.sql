@@ -117,6 +117,12 @@ ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT N
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
 
+CREATE TABLE IF NOT EXISTS param_maj_polaris (
+    no_param_maj   bigint PRIMARY KEY,
+    version_wanted text NOT NULL DEFAULT '',
+    date_wanted    timestamp
+);
+
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
 -- functions of the RFS categories. Tables other parts also use get their columns with
@@ -1979,3 +1985,18 @@ ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL D
   ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';
+
+-- 003_Jaldadex (h10): photos of the models, read by "Top photos" (EditionsPhotoTop) through
+-- critmod.no_sequencephoto -> listesequencephoto; md5/size compared by the model import (012).
+CREATE TABLE IF NOT EXISTS photo (no_photo bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS size bigint NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS image bytea;
+CREATE TABLE IF NOT EXISTS audit_nf525 (
+    no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
+    date_audit timestamp NOT NULL DEFAULT now(),
+    code integer NOT NULL,
+    evenement text NOT NULL DEFAULT '',
+    descriptif text NOT NULL DEFAULT '',
+    source text NOT NULL DEFAULT ''
+);
