@@ -77,16 +77,6 @@ CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
   ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
-CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
-ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
-  ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
-CREATE TABLE IF NOT EXISTS profil (
-    no_profil   bigint PRIMARY KEY,
-    nom         text NOT NULL DEFAULT '',
-    no_magasin  bigint NOT NULL DEFAULT 16384,
-    no_rev_user bigint NOT NULL DEFAULT 16384
-);
 CREATE TABLE IF NOT EXISTS profil_droit (
     no_profil bigint NOT NULL REFERENCES profil(no_profil) ON DELETE CASCADE,
     droit     text NOT NULL,
@@ -97,18 +87,6 @@ ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
   ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
-CREATE TABLE IF NOT EXISTS utilisateur (no_utilisateur bigint PRIMARY KEY);
-ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
-  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
-CREATE TABLE IF NOT EXISTS utilisateur (
-    no_utilisateur bigint PRIMARY KEY,
-    login          text NOT NULL UNIQUE,
-    nom            text NOT NULL DEFAULT '',
-    no_profil      bigint NOT NULL REFERENCES profil(no_profil),
-    actif          boolean NOT NULL DEFAULT true
-);
 -- Default rows: the administrator profile (every right) and its user "admin".
 INSERT INTO profil (no_profil, nom) VALUES (16384, 'Administrateur') ON CONFLICT DO NOTHING;
 INSERT INTO profil_droit (no_profil, droit)
@@ -128,9 +106,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES (16384, '
 CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
-CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
-ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS date_wanted timestamp;
+
 
 CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
@@ -2012,6 +1988,12 @@ CREATE TABLE IF NOT EXISTS prioreappro (no_prioreappro bigint PRIMARY KEY DEFAUL
 ALTER TABLE prioreappro ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS code_reappro text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+-- 003_Jaldadex (h10): photos of the models, read by "Top photos" (EditionsPhotoTop) through
+-- critmod.no_sequencephoto -> listesequencephoto; md5/size compared by the model import (012).
+CREATE TABLE IF NOT EXISTS photo (no_photo bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS size bigint NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS image bytea;
 CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
   ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
