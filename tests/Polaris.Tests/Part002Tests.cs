@@ -137,6 +137,8 @@ namespace Polaris.Tests
             {
                 Demarrer();
                 TestDb.Exec("DELETE FROM alerte WHERE libelle = 'Alerte S3'");
+                try
+                {
                 using (var f = new Alertes())
                 {
                     f.Show();
@@ -154,6 +156,12 @@ namespace Polaris.Tests
                     Assert.Equal(0.25m, norteRo.StockMini.ParamsAlerte.LoadFromXML(xml).Coefficient);
                     Assert.Contains(f.ListeAlertes.Items, l => (string)l.data[0].donnee == "Alerte S3");
                 }
+                }
+                finally
+                {
+                    // The alert would otherwise be scanned by the stock-alert tests (N10).
+                    TestDb.Exec("DELETE FROM alerte WHERE libelle = 'Alerte S3'");
+                }
             }
         }
 
@@ -168,6 +176,8 @@ namespace Polaris.Tests
                 TestDb.Exec($"INSERT INTO alerte (no_alerte, libelle, date, nb_jours, type_alerte, valeur, filtre, quarantaine) VALUES ({K(50)}, 'Alerte S4', current_date, 0, 0, '', '', 0) ON CONFLICT (no_alerte) DO NOTHING");
                 TestDb.Exec($"DELETE FROM alerte_article WHERE no_alerte = {K(50)}");
                 TestDb.Exec($"INSERT INTO alerte_article (no_alerte_article, no_alerte, no_article, enalerte, date_debut) VALUES ({K(51)}, {K(50)}, {K(22)}, true, now()), ({K(52)}, {K(50)}, {K(21)}, false, now())");
+                try
+                {
                 using (var f = new JournalAlertes())
                 {
                     f.Show();
@@ -178,6 +188,12 @@ namespace Polaris.Tests
                     Assert.Equal("Mag2", lignes[0].data[3].donnee);
                     f.vEnAlerte.Checked = false;
                     Assert.Equal(2, f.ListeJournal.Items.FindAll(l => (string)l.data[0].donnee == "Alerte S4").Count);
+                }
+                }
+                finally
+                {
+                    TestDb.Exec($"DELETE FROM alerte_article WHERE no_alerte = {K(50)}");
+                    TestDb.Exec($"DELETE FROM alerte WHERE no_alerte = {K(50)}");
                 }
             }
         }
