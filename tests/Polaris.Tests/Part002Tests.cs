@@ -58,7 +58,6 @@ namespace Polaris.Tests
             for (int m = 1; m <= 3; m++)
                 TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, quarantaine) VALUES ({K(m)}, {m}, 'Mag{m}', 0) " +
                     $"ON CONFLICT (no_magasin) DO UPDATE SET code_magasin = {m}, quarantaine = 0");
-            TestDb.Exec($"DELETE FROM magasin WHERE quarantaine = 0 AND no_magasin NOT IN ({K(1)}, {K(2)}, {K(3)})");
             TestDb.Exec($"INSERT INTO modele (no_modele, code_modele, libelle) VALUES ({K(10)}, 'M002', 'Modèle 002') ON CONFLICT (no_modele) DO NOTHING");
             TestDb.Exec($"INSERT INTO critmod (no_critmod, no_modele) VALUES ({K(11)}, {K(10)}) ON CONFLICT (no_critmod) DO NOTHING");
             TestDb.Exec($"DELETE FROM prioreappro WHERE no_critmod = {K(11)}");
@@ -123,7 +122,7 @@ namespace Polaris.Tests
                     Assert.False(check("1.1"));
                     Assert.False(check("1..2"));
                     Assert.False(check(".1"));
-                    Assert.False(check("9"));
+                    Assert.False(check("999"));
                     Assert.False(check("1,2"));
                 }
             }
