@@ -117,7 +117,7 @@ namespace RepMetier
         /// Valeur d'une colonne (null si NULL ou inconnue). L'écriture convertit la valeur vers le
         /// type de la colonne quand le schéma est connu.
         /// </summary>
-        public object this[string Colonne]
+        public virtual object this[string Colonne]
         {
             get
             {
@@ -359,7 +359,7 @@ namespace RepMetier
             var res = new List<Dictionary<string, object>>();
             Contexte.SQLReader(sql, data =>
             {
-                while (data.DataReader.Read())
+                // (h7) called once per row
                 {
                     var d = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     for (int i = 0; i < data.DataReader.FieldCount; i++)
@@ -457,17 +457,20 @@ namespace RepMetier
         protected virtual void ConstructionWrite(Fields Fields, List<Instruction> EnCours, int Pos, bool ErreurStop)
         {
             string cle = _Comportement.NomNo_Interne;
+            var sansCle = Fields.Where(f => !string.Equals(f.Name, cle, StringComparison.OrdinalIgnoreCase)).ToList();
+            // The subclasses that add instructions read the row's number from Fields (ReturnObject).
+            if (cle != null && Fields.ReturnObject(cle) == null) Fields.Add(new MagicField(cle, this[cle] ?? "", MagicNumber));
             if (IsCreation)
             {
                 var champs = new List<Field> { new MagicField(cle, this[cle] ?? "", MagicNumber) };
-                champs.AddRange(Fields.Where(f => !string.Equals(f.Name, cle, StringComparison.OrdinalIgnoreCase)));
+                champs.AddRange(sansCle);
                 if (_RefTable.TypeInsWrite == TypeInsWrite.TYPE_INSERTTOUPDATE)
                     _Instruction = new InstInsertToUpdateMagic(Table, champs);
                 else
                     _Instruction = new InsInsertMagic(Table, champs.ToArray());
             }
             else
-                _Instruction = new InsUpdateMagic(Table, Fields, MagicNumber);
+                _Instruction = new InsUpdateMagic(Table, sansCle, MagicNumber);
             _Instruction.ErreurStop = ErreurStop;
             EnCours.Add(_Instruction);
         }
@@ -501,7 +504,7 @@ namespace RepMetier
         /// Ajoute les instructions de la ligne et de ses filles : lignes liées portées par cette
         /// ligne d'abord, puis la ligne, puis les listes filles (qui portent sa clé).
         /// </summary>
-        internal void Ecritures(List<Instruction> Liste, bool ErreurStop)
+        internal virtual void Ecritures(List<Instruction> Liste, bool ErreurStop)
         {
             var schema = InfoColonnes.Dernier;
             var tardives = new List<TClassTable>();
@@ -567,7 +570,7 @@ namespace RepMetier
         /// <summary>
         /// Après une sauvegarde réussie : la ligne prend sa clé allouée et devient une ligne lue.
         /// </summary>
-        internal void Valider()
+        internal virtual void Valider()
         {
             string cle = _Comportement.NomNo_Interne;
             if (MagicNumber.IsAlloue && this[cle] == null) _Valeurs[cle] = ConvertirPourColonne(cle, MagicNumber.Valeur);

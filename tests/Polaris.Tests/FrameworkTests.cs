@@ -23,7 +23,7 @@ namespace Polaris.Tests
     /// The business-object framework (RepMetier/RepGestionBase), the parameters screen and the
     /// scheduled tasks run by their label.
     /// </summary>
-    public class FrameworkTests
+    public partial class FrameworkTests
     {
         static RepEnvironment Environnement()
         {
