@@ -1975,6 +1975,7 @@ CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
 ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
 
+-- ---------------------------------------------------------------------------------------------
 -- 008_Filters (kept last: it only adds its columns to tables created above): the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
 -- functions of the RFS categories. Tables other parts also use get their columns with
@@ -2070,6 +2071,7 @@ $$;
 -- a, sep, b joined; the separator only when both sides are present.
 CREATE OR REPLACE FUNCTION ADDSTR(a text, sep text, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
   SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
+  SELECT CASE WHEN COALESCE(a, '') = '' THEN COALESCE(b, '') WHEN COALESCE(b, '') = '' THEN a ELSE a || sep || b END
 $$;
 -- Every classification number under the given nodes (the nodes themselves included), so that a
 -- filter on a rayon also keeps the articles classified in its families and sub-families.
