@@ -8,6 +8,7 @@ using torbeZo;
 using RepGestionBase;
 using RepGestionSQL;
 using RepMetier;
+using MsgLog = RepMetier.MsgLog;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

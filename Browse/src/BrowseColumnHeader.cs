@@ -10,17 +10,15 @@ namespace Browse
     /// click (AutoTrie), sums (AutoGt) or is editable (ColonneEdit).
     /// </summary>
     [ToolboxItem(false)]
-    public partial class BrowseColumnHeader : Component
+    public partial class BrowseColumnHeader : Listes.BColumnHeader
     {
-        public string Text { get; set; } = "";
 
         public string ChampSQL { get; set; } = "";
 
-        public int Width { get; set; } = 60;
 
         public int ImageIndex { get; set; } = -1;
 
-        public Image IconPackImg { get; set; }
+        public string IconPackImg { get; set; }
 
         public bool AutoGt { get; set; }
 

@@ -1,0 +1,10 @@
+namespace AvForm
+{
+    /// <summary>
+    /// The window that holds a record panel.
+    /// </summary>
+    public interface IBrowseRecordFormTemplateContainer
+    {
+        IBrowseRecordFormTemplate GetContain();
+    }
+}
