@@ -31,6 +31,5 @@ namespace RepMetier
         /// <summary>Log of the object's messages (the program's log).</summary>
         public ULog Logs { get { return ULog.AppLog; } }
 
-        // IsCreation(): in CMetier.h7.cs (same rule, and a list of rows as first table).
     }
 }

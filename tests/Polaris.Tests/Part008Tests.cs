@@ -33,7 +33,7 @@ namespace Polaris.Tests
             for (int i = 1; i <= 60; i++) v["ParamsModUsePropriete" + i] = "-1";
             for (int i = 1; i <= 40; i++) v["ParamsCritUsePropriete" + i] = "-1";
             v["ParamsModUsePropriete1"] = "1";
-            v["ParamsModTypePropriete1"] = ((int)LocalComportement.TypePropriete.tpBooleen).ToString();
+            v["ParamsModTypePropriete1"] = ((int)LocalComportement.TypePropriete.BOOLEEN).ToString();
             v["ParamsModNamePropriete1"] = "Soldé";
             v["ParamsClassUseCat1"] = "1";
             v["ParamsClassUseCat2"] = "-1";
@@ -52,7 +52,8 @@ namespace Polaris.Tests
 INSERT INTO societe (no_societe, nom) VALUES ({K(1)}, 'Nord');
 INSERT INTO magasin (no_magasin, code_magasin, nom, ville, no_societe, quarantaine) VALUES
  ({K(10)}, 801, 'Lille centre', 'Lille', {K(1)}, 0), ({K(11)}, 802, 'Arras', 'Arras', {K(1)}, 0), ({K(12)}, 803, 'Fermé', 'Douai', {K(1)}, 1);
-INSERT INTO familleclient (no_familleclient) VALUES ({K(20)}), ({K(21)});
+INSERT INTO adresses (no_adresses, code_postal, ville) VALUES ({K(25)}, '59800', 'Lille'), ({K(26)}, '62000', 'Arras');
+INSERT INTO familleclient (no_familleclient, no_adresses) VALUES ({K(20)}, {K(25)}), ({K(21)}, {K(26)});
 INSERT INTO membre (no_membre, nom, prenom, no_familleclient, chef) VALUES
  ({K(30)}, 'Martin', 'Anne', {K(20)}, true), ({K(31)}, 'Durand', 'Paul', {K(20)}, false), ({K(32)}, 'Petit', 'Lea', {K(21)}, true);
 INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({K(40)}, 81, 'Morel', 'Jean');
@@ -101,7 +102,7 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
 
         static string Sel(params long[] keys) => string.Join(",", keys);
 
-        // F1: a saved filter (XML) turned into the WHERE of a query over the sales.
+        // F1: a saved filter (XML) turned into the WHERE (and HAVING) of a query over the sales.
         [Fact]
         public void F1_SavedFilterXml_GivesWhereOfQuery()
         {
@@ -111,6 +112,18 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             Assert.Contains("e.no_magasin ", f.SQLFilter);
             // Store A's sales, without the quarantined one.
             Assert.Equal(Sel(K(50), K(51)), Sel(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", f, 50, 59).ToArray()));
+
+            // HAVING side: the clients with at least two sales.
+            var g = new UserFilterComponent(TestDb.Pool, F.Params, "") { ActiveHaving = true };
+            g.FilterQuery("SELECT e.no_membre FROM entvte AS e");
+            g.XMLFilter = "<filters quarantine=\"No\"><Decimal.NbVentes imode=\"Include\" dmode=\"Superieur\" pstart=\"2\" pend=\"0\" /></filters>";
+            Assert.Contains("(COUNT(DISTINCT e.no_entvte))>='2'", g.SQLFilterHaving);
+            Assert.DoesNotContain("COUNT", g.SQLFilter);
+            var clients = new List<long>();
+            var r = new SQLDirectReader(TestDb.Pool, $"SELECT e.no_membre FROM entvte AS e WHERE e.no_entvte BETWEEN {K(50)} AND {K(59)} AND {g.SQLFilter} GROUP BY e.no_membre HAVING {g.SQLFilterHaving}");
+            r.DatasTraitment += (rd, res) => { while (res.DataReader.Read()) clients.Add(Convert.ToInt64(res.DataReader.GetValue(0))); };
+            r.Execute(new ProgressTraitment());
+            Assert.Equal(Sel(K(31)), Sel(clients.ToArray()));
         }
 
         // F2: the catalogue of built-in categories: data files, user parameters (property slots,
@@ -303,6 +316,21 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             f.Exclude("Caisse", "2");
             Assert.Contains("e.caisse NOT IN ('2')", f.SQLFilter);
             Assert.Equal(Sel(K(50), K(52), K(54)), Sel(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", f, 50, 59).ToArray()));
+        }
+
+        // Rule: a category mapped through a sub-query (postcode of the household) selects, and
+        // excludes, through that sub-query.
+        [Fact]
+        public void SubQueryCategory_IncludesAndExcludes()
+        {
+            var f = Filtre("SELECT m.no_membre FROM membre AS m");
+            f.ForceSelectListe("CodesPostauxClient", new List<string> { "59800" });
+            Assert.Equal(Sel(K(30), K(31)), Sel(Rows("SELECT m.no_membre FROM membre AS m", "m.no_membre", f, 30, 39).ToArray()));
+            f.RAWFilter["CodesPostauxClient"].SaveMode = Filter.FilterMode.Exclude;
+            f.RAWFilter["CodesPostauxClient"]["59800"] = Filter.FilterMode.Exclude;
+            f.Invalidate();
+            Assert.Contains(" not in (", f.SQLFilter);
+            Assert.Equal(Sel(K(32)), Sel(Rows("SELECT m.no_membre FROM membre AS m", "m.no_membre", f, 30, 39).ToArray()));
         }
 
         // Rule: the Include/Exclude lists of categories restrict what the query offers.
