@@ -19,8 +19,16 @@ namespace Polaris.Tests
     /// card print after creation (C3). The member panel is opened as the sale screen opens it
     /// (F3: new MembreModif, SetBrowseContext(family), CreateRecordWindow, LoadData("")).
     /// </summary>
-    public class Part007Tests
+    public class Part007Tests : IDisposable
     {
+        // The panel's own code drops its front-end contexts without Dispose (they give their
+        // connection back when collected): collect them so that the pool is whole again.
+        public void Dispose()
+        {
+            foreach (var f in Application.OpenForms.OfType<Form>().ToList()) f.Dispose();
+            for (int i = 0; i < 3; i++) { GC.Collect(); GC.WaitForPendingFinalizers(); }
+        }
+
         public static long K(int n) => 7000000000L + n * 16384L;
 
         static readonly object Verrou = new object();
