@@ -24,7 +24,13 @@ namespace Polaris.Tests
                 lock (_Sync)
                 {
                     if (_Pool == null)
+                    {
+                        // As the program does at start, every assembly beside the tests is loaded
+                        // before the first query (AutoSql maps the types of the loaded assemblies).
+                        foreach (string dll in System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+                            try { System.Reflection.Assembly.LoadFrom(dll); } catch { }
                         _Pool = Settings.CreatePool();
+                    }
                     return _Pool;
                 }
             }
