@@ -8,6 +8,7 @@ using torbeZo;
 using RepGestionBase;
 using RepGestionSQL;
 using RepMetier;
+using MsgLog = RepMetier.MsgLog;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -1192,7 +1193,7 @@ namespace Clients {
             // vNumericUpDownAA2
             // 
             this.vNumericUpDownAA2.BackColor = System.Drawing.SystemColors.Window;
-            this.vNumericUpDownAA2.Champs = "mm3";
+            this.vNumericUpDownAA2.Champs = "aa2";
             this.vNumericUpDownAA2.FileSchema = this.TableSchema;
             this.vNumericUpDownAA2.ForeColor = System.Drawing.SystemColors.WindowText;
             this.vNumericUpDownAA2.Location = new System.Drawing.Point(260, 69);

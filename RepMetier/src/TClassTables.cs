@@ -117,7 +117,7 @@ namespace RepMetier
         /// <summary>
         /// Chaque ligne devient une copie nouvelle ; les lignes retirées sont oubliées.
         /// </summary>
-        internal void CloneNew()
+        public override void CloneNew()
         {
             _Supprimees.Clear();
             foreach (var l in _Lignes) l.CloneNew();
