@@ -8,8 +8,8 @@ namespace ImpressionDirect
     /// <summary>
     /// Base des pilotes d'impression directe : commandes ESC/POS, conversion des caractères dans la
     /// page de code de l'imprimante (PC858 : la page 850 avec l'euro en 0xD5) et envoi des octets
-    /// au port. Les octets sont gardés entre Open et Close puis envoyés d'un bloc ; le port est un
-    /// fichier (stand-in de l'imprimante, voir stubs/README) où ils sont ajoutés.
+    /// au port. Les octets sont gardés entre Open et Close puis envoyés d'un bloc au port
+    /// (ParamIDirect.EnvoiPort : fichier où ils sont ajoutés, ou tcp://hôte:port, stubs/raw_printer.py).
     /// </summary>
     public partial class CodePos
     {
@@ -54,6 +54,7 @@ namespace ImpressionDirect
         {
             string p = NomPort;
             if (string.IsNullOrWhiteSpace(p)) return false;
+            if (p.StartsWith("tcp://", StringComparison.OrdinalIgnoreCase)) return true;
             string dir = Path.GetDirectoryName(Path.GetFullPath(p));
             return Directory.Exists(dir);
         }
@@ -67,8 +68,7 @@ namespace ImpressionDirect
         /// <summary>Envoie au port les octets écrits depuis Open.</summary>
         public void Close()
         {
-            using (FileStream f = new FileStream(NomPort, FileMode.Append, FileAccess.Write))
-                f.Write(_Sortie.ToArray(), 0, _Sortie.Count);
+            ParamIDirect.EnvoiPort(NomPort, _Sortie.ToArray());
             _Sortie.Clear();
         }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Windows.Forms;
 
 namespace Listes
 {
@@ -8,7 +7,7 @@ namespace Listes
     /// each line's cells being written by the AppelLigneParLigne callback (cell i under column i,
     /// the last cell holding the object itself).
     /// </summary>
-    public partial class BrowseMem<T> : ListView
+    public partial class BrowseMem<T> : BListView
     {
         public delegate void TAppelLigneParLigne(List<T> Liste, T DonneeDansListe, BListViewItem Ligne);
 
@@ -16,12 +15,6 @@ namespace Listes
         public event TAppelLigneParLigne AppelLigneParLigne;
 
         private List<T> _Liste = new List<T>();
-
-        public BrowseMem()
-        {
-            View = View.Details;
-            FullRowSelect = true;
-        }
 
         /// <summary>The objects shown; setting it refills the list.</summary>
         public List<T> Liste
@@ -37,27 +30,16 @@ namespace Listes
         /// <summary>Rewrites every line from Liste.</summary>
         public void Remplir()
         {
-            BeginUpdate();
-            try
+            List<BListViewItem> lignes = new List<BListViewItem>();
+            int nb = Columns.Count;
+            foreach (T donnee in _Liste)
             {
-                Items.Clear();
-                int nb = Columns.Count;
-                foreach (T donnee in _Liste)
-                {
-                    BListViewItem ligne = new BListViewItem(nb);
-                    ligne.data[nb].donnee = donnee;
-                    AppelLigneParLigne?.Invoke(_Liste, donnee, ligne);
-                    ListViewItem item = new ListViewItem(System.Convert.ToString(ligne.data.Length > 0 ? ligne.data[0].donnee : null));
-                    for (int i = 1; i < nb; i++)
-                        item.SubItems.Add(System.Convert.ToString(ligne.data[i].donnee));
-                    item.Tag = ligne;
-                    Items.Add(item);
-                }
+                BListViewItem ligne = new BListViewItem(nb);
+                ligne.data[nb].donnee = donnee;
+                AppelLigneParLigne?.Invoke(_Liste, donnee, ligne);
+                lignes.Add(ligne);
             }
-            finally
-            {
-                EndUpdate();
-            }
+            SetLignes(lignes);
         }
     }
 }

@@ -3,7 +3,6 @@ namespace ImpressionDirect.SaisieBar
     using System;
     using System.Data;
     using RepGestionSQL;
-    using ParamIDirect;
     using System.Globalization;
     using Port;
     using TemplateObjet.API;

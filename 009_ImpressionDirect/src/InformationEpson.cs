@@ -1,4 +1,4 @@
-namespace ImpressionDirect.ParamIDirect
+namespace ImpressionDirect
 {
     /// <summary>Caractéristiques de l'imprimante de tickets Epson (ESC/POS).</summary>
     public partial class InformationEpson

@@ -1,4 +1,4 @@
-namespace ImpressionDirect.ParamIDirect
+namespace ImpressionDirect
 {
     /// <summary>Nombre de caractères d'une ligne de ticket dans chaque police de l'imprimante.</summary>
     public partial class LargeurTicket
