@@ -77,12 +77,10 @@ CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
   ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
-CREATE TABLE IF NOT EXISTS profil (
-    no_profil   bigint PRIMARY KEY,
-    nom         text NOT NULL DEFAULT '',
-    no_magasin  bigint NOT NULL DEFAULT 16384,
-    no_rev_user bigint NOT NULL DEFAULT 16384
-);
+CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
+  ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
 CREATE TABLE IF NOT EXISTS profil_droit (
     no_profil bigint NOT NULL REFERENCES profil(no_profil) ON DELETE CASCADE,
     droit     text NOT NULL,
@@ -93,13 +91,11 @@ ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
   ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
-CREATE TABLE IF NOT EXISTS utilisateur (
-    no_utilisateur bigint PRIMARY KEY,
-    login          text NOT NULL UNIQUE,
-    nom            text NOT NULL DEFAULT '',
-    no_profil      bigint NOT NULL REFERENCES profil(no_profil),
-    actif          boolean NOT NULL DEFAULT true
-);
+CREATE TABLE IF NOT EXISTS utilisateur (no_utilisateur bigint PRIMARY KEY);
+ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
+  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
 -- Default rows: the administrator profile (every right) and its user "admin".
 INSERT INTO profil (no_profil, nom) VALUES (16384, 'Administrateur') ON CONFLICT DO NOTHING;
 INSERT INTO profil_droit (no_profil, droit)
@@ -121,9 +117,6 @@ ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT N
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
 
-CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
-ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS date_wanted timestamp;
 
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
@@ -1842,9 +1835,6 @@ ALTER TABLE profil ADD COLUMN IF NOT EXISTS mail text;
 -- Scheduled tasks: one row per task label with its stored arguments and last result.
 
 -- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
-CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
-ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
-  ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
 
 -- 008_Filters (kept last: it only adds its columns to tables created above): the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
@@ -2000,14 +1990,6 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
-CREATE TABLE IF NOT EXISTS audit_nf525 (
-    no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'),
-    date_audit timestamp NOT NULL DEFAULT now(),
-    code integer NOT NULL,
-    evenement text NOT NULL DEFAULT '',
-    descriptif text NOT NULL DEFAULT '',
-    source text NOT NULL DEFAULT ''
-);
 CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
   ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
