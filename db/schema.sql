@@ -77,6 +77,16 @@ CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
   ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
+CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_magasin bigint NOT NULL DEFAULT 16384,
+  ADD COLUMN IF NOT EXISTS no_rev_user bigint NOT NULL DEFAULT 16384;
+CREATE TABLE IF NOT EXISTS profil (
+    no_profil   bigint PRIMARY KEY,
+    nom         text NOT NULL DEFAULT '',
+    no_magasin  bigint NOT NULL DEFAULT 16384,
+    no_rev_user bigint NOT NULL DEFAULT 16384
+);
 CREATE TABLE IF NOT EXISTS profil_droit (
     no_profil bigint NOT NULL REFERENCES profil(no_profil) ON DELETE CASCADE,
     droit     text NOT NULL,
@@ -87,6 +97,18 @@ ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
   ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
+CREATE TABLE IF NOT EXISTS utilisateur (no_utilisateur bigint PRIMARY KEY);
+ALTER TABLE utilisateur ADD COLUMN IF NOT EXISTS login text NOT NULL UNIQUE,
+  ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_profil bigint NOT NULL REFERENCES profil(no_profil),
+  ADD COLUMN IF NOT EXISTS actif boolean NOT NULL DEFAULT true;
+CREATE TABLE IF NOT EXISTS utilisateur (
+    no_utilisateur bigint PRIMARY KEY,
+    login          text NOT NULL UNIQUE,
+    nom            text NOT NULL DEFAULT '',
+    no_profil      bigint NOT NULL REFERENCES profil(no_profil),
+    actif          boolean NOT NULL DEFAULT true
+);
 -- Default rows: the administrator profile (every right) and its user "admin".
 INSERT INTO profil (no_profil, nom) VALUES (16384, 'Administrateur') ON CONFLICT DO NOTHING;
 INSERT INTO profil_droit (no_profil, droit)
@@ -106,11 +128,17 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES (16384, '
 CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
-
-
 CREATE TABLE IF NOT EXISTS param_maj_polaris (no_param_maj bigint PRIMARY KEY);
 ALTER TABLE param_maj_polaris ADD COLUMN IF NOT EXISTS version_wanted text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS date_wanted timestamp;
+CREATE TABLE IF NOT EXISTS param_maj_polaris (
+    no_param_maj   bigint PRIMARY KEY,
+    version_wanted text NOT NULL DEFAULT '',
+    date_wanted    timestamp
+);
+
+
+
 
 -- 008_Filters: the tables the built-in filter categories read (Categories/*.xml), the 19 tables
 -- of the forced session filters (FilterComponent._CreateDataFilters) and the classification
@@ -1847,6 +1875,13 @@ ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS code_vendeur integer NOT NULL DEFAU
   ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
+ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS no_adresses bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS adresses (no_adresses bigint PRIMARY KEY);
+ALTER TABLE adresses ADD COLUMN IF NOT EXISTS code_postal text, ADD COLUMN IF NOT EXISTS ville text;
+ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS no_adresses bigint, ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS adresses (no_adresses bigint PRIMARY KEY);
@@ -1994,8 +2029,6 @@ CREATE TABLE IF NOT EXISTS photo (no_photo bigint PRIMARY KEY DEFAULT nextval('p
 ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS size bigint NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS image bytea;
-CREATE TABLE IF NOT EXISTS audit_nf525 (no_audit_nf525 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE audit_nf525 ADD COLUMN IF NOT EXISTS date_audit timestamp NOT NULL DEFAULT now(),
-  ADD COLUMN IF NOT EXISTS code integer NOT NULL, ADD COLUMN IF NOT EXISTS evenement text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS descriptif text NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS source text NOT NULL DEFAULT '';
+
+-- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;

@@ -1,9 +1,7 @@
 namespace RepMetier
 {
     /// <summary>
-    /// Marque des objets typés d'un objet métier (lignes, détails, vues de saisie) : les classes
-    /// qui la portent (MetierSolde.Periode, InfoMagasin, MetierMvt.MvtTaille...) n'ont pas de
-    /// membre commun, certaines n'enveloppent aucune ligne (h7). MetierData garde ClassTable.
+    /// Marque les objets typés au-dessus des lignes d'un objet métier (lignes, détails, périodes...).
     /// </summary>
     public partial interface IMetierData
     {
