@@ -84,21 +84,12 @@ namespace DesignProgress
         {
             ContextDatas = contextDatas ?? new object[0];
             _Running = true;
-            Exception error = null;
-            try
-            {
-                if (TraitmentProc != null)
-                    TraitmentProc(this, Stats);
-            }
-            catch (Exception e)
-            {
-                error = e;
-            }
-            _Running = false;
+            Exception error = Appeler();
             Complete(error);
         }
 
-        private void Run()
+        /// <summary>Calls the procedure; gives back its error (null when none) and ends the run.</summary>
+        private Exception Appeler()
         {
             Exception error = null;
             try
@@ -111,6 +102,12 @@ namespace DesignProgress
                 error = e;
             }
             _Running = false;
+            return error;
+        }
+
+        private void Run()
+        {
+            Exception error = Appeler();
             Control owner = _Owner;
             if (owner != null && owner.IsHandleCreated && !owner.IsDisposed)
             {
