@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Drawing;
 using System.Windows.Forms;
 using DesignProgress;
@@ -50,29 +51,41 @@ namespace StockIdeal
         /// <summary>Lists the models whose code or label contains Criteres, with their saved code.</summary>
         public void Charger(string Criteres)
         {
-            string c = (Criteres ?? "").Trim().ToLower().Replace("'", "''").Replace("\\", "\\\\");
+            string c = (Criteres ?? "").Trim().ToLower();
             string sql = "SELECT c.no_critmod, COALESCE(m.code_modele, ''), COALESCE(m.libelle, ''), COALESCE(pr.code_reappro, '') FROM critmod AS c " +
                 "LEFT JOIN modele AS m ON (c.no_modele = m.no_modele) LEFT JOIN prioreappro AS pr ON (c.no_critmod = pr.no_critmod) " +
                 "WHERE c.quarantaine = 0" +
-                (c == "" ? "" : " AND (lower(COALESCE(m.code_modele, '')) LIKE '%" + c + "%' OR lower(COALESCE(m.libelle, '')) LIKE '%" + c + "%')") +
+                (c == "" ? "" : " AND (strpos(lower(COALESCE(m.code_modele, '')), @c) > 0 OR strpos(lower(COALESCE(m.libelle, '')), @c) > 0)") +
                 " ORDER BY 2, 1";
             ListeModeles.BeginUpdate();
             ListeModeles.Items.Clear();
-            var lecteur = new SQLDirectReader(SGBDM.ListeConnexions, sql);
-            lecteur.DatasTraitment += delegate (SQLDirectReader Reader, SQLReaderResult R)
+            DbConnection cnx = SGBDM.ListeConnexions.GetConnection(new Traitment(LoadPack.Translate("Lecture des codes de réapprovisionnement")));
+            try
             {
-                while (R.DataReader.Read())
+                using (DbCommand cmd = cnx.CreateCommand())
                 {
-                    var l = new BListViewItem(3);
-                    l.data[0].donnee = R.DataReader.GetString(1);
-                    l.data[1].donnee = R.DataReader.GetString(2);
-                    l.data[2].donnee = R.DataReader.GetString(3);
-                    l.data[3].donnee = Convert.ToString(R.DataReader.GetValue(0));
-                    ListeModeles.Items.Add(l);
+                    cmd.CommandText = sql;
+                    DbParameter p = cmd.CreateParameter();
+                    p.ParameterName = "c";
+                    p.Value = c;
+                    cmd.Parameters.Add(p);
+                    using (DbDataReader r = cmd.ExecuteReader())
+                        while (r.Read())
+                        {
+                            var l = new BListViewItem(3);
+                            l.data[0].donnee = r.GetString(1);
+                            l.data[1].donnee = r.GetString(2);
+                            l.data[2].donnee = r.GetString(3);
+                            l.data[3].donnee = Convert.ToString(r.GetValue(0));
+                            ListeModeles.Items.Add(l);
+                        }
                 }
-            };
-            try { lecteur.Execute(new Traitment(LoadPack.Translate("Lecture des codes de réapprovisionnement"))); }
-            finally { ListeModeles.EndUpdate(); }
+            }
+            finally
+            {
+                SGBDM.ListeConnexions.Delock(cnx);
+                ListeModeles.EndUpdate();
+            }
         }
 
         /// <summary>Opens the priority entry; the list is read again once it is closed.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Linq;
 using System.Text;
 using RepCommon;
@@ -32,26 +33,42 @@ namespace norteRo.StockMini
             lock (_BrandsStats) _BrandsStats.Clear();
         }
 
-        static string ListeNos(IEnumerable<string> Nos)
+        static long[] ListeNos(IEnumerable<string> Nos)
         {
-            var l = new List<string>();
+            var l = new List<long>();
             foreach (string n in Nos)
-                if (long.TryParse(n, out long v)) l.Add(v.ToString());
-            return string.Join(",", l.Distinct());
+                if (long.TryParse(n, out long v)) l.Add(v);
+            return l.Distinct().ToArray();
         }
 
-        static void Lire(ISqlConnectionsPool Pool, ProgressTraitment Source, string Sql, Action<DataVega> Ligne)
+        /// <summary>Reads Sql, whose values @p0, @p1... are given in Valeurs, row by row.</summary>
+        static void Lire(ISqlConnectionsPool Pool, ProgressTraitment Source, string Sql, Action<DataVega> Ligne, params object[] Valeurs)
         {
-            var r = new SQLDirectReader(Pool, Sql);
-            r.DatasTraitment += delegate (SQLDirectReader Reader, SQLReaderResult Res)
+            DbConnection cnx = Pool.GetConnection(Source);
+            try
             {
-                while (Res.DataReader.Read())
+                using (DbCommand cmd = cnx.CreateCommand())
                 {
-                    Source?.CancelCheck();
-                    Ligne(Res.DataReader);
+                    cmd.CommandText = Sql;
+                    for (int i = 0; i < Valeurs.Length; i++)
+                    {
+                        DbParameter p = cmd.CreateParameter();
+                        p.ParameterName = "p" + i;
+                        p.Value = Valeurs[i];
+                        cmd.Parameters.Add(p);
+                    }
+                    using (var r = new DataVega(cmd.ExecuteReader()))
+                        while (r.Read())
+                        {
+                            Source?.CancelCheck();
+                            Ligne(r);
+                        }
                 }
-            };
-            r.Execute(Source);
+            }
+            finally
+            {
+                Pool.Delock(cnx);
+            }
         }
 
         static int Entier(DataVega r, int i) => r.IsDBNull(i) ? 0 : Convert.ToInt32(r.GetValue(i));
@@ -69,8 +86,8 @@ namespace norteRo.StockMini
         {
             var codes = new Dictionary<string, string>();
             var infos = new Dictionary<string, Dictionary<string, InfoPerfMag>>();
-            string nos = ListeNos(No_Critmods ?? new List<string>());
-            if (nos == "")
+            long[] nos = ListeNos(No_Critmods ?? new List<string>());
+            if (nos.Length == 0)
             {
                 InfosCritmod = infos;
                 return codes;
@@ -85,7 +102,7 @@ namespace norteRo.StockMini
             var marques = new Dictionary<string, string>();
             Lire(Pool, Source, "SELECT a.no_critmod, a.no_magasin, SUM(GREATEST(COALESCE(a.stock, 0), 0)), SUM(COALESCE(a.cde, 0)), AVG(a.pa), AVG(a.pva), MAX(m.no_marque) " +
                 "FROM article AS a LEFT JOIN critmod AS c ON (a.no_critmod = c.no_critmod) LEFT JOIN modele AS m ON (c.no_modele = m.no_modele) " +
-                "WHERE a.no_critmod IN (" + nos + ") GROUP BY a.no_critmod, a.no_magasin", r =>
+                "WHERE a.no_critmod = ANY(@p0) GROUP BY a.no_critmod, a.no_magasin", r =>
             {
                 string crit = Texte(r, 0), mag = Texte(r, 1);
                 if (!magasins.ContainsKey(mag)) return;
@@ -96,24 +113,24 @@ namespace norteRo.StockMini
                 info.PV = Nombre(r, 5);
                 string marque = Texte(r, 6);
                 if (marque != "") marques[crit] = marque;
-            });
+            }, nos);
 
             // Validated sales (maj = 2) since the sales date.
             Lire(Pool, Source, "SELECT a.no_critmod, a.no_magasin, SUM(dv.qt_vte) FROM detvte AS dv JOIN article AS a ON (a.no_article = dv.no_article) " +
-                "WHERE a.no_critmod IN (" + nos + ") AND dv.maj = 2 AND dv.date_vte >= '" + StringSQL.FormatSQLDate(DateVte) + "' GROUP BY a.no_critmod, a.no_magasin", r =>
+                "WHERE a.no_critmod = ANY(@p0) AND dv.maj = 2 AND dv.date_vte >= @p1 GROUP BY a.no_critmod, a.no_magasin", r =>
             {
                 string mag = Texte(r, 1);
                 if (magasins.ContainsKey(mag)) Info(infos, Texte(r, 0), magasins[mag]).Ventes = Entier(r, 2);
-            });
+            }, nos, DateVte.Date);
 
             // Quantities delivered into each store since the moves date (moves not cancelled).
             Lire(Pool, Source, "SELECT l.no_critmod, e.no_magasin, SUM(l.qt_liv) FROM ligmvt AS l JOIN entmvt AS e ON (e.no_entmvt = l.no_entmvt) " +
-                "WHERE l.no_critmod IN (" + nos + ") AND l.qt_liv > 0 AND COALESCE(e.annulation, false) = false AND COALESCE(l.annulation, false) = false " +
-                "AND e.date_ent >= '" + StringSQL.FormatSQLDate(DateMvt) + "' GROUP BY l.no_critmod, e.no_magasin", r =>
+                "WHERE l.no_critmod = ANY(@p0) AND l.qt_liv > 0 AND COALESCE(e.annulation, false) = false AND COALESCE(l.annulation, false) = false " +
+                "AND e.date_ent >= @p1 GROUP BY l.no_critmod, e.no_magasin", r =>
             {
                 string mag = Texte(r, 1);
                 if (magasins.ContainsKey(mag)) Info(infos, Texte(r, 0), magasins[mag]).Livres = Entier(r, 2);
-            });
+            }, nos, DateMvt.Date);
 
             // Sales of the brands per store, read once per brand for these dates.
             List<string> manquantes;
@@ -123,8 +140,8 @@ namespace norteRo.StockMini
                 var lues = manquantes.ToDictionary(m => m, m => new Dictionary<string, int>());
                 Lire(Pool, Source, "SELECT m.no_marque, a.no_magasin, SUM(dv.qt_vte) FROM detvte AS dv JOIN article AS a ON (a.no_article = dv.no_article) " +
                     "JOIN critmod AS c ON (a.no_critmod = c.no_critmod) JOIN modele AS m ON (c.no_modele = m.no_modele) " +
-                    "WHERE m.no_marque IN (" + ListeNos(manquantes) + ") AND dv.maj = 2 AND dv.date_vte >= '" + StringSQL.FormatSQLDate(DateVte) + "' " +
-                    "GROUP BY m.no_marque, a.no_magasin", r => lues[Texte(r, 0)][Texte(r, 1)] = Entier(r, 2));
+                    "WHERE m.no_marque = ANY(@p0) AND dv.maj = 2 AND dv.date_vte >= @p1 " +
+                    "GROUP BY m.no_marque, a.no_magasin", r => lues[Texte(r, 0)][Texte(r, 1)] = Entier(r, 2), ListeNos(manquantes), DateVte.Date);
                 lock (_BrandsStats)
                     foreach (var kv in lues) _BrandsStats[kv.Key] = kv.Value;
             }
@@ -154,8 +171,8 @@ namespace norteRo.StockMini
                 codes[crit.Key] = string.Join(".", classes.Select(i => i.Magasin.Code_Magasin));
             }
             // Models with no article in any active store get an empty code.
-            foreach (string n in nos.Split(','))
-                if (!codes.ContainsKey(n)) codes[n] = "";
+            foreach (long n in nos)
+                if (!codes.ContainsKey(n.ToString())) codes[n.ToString()] = "";
 
             InfosCritmod = infos;
             return codes;
@@ -174,8 +191,8 @@ namespace norteRo.StockMini
         public Dictionary<string, string> GetCodesReappro(ISqlConnectionsPool Pool, ProgressTraitment Source, List<string> No_Critmods, IParamsValues Params)
         {
             var codes = new Dictionary<string, string>();
-            string nos = ListeNos(No_Critmods ?? new List<string>());
-            if (nos == "") return codes;
+            long[] nos = ListeNos(No_Critmods ?? new List<string>());
+            if (nos.Length == 0) return codes;
             Lire(Pool, Source, "SELECT no_critmod, COALESCE(code_reappro, '') FROM prioreappro WHERE no_critmod IN (" + nos + ")",
                 r => codes[Texte(r, 0)] = Texte(r, 1));
             return codes;
