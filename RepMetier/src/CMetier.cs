@@ -233,6 +233,7 @@ namespace RepMetier
 
         void Sauvegarde(ContexteMetier ContexteMetier, bool Reload, int TailleBloc)
         {
+            _ContexteSauvegarde = ContexteMetier;
             EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
             foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
             var erreurs = CheckData(ContexteMetier);

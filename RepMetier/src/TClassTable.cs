@@ -477,7 +477,12 @@ namespace RepMetier
             var sansCle = Fields.Where(f => !string.Equals(f.Name, cle, StringComparison.OrdinalIgnoreCase)).ToList();
             // The subclasses that add instructions read the row's number from Fields (ReturnObject).
             if (cle != null && Fields.ReturnObject(cle) == null) Fields.Add(new MagicField(cle, this[cle] ?? "", MagicNumber));
-            if (IsCreation)
+            // TYPE_MANUAL: the table class writes its own instruction (null: plain insert/update).
+            Instruction manuelle = _RefTable.TypeInsWrite != TypeInsWrite.TYPE_MANUAL ? null
+                : _RefTable.OnCreateInstructionForManual(this, Table, IsCreation ? new Fields(new Field[] { new MagicField(cle, this[cle] ?? "", MagicNumber) }.Concat(sansCle)) : new Fields(sansCle));
+            if (manuelle != null)
+                _Instruction = manuelle;
+            else if (IsCreation)
             {
                 var champs = new List<Field> { new MagicField(cle, this[cle] ?? "", MagicNumber) };
                 champs.AddRange(sansCle);

@@ -7,7 +7,6 @@ using RepCommon;
 using logger;
 using LoadResources;
 using RepGestionBase.Replication;
-using ManagedReports;
 
 namespace norteRo.Metier.Mouvement
 {

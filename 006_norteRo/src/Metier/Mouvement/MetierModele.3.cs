@@ -14,9 +14,8 @@ using RepMetier;
 using RepGestionBase.Replication;
 using RepCommon;
 using static RepCommon.Constantes;
-using RepMetier.CMetier;
+using static RepMetier.CMetier;
 using PlugIns;
-using VReport;
 using System.Threading;
 using System.ComponentModel;
 

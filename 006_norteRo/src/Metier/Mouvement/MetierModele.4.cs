@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Text;
 using ralrifen_Systeme;
 using norteRo;
-using ralrifen_Systeme.MetaCentral;
+using static ralrifen_Systeme.MetaCentral;
 using System.Diagnostics.CodeAnalysis;
 
 namespace norteRo.Metier.Mouvement

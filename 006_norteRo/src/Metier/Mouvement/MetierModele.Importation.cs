@@ -470,7 +470,7 @@ namespace norteRo.Metier.Mouvement
                             if (modele.Encombrement.HasValue)
                                 pModele.SetModeleEncombrement(modele.Encombrement.Value);
                             if (modele.Poids.HasValue)
-                                pModele.SetModelePoids(modele.Poids.Value, UnitePoid.Kg);
+                                pModele.SetModelePoids(modele.Poids.Value, UnitePoid.Kilogramme);
                             // A volume is taken only when it has exactly three values.
                             if (modele.volume is { Length: 3 })
                                 pModele.SetModeleVolume(modele.volume);
@@ -551,7 +551,7 @@ namespace norteRo.Metier.Mouvement
                             if (modele.PM.HasValue)
                                 pCritMod.SetPrixDif(modele.PM.Value);
 
-                            MetierGencod pGencod = pModele.AddGencod(ContexteMetier);
+                            MetierGencod pGencod = pModele.AddGencod(ContexteMetier, false);
 
                             foreach (Modele.Taille taille in modele.Tailles)
                             {

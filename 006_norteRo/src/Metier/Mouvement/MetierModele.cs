@@ -7,7 +7,6 @@ using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
-using ralrifen_Systeme.Parametre;
 using ralrifen_Systeme.Utilitaire;
 
 namespace norteRo.Metier.Mouvement
