@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Drawing;
 using System.Windows.Forms;
 using LienSGBDM;
@@ -70,22 +71,33 @@ namespace SelectionUniversel
         /// </summary>
         public void Rechercher(string Criteres)
         {
-            string c = (Criteres ?? "").Trim().ToLower().Replace("'", "''").Replace("\\", "\\\\");
+            string c = (Criteres ?? "").Trim().ToLower();
             string sql = "SELECT c.no_critmod, COALESCE(m.code_modele, ''), COALESCE(m.libelle, '') FROM critmod AS c " +
                 "LEFT JOIN modele AS m ON (c.no_modele = m.no_modele) WHERE COALESCE(c.quarantaine, 0) = 0";
             if (c != "")
-                sql += " AND (lower(COALESCE(m.code_modele, '')) LIKE '%" + c + "%' OR lower(COALESCE(m.libelle, '')) LIKE '%" + c +
-                    "%' OR c.no_critmod::text = '" + c + "')";
+                sql += " AND (strpos(lower(COALESCE(m.code_modele, '')), @c) > 0 OR strpos(lower(COALESCE(m.libelle, '')), @c) > 0" +
+                    " OR c.no_critmod::text = @c)";
             sql += " ORDER BY 2, 1";
             var lignes = new List<KeyValuePair<string, string>>();
-            var lecteur = new SQLDirectReader(SGBDM.ListeConnexions, sql);
-            lecteur.DatasTraitment += delegate (SQLDirectReader Reader, SQLReaderResult R)
+            DbConnection cnx = SGBDM.ListeConnexions.GetConnection(new ProgressTraitment(LoadResources.LString.From("Recherche des modèles")));
+            try
             {
-                while (R.DataReader.Read())
-                    lignes.Add(new KeyValuePair<string, string>(Convert.ToString(R.DataReader.GetValue(0)),
-                        R.DataReader.GetString(1) + " " + R.DataReader.GetString(2)));
-            };
-            lecteur.Execute(new ProgressTraitment(LoadResources.LString.From("Recherche des modèles")));
+                using (DbCommand cmd = cnx.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    DbParameter p = cmd.CreateParameter();
+                    p.ParameterName = "c";
+                    p.Value = c;
+                    cmd.Parameters.Add(p);
+                    using (DbDataReader r = cmd.ExecuteReader())
+                        while (r.Read())
+                            lignes.Add(new KeyValuePair<string, string>(Convert.ToString(r.GetValue(0)), r.GetString(1) + " " + r.GetString(2)));
+                }
+            }
+            finally
+            {
+                SGBDM.ListeConnexions.Delock(cnx);
+            }
             SetModeles(lignes);
         }
 

@@ -193,8 +193,8 @@ namespace norteRo.StockMini
             var codes = new Dictionary<string, string>();
             long[] nos = ListeNos(No_Critmods ?? new List<string>());
             if (nos.Length == 0) return codes;
-            Lire(Pool, Source, "SELECT no_critmod, COALESCE(code_reappro, '') FROM prioreappro WHERE no_critmod IN (" + nos + ")",
-                r => codes[Texte(r, 0)] = Texte(r, 1));
+            Lire(Pool, Source, "SELECT no_critmod, COALESCE(code_reappro, '') FROM prioreappro WHERE no_critmod = ANY(@p0)",
+                r => codes[Texte(r, 0)] = Texte(r, 1), nos);
             return codes;
         }
     }

@@ -60,7 +60,8 @@ namespace torbeZo
         {
             long? no = null;
             if (long.TryParse((Code ?? "").Trim(), out long n))
-                no = Contexte.SQLReader("SELECT no_membre FROM carte WHERE no_carte = " + n + " AND quarantaine = 0") as long?;
+                Contexte.SQLReader("SELECT no_membre FROM carte WHERE no_carte = {0} AND quarantaine = 0",
+                    r => { if (r.DataReader.Read()) no = Convert.ToInt64(r.DataReader.GetValue(0)); }, n);
             return no == null ? null : LoadFromMembre(Contexte, no.Value);
         }
 
