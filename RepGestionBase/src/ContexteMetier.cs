@@ -159,11 +159,12 @@ namespace RepGestionBase
         /// Ouvre un journal nommé pour le traitement (ses lignes vont aussi au journal parent),
         /// fermé au Dispose.
         /// </summary>
-        public IDisposable UseLog(string Name, bool serveur = true, bool client = true, bool systeme = false, bool ChangeProcess = false, object Parent = null)
+        public ProgressTraitment.LogSwitch UseLog(string Name, bool serveur = true, bool client = true, bool systeme = false, bool ChangeProcess = false, object Parent = null, params object[] Args)
         {
+            if (Args != null && Args.Length > 0) Name = string.Format(Name ?? "", Args);
             var log = new ULog(Name) { Parent = Logs };
             _Logs.Push(log);
-            return new Portee(() => { if (_Logs.Count > 0 && _Logs.Peek() == log) _Logs.Pop(); });
+            return new ProgressTraitment.LogSwitch(log, () => { if (_Logs.Count > 0 && _Logs.Peek() == log) _Logs.Pop(); });
         }
 
         /// <summary>

@@ -123,7 +123,7 @@ namespace RepMetier
         /// <summary>
         /// Les lignes liées (une ligne par table).
         /// </summary>
-        public IReadOnlyList<TClassTable> LienTClassTable => _Liees;
+        public IReadOnlyList<TClassTable> LiensTClassTable => _Liees;
 
         #endregion
 

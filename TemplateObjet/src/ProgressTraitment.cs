@@ -234,7 +234,19 @@ namespace TemplateObjet
             {
                 if (_Done) return;
                 _Done = true;
-                _Owner._Logs = _Previous;
+                if (_Owner != null) _Owner._Logs = _Previous;
+                _Fin?.Invoke();
+            }
+
+            readonly Action _Fin;
+
+            /// <summary>
+            /// A journal opened elsewhere (a business context's), closed by Fin at the end.
+            /// </summary>
+            public LogSwitch(ULog Log, Action Fin)
+            {
+                this.Log = Log;
+                _Fin = Fin;
             }
         }
 

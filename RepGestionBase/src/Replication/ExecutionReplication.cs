@@ -121,7 +121,7 @@ namespace RepGestionBase.Replication
                 foreach (var f in Dedoublonne(list))
                 {
                     cols.Add(f.Name);
-                    vals.Add(Parametre(cmd, Table, f.Name, f.GetValeur()));
+                    vals.Add(f.IsNumeric ? System.Convert.ToString(f.Value, System.Globalization.CultureInfo.InvariantCulture) : Parametre(cmd, Table, f.Name, f.GetValeur()));
                 }
                 cmd.CommandText = "INSERT INTO " + Table + " (" + string.Join(", ", cols) + ") VALUES (" + string.Join(", ", vals) + ")";
                 Execute(cmd);
@@ -143,6 +143,7 @@ namespace RepGestionBase.Replication
                 var sets = new List<string>();
                 foreach (var f in list)
                 {
+                    if (f.IsNumeric) { sets.Add(f.Name + " = " + System.Convert.ToString(f.Value, System.Globalization.CultureInfo.InvariantCulture)); continue; }
                     string p = Parametre(cmd, Table, f.Name, f.GetValeur());
                     if (f is UField uf && uf.IsRelatif)
                     {

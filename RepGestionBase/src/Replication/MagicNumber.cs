@@ -15,7 +15,7 @@ namespace RepGestionBase.Replication
         /// <summary>
         /// Identifiant unique du numéro magique dans le processus (clé de dictionnaire des appelants).
         /// </summary>
-        public readonly long Magic;
+        public readonly uint Magic;
 
         string _Valeur;
 
@@ -24,7 +24,8 @@ namespace RepGestionBase.Replication
         /// </summary>
         public MagicNumber()
         {
-            Magic = Interlocked.Increment(ref _Compteur);
+            Magic = (uint)Interlocked.Increment(ref _Compteur);
+            Enregistre(this);
         }
 
         /// <summary>

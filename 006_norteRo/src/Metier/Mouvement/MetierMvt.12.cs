@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using TemplateObjet;
-using MetierModele;
 using Newtonsoft;
 using Newtonsoft.Json;
 

@@ -15,7 +15,7 @@ using RepClient;
 
 using TemplateObjet;
 
-using MetierModele;
+using Replication = RepGestionBase.Replication;
 
 using LoadResources;
 

@@ -303,7 +303,7 @@ namespace norteRo.Metier.Mouvement
                                             decimal pa = STaillesHta.PaE;
                                             decimal pv = STaillesHta.PvE;
                                             pvenocalculmvt += QteSup;
-                                            bool manuel = STaillesHta.Manuel;
+                                            bool manuel = STaillesHta.Manuel != 0;
                                         }
 
                                         if (LesChampsUpdate.Count > 0)
@@ -425,7 +425,7 @@ namespace norteRo.Metier.Mouvement
                                             DicNbTaillesHta.Add(STailles.Ordre, 1);
                                             decimal pa = NewDetail.PaE;
                                             decimal pv = NewDetail.PvE;
-                                            bool manuel = NewDetail.Manuel;
+                                            bool manuel = NewDetail.Manuel != 0;
                                             pvenocalculmvt += STailles.Qte;
                                         }
                                         else

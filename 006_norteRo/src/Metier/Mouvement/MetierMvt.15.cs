@@ -1,5 +1,5 @@
-using MetierModele;
 using RepGestionBase;
+using RepCommon;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
@@ -8,8 +8,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using static MetierModele.MvtCoef;
-using static ralrifen_Systeme.ParseString;
 
 namespace norteRo.Metier.Mouvement
 {

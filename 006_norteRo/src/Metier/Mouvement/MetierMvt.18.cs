@@ -23,7 +23,7 @@ namespace norteRo.Metier.Mouvement
 		/// Valide le bon.
 		/// </summary>
 		/// <param name="NoBarreEnt">entête du code barre</param>
-		public string SetValideMvt(ContexteMetier ContexteMetier, long? NoBarreEnt, bool conserverprix = false)
+		public string SetValideMvt(ContexteMetier ContexteMetier, long? NoBarreEnt = null, bool conserverprix = false)
 		{
 			// Autotag
 			bool isAutotagEnabled = false;

@@ -17,7 +17,6 @@ using System.Linq.Expressions;
 using RepGestionBase.Replication;
 using IOLicence;
 using torbeZo;
-using CustomReports;
 using System.Net.Http;
 using RepClient;
 using LienSGBDM;
@@ -528,7 +527,7 @@ namespace norteRo.Metier.Mouvement
                     foreach (TClassTable mvtMagasin in mm.Value.GetMvtMagasinsTClassTable(realTypeMvt))
                     {
                         long noMagasin = (long)mvtMagasin["no_mvtmagasin"];
-                        return Get(ctx, noMagasin);
+                        return WebConnectTransfert.Get(ctx, noMagasin);
                     }
                 }
                 throw new Exception("Aucun mouvement n'a été créé !");

@@ -6,12 +6,7 @@ using RepGestionBase.Replication;
 using RepMetier;
 using LoadResources;
 using RepGestionBase;
-using Inconnu = LoadResources.Resources.Inconnu;
-using TagMagasin = RepMetier.MsgTag.TagMagasin;
-using TCHORS = LoadResources.Resources.TCHORS;
-using TMagicFieldEtat = LoadResources.Resources.TMagicFieldEtat;
 using System.Diagnostics.Eventing.Reader;
-using static PlugIns.ServiceInterface;
 using RepClient;
 using static System.Net.Mime.MediaTypeNames;
 

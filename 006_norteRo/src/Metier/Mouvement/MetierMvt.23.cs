@@ -269,6 +269,11 @@ namespace norteRo.Metier.Mouvement
 
 			[Description("TRT = réception temporaire n'affecte pas le stock")]
 			TmpReception = 15794176,
+			// (s2mvt) Named by MetierMvt.3 but missing here: the receptions written back on the
+			// stores that supplied an import (counter-transfer), and the reception side of an
+			// imported sale.
+			RessourcesReceptionStock = 8388609,
+			AssImpVenteReception = 8388610,
 		}
 
 		/// <summary>
@@ -332,6 +337,12 @@ namespace norteRo.Metier.Mouvement
 			TransfertDirect = 259,
 			[Description("Transfert direct sur le magasin émetteur, avec un contrôle sur le magasin récepteur")]
 			TransfertDirectEmetteurControleRecepteur = 257,
+			// (s2mvt) Named by the callers (MetierMvt.3, .18) but missing here: the policy of the
+			// settings, the preparation only (no transfer written), the transfer by a carrier (the
+			// reception is created later).
+			Defaut = 0,
+			EnregistrePreparation = 256,
+			TransfertViaTransporteur = 258,
 		}
 
 
@@ -360,6 +371,8 @@ namespace norteRo.Metier.Mouvement
 			FixePc = 1 << 0,
 			FixePv = 1 << 1,
 			FixePvDepot = 1 << 2,
+			// (s2mvt) Named by MetierMvt.11: the sale price entered by hand.
+			Pv = 1 << 3,
 		}
 		#endregion
 

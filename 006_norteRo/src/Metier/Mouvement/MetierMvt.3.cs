@@ -8,12 +8,9 @@ using RepMetier;
 using TemplateObjet;
 using TemplateObjet.API;
 using System.Collections.Generic;
-using static RepClient.RepClientUti;
-using static TemplateObjet.API.SMessageBox;
 using Field = RepGestionBase.Replication.Field;
 using logger;
 using Filters;
-using TypeForm = ralrifen_Systeme.Log.TypeForm;
 using LoadResources;
 using RepClient;
 

@@ -1,6 +1,7 @@
 using LoadResources;
 using logger;
 using RepCommon;
+using norteRo.Utilitaire;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionBase.Utilitaire;
@@ -11,10 +12,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using TemplateObjet;
-using TemplateObjet.ProgressTraitment;
+using static TemplateObjet.ProgressTraitment;
 using static RepMetier.CMetier;
-using static RepGestionBase.Contexteserveur;
-using static RepGestionBase.ReplicationExecute;
 using TemplateObjet.API;
 using System.Net.Http;
 using Newtonsoft.Json;
@@ -187,7 +186,7 @@ namespace norteRo.Metier.Mouvement
                     }
                     else
                     {
-                        ImportationTransfert(ContexteMetier, DicLT, DicMetierMvt, libelle, CoefPA, typeuniversalmvt ,PolitiqueDeSaisie.Aucune, InsExterieur, ulog, dch: true);
+                        ImportationTransfert(ContexteMetier, DicLT, DicMetierMvt, libelle, CoefPA, typeuniversalmvt ,PolitiqueDeSaisie.Aucune, InsExterieur, ulog, ClotureAuto: true);
                         // The entry type is held in the upper 16 bits of the TypeUniversalMvt
                         // value, so shifting right by 16 recovers the TypeRealMvt it stands for;
                         // the lower bits are dropped here.

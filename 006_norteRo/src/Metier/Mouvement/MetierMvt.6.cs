@@ -18,10 +18,6 @@ using System.Xml.Schema;
 using IOLicence;
 using Newtonsoft.Json;
 using WebServiceCore;
-using ManagedReports;
-using VReport;
-using static WebSchema.Code.Manager.ReferencementLignesData;
-using static RepCommon.Concurrency.Locker;
 using RepMetier;
 using static norteRo.Metier.Mouvement.MetierMvt.LigneTra;
 
@@ -400,7 +396,7 @@ namespace norteRo.Metier.Mouvement
                     // The return is imported as an EmissionRet movement with a coefficient of 1
                     // and the direct transfer entry policy, flagged as a return.
                     ImportationTransfert(ContexteMetier, DicLig, dicMetierMvt,
-                        Libelle, 1, TypeUniversalMvt.EmissionRet, PolitiqueDeSaisie.TransfertDirect, null, ULog, isRet: true);
+                        Libelle, 1, TypeUniversalMvt.EmissionRet, PolitiqueDeSaisie.TransfertDirect, null, ULog, ClotureAuto: true);
                     ContexteMetier.Commit();
                 }
                 catch (TemplateObjet.CancelException)

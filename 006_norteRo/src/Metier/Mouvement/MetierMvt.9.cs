@@ -679,7 +679,7 @@ namespace norteRo.Metier.Mouvement
 				// The new tarification is kept as the current override and written to every detail
 				// before SetPrix re-prices it.
 				this._TarifcationEncours = Tarification;
-				lock (this.MutexRead())
+				lock (this.MutexRead)
 				{
 					if ((this.GetMvtEntPolitiquePrixCession() & MetierMvt.PolitiquePrixCession.ModeEnCours) != MetierMvt.PolitiquePrixCession.ModeEnCours || this._ModeleEnCours == null)
 					{
@@ -710,7 +710,7 @@ namespace norteRo.Metier.Mouvement
 		{
 			if (this.IsPcManuel() != Manuel)
 			{
-				lock (this.MutexRead())
+				lock (this.MutexRead)
 				{
 					if ((this.GetMvtEntPolitiquePrixCession() & MetierMvt.PolitiquePrixCession.ModeEnCours) != MetierMvt.PolitiquePrixCession.ModeEnCours || this._ModeleEnCours == null)
 					{
@@ -759,7 +759,7 @@ namespace norteRo.Metier.Mouvement
 		{
 			if (this.IsPvManuel() != Manuel)
 			{
-				lock (this.MutexRead())
+				lock (this.MutexRead)
 				{
 					TClassTables tclassTables = this._ModeleEnCours.GetTables("critmod");
 					foreach (object obj in ((TClassTable)this._MvtEnt.GetTables("mvtmagasin")))

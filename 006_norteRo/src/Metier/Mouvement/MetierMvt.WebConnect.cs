@@ -152,7 +152,7 @@ namespace norteRo.Metier.Mouvement
                 if (notfound.Count > 0) throw new LoadResources.LException("Les références {0} sont inconnues !", string.Join(", ", notfound.Values));
                 // import
                 ImportationTransfert(ctx, dicLignes, dicMvtMagasinMetier, this.Libelle == null || this.Libelle == "" ? LoadPack.Translate("Transfert par API WebConnect") : this.Libelle, 1, 
-                    typeuniversalmvt, PolitiqueSaisie, null, logErreurs, generationComptaImmediate: true, generationAchat: true, 
+                    typeuniversalmvt, PolitiqueSaisie, null, logErreurs, ClotureAuto: true, AutoCoef: true, 
                     null, null);
                 // retourne le mouvement de stock
                 foreach (var mvtMagasin in dicMvtMagasinMetier)
@@ -473,7 +473,7 @@ namespace norteRo.Metier.Mouvement
                 // import
                 ImportationTransfert(ctx, dicLignes, dicMvtMagasinMetier, 
                     this.Libelle == null || this.Libelle == "" ? LoadPack.Translate("Vente en gros par API WebConnect") : this.Libelle, 
-                    1, typeuniversalmvt, PolitiqueDeSaisie.Aucune, null, logErreurs, generationComptaImmediate: true, generationAchat: true, null, null);
+                    1, typeuniversalmvt, PolitiqueDeSaisie.Aucune, null, logErreurs, ClotureAuto: true, AutoCoef: true, null, null);
                 // retourne le mouvement de stock
                 foreach (var mvtMagasin in dicMvtMagasinMetier)
                 {
@@ -575,7 +575,7 @@ namespace norteRo.Metier.Mouvement
         
 
         #region Autre
-        public class MetierDiff : IMetierData
+        public partial class MetierDiff : IMetierData
         {
             private object[] _ModCrit;
             public object[] ModCrit { get { return _ModCrit; } }

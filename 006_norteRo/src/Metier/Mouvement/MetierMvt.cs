@@ -21,11 +21,9 @@ using RepClient;
 
 
 
-using readerconstantes = GestionClasses.ReaderConstantes;
 
 using System.Collections.Concurrent;
 
-using static RepGestionBase.LogFonction;
 
 using LienSGBDM;
 using LoadResources;
@@ -46,9 +44,7 @@ using WebServiceCore;
 using Newtonsoft.Json;
 using System.Runtime;
 using System.Text;
-using ManagedReports;
 using System.Net.Http;
-using CustomReports;
 using RepGestionBase.Utilitaire;
 
 namespace norteRo.Metier.Mouvement
@@ -689,14 +685,14 @@ namespace norteRo.Metier.Mouvement
                                 var No_MvtLig           = SqlDataResult.DataReader.GetInt64(18);
 
                                 response.Add(new MetierDiff(
-                                    aDsp_Article: article,
-                                    Tailles: libelle,
+                                    ModCrit: article,
+                                    Taille: libelle,
                                     CodeRef: Key,
-                                    Message: LoadPack.Translate("En surplus de réception"),
-                                    typeLigne: Utilitaire.Typeligne.Erreur,
-                                    QteEcart: trouve.Qte_d,
-                                    MagasinSourceDef: creerSurMagasin,
-                                    MvtMagEnt: No_MagasinSourceDef
+                                    Erreur: LoadPack.Translate("En surplus de réception"),
+                                    Typeligne: Utilitaire.Typeligne.Erreur,
+                                    Qte: trouve.Qte_d,
+                                    Collection: creerSurMagasin,
+                                    Code_Bon: No_MagasinSourceDef
                                     ));
                             });
                         }

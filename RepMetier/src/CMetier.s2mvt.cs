@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using static RepCommon.Constantes;
+
+namespace RepMetier
+{
+    public abstract partial class CMetier
+    {
+        /// <summary>
+        /// (s2mvt) Reference of the object as the user knows it (document number, key of the main
+        /// row...), for journals and messages; empty when the object has none.
+        /// </summary>
+        public virtual string RetourRef()
+        {
+            if (_ClassTables.Length == 0 || _ClassTables[0] is TClassTables) return "";
+            return _ClassTables[0].MagicNumber.IsAlloue ? _ClassTables[0].MagicNumber.Valeur : "";
+        }
+
+        /// <summary>
+        /// (s2mvt) Within the transaction opened by BeginTransation: sends the changes of the object
+        /// (AvecObjet) then the instructions InstructionsPlus, TailleBlock instructions a block, to
+        /// the Destinataires sites (applied to this base in the transaction); nothing is committed.
+        /// </summary>
+        public virtual void SauvegardeParBlock(int TailleBlock, Instructions InstructionsPlus, string[] Destinataires = null, RepPriorities? Priorite = null, JobTypes? JobType = null, bool AvecObjet = true)
+        {
+            var t = _Transaction ?? throw new InvalidOperationException("SauvegardeParBlock sans BeginTransation");
+            var ins = AvecObjet ? GetInstructions() : new Instructions();
+            if (InstructionsPlus != null) ins.AddRange(InstructionsPlus);
+            var blocs = TailleBlock > 0 ? ins.Blocs(TailleBlock) : new List<Instructions> { ins };
+            foreach (var b in blocs)
+                if (b.Count > 0) t.ContexteMetier.SendToReplicateur(b, Priorite ?? RepPriorities, JobType ?? JobTypes, Destinataires);
+            if (AvecObjet) foreach (var tb in _ClassTables) tb.Valider();
+        }
+
+        /// <summary>
+        /// (s2mvt) Forgets the rows under a row (no deletion is written): the object reads them
+        /// again later.
+        /// </summary>
+        protected void Clear(TClassTable Ligne)
+        {
+            if (Ligne == null) return;
+            foreach (var l in Ligne._Listes) l.Oublier();
+            foreach (var l in Ligne._Liees) Clear(l);
+        }
+
+        /// <summary>
+        /// (s2mvt) True when the row of this key exists (a mass deletion has something to delete).
+        /// </summary>
+        public static bool IsDeleteMasseSQL(ContexteMetier ContexteMetier, string Table, long No)
+        {
+            var schema = InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
+            if (!schema.ExisteTable(Table)) return false;
+            string pk = schema.ClePrimaire(Table) ?? "no_" + Table;
+            return ContexteMetier.SqlList<long>("SELECT " + pk + " FROM " + Table + " WHERE " + pk + " = {0}", No).Count > 0;
+        }
+
+        /// <summary>
+        /// (s2mvt) Deletes the row of this key and the rows that carry its key (their own rows too).
+        /// </summary>
+        public static void DeleteMasseSQL(ContexteMetier ContexteMetier, string Table, long No)
+        {
+            DeleteMasse(ContexteMetier, Table, new List<long> { No }, 0, 0);
+        }
+
+        /// <summary>
+        /// (s2mvt) Deletes the rows of the table whose keys the query gives (and the rows that carry
+        /// their keys), TailleBloc keys an instruction.
+        /// </summary>
+        public static void DeleteMasseSQL(ContexteMetier ContexteMetier, string RequeteNos, string Table, int TailleBloc)
+        {
+            DeleteMasse(ContexteMetier, Table, ContexteMetier.SqlList<long>(RequeteNos), TailleBloc, 0);
+        }
+
+        static void DeleteMasse(ContexteMetier ContexteMetier, string Table, List<long> Nos, int TailleBloc, int Niveau)
+        {
+            if (Nos.Count == 0) return;
+            var schema = InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
+            string pk = schema.ClePrimaire(Table) ?? "no_" + Table;
+            if (Niveau < 3)
+                foreach (var t in schema.Tables.Keys.ToList())
+                {
+                    if (t == Table || !schema.ExisteColonne(t, pk) || schema.ClePrimaire(t) == pk || schema.ClePrimaire(t) == null) continue;
+                    var filles = new List<long>();
+                    foreach (var bloc in Blocs(Nos, 1000))
+                        filles.AddRange(ContexteMetier.SqlList<long>("SELECT " + schema.ClePrimaire(t) + " FROM " + t + " WHERE " + pk + " IN (" + string.Join(",", bloc) + ")"));
+                    DeleteMasse(ContexteMetier, t, filles, TailleBloc, Niveau + 1);
+                }
+            var ins = new Instructions();
+            foreach (var bloc in Blocs(Nos, TailleBloc > 0 ? TailleBloc : 1000))
+                ins.Add(new InstructionDeleteMasse(Table, string.Join(",", bloc), pk + " IN ({0})"));
+            ContexteMetier.SendToReplicateur(ins);
+        }
+
+        static IEnumerable<List<long>> Blocs(List<long> Nos, int Taille)
+        {
+            for (int i = 0; i < Nos.Count; i += Taille) yield return Nos.Skip(i).Take(Taille).ToList();
+        }
+    }
+}
