@@ -1987,3 +1987,10 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
+
+-- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
+-- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
+-- else monnaies.parite).
+CREATE TABLE IF NOT EXISTS parites (no_parites bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE parites ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS date_parite date,
+  ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0;
