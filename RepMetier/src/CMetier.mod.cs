@@ -8,17 +8,6 @@ namespace RepMetier
     public abstract partial class CMetier
     {
         /// <summary>
-        /// Reference of the object as text: the key of its main row (empty when not saved yet).
-        /// </summary>
-        public virtual string RetourRef()
-        {
-            if (_ClassTables.Length == 0) return "";
-            var t = _ClassTables[0];
-            object no = t[t.Comportement.NomNo_Interne];
-            return no == null ? "" : no.ToString();
-        }
-
-        /// <summary>
         /// Instructions that put the object of number No_Metier (key of the main table) in the
         /// quarantine state given (TypeQuarantaine: deleted, ceded...), instead of removing its rows.
         /// </summary>

@@ -9,6 +9,26 @@ namespace RepMetier
     // rows replaced, key links to another row.
     public partial class TClassTable
     {
+        /// <summary>True when the row has its key (read from the base, or key given or allotted).</summary>
+        public bool IsPrimaryKey => this[_Comportement.NomNo_Interne] != null || MagicNumber.IsAlloue;
+
+        /// <summary>The rows still shown (not marked to delete) of a list, as a copy; a single row gives itself.</summary>
+        public List<TClassTable> A_Afficher
+        {
+            get
+            {
+                if (this is TClassTables l) return l.Where(x => !x.IsDeleted).ToList();
+                return IsDeleted ? new List<TClassTable>() : new List<TClassTable> { this };
+            }
+        }
+
+        /// <summary>Deletes the row of this magic number (a row of a list, or this row).</summary>
+        public void Delete(MagicNumber Magic)
+        {
+            if (this is TClassTables l) { l.Delete(Magic); return; }
+            if (MagicNumber == Magic || (Magic != null && Magic.IsAlloue && MagicNumber.Valeur == Magic.Valeur)) Delete();
+        }
+
         /// <summary>The computed columns of the row (AddAutoCalcul), filled at its insert.</summary>
         public List<AutoCalcul> AutoCalCuls => _AutoCalculs;
 
