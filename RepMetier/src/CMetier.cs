@@ -234,6 +234,8 @@ namespace RepMetier
         void Sauvegarde(ContexteMetier ContexteMetier, bool Reload, int TailleBloc)
         {
             _ContexteSauvegarde = ContexteMetier;
+            // The writes are built from the columns of the base (schema read once per base).
+            InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
             EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
             foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
             var erreurs = CheckData(ContexteMetier);

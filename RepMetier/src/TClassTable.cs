@@ -137,7 +137,10 @@ namespace RepMetier
         {
             get
             {
-                return _Valeurs.TryGetValue(Colonne, out object v) ? v : null;
+                if (!_Valeurs.TryGetValue(Colonne, out object v)) return null;
+                // A key linked to another row (MagicField) reads as that row's key once allotted.
+                if (v is MagicField mf) return mf.IsNew ? null : ConvertirPourColonne(Colonne, mf.Valeur);
+                return v;
             }
             set
             {
@@ -477,8 +480,9 @@ namespace RepMetier
             var sansCle = Fields.Where(f => !string.Equals(f.Name, cle, StringComparison.OrdinalIgnoreCase)).ToList();
             // The subclasses that add instructions read the row's number from Fields (ReturnObject).
             if (cle != null && Fields.ReturnObject(cle) == null) Fields.Add(new MagicField(cle, this[cle] ?? "", MagicNumber));
-            // TYPE_MANUAL: the table class writes its own instruction (null: plain insert/update).
-            Instruction manuelle = _RefTable.TypeInsWrite != TypeInsWrite.TYPE_MANUAL ? null
+            // TYPE_MANUAL (and the insert of a new row of any table): the table class may write
+            // its own instruction (null: plain insert/update).
+            Instruction manuelle = _RefTable.TypeInsWrite != TypeInsWrite.TYPE_MANUAL && !IsCreation ? null
                 : _RefTable.OnCreateInstructionForManual(this, Table, IsCreation ? new Fields(new Field[] { new MagicField(cle, this[cle] ?? "", MagicNumber) }.Concat(sansCle)) : new Fields(sansCle));
             if (manuelle != null)
                 _Instruction = manuelle;

@@ -16,6 +16,7 @@ namespace RepGestionBase.Replication
 
         public override void Appliquer(ExecutionReplication X)
         {
+            AlloueDispoTaille(X);
             var cles = Unicite.Select(c => Fields.FirstOrDefault(f => f.Name == c)).ToList();
             if (cles.All(f => f != null && !(f is MagicField mf && mf.IsNew) && Field.Resoudre(f.Value is MagicNumber ? f.Value : f.GetValeur()) != null))
             {

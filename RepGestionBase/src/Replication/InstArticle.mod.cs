@@ -29,5 +29,32 @@ namespace RepGestionBase.Replication
             if (Autre != null) critcode.Add(Autre);
             return new Instructions(new Instruction[] { new InsInsertMagic("code", code.ToArray()), new InsInsertMagic("critcode", critcode.ToArray()) });
         }
+
+        /// <summary>
+        /// The size availability row (dispotaille) of the article's criterion and size, shared by
+        /// the articles of that size in every store: when the article's no_dispotaille is a key
+        /// not allotted yet, it takes the row of the same no_critmod and no_libtaille, or a new one.
+        /// </summary>
+        void AlloueDispoTaille(ExecutionReplication X)
+        {
+            Field champ = Fields["no_dispotaille"];
+            MagicField dispo = champ as MagicField ?? champ?.Value as MagicField;
+            if (dispo == null || !dispo.IsNew) return;
+            object critmod = Field.Resoudre(Fields["no_critmod"]?.Value);
+            object taille = Field.Resoudre(Fields["no_libtaille"]?.Value);
+            if (critmod == null || taille == null) return;
+            using (var cmd = X.Commande(""))
+            {
+                cmd.CommandText = "SELECT no_dispotaille FROM dispotaille WHERE no_critmod = " + X.Parametre(cmd, "dispotaille", "no_critmod", critmod)
+                    + " AND no_libtaille = " + X.Parametre(cmd, "dispotaille", "no_libtaille", taille) + " ORDER BY no_dispotaille LIMIT 1";
+                object o = cmd.ExecuteScalar();
+                if (o != null && !(o is DBNull))
+                {
+                    dispo.GetMagicNumber().Valeur = Convert.ToString(o, CultureInfo.InvariantCulture);
+                    return;
+                }
+            }
+            X.Inserer("dispotaille", new Field[] { new MagicField("no_dispotaille", "", dispo.GetMagicNumber()), new Field("no_critmod", critmod), new Field("no_libtaille", taille) });
+        }
     }
 }
