@@ -8,6 +8,7 @@ namespace DesignProgress
         /// </summary>
         public void SystemCancel()
         {
+            AnnulationSysteme = true;
             Cancel();
         }
     }

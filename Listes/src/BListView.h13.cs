@@ -73,6 +73,7 @@ namespace Listes
             if (Ligne?.data == null || Colonne >= Ligne.data.Length) return "";
             object v = Ligne.data[Colonne].donnee;
             if (v == null) return "";
+            if (Colonne < Columns.Count && Columns[Colonne].Formateur != null) return Columns[Colonne].Formateur(v);
             ColumnCasing f = Colonne < Columns.Count ? Columns[Colonne].FormatChamp : ColumnCasing.None;
             switch (f)
             {

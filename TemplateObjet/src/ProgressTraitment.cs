@@ -125,7 +125,7 @@ namespace TemplateObjet
         public void CancelCheck()
         {
             if (IsCanceled)
-                throw new CancelException(false);
+                throw new CancelException(false) { SystemAbort = AnnulationSysteme };
         }
 
         /// <summary>Sleeps, waking to stop when cancelled. False if cancelled.</summary>
@@ -134,7 +134,7 @@ namespace TemplateObjet
             if (Milliseconds <= 0) return !IsCanceled;
             bool cancelled = CancellationToken.WaitHandle.WaitOne(Milliseconds);
             if (cancelled || IsCanceled)
-                throw new CancelException(false);
+                throw new CancelException(false) { SystemAbort = AnnulationSysteme };
             return true;
         }
 

@@ -58,7 +58,7 @@ namespace TemplateObjet.ParamsControl
         public bool ForceTaxe => _Params.GetBool("ParamForceTaxe");
         public string EtiquetteDefault => S("ParamEtiquetteDefault");
         public bool ForceEtiquette => _Params.GetBool("ParamForceEtiquette");
-        public string TailleDefaut => S("ParamGrilleTailleDefault");
+        public int TailleDefaut => Valeur("ParamsTailleDefaut", 60);
         public string CollectionDefaut => S("ParamsCollectionDefaut");
         public string MonnaieDefaut => S("ParamsMonnaieDefaut");
         public string PaysDefaut => S("ParamsPaysDefaut");

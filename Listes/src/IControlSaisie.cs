@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+
+namespace Listes
+{
+    /// <summary>
+    /// A control that edits a cell of a ListeAvecBouton (ListeAvecBouton.ControlSaisies, chosen by
+    /// the column's TypeSaisie): Donnee is the value being entered.
+    /// </summary>
+    public interface IControlSaisie
+    {
+        object Donnee { get; set; }
+
+        Control Control { get; }
+    }
+}

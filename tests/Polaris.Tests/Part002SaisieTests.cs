@@ -1,0 +1,166 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Windows.Forms;
+using Listes;
+using norteRo.Metier.Mouvement;
+using RepGestionBase;
+using StockIdeal;
+using TemplateObjet;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// Part 002: manual entry of the ideal stocks (S1 "Saisie manuelle", S5 the model action
+    /// "Saisie manuelle des stocks idéaux"): SaisieManuelle hosting BrowseStockIdeal, on a model
+    /// made here (sizes S and M, one colour, articles in the default store).
+    /// </summary>
+    public class Part002SaisieTests
+    {
+        static readonly object _Sync = new object();
+
+        static void Demarrer()
+        {
+            Reglages r = Reglages.Load();
+            Demarrage.Connecter(r);
+            Demarrage.ChargerUtilisateur("admin");
+            EnvironnementProgramme.Preparer(Demarrage.Pool);
+        }
+
+        static T WaitFor<T>(Func<T> get, Func<T, bool> ok, int ms = 15000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            T v = get();
+            while (!ok(v) && sw.ElapsedMilliseconds < ms)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+                v = get();
+            }
+            return v;
+        }
+
+        static object Champ(object o, string nom) =>
+            o.GetType().GetField(nom, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+
+        static object Appel(object o, string nom, params object[] args) =>
+            o.GetType().GetMethod(nom, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+
+        static long Long(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
+
+        /// <summary>A model (sizes S, M; one colour; articles of both sizes in store 16384); returns its code and critmod.</summary>
+        static (string Code, long Critmod, long Grille) Modele()
+        {
+            string code = "si" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long grille = Long("SELECT nextval('polaris_no')");
+            TestDb.Exec($"INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'g')");
+            TestDb.Exec($"INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({grille + 1}, {grille}, 'S', 1), ({grille + 2}, {grille}, 'M', 2)");
+            var env = new RepEnvironment(TestDb.Pool, new TemplateObjet.ParamsControl.ParamsValues(new TemplateObjet.ParamsControl.ParamsSet())) { NUR = 0 };
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), env))
+            {
+                var m = new MetierModele();
+                m.SetModeleCode_Modele(code);
+                m.SetModeleLibelle(code);
+                m.SetModeleGrilleTaille(grille);
+                m.GetCritMod(m.AddCritMod()).SetNiveau(1, (long?)null, "rouge " + code);
+                m.GetCritMod().AddArticle(ctx, 16384, grille + 1, PA: 5m, PVTTC: 10m);
+                m.GetCritMod().AddArticle(ctx, 16384, grille + 2, PA: 5m, PVTTC: 10m);
+                m.Sauvegarde(ctx);
+            }
+            long critmod = Long($"SELECT c.no_critmod FROM critmod c JOIN modele m USING(no_modele) WHERE m.code_modele = '{code}'");
+            return (code, critmod, grille);
+        }
+
+        static long Qsm(long critmod, long taille) =>
+            Convert.ToInt64(TestDb.Scalar($"SELECT COALESCE(qsm, 0) FROM article WHERE no_critmod = {critmod} AND no_libtaille = {taille} AND no_magasin = 16384") ?? 0L);
+
+        static int LigneMagasin(ListeAvecBouton grille) =>
+            grille.Items.FindIndex(l => Convert.ToString(l.data[0].Tag) == "16384");
+
+        // S1: "Saisie manuelle" (the form the menu opens): the model is searched, its grid shows
+        // one row per store; the level typed in the cell of size M is saved to article.qsm.
+        [Fact]
+        public void S1_SaisieManuelle_SaisitEtEnregistreLeStockIdeal()
+        {
+            lock (_Sync)
+            {
+                Demarrer();
+                var (code, critmod, grille) = Modele();
+                using (var f = new SaisieManuelle())
+                {
+                    f.Show();
+                    Application.DoEvents();
+                    f.ListeModeles.Rechercher(code);
+                    Assert.Equal(critmod.ToString(), f.ListeModeles.Choix);
+                    var browse = (ListeAvecBouton)Champ(f.Grille, "browseQte");
+                    int ligne = WaitFor(() => LigneMagasin(browse), i => i >= 0);
+                    Assert.True(ligne >= 0);
+                    int colM = browse.Columns.IndexOf(browse.Columns.Find(c => c.Text == "M"));
+                    browse.EditCase(ligne, colM);
+                    browse.ControlSaisies[1].Donnee = "4";
+                    Assert.True(browse.ValiderSaisie());
+                    Assert.Equal(4, Convert.ToInt32(browse.Items[ligne].data[1].donnee));
+                    Assert.True(f.Grille.HasBeenAModification);
+                    f.Enregistrer();
+                    Assert.Equal(4L, WaitFor(() => Qsm(critmod, grille + 2), q => q == 4));
+                    Assert.Equal(0L, Qsm(critmod, grille + 1));
+                }
+            }
+        }
+
+        // S1 rule: a value that is not a whole number is refused: the cell and the base keep
+        // their value and nothing is marked changed.
+        [Fact]
+        public void S1_SaisieManuelle_ValeurNonEntiereRefusee()
+        {
+            lock (_Sync)
+            {
+                Demarrer();
+                var (code, critmod, grille) = Modele();
+                using (var f = new SaisieManuelle())
+                {
+                    f.Show();
+                    Application.DoEvents();
+                    f.ListeModeles.Rechercher(code);
+                    var browse = (ListeAvecBouton)Champ(f.Grille, "browseQte");
+                    int ligne = WaitFor(() => LigneMagasin(browse), i => i >= 0);
+                    int colS = browse.Columns.IndexOf(browse.Columns.Find(c => c.Text == "S"));
+                    browse.EditCase(ligne, colS);
+                    browse.ControlSaisies[1].Donnee = "deux";
+                    Assert.False(browse.ValiderSaisie());
+                    Assert.Equal(0, Convert.ToInt32(browse.Items[ligne].data[colS].donnee));
+                    Assert.False(f.Grille.HasBeenAModification);
+                }
+                Assert.Equal(0L, Qsm(critmod, grille + 1));
+            }
+        }
+
+        // S5: the model action opens the entry on the chosen colour; the automatic fill with a
+        // fixed quantity gives every article shown that level, saved to article.qsm.
+        [Fact]
+        public void S5_ActionModele_RemplissageAutomatiqueEnregistre()
+        {
+            lock (_Sync)
+            {
+                Demarrer();
+                var (code, critmod, grille) = Modele();
+                using (var f = new SaisieManuelle(critmod.ToString()))
+                {
+                    f.Show();
+                    Application.DoEvents();
+                    Assert.Equal(critmod.ToString(), WaitFor(() => f.ListeModeles.Choix, c => c != ""));
+                    var browse = (ListeAvecBouton)Champ(f.Grille, "browseQte");
+                    WaitFor(() => LigneMagasin(browse), i => i >= 0);
+                    ((RadioButton)Champ(f.Grille, "vRadioButtonQteFixe")).Checked = true;
+                    ((NumericUpDown)Champ(f.Grille, "vNumericUpDownQteAuto")).Value = 3;
+                    Appel(f.Grille, "vButtonSaisieAuto_Click", null, EventArgs.Empty);
+                    Assert.Equal(6, Convert.ToInt32(browse.Items[LigneMagasin(browse)].data[1].donnee));
+                    f.Enregistrer();
+                    Assert.Equal(3L, WaitFor(() => Qsm(critmod, grille + 1), q => q == 3));
+                    Assert.Equal(3L, Qsm(critmod, grille + 2));
+                }
+            }
+        }
+    }
+}
