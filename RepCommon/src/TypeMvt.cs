@@ -33,6 +33,7 @@ namespace RepCommon
         AE = 16,
         /// <summary>Bit: reception written by the optimised import.</summary>
         Optimise = 32,
+        Avoir = 15,
         ReceptionAnnule = 63,
 
         // Stock adjustments with purchase prices (64..127)

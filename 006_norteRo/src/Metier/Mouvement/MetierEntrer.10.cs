@@ -151,7 +151,7 @@ namespace norteRo.Metier.Mouvement
                     long keytlr = 0;
                     if (ralrifen_Systeme.MetaCentral.TagExiste(TaxMax))
                     {
-                        keytlr = ralrifen_Systeme.MetaCentral.GetKeytlr(TaxMax, ralrifen_Systeme.MetaCentral.GetLicenceID(ContexteMetier));
+                        keytlr = ralrifen_Systeme.MetaCentral.GetKeytlr(TaxMax, ralrifen_Systeme.MetaCentral.GetLicenceID(ContexteMetier)) ?? 0;
                     }
 
                     no_ent = null;

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 
 namespace norteRo.Metier.Mouvement
 {
-    public partial class MetierEntrer : CMetier, RepGestionBase.IOptionOArondi
+    public partial class MetierEntrer : CMetier, IOptionOArondi
     {
         public partial class Detail : MetierData
         {

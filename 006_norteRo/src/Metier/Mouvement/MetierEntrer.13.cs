@@ -9,7 +9,7 @@ using LoadResources;
 using System.Text;
 using RepCommon;
 using RepMetier;
-using TypeMvt = RepCommon.MouvType;
+using TypeMvt = RepCommon.TypeMvt;
 
 namespace norteRo.Metier.Mouvement
 {

@@ -604,7 +604,7 @@ namespace norteRo.Metier.Mouvement
                                         ORDER BY  a.no_magasin", (data1) =>
                 {
                     // Défini les magasins concernés
-                    metierentrer.SetAllNoMagasin(data1.DataReader.GetInt64(0));
+                    metierentrer.AddEntete(data1.DataReader.GetInt64(0));
                 });
 
                 // Si aucun magasin chargé sortir
@@ -634,7 +634,7 @@ namespace norteRo.Metier.Mouvement
                             // whenever the compared column changes or the movement type is no
                             // longer EntreeCommercial.
                             if (oldcritmode == null || //old = null
-                                oldcritmode != (long)data[data.LastIn + 1] ||
+                                oldcritmode != data.DataReader.GetInt64(2) ||
                                     (RepCommon.TypeMvt)metierentrer.GetOneMvtFlagType() != RepCommon.TypeMvt.EntreeCommercial) //Si ancien critmode != nouveau ou si typemvt incorrect
                             {
                                 // The first group reuses the voucher created above. Later groups
@@ -643,13 +643,13 @@ namespace norteRo.Metier.Mouvement
                                     metierentrer.CloneNew();
 
                                 metierentrer.SetAllFlagType(RepCommon.TypeMvt.EntreeCommercial);
-                                oldcritmode = (long)data[data.LastIn + 1];
+                                oldcritmode = data.DataReader.GetInt64(2);
                             }
                             metierentrer.SetAllTagMeta("stock");
                             // The negative stock value read in column 0 is passed to AddLigne
                             // along with the article, store and critmod.
-                            metierentrer.AddLigne(data.DataReader.GetInt64(3), data.DataReader.GetInt64(1), data.DataReader.GetInt64(2),
-                                    1, null, null, null, null, null, data.DataReader.GetInt64(0), false, false, null, false, null);
+                            foreach (Ligne ligne in metierentrer.AddLigne(ContexteMetier, null, data.DataReader.GetInt64(2)))
+                                if (ligne.No_Magasin == data.DataReader.GetInt64(1)) ligne.AddDetail(ContexteMetier, No_Article: data.DataReader.GetInt64(3)).Qte = -(int)data.DataReader.GetInt64(0);
                         });
                     }
 

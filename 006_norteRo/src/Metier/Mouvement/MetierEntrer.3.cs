@@ -942,7 +942,7 @@ namespace norteRo.Metier.Mouvement
                 long? entmulti = null;
                 foreach (TClassTable table in _Entete)
                 {
-                    foreach (RepGestionBase.Replication.AutoCalCul autoCalcul in table.AutoCalCuls)
+                    foreach (RepGestionBase.Replication.AutoCalcul autoCalcul in table.AutoCalCuls)
                     {
                         if (autoCalcul is RepGestionBase.Replication.AutoMulti)
                         {

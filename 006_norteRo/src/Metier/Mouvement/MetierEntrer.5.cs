@@ -192,7 +192,7 @@ namespace norteRo.Metier.Mouvement
                 {
                     foreach (TClassTable lig in ent.GetTables("lig" + TypeText))
                     {
-                        foreach (AutoCalCul autocalcul in lig.AutoCalCuls)
+                        foreach (AutoCalcul autocalcul in lig.AutoCalCuls)
                         {
                             if (autocalcul is AutoMulti)
                             {
@@ -667,7 +667,7 @@ namespace norteRo.Metier.Mouvement
 
             foreach (TClassTable rem in rems)
             {
-                rem.Delete(true);
+                rem.Delete();
             }
         }
 

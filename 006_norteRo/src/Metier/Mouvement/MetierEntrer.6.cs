@@ -61,7 +61,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 			// 7).
 			if ((item.Value == allDatePre.Value && item.Key > ligMulti) || item.Value > allDatePre.Value)
 			{
-				LoadLigMulti(ContexteMetier, item.Key, FireEvent: true);
+				LoadLigMulti(ContexteMetier, item.Key);
 				flag = true;
 				break;
 			}
@@ -73,7 +73,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 		// No later entry exists, so it wraps round to the first entry of the list.
 		foreach (KeyValuePair<long, DateTime> item2 in list)
 		{
-			LoadLigMulti(ContexteMetier, item2.Key, FireEvent: true);
+			LoadLigMulti(ContexteMetier, item2.Key);
 			break;
 		}
 	}
@@ -109,7 +109,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 				list.Add(new Ligne(item2, this));
 			}
 			// Headers with no matching lines skip the per-store index and the order sync.
-			if (((TClassTable)tablesByAlias).Count <= 0)
+			if (tablesByAlias.Count <= 0)
 			{
 				continue;
 			}
@@ -123,7 +123,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 			// link; that line may belong to an earlier header.
 			if (list[0].No_LigCde.HasValue)
 			{
-				_SymcCommand(ContexteMetier, list[0].No_LigCde.Value, FlagClear: true);
+				_SymcCommand(ContexteMetier, list[0].No_LigCde.Value, true);
 			}
 		}
 		// ForceALL replaces the returned list with the lines from AddNewLigne, and every size of

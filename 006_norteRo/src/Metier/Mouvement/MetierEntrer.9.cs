@@ -7,6 +7,7 @@ using RepGestionSQL;
 using RepCommon;
 using LoadResources;
 using TemplateObjet.ParamsControl;
+using TypeParametre = TemplateObjet.ParamsControl.TypeParametre;
 using RepGestionBase.Replication;
 using RepMetier;
 

@@ -5,6 +5,7 @@ using RepMetier;
 using RepGestionBase;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
+using TypeParametre = TemplateObjet.ParamsControl.TypeParametre;
 using RepCommon;
 using System.Data;
 using System.Globalization;
@@ -440,7 +441,7 @@ namespace norteRo.Metier.Mouvement
                 rec.SetAllNoFournisseur(No_Fournisseur);
                 foreach (var critmod in dic[no_mag].Keys)
                 {
-                    var cm = rec.AddLigne(ctx, no_critmod: critmod, defaultpp: true);
+                    var cm = rec.AddLigne(ctx, No_Critmod: critmod);
                     // A model for which AddLigne returns no line is skipped, and nothing is saved
                     // for it.
                     if (cm.Count > 0)
@@ -449,7 +450,7 @@ namespace norteRo.Metier.Mouvement
                         foreach (var article in dic[no_mag][critmod].Keys)
                         {
                             var l = dic[no_mag][critmod][article];
-                            var det = lv.AddDetail(ctx, article, pcf: l.PCF, pamp: l.Pamp);
+                            var det = lv.AddDetail(ctx, article, PCF: l.PCF, PA: l.Pamp);
                             det.SetPV(l.PVA, l.PVAHT);
                             // The negative returned quantity is carried over unchanged.
                             det.Qte = l.Qt_Vte;

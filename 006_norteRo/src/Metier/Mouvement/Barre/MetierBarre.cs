@@ -17,7 +17,7 @@ using RepGestionSQL;
 using RepGestionSQL.AutoSql;
 using TemplateObjet.API;
 using TemplateObjet.SystemCaches;
-using TemplateObjet.ProgressTraitment;
+using static TemplateObjet.ProgressTraitment;
 using Filters;
 using norteRo.Metier.BaseSetup;
 using TemplateObjet;

@@ -280,7 +280,7 @@ namespace norteRo.Metier.Mouvement.Entrer
                 List<long> l2 = new List<long>();
                 foreach (long no in l)
                 {
-                    MetierEntrer.ChangmentDeX(ContexteMetier, "mvt", MetierEntrer.CloneType.J, no, null, null, null, null, null, false, l2, false);
+                    MetierEntrer.ChangmentDeX(ContexteMetier, "mvt", MetierEntrer.CloneType.CollectionMagasin, no, null, null, null, null, null, false, l2, false);
                 }
                 List<long> l3 = ContexteMetier.SqlList<long>(String.Format("SELECT distinct no_entmvt FROM ligmvt LEFT JOIN valorisationlien as vl USING(no_ligmvt)  LEFT JOIN valorisation as v USING(no_valorisation) LEFT JOIN entmvt as e USING(no_entmvt) where v.no_profil = {0} and vl.quarantaine = 0 and e.maj <= 1 and e.maj >= 0 and e.annulation = false and (e.flag_type < 127 and e.flag_type <> 63) and {1}", ContexteMetier.UserParams.No_Profil, chaineControleZero));
                 List<long> l5 = ContexteMetier.SqlList<long>(String.Format("SELECT distinct no_entmvt FROM ligmvt LEFT JOIN valorisationlien as vl USING(no_ligmvt)  LEFT JOIN valorisation as v USING(no_valorisation) LEFT JOIN entmvt as e USING(no_entmvt) where v.no_profil = {0} and vl.quarantaine = 0 and e.maj = 1 and e.annulation = false and (e.flag_type < 127 and e.flag_type <> 63) and {1} and COALESCE(majattend, false)", ContexteMetier.UserParams.No_Profil, chaineControleZero));
