@@ -1239,7 +1239,7 @@ namespace norteRo.Metier.Mouvement.Barre
 			{
 				PolitiqueDeSaisie? p = (PolitiqueDeSaisie?)(int?) _BarreEnt["politiquedesaisie"];
 				// A null policy is read as Aucune, in the same way as the COALESCE in BarreEnt.
-				if (p == null) { return PolitiqueDeSaisie.Aucune; } return p;
+				if (p == null) { return MetierMvt.PolitiqueDeSaisie.Aucune; } return p;
 			}
 			set { _BarreEnt["politiquedesaisie"] = (int?)value; }
 		}
@@ -1984,7 +1984,7 @@ WHERE be.no_barreent = '{NoBarreEnt}' and (ic.qte <> ic.qtemaj or {annuler})  ";
                             }
                         });
                         // The count instructions are sent in blocks of 1000, limited to this shop.
-                        SauvegardeParBlock(1000, imaginvent, new string[] { noMagasin.ToString() }, jobType: Constantes.JobTypes.Inventaire);
+                        SauvegardeParBlock(1000, imaginvent, new string[] { noMagasin.ToString() }, JobType: Constantes.JobTypes.Inventaire);
                         Commit();
                     }
                     catch (CancelException)
