@@ -126,7 +126,7 @@ namespace RepMetier
             return new List<int>();
         }
 
-        public TClassTable[] ClassTables => _ClassTables;
+        public TClassTable[] ClassTables { get => _ClassTables; protected set => _ClassTables = value ?? new TClassTable[0]; }
 
         public IReadOnlyList<PluginMetier> PluginMetiers => _PluginMetiers;
 

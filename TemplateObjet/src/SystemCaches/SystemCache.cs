@@ -67,8 +67,8 @@ namespace TemplateObjet.SystemCaches
                 "SELECT no_profil, nom, no_magasin, no_rev_user FROM profil",
                 r => new Profil { No = r.GetInt64(0), Nom = Texte(r, 1), no_magasin = LongN(r, 2), no_rev_user = LongN(r, 3) });
             Pays = new CacheItemList<Pays>(Pool,
-                "SELECT no_pays, pays, codeiso FROM pays",
-                r => new Pays { No = r.GetInt64(0), Nom = Texte(r, 1), CodeIso = Texte(r, 2) });
+                "SELECT no_pays, pays, codeiso, COALESCE(ue, false) FROM pays",
+                r => new Pays { No = r.GetInt64(0), Nom = Texte(r, 1), CodeIso = Texte(r, 2), UE = !r.IsDBNull(3) && Convert.ToBoolean(r.GetValue(3)) });
             Collections = new CacheItemList<Collection>(Pool,
                 "SELECT no_collection, libelle FROM collection",
                 r => new Collection { No = r.GetInt64(0), Libelle = Texte(r, 1) });

@@ -113,13 +113,13 @@ namespace norteRo.Metier.Mouvement
                     // when a member or family is attached, and Stock otherwise. With neither, type
                     // stays unset.
                     if (_DicLigVte.Count > 0)
-                        _Facture["type"] = (int)TypeFacture.Vente;
+                        _Facture["type"] = (int)TypeFacture.VteDetail;
                     else if (_DicMvtMagasin.Count > 0)
                     {
                         if (GetFactureNoMembre() != null || GetFactureNoFamilleClient() != null)
-                            _Facture["type"] = (int)TypeFacture.VenteSurPlace;
+                            _Facture["type"] = (int)TypeFacture.VteEnGros;
                         else
-                            _Facture["type"] = (int)TypeFacture.Stock;
+                            _Facture["type"] = (int)TypeFacture.VteInterne;
                     }
 
                     // The store entity takes precedence over the company entity. An invoice with
@@ -466,7 +466,7 @@ namespace norteRo.Metier.Mouvement
                     // A sales invoice's net amount is the credit-type payments, while stock and
                     // on-site invoices use fees plus TTC. Changing this moves the due-date rule
                     // below.
-                    if ((int)_Facture["type"] == (int)TypeFacture.Vente)
+                    if ((int)_Facture["type"] == (int)TypeFacture.VteDetail)
                         _Facture["montantnet"] = coefannulation * credit;
                     else
                         _Facture["montantnet"] = Frais + coefannulation * pvtttc;

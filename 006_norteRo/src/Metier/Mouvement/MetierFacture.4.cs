@@ -286,7 +286,7 @@ namespace norteRo.Metier.Mouvement
                             // VAT entries is used, turned from a percentage into a factor.
                             // Example: rates 5.5 and 20 give 0.20. With no entries the factor is
                             // 0. Every rate key must exist in dictvafacture.
-                            coeftaxe = tvafactures.Where(t => t.GetTvaNoTaxeande().HasValue).Select(t => dictvafacture[t.GetTvaNoTaxeande().ToString()].GetTableDecimal("tauxtva")).DefaultIfEmpty<System.Decimal>(0).Max() / 100;
+                            coeftaxe = tvafactures.Where(t => t.GetTvaNoTaxeande().HasValue).Select(t => dictvafacture[t.GetTvaNoTaxeande().ToString()].GetTableDecimal("taxe1")).DefaultIfEmpty<System.Decimal>(0).Max() / 100;
                         }
                         decimal pvunettc = Math.Round(pvunet * (1 + coeftaxe));
                         pvtht2 = Math.Round(pvunet, 2);

@@ -26,8 +26,8 @@ namespace norteRo.Metier.Mouvement
             ModeFacturationTra Mode,
             int PaymentDelay,
             bool Membre,
-            bool AutoFactVteInt,
-            bool AutoFactTraNoCoef)
+            bool AutoFactVteInt = false,
+            bool AutoFactTraNoCoef = false)
         {
             // Bills valid, uncancelled stock movements in [Debut, Fin] that are not yet on a live
             // invoice, returning invoice numbers first and then credit note numbers.

@@ -1,0 +1,8 @@
+namespace TemplateObjet.SystemCaches
+{
+    public partial class Pays
+    {
+        /// <summary>(s2fac) True for a country of the European Union (pays.ue).</summary>
+        public bool UE;
+    }
+}
