@@ -25,8 +25,8 @@ namespace RepMetier
         /// </summary>
         protected Instruction _Instruction;
 
-        Dictionary<string, object> _Valeurs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        Dictionary<string, object> _Lues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, object> _Valeurs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, object> _Lues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, object> _Defauts = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         internal readonly List<TClassTables> _Listes = new List<TClassTables>();
         internal readonly List<TClassTable> _Liees = new List<TClassTable>();
@@ -119,6 +119,11 @@ namespace RepMetier
         /// Les listes de lignes filles.
         /// </summary>
         public IReadOnlyList<TClassTables> ClassTables => _Listes;
+
+        /// <summary>
+        /// Les lignes liées (une ligne par table).
+        /// </summary>
+        public IReadOnlyList<TClassTable> LiensTClassTable => _Liees;
 
         #endregion
 
@@ -606,7 +611,6 @@ namespace RepMetier
             _Lues.Clear();
             foreach (var kv in _Valeurs) _Lues[kv.Key] = kv.Value;
             if (!IsDeleted) IsCreation = false;
-            foreach (var p in _Partages) p.IsCreation = IsCreation;
             foreach (var liste in _Listes) liste.Valider();
         }
 

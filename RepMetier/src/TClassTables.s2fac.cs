@@ -9,16 +9,5 @@ namespace RepMetier
         {
             _Lignes.Sort(Comparaison);
         }
-
-        /// <summary>
-        /// (s2fac) Adds a new row and passes it, with the given values, to the table's
-        /// EvAddNewClassTable handlers, which fill it.
-        /// </summary>
-        public TClassTable AddNewClassTable(object Champs)
-        {
-            var l = AddNewClassTable();
-            _RefTable.RaiseAddNewClassTable(l, Champs);
-            return l;
-        }
     }
 }
