@@ -1987,3 +1987,12 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
+
+-- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS tva_intra text,
+  ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS siret text, ADD COLUMN IF NOT EXISTS rcs text;
+ALTER TABLE taxe ADD COLUMN IF NOT EXISTS code text;
+ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS signature text;
+ALTER TABLE soldeentete ADD COLUMN IF NOT EXISTS periode1 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode2 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS periode3 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode4 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS periode5 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode6 integer DEFAULT 0;

@@ -2761,7 +2761,7 @@ namespace norteRo.Metier.Mouvement
             {
                 if (bl.ActifPlan && bl.SoldeMagasin.IsCreation == false && (int)(bl.SoldeMagasin["quarantaine"]) == 0)
                 {
-                    if ((long?)bl.SoldeMagasin["no_magasinsolde"] == no_magasinsolde)
+                    if ((long?)bl.SoldeMagasin["no_soldemagasin"] == no_magasinsolde)
                     {
                         return true;
                     }
