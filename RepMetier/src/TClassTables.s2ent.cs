@@ -6,12 +6,6 @@ namespace RepMetier
 {
     public partial class TClassTables
     {
-        /// <summary>Sorts the rows of the list (the order in which they are written).</summary>
-        public void Sort(Comparison<TClassTable> Comparaison)
-        {
-            _Lignes.Sort(Comparaison);
-        }
-
         /// <summary>Keys of the rows of the list that exist in the database (or are allotted).</summary>
         public List<long> PrimaryKeys => _Lignes.Where(l => !l.IsDeleted && l.PrimaryKey != 0).Select(l => l.PrimaryKey).ToList();
     }
