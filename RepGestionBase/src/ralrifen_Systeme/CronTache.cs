@@ -36,9 +36,10 @@ namespace ralrifen_Systeme.Utilitaire
         public long NoTache;
 
         /// <summary>
-        /// Fin de la dernière exécution sans erreur (la tâche peut l'avancer elle-même).
+        /// Fin de la dernière exécution sans erreur (la tâche peut l'avancer elle-même) ; une
+        /// tâche jamais exécutée part de maintenant (les appelants en retranchent des jours).
         /// </summary>
-        public DateTime LastExecutionWithoutError = DateTime.MinValue;
+        public DateTime LastExecutionWithoutError = DateTime.Now;
 
         /// <summary>
         /// Options de l'exécution en cours.
