@@ -239,6 +239,7 @@ namespace RepMetier
             if (erreurs.Count > 0) throw new CheckDataException(this, erreurs);
 
             var retours = new NoReturns();
+            _ContexteSauvegarde = ContexteMetier;
             var ct = ContexteMetier.Transaction(true);
             if (EvCloture != null) ct.EvCloture += (s, e) => EvCloture?.Invoke(this, e);
             try

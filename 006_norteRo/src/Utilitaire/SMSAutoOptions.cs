@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Vega.PolarisMailing;
-using Vega.PolarisMailing.Statistics.Params;
 using ralrifen_Systeme.Utilitaire;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;

@@ -3,8 +3,6 @@ using ralrifen_Systeme.Utilitaire;
 using RepCommon;
 using RepGestionBase;
 using RepMetier;
-using RepMetier.BondeSortie;
-using RepMetier.Metiers;
 using System;
 using System.Data.Common;
 using TemplateObjet.API;

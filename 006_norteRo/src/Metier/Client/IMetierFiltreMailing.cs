@@ -2,7 +2,9 @@ using RepGestionBase;
 using System;
 using System.Collections.Generic;
 using Filters;
-using MetierMailing;
+using static norteRo.Metier.Client.MetierMailing;
+using RepMetier;
+using Vega.PolarisMailing;
 using TemplateObjet.ParamsControl;
 using ralrifen_Systeme.Utilitaire;
 

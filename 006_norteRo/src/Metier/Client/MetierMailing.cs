@@ -12,12 +12,10 @@ using RepGestionSQL;
 using logger;
 using System.ComponentModel;
 using RepCommon;
-using RepClient.UI.FormeCompose;
 using Filters;
 using ralrifen_Systeme.Utilitaire;
 using Filters.Extractor;
 using System.Linq;
-using TemplateObjet.ParamsControl.TypeParametre.Edition;
 using norteRo.Metier.Vente;
 using System.Data;
 using ralrifen_Systeme.IMail;
@@ -1991,7 +1989,7 @@ namespace norteRo.Metier.Client
                     myFiltre.FilterQuery(MetierMailing.FilterQuery);
                     // Quarantined rows are excluded from filter results, matching the
                     // m.quarantaine = 0 applied around them.
-                    myFiltre.IncludeQuarantineDatas = QuarantineState.Exclude;
+                    myFiltre.IncludeQuarantineDatas = QuarantineState.No;
                     myFiltre.XMLFilter = myFilter.XmlFilter;
 
                     if (myFiltre.XMLFilter != "")
