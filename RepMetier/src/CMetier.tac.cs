@@ -33,35 +33,6 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// True when the row of that table may be deleted by SQL without a trace of the deletion
-        /// (MasseDelete): on the central server only, for a row the user put in quarantine.
-        /// </summary>
-        public static bool IsDeleteMasseSQL(ContexteMetier ContexteMetier, string Table, long No)
-        {
-            if (!ContexteMetier.IsTLR) return false;
-            var q = ContexteMetier.SqlList<int>(string.Format("SELECT quarantaine FROM {0} WHERE no_{0} = {{0}}", Table), No);
-            return q.Count == 1 && q[0] != (int)TypeQuarantaine.Aucune;
-        }
-
-        /// <summary>Deletes by SQL the row of that table (key no_table), in the context's transaction.</summary>
-        public static void DeleteMasseSQL(ContexteMetier ContexteMetier, string Table, long No)
-        {
-            ContexteMetier.SQLExecute(string.Format("DELETE FROM {0} WHERE no_{0} = {1}", Table, No));
-        }
-
-        /// <summary>
-        /// Deletes by SQL the rows of that table whose key (no_table) the query gives, TailleBloc keys
-        /// a statement, in the context's transaction.
-        /// </summary>
-        public static void DeleteMasseSQL(ContexteMetier ContexteMetier, string Query, string Table, int TailleBloc)
-        {
-            List<long> nos = ContexteMetier.SqlList<long>(Query);
-            if (TailleBloc <= 0) TailleBloc = 100;
-            for (int i = 0; i < nos.Count; i += TailleBloc)
-                ContexteMetier.SQLExecute(string.Format("DELETE FROM {0} WHERE no_{0} IN ({1})", Table, string.Join(",", nos.Skip(i).Take(TailleBloc))));
-        }
-
-        /// <summary>
         /// Deletes by SQL the rows of that table matching Condition for each row of the query: the
         /// values of the columns named (read from the query's row) fill {0}, {1}... of Condition.
         /// </summary>
