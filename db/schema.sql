@@ -1987,3 +1987,39 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
+
+-- s2prn: 009 receipt (TicketEpson, the saved sale read by piu_Ventes.MetierDebit), RFID serials
+-- of the labels (EltronBon.CalculRFID), customer orders named by payments.
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_caissier bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS heure timestamp;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS ticket integer NOT NULL DEFAULT 1;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS exterieur boolean NOT NULL DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_rev_entite bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS pvtht numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS pvtttc numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS message text;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_ligvtemodif bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS typedebit integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS comptecarte bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remisettc numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS statut integer NOT NULL DEFAULT 0;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS date_dif timestamp;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS valeurdevise numeric(15,4);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS taux numeric(15,6);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_cp_carte bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint;
+ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS no_ligvte bigint;
+ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS signature text;
+CREATE TABLE IF NOT EXISTS si_entcdecli (no_si_entcdecli bigint PRIMARY KEY);
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS typecommande integer NOT NULL DEFAULT 0;
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS code_cde bigint NOT NULL DEFAULT 0;
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS no_magasin bigint;
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS serialrfid (no_serialrfid bigint PRIMARY KEY);
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS nur bigint;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS gtin text;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS no_magasin bigint;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS no_dispotaille bigint;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS code text;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();

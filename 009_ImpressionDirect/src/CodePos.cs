@@ -63,13 +63,23 @@ namespace ImpressionDirect
         {
             if (!IsPort()) throw new IOException("Port " + NomPort);
             _Sortie.Clear();
+            _Ouvert = true;
+            Eltron.Port.Debut(this);
         }
 
-        /// <summary>Envoie au port les octets écrits depuis Open.</summary>
+        /// <summary>Envoie au port les octets écrits depuis Open (rien après une erreur du port).</summary>
         public void Close()
         {
-            ParamIDirect.EnvoiPort(NomPort, _Sortie.ToArray());
-            _Sortie.Clear();
+            try
+            {
+                if (_Sortie.Count > 0 && !Eltron.Port.IsErreurDe(this))
+                    ParamIDirect.EnvoiPort(NomPort, _Sortie.ToArray());
+            }
+            finally
+            {
+                _Sortie.Clear();
+                _Ouvert = false;
+            }
         }
 
         public void Command(byte[] commande)
@@ -121,7 +131,7 @@ namespace ImpressionDirect
             { 'ª', '\xA6' }, { 'º', '\xA7' }, { '«', '\xAE' }, { '»', '\xAF' }, { 'Â', '\xB6' },
             { 'À', '\xB7' }, { 'Ê', '\xD2' }, { 'Ë', '\xD3' }, { 'È', '\xD4' }, { '€', '\xD5' },
             { 'Î', '\xD7' }, { 'Ï', '\xD8' }, { 'Ô', '\xE2' }, { 'Û', '\xEA' }, { 'Ù', '\xEB' },
-            { '°', '\xF8' }, { '²', '\xFD' }, { '\u00A0', ' ' }, { '’', '\'' },
+            { '°', '\xF8' }, { '²', '\xFD' }, { '\u00A0', ' ' }, { '\u202F', ' ' }, { '’', '\'' },
         };
 
         /// <summary>

@@ -30,6 +30,7 @@ namespace ImpressionDirect
             EltronAutoCli = Valeurs.GetBool("EltronAutoCli");
             int.TryParse(Valeurs.GetString("EltronCarte") ?? "", out EltronCarte);
             PortEltronCarte = Valeurs.GetString("PortEltronCarte") ?? "";
+            AppliquerEdition(Valeurs);
         }
 
         /// <summary>Sends raw bytes to a printer port; an empty port is an error.</summary>

@@ -2,7 +2,6 @@ using ImpressionDirect;
 using ImpressionDirect.Ticket;
 using LoadResources;
 using logger;
-using ParamIDirect;
 using piu_Ventes;
 using piu_Ventes.CdeClient;
 using Port;
