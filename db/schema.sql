@@ -2023,3 +2023,5 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS no_dispotaille bigint;
 ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS code text;
 ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
 ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+ALTER TABLE entrecbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
+ALTER TABLE entmvtbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;

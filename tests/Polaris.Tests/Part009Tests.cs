@@ -83,7 +83,7 @@ INSERT INTO tvavte (no_tvavte, no_ligvte, code_tva, taxe1, tva, pvtht, pvtttc) V
             string t = Lu(port);
             Assert.Contains("BOUTIQUE LILLE", t);
             Assert.Contains("Siret : 12345678900011", t);
-            Assert.Contains("TICKET" + no.ToString("000000000000") + " VTE J20310502M901C2D0000000037", t);
+            Assert.Contains("TICKET" + RepGestionBase.Signature.FormatNF525DocumentTicket(no) + " VTE J20310502M901C2D0000000037", t);
             Assert.Contains("Remise fid.", t);
             Assert.Contains("TOTAL", t);
             Assert.Contains("Esp\u008Aces", t);

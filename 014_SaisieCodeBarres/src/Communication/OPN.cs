@@ -1,18 +1,14 @@
 using RepCommon;
 using LienSGBDM;
-using Zalvaren.Juice.Com;
-using Zalvaren.Juice.Com.Managers;
 using LoadResources;
 using System.Data;
 using System.Collections.Generic;
-using RepGestionSQL.Client;
 using System;
 using Port;
 using System.Linq;
 using TemplateObjet;
-using ListeSaisie;
+using static SaisieCodeBarres.ListeSaisie;
 using NetworkLayer.Utilitaires;
-using SD.Tools.Utils;
 using System.Web;
 using RepGestionBase.Replication;
 

@@ -1,13 +1,10 @@
 using RepCommon;
 using LienSGBDM;
-using Zalvaren.Juice.Com;
-using Zalvaren.Juice.Com.Managers;
 using LoadResources;
-using RepGestionSQL.Client;
 using System;
 using Port;
 using TemplateObjet;
-using ListeSaisie;
+using static SaisieCodeBarres.ListeSaisie;
 using RepGestionBase.Replication;
 
 namespace SaisieCodeBarres.Inventaire

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -20,7 +21,29 @@ namespace RepGestionBase.Replication
         public override void Appliquer(ExecutionReplication X)
         {
             foreach (var i in _List.ToArray())
+            {
                 i?.Appliquer(X);
+                if (i?.InstructionsSuivantes != null)
+                    AppliquerSuivantes(X, i);
+            }
+        }
+
+        /// <summary>
+        /// Applies the instructions attached to i after it; an insert gives its key to the
+        /// attached inserts whose table has its key column and that do not give it.
+        /// </summary>
+        static void AppliquerSuivantes(ExecutionReplication X, Instruction i)
+        {
+            var parent = i as InsInsertMagic;
+            string pk = parent?.Cle != null ? X.Schema.ClePrimaire(parent.Table) : null;
+            foreach (var e in i.InstructionsSuivantes.ToArray())
+            {
+                if (e is InsInsertMagic fille && pk != null && X.Schema.ExisteColonne(fille.Table, pk) && !fille.Fields.Any(f => f.Name == pk))
+                    fille.Fields.Add(new MagicField(pk, "", parent.Cle.GetMagicNumber()));
+                e?.Appliquer(X);
+                if (e?.InstructionsSuivantes != null)
+                    AppliquerSuivantes(X, e);
+            }
         }
 
         public override int NbInstructions
