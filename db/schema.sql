@@ -2023,7 +2023,6 @@ ALTER TABLE modreg ADD COLUMN IF NOT EXISTS taux numeric(15,6);
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_cp_carte bigint;
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint;
 ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS no_ligvte bigint;
-ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS signature text;
 CREATE TABLE IF NOT EXISTS si_entcdecli (no_si_entcdecli bigint PRIMARY KEY);
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS typecommande integer NOT NULL DEFAULT 0;
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS code_cde bigint NOT NULL DEFAULT 0;
