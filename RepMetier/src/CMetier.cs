@@ -361,8 +361,15 @@ namespace RepMetier
 
         internal void RaiseMiseAJourVariable(TClassTable Ligne, string Colonne)
         {
-            EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne));
+            // Not raised again by what its own handlers write (a handler that keeps a column in
+            // step with the others would call itself without end).
+            if (_EnMiseAJourVariable) return;
+            _EnMiseAJourVariable = true;
+            try { EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne)); }
+            finally { _EnMiseAJourVariable = false; }
         }
+
+        bool _EnMiseAJourVariable;
 
         internal void RaiseAddNewClassTable(TClassTables Liste, TClassTable Ligne)
         {

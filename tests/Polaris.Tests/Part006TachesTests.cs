@@ -31,28 +31,11 @@ namespace Polaris.Tests
             return env;
         }
 
-        /// <summary>
-        /// The tasks of PluginGestionStock.GetEntries whose classes compile while that plug-in still
-        /// waits for the rest of the part (same label, class, settings control and right).
-        /// </summary>
-        public class PluginTachesStockEssai : Plugin
-        {
-            protected override string GetName() => "essai-norteRo-taches";
-
-            protected override PluginEntry[] GetEntries() => new PluginEntry[]
-            {
-                new PluginCronTache(LoadPack.Translate("Localisation de villes"), Type.GetType("norteRo.GeoLocalisation.TacheCronCoordonnees, norteRo", true), "", CSTRights.GEOLOCALISATION),
-                new PluginCronTache(LoadPack.Translate("Fusion de clients(obsolète)"), typeof(torbeZo.TacheFusion), "CronDesigner.CronTabConfControls.ArgsFusion,CronDesigner", LoadPack.Translate("Système"), CSTRights.FUSION_CLIENTS),
-            };
-        }
-
         static RepEnvironment Programme()
         {
             var env = Environnement();
-            if (!PluginManager.Plugins.OfType<PluginTachesStockEssai>().Any())
-                PluginManager.Register(new PluginTachesStockEssai());
             // The loader hands each plug-in its parameters: PluginTraitementsStock inscribes its
-            // periodic treatments then.
+            // periodic treatments then (and, until PluginGestionStock builds, offers its tasks).
             var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
             if (traitements == null)
                 PluginManager.Register(traitements = new PluginTraitementsStock());

@@ -1,3 +1,6 @@
+using IOLicence;
+using LoadResources;
+using norteRo.GeoLocalisation;
 using norteRo.StockMini;
 using PlugIns;
 using RepGestionBase;
@@ -10,8 +13,9 @@ namespace norteRo.Utilitaire
     /// Inscribes the periodic treatments of stock management that nothing else calls, so that the
     /// daemon (--daemon) runs them once a pass: the stock-alert scan (ScanStockIdealAlerts, which
     /// itself runs once every IntervalleVerifAlertesStock passes of the same daemon) and the
-    /// showroom statistics views (MaterialView). It offers no menu entry; PluginGestionStock offers
-    /// the tasks.
+    /// showroom statistics views (MaterialView).
+    /// Until PluginGestionStock builds, it also offers the scheduled tasks of PluginGestionStock.GetEntries
+    /// whose classes build (same label, class, settings control and right): they move there with it.
     /// </summary>
     public class PluginTraitementsStock : Plugin
     {
@@ -22,7 +26,11 @@ namespace norteRo.Utilitaire
 
         protected override PluginEntry[] GetEntries()
         {
-            return new PluginEntry[0];
+            return new PluginEntry[]
+            {
+                new PluginCronTache(LoadPack.Translate("Localisation de villes"), typeof(TacheCronCoordonnees), "", CSTRights.GEOLOCALISATION),
+                new PluginCronTache(LoadPack.Translate("Fusion de clients(obsolète)"), typeof(torbeZo.TacheFusion), "CronDesigner.CronTabConfControls.ArgsFusion,CronDesigner", LoadPack.Translate("Système"), CSTRights.FUSION_CLIENTS),
+            };
         }
 
         public override void ApplyParams(IParamsValues ParamsValues)
