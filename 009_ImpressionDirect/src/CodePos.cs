@@ -42,7 +42,7 @@ namespace ImpressionDirect
         /// <summary>Port de sortie ; par défaut celui de l'imprimante de tickets.</summary>
         public string NomPort
         {
-            get { return _NomPort ?? ParamIDirect.OptionIDirect.PortTicket; }
+            get { return _NomPort ?? (string)ParamIDirect.OptionIDirect.PortTicket; }
             set { _NomPort = value; }
         }
 

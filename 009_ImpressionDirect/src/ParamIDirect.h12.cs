@@ -11,6 +11,6 @@ namespace ImpressionDirect
         /// Port of the receipt printer: a file or device path, or tcp://host:port (see
         /// stubs/raw_printer.py); env POLARIS_PORT_TICKET gives the default.
         /// </summary>
-        public string PortTicket = Environment.GetEnvironmentVariable("POLARIS_PORT_TICKET") ?? "";
+        public PortImprimante PortTicket = Environment.GetEnvironmentVariable("POLARIS_PORT_TICKET") ?? "";
     }
 }

@@ -1,6 +1,5 @@
 using AvForm;
 using AvControl;
-using LectureCodeBarres;
 using System;
 using VegaControl.Templates;
 using VegaControl;
@@ -18,9 +17,6 @@ using SaisieCodeBarres.Receptions;
 using SaisieCodeBarres.Retours;
 using SaisieCodeBarres.ChangementPrix;
 using SaisieCodeBarres.MajBar;
-using SaisieCodeBarres.Inventaire.ImportOnline;
-using TemplateObjet._Controle;
-using VegaFormat;
 using Port;
 using IOLicence;
 using System.Windows.Forms.VisualStyles;

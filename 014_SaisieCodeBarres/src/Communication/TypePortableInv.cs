@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Port
+namespace SaisieCodeBarres.Communication
 {
     /// <summary>
     /// The barcode terminals the program downloads (SaisieCodeBarres.Communication): serial and
