@@ -233,10 +233,10 @@ namespace RepMetier
 
         void Sauvegarde(ContexteMetier ContexteMetier, bool Reload, int TailleBloc)
         {
-            EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
-            foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
             var erreurs = CheckData(ContexteMetier);
             if (erreurs.Count > 0) throw new CheckDataException(this, erreurs);
+            EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
+            foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
 
             var retours = new NoReturns();
             var ct = ContexteMetier.Transaction(true);

@@ -18,10 +18,17 @@ namespace RepMetier
             public TClassTable GetClassTable(MagicNumber Magic)
             {
                 if (Metier == null || Magic == null) return null;
+                // The row that owns the number comes first: a row that shares another's values
+                // (LienTClassTable) is only given when the owner is not held.
+                TClassTable lien = null;
                 foreach (var t in Metier._ClassTables)
                     foreach (var r in t.Arbre())
-                        if (TClassTable.SameMagic(r.MagicNumber, Magic)) return r;
-                return null;
+                        if (TClassTable.SameMagic(r.MagicNumber, Magic))
+                        {
+                            if (!r.IsLien) return r;
+                            lien = lien ?? r;
+                        }
+                return lien;
             }
         }
 

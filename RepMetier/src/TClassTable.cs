@@ -25,8 +25,8 @@ namespace RepMetier
         /// </summary>
         protected Instruction _Instruction;
 
-        readonly Dictionary<string, object> _Valeurs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        readonly Dictionary<string, object> _Lues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, object> _Valeurs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, object> _Lues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, object> _Defauts = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         internal readonly List<TClassTables> _Listes = new List<TClassTables>();
         internal readonly List<TClassTable> _Liees = new List<TClassTable>();
@@ -611,6 +611,7 @@ namespace RepMetier
             _Lues.Clear();
             foreach (var kv in _Valeurs) _Lues[kv.Key] = kv.Value;
             if (!IsDeleted) IsCreation = false;
+            foreach (var p in _Partages) p.IsCreation = IsCreation;
             foreach (var liste in _Listes) liste.Valider();
         }
 

@@ -7,6 +7,12 @@ namespace RepMetier
 {
     public partial class TClassTable
     {
+        /// <summary>(s2fac) The rows that share this row's values (LienTClassTable), and the row it took them from.</summary>
+        readonly List<TClassTable> _Partages = new List<TClassTable>();
+        TClassTable _LienSource;
+
+        internal bool IsLien => _LienSource != null;
+
         internal static bool SameMagic(MagicNumber a, MagicNumber b)
         {
             if (a == null || b == null) return false;
