@@ -239,6 +239,7 @@ namespace RepMetier
             foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
 
             var retours = new NoReturns();
+            _ContexteSauvegarde = ContexteMetier;
             var ct = ContexteMetier.Transaction(true);
             if (EvCloture != null) ct.EvCloture += (s, e) => EvCloture?.Invoke(this, e);
             try
