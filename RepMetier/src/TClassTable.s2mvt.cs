@@ -105,15 +105,26 @@ namespace RepMetier
         /// </summary>
         public void LienTClassTable(TClassTable Source)
         {
-            if (Source == null) return;
-            _Valeurs.Clear();
-            _Lues.Clear();
-            foreach (var kv in Source._Valeurs) _Valeurs[kv.Key] = kv.Value;
-            foreach (var kv in Source._Lues) _Lues[kv.Key] = kv.Value;
+            if (Source == null || ReferenceEquals(Source, this)) return;
+            // (s2fac) The two rows share one set of values: a change through either is written
+            // once, through the row whose table is writable; a new row gets the key of Source's
+            // parent (the price row of an article listed under a store keeps its article).
+            if (Source._Parent != null && Source._ParentList == null)
+            {
+                string cp = Source._Parent._Comportement.NomNo_Interne;
+                if (Source[cp] == null && Source._Parent[cp] != null
+                    && (InfoColonnes.Dernier == null || InfoColonnes.Dernier.ExisteColonne(Source.Table, cp)))
+                    Source._Valeurs[cp] = Source._Parent[cp];
+            }
+            _Valeurs = Source._Valeurs;
+            _Lues = Source._Lues;
             MagicNumber = Source.MagicNumber;
             IsCreation = Source.IsCreation;
             IsDeleted = Source.IsDeleted;
             _Remplie = true;
+            _LienSource = Source;
+            Source._Partages.Add(this);
+            _Partages.Add(Source);
         }
 
         /// <summary>
