@@ -237,6 +237,7 @@ namespace norteRo.Metier.Mouvement
             if (Traitement && ((frais + (fraisManuel)) != 0) && !this.Annulation)
             {
                 decimal pvtht2 = 0; decimal pvttc2 = 0; decimal tva2 = 0; decimal taxe1 = 0;
+                int cptLigne = 0; string cntnumeric = ""; // the caller numbers the fee line after the others
                 var tvafactures = _Facture.GetTables("tvafacture");
                 // Leading zeros are removed from the barcode and quotes are doubled before it goes
                 // into the query. The search is limited to the invoice's store, or to its company
