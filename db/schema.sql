@@ -1987,3 +1987,10 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
+
+-- s2mvt: movement documents (MetierMvt): random tags given to the transfers at validation
+-- (MetierMvt.18 reads a batch of them), partner reference of a customer (membre.ident).
+CREATE OR REPLACE VIEW _view_code_guid AS
+  SELECT g AS no_code_guid, upper(substr(replace(gen_random_uuid()::text, '-', ''), 1, 12)) AS code
+  FROM generate_series(1, 100) AS g;
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS ident text;
