@@ -1994,3 +1994,9 @@ CREATE OR REPLACE VIEW _view_code_guid AS
   SELECT g AS no_code_guid, upper(substr(replace(gen_random_uuid()::text, '-', ''), 1, 12)) AS code
   FROM generate_series(1, 100) AS g;
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS ident text;
+-- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
+-- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
+-- else monnaies.parite).
+CREATE TABLE IF NOT EXISTS parites (no_parites bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE parites ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS date_parite date,
+  ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0;
