@@ -2000,3 +2000,4 @@ ALTER TABLE membre ADD COLUMN IF NOT EXISTS ident text;
 CREATE TABLE IF NOT EXISTS parites (no_parites bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE parites ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS date_parite date,
   ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0;
+ALTER TABLE mvtlig ADD COLUMN IF NOT EXISTS ligmulti bigint;

@@ -58,7 +58,8 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// (s2mvt) Deletes the row of this key and the rows that carry its key (their own rows too).
+        /// (s2mvt) Deletes the row of this key and the rows of the same document that carry its key
+        /// (their own rows too).
         /// </summary>
         public static void DeleteMasseSQL(ContexteMetier ContexteMetier, string Table, long No)
         {
@@ -79,10 +80,13 @@ namespace RepMetier
             if (Nos.Count == 0) return;
             var schema = InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
             string pk = schema.ClePrimaire(Table) ?? "no_" + Table;
+            // The rows of the same document: tables of the same family (same first three letters,
+            // mvtent -> mvtmagasin -> mvtlig -> mvtdet) that carry the key.
+            string famille = Table.Length >= 3 ? Table.Substring(0, 3) : Table;
             if (Niveau < 3)
-                foreach (var t in schema.Tables.Keys.ToList())
+                foreach (var t in schema.ClesPrimaires.Keys.ToList())
                 {
-                    if (t == Table || !schema.ExisteColonne(t, pk) || schema.ClePrimaire(t) == pk || schema.ClePrimaire(t) == null) continue;
+                    if (t == Table || !t.StartsWith(famille) || !schema.ExisteColonne(t, pk) || schema.ClePrimaire(t) == pk) continue;
                     var filles = new List<long>();
                     foreach (var bloc in Blocs(Nos, 1000))
                         filles.AddRange(ContexteMetier.SqlList<long>("SELECT " + schema.ClePrimaire(t) + " FROM " + t + " WHERE " + pk + " IN (" + string.Join(",", bloc) + ")"));

@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using norteRo.Metier.Mouvement;
+using RepGestionBase;
+using TemplateObjet;
+using TemplateObjet.ParamsControl;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>Part 006_norteRo, movement documents (MetierMvt): jobs N23, N24, N26.</summary>
+    public class Part006MvtTests
+    {
+        static ContexteMetier Contexte()
+        {
+            // As the program: no licence file, so the unlicensed licence (what it gates stays closed).
+            var valeurs = new ParamsValues(new ParamsSet());
+            // The transfers are entered as direct transfers (the default of the stock plug-in).
+            valeurs.SetStored(new Dictionary<string, string> { { "OptionsPolitiqueDeSaisie", ((int)MetierMvt.PolitiqueDeSaisie.TransfertDirect).ToString() } });
+            var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0, IOLicence = IOLicence.IOLicence.NonLicencie() };
+            RepEnvironment.Current = env;
+            // As the program at start: the filter categories of the plug-ins (stores are filtered).
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            return new ContexteMetier(new ProgressTraitment(), env);
+        }
+
+        static long NouveauNo() => Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+
+        static long Compte(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
+
+        /// <summary>
+        /// Two stores, a collection, a model with one colour (critmod) on a grid of two sizes, and
+        /// the articles of that colour in both stores (stock 10 in the first).
+        /// </summary>
+        sealed class Jeu
+        {
+            public long MagE, MagR, Collection, Modele, Critmod, T1, T2;
+            public int CodeE, CodeR;
+
+            public string Code(long Taille) => "2" + (Taille / 16384).ToString("000000000000");
+
+            public Jeu()
+            {
+                MagE = NouveauNo(); MagR = NouveauNo(); Collection = NouveauNo(); Modele = NouveauNo(); Critmod = NouveauNo();
+                T1 = NouveauNo(); T2 = NouveauNo();
+                long grille = NouveauNo();
+                CodeE = (int)(MagE / 16384 % 30000); CodeR = (int)(MagR / 16384 % 30000);
+                TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({MagE}, {CodeE}, 'Emetteur', 'Paris'), ({MagR}, {CodeR}, 'Recepteur', 'Lyon')");
+                TestDb.Exec($"INSERT INTO collection (no_collection, libelle, date_debut) VALUES ({Collection}, 'Hiver', now())");
+                TestDb.Exec($"INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'Grille')");
+                TestDb.Exec($"INSERT INTO libtaille (no_libtaille, libelle, no_grille_taille, ordre) VALUES ({T1}, 'S', {grille}, 1), ({T2}, 'M', {grille}, 2)");
+                TestDb.Exec($"INSERT INTO modele (no_modele, code, code_modele, libelle, no_grille_taille) VALUES ({Modele}, 'M{Modele}', 'M{Modele}', 'Pull', {grille})");
+                TestDb.Exec($"INSERT INTO critmod (no_critmod, no_modele, no_collection, libelle, pva) VALUES ({Critmod}, {Modele}, {Collection}, 'Rouge', 40)");
+                foreach (long mag in new[] { MagE, MagR })
+                    foreach (long t in new[] { T1, T2 })
+                        TestDb.Exec($"INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin, stock, pa, pamp, pa_hc, pva) VALUES ({NouveauNo()}, {Critmod}, {t}, {mag}, {(mag == MagE ? 10 : 0)}, 10, 10, 10, 40)");
+                // The barcodes of the two sizes (type 0: article code).
+                foreach (long t in new[] { T1, T2 })
+                {
+                    long code = NouveauNo();
+                    TestDb.Exec($"INSERT INTO code (no_code, code, type) VALUES ({code}, '{Code(t)}', 0)");
+                    TestDb.Exec($"INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES ({NouveauNo()}, {code}, {Critmod}, {t})");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The transfer of the replenishment (ManageReappro): one line (colour, sending store,
+        /// receiving store) with 3 of size S and 2 of size M, imported as a stock emission.
+        /// </summary>
+        static Dictionary<string, MetierMvt> Transfert(ContexteMetier ctx, Jeu j, bool ClotureAuto)
+        {
+            var ligne = new MetierMvt.LigneTra
+            {
+                No_Collection = j.Collection,
+                DateTra = DateTime.Now.Date,
+                No_CritMod = j.Critmod,
+                No_MagasinE = j.MagE,
+                No_MagasinR = j.MagR,
+            };
+            ligne.Tailles.Add(j.T1.ToString(), new MetierMvt.LigneTra.CTailles(1) { Qte = 3, No_LibTaille = j.T1 });
+            ligne.Tailles.Add(j.T2.ToString(), new MetierMvt.LigneTra.CTailles(2) { Qte = 2, No_LibTaille = j.T2 });
+            var lignes = new Dictionary<string, MetierMvt.LigneTra> { { $"{j.Critmod}-{j.MagE}-{j.MagR}", ligne } };
+            var mvts = new Dictionary<string, MetierMvt>();
+            MetierMvt.ImportationTransfert(ctx, lignes, mvts, "Transferts pour réappro.", 1, MetierMvt.TypeUniversalMvt.EmissionTra,
+                MetierMvt.PolitiqueDeSaisie.Aucune, null, null, ClotureAuto, true, null, null);
+            return mvts;
+        }
+
+        // N24: transfers built from lines as the replenishment does: the line gives an emission
+        // on the sending store and a reception on the receiving one, with their details.
+        [Fact]
+        public void N24_ImportationTransfert_DepuisLignes_EcritEmissionEtReception()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                var mvts = Transfert(ctx, j, false);
+
+                Assert.Single(mvts);
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {j.MagE} AND no_magasinlien = {j.MagR} AND typeent = 64 AND sens = -1"));
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {j.MagR} AND no_magasinlien = {j.MagE} AND typeent = 128 AND sens = 1"));
+                Assert.Equal(5L, Compte($"SELECT COALESCE(sum(d.qt_cde), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.typeent = 64"));
+                Assert.Equal(3L, Compte($"SELECT d.qt_cde FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagR} AND d.ordre = 1"));
+            }
+        }
+
+        // N23: a movement document read back from one of its store movements, validated (direct
+        // transfer), then deleted with all its rows (as the base purge does).
+        [Fact]
+        public void N23_Mouvement_ChargeValideSupprime()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                Transfert(ctx, j, false);
+                long emission = Compte($"SELECT no_mvtmagasin FROM mvtmagasin WHERE no_magasin = {j.MagE} AND typeent = 64");
+                long ent = Compte($"SELECT no_mvtent FROM mvtmagasin WHERE no_mvtmagasin = {emission}");
+
+                var mvt = MetierMvt.LoadFromMetierMvtMagasin(ctx, emission.ToString());
+                Assert.Equal(ent, mvt.GetMvtEntNoMvtEnt());
+                mvt.SetValideMvt(ctx);
+
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_mvtent = {ent} AND datevalidation IS NULL"));
+                // Direct transfer: both sides validated at once, the ordered quantities moved.
+                Assert.Equal(2L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_mvtent = {ent} AND maj = {(int)RepCommon.OpMaj.Validee}"));
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_mvtent = {ent} AND d.qt_mvt <> d.qt_cde"));
+
+                MetierMvt.MasseDelete(ctx, ent);
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_mvtent = {ent}"));
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtent WHERE no_mvtent = {ent}"));
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtdet AS d LEFT JOIN mvtlig AS l USING(no_mvtlig) WHERE l.no_mvtlig IS NULL"));
+            }
+        }
+
+        // N26: a transfer created by a partner through the WebConnect API (store codes and
+        // barcodes), then read back by its reference with the requested quantities.
+        [Fact]
+        public void N26_WebConnect_TransfertCreeParApiPuisRelu()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                var demande = new MetierMvt.WebConnectTransfertCreation
+                {
+                    TypeTransfert = MetierMvt.WebConnectTypesTransfert.TR,
+                    CodeMagasinEmetteur = j.CodeE,
+                    CodeMagasinRecepteur = j.CodeR,
+                    RefsExt = "WC-" + j.Critmod,
+                    Libelle = "Transfert partenaire",
+                };
+                demande.Details.Add(new MetierMvt.WebConnectTransfertCreationDetail { Ref = j.Code(j.T1), Qte = 2 });
+                demande.Details.Add(new MetierMvt.WebConnectTransfertCreationDetail { Ref = j.Code(j.T2), Qte = 1 });
+
+                var cree = demande.Post(ctx, new RepCommon.WebConnectConfig { Prefix = "PART" });
+
+                long emission = MetierMvt.WebConnectTransfert.RefTransfertToNoMvtMagasin(cree.Reference);
+                Assert.Equal(j.MagE, Compte($"SELECT no_magasin FROM mvtmagasin WHERE no_mvtmagasin = {emission}"));
+                Assert.Equal("WC-" + j.Critmod, TestDb.Scalar($"SELECT tag FROM mvtmagasin WHERE no_mvtmagasin = {emission}"));
+
+                var relu = MetierMvt.WebConnectTransfert.Get(ctx, emission);
+                Assert.Equal(cree.Reference, relu.Reference);
+                Assert.Equal(2, relu.Details.Count);
+                Assert.Equal(2, relu.Details.Find(d => d.Ref == j.Code(j.T1)).QteDemandee);
+            }
+        }
+    }
+}
