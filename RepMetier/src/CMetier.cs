@@ -239,6 +239,7 @@ namespace RepMetier
             if (erreurs.Count > 0) throw new CheckDataException(this, erreurs);
 
             var retours = new NoReturns();
+            _ContexteSauvegarde = ContexteMetier;
             var ct = ContexteMetier.Transaction(true);
             if (EvCloture != null) ct.EvCloture += (s, e) => EvCloture?.Invoke(this, e);
             try
@@ -360,8 +361,15 @@ namespace RepMetier
 
         internal void RaiseMiseAJourVariable(TClassTable Ligne, string Colonne)
         {
-            EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne));
+            // Not raised again by what its own handlers write (a handler that keeps a column in
+            // step with the others would call itself without end).
+            if (_EnMiseAJourVariable) return;
+            _EnMiseAJourVariable = true;
+            try { EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne)); }
+            finally { _EnMiseAJourVariable = false; }
         }
+
+        bool _EnMiseAJourVariable;
 
         internal void RaiseAddNewClassTable(TClassTables Liste, TClassTable Ligne)
         {
