@@ -1987,3 +1987,10 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
+
+-- s2imp: photos (kind of media), file control of the importers (MD5 of the files already imported)
+ALTER TABLE photo ADD COLUMN IF NOT EXISTS typemedia integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS filecontrol (no_filecontrol bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE filecontrol ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS size bigint,
+  ADD COLUMN IF NOT EXISTS type bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
