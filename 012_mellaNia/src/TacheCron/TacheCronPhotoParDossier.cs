@@ -4,7 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using LoadResources;
+using System.Security.Cryptography;
+using System.Text;
 using ralrifen_Systeme.Utilitaire;
+using TemplateObjet;
+using TemplateObjet.ParamsControl;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using TemplateObjet.objets;
@@ -73,7 +77,7 @@ namespace mellaNia.TacheCron
                     }
                     foreach (long noModele in modele)
                     {
-                        var sequence = new MetierSequencePhoto(ctx.UserParams);
+                        var sequence = new SequencePhotos(ctx.UserParams);
                         if (_Configuration.Ajout)
                         {
                             // The model's current photos first (the images of its first sequence).
@@ -91,7 +95,7 @@ namespace mellaNia.TacheCron
                         }
                         foreach (string nom in ordre)
                             sequence.AddPhoto(Path.Combine(travail, nom), _Configuration.TypeMedia);
-                        sequence.Sauvegarde(ctx, true);
+                        sequence.Sauvegarde(ctx);
                         ctx.SendToReplicateur(new InstructionUpdateWithCondition("critmod",
                             new Field("no_sequencephoto", sequence.GetSequencePhotoNoSequencePhoto()), "no_modele = {0}", new Field("no_modele", noModele)));
                         modeles++;
@@ -116,6 +120,77 @@ namespace mellaNia.TacheCron
             }
             if (inconnus > 0) OutArgs.IsError = true;
             OutArgs.Message = LoadPack.StringFormat("{0} photos importées pour {1} modèles, {2} noms sans modèle", photos, modeles, inconnus);
+        }
+
+        /// <summary>
+        /// A sequence of photos (sequencephoto, its ordered list listesequencephoto, the images in
+        /// photo) being built: the photos added in order (files), saved as one sequence. An image
+        /// already stored (same MD5 and size) is not stored twice.
+        /// </summary>
+        class SequencePhotos
+        {
+            readonly IParamsValues _UserParams;
+            readonly List<Tuple<string, TypeMedia>> _Photos = new List<Tuple<string, TypeMedia>>();
+            long? _NoSequencePhoto;
+
+            public SequencePhotos(IParamsValues UserParams)
+            {
+                _UserParams = UserParams;
+            }
+
+            /// <summary>Adds the image of this file at the end of the sequence.</summary>
+            public void AddPhoto(string Fichier, TypeMedia Type)
+            {
+                _Photos.Add(Tuple.Create(Fichier, Type));
+            }
+
+            /// <summary>Number of the sequence saved (null before Sauvegarde).</summary>
+            public long? GetSequencePhotoNoSequencePhoto()
+            {
+                return _NoSequencePhoto;
+            }
+
+            static string Md5(byte[] Donnees)
+            {
+                using (var md5 = MD5.Create())
+                {
+                    var sb = new StringBuilder();
+                    foreach (byte b in md5.ComputeHash(Donnees)) sb.Append(b.ToString("x2"));
+                    return sb.ToString();
+                }
+            }
+
+            /// <summary>
+            /// Saves a new sequence in one write: each image stored once (photo), the list in the
+            /// order added (the former sequence stays to whatever else uses it).
+            /// </summary>
+            public void Sauvegarde(ContexteMetier ctx)
+            {
+                var ins = new Instructions();
+                long no = Convert.ToInt64(ctx.SQLReader("SELECT nextval('polaris_no')"));
+                ins.Add(new InstructionInsert("sequencephoto", new Field("no_sequencephoto", no), new Field("quarantaine", 0)));
+                var dejaLa = new HashSet<long>();
+                int index = 0;
+                foreach (var p in _Photos)
+                {
+                    byte[] image = File.ReadAllBytes(p.Item1);
+                    string md5 = Md5(image);
+                    long noPhoto;
+                    List<long> existe = ctx.SqlList<long>("SELECT no_photo FROM photo WHERE md5 = {0} AND size = {1} ORDER BY no_photo LIMIT 1", md5, (long)image.Length);
+                    if (existe.Count > 0)
+                        noPhoto = existe[0];
+                    else
+                    {
+                        noPhoto = Convert.ToInt64(ctx.SQLReader("SELECT nextval('polaris_no')"));
+                        ins.Add(new InstructionInsert("photo", new Field("no_photo", noPhoto), new Field("md5", md5),
+                            new Field("size", (long)image.Length), new Field("image", image), new Field("typemedia", (int)p.Item2)));
+                    }
+                    if (!dejaLa.Add(noPhoto)) continue;
+                    ins.Add(new InstructionInsert("listesequencephoto", new Field("no_sequencephoto", no), new Field("no_photo", noPhoto), new Field("index", index++)));
+                }
+                ctx.SendToReplicateur(ins);
+                _NoSequencePhoto = no;
+            }
         }
     }
 }
