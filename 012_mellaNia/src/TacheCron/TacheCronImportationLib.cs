@@ -9,7 +9,6 @@ using ralrifen_Systeme.IMail;
 using ralrifen_Systeme.Utilitaire;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionSQL.Point_de_Vente;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,13 +16,10 @@ using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Xml.Serialization;
-using RepGestionBase.ReplicateurDA;
 using System.Data;
-using RepClient.Helpers;
 using System.Drawing;
 using RepCommon;
 using static RepCommon.Constantes;
-using RepCommon.DA;
 using TemplateObjet;
 using System.Linq.Expressions;
 
@@ -97,7 +93,7 @@ namespace mellaNia.TacheCron
         /// <summary>
         /// Type du maovement affecté
         /// </summary>
-        public MetierMvt.TypeUniversalMvt TypeUniversalMvt = MetierMvt.TypeUniversalMvt.AchatRetour;
+        public MetierMvt.TypeUniversalMvt TypeUniversalMvt = MetierMvt.TypeUniversalMvt.RF;
         /// <summary>
         /// Type de commande pour l'importation de stock
         /// </summary>
@@ -433,7 +429,7 @@ namespace mellaNia.TacheCron
                 if (ctx.Logs.HasErrors || ctx.Logs.HasWarning)
                     OutArgs.IsError = true;
                 ctx.Logs.Info(LoadPack.StringFormat("Fin du traitement"));
-                OutArgs.Message += API.SUlogInfo.GetLien(ctx.Logs);
+                OutArgs.Message += TemplateObjet.API.SUlogInfo.GetLien(ctx.Logs);
               
 			}
 
