@@ -624,7 +624,7 @@ namespace norteRo
         }
         public string ChampRecherche = "";
         private int _Taille = 1;
-        private RepCommon.SystemeMetrique _SystemeMetrique = null;
+        private RepCommon.SystemeMetrique _SystemeMetrique = 0;
         public RepCommon.SystemeMetrique SystemeMetrique
         {
             get
@@ -1610,7 +1610,7 @@ namespace norteRo
                 {
                     ErreurCode = true;
                 }
-                if (Ean13.CalCulKey(CodeEmetteur + Numeroserie) != cle)
+                if (Ean13.CalCulKey(CodeEmetteur + Numeroserie).ToString() != cle)
                 {
                     ErreurCle = true;
                 }

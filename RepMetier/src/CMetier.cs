@@ -166,6 +166,7 @@ namespace RepMetier
         /// </summary>
         public List<int> CheckData(ContexteMetier ContexteMetier)
         {
+            RaiseMiseAjourVariableAvantCheck(ContexteMetier);
             var l = ListCheckData(ContexteMetier) ?? new List<int>();
             foreach (var p in _PluginMetiers) l.AddRange(p.ListCheckData(this, ContexteMetier) ?? new List<int>());
             return l;
@@ -210,7 +211,9 @@ namespace RepMetier
         {
             var l = new List<Instruction>();
             foreach (var t in _ClassTables) t.Ecritures(l, ErreurStop);
-            return new Instructions(l);
+            var ins = new Instructions(l);
+            foreach (var t in _ClassTables) t.RaiseConstructionInstructions(ins);
+            return ins;
         }
 
         /// <summary>

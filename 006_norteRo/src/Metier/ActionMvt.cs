@@ -1,4 +1,5 @@
 using RepGestionBase;
+using RepCommon;
 using RepGestionSQL;
 using RepMetier;
 using System;

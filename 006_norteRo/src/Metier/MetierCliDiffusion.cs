@@ -5,19 +5,15 @@ using RepGestionBase;
 using RepGestionSQL;
 using RepMetier;
 using ralrifen_Systeme;
-using static norteRo.Utilitaire.Inventaires.TacheCronOptions;
 using ralrifen_Systeme.Utilitaire;
 using RepCommon;
-using norteRo.Param;
 using norteRo.Metier.Mouvement;
 using System.Net.Http;
 using Newtonsoft.Json;
 using LoadResources;
-using WebServiceCore.doc;
 using System.Data.SqlTypes;
 using System.Linq;
 using TemplateObjet;
-using static norteRo.WSP.Recolement;
 
 namespace norteRo.Metier
 {

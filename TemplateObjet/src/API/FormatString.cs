@@ -116,6 +116,6 @@ namespace TemplateObjet.API
         static readonly Regex _Mail = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$", RegexOptions.Compiled);
 
         /// <summary>True when the text has the form of a mail address (name@domain.tld).</summary>
-        public static bool IsMail(string text) => !string.IsNullOrWhiteSpace(text) && _Mail.IsMatch(text.Trim());
+        public static bool IsMail(this string text) => !string.IsNullOrWhiteSpace(text) && _Mail.IsMatch(text.Trim());
     }
 }

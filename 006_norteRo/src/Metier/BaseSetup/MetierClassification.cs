@@ -1460,7 +1460,7 @@ ORDER BY t_niveau, code",
 					new TClassTables(e.Parent, new Ref_Si_Classification());
 
 					// Quarantine is forced to read-only on this table.
-					e.Parent.Comportement.Force(Constantes.TypeRW.Lecture, "quarantaine");
+					e.Parent.Comportement.Force(TypeRW.Lecture, "quarantaine");
 					e.Parent.SetLecture("protected", false);
 					e.Parent.SetLecture("hscode", null);
 					e.Parent.SetLecture("terminal", false);

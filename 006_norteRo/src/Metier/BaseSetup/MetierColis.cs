@@ -6,17 +6,12 @@ namespace norteRo.Metier.BaseSetup
 	using IOLicence;
 	using logger;
 	using LoadResources;
-	using RecordErrors;
 	using RepClient;
-	using RepClient.ClientData;
 	using RepCommon;
-	using RepCommonFonctions;
 	using RepGestionBase;
-	using RepGestionBase.TaskEngine;
-	using RepGestionBase.TaskEngine.MetierCompta;
-	using RepGestionBase.TaskEngine.TraceAction;
 	using RepGestionSQL;
     using RepMetier;
+	using Replication = RepGestionBase.Replication;
 
     public class MetierColis : CMetier
     {

@@ -3,20 +3,12 @@ using System.ComponentModel;
 using System.Data.Common;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using norteRo.Metier.Stock;
-using norteRo.Metier.Articles;
-using RepCommon.Langs;
-using RepCommon.Outils.Fct;
 using logger;
 using RepGestionBase;
 using RepGestionSQL;
 using RepGestionSQL.AutoSql;
-using RepGestionSQL.Outils;
-using RepGestionSQL.Serializer;
 using RepMetier;
 using WebServiceCore.SQL;
-using static norteRo.Metier.Articles.MetierMarque;
-using static RepGestionBase.ObjetNat;
 
 namespace norteRo.Metier.BaseSetup
 {

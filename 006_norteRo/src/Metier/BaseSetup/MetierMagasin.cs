@@ -6,16 +6,14 @@ using System.Threading.Tasks;
 using IOLicence;
 using logger;
 using LoadResources;
-using ralrifen_Systeme.Parametre;
 using RepCommon;
 using static RepCommon.Constantes;
-using RepCommon.TransformToString;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepGestionSQL.AutoSql;
 using RepMetier;
-using TemplateObjet.API.FormatDate;
+using static TemplateObjet.API.FormatDate;
 using TemplateObjet.ParamsControl;
 using WebServiceCore.SQL;
 

@@ -1,7 +1,6 @@
 using logger;
 using LoadResources;
 using RepCommon;
-using RepCommon.TypesComplexes;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL.AutoSql;

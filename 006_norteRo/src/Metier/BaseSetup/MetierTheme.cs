@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using RepGestionSQL.AutoSql;
 using RepGestionBase;
 using System.ComponentModel;
-using RepGestionBase.Tags;
-using WebServiceCore.Services;
 
 namespace norteRo.Metier.BaseSetup
 {

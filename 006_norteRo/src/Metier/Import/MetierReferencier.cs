@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using RepBanque;
 using RepCommon;
 using RepGestionBase;
 using RepMetier;
-using RepMetier.Clients;
-using static RepCommon.ResultatCSVReturn;
 using TableMappage = norteRo.Metier.Import.MetierRefMapping;
 
 namespace norteRo.Metier.Import

@@ -7,13 +7,11 @@ using RepGestionBase.Replication;
 using ralrifen_Systeme;
 using RepGestionBase;
 using torbeZo;
-using RepGestionBase.Utilitaire.IMessage;
 using TemplateObjet;
 using Newtonsoft.Json;
 using IOLicence;
 using norteRo.Metier.BaseSetup;
 using norteRo.Metier.Client;
-using RepMetier.Metier.System;
 
 namespace norteRo.Metier.Vente
 {

@@ -12,7 +12,6 @@ using norteRo.Metier.BaseSetup;
 using RepCommon;
 using static RepCommon.Constantes;
 using norteRo.Metier.Client;
-using RepGestionBase.Utilitaire.IMessage;
 
 namespace norteRo.Metier.Vente
 {

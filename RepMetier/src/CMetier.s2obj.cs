@@ -1,0 +1,19 @@
+using System;
+using RepGestionBase;
+
+namespace RepMetier
+{
+    public abstract partial class CMetier
+    {
+        /// <summary>
+        /// Raised at the start of each check (CheckData), before ListCheckData: the object
+        /// completes the values the check counts (numbers looked up from codes...).
+        /// </summary>
+        public event EventHandler<ContexteMetierEventArgs> EvMiseAjourVariableAvantCheck;
+
+        void RaiseMiseAjourVariableAvantCheck(ContexteMetier ContexteMetier)
+        {
+            EvMiseAjourVariableAvantCheck?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
+        }
+    }
+}
