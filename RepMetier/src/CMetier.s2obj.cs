@@ -17,3 +17,15 @@ namespace RepMetier
         }
     }
 }
+
+namespace RepMetier
+{
+    public abstract partial class CMetier
+    {
+        /// <summary>The text, or "" when null.</summary>
+        protected static string NotNull(string Texte) => Texte ?? "";
+
+        /// <summary>True when the object exists in the base (loaded or saved): its save is a modification.</summary>
+        public bool IsModification() => !IsCreation();
+    }
+}

@@ -96,3 +96,25 @@ namespace RepMetier
         }
     }
 }
+
+namespace RepMetier
+{
+    public partial class TClassTable
+    {
+        /// <summary>
+        /// The write instruction of the row built for the save in progress (null before).
+        /// </summary>
+        public RepGestionBase.Replication.Instruction Instruction => _Instruction;
+
+        /// <summary>
+        /// The field of a column as written: the number of this row or of a linked row, allotted
+        /// in the same save when it is new (a magic field), else the value.
+        /// </summary>
+        public RepGestionBase.Replication.MagicField GetChampDonnee(string Colonne) => GetMagicField(Colonne);
+
+        /// <summary>
+        /// The column takes the field of another row (GetChampDonnee): written as that row's number.
+        /// </summary>
+        public void SetChampDonnee(string Colonne, RepGestionBase.Replication.MagicField Champ) => SetMagicField(Colonne, Champ);
+    }
+}
