@@ -247,6 +247,9 @@ namespace RepMetier
             try
             {
                 EvAvantSauvegardeBlock?.Invoke(this, new ContexteMetierNoReturnsEnTransactionEventArgs(ContexteMetier, this, retours));
+                // The rows need the columns of the base to link their keys (a new object may be
+                // saved before anything was read).
+                InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
                 var instructions = GetInstructions();
                 var blocs = TailleBloc > 0 ? instructions.Blocs(TailleBloc) : new List<Instructions> { instructions };
                 foreach (var b in blocs)
@@ -363,8 +366,15 @@ namespace RepMetier
 
         internal void RaiseMiseAJourVariable(TClassTable Ligne, string Colonne)
         {
-            EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne));
+            // The handlers write columns themselves (options kept as XML...): those writes do not
+            // raise the event again.
+            if (_EnMiseAJourVariable) return;
+            _EnMiseAJourVariable = true;
+            try { EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne)); }
+            finally { _EnMiseAJourVariable = false; }
         }
+
+        bool _EnMiseAJourVariable;
 
         internal void RaiseAddNewClassTable(TClassTables Liste, TClassTable Ligne)
         {

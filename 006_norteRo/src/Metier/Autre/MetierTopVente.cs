@@ -64,7 +64,7 @@ namespace norteRo.Metier.Autre
 		{
 			MetierTopVente ret = new MetierTopVente();
 			// Loads by exact date only.
-			ret.Load(Contexte, new ChampWhere("topventeent", $"topventeent.date = {StringSQL.FormatSQLDate(Date)}", "", ""));
+			ret.Load(Contexte, new ChampWhere("topventeent", $"topventeent.date = '{StringSQL.FormatSQLDate(Date)}'", "", ""));
 			return ret;
 		}
 

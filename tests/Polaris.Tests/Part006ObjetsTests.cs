@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using norteRo.Metier.Autre;
+using norteRo.Metier.BaseSetup;
+using norteRo.Metier.Vente;
+using RepGestionBase;
+using RepMetier;
+using TemplateObjet;
+using TemplateObjet.ParamsControl;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// Part 006_norteRo, business objects of the "obj" group: suppliers and brands (N15), central
+    /// import by tags (N19), sales-side objects (N20).
+    /// </summary>
+    public class Part006ObjetsTests
+    {
+        static ContexteMetier Contexte()
+        {
+            var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
+            RepEnvironment.Current = env;
+            return new ContexteMetier(new ProgressTraitment(), env);
+        }
+
+        static string Unique() => Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        // N15: a supplier saved with ForceMarque gets its automatic brand (same name, same
+        // country), and the supplier row points at it (instruction added while the save is built).
+        [Fact]
+        public void N15_Fournisseur_CreeAvecSaMarqueAutomatique()
+        {
+            string nom = "four" + Unique();
+            var f = new MetierFournisseur { ForceMarque = true };
+            f.SetFournisseurNom(nom);
+            f.SetFournisseurVille("Lyon");
+            f.SetFournisseurNoPays(1949696);
+            using (var ctx = Contexte())
+                f.Sauvegarde(ctx);
+
+            object noMarque = TestDb.Scalar($"SELECT no_marque FROM fournisseur WHERE nom = '{nom}'");
+            Assert.NotNull(noMarque);
+            Assert.Equal(nom, TestDb.Scalar($"SELECT nom FROM marque WHERE no_marque = {noMarque}"));
+            Assert.Equal(1949696L, Convert.ToInt64(TestDb.Scalar($"SELECT no_pays FROM marque WHERE no_marque = {noMarque}")));
+        }
+
+        // N15 rule: a contact without name (code 10) or with a wrong e-mail (code 11) stops the
+        // save of its supplier; nothing is written.
+        [Fact]
+        public void N15_Fournisseur_ContactSansNomRefuse()
+        {
+            string nom = "four" + Unique();
+            var f = new MetierFournisseur();
+            f.SetFournisseurNom(nom);
+            f.SetFournisseurNoPays(1949696);
+            var contact = f.AddContactFournisseur();
+            f.SetContactFournisseurMail1(contact, "pas-un-mail");
+            using (var ctx = Contexte())
+            {
+                var erreurs = f.ListCheckData(ctx);
+                Assert.Contains(10, erreurs);
+                Assert.Contains(11, erreurs);
+                Assert.Throws<CheckDataException>(() => f.Sauvegarde(ctx));
+            }
+            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM fournisseur WHERE nom = '{nom}'")));
+        }
+
+        // N19: suppliers and their brands from a central server are imported under tags built
+        // from the server's licence and their central numbers; a second import updates the same
+        // rows instead of adding new ones.
+        [Fact]
+        public void N19_Fournisseurs_ImportesParTagSansDoublon()
+        {
+            string lic = "l" + Unique();
+            var etat = new ralrifen_Systeme.MetaCentral.EtatServeur { ServeurLicenceID = lic };
+            etat.MetaComportement.Prefix = "c-";
+            var four = new MetierFournisseur.Fournisseur { NoFournisseur = 7 * 16384, Nom = "central", NoPays = 1949696 };
+            four.Marques.Add(new MetierFournisseur.Fournisseur.Marque { NoMarque = 9 * 16384, Nom = "marque centrale", NoPays = 1949696 });
+
+            using (var ctx = Contexte())
+            {
+                Assert.False(MetierFournisseur.Fournisseur.Importation(ctx, new List<MetierFournisseur.Fournisseur> { four }, etat));
+                four.Nom = "central bis";
+                Assert.False(MetierFournisseur.Fournisseur.Importation(ctx, new List<MetierFournisseur.Fournisseur> { four }, etat));
+            }
+
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM fournisseur WHERE tagmeta = '{lic}:{7 * 16384}'")));
+            Assert.Equal("c-central bis", TestDb.Scalar($"SELECT nom FROM fournisseur WHERE tagmeta = '{lic}:{7 * 16384}'"));
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM marque WHERE tagmeta = '{lic}:{9 * 16384}'")));
+            Assert.Equal(true, TestDb.Scalar($"SELECT protected FROM marque WHERE tagmeta = '{lic}:{9 * 16384}'"));
+        }
+
+        // N20: the top sales of a day replace the previous ones (the save first deletes the
+        // headers already there), and are read back by their date.
+        [Fact]
+        public void N20_TopVentes_RemplacentLesPrecedentes()
+        {
+            var jour = new DateTime(2026, 6, 1);
+            foreach (string produit in new[] { "ancien", "nouveau" })
+            {
+                var top = new MetierTopVente();
+                top.GetTopVenteEntDate(jour);
+                top.AddTopVente(produit, "Info", "", 1);
+                using (var ctx = Contexte())
+                    top.Sauvegarde(ctx);
+            }
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM topventeent")));
+            using (var ctx = Contexte())
+            {
+                var relu = MetierTopVente.LoadFromTopVente(ctx, jour);
+                Assert.Equal(jour, relu.GetTopVenteEntDate());
+            }
+            Assert.Equal("nouveau", TestDb.Scalar("SELECT t.description FROM topvente t JOIN topventeent e USING(no_topventeent)"));
+        }
+
+        // N20: a ticket service saved with its options (SMS notice) is found by the sale screen
+        // through its article reference, its options read back.
+        [Fact]
+        public void N20_TicketService_TrouveParSaReference()
+        {
+            long critmod = 60700000000L + 16384L * new Random().Next(1, 100000);
+            var ts = new MetierTicketService();
+            ts.SetTicketServiceLibelle("Retouche " + Unique());
+            ts.SetTicketServiceNoCritMod(critmod);
+            ts.InfoService.SMS = true;
+            ts.InfoService.SmsMessage = "Votre retouche est prête";
+            ts.SauveXML();
+            using (var ctx = Contexte())
+                ts.Sauvegarde(ctx);
+
+            var gestion = new MetierTicketService.GestionVente();
+            using (var ctx = Contexte())
+                gestion.Load(ctx);
+            Assert.True(gestion.IsService(critmod));
+            var relu = gestion.GetMetierTicketService(critmod);
+            Assert.True(relu.InfoService.SMS);
+            Assert.Equal("Votre retouche est prête", relu.InfoService.SmsMessage);
+            Assert.False(gestion.IsService(critmod + 16384));
+        }
+
+        // N20 rule: a ticket service without label nor article is refused (codes 1 and 2).
+        [Fact]
+        public void N20_TicketService_SansLibelleNiArticleRefuse()
+        {
+            var ts = new MetierTicketService();
+            using (var ctx = Contexte())
+            {
+                Assert.Equal(new[] { 1, 2 }, ts.ListCheckData(ctx).OrderBy(i => i).ToArray());
+                Assert.Throws<CheckDataException>(() => ts.Sauvegarde(ctx));
+            }
+        }
+    }
+}
