@@ -24,8 +24,5 @@ namespace RepMetier
     {
         /// <summary>The text, or "" when null.</summary>
         protected static string NotNull(string Texte) => Texte ?? "";
-
-        /// <summary>True when the object exists in the base (loaded or saved): its save is a modification.</summary>
-        public bool IsModification() => !IsCreation();
     }
 }

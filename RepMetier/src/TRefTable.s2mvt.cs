@@ -4,10 +4,7 @@ namespace RepMetier
 {
     public partial class TRefTable
     {
-        /// <summary>
-        /// Arguments of EvAddNewClassTable: the new row and the values given with it
-        /// (TClassTables.AddNewClassTable(Champs)), which the table's handler puts in its columns.
-        /// </summary>
+        /// <summary>(s2mvt) Arguments of EvAddNewClassTable: the new row and the values given for it.</summary>
         public partial class EventArgsAddNewClassTable : EventArgs
         {
             public readonly TClassTable ClassTable;
@@ -20,9 +17,7 @@ namespace RepMetier
             }
         }
 
-        /// <summary>
-        /// Raised when a row of this table is added to a list with values (AddNewClassTable(Champs)).
-        /// </summary>
+        /// <summary>(s2mvt) Raised when a row is added to a list of this table with values.</summary>
         public event EventHandler<EventArgsAddNewClassTable> EvAddNewClassTable;
 
         internal void RaiseAddNewClassTable(TClassTable Ligne, object Champs)
