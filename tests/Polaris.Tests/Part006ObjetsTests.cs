@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using norteRo;
 using norteRo.Metier.Autre;
 using norteRo.Metier.BaseSetup;
 using norteRo.Metier.Vente;
 using RepGestionBase;
 using RepMetier;
 using TemplateObjet;
+using TemplateObjet.API;
 using TemplateObjet.ParamsControl;
 using Xunit;
 
@@ -22,6 +24,9 @@ namespace Polaris.Tests
         {
             var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
             RepEnvironment.Current = env;
+            // As at the program's start: the catalogue of filter categories is built once the
+            // user's parameters are known (the searches go through the filters).
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
             return new ContexteMetier(new ProgressTraitment(), env);
         }
 
@@ -150,6 +155,79 @@ namespace Polaris.Tests
                 Assert.Equal(new[] { 1, 2 }, ts.ListCheckData(ctx).OrderBy(i => i).ToArray());
                 Assert.Throws<CheckDataException>(() => ts.Sauvegarde(ctx));
             }
+        }
+
+        /// <summary>An article (model, colour line, size) with one barcode of type 0; gives its critmod.</summary>
+        static long Article(string Code, string Modele)
+        {
+            long m = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long cm = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long lt = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long c = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            TestDb.Exec($"INSERT INTO modele (no_modele, code_modele, libelle, quarantaine) VALUES ({m}, '{Modele}', 'robe {Modele}', 0)");
+            TestDb.Exec($"INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({cm}, {m}, 'rouge', 0)");
+            TestDb.Exec($"INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES ({lt}, 'T38', 0)");
+            TestDb.Exec($"INSERT INTO code (no_code, code, type) VALUES ({c}, '{Code}', 0)");
+            TestDb.Exec($"INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {cm}, {lt})");
+            return cm;
+        }
+
+        // N14: a barcode typed without prefix is looked up everywhere; it is found as an article
+        // (its model, colour and size). The same article is found from the SGTIN-96 EPC of an
+        // RFID tag carrying its GTIN.
+        [Fact]
+        public void N14_CodeArticle_EtEtiquetteRFID()
+        {
+            string ean = Ean13.CalculEan("30" + new Random().Next(100000000, 999999999).ToString() + "1");
+            string modele = "M" + Unique().Substring(0, 6);
+            long cm = Article(ean, modele);
+
+            var qvt = new QueVeuxTu();
+            using (var ctx = Contexte())
+                qvt.Rechercher(ctx, ean);
+            var art = qvt.Informations.OfType<QueVeuxTu.RetourArticle>().Single();
+            Assert.Equal(cm, art.No_CritMod);
+            Assert.Equal(modele.ToLower(), art.Code_Modele.ToLower());
+            Assert.Equal("T38", art.LibelleTaille);
+
+            string epc = Ean13.GenerateEPCRFIDCode(ean, "12345");
+            using (var ctx = Contexte())
+                qvt.Rechercher(ctx, epc);
+            Assert.Equal(cm, qvt.Informations.OfType<QueVeuxTu.RetourArticle>().Single().No_CritMod);
+        }
+
+        // N14: a 44-digit GS1 gift cheque is read without the base: amount and validity date from
+        // its application identifiers; a cheque of an issuer not in the parameters, or with a
+        // wrong key, is reported as such.
+        [Fact]
+        public void N14_ChequeCadeauGS1()
+        {
+            string emetteur = "123456", serie = "000042";
+            string cle = Ean13.CalCulKey(emetteur + serie).ToString();
+            string cheque = "253" + emetteur + serie + cle + "0000000001" + "17" + "271231" + "3902" + "002500";
+            Assert.Equal(44, cheque.Length);
+
+            var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
+            ((ParamsValues)env.UserParams).Stored["ParamsChequeCadeauxCodeEmetteur"] = "999999; " + emetteur;
+            RepEnvironment.Current = env;
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            var qvt = new QueVeuxTu();
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), env))
+                qvt.Rechercher(ctx, cheque);
+            var ch = qvt.Informations.OfType<QueVeuxTu.RetourChequeCadeaux>().Single();
+            Assert.Equal("", ch.Erreur);
+            Assert.Equal(25m, ch.Montant);
+            Assert.Equal(new DateTime(2027, 12, 31), ch.DateValidite);
+
+            string mauvaiseCle = cheque.Substring(0, 15) + ((int.Parse(cle) + 1) % 10) + cheque.Substring(16);
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), env))
+                qvt.Rechercher(ctx, mauvaiseCle);
+            Assert.Equal("La clé de contrôle du chèque cadeau est incorrecte", qvt.Informations.OfType<QueVeuxTu.RetourChequeCadeaux>().Single().Erreur);
+
+            ((ParamsValues)env.UserParams).Stored["ParamsChequeCadeauxCodeEmetteur"] = "999999";
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), env))
+                qvt.Rechercher(ctx, cheque);
+            Assert.Equal("Le code émetteur du chèque cadeau n'est pas valide", qvt.Informations.OfType<QueVeuxTu.RetourChequeCadeaux>().Single().Erreur);
         }
     }
 }
