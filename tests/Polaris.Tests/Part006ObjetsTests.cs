@@ -229,5 +229,35 @@ namespace Polaris.Tests
                 qvt.Rechercher(ctx, cheque);
             Assert.Equal("Le code émetteur du chèque cadeau n'est pas valide", qvt.Informations.OfType<QueVeuxTu.RetourChequeCadeaux>().Single().Erreur);
         }
+
+        // N17: a browse definition is imported (its category found from its content, its MD5
+        // kept with it); a second import of the same UID updates the same row; the browse
+        // settings are then loaded by the browse they apply to, with the revision of the base.
+        [Fact]
+        public void N17_DefinitionDeBrowse_ImporteeEtChargee()
+        {
+            string u = Unique();
+            var b = new RepCommon.ParameBrowseSequenceXml();
+            b.ParameBrowseSequence.UID = "{ab-" + u + "}";
+            b.ParameBrowseSequence.GuildBrowse = "grille-" + u;
+            string xml = b.ToXml();
+            using (var ctx = Contexte())
+            {
+                MetierDefinitions.Import(ctx, xml);
+                MetierDefinitions.Import(ctx, xml);
+            }
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM definitions WHERE uid = 'ab-{u}'")));
+            Assert.Equal((int)MetierDefinitions.Category.Browse, Convert.ToInt32(TestDb.Scalar($"SELECT category FROM definitions WHERE uid = 'ab-{u}'")));
+            Assert.Equal("grille-" + u, TestDb.Scalar($"SELECT libelle FROM definitions WHERE uid = 'ab-{u}'"));
+            Assert.Equal(true, TestDb.Scalar($"SELECT md5 = md5(def) FROM definitions WHERE uid = 'ab-{u}'"));
+
+            TestDb.Exec($"UPDATE definitions SET revision = 3 WHERE uid = 'ab-{u}'");
+            using (var ctx = Contexte())
+            {
+                MetierDefinitions.LoadBrowseDefinition(ctx);
+                Assert.Equal(3, MetierDefinitions.GetParameBrowseSequence("grille-" + u).Revision);
+                Assert.Equal(xml, MetierDefinitions.LoadFromDefinitions(ctx, "{AB-" + u + "}").GetDefinitionsDef());
+            }
+        }
     }
 }

@@ -16,7 +16,7 @@ namespace IOLicence.Distribution
         /// Reads a signed archive. Refused here: the maker's signature cannot be checked without
         /// its key, and an unauthenticated archive is never accepted.
         /// </summary>
-        public static DistributionFile<T> ImportFromStdAuthArchiveXml(Stream archive)
+        public static T ImportFromStdAuthArchiveXml(Stream archive)
         {
             throw new logger.UEG_Exception(logger.ErrorsLibrary.ArchiveNonAuthentifiee,
                 LoadResources.LoadPack.Translate("Archive non authentifiée : la signature de l'éditeur ne peut pas être vérifiée"));

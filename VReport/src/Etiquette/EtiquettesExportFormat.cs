@@ -8,5 +8,9 @@ namespace VReport.Etiquette
     public class EtiquettesExportFormat : TemplateObjet.SerializableXml<EtiquettesExportFormat>
     {
         public List<EtiquetteExportFormat> Etiquettes = new List<EtiquetteExportFormat>();
+
+        /// <summary>The data of the archive read (its label templates): the object itself.</summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public EtiquettesExportFormat Data => this;
     }
 }
