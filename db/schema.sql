@@ -1988,9 +1988,72 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
 
+-- s2mvt: movement documents (MetierMvt): random tags given to the transfers at validation
+-- (MetierMvt.18 reads a batch of them), partner reference of a customer (membre.ident).
+CREATE OR REPLACE VIEW _view_code_guid AS
+  SELECT g AS no_code_guid, upper(substr(replace(gen_random_uuid()::text, '-', ''), 1, 12)) AS code
+  FROM generate_series(1, 100) AS g;
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS ident text;
+-- s2imp: photos (kind of media), file control of the importers (MD5 of the files already imported)
+ALTER TABLE photo ADD COLUMN IF NOT EXISTS typemedia integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS filecontrol (no_filecontrol bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE filecontrol ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS size bigint,
+  ADD COLUMN IF NOT EXISTS type bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 -- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 CREATE TABLE IF NOT EXISTS parites (no_parites bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE parites ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS date_parite date,
   ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0;
+ALTER TABLE mvtlig ADD COLUMN IF NOT EXISTS ligmulti bigint;
+-- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS tva_intra text,
+  ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS siret text, ADD COLUMN IF NOT EXISTS rcs text;
+ALTER TABLE taxe ADD COLUMN IF NOT EXISTS code text;
+ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS signature text;
+ALTER TABLE soldeentete ADD COLUMN IF NOT EXISTS periode1 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode2 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS periode3 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode4 integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS periode5 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode6 integer DEFAULT 0;
+ALTER TABLE entcde ADD COLUMN IF NOT EXISTS flag2 integer NOT NULL DEFAULT 0;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+-- s2prn: 009 receipt (TicketEpson, the saved sale read by piu_Ventes.MetierDebit), RFID serials
+-- of the labels (EltronBon.CalculRFID), customer orders named by payments.
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_caissier bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS heure timestamp;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS ticket integer NOT NULL DEFAULT 1;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS exterieur boolean NOT NULL DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_rev_entite bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS pvtht numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS pvtttc numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS message text;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_ligvtemodif bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS typedebit integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS comptecarte bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remisettc numeric(15,4) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS statut integer NOT NULL DEFAULT 0;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS date_dif timestamp;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS valeurdevise numeric(15,4);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS taux numeric(15,6);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_cp_carte bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint;
+ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS no_ligvte bigint;
+CREATE TABLE IF NOT EXISTS si_entcdecli (no_si_entcdecli bigint PRIMARY KEY);
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS typecommande integer NOT NULL DEFAULT 0;
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS code_cde bigint NOT NULL DEFAULT 0;
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS no_magasin bigint;
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS serialrfid (no_serialrfid bigint PRIMARY KEY);
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS nur bigint;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS gtin text;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS no_magasin bigint;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS no_dispotaille bigint;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS code text;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+ALTER TABLE entrecbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
+ALTER TABLE entmvtbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
+-- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
+-- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
+-- else monnaies.parite).
+-- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)

@@ -166,6 +166,7 @@ namespace RepMetier
         /// </summary>
         public List<int> CheckData(ContexteMetier ContexteMetier)
         {
+            RaiseMiseAjourVariableAvantCheck(ContexteMetier);
             var l = ListCheckData(ContexteMetier) ?? new List<int>();
             foreach (var p in _PluginMetiers) l.AddRange(p.ListCheckData(this, ContexteMetier) ?? new List<int>());
             return l;
@@ -210,7 +211,9 @@ namespace RepMetier
         {
             var l = new List<Instruction>();
             foreach (var t in _ClassTables) t.Ecritures(l, ErreurStop);
-            return new Instructions(l);
+            var ins = new Instructions(l);
+            foreach (var t in _ClassTables) t.RaiseConstructionInstructions(ins);
+            return ins;
         }
 
         /// <summary>
@@ -233,20 +236,23 @@ namespace RepMetier
 
         void Sauvegarde(ContexteMetier ContexteMetier, bool Reload, int TailleBloc)
         {
-            _ContexteSauvegarde = ContexteMetier;
             // The writes are built from the columns of the base (schema read once per base).
             InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
-            EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
-            foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
             var erreurs = CheckData(ContexteMetier);
             if (erreurs.Count > 0) throw new CheckDataException(this, erreurs);
+            EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
+            foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
 
             var retours = new NoReturns();
+            _ContexteSauvegarde = ContexteMetier;
             var ct = ContexteMetier.Transaction(true);
             if (EvCloture != null) ct.EvCloture += (s, e) => EvCloture?.Invoke(this, e);
             try
             {
                 EvAvantSauvegardeBlock?.Invoke(this, new ContexteMetierNoReturnsEnTransactionEventArgs(ContexteMetier, this, retours));
+                // The rows need the columns of the base to link their keys (a new object may be
+                // saved before anything was read).
+                InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
                 var instructions = GetInstructions();
                 var blocs = TailleBloc > 0 ? instructions.Blocs(TailleBloc) : new List<Instructions> { instructions };
                 foreach (var b in blocs)
@@ -363,8 +369,15 @@ namespace RepMetier
 
         internal void RaiseMiseAJourVariable(TClassTable Ligne, string Colonne)
         {
-            EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne));
+            // Not raised again by what its own handlers write (a handler that keeps a column in
+            // step with the others would call itself without end).
+            if (_EnMiseAJourVariable) return;
+            _EnMiseAJourVariable = true;
+            try { EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne)); }
+            finally { _EnMiseAJourVariable = false; }
         }
+
+        bool _EnMiseAJourVariable;
 
         internal void RaiseAddNewClassTable(TClassTables Liste, TClassTable Ligne)
         {

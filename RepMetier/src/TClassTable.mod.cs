@@ -9,29 +9,6 @@ namespace RepMetier
     // rows replaced, key links to another row.
     public partial class TClassTable
     {
-        /// <summary>True when the row has its key (read from the base, or key given or allotted).</summary>
-        public bool IsPrimaryKey => this[_Comportement.NomNo_Interne] != null || MagicNumber.IsAlloue;
-
-        /// <summary>The rows still shown (not marked to delete) of a list, as a copy; a single row gives itself.</summary>
-        public List<TClassTable> A_Afficher
-        {
-            get
-            {
-                if (this is TClassTables l) return l.Where(x => !x.IsDeleted).ToList();
-                return IsDeleted ? new List<TClassTable>() : new List<TClassTable> { this };
-            }
-        }
-
-        /// <summary>Deletes the row of this magic number (a row of a list, or this row).</summary>
-        public void Delete(MagicNumber Magic)
-        {
-            if (this is TClassTables l) { l.Delete(Magic); return; }
-            if (MagicNumber == Magic || (Magic != null && Magic.IsAlloue && MagicNumber.Valeur == Magic.Valeur)) Delete();
-        }
-
-        /// <summary>The computed columns of the row (AddAutoCalcul), filled at its insert.</summary>
-        public List<AutoCalcul> AutoCalCuls => _AutoCalculs;
-
         /// <summary>
         /// The row is the existing row of number No (nothing is inserted for it): its key is No,
         /// the values it holds are taken as read (not written), and the row that links to it
@@ -116,16 +93,6 @@ namespace RepMetier
         public void SetPointeurMemoire(TClassTable Source, MagicField Champ)
         {
             SetPointeurMemoire(Source, Champ.Name);
-        }
-
-        /// <summary>
-        /// The column (a key column) takes the key of the row Source, known or allotted when
-        /// Source is written.
-        /// </summary>
-        public void SetPointeurMemoire(TClassTable Source, string Colonne)
-        {
-            if (Source == null) return;
-            SetMagicField(Colonne, Source.GetMagicField(Colonne));
         }
     }
 

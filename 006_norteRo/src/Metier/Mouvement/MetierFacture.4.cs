@@ -237,6 +237,7 @@ namespace norteRo.Metier.Mouvement
             if (Traitement && ((frais + (fraisManuel)) != 0) && !this.Annulation)
             {
                 decimal pvtht2 = 0; decimal pvttc2 = 0; decimal tva2 = 0; decimal taxe1 = 0;
+                int cptLigne = 0; string cntnumeric = ""; // the caller numbers the fee line after the others
                 var tvafactures = _Facture.GetTables("tvafacture");
                 // Leading zeros are removed from the barcode and quotes are doubled before it goes
                 // into the query. The search is limited to the invoice's store, or to its company
@@ -286,7 +287,7 @@ namespace norteRo.Metier.Mouvement
                             // VAT entries is used, turned from a percentage into a factor.
                             // Example: rates 5.5 and 20 give 0.20. With no entries the factor is
                             // 0. Every rate key must exist in dictvafacture.
-                            coeftaxe = tvafactures.Where(t => t.GetTvaNoTaxeande().HasValue).Select(t => dictvafacture[t.GetTvaNoTaxeande().ToString()].GetTableDecimal("tauxtva")).DefaultIfEmpty<System.Decimal>(0).Max() / 100;
+                            coeftaxe = tvafactures.Where(t => t.GetTvaNoTaxeande().HasValue).Select(t => dictvafacture[t.GetTvaNoTaxeande().ToString()].GetTableDecimal("taxe1")).DefaultIfEmpty<System.Decimal>(0).Max() / 100;
                         }
                         decimal pvunettc = Math.Round(pvunet * (1 + coeftaxe));
                         pvtht2 = Math.Round(pvunet, 2);

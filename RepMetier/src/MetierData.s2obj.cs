@@ -2,7 +2,9 @@ namespace RepMetier
 {
     public partial class MetierData
     {
-        /// <summary>The row this data object stands on.</summary>
+        /// <summary>
+        /// The row this object stands over (the same as ClassTable).
+        /// </summary>
         protected TClassTable ParentClassTable => _ClassTable;
     }
 }

@@ -2,9 +2,7 @@ namespace RepGestionBase.Replication
 {
     public abstract partial class Instruction
     {
-        /// <summary>
-        /// False: an error of this instruction does not stop the batch (same as ErreurStop).
-        /// </summary>
+        /// <summary>(s2fac) Same as ErreurStop: false lets an error of this instruction pass.</summary>
         public bool Erreur
         {
             get => ErreurStop;
