@@ -137,7 +137,11 @@ namespace RepMetier
         {
             get
             {
-                return _Valeurs.TryGetValue(Colonne, out object v) ? v : null;
+                if (!_Valeurs.TryGetValue(Colonne, out object v)) return null;
+                // A column pointing at another row (SetMagicField, SetPointeurMemoire) reads as
+                // that row's key: null until it is allotted.
+                if (v is MagicField mf) return mf.IsNew ? null : ConvertirPourColonne(Colonne, mf.Valeur);
+                return v;
             }
             set
             {

@@ -18,7 +18,7 @@ namespace RepMetier
             set
             {
                 _TypeRWLigne = value;
-                _Comportement.ForceAll(value);
+                _Comportement?.ForceAll(value);
                 if (this is TClassTables liste)
                     foreach (TClassTable ligne in liste)
                         ligne.TypeRW = value;
