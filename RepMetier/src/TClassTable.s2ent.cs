@@ -9,8 +9,10 @@ namespace RepMetier
         TypeRW? _TypeRWLigne;
 
         /// <summary>
-        /// Access of every column of this row (and, for a list, of the rows it holds): read only,
-        /// written, forbidden. By default the access of its table (TRefTable.TypeRW).
+        /// For a row: access of all its columns (read only, written, forbidden); by default the
+        /// access of its table (TRefTable.TypeRW). For a list: how its next Read treats the rows
+        /// already held (KeepClassTables: rows not yet in the base and rows changed in memory are
+        /// kept, the rows read are added beside them).
         /// </summary>
         public TypeRW TypeRW
         {
@@ -18,10 +20,8 @@ namespace RepMetier
             set
             {
                 _TypeRWLigne = value;
-                _Comportement?.ForceAll(value);
-                if (this is TClassTables liste)
-                    foreach (TClassTable ligne in liste)
-                        ligne.TypeRW = value;
+                if (!(this is TClassTables))
+                    _Comportement?.ForceAll(value);
             }
         }
 

@@ -92,7 +92,10 @@ namespace RepMetier
         /// </summary>
         internal void Lire(ContexteMetier Contexte, ChampWhere[] ChampWheres)
         {
+            // KeepClassTables: the rows held in memory stay (a row read again keeps its copy).
+            var gardees = TypeRW == RepCommon.TypeRW.KeepClassTables ? _Lignes.ToList() : new List<TClassTable>();
             _Lignes.Clear();
+            _Lignes.AddRange(gardees);
             _Supprimees.Clear();
             var cw = ChampWheres?.FirstOrDefault(c => c != null && (c.Table == _RefTable.Alias || c.Table == _RefTable.Table));
             string cond = _Parent?.Lien(InfoColonnes.Dernier, _RefTable, out bool _);
@@ -103,6 +106,7 @@ namespace RepMetier
             {
                 var l = NewClassTable();
                 l.Charger(d);
+                if (gardees.Any(g => g.PrimaryKey != 0 && g.PrimaryKey == l.PrimaryKey)) continue;
                 _Lignes.Add(l);
                 l.LireFilles(Contexte, ChampWheres);
             }

@@ -672,7 +672,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 			_DatePre = null;
 			foreach (TClassTable item in _Entete)
 			{
-				item.GetTables(LigTable).RemoveAll();
+				Clear(item);
 			}
 			_DicLigneMagCrit.Clear();
 			RazModele();
@@ -686,7 +686,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 			MetierModele.DeleteCritMod();
 			foreach (TClassTable item in _Entete)
 			{
-				item.GetTables(LigTable).RemoveAll();
+				Clear(item);
 			}
 			_DicLigneMagCrit.Clear();
 		}
