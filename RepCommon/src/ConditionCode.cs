@@ -1,15 +1,25 @@
 namespace RepCommon
 {
     /// <summary>
-    /// SQL conditions on the rows of the table code (barcodes): the codes that name an article
-    /// (types up to 2 and from 14: EAN/GTIN and the like; the others name vouchers, cards...).
+    /// SQL conditions on the kind (type) of a row of the code table, by what the code stands for.
+    /// Article codes are the barcodes (0 main EAN/GTIN, 1 internal, 2 other) and the codes from 14
+    /// up (vouchers and codes that carry an amount, TTypeDeCode); customer cards, salespeople and
+    /// internal (prepaid) cards have their own kinds (ConditionCode.CodeCarteClient...).
     /// </summary>
-    public static class ConditionCode
+    public static partial class ConditionCode
     {
-        public static string RetourWhereArticle(string Alias)
-        {
-            string a = string.IsNullOrEmpty(Alias) ? "" : Alias + ".";
-            return "(" + a + "type <= 2 OR " + a + "type >= 14)";
-        }
+        public const int CodeCarteClient = 7;
+        public const int CodeVendeur = 8;
+        public const int CodeCarteInterne = 9;
+
+        public static string RetourWhereArticle(string Alias) => string.Format("({0}.type <= 2 OR {0}.type >= 14)", Alias);
+
+        public static string RetourWhereBon(string Alias) => string.Format("{0}.type IN ({1}, {2})", Alias, (int)TTypeDeCode.CodeBonClient, (int)TTypeDeCode.CodeBonsVente);
+
+        public static string RetourWhereClient(string Alias) => string.Format("{0}.type = {1}", Alias, CodeCarteClient);
+
+        public static string RetourWhereVendeur(string Alias) => string.Format("{0}.type = {1}", Alias, CodeVendeur);
+
+        public static string RetourWhereCarteInterne(string Alias) => string.Format("{0}.type = {1}", Alias, CodeCarteInterne);
     }
 }

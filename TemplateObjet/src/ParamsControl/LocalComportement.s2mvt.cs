@@ -63,10 +63,10 @@ namespace TemplateObjet.ParamsControl
             }
 
             /// <summary>A scanned code may carry one check character more than the stored code.</summary>
-            public bool Partiel => _P.GetBool("ParamCodeBarresPartiel");
+            public bool Partiel => _P.GetBool("ParamsCodeBarresparciel");
 
             /// <summary>Codes of the former base (prolog) are matched by their computed code.</summary>
-            public bool PrologBase => _P.GetBool("ParamCodeBarresPrologBase");
+            public bool PrologBase => _P.GetBool("paramscodebarresprologbase");
         }
     }
 }
