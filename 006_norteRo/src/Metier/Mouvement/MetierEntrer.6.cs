@@ -818,19 +818,6 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 		return false;
 	}
 
-	public static MetierEntrer Create(ContexteMetier ContexteMetier, MetierMvt.TypeRealMvt typeEntete, List<long> No_EntCdes = null)
-	{
-		switch (typeEntete)
-		{
-		case MetierMvt.TypeRealMvt.ReceptionFournisseur:
-			return CreateReception(ContexteMetier, No_EntCdes);
-		case MetierMvt.TypeRealMvt.CommandeFournisseur:
-			return CreateCommand(ContexteMetier);
-		default:
-			return null;
-		}
-	}
-
 	public static MetierEntrer CreateCommand(ContexteMetier ContexteMetier)
 	{
 		return new MetierEntrer(ContexteMetier, TypeEntrer.Cde, ContexteMetier.UserParams);
