@@ -259,5 +259,31 @@ namespace Polaris.Tests
                 Assert.Equal(xml, MetierDefinitions.LoadFromDefinitions(ctx, "{AB-" + u + "}").GetDefinitionsDef());
             }
         }
+
+        // N15: a parcel grid (pieces per size) is saved, found again by its name (as the importer
+        // of 012 finds it) with its sizes; a size added again with the same code revives the row
+        // instead of adding one.
+        [Fact]
+        public void N15_GrilleDeColis_SauveeEtRetrouveeParSonNom()
+        {
+            string nom = "colis " + Unique();
+            var colis = new MetierColis();
+            colis.SetColisGrilleLibelle(nom);
+            colis.AddColisTaille(2, 1, "S", "Small");
+            colis.AddColisTaille(3, 2, "M", "Medium");
+            colis.AddColisTaille(5, 2, "m ", "medium");
+            using (var ctx = Contexte())
+                colis.Sauvegarde(ctx);
+
+            long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_colisgrille FROM colisgrille WHERE libelle = '{nom.ToLower()}'"));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM colistaille WHERE no_colisgrille = {no}")));
+            using (var ctx = Contexte())
+            {
+                var relu = MetierColis.LoadFromColisGrilleLibelle(ctx, nom.ToUpper());
+                Assert.Equal(no, relu.GetColisGrilleNoColisGrille());
+                Assert.Equal(new[] { 2, 3 }, relu.GetColisTaille().Select(t => t.Piece).OrderBy(p => p).ToArray());
+                Assert.Equal(3, relu.GetColisTaillePiece(2, "M", "Medium"));
+            }
+        }
     }
 }
