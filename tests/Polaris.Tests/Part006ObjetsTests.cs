@@ -285,5 +285,43 @@ namespace Polaris.Tests
                 Assert.Equal(3, relu.GetColisTaillePiece(2, "M", "Medium"));
             }
         }
+
+        // N20: a Freepry item is saved with its selling customer found from its e-mail and its
+        // category from its code, both looked up just before the check; the barcode is kept
+        // without its leading zeros.
+        [Fact]
+        public void N20_Freepry_ClientEtClassificationRetrouves()
+        {
+            string u = Unique();
+            long mb = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long cl = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            TestDb.Exec($"INSERT INTO membre (no_membre, nom, mail, quarantaine) VALUES ({mb}, 'vendeuse', 'v{u}@exemple.fr', 0)");
+            TestDb.Exec($"INSERT INTO classification (no_classification, libelle, code, t_coderef, t_niveau, terminal) VALUES ({cl}, 'robes', 'r', 'R{u}', 1, true)");
+            string code = "2" + new Random().Next(10000000, 99999999).ToString() + "0123";
+
+            var f = new MetierFreepry { Email = $"v{u}@exemple.fr", CodeClassification = "R" + u, Code = "00" + code, Libelle = "robe", PvTTC = 40m, MontantCh = 20m, NoMagasin = 16384 };
+            using (var ctx = Contexte())
+                f.Sauvegarde(ctx);
+
+            Assert.Equal(mb, Convert.ToInt64(TestDb.Scalar($"SELECT no_membre FROM freepry WHERE code = '{code}'")));
+            Assert.Equal(cl, Convert.ToInt64(TestDb.Scalar($"SELECT no_classification FROM freepry WHERE code = '{code}'")));
+        }
+
+        // N20 rule: an item whose e-mail names no customer and whose category code is unknown is
+        // refused (codes 1 and 6); a wrong e-mail is reported (code 5).
+        [Fact]
+        public void N20_Freepry_ClientOuClassificationInconnusRefuse()
+        {
+            var f = new MetierFreepry { Email = "personne@exemple.fr", CodeClassification = "inconnue" + Unique(), Code = "123", PvTTC = 1m, MontantCh = 1m, NoMagasin = 16384 };
+            using (var ctx = Contexte())
+            {
+                Assert.Throws<CheckDataException>(() => f.Sauvegarde(ctx));
+                var erreurs = f.ListCheckData(ctx);
+                Assert.Contains(1, erreurs);
+                Assert.Contains(6, erreurs);
+                f.Email = "pas un mail";
+                Assert.Contains(5, f.ListCheckData(ctx));
+            }
+        }
     }
 }
