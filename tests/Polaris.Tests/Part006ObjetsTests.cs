@@ -323,5 +323,27 @@ namespace Polaris.Tests
                 Assert.Contains(5, f.ListCheckData(ctx));
             }
         }
+
+        // N19: a branch of the central classification (a root and its child) is imported under
+        // tags; the child hangs under the imported root, the root's code gets the server's prefix.
+        [Fact]
+        public void N19_Classifications_ImporteesSousLeurParent()
+        {
+            string lic = "l" + Unique();
+            var etat = new ralrifen_Systeme.MetaCentral.EtatServeur { ServeurLicenceID = lic };
+            etat.MetaComportement.Prefix = "c";
+            var liste = new List<MetierClassification.Classification>
+            {
+                new MetierClassification.Classification { NoClassification = 5 * 16384, Libelle = "Vetements", Code = "v", Terminal = false },
+                new MetierClassification.Classification { NoClassification = 6 * 16384, NoClassificationLien = 5 * 16384, Libelle = "Robes", Code = "r", Terminal = true },
+            };
+            using (var ctx = Contexte())
+                Assert.False(MetierClassification.Classification.Importation(ctx, liste, etat));
+
+            object racine = TestDb.Scalar($"SELECT no_classification FROM classification WHERE tagmeta = '{lic}:{5 * 16384}'");
+            Assert.NotNull(racine);
+            Assert.Equal("cv", TestDb.Scalar($"SELECT code FROM classification WHERE no_classification = {racine}"));
+            Assert.Equal(Convert.ToInt64(racine), Convert.ToInt64(TestDb.Scalar($"SELECT no_classificationlien FROM classification WHERE tagmeta = '{lic}:{6 * 16384}'")));
+        }
     }
 }
