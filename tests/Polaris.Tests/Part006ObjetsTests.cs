@@ -10,6 +10,7 @@ using RepMetier;
 using TemplateObjet;
 using TemplateObjet.API;
 using TemplateObjet.ParamsControl;
+using WebServiceCore.SQL;
 using Xunit;
 
 namespace Polaris.Tests
@@ -344,6 +345,26 @@ namespace Polaris.Tests
             Assert.NotNull(racine);
             Assert.Equal("cv", TestDb.Scalar($"SELECT code FROM classification WHERE no_classification = {racine}"));
             Assert.Equal(Convert.ToInt64(racine), Convert.ToInt64(TestDb.Scalar($"SELECT no_classificationlien FROM classification WHERE tagmeta = '{lic}:{6 * 16384}'")));
+        }
+
+        // N18: the brands as a web site reads them: the site's own label replaces the brand's
+        // name where the site gives one; the other brands keep theirs.
+        [Fact]
+        public void N18_WebConnectMarques_AvecLeLibelleDuSite()
+        {
+            string u = Unique();
+            long a = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long b = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long site = 3 * 16384;
+            TestDb.Exec($"INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({a}, 'a{u}', 0), ({b}, 'b{u}', 0)");
+            TestDb.Exec($"INSERT INTO si_marque (no_si_marque, no_marque, no_si_site, libelle) VALUES (nextval('polaris_no'), {a}, {site}, 'Marque A du site')");
+
+            PagedResult<MetierMarque.WebConnectMarque> page;
+            using (var ctx = Contexte())
+                page = MetierMarque.WebConnectMarque.LoadAsync(ctx, site, $"{a},{b}").Result;
+            var noms = page.Items.ToDictionary(m => m.No, m => m.Nom);
+            Assert.Equal("Marque A du site", noms[a]);
+            Assert.Equal("b" + u, noms[b]);
         }
     }
 }
