@@ -1994,12 +1994,19 @@ CREATE TABLE IF NOT EXISTS filecontrol (no_filecontrol bigint PRIMARY KEY DEFAUL
 ALTER TABLE filecontrol ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS size bigint,
   ADD COLUMN IF NOT EXISTS type bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+-- s2mvt: movement documents (MetierMvt): random tags given to the transfers at validation
+-- (MetierMvt.18 reads a batch of them), partner reference of a customer (membre.ident).
+CREATE OR REPLACE VIEW _view_code_guid AS
+  SELECT g AS no_code_guid, upper(substr(replace(gen_random_uuid()::text, '-', ''), 1, 12)) AS code
+  FROM generate_series(1, 100) AS g;
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS ident text;
 -- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 CREATE TABLE IF NOT EXISTS parites (no_parites bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE parites ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS date_parite date,
   ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0;
+ALTER TABLE mvtlig ADD COLUMN IF NOT EXISTS ligmulti bigint;
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS tva_intra text,
   ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS siret text, ADD COLUMN IF NOT EXISTS rcs text;
@@ -2031,7 +2038,6 @@ ALTER TABLE modreg ADD COLUMN IF NOT EXISTS taux numeric(15,6);
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_cp_carte bigint;
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint;
 ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS no_ligvte bigint;
-ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS signature text;
 CREATE TABLE IF NOT EXISTS si_entcdecli (no_si_entcdecli bigint PRIMARY KEY);
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS typecommande integer NOT NULL DEFAULT 0;
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS code_cde bigint NOT NULL DEFAULT 0;
@@ -2047,3 +2053,7 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEF
 ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 ALTER TABLE entrecbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
 ALTER TABLE entmvtbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
+-- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
+-- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
+-- else monnaies.parite).
+-- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)

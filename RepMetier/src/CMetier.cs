@@ -233,10 +233,10 @@ namespace RepMetier
 
         void Sauvegarde(ContexteMetier ContexteMetier, bool Reload, int TailleBloc)
         {
-            EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
-            foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
             var erreurs = CheckData(ContexteMetier);
             if (erreurs.Count > 0) throw new CheckDataException(this, erreurs);
+            EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));
+            foreach (var p in _PluginMetiers) p.AvantSauvegarde(this, ContexteMetier);
 
             var retours = new NoReturns();
             _ContexteSauvegarde = ContexteMetier;
@@ -361,8 +361,15 @@ namespace RepMetier
 
         internal void RaiseMiseAJourVariable(TClassTable Ligne, string Colonne)
         {
-            EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne));
+            // Not raised again by what its own handlers write (a handler that keeps a column in
+            // step with the others would call itself without end).
+            if (_EnMiseAJourVariable) return;
+            _EnMiseAJourVariable = true;
+            try { EvMiseAjourVariable?.Invoke(this, new MetierEventArgs(this, Ligne, Colonne)); }
+            finally { _EnMiseAJourVariable = false; }
         }
+
+        bool _EnMiseAJourVariable;
 
         internal void RaiseAddNewClassTable(TClassTables Liste, TClassTable Ligne)
         {
