@@ -1988,8 +1988,56 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
 
--- s2imp: photos (kind of media), file control of the importers (MD5 of the files already imported)
+-- s2imp: photos (kind of media), file control of the importers (MD5 of the files already imported),
+-- supplier codes of a reference mapped to the program's (ref_*), EDI flags (entvte.flag, entcde.flag2)
 ALTER TABLE photo ADD COLUMN IF NOT EXISTS typemedia integer NOT NULL DEFAULT 0;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE entcde ADD COLUMN IF NOT EXISTS flag2 integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_magasin (no_ref_magasin bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_magasin ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_magasin text,
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_collection (no_ref_collection bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_collection ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_collection text,
+  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_saison (no_ref_saison bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_saison ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_saison text,
+  ADD COLUMN IF NOT EXISTS no_saison bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_marque (no_ref_marque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_marque ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_marque text,
+  ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_categorie1 (no_ref_categorie1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_categorie1 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_categorie1 text,
+  ADD COLUMN IF NOT EXISTS no_categorie1 bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_categorie2 (no_ref_categorie2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_categorie2 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_categorie2 text,
+  ADD COLUMN IF NOT EXISTS no_categorie2 bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_categorie3 (no_ref_categorie3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_categorie3 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_categorie3 text,
+  ADD COLUMN IF NOT EXISTS no_categorie3 bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_categorie4 (no_ref_categorie4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_categorie4 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_categorie4 text,
+  ADD COLUMN IF NOT EXISTS no_categorie4 bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_niveau1 (no_ref_niveau1 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_niveau1 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_niveau1 text,
+  ADD COLUMN IF NOT EXISTS no_niveau1 bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_niveau2 (no_ref_niveau2 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_niveau2 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_niveau2 text,
+  ADD COLUMN IF NOT EXISTS no_niveau2 bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_niveau3 (no_ref_niveau3 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_niveau3 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_niveau3 text,
+  ADD COLUMN IF NOT EXISTS no_niveau3 bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_niveau4 (no_ref_niveau4 bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_niveau4 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_niveau4 text,
+  ADD COLUMN IF NOT EXISTS no_niveau4 bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_sous_famille (no_ref_sous_famille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_sous_famille ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_sous_famille text,
+  ADD COLUMN IF NOT EXISTS no_sous_famille bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_famille (no_ref_famille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_famille ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_famille text,
+  ADD COLUMN IF NOT EXISTS no_famille bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_taille (no_ref_taille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_taille ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_taille text,
+  ADD COLUMN IF NOT EXISTS libtaille text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS filecontrol (no_filecontrol bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE filecontrol ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS size bigint,
   ADD COLUMN IF NOT EXISTS type bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -2015,8 +2063,6 @@ ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS signature text;
 ALTER TABLE soldeentete ADD COLUMN IF NOT EXISTS periode1 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode2 integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS periode3 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode4 integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS periode5 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode6 integer DEFAULT 0;
-ALTER TABLE entcde ADD COLUMN IF NOT EXISTS flag2 integer NOT NULL DEFAULT 0;
-ALTER TABLE entvte ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
 -- s2prn: 009 receipt (TicketEpson, the saved sale read by piu_Ventes.MetierDebit), RFID serials
 -- of the labels (EltronBon.CalculRFID), customer orders named by payments.
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_caissier bigint;

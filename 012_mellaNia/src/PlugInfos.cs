@@ -5,7 +5,6 @@ using RepCommon;
 using static RepCommon.Constantes;
 using TemplateObjet;
 using RepGestionBase;
-using TemplateObjet.ClientServeur;
 using RepGestionSQL;
 using static ralrifen_Systeme.Utilitaire.CronTache;
 using ralrifen_Systeme.IMail;

@@ -6,38 +6,14 @@ using TemplateObjet;
 using TemplateObjet.ParamsControl;
 using RepCommon;
 using RepGestionBase;
-using RepGestionBase.Database;
-using RepGestionBase.Metier.Access;
-using RepGestionBase.Metier.Common;
-using RepGestionBase.Metier.Setup;
-using RepGestionBase.Metier.Referentiel;
-using RepGestionBase.Metier.Common.Services.Client;
-using RepGestionBase.Metier.Common.Services.Fournisseur;
 using RepGestionBase.Replication;
-using RepGestionBase.Replication.Applicative.CrudPatch;
-using RepCommon.Filtres;
-using RepCommon.Infos;
-using RepMetier.PdtImagesLiaisons.Images;
 using static RepCommon.Constantes;
-using RepGestionBase.Metier.Common.Paiments;
 
-using ralrifen_interfMetier;
-using RepGestionBase.Metier.Access.Replication.B2B;
-using RepGestionBase.Metier.Common.Replication;
 
 using mellaNia.Common;
 using mellaNia.Utilitaire;
 
 using LoadResources;
-using RepGestionBase.Metier.Common.Marketings.Catalogues;
-using RepMetier.GestionComposition;
-using RepGestionBase.Metier.Access.PdtImagesLiaisons;
-using RepGestionBase.Metier.Access.Replication;
-using RepGestionBase.Database.Procedures;
-using RepGestionBase.Replication.Applicative;
-using RepGestionBase.Replication.Applicative.TachePlanifiees;
-using RepGestionBase.Services;
-using RepGestionBase.Services.TachePlanifiee;
 
 using norteRo.Metier.BaseSetup;
 

@@ -9,7 +9,6 @@ using torbeZo;
 using mellaNia.Common;
 using mellaNia.Utilitaire;
 using RepCommon;
-using RepCommon.Log;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;

@@ -10,7 +10,6 @@ using RepGestionSQL;
 using mellaNia.Utilitaire;
 using mellaNia.Common;
 using TemplateObjet;
-using mellaNia.TransStruct;
 using System.Xml.Serialization;
 using norteRo;
 using norteRo.Metier;

@@ -4,7 +4,6 @@ using System.Text;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepCommon;
-using RepCommon.Stat;
 using mellaNia.Common;
 using mellaNia.Utilitaire;
 using LoadResources;
