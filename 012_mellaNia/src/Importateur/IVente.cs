@@ -9,7 +9,7 @@ using LoadResources;
 using torbeZo;
 using norteRo;
 using mellaNia.Common;
-using ralrifen_Ventes;
+using piu_Ventes;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
