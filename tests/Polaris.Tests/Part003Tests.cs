@@ -61,6 +61,39 @@ namespace Polaris.Tests
         }
     }
 
+    /// <summary>Part 003_Jaldadex: the settings panels of the Jaldadex tasks (V2), loaded by their strings.</summary>
+    public class Part003PanneauxJaldadexTests
+    {
+        // The tasks screen loads each panel by the string of its entry; what it saves is what it
+        // was given (destination, stores, ranking file).
+        [Fact]
+        public void V2_PanneauxJaldadex_ChargesParLeurChaine_GardentLesArguments()
+        {
+            ICronConfControl export = new PluginCronTache("Exportation format Jaldadex", typeof(object), "Jaldadex.ArgsJaldadex, Jaldadex").CreateConfControl();
+            var a = new CronArgsJaldadex { URL = new VNWURL { Protocol = "file", Path = "/tmp/jaldadex" } };
+            a.ListMagasin.Add("16384");
+            a.ListMagasin.Add("32768");
+            export.LoadFromString(a.ToXml());
+            CronArgsJaldadex ra = CronArgsJaldadex.LoadFromXML(export.SaveToString());
+            Assert.Equal("/tmp/jaldadex", ra.URL.Path);
+            Assert.Equal(new[] { "16384", "32768" }, ra.ListMagasin.ToArray());
+
+            ICronConfControl comarch = new PluginCronTache("Jaldadex Comarch", typeof(object), "Jaldadex.ArgsComarch, Jaldadex").CreateConfControl();
+            comarch.LoadFromString(new CronArgsComarch { URL = new VNWURL("ftp", "127.0.0.1", 2121, "polaris", "secret", "stocks") }.ToXml());
+            CronArgsComarch rc = CronArgsComarch.LoadFromXML(comarch.SaveToString());
+            Assert.Equal("127.0.0.1", rc.URL.Host);
+            Assert.Equal(2121, rc.URL.Port);
+
+            ICronConfControl top = new PluginCronTache("Importation Top des ventes", typeof(object), "Jaldadex.ArgsJaldadexTopVente, Jaldadex").CreateConfControl();
+            top.LoadFromString(new CronArgsJaldadexTopVente { URL = new VNWURL { Protocol = "file", Path = "/tmp/top" }, NomFichier = "top*.csv", Libelle = "Semaine", DeleteServeur = true }.ToXml());
+            CronArgsJaldadexTopVente rt = CronArgsJaldadexTopVente.LoadFromXML(top.SaveToString());
+            Assert.Equal("/tmp/top", rt.URL.Path);
+            Assert.Equal("top*.csv", rt.NomFichier);
+            Assert.Equal("Semaine", rt.Libelle);
+            Assert.True(rt.DeleteServeur);
+        }
+    }
+
     /// <summary>Part 003_Jaldadex: "Top photos" (J1).</summary>
     public class Part003TopPhotosTests
     {
