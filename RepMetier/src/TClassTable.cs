@@ -138,7 +138,8 @@ namespace RepMetier
             get
             {
                 if (!_Valeurs.TryGetValue(Colonne, out object v)) return null;
-                // A key linked to another row (MagicField) reads as that row's key once allotted.
+                // A column pointing at another row (SetMagicField, SetPointeurMemoire) reads as
+                // that row's key: null until it is allotted.
                 if (v is MagicField mf) return mf.IsNew ? null : ConvertirPourColonne(Colonne, mf.Valeur);
                 return v;
             }
