@@ -2035,7 +2035,6 @@ ALTER TABLE ref_sous_famille ADD COLUMN IF NOT EXISTS no_param_referencier bigin
 CREATE TABLE IF NOT EXISTS ref_famille (no_ref_famille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE ref_famille ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_famille text,
   ADD COLUMN IF NOT EXISTS no_famille bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS ref_taille (no_ref_taille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE ref_taille ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_taille text,
   ADD COLUMN IF NOT EXISTS libtaille text, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS filecontrol (no_filecontrol bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -2049,11 +2048,6 @@ CREATE OR REPLACE VIEW _view_code_guid AS
   FROM generate_series(1, 100) AS g;
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS ident text;
 -- s2imp: photos (kind of media), file control of the importers (MD5 of the files already imported)
-ALTER TABLE photo ADD COLUMN IF NOT EXISTS typemedia integer NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS filecontrol (no_filecontrol bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
-ALTER TABLE filecontrol ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS size bigint,
-  ADD COLUMN IF NOT EXISTS type bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 -- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
