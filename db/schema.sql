@@ -2025,6 +2025,7 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEF
 ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 ALTER TABLE entrecbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
 ALTER TABLE entmvtbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
+ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).

@@ -710,7 +710,7 @@ namespace ImpressionDirect.Eltron
             // The serial comes from a serialrfid row inserted through the replicator, keyed on
             // gtin and nur. Each call asks for a fresh value, so every printed tag gets its own
             // serial.
-            NoReturns NoSMagic = ctx.SendToReplicateur(new InsInsertMagic("serialrfid", new Field[] { new Field("nur", ctx.NUR), new Field("gtin", gtin), new Field("no_magasin", ctx.RepNoMagasin), new Field("no_dispotaille", no_dispotaille), NoReqMagic }, new AutoCalCul[] { new AutoCode("serialrfid", "gtin", "nur", "") }));
+            NoReturns NoSMagic = ctx.SendToReplicateur(new InsInsertMagic("serialrfid", new Field[] { new Field("nur", ctx.NUR), new Field("gtin", gtin), new Field("no_magasin", ctx.RepNoMagasin), new Field("no_dispotaille", no_dispotaille), NoReqMagic }, new AutoCalcul[] { new AutoCode("serialrfid", "gtin", "nur", "") }));
             // With no value returned there is nothing to serialize, so the whole print job stops
             // here instead of writing a tag without a serial.
             if (NoSMagic == null || NoSMagic.ListMagic.Count == 0)
