@@ -71,10 +71,10 @@ namespace TemplateObjet.API
         }
 
         /// <summary>
-        /// The SGTIN-96 EPC (hexadecimal) of a GTIN (8 to 14 digits, with its key) and a serial
+        /// The SGTIN-96 EPC (12 bytes) of a GTIN (8 to 14 digits, with its key) and a serial
         /// number, with filter 1 (point of sale item) and a 7-digit company prefix.
         /// </summary>
-        public static string GenerateEPCRFIDCode(string gtin, string serial)
+        public static byte[] GenerateEPCRFIDCode(string gtin, string serial)
         {
             if (!Numeric(gtin) || gtin.Length > 14) throw new FormatException("GTIN invalide : " + gtin);
             string g = gtin.PadLeft(14, '0');
@@ -90,8 +90,12 @@ namespace TemplateObjet.API
             v = (v << cpBits) | BigInteger.Parse(cp, CultureInfo.InvariantCulture);
             v = (v << irBits) | BigInteger.Parse(ir, CultureInfo.InvariantCulture);
             v = (v << 38) | s;
-            string hex = v.ToString("X", CultureInfo.InvariantCulture).TrimStart('0');
-            return hex.PadLeft(24, '0');
+            // The 96 bits as 12 bytes, most significant first (the order the tag is written in).
+            byte[] le = v.ToByteArray();
+            byte[] res = new byte[12];
+            for (int i = 0; i < 12 && i < le.Length; i++)
+                res[11 - i] = le[i];
+            return res;
         }
     }
 }
