@@ -141,6 +141,35 @@ INSERT INTO tvavte (no_tvavte, no_ligvte, code_tva, taxe1, tva, pvtht, pvtttc) V
             Assert.Equal(avant + 1, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM audit_nf525 WHERE code = 150 AND descriptif LIKE '{desc}%'")));
         }
 
+        /// <summary>
+        /// Lines grouped by RFS: headings in order of the label, and a subtotal before the articles
+        /// returned (second edit group, under their own heading) and after them.
+        /// </summary>
+        [Fact]
+        public void I1_TicketEpson_RegroupementRFS_SousTotal()
+        {
+            long no = Vente(140, 1, $@"INSERT INTO sous_famille (no_sous_famille, libelle) VALUES ({K(156)}, 'Chemises');
+INSERT INTO detvte (no_detvte, no_ligvte, code, qt_vte, pv, pvt, code_tva, no_sous_famille) VALUES ({K(157)}, {K(150)}, 'CHEM', 1, 30, 30, '1', {K(156)}), ({K(158)}, {K(150)}, 'RET', -1, 10, -10, '1', {K(156)});");
+            string port = NouveauPort();
+            var avant = ParamIDirect.OptionIDirect.TypeRegroupement;
+            ParamIDirect.OptionIDirect.TypeRegroupement = TypeRegroupementTicket.RFS;
+            try
+            {
+                using (var ctx = Contexte())
+                    new TicketEpson { NomPort = port }.Print(ctx, MetierDebit.LoadFromLigVte(ctx, no), false);
+            }
+            finally
+            {
+                ParamIDirect.OptionIDirect.TypeRegroupement = avant;
+            }
+            string t = Lu(port);
+            int chemises = t.IndexOf("Chemises\n"), pulls = t.IndexOf("Pulls\n");
+            Assert.True(chemises > 0 && pulls > chemises, t);
+            int st1 = t.IndexOf("sous TOTAL"), ret = t.IndexOf("x RET");
+            Assert.True(st1 > pulls && ret > st1, t);
+            Assert.True(t.IndexOf("sous TOTAL", ret) > ret, t);
+        }
+
         /// <summary>A printer port that is not set is refused before anything is read or written.</summary>
         [Fact]
         public void I1_TicketEpson_PortAbsent()
