@@ -530,7 +530,7 @@ namespace SaisieCodeBarres.Communication
 																	{
 																		if (Inst.Count == 0)
 																		{
-																			Inst.Add(norteRo.Metier.Mouvement.MetierMvt.EntTraBar(CodeF, Parametre.CurrentUser.Params.LocalComportement.CollectionDefaut, DateR, 1.0m, norteRo.Metier.Mouvement.MetierMvt.TypeUniversalMvt.TRANSFERT, Code, Quantite, NoMagasin2, NoMagasin3));
+																			Inst.Add(norteRo.Metier.Mouvement.MetierMvt.EntTraBar(CodeF, Parametre.CurrentUser.Params.LocalComportement.CollectionDefaut, DateR, 1.0m, norteRo.Metier.Mouvement.MetierMvt.TypeUniversalMvt.EmissionTra, Code, Quantite, NoMagasin2, NoMagasin3));
 																		}
 																		else
 																		{
