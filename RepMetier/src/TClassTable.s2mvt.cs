@@ -14,10 +14,10 @@ namespace RepMetier
         /// <summary>
         /// The rows of a list (TClassTables); a single row enumerates itself.
         /// </summary>
-        public IEnumerator GetEnumerator()
+        public IEnumerator<TClassTable> GetEnumerator()
         {
             if (this is TClassTables l) return ((IEnumerable<TClassTable>)l).GetEnumerator();
-            return new[] { this }.GetEnumerator();
+            return ((IEnumerable<TClassTable>)new[] { this }).GetEnumerator();
         }
 
         /// <summary>
