@@ -190,7 +190,7 @@ namespace Polaris.Tests
             Assert.Equal(modele.ToLower(), art.Code_Modele.ToLower());
             Assert.Equal("T38", art.LibelleTaille);
 
-            string epc = Ean13.GenerateEPCRFIDCode(ean, "12345");
+            string epc = BitConverter.ToString(Ean13.GenerateEPCRFIDCode(ean, "12345")).Replace("-", "");
             using (var ctx = Contexte())
                 qvt.Rechercher(ctx, epc);
             Assert.Equal(cm, qvt.Informations.OfType<QueVeuxTu.RetourArticle>().Single().No_CritMod);
