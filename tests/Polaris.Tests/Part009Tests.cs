@@ -170,6 +170,25 @@ INSERT INTO detvte (no_detvte, no_ligvte, code, qt_vte, pv, pvt, code_tva, no_so
             Assert.True(t.IndexOf("sous TOTAL", ret) > ret, t);
         }
 
+        /// <summary>
+        /// A payment on a customer order prints the order's code; a payment by prepaid card prints
+        /// the balance left on the card.
+        /// </summary>
+        [Fact]
+        public void I1_TicketEpson_CommandeEtCartePrepayee()
+        {
+            TestDb.Exec($"DELETE FROM cp_carte WHERE no_cp_carte = {K(177)}; INSERT INTO cp_carte (no_cp_carte, code, valeur) VALUES ({K(177)}, 'CP0001', 12.5);");
+            long no = Vente(160, 1, $@"INSERT INTO si_entcdecli (no_si_entcdecli, typecommande, code_cde, no_magasin) VALUES ({K(176)}, {(int)piu_Ventes.CdeClient.MetierCdeClient.TypeCdeClient.Commande}, 42, {K(163)});
+UPDATE modreg SET no_si_entcdecli = {K(176)}, no_cp_carte = {K(177)} WHERE no_modreg = {K(173)};");
+            string port = NouveauPort();
+            using (var ctx = Contexte())
+                new TicketEpson { NomPort = port }.Print(ctx, MetierDebit.LoadFromLigVte(ctx, no), false);
+            string t = Lu(port);
+            Assert.Contains("Code de commande : 901-000042", t);
+            Assert.Contains("[CP0001]", t);
+            Assert.Contains("12,50", t);
+        }
+
         /// <summary>A printer port that is not set is refused before anything is read or written.</summary>
         [Fact]
         public void I1_TicketEpson_PortAbsent()
