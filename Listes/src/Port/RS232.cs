@@ -8,7 +8,7 @@ namespace Port
     /// </summary>
     public partial class RS232
     {
-        public SerialPort SerialPort { get; } = new SerialPort();
+        public PortSerie SerialPort { get; } = new PortSerie();
 
         /// <summary>Writes the text as it is (the caller adds the terminator).</summary>
         public void Write(string texte)
