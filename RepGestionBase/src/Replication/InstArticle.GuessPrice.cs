@@ -16,7 +16,7 @@ namespace RepGestionBase.Replication
 
             public bool Trouve { get; private set; }
 
-            public void FindPrice(ContexteMetier Contexte, bool AvecPm, string NoCritmod, string NoMagasin, string NoLibTaille, string NoMonnaies, string MonnaieDefaut, int Taille)
+            public bool FindPrice(ContexteMetier Contexte, bool AvecPm, string NoCritmod, string NoMagasin, string NoLibTaille, string NoMonnaies, string MonnaieDefaut, int Taille)
             {
                 long critmod = Convert.ToInt64(NoCritmod);
                 long magasin = Convert.ToInt64(NoMagasin);
@@ -42,7 +42,7 @@ namespace RepGestionBase.Replication
                         v = new decimal[9];
                         for (int i = 0; i < 6; i++) v[2 + i] = r.DataReader.GetDecimal(i);
                     }, critmod);
-                    if (v == null) return;
+                    if (v == null) return false;
                 }
                 else Trouve = true;
                 decimal pariteCible = 1m;
@@ -54,6 +54,7 @@ namespace RepGestionBase.Replication
                 decimal coef = Trouve ? pariteCible / pariteSource : 1m;
                 Func<decimal, decimal> c = x => Math.Round(x * coef, Math.Max(0, Taille), MidpointRounding.AwayFromZero);
                 PCF = c(v[0]); PA = c(v[1]); PVA = c(v[2]); PVB = c(v[3]); PVC = c(v[4]); PVD = c(v[5]); PVE = c(v[6]); PVF = c(v[7]); Pamp = c(v[8]);
+                return Trouve;
             }
         }
     }
