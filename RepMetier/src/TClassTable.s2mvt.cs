@@ -177,6 +177,13 @@ namespace RepMetier
 {
     public partial class TClassTables
     {
+        /// <summary>
+        /// True for a list of a table whose rows are written but filled by events (TypeRW
+        /// EcritureEvt, the lines of the model in progress of a movement): it is not read with its
+        /// parent row, and RemoveAll empties it without deleting its rows from the base.
+        /// </summary>
+        public bool IsTamponEvt => _Parent != null && _RefTable.TypeRW == RepCommon.TypeRW.EcritureEvt;
+
         /// <summary>Forgets the rows (no deletion is written).</summary>
         internal void Oublier()
         {

@@ -164,5 +164,52 @@ namespace Polaris.Tests
                 Assert.Equal(2, relu.Details.Find(d => d.Ref == j.Code(j.T1)).QteDemandee);
             }
         }
+
+        // N23 (clone): cancelling a validated transfer (clone "Annule") flags the original store
+        // movements as cancelled and writes cancelling movements with the opposite quantities.
+        [Fact]
+        public void N23_Annulation_ParClone_MouvementsInverses()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                Transfert(ctx, j, true);
+                long ent = Compte($"SELECT no_mvtent FROM mvtmagasin WHERE no_magasin = {j.MagE} AND typeent = 64");
+                long[] originaux = { Compte($"SELECT min(no_mvtmagasin) FROM mvtmagasin WHERE no_mvtent = {ent}"), Compte($"SELECT max(no_mvtmagasin) FROM mvtmagasin WHERE no_mvtent = {ent}") };
+
+                var mvt = MetierMvt.LoadFromMetierMvtEnt(ctx, ent.ToString());
+                mvt.SetCloneMvt(ctx, MetierMvt.CloneType.Annule);
+
+                Assert.Equal(2L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_mvtmagasin IN ({originaux[0]}, {originaux[1]}) AND annulation"));
+                // The movements and their cancellations balance out on each store.
+                Assert.Equal(0L, Compte($"SELECT COALESCE(sum(d.qt_mvt), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE}"));
+                Assert.Equal(-5L, Compte($"SELECT sum(d.qt_cde) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.soustype = {(int)MetierMvt.TypeUniversalMvt.AnnulationETra}"));
+            }
+        }
+
+        // N26 rules: a transfer between a store and itself, a transfer without quantity and a
+        // transfer of an unknown barcode are refused, and nothing is written.
+        [Fact]
+        public void N26_WebConnect_DemandesRefusees()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                var cfg = new RepCommon.WebConnectConfig { Prefix = "PART" };
+                var memeMagasin = new MetierMvt.WebConnectTransfertCreation { CodeMagasinEmetteur = j.CodeE, CodeMagasinRecepteur = j.CodeE };
+                memeMagasin.Details.Add(new MetierMvt.WebConnectTransfertCreationDetail { Ref = j.Code(j.T1), Qte = 1 });
+                Assert.Throws<ArgumentException>(() => memeMagasin.Post(ctx, cfg));
+
+                var sansQuantite = new MetierMvt.WebConnectTransfertCreation { CodeMagasinEmetteur = j.CodeE, CodeMagasinRecepteur = j.CodeR };
+                sansQuantite.Details.Add(new MetierMvt.WebConnectTransfertCreationDetail { Ref = j.Code(j.T1), Qte = 0 });
+                Assert.Throws<ArgumentException>(() => sansQuantite.Post(ctx, cfg));
+
+                var inconnu = new MetierMvt.WebConnectTransfertCreation { CodeMagasinEmetteur = j.CodeE, CodeMagasinRecepteur = j.CodeR };
+                inconnu.Details.Add(new MetierMvt.WebConnectTransfertCreationDetail { Ref = "999" + j.Code(j.T1), Qte = 1 });
+                Assert.ThrowsAny<Exception>(() => inconnu.Post(ctx, cfg));
+
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin IN ({j.MagE}, {j.MagR})"));
+            }
+        }
     }
 }

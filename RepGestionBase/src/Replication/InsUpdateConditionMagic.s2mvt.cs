@@ -5,13 +5,6 @@ namespace RepGestionBase.Replication
 {
     public partial class InsUpdateConditionMagic
     {
-        /// <summary>(s2mvt) False: an error of this update does not stop the write (ErreurStop).</summary>
-        public bool Erreur
-        {
-            get => ErreurStop;
-            set => ErreurStop = value;
-        }
-
         /// <summary>
         /// (s2mvt) True (default): the updated rows are stamped as modified (t_lastmodif, when the
         /// table has it), so that the sites and caches that follow the changes see them.
