@@ -211,5 +211,34 @@ namespace Polaris.Tests
                 Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin IN ({j.MagE}, {j.MagR})"));
             }
         }
+
+        // N26 (receipt): an internal order created through the API is confirmed by the partner
+        // with the quantities received: the confirmed lines come back OK and the quantities go
+        // to a transfer.
+        [Fact]
+        public void N26_WebConnect_ConfirmationDeCommandeInterne()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                var demande = new MetierMvt.WebConnectTransfertCreation
+                {
+                    TypeTransfert = MetierMvt.WebConnectTypesTransfert.CI,
+                    CodeMagasinEmetteur = j.CodeE,
+                    CodeMagasinRecepteur = j.CodeR,
+                };
+                demande.Details.Add(new MetierMvt.WebConnectTransfertCreationDetail { Ref = j.Code(j.T1), Qte = 4 });
+                var cde = demande.Post(ctx, new RepCommon.WebConnectConfig { Prefix = "PART" });
+
+                var confirmation = new MetierMvt.WebConnectConfirmationTransfertCreation { ReferenceTransfert = cde.Reference };
+                confirmation.Details.Add(new MetierMvt.WebConnectConfirmationTransfertCreationDetail { Ref = j.Code(j.T1), Qte = 3 });
+                var reponse = confirmation.Post(ctx, true);
+
+                Assert.Single(reponse.Details);
+                Assert.Equal(MetierMvt.WebConnectTransfertReceptionDetailStatus.OK, reponse.Details[0].Status);
+                Assert.Equal(3, reponse.Details[0].QteConfirmee);
+                Assert.Equal(3L, Compte($"SELECT COALESCE(sum(d.qt_cde), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.typeent = 64"));
+            }
+        }
     }
 }
