@@ -94,7 +94,10 @@ namespace RepMetier
         /// </summary>
         internal void Lire(ContexteMetier Contexte, ChampWhere[] ChampWheres)
         {
+            // KeepClassTables: the rows held in memory stay (a row read again keeps its copy).
+            var gardees = TypeRW == RepCommon.TypeRW.KeepClassTables ? _Lignes.ToList() : new List<TClassTable>();
             _Lignes.Clear();
+            _Lignes.AddRange(gardees);
             _Supprimees.Clear();
             // (s2mvt) A list filled by events is not read with its parent row.
             if (IsTamponEvt) return;
@@ -107,6 +110,7 @@ namespace RepMetier
             {
                 var l = NewClassTable();
                 l.Charger(d);
+                if (gardees.Any(g => g.PrimaryKey != 0 && g.PrimaryKey == l.PrimaryKey)) continue;
                 _Lignes.Add(l);
                 l.LireFilles(Contexte, ChampWheres);
             }
