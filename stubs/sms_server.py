@@ -168,7 +168,7 @@ def merge(message, mailmerge):
         text = message
         for i, field in enumerate(head[1:], start=1):
             text = re.sub("#" + re.escape(field) + "#", row[i] if i < len(row) else "", text, flags=re.I)
-        text = text + " STOP 36000"
+        text = text + "\nSTOP 36000"
         texts.append({"tel": tel, "text": text, "parts": parts(text)})
     return texts, refused
 

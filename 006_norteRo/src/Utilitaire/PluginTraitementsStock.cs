@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using IOLicence;
 using LoadResources;
 using norteRo.GeoLocalisation;
@@ -13,11 +14,12 @@ namespace norteRo.Utilitaire
     /// Inscribes the periodic treatments of stock management that nothing else calls, so that the
     /// daemon (--daemon) runs them once a pass: the stock-alert scan (ScanStockIdealAlerts, which
     /// itself runs once every IntervalleVerifAlertesStock passes of the same daemon) and the
-    /// showroom statistics views (MaterialView).
+    /// showroom statistics views (MaterialView), and (PluginTraitementsStock.Mailing.cs) the SMS
+    /// returns (MetierMailing.AutoRetour).
     /// Until PluginGestionStock builds, it also offers the scheduled tasks of PluginGestionStock.GetEntries
     /// whose classes build (same label, class, settings control and right): they move there with it.
     /// </summary>
-    public class PluginTraitementsStock : Plugin
+    public partial class PluginTraitementsStock : Plugin
     {
         protected override string GetName()
         {
@@ -26,12 +28,20 @@ namespace norteRo.Utilitaire
 
         protected override PluginEntry[] GetEntries()
         {
-            return new PluginEntry[]
+            var l = new List<PluginEntry>
             {
                 new PluginCronTache(LoadPack.Translate("Localisation de villes"), typeof(TacheCronCoordonnees), "", CSTRights.GEOLOCALISATION),
                 new PluginCronTache(LoadPack.Translate("Fusion de clients(obsolète)"), typeof(torbeZo.TacheFusion), "CronDesigner.CronTabConfControls.ArgsFusion,CronDesigner", LoadPack.Translate("Système"), CSTRights.FUSION_CLIENTS),
             };
+            EntreesMailing(l);
+            return l.ToArray();
         }
+
+        /// <summary>The tasks of the mailing (PluginTraitementsStock.Mailing.cs, built with MetierMailing).</summary>
+        static partial void EntreesMailing(List<PluginEntry> Entrees);
+
+        /// <summary>The periodic treatments of the mailing (PluginTraitementsStock.Mailing.cs).</summary>
+        static partial void InscrireMailing();
 
         public override void ApplyParams(IParamsValues ParamsValues)
         {
@@ -51,6 +61,7 @@ namespace norteRo.Utilitaire
                 _ScanAlertes.EntryPoint();
             });
             TraitementsPeriodiques.Ajouter("Vues matérialisées showroom", ctx => MaterialView.traitement(ctx));
+            InscrireMailing();
         }
     }
 }
