@@ -8,13 +8,9 @@ using RepCommon;
 using norteRo.Metier;
 using static ralrifen_Systeme.Utilitaire.CronTache;
 using static norteRo.Utilitaire.Inventaires.TacheCronOptions;
-using RepGestionBase.FicheArticle;
-using RepCommon.FicheArticle;
-using QueryFilter = global::QueryFilterLibrary.QueryFilter;
-using QueryOrder = global::QueryFilterLibrary.QueryOrder;
-using norteRo.Param;
 using System;
 using System.Xml.Serialization;
+using LoadResources;
 
 namespace norteRo.Utilitaire.Inventaires
 {
