@@ -34,6 +34,10 @@ namespace norteRo.Utilitaire
                 new PluginCronTache(LoadPack.Translate("Fusion de clients(obsolète)"), typeof(torbeZo.TacheFusion), "CronDesigner.CronTabConfControls.ArgsFusion,CronDesigner", LoadPack.Translate("Système"), CSTRights.FUSION_CLIENTS),
             };
             EntreesMailing(l);
+            EntreesReappro(l);
+            EntreesInventaire(l);
+            EntreesDefectueux(l);
+            EntreesPATemporel(l);
             return l.ToArray();
         }
 
@@ -42,6 +46,20 @@ namespace norteRo.Utilitaire
 
         /// <summary>The periodic treatments of the mailing (PluginTraitementsStock.Mailing.cs).</summary>
         static partial void InscrireMailing();
+
+        // The entries of the tasks that wait for the movement classes, each in its own file built
+        // with the task it names: PluginTraitementsStock.Reappro.cs (TacheCronReappro),
+        // .Inventaire.cs (TacheCronPrepInv, MAJINVBAR), .Defectueux.cs (TacheCronGDefectueux),
+        // .PATemporel.cs (TacheCronPATemporel), .Suppression.cs (the database purge).
+        static partial void EntreesReappro(List<PluginEntry> Entrees);
+
+        static partial void EntreesInventaire(List<PluginEntry> Entrees);
+
+        static partial void EntreesDefectueux(List<PluginEntry> Entrees);
+
+        static partial void EntreesPATemporel(List<PluginEntry> Entrees);
+
+        static partial void InscrireSuppression();
 
         public override void ApplyParams(IParamsValues ParamsValues)
         {
@@ -62,6 +80,7 @@ namespace norteRo.Utilitaire
             });
             TraitementsPeriodiques.Ajouter("Vues matérialisées showroom", ctx => MaterialView.traitement(ctx));
             InscrireMailing();
+            InscrireSuppression();
         }
     }
 }
