@@ -85,7 +85,7 @@ namespace velleMex
             object v = ctx.UserParams?.GetValue("datevteeram");
             if (v is DateTime d) parametre = d.Date;
             else if (v != null && DateTime.TryParse(Convert.ToString(v, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime p)) parametre = p.Date;
-            DateTime? derniere = DerniereExecution > DateTime.MinValue ? DerniereExecution.Date : (DateTime?)null;
+            DateTime? derniere = DerniereExecution > ralrifen_Systeme.Utilitaire.CronTache.JamaisExecutee ? DerniereExecution.Date : (DateTime?)null;
             if (derniere.HasValue && (!parametre.HasValue || derniere.Value >= parametre.Value)) return derniere.Value;
             return parametre ?? DateTime.Today.AddDays(-1);
         }

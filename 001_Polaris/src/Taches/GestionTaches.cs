@@ -100,7 +100,7 @@ namespace Polaris.Taches
                     new Field("message", res.Message ?? ""),
                 };
                 if (!res.IsError)
-                    champs.Add(new Field("derniere_execution_ok", tache.LastExecutionWithoutError > DateTime.MinValue && tache.LastExecutionWithoutError > (ligne.Count > 0 && ligne[0][3] is DateTime d0 ? d0 : DateTime.MinValue) ? tache.LastExecutionWithoutError : DateTime.Now));
+                    champs.Add(new Field("derniere_execution_ok", tache.LastExecutionWithoutError > CronTache.JamaisExecutee && tache.LastExecutionWithoutError > (ligne.Count > 0 && ligne[0][3] is DateTime d0 ? d0 : DateTime.MinValue) ? tache.LastExecutionWithoutError : DateTime.Now));
                 ctx.SendToReplicateur(new InstInsertToUpdateMagic("crontache", new[] { "libelle" }, champs));
             }
             return res;

@@ -17,7 +17,7 @@ namespace mellaNia.ExportationEDI
 
         protected override string TypeMessage => "SLSRPT";
 
-        protected DateTime Du => _DerniereExecution > DateTime.MinValue ? _DerniereExecution.Date : DateTime.Today.AddDays(-1);
+        protected DateTime Du => _DerniereExecution > ralrifen_Systeme.Utilitaire.CronTache.JamaisExecutee ? _DerniereExecution.Date : DateTime.Today.AddDays(-1);
 
         /// <summary>Condition on the sale day e (besides the store), its values from {3} on.</summary>
         protected virtual string FiltreJournee => "e.date_vte >= {3} AND e.date_vte < {4}";

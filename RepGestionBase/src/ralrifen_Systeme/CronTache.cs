@@ -36,10 +36,13 @@ namespace ralrifen_Systeme.Utilitaire
         public long NoTache;
 
         /// <summary>
-        /// Fin de la dernière exécution sans erreur (la tâche peut l'avancer elle-même) ; une
-        /// tâche jamais exécutée part de maintenant (les appelants en retranchent des jours).
+        /// Fin de la dernière exécution sans erreur (la tâche peut l'avancer elle-même) ;
+        /// JamaisExecutee pour une tâche jamais exécutée (les appelants en retranchent des jours).
         /// </summary>
-        public DateTime LastExecutionWithoutError = DateTime.Now;
+        public DateTime LastExecutionWithoutError = JamaisExecutee;
+
+        /// <summary>Dernière exécution d'une tâche jamais exécutée (1er janvier 1900).</summary>
+        public static readonly DateTime JamaisExecutee = new DateTime(1900, 1, 1);
 
         /// <summary>
         /// Options de l'exécution en cours.
