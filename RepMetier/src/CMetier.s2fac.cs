@@ -38,6 +38,13 @@ namespace RepMetier
             return _ClassTables.Any(t => t.Arbre().Any(r => r.IsModification || r.IsDeleted));
         }
 
+        /// <summary>(s2fac) Checks the data: Erreurs gets the error codes; true when there is none.</summary>
+        public bool CheckData(ContexteMetier ContexteMetier, ref List<int> Erreurs)
+        {
+            Erreurs = CheckData(ContexteMetier);
+            return Erreurs.Count == 0;
+        }
+
         /// <summary>(s2fac) The priority the object's writes are sent with.</summary>
         public RepPriorities GetRepPriorities()
         {

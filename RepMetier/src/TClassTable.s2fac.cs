@@ -19,6 +19,23 @@ namespace RepMetier
             return ReferenceEquals(a, b) || (a.IsAlloue && b.IsAlloue && a.Valeur == b.Valeur);
         }
 
+        /// <summary>
+        /// (s2fac) Takes back the row of that number marked to delete (this row, or a row taken
+        /// out of this list): it is kept and written again.
+        /// </summary>
+        public void Restore(MagicNumber Magic)
+        {
+            if (this is TClassTables l) { l.RestoreSupprimee(Magic); return; }
+            if (!SameMagic(MagicNumber, Magic)) return;
+            if (_ParentList == null || !_ParentList.RestoreSupprimee(Magic)) Restore();
+        }
+
+        /// <summary>(s2fac) The column takes the key of the same name of the other row (known, or allotted when that row is written).</summary>
+        public void SetPointeurMemoire(TClassTable Source, string Colonne)
+        {
+            SetPointeurMemoire(Source, Colonne, Colonne);
+        }
+
         /// <summary>(s2fac) True when the row exists in the database (its key is filed).</summary>
         public bool IsFilePrimaryKey => !IsCreation;
 
