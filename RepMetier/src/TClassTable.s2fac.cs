@@ -30,12 +30,6 @@ namespace RepMetier
             if (_ParentList == null || !_ParentList.RestoreSupprimee(Magic)) Restore();
         }
 
-        /// <summary>(s2fac) The column takes the key of the same name of the other row (known, or allotted when that row is written).</summary>
-        public void SetPointeurMemoire(TClassTable Source, string Colonne)
-        {
-            SetPointeurMemoire(Source, Colonne, Colonne);
-        }
-
         /// <summary>(s2fac) True when the row exists in the database (its key is filed).</summary>
         public bool IsFilePrimaryKey => !IsCreation;
 
