@@ -104,6 +104,35 @@ namespace Polaris.Tests
             }
         }
 
+        // Bulk repricing of a saved plan: every article of the colours given gets the rate of
+        // step 1 (and the marked-down price), all in one transaction.
+        [Fact]
+        public void N36_PlanDeSoldes_RemiseEnMasseParCouleur()
+        {
+            long monnaie = NouveauNo();
+            string nom = "Masse" + monnaie;
+            long mag = Magasin(nom, monnaie);
+            long modele = NouveauNo();
+            long[] articles = Modele(modele, 80m, mag);
+            long critmod = Convert.ToInt64(TestDb.Scalar($"SELECT no_critmod FROM critmod WHERE no_modele = {modele}"));
+            using (var ctx = Contexte())
+            {
+                var solde = MetierSolde.CreateSolde(ctx);
+                solde.SetSoldeEnteteLibelle("Masse");
+                solde.SetEnteteSoldeDateDebut(new DateTime(2027, 6, 1));
+                solde.SetEnteteSoldeDateFin(new DateTime(2027, 6, 30));
+                SeulMagasin(solde, nom);
+                solde.Sauvegarde(ctx);
+                long entete = solde.GetSoldeEnteteNoSoldeEntete();
+
+                solde.Sauvegarde(ctx, new System.Collections.Generic.List<long> { critmod },
+                    new System.Collections.Generic.List<MetierSolde.InfoCalcul> { new MetierSolde.InfoCalcul(true, false, 0.5m) });
+
+                Assert.Equal(0.5m, Convert.ToDecimal(TestDb.Scalar($"SELECT sp.p1 FROM soldeprix sp JOIN soldemagasin sm USING (no_soldemagasin) WHERE sm.no_soldeentete = {entete} AND sp.no_article = {articles[0]}")));
+                Assert.Equal(40m, Convert.ToDecimal(TestDb.Scalar($"SELECT sp.pvs1 FROM soldeprix sp JOIN soldemagasin sm USING (no_soldemagasin) WHERE sm.no_soldeentete = {entete} AND sp.no_article = {articles[0]}")));
+            }
+        }
+
         // A plan without a name nor a store checked is refused (codes 1 and 5), nothing written;
         // a step number out of range is refused at once.
         [Fact]
