@@ -26,6 +26,29 @@ namespace Polaris.Tests
 
         static long Compte(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
 
+        // N31 rests on the NF525 signature of each document written: without the signing key
+        // (the hidden resource Polaris.logs.key, not in the repository) the signature is refused
+        // and the whole batch that writes the document (here a duplicate of an invoice) is
+        // cancelled, so no unsigned document exists.
+        [Fact]
+        public void N31_DocumentNonSigne_SansCleRefuseEtAnnule()
+        {
+            long facture = NouveauNo();
+            using (var ctx = Contexte())
+            {
+                var cle = new RepGestionBase.Replication.MagicField("no_duplicata");
+                var ins = new RepGestionBase.Replication.Instructions();
+                ins.Add(new RepGestionBase.Replication.InsInsertMagic("duplicata", cle,
+                    new RepGestionBase.Replication.Field("no_facture", facture), new RepGestionBase.Replication.Field("ticket", 1),
+                    new RepGestionBase.Replication.Field("motif", "Demande")));
+                ins.Add(new RepGestionBase.Replication.InsSignerVente("duplicata", cle));
+                Assert.Null(RepGestionBase.Signature.Cle);
+                var ex = Assert.Throws<logger.UEG_Exception>(() => ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.Finance));
+                Assert.Equal(logger.ErrorsLibrary.SignatureNF525Impossible, (int)ex.UError.IdErr);
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM duplicata WHERE no_facture = {facture}"));
+            }
+        }
+
         /// <summary>A store of its own currency (so that no other store of the database shares it).</summary>
         static long Magasin(string Nom, long Monnaie)
         {
