@@ -26,6 +26,29 @@ namespace Polaris.Tests
 
         static long Compte(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
 
+        // N31 rests on the NF525 signature of each document written: without the signing key
+        // (the hidden resource Polaris.logs.key, not in the repository) the signature is refused
+        // and the whole batch that writes the document (here a duplicate of an invoice) is
+        // cancelled, so no unsigned document exists.
+        [Fact]
+        public void N31_DocumentNonSigne_SansCleRefuseEtAnnule()
+        {
+            long facture = NouveauNo();
+            using (var ctx = Contexte())
+            {
+                var cle = new RepGestionBase.Replication.MagicField("no_duplicata");
+                var ins = new RepGestionBase.Replication.Instructions();
+                ins.Add(new RepGestionBase.Replication.InsInsertMagic("duplicata", cle,
+                    new RepGestionBase.Replication.Field("no_facture", facture), new RepGestionBase.Replication.Field("ticket", 1),
+                    new RepGestionBase.Replication.Field("motif", "Demande")));
+                ins.Add(new RepGestionBase.Replication.InsSignerVente("duplicata", cle));
+                Assert.Null(RepGestionBase.Signature.Cle);
+                var ex = Assert.Throws<logger.UEG_Exception>(() => ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.Finance));
+                Assert.Equal(logger.ErrorsLibrary.SignatureNF525Impossible, (int)ex.UError.IdErr);
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM duplicata WHERE no_facture = {facture}"));
+            }
+        }
+
         /// <summary>A store of its own currency (so that no other store of the database shares it).</summary>
         static long Magasin(string Nom, long Monnaie)
         {
@@ -101,6 +124,35 @@ namespace Polaris.Tests
                 var prix = relu.GetPrix(false).Single(p => p.NomMagasin.Contains(nom.Substring(1)) || p.Pvs1 == 35m);
                 Assert.Equal(0.30m, prix.P1);
                 Assert.Equal(35m, prix.Pvs1);
+            }
+        }
+
+        // Bulk repricing of a saved plan: every article of the colours given gets the rate of
+        // step 1 (and the marked-down price), all in one transaction.
+        [Fact]
+        public void N36_PlanDeSoldes_RemiseEnMasseParCouleur()
+        {
+            long monnaie = NouveauNo();
+            string nom = "Masse" + monnaie;
+            long mag = Magasin(nom, monnaie);
+            long modele = NouveauNo();
+            long[] articles = Modele(modele, 80m, mag);
+            long critmod = Convert.ToInt64(TestDb.Scalar($"SELECT no_critmod FROM critmod WHERE no_modele = {modele}"));
+            using (var ctx = Contexte())
+            {
+                var solde = MetierSolde.CreateSolde(ctx);
+                solde.SetSoldeEnteteLibelle("Masse");
+                solde.SetEnteteSoldeDateDebut(new DateTime(2027, 6, 1));
+                solde.SetEnteteSoldeDateFin(new DateTime(2027, 6, 30));
+                SeulMagasin(solde, nom);
+                solde.Sauvegarde(ctx);
+                long entete = solde.GetSoldeEnteteNoSoldeEntete();
+
+                solde.Sauvegarde(ctx, new System.Collections.Generic.List<long> { critmod },
+                    new System.Collections.Generic.List<MetierSolde.InfoCalcul> { new MetierSolde.InfoCalcul(true, false, 0.5m) });
+
+                Assert.Equal(0.5m, Convert.ToDecimal(TestDb.Scalar($"SELECT sp.p1 FROM soldeprix sp JOIN soldemagasin sm USING (no_soldemagasin) WHERE sm.no_soldeentete = {entete} AND sp.no_article = {articles[0]}")));
+                Assert.Equal(40m, Convert.ToDecimal(TestDb.Scalar($"SELECT sp.pvs1 FROM soldeprix sp JOIN soldemagasin sm USING (no_soldemagasin) WHERE sm.no_soldeentete = {entete} AND sp.no_article = {articles[0]}")));
             }
         }
 
