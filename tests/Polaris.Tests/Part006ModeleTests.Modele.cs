@@ -47,6 +47,8 @@ namespace Polaris.Tests
             Assert.Equal(0L, no_modele % 16384);
             long no_critmod = Long($"SELECT no_critmod FROM critmod WHERE no_modele = {no_modele}");
             Assert.Equal(2L, Long($"SELECT count(*) FROM article WHERE no_critmod = {no_critmod} AND no_magasin = 16384 AND pva = 25"));
+            // Each size has its availability row, shared by the articles of that size.
+            Assert.Equal(2L, Long($"SELECT count(DISTINCT a.no_dispotaille) FROM article a JOIN dispotaille d USING(no_dispotaille) WHERE a.no_critmod = {no_critmod} AND d.no_critmod = {no_critmod} AND d.no_libtaille = a.no_libtaille"));
             Assert.Equal("rouge " + code, (string)TestDb.Scalar($"SELECT n.libelle FROM critmod c JOIN niveau1 n USING(no_niveau1) WHERE c.no_critmod = {no_critmod}"));
 
             using (var ctx = Contexte())
@@ -151,6 +153,39 @@ namespace Polaris.Tests
             }
             Assert.Equal(grille + 2, Long($"SELECT cc.no_libtaille FROM code c JOIN critcode cc USING(no_code) WHERE c.code = '{pris}'"));
             Assert.Equal(1L, Long($"SELECT count(*) FROM code WHERE code = '{pris}'"));
+        }
+
+        // N32: GTIN of the sizes (treatment CalculGTIN, parameter ParamGenerationGTINcode: a
+        // 6-digit prefix): every size availability row of a saved model gets one code of type
+        // CodeDispoTaille, prefix + 7-digit sequence + EAN check digit, numbers following each other.
+        [Fact]
+        public void N32_GTIN_CalculeParTaille()
+        {
+            string code = "m" + Unique();
+            long grille = Grille("S", "M");
+            var valeurs = new ParamsValues(new ParamsSet());
+            valeurs.Stored["ParamGenerationGTINcode"] = "376001";
+            var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0 };
+            RepEnvironment.Current = env;
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), env))
+            {
+                var m = NouveauModele(code, grille, "ocre");
+                m.GetCritMod().AddArticle(ctx, 16384, grille + 1);
+                m.GetCritMod().AddArticle(ctx, 16384, grille + 2);
+                m.Sauvegarde(ctx);
+                MetierModele.CalculGTIN(ctx);
+            }
+            long critmod = Long($"SELECT c.no_critmod FROM critmod c JOIN modele m USING(no_modele) WHERE m.code_modele = '{code}'");
+            var gtins = new List<string>();
+            foreach (long t in new[] { grille + 1, grille + 2 })
+                gtins.Add((string)TestDb.Scalar($"SELECT c.code FROM code c JOIN critcode cc USING(no_code) JOIN dispotaille d ON (d.no_dispotaille = cc.no_dispotaille) " +
+                    $"WHERE d.no_critmod = {critmod} AND d.no_libtaille = {t} AND c.type = {(int)TTypeDeCode.CodeDispoTaille}"));
+            foreach (string g in gtins)
+            {
+                Assert.Matches("^376001[0-9]{8}$", g);
+                Assert.Equal(RepGestionBase.Replication.AutoCodeBarres.CleEAN(g.Substring(0, 13)), g[13] - '0');
+            }
+            Assert.Equal(long.Parse(gtins[0].Substring(6, 7)) + 1, long.Parse(gtins[1].Substring(6, 7)));
         }
     }
 }

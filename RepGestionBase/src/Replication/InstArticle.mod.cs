@@ -40,8 +40,8 @@ namespace RepGestionBase.Replication
             Field champ = Fields["no_dispotaille"];
             MagicField dispo = champ as MagicField ?? champ?.Value as MagicField;
             if (dispo == null || !dispo.IsNew) return;
-            object critmod = Field.Resoudre(Fields["no_critmod"]?.Value);
-            object taille = Field.Resoudre(Fields["no_libtaille"]?.Value);
+            object critmod = Cle(Fields["no_critmod"]);
+            object taille = Cle(Fields["no_libtaille"]);
             if (critmod == null || taille == null) return;
             using (var cmd = X.Commande(""))
             {
@@ -55,6 +55,13 @@ namespace RepGestionBase.Replication
                 }
             }
             X.Inserer("dispotaille", new Field[] { new MagicField("no_dispotaille", "", dispo.GetMagicNumber()), new Field("no_critmod", critmod), new Field("no_libtaille", taille) });
+        }
+
+        /// <summary>Value of a key field (a key linked to another row: that row's key); null when empty.</summary>
+        static object Cle(Field Champ)
+        {
+            object v = Champ?.GetValeur();
+            return v == null || (v is string t && (t == "" || t == Field.Nil)) ? null : v;
         }
     }
 }
