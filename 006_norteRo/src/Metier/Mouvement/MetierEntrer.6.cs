@@ -672,7 +672,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 			_DatePre = null;
 			foreach (TClassTable item in _Entete)
 			{
-				item.GetTables(LigTable).RemoveAll();
+				Clear(item);
 			}
 			_DicLigneMagCrit.Clear();
 			RazModele();
@@ -686,7 +686,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 			MetierModele.DeleteCritMod();
 			foreach (TClassTable item in _Entete)
 			{
-				item.GetTables(LigTable).RemoveAll();
+				Clear(item);
 			}
 			_DicLigneMagCrit.Clear();
 		}
@@ -816,19 +816,6 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 			ContexteMetier.SendToReplicateur(item.Value, Constantes.RepPriorities.Normal, Constantes.JobTypes.Replication, new string[1] { item.Key.ToString() });
 		}
 		return false;
-	}
-
-	public static MetierEntrer Create(ContexteMetier ContexteMetier, MetierMvt.TypeRealMvt typeEntete, List<long> No_EntCdes = null)
-	{
-		switch (typeEntete)
-		{
-		case MetierMvt.TypeRealMvt.ReceptionFournisseur:
-			return CreateReception(ContexteMetier, No_EntCdes);
-		case MetierMvt.TypeRealMvt.CommandeFournisseur:
-			return CreateCommand(ContexteMetier);
-		default:
-			return null;
-		}
 	}
 
 	public static MetierEntrer CreateCommand(ContexteMetier ContexteMetier)
