@@ -10,6 +10,7 @@ using RepMetier;
 using TemplateObjet;
 using TemplateObjet.API;
 using TemplateObjet.ParamsControl;
+using WebServiceCore.SQL;
 using Xunit;
 
 namespace Polaris.Tests
@@ -190,7 +191,7 @@ namespace Polaris.Tests
             Assert.Equal(modele.ToLower(), art.Code_Modele.ToLower());
             Assert.Equal("T38", art.LibelleTaille);
 
-            string epc = Ean13.GenerateEPCRFIDCode(ean, "12345");
+            string epc = BitConverter.ToString(Ean13.GenerateEPCRFIDCode(ean, "12345")).Replace("-", "");
             using (var ctx = Contexte())
                 qvt.Rechercher(ctx, epc);
             Assert.Equal(cm, qvt.Informations.OfType<QueVeuxTu.RetourArticle>().Single().No_CritMod);
@@ -258,6 +259,112 @@ namespace Polaris.Tests
                 Assert.Equal(3, MetierDefinitions.GetParameBrowseSequence("grille-" + u).Revision);
                 Assert.Equal(xml, MetierDefinitions.LoadFromDefinitions(ctx, "{AB-" + u + "}").GetDefinitionsDef());
             }
+        }
+
+        // N15: a parcel grid (pieces per size) is saved, found again by its name (as the importer
+        // of 012 finds it) with its sizes; a size added again with the same code revives the row
+        // instead of adding one.
+        [Fact]
+        public void N15_GrilleDeColis_SauveeEtRetrouveeParSonNom()
+        {
+            string nom = "colis " + Unique();
+            var colis = new MetierColis();
+            colis.SetColisGrilleLibelle(nom);
+            colis.AddColisTaille(2, 1, "S", "Small");
+            colis.AddColisTaille(3, 2, "M", "Medium");
+            colis.AddColisTaille(5, 2, "m ", "medium");
+            using (var ctx = Contexte())
+                colis.Sauvegarde(ctx);
+
+            long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_colisgrille FROM colisgrille WHERE libelle = '{nom.ToLower()}'"));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM colistaille WHERE no_colisgrille = {no}")));
+            using (var ctx = Contexte())
+            {
+                var relu = MetierColis.LoadFromColisGrilleLibelle(ctx, nom.ToUpper());
+                Assert.Equal(no, relu.GetColisGrilleNoColisGrille());
+                Assert.Equal(new[] { 2, 3 }, relu.GetColisTaille().Select(t => t.Piece).OrderBy(p => p).ToArray());
+                Assert.Equal(3, relu.GetColisTaillePiece(2, "M", "Medium"));
+            }
+        }
+
+        // N20: a Freepry item is saved with its selling customer found from its e-mail and its
+        // category from its code, both looked up just before the check; the barcode is kept
+        // without its leading zeros.
+        [Fact]
+        public void N20_Freepry_ClientEtClassificationRetrouves()
+        {
+            string u = Unique();
+            long mb = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long cl = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            TestDb.Exec($"INSERT INTO membre (no_membre, nom, mail, quarantaine) VALUES ({mb}, 'vendeuse', 'v{u}@exemple.fr', 0)");
+            TestDb.Exec($"INSERT INTO classification (no_classification, libelle, code, t_coderef, t_niveau, terminal) VALUES ({cl}, 'robes', 'r', 'R{u}', 1, true)");
+            string code = "2" + new Random().Next(10000000, 99999999).ToString() + "0123";
+
+            var f = new MetierFreepry { Email = $"v{u}@exemple.fr", CodeClassification = "R" + u, Code = "00" + code, Libelle = "robe", PvTTC = 40m, MontantCh = 20m, NoMagasin = 16384 };
+            using (var ctx = Contexte())
+                f.Sauvegarde(ctx);
+
+            Assert.Equal(mb, Convert.ToInt64(TestDb.Scalar($"SELECT no_membre FROM freepry WHERE code = '{code}'")));
+            Assert.Equal(cl, Convert.ToInt64(TestDb.Scalar($"SELECT no_classification FROM freepry WHERE code = '{code}'")));
+        }
+
+        // N20 rule: an item whose e-mail names no customer and whose category code is unknown is
+        // refused (codes 1 and 6); a wrong e-mail is reported (code 5).
+        [Fact]
+        public void N20_Freepry_ClientOuClassificationInconnusRefuse()
+        {
+            var f = new MetierFreepry { Email = "personne@exemple.fr", CodeClassification = "inconnue" + Unique(), Code = "123", PvTTC = 1m, MontantCh = 1m, NoMagasin = 16384 };
+            using (var ctx = Contexte())
+            {
+                Assert.Throws<CheckDataException>(() => f.Sauvegarde(ctx));
+                var erreurs = f.ListCheckData(ctx);
+                Assert.Contains(1, erreurs);
+                Assert.Contains(6, erreurs);
+                f.Email = "pas un mail";
+                Assert.Contains(5, f.ListCheckData(ctx));
+            }
+        }
+
+        // N19: a branch of the central classification (a root and its child) is imported under
+        // tags; the child hangs under the imported root, the root's code gets the server's prefix.
+        [Fact]
+        public void N19_Classifications_ImporteesSousLeurParent()
+        {
+            string lic = "l" + Unique();
+            var etat = new ralrifen_Systeme.MetaCentral.EtatServeur { ServeurLicenceID = lic };
+            etat.MetaComportement.Prefix = "c";
+            var liste = new List<MetierClassification.Classification>
+            {
+                new MetierClassification.Classification { NoClassification = 5 * 16384, Libelle = "Vetements", Code = "v", Terminal = false },
+                new MetierClassification.Classification { NoClassification = 6 * 16384, NoClassificationLien = 5 * 16384, Libelle = "Robes", Code = "r", Terminal = true },
+            };
+            using (var ctx = Contexte())
+                Assert.False(MetierClassification.Classification.Importation(ctx, liste, etat));
+
+            object racine = TestDb.Scalar($"SELECT no_classification FROM classification WHERE tagmeta = '{lic}:{5 * 16384}'");
+            Assert.NotNull(racine);
+            Assert.Equal("cv", TestDb.Scalar($"SELECT code FROM classification WHERE no_classification = {racine}"));
+            Assert.Equal(Convert.ToInt64(racine), Convert.ToInt64(TestDb.Scalar($"SELECT no_classificationlien FROM classification WHERE tagmeta = '{lic}:{6 * 16384}'")));
+        }
+
+        // N18: the brands as a web site reads them: the site's own label replaces the brand's
+        // name where the site gives one; the other brands keep theirs.
+        [Fact]
+        public void N18_WebConnectMarques_AvecLeLibelleDuSite()
+        {
+            string u = Unique();
+            long a = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long b = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            long site = 3 * 16384;
+            TestDb.Exec($"INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({a}, 'a{u}', 0), ({b}, 'b{u}', 0)");
+            TestDb.Exec($"INSERT INTO si_marque (no_si_marque, no_marque, no_si_site, libelle) VALUES (nextval('polaris_no'), {a}, {site}, 'Marque A du site')");
+
+            PagedResult<MetierMarque.WebConnectMarque> page;
+            using (var ctx = Contexte())
+                page = MetierMarque.WebConnectMarque.LoadAsync(ctx, site, $"{a},{b}").Result;
+            var noms = page.Items.ToDictionary(m => m.No, m => m.Nom);
+            Assert.Equal("Marque A du site", noms[a]);
+            Assert.Equal("b" + u, noms[b]);
         }
     }
 }
