@@ -236,6 +236,8 @@ namespace RepMetier
 
         void Sauvegarde(ContexteMetier ContexteMetier, bool Reload, int TailleBloc)
         {
+            // The writes are built from the columns of the base (schema read once per base).
+            InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
             var erreurs = CheckData(ContexteMetier);
             if (erreurs.Count > 0) throw new CheckDataException(this, erreurs);
             EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));

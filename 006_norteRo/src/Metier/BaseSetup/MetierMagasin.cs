@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using IOLicence;
 using logger;
 using LoadResources;
+using ralrifen_Systeme.Parametre;
 using RepCommon;
 using static RepCommon.Constantes;
 using RepGestionBase;
