@@ -1,8 +1,6 @@
-using norteRo.Fiches;
 using norteRo.Metier.BaseSetup;
 using RepClient;
 using RepCommon;
-using RepExceptions;
 using RepGestionBase;
 using RepGestionSQL;
 using RepMetier;

@@ -2,31 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using RepGestionBase.Common;
-using RepGestionBase.Common.Selection;
 using RepGestionBase;
-using RepGestionBase.Common.Detail.Init.Champs;
-using RepMetier.Common;
 using System.Data.Common;
 using TemplateObjet;
-using TemplateObjet.Main;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using Migration.Transfert;
 using RepCommon;
-using mellaNia.preParamReferencier;
-using TemplateObjet.Formatage;
-using Migration.Importation;
 using mellaNia.Utilitaire;
-using iCatalog_DAL;
 using System.Security.Policy;
 using System.Xml.Linq;
 using mellaNia.Common;
-using Migration.Common;
 using IOLicence;
 using LoadResources;
-using TemplateObjet.Common;
-using RepClient.Common.RepDetail;
 
 namespace mellaNia.Importateur
 {

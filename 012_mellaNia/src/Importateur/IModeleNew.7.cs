@@ -1,7 +1,6 @@
 using logger;
 using LoadResources;
 using mellaNia.Common;
-using mellaNia.Modele;
 using mellaNia.Utilitaire;
 using RepCommon;
 using RepGestionBase;

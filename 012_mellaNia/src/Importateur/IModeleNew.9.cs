@@ -8,7 +8,6 @@ using norteRo.Metier.Mouvement;
 using mellaNia.Utilitaire;
 
 
-using RepClient.Metier.Common;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -16,7 +15,7 @@ using RepGestionSQL;
 using RepMetier;
 using TemplateObjet;
 using TemplateObjet.API;
-using TemplateObjet.ParamsControl.LocalComportement;
+using static TemplateObjet.ParamsControl.LocalComportement;
 using System.Globalization;
 using System.Data;
 

@@ -3,12 +3,10 @@ using norteRo.Metier.BaseSetup;
 using mellaNia.Common;
 using mellaNia.EDI;
 using mellaNia.Utilitaire;
-using piu_Systeme.Utilitaire;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using Alvenix.Log;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -23,9 +21,7 @@ using System.Text.RegularExpressions;
 using IO = System.IO;
 using System.Collections.Concurrent;
 using System.Data.Common;
-using RepMetier.BaseSetup.Taille;
 using IOLicence;
-using piu_Ventes.Finalisation;
 
 namespace mellaNia.Importateur
 {
