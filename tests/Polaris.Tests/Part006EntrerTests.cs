@@ -125,5 +125,20 @@ INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}
             Assert.True((bool)TestDb.Scalar($"SELECT bool_and(annulation) FROM ligcde WHERE no_entcde = {no}"));
             Assert.Equal(0L, Long($"SELECT sum(d.qt_cde) FROM detcde d JOIN ligcde l USING(no_ligcde) WHERE l.no_entcde = {no}"));
         }
+
+        // N28 rule: one reception gathers orders of one supplier only; orders of two suppliers
+        // are refused before anything is written.
+        [Fact]
+        public void N28_ReceptionDeCommandesDeDeuxFournisseurs_Refusee()
+        {
+            var d1 = Donnees();
+            var d2 = Donnees();
+            using (var ctx = Contexte())
+            {
+                long c1 = Commande(ctx, d1, 1), c2 = Commande(ctx, d2, 1);
+                Assert.Throws<logger.UEG_Exception>(() => MetierEntrer.CreateReception(ctx, new List<long> { c1, c2 }));
+                Assert.Equal(0L, Long($"SELECT count(*) FROM entmvt WHERE no_entcde IN ({c1}, {c2})"));
+            }
+        }
     }
 }
