@@ -10,16 +10,6 @@ namespace RepMetier
             _Lignes.Sort(Comparaison);
         }
 
-        /// <summary>
-        /// (s2fac) Access of the list's table: set to a read-only kind while rows are read in, back
-        /// to a writable kind for the rows read to be written again.
-        /// </summary>
-        public RepCommon.TypeRW TypeRW
-        {
-            get => _RefTable.TypeRW;
-            set => _RefTable.TypeRW = value;
-        }
-
         /// <summary>(s2fac) Takes back into the list the row of that number taken out (deleted) before the save.</summary>
         internal bool RestoreSupprimee(RepGestionBase.Replication.MagicNumber Magic)
         {
