@@ -74,7 +74,7 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, code, qt_vte, pvt, quarant
         static CronTache.CronTacheRunOutArgs Lancer(RepEnvironment env, string Libelle, string Args)
         {
             GestionTaches.EnregistrerArgs(env, Libelle, Args);
-            // The last error-free run, three days ago (a task never run starts from now).
+            // The last error-free run, three days ago.
             TestDb.Exec($"UPDATE crontache SET derniere_execution_ok = '{DateTime.Today.AddDays(-3):yyyy-MM-dd}' WHERE libelle = '{Libelle}'");
             return GestionTaches.Executer(env, Libelle);
         }
