@@ -6,7 +6,9 @@ using TemplateObjet;
 namespace velleMex
 {
     /// <summary>
-    /// Arguments of "Exportation format Jaldadex" (TacheJaldadex), edited by Jaldadex.ArgsJaldadex:
+    /// Arguments of "Exportation format Jaldadex" (TacheJaldadex), "Jaldadex Comarch" (TacheComarch)
+    /// and "Exportation Jaldadex AKOLADE" (TacheJaldadexAKOLADE), edited by Jaldadex.ArgsJaldadex
+    /// and Jaldadex.ArgsComarch:
     /// where the sales file goes (URL: a folder, an FTP server or e-mail, as the panel's delivery
     /// control saves it), the stores exported (none: all).
     /// </summary>

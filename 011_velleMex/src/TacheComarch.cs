@@ -13,7 +13,7 @@ namespace velleMex
     /// one line per store and barcode: store code;barcode;model code;stock, in
     /// Comarch-Stock-yyyyMMdd.csv, sent where the arguments say.
     /// </summary>
-    public class TacheComarch : CronTacheWithArgs<CronArgsComarch>
+    public class TacheComarch : CronTacheWithArgs<CronArgsJaldadex>
     {
         protected override void Run(ContexteReplicateur ctx, CronTache.CronTacheRunOutArgs OutArgs)
         {

@@ -14,7 +14,7 @@ namespace velleMex
     /// store code;yyyyMMdd;barcode;quantity;amount incl. VAT, in AKOLADE-Ventes-yyyyMMdd.csv,
     /// sent where the arguments (shared with Comarch) say.
     /// </summary>
-    public class TacheJaldadexAKOLADE : CronTacheWithArgs<CronArgsComarch>
+    public class TacheJaldadexAKOLADE : CronTacheWithArgs<CronArgsJaldadex>
     {
         protected override void Run(ContexteReplicateur ctx, CronTache.CronTacheRunOutArgs OutArgs)
         {

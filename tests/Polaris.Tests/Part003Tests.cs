@@ -79,8 +79,8 @@ namespace Polaris.Tests
             Assert.Equal(new[] { "16384", "32768" }, ra.ListMagasin.ToArray());
 
             ICronConfControl comarch = new PluginCronTache("Jaldadex Comarch", typeof(object), "Jaldadex.ArgsComarch, Jaldadex").CreateConfControl();
-            comarch.LoadFromString(new CronArgsComarch { URL = new VNWURL("ftp", "127.0.0.1", 2121, "polaris", "secret", "stocks") }.ToXml());
-            CronArgsComarch rc = CronArgsComarch.LoadFromXML(comarch.SaveToString());
+            comarch.LoadFromString(new CronArgsJaldadex { URL = new VNWURL("ftp", "127.0.0.1", 2121, "polaris", "secret", "stocks") }.ToXml());
+            CronArgsJaldadex rc = CronArgsJaldadex.LoadFromXML(comarch.SaveToString());
             Assert.Equal("127.0.0.1", rc.URL.Host);
             Assert.Equal(2121, rc.URL.Port);
 

@@ -136,7 +136,7 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, code, qt_vte, pvt, quarant
             Vente(3, DateTime.Today.AddDays(-1));
             var env = Programme();
             string dir = Dossier();
-            var args = new CronArgsComarch { URL = new VNWURL { Protocol = "file", Path = dir } };
+            var args = new CronArgsJaldadex { URL = new VNWURL { Protocol = "file", Path = dir } };
             args.ListMagasin.Add(K(3 * 20 + 1).ToString());
             var res = Lancer(env, "Jaldadex Comarch", args.ToXml());
             Assert.False(res.IsError, res.Message);
@@ -150,7 +150,7 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, code, qt_vte, pvt, quarant
             Vente(4, DateTime.Today.AddDays(-1));
             var env = Programme(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
             string dir = Dossier();
-            var args = new CronArgsComarch { URL = new VNWURL { Protocol = "file", Path = dir } };
+            var args = new CronArgsJaldadex { URL = new VNWURL { Protocol = "file", Path = dir } };
             args.ListMagasin.Add(K(4 * 20 + 1).ToString());
             var res = Lancer(env, "Exportation Jaldadex AKOLADE", args.ToXml());
             Assert.False(res.IsError, res.Message);
