@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Drawing;
 using System.Windows.Forms;
 using DesignProgress;
 using LienSGBDM;
 using Listes;
 using LoadResources;
+using RepGestionBase;
 using RepGestionSQL;
 using StockIdeal.TransfertsAuto;
 using TemplateObjet;
@@ -55,35 +55,28 @@ namespace StockIdeal
             string sql = "SELECT c.no_critmod, COALESCE(m.code_modele, ''), COALESCE(m.libelle, ''), COALESCE(pr.code_reappro, '') FROM critmod AS c " +
                 "LEFT JOIN modele AS m ON (c.no_modele = m.no_modele) LEFT JOIN prioreappro AS pr ON (c.no_critmod = pr.no_critmod) " +
                 "WHERE c.quarantaine = 0" +
-                (c == "" ? "" : " AND (strpos(lower(COALESCE(m.code_modele, '')), @c) > 0 OR strpos(lower(COALESCE(m.libelle, '')), @c) > 0)") +
+                (c == "" ? "" : " AND (strpos(lower(COALESCE(m.code_modele, '')), {0}) > 0 OR strpos(lower(COALESCE(m.libelle, '')), {0}) > 0)") +
                 " ORDER BY 2, 1";
             ListeModeles.BeginUpdate();
             ListeModeles.Items.Clear();
-            DbConnection cnx = SGBDM.ListeConnexions.GetConnection(new Traitment(LoadPack.Translate("Lecture des codes de réapprovisionnement")));
             try
             {
-                using (DbCommand cmd = cnx.CreateCommand())
-                {
-                    cmd.CommandText = sql;
-                    DbParameter p = cmd.CreateParameter();
-                    p.ParameterName = "c";
-                    p.Value = c;
-                    cmd.Parameters.Add(p);
-                    using (DbDataReader r = cmd.ExecuteReader())
-                        while (r.Read())
+                using (var ctx = new ContexteMetier(new Traitment(LoadPack.Translate("Lecture des codes de réapprovisionnement"))))
+                    ctx.SQLReader(sql, R =>
+                    {
+                        while (R.DataReader.Read())
                         {
                             var l = new BListViewItem(3);
-                            l.data[0].donnee = r.GetString(1);
-                            l.data[1].donnee = r.GetString(2);
-                            l.data[2].donnee = r.GetString(3);
-                            l.data[3].donnee = Convert.ToString(r.GetValue(0));
+                            l.data[0].donnee = R.DataReader.GetString(1);
+                            l.data[1].donnee = R.DataReader.GetString(2);
+                            l.data[2].donnee = R.DataReader.GetString(3);
+                            l.data[3].donnee = Convert.ToString(R.DataReader.GetValue(0));
                             ListeModeles.Items.Add(l);
                         }
-                }
+                    }, c);
             }
             finally
             {
-                SGBDM.ListeConnexions.Delock(cnx);
                 ListeModeles.EndUpdate();
             }
         }

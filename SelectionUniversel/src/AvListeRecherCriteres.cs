@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Drawing;
 using System.Windows.Forms;
 using LienSGBDM;
+using RepGestionBase;
 using RepGestionSQL;
 using TemplateObjet;
 
@@ -75,29 +75,17 @@ namespace SelectionUniversel
             string sql = "SELECT c.no_critmod, COALESCE(m.code_modele, ''), COALESCE(m.libelle, '') FROM critmod AS c " +
                 "LEFT JOIN modele AS m ON (c.no_modele = m.no_modele) WHERE COALESCE(c.quarantaine, 0) = 0";
             if (c != "")
-                sql += " AND (strpos(lower(COALESCE(m.code_modele, '')), @c) > 0 OR strpos(lower(COALESCE(m.libelle, '')), @c) > 0" +
-                    " OR c.no_critmod::text = @c)";
+                sql += " AND (strpos(lower(COALESCE(m.code_modele, '')), {0}) > 0 OR strpos(lower(COALESCE(m.libelle, '')), {0}) > 0" +
+                    " OR c.no_critmod::text = {0})";
             sql += " ORDER BY 2, 1";
             var lignes = new List<KeyValuePair<string, string>>();
-            DbConnection cnx = SGBDM.ListeConnexions.GetConnection(new ProgressTraitment(LoadResources.LString.From("Recherche des modèles")));
-            try
-            {
-                using (DbCommand cmd = cnx.CreateCommand())
+            using (var ctx = new ContexteMetier(new ProgressTraitment(LoadResources.LString.From("Recherche des modèles"))))
+                ctx.SQLReader(sql, R =>
                 {
-                    cmd.CommandText = sql;
-                    DbParameter p = cmd.CreateParameter();
-                    p.ParameterName = "c";
-                    p.Value = c;
-                    cmd.Parameters.Add(p);
-                    using (DbDataReader r = cmd.ExecuteReader())
-                        while (r.Read())
-                            lignes.Add(new KeyValuePair<string, string>(Convert.ToString(r.GetValue(0)), r.GetString(1) + " " + r.GetString(2)));
-                }
-            }
-            finally
-            {
-                SGBDM.ListeConnexions.Delock(cnx);
-            }
+                    while (R.DataReader.Read())
+                        lignes.Add(new KeyValuePair<string, string>(Convert.ToString(R.DataReader.GetValue(0)),
+                            R.DataReader.GetString(1) + " " + R.DataReader.GetString(2)));
+                }, c);
             SetModeles(lignes);
         }
 
