@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Reflection;
 using System.Windows.Forms;
 using Listes;
 using norteRo.Metier.Mouvement;
@@ -8,6 +6,7 @@ using RepGestionBase;
 using StockIdeal;
 using TemplateObjet;
 using Xunit;
+using static Polaris.Tests.Part002Tests;
 
 namespace Polaris.Tests
 {
@@ -19,33 +18,6 @@ namespace Polaris.Tests
     public class Part002SaisieTests
     {
         static readonly object _Sync = new object();
-
-        static void Demarrer()
-        {
-            Reglages r = Reglages.Load();
-            Demarrage.Connecter(r);
-            Demarrage.ChargerUtilisateur("admin");
-            EnvironnementProgramme.Preparer(Demarrage.Pool);
-        }
-
-        static T WaitFor<T>(Func<T> get, Func<T, bool> ok, int ms = 15000)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            T v = get();
-            while (!ok(v) && sw.ElapsedMilliseconds < ms)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-                v = get();
-            }
-            return v;
-        }
-
-        static object Champ(object o, string nom) =>
-            o.GetType().GetField(nom, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-
-        static object Appel(object o, string nom, params object[] args) =>
-            o.GetType().GetMethod(nom, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
 
         static long Long(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
 

@@ -22,7 +22,7 @@ namespace Polaris.Tests
 
         static long K(int n) => 2020000000000L + n * 16384L;
 
-        static void Demarrer()
+        internal static void Demarrer()
         {
             Reglages r = Reglages.Load();
             Demarrage.Connecter(r);
@@ -30,7 +30,7 @@ namespace Polaris.Tests
             EnvironnementProgramme.Preparer(Demarrage.Pool);
         }
 
-        static T WaitFor<T>(Func<T> get, Func<T, bool> ok, int ms = 15000)
+        internal static T WaitFor<T>(Func<T> get, Func<T, bool> ok, int ms = 15000)
         {
             Stopwatch sw = Stopwatch.StartNew();
             T v = get();
@@ -43,10 +43,10 @@ namespace Polaris.Tests
             return v;
         }
 
-        static object Champ(object o, string nom) =>
+        internal static object Champ(object o, string nom) =>
             o.GetType().GetField(nom, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
-        static object Appel(object o, string nom, params object[] args) =>
+        internal static object Appel(object o, string nom, params object[] args) =>
             o.GetType().GetMethod(nom, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
 
         /// <summary>
