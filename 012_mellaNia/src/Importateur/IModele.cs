@@ -23,7 +23,7 @@ using RepMetier;
 using TemplateObjet;
 using TemplateObjet.API;
 using TemplateObjet.ParamsControl;
-using TemplateObjet.ParamsControl.LocalComportement;
+using static TemplateObjet.ParamsControl.LocalComportement;
 using TemplateObjet.ParamsControl.TypeParametre;
 
 namespace mellaNia.Importateur
@@ -211,8 +211,8 @@ namespace mellaNia.Importateur
             public int StockA;
             public int StockFourn;
 
-            public MetierDisponibilite.TypeDispo TypeDispo = MetierDisponibilite.TypeDispo.NonDef;
-            public MetierDisponibilite.TypeDispo TypeDispoPack = MetierDisponibilite.TypeDispo.NonDef;
+            public MetierDisponibilite.TypeDispo TypeDispo = MetierDisponibilite.TypeDispo.Indeterminee;
+            public MetierDisponibilite.TypeDispo TypeDispoPack = MetierDisponibilite.TypeDispo.Indeterminee;
 
             public bool VracTaille = true;
             public DateTime? DateDispo, DateDispoPack, DateMEP;
@@ -840,7 +840,7 @@ namespace mellaNia.Importateur
                     string formulePropriete = ContexteMetier.UserParams.GetString("Params" + (isModele ? "Mod" : "Crit") + "FormulePropriete" + prop.ToString());
                     switch (param)
                     {
-                        case TypePropriete.Decimal:
+                        case TypePropriete.NUMERIQUE:
                             {
                                 String decimalString = CritProp.ChampBrut;
                                 stModele.ProprieteCritmod[prop - 1] = "";
@@ -852,7 +852,7 @@ namespace mellaNia.Importateur
                                 }
                             }
                             break;
-                        case TypePropriete.Date:
+                        case TypePropriete.DATE:
                             stModele.ProprieteCritmod[prop - 1] = DeFormatDate(CritProp.ChampBrut, OptionImportion.TypeDate).ToString("yyyy-MM-dd");
                             break;
                         default:
@@ -875,7 +875,7 @@ namespace mellaNia.Importateur
                     string formulePropriete = ContexteMetier.UserParams.GetString("Params" + (isModele ? "Mod" : "Crit") + "FormulePropriete" + prop.ToString());
                     switch (param)
                     {
-                        case TypePropriete.Decimal:
+                        case TypePropriete.NUMERIQUE:
                             {
                                 String decimalString = ModProp.ChampBrut;
                                 stModele.ProprieteModele[prop - 1] = "";
@@ -887,7 +887,7 @@ namespace mellaNia.Importateur
                                 }
                             }
                             break;
-                        case TypePropriete.Date:
+                        case TypePropriete.DATE:
                             stModele.ProprieteModele[prop - 1] = DeFormatDate(ModProp.ChampBrut, OptionImportion.TypeDate).ToString("yyyy-MM-dd");
                             break;
                         default:
@@ -1082,12 +1082,12 @@ namespace mellaNia.Importateur
                     if (IDispo.Actif)
                         sttaille.TypeDispo = (MetierDisponibilite.TypeDispo)IDispo.ChampInt;
                     else
-                        sttaille.TypeDispo = MetierDisponibilite.TypeDispo.NonDef;
+                        sttaille.TypeDispo = MetierDisponibilite.TypeDispo.Indeterminee;
 
                     if (IDispoPack.Actif)
                         sttaille.TypeDispoPack = (MetierDisponibilite.TypeDispo)IDispoPack.ChampInt;
                     else
-                        sttaille.TypeDispoPack = MetierDisponibilite.TypeDispo.NonDef;
+                        sttaille.TypeDispoPack = MetierDisponibilite.TypeDispo.Indeterminee;
 
                     if (IStockFournisseur.Actif)
                         sttaille.StockFourn = IStockFournisseur.ChampInt;
@@ -1979,7 +1979,7 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                                 }
                             }
 
-                            LoadPack.RetailImg(image, ContexteMetier.UserParams.LocalComportement.DiaporamaInsertClientPhotoMaxSize);
+                            image = LoadPack.RetailImg(image, ContexteMetier.UserParams.LocalComportement.DiaporamaInsertClientPhotoMaxSize);
 
                             _Photo photo = new _Photo();
                             photo.NamePhoto = impPath;
@@ -2508,7 +2508,7 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                 string formulePropriete = contextemetier.UserParams.GetString("Params" + (isModele ? "Mod" : "Crit") + "FormulePropriete" + numprop.ToString());
                 switch (param)
                 {
-                    case TypePropriete.Date:
+                    case TypePropriete.DATE:
                         {
                             string itst2 = stModele.ProprieteModele[numprop - 1];
                             metiermodele.SetModelePropriete(numprop, "", false);
@@ -2531,7 +2531,7 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                             }
                         }
                         break;
-                    case TypePropriete.Decimal:
+                    case TypePropriete.NUMERIQUE:
                         {
                             String doubleString = stModele.ProprieteModele[numprop - 1];
                             metiermodele.SetModelePropriete(numprop, "", false);
@@ -2543,11 +2543,11 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                             }
                         }
                         break;
-                    case TypePropriete.Texte:
-                    case TypePropriete.Memo:
+                    case TypePropriete.TEXT:
+                    case TypePropriete.tpCommentaire:
                         metiermodele.SetModelePropriete(numprop, stModele.ProprieteModele[numprop - 1], true);
                         break;
-                    case TypePropriete.Liste:
+                    case TypePropriete.LISTE:
                         metiermodele.SetModelePropriete(numprop, stModele.ProprieteModele[numprop - 1], true);
                         break;
                     default:
@@ -2598,7 +2598,7 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                 string formulePropriete = contextemetier.UserParams.GetString("Params" + (isModele ? "Mod" : "Crit") + "FormulePropriete" + numprop.ToString());
                 switch (param)
                 {
-                    case TypePropriete.Date:
+                    case TypePropriete.DATE:
                         {
                             string itst = stModele.ProprieteCritmod[numprop - 1];
                             critmod.SetPropriete(numprop, "", false);
@@ -2621,7 +2621,7 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                             }
                         }
                         break;
-                    case TypePropriete.Decimal:
+                    case TypePropriete.NUMERIQUE:
                         {
                             String doubleString = stModele.ProprieteCritmod[numprop - 1];
                             critmod.SetPropriete(numprop, "", false);
@@ -2633,11 +2633,11 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                             }
                         }
                         break;
-                    case TypePropriete.Texte:
-                    case TypePropriete.Memo:
+                    case TypePropriete.TEXT:
+                    case TypePropriete.tpCommentaire:
                         critmod.SetPropriete(numprop, stModele.ProprieteCritmod[numprop - 1], true);
                         break;
-                    case TypePropriete.Liste:
+                    case TypePropriete.LISTE:
                         critmod.SetPropriete(numprop, stModele.ProprieteCritmod[numprop - 1], true);
                         break;
                     default:

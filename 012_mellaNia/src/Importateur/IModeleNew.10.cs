@@ -72,17 +72,17 @@ namespace mellaNia.Importateur
             Source.Stats.AddStep(new ProgressStep(LoadPack.Translate("Importation des modèles"), LoadPack.Translate("Traitement du fichier"), false));
             Source.Stats.Invalidate();
 
-            Message(LoadPack.Translate("Traitement des modèles"));
+            _IExtracteur.Message(LoadPack.Translate("Traitement des modèles"));
             _DicListeModele.Clear();
         }
 
         protected override void Fin(ProgressTraitment Source)
         {
             if (_Instructions.Count > 0)
-                Message(LoadPack.Translate("Création des nouveaux mappages"));
+                _IExtracteur.Message(LoadPack.Translate("Création des nouveaux mappages"));
 
             Instructions IntructionsFromReplication = new Instructions();
-            var contextemetier = CreateContexteMetier();
+            var contextemetier = _IExtracteur.CreateContexteMetier();
             contextemetier.SendToReplicateur(100, _Instructions, RepCommon.Constantes.RepPriorities.MEDIUM, RepCommon.Constantes.JobTypes.NORMAL);
         }
 

@@ -189,7 +189,7 @@ namespace mellaNia.Importateur
 									// is left unchanged and only raises a warning.
 									if(NewNoRfs != (long)TNoColonisation.SansClassification && _DicInstruction.ContainsKey(Result))
 									{
-										Field sousf = ((InstructionIU)_DicInstruction[Result]).Fields.ReturnObject("no_sous_famille");
+										Field sousf = _DicInstruction[Result].Fields.ReturnObject("no_sous_famille");
 										if(sousf != null)
 										{
 											if(sousf.Value != ((long?)NewNoRfs).ToString())
@@ -197,7 +197,7 @@ namespace mellaNia.Importateur
 										}
 										else
 										{
-											((InstructionIU)_DicInstruction[Result]).Fields.Add(new Field("no_sous_famille", NewNoRfs));
+											_DicInstruction[Result].Fields.Add(new Field("no_sous_famille", NewNoRfs));
 											_IExtracteur.Message(string.Format("AutoMappage Rfs : {0}", Result));
 										}
 									}
@@ -650,7 +650,7 @@ namespace mellaNia.Importateur
 						Type = (TemplateObjet.ParamsControl.LocalComportement.TypePropriete)contexte.UserParams.GetInt32("Params" + (Modele ? "Mod" : "Crit") + "TypePropriete" + cpt.ToString());
 						Substit = contexte.UserParams.GetString("Params" + (Modele ? "Mod" : "Crit") + "FormulePropriete" + cpt.ToString());
 
-						if(Type == TemplateObjet.ParamsControl.LocalComportement.TypePropriete.Numerique)
+						if(Type == TemplateObjet.ParamsControl.LocalComportement.TypePropriete.NUMERIQUE)
 						{
 							//Numerique
 							Substit = infoch.ChampBrut;
@@ -669,7 +669,7 @@ namespace mellaNia.Importateur
 								_modif.ProprieteCritmod[cpt - 1] = (Convert.ToDecimal(Substit)).ToString("n2", System.Globalization.NumberFormatInfo.InvariantInfo);
 							}
 						}
-						else if(Type == TemplateObjet.ParamsControl.LocalComportement.TypePropriete.Date)
+						else if(Type == TemplateObjet.ParamsControl.LocalComportement.TypePropriete.DATE)
 						{
 							// Dates are stored as text in yyyy-MM-dd form, whatever the input
 							// format chosen in TypeDate.
@@ -694,7 +694,7 @@ namespace mellaNia.Importateur
 						Type = (TemplateObjet.ParamsControl.LocalComportement.TypePropriete)contexte.UserParams.GetInt32("Params" + (Modele ? "Mod" : "Crit") + "TypePropriete" + cpt.ToString());
 						Substit = contexte.UserParams.GetString("Params" + (Modele ? "Mod" : "Crit") + "FormulePropriete" + cpt.ToString());
 
-						if(Type == TemplateObjet.ParamsControl.LocalComportement.TypePropriete.Numerique)
+						if(Type == TemplateObjet.ParamsControl.LocalComportement.TypePropriete.NUMERIQUE)
 						{
 							//Numerique
 							Substit = infoch.ChampBrut;
@@ -706,7 +706,7 @@ namespace mellaNia.Importateur
 								_modif.ProprieteModele[cpt - 1] = (Convert.ToDecimal(Substit)).ToString("n2", System.Globalization.NumberFormatInfo.InvariantInfo);
 							}
 						}
-						else if(Type == TemplateObjet.ParamsControl.LocalComportement.TypePropriete.Date)
+						else if(Type == TemplateObjet.ParamsControl.LocalComportement.TypePropriete.DATE)
 						{
 							_modif.ProprieteModele[cpt - 1] = DeFormatDate(infoch.ChampBrut, OptionImportion.TypeDate).ToString("yyyy-MM-dd");
 						}
@@ -1020,7 +1020,7 @@ namespace mellaNia.Importateur
 						{
 							// Availability types default to No_Value when their columns are
 							// absent.
-							_Taille.TypeDispo = norteRo.Metier.Mouvement.MetierDisponibilite.TypeDispo.No_Value;
+							_Taille.TypeDispo = norteRo.Metier.Mouvement.MetierDisponibilite.TypeDispo.Indeterminee;
 						}
 
 						if(TA_TypeDispoPack.Actif)
@@ -1029,7 +1029,7 @@ namespace mellaNia.Importateur
 						}
 						else
 						{
-							_Taille.TypeDispoPack = norteRo.Metier.Mouvement.MetierDisponibilite.TypeDispo.No_Value;
+							_Taille.TypeDispoPack = norteRo.Metier.Mouvement.MetierDisponibilite.TypeDispo.Indeterminee;
 						}
 
 						if(TA_StockFourn.Actif)

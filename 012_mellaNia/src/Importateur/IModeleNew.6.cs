@@ -75,7 +75,7 @@ namespace mellaNia.Importateur
                         // The lookup by supplier label only runs when the RFSPolaris option is off
                         // and the grid has a label. Otherwise no_rfs stays null and the grid falls
                         // back to 16384.
-                        if (_InfoImportation[OptionImportion.RFSPolaris].TBool == false && grilles.RFS_Original != "")
+                        if (_InfoImportation[OptionImportion.RFSPolaris].TBool == TBool.False && grilles.RFS_Original != "")
                         {
                             GroupRef rfs = null;
                             ContexteMetier.SQLReader(string.Format(_RSousFamilleNew, RepCommon.StringSQL.AddSlash(grilles.RFS_Original), _No_Param_Referencier), (data) =>
@@ -169,7 +169,7 @@ namespace mellaNia.Importateur
                     }
                     else
                     {
-                        if (_InfoImportation[OptionImportion.RFSPolaris].TBool == false && !string.IsNullOrEmpty(stModele.Classification.LibelleFourn))
+                        if (_InfoImportation[OptionImportion.RFSPolaris].TBool == TBool.False && !string.IsNullOrEmpty(stModele.Classification.LibelleFourn))
                         {
                             ContexteMetier.SQLReader(string.Format(_RSousFamilleNew, RepCommon.StringSQL.AddSlash(stModele.Classification.LibelleFourn), _No_Param_Referencier), (data) =>
                              {

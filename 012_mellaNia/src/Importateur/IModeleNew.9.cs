@@ -258,7 +258,7 @@ namespace mellaNia.Importateur
                     string ml_data;
                     switch (tp)
                     {
-                        case TypePropriete.Date:
+                        case TypePropriete.DATE:
                             #region Date
                             ml_data = stModele.ProprieteModele[i - 1];
 
@@ -293,7 +293,7 @@ namespace mellaNia.Importateur
                             }
                             #endregion
                             break;
-                        case TypePropriete.Numerique:
+                        case TypePropriete.NUMERIQUE:
                             #region Numerique
                             ml_data = stModele.ProprieteModele[i - 1];
 
@@ -314,12 +314,12 @@ namespace mellaNia.Importateur
                         case TypePropriete.Calculate:
                         case TypePropriete.Chrono:
                             #region Calculate & Chrono
-                            modele.SetModelePropriete(i, calculFormule(stModele.ProprieteModele[i - 1], formula, stModele), reloadValue: true);
+                            modele.SetModelePropriete(i, calculFormule(stModele.ProprieteModele[i - 1], formula, stModele), normal: true);
                             #endregion
                             break;
-                        case TypePropriete.Liste:
+                        case TypePropriete.LISTE:
                             #region Liste
-                            modele.SetModelePropriete(i, stModele.ProprieteModele[i - 1], reloadValue: true);
+                            modele.SetModelePropriete(i, stModele.ProprieteModele[i - 1], normal: true);
                             #endregion
                             break;
                         default:
@@ -361,7 +361,7 @@ namespace mellaNia.Importateur
                     string ml_data;
                     switch (tp)
                     {
-                        case TypePropriete.Date:
+                        case TypePropriete.DATE:
                             #region Date
                             ml_data = stModele.ProprieteCritmod[i - 1];
 
@@ -391,7 +391,7 @@ namespace mellaNia.Importateur
                             }
                             #endregion
                             break;
-                        case TypePropriete.Numerique:
+                        case TypePropriete.NUMERIQUE:
                             #region Numerique
                             ml_data = stModele.ProprieteCritmod[i - 1];
 
@@ -409,12 +409,12 @@ namespace mellaNia.Importateur
                         case TypePropriete.Calculate:
                         case TypePropriete.Chrono:
                             #region Calculate & Chrono
-                            critmod.SetPropriete(i, calculFormule(stModele.ProprieteCritmod[i - 1], formula, stModele), reloadValue: true);
+                            critmod.SetPropriete(i, calculFormule(stModele.ProprieteCritmod[i - 1], formula, stModele), normal: true);
                             #endregion
                             break;
-                        case TypePropriete.Liste:
+                        case TypePropriete.LISTE:
                             #region Liste
-                            critmod.SetPropriete(i, stModele.ProprieteCritmod[i - 1], reloadValue: true);
+                            critmod.SetPropriete(i, stModele.ProprieteCritmod[i - 1], normal: true);
                             #endregion
                             break;
                         default:

@@ -3,6 +3,7 @@ using norteRo.Metier.BaseSetup;
 using mellaNia.Common;
 using mellaNia.EDI;
 using mellaNia.Utilitaire;
+using ralrifen_Systeme.Utilitaire;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -204,7 +205,7 @@ namespace mellaNia.Importateur
                         // The image is resized to the user's maximum photo size before its bytes
                         // are taken, so the MD5 below hashes the resized image and not the source
                         // file.
-                        LoadPack.RetailImg(
+                        image = LoadPack.RetailImg(
                             image,
                             contextemetier.UserParams.LocalComportement.DiaporamaInsertClientPhotoMaxSize);
 
@@ -613,7 +614,7 @@ ORDER BY lt.no_grille_taille, lt.ordre"),
                     {
                         decimal indice = t.IndiceCompatibilite(contextemetier, listetaille,
                             _InfoImportation[OptionImportion.CreerGrille].TBool == TBool.True || t.GettGrilleTailleProtected(),
-                            prioritegrille);
+                            prioritegrille, false);
                         if (c < indice)
                         {
                             c = indice;

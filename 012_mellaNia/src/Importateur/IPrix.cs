@@ -261,7 +261,7 @@ namespace mellaNia.Importateur
         private void AddTaille(ContexteMetier contextemetier, LigneRec ligneRec, string No_Article, string No_LibTaille
                                 , decimal PCF, decimal PA, decimal PV, int Qte, decimal PVHT)
         {
-            ParamsControl.TypeParametre.Arrondi tabarrondi = GetArrondi();
+            TemplateObjet.ParamsControl.TypeParametre.Arrondi tabarrondi = GetArrondi();
             // Only the first occurrence of a size is used. Later occurrences are ignored, and they
             // are reported as errors unless CrontroleTaille is set.
             if (!ligneRec.Tailles.ContainsKey(No_LibTaille))

@@ -7,7 +7,6 @@ using static ralrifen_Systeme.Utilitaire.CronTache;
 using static RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionBase.Utilitaire.IMessage;
 using RepGestionSQL;
 using TemplateObjet;
 using TemplateObjet.API;
@@ -78,7 +77,7 @@ namespace mellaNia.Utilitaire
                         ctx.SendToReplicateur(new InsUpdateConditionMagic("tmpmodele",
                             new Field[] { new Field("datemodele", "%nil%"),
                             new Field("auto_importation", false) },
-                            $"no_tmpmodele = {no_tmpmodele} and datemodele <= '{StringSQL.FormatSQLDateTime(dt.AddSeconds(1))}'"), RepPriorities.Normal, JobTypes.Sequentiel);
+                            $"no_tmpmodele = {no_tmpmodele} and datemodele <= '{RepCommon.StringSQL.FormatSQLDateTime(dt.AddSeconds(1))}'"), RepPriorities.Normal, JobTypes.Sequentiel);
                         // Written on every processed row; an empty string clears an earlier error.
                         ctx.SendToReplicateur(new InsUpdateMagic("tmpmodele", new Field[] { new Field("erreur", erreur) }, no_tmpmodele), RepPriorities.Normal, JobTypes.Standard);
 

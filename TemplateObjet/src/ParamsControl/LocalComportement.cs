@@ -33,6 +33,9 @@ namespace TemplateObjet.ParamsControl
             tpCommentaire,
             tpDecimaux,
             tpEntiers,
+            // Values computed from a formula (calculated, or a running number) of the model import (012).
+            Calculate,
+            Chrono,
         }
 
         protected readonly IParamsValues _Params;

@@ -1,0 +1,7 @@
+namespace RepCommon
+{
+    // s3imp part: the fields by name, as the imports of 012 read them (TChamps<DescriptionChamp>).
+    public partial class DescriptionChamps : TChamps<DescriptionChamp>
+    {
+    }
+}
