@@ -96,7 +96,7 @@ namespace RepGestionBase
 
         public long NUR => RepEnvironment.NUR & 0x3FFF;
 
-        public long RepNoMagasin => RepEnvironment.NoMagasin;
+        public string RepNoMagasin => RepEnvironment.NoMagasin.ToString();
 
         public bool IsTLR => RepEnvironment.IsTLR;
 

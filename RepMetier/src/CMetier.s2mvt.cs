@@ -22,16 +22,17 @@ namespace RepMetier
         /// <summary>
         /// (s2mvt) Within the transaction opened by BeginTransation: sends the changes of the object
         /// (AvecObjet) then the instructions InstructionsPlus, TailleBlock instructions a block, to
-        /// the Destinataires sites (applied to this base in the transaction); nothing is committed.
+        /// the Destinataires sites and, with SendToTLR, to the head (TLR) site too (all of them are
+        /// this base here: applied to it in the transaction); nothing is committed.
         /// </summary>
-        public virtual void SauvegardeParBlock(int TailleBlock, Instructions InstructionsPlus, string[] Destinataires = null, RepPriorities? Priorite = null, JobTypes? JobType = null, bool AvecObjet = true)
+        public virtual void SauvegardeParBlock(int TailleBlock, Instructions InstructionsPlus, string[] Destinataires = null, RepPriorities? Priorite = null, JobTypes? JobTypes = null, bool AvecObjet = true, bool SendToTLR = false)
         {
             var t = _Transaction ?? throw new InvalidOperationException("SauvegardeParBlock sans BeginTransation");
             var ins = AvecObjet ? GetInstructions() : new Instructions();
             if (InstructionsPlus != null) ins.AddRange(InstructionsPlus);
             var blocs = TailleBlock > 0 ? ins.Blocs(TailleBlock) : new List<Instructions> { ins };
             foreach (var b in blocs)
-                if (b.Count > 0) t.ContexteMetier.SendToReplicateur(b, Priorite ?? RepPriorities, JobType ?? JobTypes, Destinataires);
+                if (b.Count > 0) t.ContexteMetier.SendToReplicateur(b, Priorite ?? RepPriorities, JobTypes ?? this.JobTypes, Destinataires);
             if (AvecObjet) foreach (var tb in _ClassTables) tb.Valider();
         }
 

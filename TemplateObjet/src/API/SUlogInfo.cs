@@ -7,7 +7,7 @@ namespace TemplateObjet.API
     public static partial class SUlogInfo
     {
         /// <summary>The summary of the journal (empty for null).</summary>
-        public static ULogInfo GetUlogInfo(ULog Log) => new ULogInfo(Log);
+        public static ULogInfo GetUlogInfo(this ULog Log) => new ULogInfo(Log);
 
         /// <summary>
         /// Where to read the journal, for a result message: its name and its warning and error

@@ -5,16 +5,13 @@ using System.Text;
 using logger;
 using Filters;
 using TemplateObjet;
-using TemplateObjet.VisionnageAPI;
 using RepCommon;
 using static RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
-using RepMetier.FiltreManage;
 using LoadResources;
-using TemplateObjet.ListeParam;
 using TemplateObjet.API;
 
 namespace norteRo.Utilitaire.Inventaires
@@ -1416,7 +1413,7 @@ namespace norteRo.Utilitaire.Inventaires
                                                  }
                                                  else
                                                  {
-                                                     p100 = (ContexteMetier.ProgressTraitment.Stats.CurrentNbMade + 10) * 100 / ContexteMetier.ProgressTraitment.Stats.CurrentNbToDo;
+                                                     p100 = (long)((ContexteMetier.ProgressTraitment.Stats.CurrentNbMade + 10) * 100 / ContexteMetier.ProgressTraitment.Stats.CurrentNbToDo);
                                                  }
                                                  if (p100 != oldp100)
                                                  {
@@ -1629,7 +1626,7 @@ namespace norteRo.Utilitaire.Inventaires
 										 (SQLReaderResult data) =>
 										 {
 											 ContexteMetier.ProgressTraitment.Stats.CurrentNbMade++;
-											 long p100 = (ContexteMetier.ProgressTraitment.Stats.CurrentNbMade + 10) * 100 / ContexteMetier.ProgressTraitment.Stats.CurrentNbToDo;
+											 long p100 = (long)((ContexteMetier.ProgressTraitment.Stats.CurrentNbMade + 10) * 100 / ContexteMetier.ProgressTraitment.Stats.CurrentNbToDo);
 											 if (p100 != oldp100)
 											 {
 

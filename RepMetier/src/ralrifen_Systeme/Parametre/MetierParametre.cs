@@ -17,7 +17,7 @@ namespace ralrifen_Systeme.Parametre
         {
             foreach (DateTime d in ContexteMetier.SqlList<DateTime>(
                 "SELECT s.date_exercice FROM societe AS s JOIN magasin AS m ON (m.no_societe = s.no_societe) WHERE m.no_magasin = {0} AND s.date_exercice IS NOT NULL",
-                ContexteMetier.RepNoMagasin))
+                Convert.ToInt64(ContexteMetier.RepNoMagasin)))
                 return d;
             foreach (DateTime d in ContexteMetier.SqlList<DateTime>(
                 "SELECT date_exercice FROM societe WHERE date_exercice IS NOT NULL ORDER BY no_societe LIMIT 1"))

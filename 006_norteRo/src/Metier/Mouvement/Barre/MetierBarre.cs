@@ -1984,7 +1984,7 @@ WHERE be.no_barreent = '{NoBarreEnt}' and (ic.qte <> ic.qtemaj or {annuler})  ";
                             }
                         });
                         // The count instructions are sent in blocks of 1000, limited to this shop.
-                        SauvegardeParBlock(1000, imaginvent, new string[] { noMagasin.ToString() }, JobType: Constantes.JobTypes.Inventaire);
+                        SauvegardeParBlock(1000, imaginvent, new string[] { noMagasin.ToString() }, JobTypes: Constantes.JobTypes.Inventaire);
                         Commit();
                     }
                     catch (CancelException)
