@@ -12,9 +12,7 @@ using Xunit;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 011_velleMex: the task "Brilatix" (V1) run by its label. Waits (in tests/pending) for
-    /// TacheBrilatix to build (012 Extracteur: IModeleNew.GroupRef); then moves into
-    /// tests/Polaris.Tests (tried with a stand-in of GroupRef: passes).
+    /// Part 011_velleMex: the task "Brilatix" (V1) run by its label.
     /// </summary>
     public class Part011BrilatixTests
     {

@@ -13,9 +13,7 @@ using Xunit;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 012_mellaNia: the task "Exportation EDI" (M3) run by its label. Waits (in tests/pending)
-    /// for TacheCronImportationLib.cs to build (006's MetierMvt.TypeUniversalMvt); then moves into
-    /// tests/Polaris.Tests (tried with a stand-in of that enum: passes).
+    /// Part 012_mellaNia: the task "Exportation EDI" (M3) run by its label.
     /// </summary>
     public class Part012EdiTests
     {
