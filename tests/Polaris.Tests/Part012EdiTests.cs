@@ -19,21 +19,10 @@ namespace Polaris.Tests
     {
         static long K(int n) => 120500000000L + n * 16384L;
 
-        /// <summary>The entry of PlugInfos.GetEntries for this task (same label, class and rights).</summary>
-        public class PluginEdiEssai : Plugin
-        {
-            protected override string GetName() => "essai-ralrifen-Referencier-edi";
-
-            protected override PluginEntry[] GetEntries() => new PluginEntry[]
-            {
-                new PluginCronTache("Exportation EDI", typeof(TacheCronExportEDI), "Referencier.Utilitaires.ArgsExportationEDI, Referencier", "Import - Export", CSTRights.Menu_Excel_SaisieMasse, CSTRights.Menu_Excel_SaisieMasse_AM),
-            };
-        }
-
         static RepEnvironment Programme()
         {
             if (PluginTaches.FindCronTache("Exportation EDI") == null)
-                PluginManager.Register(new PluginEdiEssai());
+                PluginManager.Register(new mellaNia.PlugInfos());
             var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
             RepEnvironment.Current = env;
             return env;

@@ -20,24 +20,10 @@ namespace Polaris.Tests
     {
         static long K(int n) => 120000000000L + n * 16384L;
 
-        /// <summary>
-        /// The entry of PlugInfos.GetEntries that builds (same label, class and rights) while the
-        /// plug-in waits for its import task.
-        /// </summary>
-        public class PluginReferencierEssai : Plugin
-        {
-            protected override string GetName() => "essai-ralrifen-Referencier";
-
-            protected override PluginEntry[] GetEntries() => new PluginEntry[]
-            {
-                new PluginCronTache("Importation de photos", typeof(TacheCronPhotoParDossier), "Referencier.Utilitaires.ArgsPhotoParDossier, Referencier", "Import - Export", CSTRights.Menu_Excel_SaisieMasse, CSTRights.Menu_Excel_SaisieMasse_AM),
-            };
-        }
-
         static RepEnvironment Programme()
         {
             if (PluginTaches.FindCronTache("Importation de photos") == null)
-                PluginManager.Register(new PluginReferencierEssai());
+                PluginManager.Register(new mellaNia.PlugInfos());
             var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
             RepEnvironment.Current = env;
             return env;

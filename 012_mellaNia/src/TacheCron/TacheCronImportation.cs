@@ -27,7 +27,7 @@ namespace mellaNia.TacheCron
     /// copied to CheminArchive when Archive; the sources imported without error are deleted
     /// when DeleteServeur.
     /// </summary>
-    public class TacheCronImportation : CronTacheWithArgs<CronArgsImportation>
+    public partial class TacheCronImportation : CronTacheWithArgs<CronArgsImportation>
     {
         protected override void Run(ContexteReplicateur ctx, CronTache.CronTacheRunOutArgs OutArgs)
         {
@@ -117,11 +117,15 @@ namespace mellaNia.TacheCron
                 case TImp.Modele:
                     return IModele.CreateIModele(ie, up, Options, r, "", a.No_Marque, a.No_Saison, a.ListMagasin, a.ForcerMonnaies, a.No_Monnaies, a.TempListe);
                 case TImp.Client:
-                    return new IClient(ie, up, Options, r, a.No_Magasin);
+                case TImp.Vente:
+                    // Customers and sales history: their importers (TacheCronImportation.ClientVente.cs)
+                    // enter with IClient and IVente; until then the kind is not supported.
+                    Extracteur cv = null;
+                    ImportateurClientVente(Type, ie, ctx, Options, ref cv);
+                    if (cv != null) return cv;
+                    goto default;
                 case TImp.ChangementPrix:
                     return new IPrix(ie, up, Options, r, "", a.No_Marque, a.ListMagasin, DateTime.Now, a.ForcerMonnaies, a.No_Monnaies);
-                case TImp.Vente:
-                    return new IVente(ie, up, Options, r, a.No_Sous_Famille, a.No_Vendeur, a.ForcerMonnaies, a.No_Monnaies, a.SansModifStock);
                 case TImp.Budget:
                     return new IBudget(ie, up, Options, r, a.ForcerMonnaies, a.No_Monnaies);
                 case TImp.Objectif:
@@ -136,6 +140,9 @@ namespace mellaNia.TacheCron
                     throw new NotSupportedException(LoadPack.StringFormat("Importation non supportée : {0}", Type.ReturnDescription()));
             }
         }
+
+        /// <summary>The importer of customers or of sales history (left null while they are not built).</summary>
+        partial void ImportateurClientVente(TImp Type, IExtracteur ie, ContexteReplicateur ctx, OptionImp Options, ref Extracteur Importateur);
 
         static Regex Masque(string Filtre)
         {

@@ -13,10 +13,8 @@ using Xunit;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 012_mellaNia: the task "Importations" (M1) run by its label. Waits (in tests/pending)
-    /// for the plug-in PlugInfos to build (TacheCronImportation needs every importer: Extracteur,
-    /// IModeleNew, IClient, IVente, IPrix, ISous_Famille and the 006 objects they call); then
-    /// moves into tests/Polaris.Tests (tried with stand-ins of those: passes).
+    /// Part 012_mellaNia: the task "Importations" (M1) run by its label (the plug-in registered
+    /// as the loader would with the licence option TB_REFERENCER, which is not granted here).
     /// </summary>
     public class Part012ImportationTests
     {
