@@ -269,6 +269,7 @@ namespace RepMetier
             foreach (var t in _ClassTables) t.Valider();
             if (Reload) Recharger(ContexteMetier);
             EvApresSauvegarde?.Invoke(this, new ContexteMetierNoReturnsEventArgs(ContexteMetier, this, retours));
+            AvanceEtape(ContexteMetier);
         }
 
         ContextTransaction _Transaction;

@@ -22,6 +22,7 @@ using RepGestionSQL.AutoSql;
 using System.Linq;
 using WebServiceCore.SQL;
 using Newtonsoft.Json.Linq;
+using API = TemplateObjet.API;
 
 
 

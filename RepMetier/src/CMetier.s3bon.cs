@@ -1,0 +1,19 @@
+namespace RepMetier
+{
+    public partial class CMetier
+    {
+        /// <summary>
+        /// (s3bon) True (default): each save of the object counts one item made in the current
+        /// step of the context's progress. A processing that saves many objects and counts its
+        /// steps itself (the vouchers of a mailing) sets it to false.
+        /// </summary>
+        public bool ActiveAutoStepIndex { get; set; } = true;
+
+        /// <summary>(s3bon) One item made in the current step of the progress, when there is one.</summary>
+        void AvanceEtape(RepGestionBase.ContexteMetier ContexteMetier)
+        {
+            var stats = ContexteMetier?.ProgressTraitment?.Stats;
+            if (ActiveAutoStepIndex && stats != null && stats.CurrentStep != null) stats.CurrentNbMade += 1;
+        }
+    }
+}
