@@ -17,7 +17,7 @@ namespace mellaNia
     /// Plug-in entry point: declares the sub-family import settings, the licence option it requires
     /// and the three scheduled import/export tasks.
     /// </summary>
-    public class PlugInfos : Plugin
+    public partial class PlugInfos : Plugin
     {
         /// <summary>
         /// Paramètres additionnels liés à l'import des sous-familles.
