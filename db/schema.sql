@@ -2104,3 +2104,10 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+-- s3imp: staged models of the imports (012 IModeleNew, UtilitaireTmpModele: the date a model was
+-- queued for the daemon, its automatic-import flag, the error text of its last creation).
+ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
+  ADD COLUMN IF NOT EXISTS auto_importation boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS erreur text;
+-- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
