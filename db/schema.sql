@@ -2104,3 +2104,19 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+
+-- s3mvt: stock counts, barcode batches and scan sessions (006 MetierInventaire, MetierBarre, MetierMvt.EntTraBar/TraCode)
+-- Scanned codes of a count file: kept codes (maj = OpMaj.Conservation) are skipped by MAJINVBAR unless forced.
+ALTER TABLE invcode ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0;
+-- A count line is keyed by its article and the store of its count, a counted colour by the colour
+-- and its count (MetierInventaire upserts and deletes them by these pairs).
+DO $$ BEGIN
+  IF NOT EXISTS (SELECT 1 FROM information_schema.key_column_usage WHERE table_name = 'invnewarticle' AND column_name = 'no_article' AND constraint_name LIKE '%pkey') THEN
+    ALTER TABLE invnewarticle DROP CONSTRAINT IF EXISTS invnewarticle_pkey;
+    ALTER TABLE invnewarticle ADD PRIMARY KEY (no_article, no_invmagasin);
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM information_schema.key_column_usage WHERE table_name = 'invnewcritmod' AND column_name = 'no_critmod' AND constraint_name LIKE '%pkey') THEN
+    ALTER TABLE invnewcritmod DROP CONSTRAINT IF EXISTS invnewcritmod_pkey;
+    ALTER TABLE invnewcritmod ADD PRIMARY KEY (no_critmod, no_invent);
+  END IF;
+END $$;

@@ -50,7 +50,10 @@ namespace RepGestionBase
  WHERE tc.constraint_type = 'PRIMARY KEY' AND tc.table_schema = current_schema()";
                 using (var r = cmd.ExecuteReader())
                     while (r.Read())
+                    {
                         info.ClesPrimaires[r.GetString(0)] = r.GetString(1);
+                        info.AjouterColonneCle(r.GetString(0), r.GetString(1));
+                    }
             }
             _Cache[key] = info;
             return Dernier = info;

@@ -69,7 +69,9 @@ namespace Polaris.Tests
                 TestDb.Exec($"INSERT INTO libtaille (no_libtaille, libelle, no_grille_taille, ordre) VALUES ({T1}, 'S', {grille}, 1), ({T2}, 'M', {grille}, 2)");
                 TestDb.Exec($"INSERT INTO modele (no_modele, code, code_modele, libelle, no_grille_taille) VALUES ({Modele}, 'M{Modele}', 'M{Modele}', 'Chemise', {grille})");
                 TestDb.Exec($"INSERT INTO critmod (no_critmod, no_modele, no_collection, libelle, pva) VALUES ({Critmod}, {Modele}, {Collection}, 'Bleu', 30)");
-                TestDb.Exec($"INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin, stock, pa, pamp, pa_hc, pva) VALUES ({ArtS}, {Critmod}, {T1}, {Mag}, 7, 12, 12, 12, 30), ({ArtM}, {Critmod}, {T2}, {Mag}, 0, 12, 12, 12, 30)");
+                // The availability row of each size, which the articles of that size share.
+                TestDb.Exec($"INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({T1 + 1}, {Critmod}, {T1}), ({T2 + 1}, {Critmod}, {T2})");
+                TestDb.Exec($"INSERT INTO article (no_article, no_critmod, no_libtaille, no_dispotaille, no_magasin, stock, pa, pamp, pa_hc, pva) VALUES ({ArtS}, {Critmod}, {T1}, {T1 + 1}, {Mag}, 7, 12, 12, 12, 30), ({ArtM}, {Critmod}, {T2}, {T2 + 1}, {Mag}, 0, 12, 12, 12, 30)");
                 foreach (long t in new[] { T1, T2 })
                 {
                     long code = NouveauNo();
@@ -122,6 +124,117 @@ namespace Polaris.Tests
             // An article without stock at that date gets no line.
             Assert.Equal(0L, Compte($"SELECT count(*) FROM invnewarticle WHERE no_article = {s.ArtM}"));
             Assert.False((bool)TestDb.Scalar("SELECT erreur FROM crontache WHERE libelle = 'Préparation d''inventaire'"));
+        }
+            /// <summary>A scan file of the store for the count, with (barcode, quantity) codes; returns its number.</summary>
+        static long FichierScan(long Inv, Stock s, params (string Code, int Qte)[] Codes)
+        {
+            long ent = NouveauNo();
+            TestDb.Exec($"INSERT INTO entinvbar (no_entinvbar, libelle, no_invent, no_magasin, date) VALUES ({ent}, 'Rayon chemises', {Inv}, {s.Mag}, now())");
+            foreach (var c in Codes)
+                TestDb.Exec($"INSERT INTO invcode (no_invcode, code, no_entinvbar, qte_d) VALUES ({NouveauNo()}, '{c.Code}', {ent}, {c.Qte})");
+            return ent;
+        }
+
+        static long Qsi(long Inv, long NoArticle) =>
+            Compte($"SELECT COALESCE(sum(ia.qsi), 0) FROM invnewarticle AS ia JOIN invmagasin AS im USING(no_invmagasin) WHERE im.no_invent = {Inv} AND ia.no_article = {NoArticle}");
+
+        // N22 (scan update): the treatment MAJINVBAR applies a scan file to its count: each known
+        // barcode adds its quantity to the counted stock of its article (a line is made for an
+        // article the preparation left out), the codes keep what was applied, the file is marked
+        // done; an unknown barcode is only reported.
+        [Fact]
+        public void N22_MiseAJourDuComptage_ParLeTraitementMAJINVBAR()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long inv = Preparer(env, s, "Inventaire scan");
+            long fichier = FichierScan(inv, s, (s.Code(s.T1), 5), (s.Code(s.T2), 2), ("999999", 1));
+
+            var sortie = new StringWriter();
+            int code = Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, sortie, env);
+
+            Assert.True(code == 0, sortie.ToString());
+            Assert.Contains("999999", sortie.ToString());
+            Assert.Equal(5L, Qsi(inv, s.ArtS));
+            Assert.Equal(2L, Qsi(inv, s.ArtM));
+            Assert.Equal(5L, Compte($"SELECT qte_m FROM invcode WHERE no_entinvbar = {fichier} AND code = '{s.Code(s.T1)}'"));
+            Assert.Equal(0L, Compte($"SELECT qte_m FROM invcode WHERE no_entinvbar = {fichier} AND code = '999999'"));
+            Assert.Equal(2L, Compte($"SELECT maj FROM entinvbar WHERE no_entinvbar = {fichier}"));
+            Assert.Equal(1L, Compte($"SELECT quarantaine FROM entinvbar WHERE no_entinvbar = {fichier}"));
+        }
+
+        // N22 rule: a second update applies only what was scanned since the first (qte_d - qte_m);
+        // forced ("on"), the whole scanned quantity is applied again.
+        [Fact]
+        public void N22_MiseAJourDuComptage_SeulementLeNouveauSaufForce()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long inv = Preparer(env, s, "Inventaire reprise");
+            long fichier = FichierScan(inv, s, (s.Code(s.T1), 5));
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, new StringWriter(), env);
+            TestDb.Exec($"UPDATE invcode SET qte_d = 7 WHERE no_entinvbar = {fichier}");
+
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, new StringWriter(), env);
+            Assert.Equal(7L, Qsi(inv, s.ArtS));
+            Assert.Equal(7L, Compte($"SELECT qte_m FROM invcode WHERE no_entinvbar = {fichier}"));
+
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " on" }, new StringWriter(), env);
+            Assert.Equal(14L, Qsi(inv, s.ArtS));
+        }
+
+        // N22 error path: a scan file linked to no count is only reported, nothing is written.
+        [Fact]
+        public void N22_MiseAJourDuComptage_FichierSansInventaire()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long fichier = NouveauNo();
+            TestDb.Exec($"INSERT INTO entinvbar (no_entinvbar, libelle, no_magasin) VALUES ({fichier}, 'Sans inventaire', {s.Mag})");
+            TestDb.Exec($"INSERT INTO invcode (no_invcode, code, no_entinvbar, qte_d) VALUES ({NouveauNo()}, '{s.Code(s.T1)}', {fichier}, 3)");
+
+            var sortie = new StringWriter();
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, sortie, env);
+
+            Assert.Contains(fichier.ToString(), sortie.ToString());
+            Assert.Equal(0L, Compte($"SELECT qte_m FROM invcode WHERE no_entinvbar = {fichier}"));
+            Assert.Equal(0L, Compte($"SELECT maj FROM entinvbar WHERE no_entinvbar = {fichier}"));
+        }
+
+        // N22 (adjustment, validation): the gaps between counted and computed stock become an
+        // inventory receipt (one detail per article, the gap as quantity) linked to the count, the
+        // computed stock then equals the count; validating the count closes that receipt.
+        [Fact]
+        public void N22_AjustementPuisValidation()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long inv = Preparer(env, s, "Inventaire ajuste");
+            long fichier = FichierScan(inv, s, (s.Code(s.T1), 5), (s.Code(s.T2), 2));
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, new StringWriter(), env);
+
+            using (var ctx = Contexte(env))
+            {
+                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
+                var filtre = ctx.CreateFilter("");
+                filtre.FilterQuery(MetierInventaire.QueryAjustement);
+                inventaire.AjustementAutomatique(ctx, filtre);
+            }
+
+            long entmvt = Compte($"SELECT no_entmvt FROM invent WHERE no_invent = {inv}");
+            Assert.Equal((int)RepCommon.TypeMvt.InventaireOuverture, Convert.ToInt32(TestDb.Scalar($"SELECT flag_type FROM entmvt WHERE no_entmvt = {entmvt}")));
+            Assert.Equal(-2L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {entmvt} AND d.no_article = {s.ArtS}"));
+            Assert.Equal(2L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {entmvt} AND d.no_article = {s.ArtM}"));
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM invnewarticle AS ia JOIN invmagasin AS im USING(no_invmagasin) WHERE im.no_invent = {inv} AND ia.qsi <> ia.qsr"));
+
+            using (var ctx = Contexte(env))
+            {
+                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
+                inventaire.SetInventState(InventaireStates.Valide);
+                inventaire.Sauvegarde(ctx);
+            }
+            Assert.Equal((int)InventaireStates.Valide, Convert.ToInt32(TestDb.Scalar($"SELECT state FROM invent WHERE no_invent = {inv}")));
+            Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {entmvt}")));
         }
     }
 }

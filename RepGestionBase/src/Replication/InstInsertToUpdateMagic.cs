@@ -25,7 +25,7 @@ namespace RepGestionBase.Replication
         public override void Appliquer(ExecutionReplication X)
         {
             string pk = X.Schema.ClePrimaire(Table);
-            string[] cles = Cles ?? new[] { pk };
+            string[] cles = Cles ?? X.Schema.ColonnesClePrimaire(Table) ?? new[] { pk };
             var champsCles = cles.Select(c => Fields[c]).ToList();
             bool cleNouvelle = champsCles.Any(f => f == null || (f is MagicField mf && mf.IsNew) || f.Value == null || (f.Value is string s && (s == "" || s == Field.Nil)));
             if (!cleNouvelle)

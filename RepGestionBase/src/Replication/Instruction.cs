@@ -19,7 +19,8 @@ namespace RepGestionBase.Replication
 
         protected Instruction(string Table)
         {
-            this.Table = Table;
+            // Callers may write the name with a trailing blank ("invnewcritmod "): the table is the trimmed name.
+            this.Table = Table?.Trim();
         }
 
         /// <summary>
