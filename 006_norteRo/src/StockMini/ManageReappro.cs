@@ -10,6 +10,7 @@ using RepCommon;
 using TemplateObjet.ParamsControl;
 using RepGestionBase;
 using norteRo.Metier.Mouvement;
+using static norteRo.Metier.Mouvement.MetierMvt;
 using VirtualObjects;
 using Filters;
 

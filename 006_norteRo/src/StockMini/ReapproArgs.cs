@@ -1,22 +1,16 @@
 using System;
 using norteRo.Metier;
-using norteRo.Metier.Article;
 using norteRo.Metier.Reapprovisionnement;
 using TemplateObjet;
 using Filters;
 using RepGestionSQL;
 using RepCommon;
 using RepGestionBase;
-using norteRo.Metier.Magasin;
 using InfosReaders;
 using logger;
-using RepGestionBase.Data;
 using RepGestionBase.Replication;
-using norteRo.Metier.Article.ModeleType;
 using norteRo.Metier.Mouvement;
 using TemplateObjet.ParamsControl;
-using norteRo.Metier.Reapprovisionnement.SmallComponent;
-using norteRo.Metier.FraisDePort;
 
 namespace norteRo.StockMini
 {

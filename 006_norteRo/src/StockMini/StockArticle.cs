@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using VirtualObjects;
 
 namespace norteRo.StockMini
 {
@@ -62,6 +64,30 @@ namespace norteRo.StockMini
         {
             this.Key = Key;
             this.NoArticle = NoArticle ?? "";
+        }
+
+        /// <summary>Data of the article row shared by its lines (null for a line built without it).</summary>
+        public readonly DonneeArt Donnee;
+
+        /// <summary>Order of the size of the line in its grid (0 without article data).</summary>
+        public int OrdreTaille
+        {
+            get { return Donnee == null ? 0 : Donnee.OrdreTaille; }
+        }
+
+        /// <summary>
+        /// A line of the restock: the data of its article row is taken from DicArticle (by article
+        /// number), or put there with this size order when the row is met for the first time.
+        /// </summary>
+        public StockArticle(ArticleKey Key, string NoArticle, Dictionary<string, DonneeArt> DicArticle, int OrdreTaille)
+            : this(Key, NoArticle)
+        {
+            if (DicArticle == null || !DicArticle.TryGetValue(this.NoArticle, out Donnee))
+            {
+                Donnee = new DonneeArt(this.NoArticle, OrdreTaille);
+                if (DicArticle != null)
+                    DicArticle[this.NoArticle] = Donnee;
+            }
         }
 
         /// <summary>

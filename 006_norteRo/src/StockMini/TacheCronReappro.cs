@@ -3,8 +3,6 @@ using ralrifen_Systeme.Utilitaire;
 using RepCommon;
 using RepGestionBase;
 using RepMetier;
-using RepMetier.BondeSortie;
-using RepMetier.Metiers;
 using System.Data.Common;
 
 namespace norteRo.StockMini
