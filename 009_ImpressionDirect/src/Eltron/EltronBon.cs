@@ -21,7 +21,6 @@ using RepGestionBase.Replication;
 using LienSGBDM;
 using TemplateObjet.API;
 using System.Data;
-using norteRo.Metier.Entete;
 
 namespace ImpressionDirect.Eltron
 {
@@ -287,7 +286,7 @@ namespace ImpressionDirect.Eltron
                 query.Append("mag.code_magasin, et.libelle, ");
                 switch (OptionsBon.TypeMvt)
                 {
-                    case MetierMvt.TypeRealMvt.Commande:
+                    case MetierMvt.TypeRealMvt.CommandeFournisseur:
                         if (OptionsBon.Qte > 0)
                         {
                             query.Append("'" + OptionsBon.Qte.ToString() + "'");
@@ -367,7 +366,7 @@ namespace ImpressionDirect.Eltron
                 {
                     switch (OptionsBon.TypeMvt)
                     {
-                        case MetierMvt.TypeRealMvt.Commande:
+                        case MetierMvt.TypeRealMvt.CommandeFournisseur:
                             query.AppendFormat("WHERE l.no_ligcde IN({0}){1} ", StringSQL.GenerationIN(OptionsBon.Ligne), OptionsBon.No_Etiquette != "" ? " AND m.no_etiquette = '" + OptionsBon.No_Etiquette.Replace("'", "''") + "'" : "");
                             break;
                         case MetierMvt.TypeRealMvt.Vente:

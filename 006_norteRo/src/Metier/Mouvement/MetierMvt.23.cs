@@ -101,7 +101,17 @@ namespace norteRo.Metier.Mouvement
 			Virtuel = 240,
 
 			[Description("Type temporaire")]
-			TmpReception = Virtuel + 1
+			TmpReception = Virtuel + 1,
+
+			// Documents of the sales tables (entmvt/ligmvt/detmvt), whose lines 009 prints as labels.
+			[Description("Ventes")]
+			Vente = 256,
+			[Description("Avoirs")]
+			Avoir = 512,
+			[Description("Préparations de ventes")]
+			PreparationVente = 1024,
+			[Description("Pré-ventes")]
+			PreVente = 2048
 		}
 
 		/// <summary>
