@@ -2104,3 +2104,14 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+-- s3dev: 009 price labels (EltronBon.LoadData reads the short classification of a model from the
+-- end of its chain: class, sector, type), 014 barcode terminals.
+-- The short labels (libellecourt, else libelle) of a classification and of its parents, from the
+-- top level down to it; empty for none.
+CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUAGE sql STABLE AS $$
+  WITH RECURSIVE ch(no_classification, no_classificationlien, lib, n) AS (
+    SELECT no_classification, no_classificationlien, COALESCE(NULLIF(libellecourt, ''), libelle, ''), 0 FROM classification WHERE no_classification = $1
+    UNION ALL
+    SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
+      FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
+  SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
