@@ -2111,3 +2111,30 @@ ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
   ADD COLUMN IF NOT EXISTS erreur text;
 -- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
 ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
+
+-- s3mvt: stock counts, barcode batches and scan sessions (006 MetierInventaire, MetierBarre, MetierMvt.EntTraBar/TraCode)
+-- Scanned codes of a count file: kept codes (maj = OpMaj.Conservation) are skipped by MAJINVBAR unless forced.
+ALTER TABLE invcode ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0;
+-- A count line is keyed by its article and the store of its count, a counted colour by the colour
+-- and its count (MetierInventaire upserts and deletes them by these pairs).
+DO $$ BEGIN
+  IF NOT EXISTS (SELECT 1 FROM information_schema.key_column_usage WHERE table_name = 'invnewarticle' AND column_name = 'no_article' AND constraint_name LIKE '%pkey') THEN
+    ALTER TABLE invnewarticle DROP CONSTRAINT IF EXISTS invnewarticle_pkey;
+    ALTER TABLE invnewarticle ADD PRIMARY KEY (no_article, no_invmagasin);
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM information_schema.key_column_usage WHERE table_name = 'invnewcritmod' AND column_name = 'no_critmod' AND constraint_name LIKE '%pkey') THEN
+    ALTER TABLE invnewcritmod DROP CONSTRAINT IF EXISTS invnewcritmod_pkey;
+    ALTER TABLE invnewcritmod ADD PRIMARY KEY (no_critmod, no_invent);
+  END IF;
+END $$;
+-- s3dev: 009 price labels (EltronBon.LoadData reads the short classification of a model from the
+-- end of its chain: class, sector, type), 014 barcode terminals.
+-- The short labels (libellecourt, else libelle) of a classification and of its parents, from the
+-- top level down to it; empty for none.
+CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUAGE sql STABLE AS $$
+  WITH RECURSIVE ch(no_classification, no_classificationlien, lib, n) AS (
+    SELECT no_classification, no_classificationlien, COALESCE(NULLIF(libellecourt, ''), libelle, ''), 0 FROM classification WHERE no_classification = $1
+    UNION ALL
+    SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
+      FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
+  SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
