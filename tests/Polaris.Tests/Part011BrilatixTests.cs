@@ -71,5 +71,35 @@ namespace Polaris.Tests
             Assert.False(File.Exists(Path.Combine(source, "dt43_0001.txt")));
             Assert.True(File.Exists(Path.Combine(source, "autre.txt")));
         }
+
+        // M5: a source archive (dt42_*.zip) is unpacked in the work folder (Extracteur.DecompressionLocal)
+        // and its DT42/DT43 files converted like the plain ones; the archive is deleted at the source.
+        [Fact]
+        public void M5_Brilatix_ArchiveDecompressee()
+        {
+            string source = Dossier("zip"), sortie = Dossier("zout"), zone = Dossier("zzone");
+            using (var fs = File.Create(Path.Combine(source, "dt42_0002.zip")))
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(fs))
+            {
+                foreach (var f in new[] { Tuple.Create("dt42_0002.txt", Dt42("Z1", "3700000000029", 3, "10", "30")), Tuple.Create("dt43_0002.txt", "x|y|Z1|z|w|ES|30") })
+                {
+                    zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(f.Item1));
+                    byte[] b = System.Text.Encoding.UTF8.GetBytes(f.Item2 + "\n");
+                    zip.Write(b, 0, b.Length);
+                    zip.CloseEntry();
+                }
+            }
+            var env = Programme(zone);
+            var args = new CronArgsBrilatix { URL = new VNWURL { Protocol = "file", Path = source }, CheminFichier = sortie, DeleteServeur = true };
+            GestionTaches.EnregistrerArgs(env, "Brilatix", args.ToXml());
+            var res = GestionTaches.Executer(env, "Brilatix");
+            Assert.False(res.IsError, res.Message);
+
+            string[] csv = File.ReadAllLines(Path.Combine(sortie, $"Brilatix-Vente-{DateTime.Now:yyyy-MM-dd}.csv"));
+            Assert.StartsWith("D|z1|", csv[1]);
+            Assert.Contains("|3|10.00|30.00|", csv[2]);
+            Assert.StartsWith("R|es|30.00|", csv[3]);
+            Assert.False(File.Exists(Path.Combine(source, "dt42_0002.zip")));
+        }
     }
 }
