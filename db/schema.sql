@@ -2104,3 +2104,5 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+-- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;

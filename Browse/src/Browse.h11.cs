@@ -32,36 +32,66 @@ namespace Browse
         public VegaControl.IListBouton BSelect { get; set; }
         public VegaControl.IListBouton BSupprimer { get; set; }
 
-        /// <summary>The query the list runs.</summary>
+        /// <summary>The query the list runs: the reference, every field of each column (a column
+        /// may read several), the extra fields of SqlAddColSelect, grouped by SqlGroupBy.</summary>
         public string Requete
         {
             get
             {
-                var champs = new List<string> { SqlChampDeReference };
-                champs.AddRange(Columns.OfType<BrowseColumnHeader>().Select(c => string.IsNullOrEmpty(c.ChampSQL) ? "NULL" : c.ChampSQL));
+                var champs = new List<string> { string.IsNullOrEmpty(SqlChampDeReference) ? "NULL" : SqlChampDeReference };
+                champs.AddRange(Columns.Select(c => c is BrowseColumnHeader b && !string.IsNullOrEmpty(b.ChampSQL) ? b.ChampSQL : "NULL"));
+                string sup = ChampsSup();
+                if (sup != "") champs.Add(sup);
                 return "SELECT " + string.Join(", ", champs) + " FROM " + SqlAddTable
-                    + (string.IsNullOrWhiteSpace(SqlAddWhere) ? "" : " WHERE " + SqlAddWhere);
+                    + (string.IsNullOrWhiteSpace(SqlAddWhere) ? "" : " WHERE " + SqlAddWhere)
+                    + (string.IsNullOrWhiteSpace(SqlGroupBy) ? "" : " GROUP BY " + SqlGroupBy);
             }
         }
 
-        /// <summary>Reads the rows from the database.</summary>
+        /// <summary>Reads the rows from the database (EventAvantGesliste first, then the lines,
+        /// the total line and the selection of the first line).</summary>
         public void GeneListe(ContexteMetier Contexte)
         {
+            EventAvantGesliste?.Invoke(this, EventArgs.Empty);
+            var colonnes = Columns.ToList();
+            int[] nb = colonnes.Select(c => c is BrowseColumnHeader b ? NbChamps(b.ChampSQL) : 1).ToArray();
+            int nbSup = NbChamps(ChampsSup());
             var lignes = new List<BListViewItem>();
             _References.Clear();
+            _CustomData.Clear();
             Contexte.SQLReader(Requete, r =>
             {
-                var l = new BListViewItem(Columns.Count);
-                for (int i = 0; i < Columns.Count; i++)
+                var l = new BListViewItem(colonnes.Count);
+                int k = 1;
+                for (int i = 0; i < colonnes.Count; i++)
                 {
-                    object v = r.DataReader.GetValue(i + 1);
-                    l.data[i].donnee = v is DBNull ? null : v;
+                    if (nb[i] == 1)
+                        l.data[i].donnee = Valeur(r.DataReader.GetValue(k));
+                    else
+                    {
+                        var v = new object[nb[i]];
+                        for (int j = 0; j < nb[i]; j++) v[j] = Valeur(r.DataReader.GetValue(k + j));
+                        l.data[i].donnee = v;
+                    }
+                    k += nb[i];
                 }
+                var sup = new object[nbSup];
+                for (int j = 0; j < nbSup; j++) sup[j] = Valeur(r.DataReader.GetValue(k + j));
+                _CustomData.Add(sup);
                 object cle = r.DataReader.GetValue(0);
                 _References.Add(cle is DBNull ? null : cle);
                 lignes.Add(l);
             });
+            Totaliser(lignes);
             SetLignes(lignes);
+            Items.Clear();
+            Items.AddRange(lignes);
+            Rafraichir();
+            if (lignes.Count > 0)
+            {
+                SelectedIndex = 0;
+                OnSelectedIndexChanged(EventArgs.Empty);
+            }
         }
 
         protected override void OnLoad(EventArgs e)

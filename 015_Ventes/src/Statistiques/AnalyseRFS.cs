@@ -325,7 +325,7 @@ namespace Ventes.Statistiques
                 // value that does not convert throws here and the screen is not built.
                 browseSF.SqlAddWhere +=
                     string.Format(@" AND e.no_magasin = (SELECT no_magasin FROM profil WHERE no_profil = {0}) and e.caisse % 100 = {1}",
-                                  Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.No_Profil),
+                                  Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.NoProfil),
                                   LienSGBDM.SGBDM.Replicateur.CurrentToken.CodeCaisse);
             }
             else if (!LienSGBDM.SGBDM.Replicateur.CurrentRights.ContainsAll(
@@ -356,7 +356,7 @@ namespace Ventes.Statistiques
             {
                 browseF.SqlAddWhere +=
                     string.Format(@" AND e.no_magasin = (SELECT no_magasin FROM profil WHERE no_profil = {0}) and e.caisse % 100 = {1}",
-                                    Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.No_Profil),
+                                    Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.NoProfil),
                                     LienSGBDM.SGBDM.Replicateur.CurrentToken.CodeCaisse);
             }
             else if (!LienSGBDM.SGBDM.Replicateur.CurrentRights.ContainsAll(
@@ -379,7 +379,7 @@ namespace Ventes.Statistiques
             {
                 browseR.SqlAddWhere +=
                     string.Format(@" AND e.no_magasin = (SELECT no_magasin FROM profil WHERE no_profil = {0}) and e.caisse % 100 = {1}",
-                                    Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.No_Profil),
+                                    Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.NoProfil),
                                     LienSGBDM.SGBDM.Replicateur.CurrentToken.CodeCaisse);
             }
             else if (!LienSGBDM.SGBDM.Replicateur.CurrentRights.ContainsAll(
@@ -402,7 +402,7 @@ namespace Ventes.Statistiques
             {
                 browseV.SqlAddWhere +=
                     string.Format(@" AND e.no_magasin = (SELECT no_magasin FROM profil WHERE no_profil = {0}) and e.caisse % 100 = {1}",
-                                    Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.No_Profil),
+                                    Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.NoProfil),
                                     LienSGBDM.SGBDM.Replicateur.CurrentToken.CodeCaisse);
             }
             else if (!LienSGBDM.SGBDM.Replicateur.CurrentRights.ContainsAll(
@@ -425,7 +425,7 @@ namespace Ventes.Statistiques
             {
                 browseM.SqlAddWhere +=
                     string.Format(@" AND e.no_magasin = (SELECT no_magasin FROM profil WHERE no_profil = {0}) and e.caisse % 100 = {1}",
-                                    Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.No_Profil),
+                                    Convert.ToInt64(LienSGBDM.SGBDM.Replicateur.CurrentUser.NoProfil),
                                     LienSGBDM.SGBDM.Replicateur.CurrentToken.CodeCaisse);
             }
             else if (!LienSGBDM.SGBDM.Replicateur.CurrentRights.ContainsAll(
