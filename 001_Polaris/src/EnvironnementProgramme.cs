@@ -23,7 +23,8 @@ namespace Polaris
         /// <summary>
         /// Prépare l'environnement et applique les paramètres aux plug-ins chargés.
         /// Réglages lus (appSettings, remplacés par les variables d'environnement) : Poste
-        /// (POLARIS_POSTE, nom de la machine par défaut), NUR (POLARIS_NUR, 0), TLR (POLARIS_TLR, vrai).
+        /// (POLARIS_POSTE, nom de la machine par défaut), NUR (POLARIS_NUR, 0), TLR (POLARIS_TLR, vrai),
+        /// Caisse (POLARIS_CAISSE, 1).
         /// </summary>
         public static RepEnvironment Preparer(ISqlConnectionsPool Pool)
         {
@@ -33,6 +34,9 @@ namespace Polaris
             env.Pool = Pool;
             env.IOLicence = SGBDM.Replicateur.CurrentLicence;
             env.NUR = long.TryParse(Reglage("NUR", "POLARIS_NUR", "0"), out long nur) ? nur : 0;
+            // The site and the till the station works as (statistics screens filter on them).
+            SGBDM.Replicateur.CurrentService.BaseNUR = env.NUR & 16383;
+            SGBDM.Replicateur.CurrentToken.CodeCaisse = int.TryParse(Reglage("Caisse", "POLARIS_CAISSE", "1"), out int caisse) ? caisse : 1;
             env.IsAdmin = SGBDM.Replicateur.CurrentRights != null && SGBDM.Replicateur.CurrentRights.ContainsAll(new[] { IOLicence.CSTRights.ADMIN });
             env.IsTLR = !string.Equals(Reglage("TLR", "POLARIS_TLR", "true"), "false", StringComparison.OrdinalIgnoreCase);
             RepEnvironment.Current = env;
