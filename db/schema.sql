@@ -2106,3 +2106,18 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
 -- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS actioncarte integer NOT NULL DEFAULT 0;
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS optionfidelite text;
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS optionpoint text;
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS magasins text NOT NULL DEFAULT '';
+CREATE TABLE IF NOT EXISTS typecartecadeau (no_typecartecadeau bigint PRIMARY KEY);
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS no_typecarte bigint;
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS point integer NOT NULL DEFAULT 0;
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS montant numeric(15,4);
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS pourcentage numeric(9,4);
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS cheque boolean NOT NULL DEFAULT false;
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS libelle text;
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS rechargeable boolean NOT NULL DEFAULT false;
+ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS valeurmax boolean NOT NULL DEFAULT false;
+ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS maxvalue numeric(15,4) NOT NULL DEFAULT 0;

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using RepCommon;
 using RepGestionBase;
+using torbeZo;
 
 namespace piu_Ventes
 {
@@ -24,7 +25,7 @@ namespace piu_Ventes
         }
 
         /// <summary>A line of the sale.</summary>
-        public class DetVte
+        public partial class DetVte
         {
             public long No_DetVte;
             /// <summary>Rank of the line in the sale (order it was rung up).</summary>
@@ -64,7 +65,7 @@ namespace piu_Ventes
         }
 
         /// <summary>A payment of the sale.</summary>
-        public class ModReg
+        public partial class ModReg
         {
             public long No_ModReg;
             public decimal Rg;
@@ -302,11 +303,14 @@ namespace piu_Ventes
         /// <summary>
         /// Sets which payments are discounts of the whole sale: those marked as a discount, except
         /// those that also have one of the given behaviours (a prepaid card bought, money taken
-        /// out, a purchase from the customer are not discounts of the sale).
+        /// out, a purchase from the customer are not discounts of the sale). Returns the first
+        /// payment that has one of the given behaviours (null: none), as the sale screen's card
+        /// panel looks for the card's discount.
         /// </summary>
-        public void RechercherRemise(ComportementReglement Exclus)
+        public ModReg RechercherRemise(ComportementReglement Exclus)
         {
             _RemisesExclues = Exclus;
+            return _ModRegs.FirstOrDefault(m => (m.ComportementReglement & Exclus) != 0);
         }
 
         bool IsRemise(ModReg m) => (m.ComportementReglement & ComportementsRemise) != 0 && (m.ComportementReglement & _RemisesExclues) == 0;

@@ -175,5 +175,174 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
             try { Assert.Empty(Liste(f, "browseR").Items); }
             finally { f.Close(); }
         }
+
+        // ---- V6: the customer panel of the sale screen (HtmlFormat) ----
+
+        static bool _Client;
+
+        /// <summary>
+        /// A member (Mme Dupont, born 17 June 1980, family K(44) at 12 rue des Lilas) with a loyalty
+        /// gift card K(46) ("Carte Or": 10 % of the cumulated sales as gifts, 120 points) and an
+        /// older card of another kind still valid, a credit note past its date, a reloadable
+        /// prepaid card, a receipt of 10 June paid partly by a cheque deferred to July; the sale
+        /// is rung up on 15 June 2031 in store K(50).
+        /// </summary>
+        static void Client()
+        {
+            lock (Verrou)
+            {
+                RepEnvironment.Current = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
+                var p = new ParamsValues(new ParamsSet());
+                p.SetStored(new System.Collections.Generic.Dictionary<string, string>
+                {
+                    ["alertecaisseoptin"] = "1",
+                    ["AutorisationRGPDAdresse"] = "1",
+                    ["AutorisationRGPDCPVille"] = "1",
+                    ["AutorisationRGPDEmail"] = "1",
+                    ["AutorisationRGPDMemo"] = "1",
+                });
+                Parametre.CurrentUser.Init(p, "test015");
+                if (_Client) return;
+                TestDb.Exec($@"
+INSERT INTO magasin (no_magasin, code_magasin) VALUES ({K(50)}, 12) ON CONFLICT DO NOTHING;
+INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte) VALUES ({K(40)}, {K(50)}, 1, '2031-06-15'), ({K(55)}, {K(50)}, 1, '2031-06-10');
+INSERT INTO typecarte (no_typecarte, libelle, actioncarte, optionfidelite) VALUES
+ ({K(41)}, 'Carte Or', 3, '{{""Cadeau"":true,""Avantage"":1,""ListPourcentage"":[10]}}'), ({K(42)}, 'Carte Argent', 1, NULL);
+INSERT INTO typecarte (no_typecarte, libelle, actioncarte, magasins) VALUES ({K(60)}, 'Carte Nord', 1, '{K(61)}');
+INSERT INTO adresses (no_adresses, adresse1, code_postal, ville) VALUES ({K(43)}, '12 rue des Lilas', '75011', 'paris');
+INSERT INTO familleclient (no_familleclient, no_adresses, date_create) VALUES ({K(44)}, {K(43)}, '2020-01-02');
+INSERT INTO membre (no_membre, ident, nom, prenom, mail, tel1, tel2, jj1, mm1, aa1, no_familleclient, memo, sexe) VALUES
+ ({K(45)}, 'mme', 'DUPONT', 'Marie', 'marie@exemple.fr', '0611223344', '', 17, 6, 1980, {K(44)}, 'ligne1' || chr(10) || 'ligne2 <b>', 2);
+INSERT INTO carte (no_carte, no_membre, no_typecarte, date_emit, date_validite, vente, total_vente, n_article, total_article, n_passage, total_passage, montant_cadeaux, n_point) VALUES
+ ({K(46)}, {K(45)}, {K(41)}, '2030-01-01', '2031-12-31', 200, 1200, 3, 20, 2, 10, 15, 120),
+ ({K(47)}, {K(45)}, {K(42)}, '2029-01-01', NULL, 0, 0, 0, 0, 0, 0, 0, 0),
+ ({K(62)}, NULL, {K(60)}, '2029-01-01', '2031-01-31', 0, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO code (no_code, code) VALUES ({K(48)}, '2900000001234'), ({K(51)}, '2910000000011');
+INSERT INTO codecarte (no_codecarte, no_carte, no_code) VALUES ({K(48)}, {K(46)}, {K(48)});
+INSERT INTO bon (no_bon, no_membre, type_bon, montant, libelle, no_code, date_validite) VALUES ({K(49)}, {K(45)}, 8, 25, 'Avoir retour', {K(51)}, '2031-06-01');
+INSERT INTO cp_param (no_cp_param, libelle, rechargeable, valeurmax, maxvalue) VALUES ({K(52)}, 'CPP', true, true, 100);
+INSERT INTO cp_carte (no_cp_carte, no_membre, code, valeur, date_depart, no_cp_param, vendue) VALUES ({K(53)}, {K(45)}, '2920000000028', 20, '2031-01-01', {K(52)}, true);
+INSERT INTO ligvte (no_ligvte, no_entvte, no_carte) VALUES ({K(54)}, {K(55)}, {K(46)});
+INSERT INTO modreg (no_modreg, no_ligvte, rg, date_dif) VALUES ({K(56)}, {K(54)}, 80, '2031-07-01');
+INSERT INTO typecartecadeau (no_typecartecadeau, no_typecarte, point, montant, cheque) VALUES ({K(57)}, {K(41)}, 100, 10, false), ({K(58)}, {K(41)}, 500, 50, true);");
+                _Client = true;
+            }
+        }
+
+        static readonly System.Reflection.Assembly Ventes015 = typeof(PluginStatistiques).Assembly;
+
+        /// <summary>Calls a panel class of HtmlFormat (internal to the sale screen) as InformationHtml does.</summary>
+        static object Html(string Classe, string Methode, params object[] Args)
+        {
+            var t = Ventes015.GetType("Ventes.HtmlFormat." + Classe, true);
+            object o = Activator.CreateInstance(t, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null,
+                t.GetConstructors(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)[0].GetParameters().Length == 1 ? new object[] { true } : new object[0], null);
+            var m = t.GetMethods().First(x => x.Name == Methode && x.GetParameters().Length == Args.Length);
+            return m.Invoke(o, Args);
+        }
+
+        static string Texte(object Body) => string.Concat((System.Collections.Generic.List<string>)Body);
+
+        /// <summary>The debit rung up on 15 June for the card given, as the sale screen sets it.</summary>
+        static piu_Ventes.MetierDebit Debit(long? Carte)
+        {
+            using (var c = new ContexteFrontEnd())
+            {
+                var debit = piu_Ventes.MetierDebit.NouveauDebit(piu_Ventes.MetierJourneeVente.LoadFromEntVte(c, K(40)));
+                debit.SetCarte(c, Carte);
+                return debit;
+            }
+        }
+
+        /// <summary>The panel page of the debit, composed as OVentesNF525.InformationHtml composes it.</summary>
+        static string Panneau(piu_Ventes.MetierDebit Debit)
+        {
+            var page = new TemplateObjet.API.MiniHtmlWriter { Titre = "Information" };
+            Html("HTMLAlerte", "AddCSS", page.CSS);
+            page.Body.AddRange((System.Collections.Generic.List<string>)Html("HTMLAlerte", "Generation", Debit));
+            Html("HTMLBons", "AddCSS", page.CSS);
+            page.Body.AddRange((System.Collections.Generic.List<string>)Html("HTMLBons", "Generation", Debit));
+            if (Debit.IsMembre())
+                page.Body.AddRange((System.Collections.Generic.List<string>)Html("HTMLClient", "Generation", Debit.MetierCarteClient));
+            if (Debit.IsCarte())
+            {
+                Html("HTMLCarte", "AddCSS", page.CSS);
+                Html("HTMLClient", "AddCSS", page.CSS);
+                page.Body.AddRange((System.Collections.Generic.List<string>)Html("HTMLCarte", "Generation", Debit));
+            }
+            Html("HTMLReglement", "AddCSS", page.CSS);
+            page.Body.AddRange((System.Collections.Generic.List<string>)Html("HTMLReglement", "Generation", Debit));
+            return page.GenerationHtml();
+        }
+
+        // V6: with the member's card on the sale, the panel shows his alerts (other card still
+        // active, lists off, birthday in 2 days, loyalty gift on with its link, the gift he can
+        // afford, the deferred cheque), his vouchers and prepaid card with their links, his recent
+        // receipt, his identity and address, and the card with its counters and gift amount.
+        // Mono's WebBrowser does not render the page here: the panel is checked as the HTML text.
+        [Fact]
+        public void V6_PanneauClient_CarteDuMembre()
+        {
+            Client();
+            var debit = Debit(K(46));
+            string html = Panneau(debit);
+            Assert.Contains("<style>", html);
+            Assert.Contains("toujours une carte active d'un type différent", html);
+            Assert.Contains("Les listes de diffusion d'e-mail ou de SMS sont désactivées", html);
+            Assert.Contains("<a href=\"#date0\" id=\"dateeventsemaine\">Anniversaire dans 2 jour(s)</a>", html);
+            Assert.Contains("La fidélisation est activée", html);
+            Assert.Contains("<a href=\"rfdesactive:\"", html);
+            Assert.Contains("de remise immédiate", html);
+            Assert.DoesNotContain("Créer un bon de remise", html);
+            Assert.Contains("Un chèque différé est en cours pour un montant de", html);
+            Assert.Matches("<th rowspan=\"[0-9]+\" id =\"tha_titre\">", html);
+            Assert.Contains("<a href=\"code:2910000000011\" id=\"codebarre\">2910 0000 0001 1</a>", html);
+            Assert.Contains("<td class=\"bdatevalidered\">", html);
+            Assert.Contains("<a href=\"rpp:2920000000028\"", html);
+            Assert.Contains($"<a href=\"ticket:{K(54)}\"", html);
+            Assert.Contains("12 rue des Lilas<br>", html);
+            Assert.Contains("ligne1<br>ligne2 &lt;b&gt;", html);
+            Assert.Contains("2900 0000 0123 4", html);
+            Assert.Contains("Carte Or", html);
+            Assert.Contains("Carte active", html);
+            Assert.Contains(string.Format(debit.MetierJourneeVente.GetNumberFormatInfo(), "{0:c}", 20m), html);
+        }
+
+        // A sale without customer nor payment has no alert, voucher nor card: the panel is empty.
+        [Fact]
+        public void V6_SansClient_PanneauVide()
+        {
+            Client();
+            var debit = Debit(null);
+            Assert.Empty((System.Collections.Generic.List<string>)Html("HTMLAlerte", "Generation", debit));
+            Assert.Empty((System.Collections.Generic.List<string>)Html("HTMLBons", "Generation", debit));
+            Assert.DoesNotContain("<table>", Panneau(debit));
+        }
+
+        // The loyalty gift turned off (rfdesactive) is offered again (rfactive) with its amount.
+        [Fact]
+        public void V6_FidelisationDesactivee_LienPourLaReactiver()
+        {
+            Client();
+            var debit = Debit(K(46));
+            debit.RFDesactive();
+            string html = Texte(Html("HTMLAlerte", "Generation", debit));
+            Assert.Contains("La fidélisation est désactivée", html);
+            Assert.Contains("<a href=\"rfactive:\"", html);
+            Assert.DoesNotContain("La fidélisation est activée", html);
+        }
+
+        // A card past its date and of a kind kept for another store is marked in red on the card
+        // panel; the card of no member gives no member panel.
+        [Fact]
+        public void V6_CartePerimeeEtAutreMagasin()
+        {
+            Client();
+            var debit = Debit(K(62));
+            Assert.False(debit.IsMembre());
+            string carte = Texte(Html("HTMLCarte", "Generation", debit));
+            Assert.Contains("<td id=\"perime\" colspan=\"3\"><blink>Périmé</blink>", carte);
+            Assert.Contains("<td id=\"invalide\" colspan=\"3\"><blink>Invalide dans ce magasin</blink>", carte);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using TemplateObjet.API;
 
 namespace Ventes.HtmlFormat 
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using RepCommon;
 using TemplateObjet;
+using TemplateObjet.API;
 
 namespace Ventes.HtmlFormat
 {

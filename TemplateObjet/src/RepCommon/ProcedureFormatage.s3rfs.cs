@@ -37,5 +37,21 @@ namespace RepCommon
             return PVendeur(UserParams, IDonneeTransform, Convert.ToInt32(Reader[0]),
                 Reader.Length > 1 ? Reader[1] : null, Reader.Length > 2 ? Reader[2] : null);
         }
+
+        /// <summary>A barcode as people read it (Reader[0]: the code): its digits by groups of four.</summary>
+        public static string PCodeBarreHumains(IParamsValues UserParams, IDonneeTransform IDonneeTransform, object[] Reader)
+        {
+            return TemplateObjet.API.FormatString.FormatageCodeBarre(Reader != null && Reader.Length > 0 ? Convert.ToString(Reader[0]) : "");
+        }
+
+        /// <summary>
+        /// The internal number of an NF525 document (Reader[0]: its key), as the till reads it back
+        /// (a receipt link, a return).
+        /// </summary>
+        public static string PFormatNF525DocumentNoInterne(IParamsValues UserParams, IDonneeTransform IDonneeTransform, object[] Reader)
+        {
+            if (Reader == null || Reader.Length == 0 || Reader[0] == null || Reader[0] is DBNull) return "";
+            return Convert.ToInt64(Reader[0]).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }
