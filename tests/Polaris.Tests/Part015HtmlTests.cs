@@ -69,12 +69,22 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
             }
         }
 
-        /// <summary>Opens the analysis from its menu entry and reads 10 May 2031, store K(50).</summary>
-        static AnalyseRFS OuvrirAnalyse()
+        /// <summary>
+        /// Opens the analysis from the main window's menu item "Ventes|Analyse des ventes..." (the
+        /// user holding Droits and the till menu right) and reads 10 May 2031, store K(50).
+        /// </summary>
+        static AnalyseRFS OuvrirAnalyse(CSTRights Droits)
         {
-            var entree = new PluginStatistiques().Entries.OfType<VFormPluginEntry>().Single(e => e.Label.EndsWith("&Analyse des ventes..."));
-            var f = (AnalyseRFS)entree.Open(null);
-            Pomper();
+            SGBDM.Replicateur.CurrentRights = new IORights(Droits | CSTRights.Menu_MagasinEncaissement);
+            AnalyseRFS f;
+            using (var w = new Polaris.MainWindow(new PluginStatistiques().Entries.ToArray(), SGBDM.Replicateur.CurrentRights))
+            {
+                w.Show();
+                w.FindItem("&Ventes|&Analyse des ventes...").PerformClick();
+                Pomper();
+                f = Application.OpenForms.OfType<AnalyseRFS>().Single();
+                f.Owner = null;
+            }
             var bloc = (BlockDePassage)f.Controls.Find("blockDePassage1", true)[0];
             bloc.ParameCaisse = new ParameCaisse { DateDeb = new DateTime(2031, 5, 10), DateFin = new DateTime(2031, 5, 10), CaisseDeb = 0, CaisseFin = 99, NoMagasin = K(50) };
             ((Button)bloc.Controls.Find("vLire", true)[0]).PerformClick();
@@ -97,8 +107,7 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
         public void V10_AnalyseRFS_DuMenu_ParRayonEtSousFamille()
         {
             Ventes();
-            SGBDM.Replicateur.CurrentRights = new IORights(CSTRights.Visu_Tous_Points_de_vente | CSTRights.Visu_Toutes_Les_Cabines);
-            var f = OuvrirAnalyse();
+            var f = OuvrirAnalyse(CSTRights.Visu_Tous_Points_de_vente | CSTRights.Visu_Toutes_Les_Cabines);
             try
             {
                 var r = Liste(f, "browseR");
@@ -129,8 +138,7 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
         public void V10_AnalyseRFS_ParVendeur()
         {
             Ventes();
-            SGBDM.Replicateur.CurrentRights = new IORights(CSTRights.Visu_Tous_Points_de_vente | CSTRights.Visu_Toutes_Les_Cabines);
-            var f = OuvrirAnalyse();
+            var f = OuvrirAnalyse(CSTRights.Visu_Tous_Points_de_vente | CSTRights.Visu_Toutes_Les_Cabines);
             try
             {
                 var tabs = (TabControl)f.Controls.Find("vTabControl1", true)[0];
@@ -144,20 +152,22 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
             finally { f.Close(); }
         }
 
-        // Without Visu_Tous_Points_de_vente the user sees only the store of his profile and his
-        // own till: a profile of another store sees nothing.
+        // Without the till menu right the menu has no analysis item. Without
+        // Visu_Tous_Points_de_vente the user sees only the store of his profile and his own till:
+        // a profile of another store sees nothing.
         [Fact]
         public void V10_AnalyseRFS_SansDroitTousPointsDeVente_SeulementSonMagasin()
         {
             Ventes();
             TestDb.Exec($"INSERT INTO profil (no_profil, no_magasin) VALUES ({K(30)}, {K(31)}) ON CONFLICT DO NOTHING");
-            SGBDM.Replicateur.CurrentRights = new IORights(CSTRights.Visu_Toutes_Les_Cabines);
             var avant = SGBDM.Replicateur.CurrentUser;
             SGBDM.Replicateur.CurrentUser = new RepUser { NoProfil = K(30), Login = "t015" };
             SGBDM.Replicateur.CurrentToken.CodeCaisse = 1;
+            using (var w = new Polaris.MainWindow(new PluginStatistiques().Entries.ToArray(), new IORights(CSTRights.Visu_Toutes_Les_Cabines)))
+                Assert.Null(w.FindItem("&Ventes|&Analyse des ventes..."));
             try
             {
-                var f = OuvrirAnalyse();
+                var f = OuvrirAnalyse(CSTRights.Visu_Toutes_Les_Cabines);
                 try { Assert.Empty(Liste(f, "browseR").Items); }
                 finally { f.Close(); }
             }
@@ -169,9 +179,8 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
         public void V10_AnalyseRFS_SansDroitToutesLesCabines_SeulementCeSite()
         {
             Ventes();
-            SGBDM.Replicateur.CurrentRights = new IORights(CSTRights.Visu_Tous_Points_de_vente);
             SGBDM.Replicateur.CurrentService.BaseNUR = 5;
-            var f = OuvrirAnalyse();
+            var f = OuvrirAnalyse(CSTRights.Visu_Tous_Points_de_vente);
             try { Assert.Empty(Liste(f, "browseR").Items); }
             finally { f.Close(); }
         }
