@@ -508,7 +508,7 @@ namespace mellaNia.Importateur
                             Field field = _DicInstruction[check].Fields.ReturnObject("no_sous_famille");
                             if (field != null)
                             {
-                                if (field.Value != no_sous_famille)
+                                if (field.Value?.ToString() != no_sous_famille)
                                 {
                                     _IExtracteur.Warning($"AutoMappage différent pour Rfs : {check}");
                                 }

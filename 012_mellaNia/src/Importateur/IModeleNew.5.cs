@@ -192,7 +192,7 @@ namespace mellaNia.Importateur
 										Field sousf = _DicInstruction[Result].Fields.ReturnObject("no_sous_famille");
 										if(sousf != null)
 										{
-											if(sousf.Value != ((long?)NewNoRfs).ToString())
+											if(sousf.Value?.ToString() != ((long?)NewNoRfs).ToString())
 												_IExtracteur.Warning(string.Format("AutoMappage différent pour Rfs : {0}", Result));
 										}
 										else
