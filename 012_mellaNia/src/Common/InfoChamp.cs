@@ -137,6 +137,8 @@ namespace mellaNia.Common
                         return v == "" ? TSeparateur.PointVirgule : (TSeparateur)Enum.Parse(typeof(TSeparateur), v, true);
                     case TypeParam.Encoding:
                         return v == "" ? System.Text.Encoding.UTF8 : System.Text.Encoding.GetEncoding(v);
+                    case TypeParam.TypeMedia:
+                        return v == "" ? TemplateObjet.TypeMedia.Photo : (TemplateObjet.TypeMedia)Enum.Parse(typeof(TemplateObjet.TypeMedia), v, true);
                     case TypeParam.Bouton:
                         if (BoutonDe(OptionImportion) == TBouton.Arrondi)
                             return v == "" ? null : Arrondi.FromXml(v);

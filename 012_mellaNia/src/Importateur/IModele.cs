@@ -926,7 +926,7 @@ namespace mellaNia.Importateur
                 cleunique1 += "-" + stModele.Categorie4;
             if (_InfoImportation[OptionImportion.CrontroleRFS].TBool == 0)
                 cleunique1 += "-" + stModele.RFS_Original;
-            stModele.clegrille = cleunique1.ToLower();
+            stModele.clegrille = cleunique1 = cleunique1.ToLower();
 
             if (!_DicGrille.ContainsKey(cleunique1))
             {

@@ -798,10 +798,10 @@ namespace mellaNia.Importateur
 				{
 					cleGrille += "-" + _modif.RFS_Original;
 				}
-				_modif.clegrille = cleGrille.ToLower();
+				_modif.clegrille = cleGrille = cleGrille.ToLower();
 
-				// The dictionary is looked up with the non-lowercased key, while the model stores
-				// the lowercased copy. Count tallies how many lines fell into each grid.
+				// The dictionary is keyed, and later looked up (clegrille), with the lowercased key.
+				// Count tallies how many lines fell into each grid.
 				if(!_DicGrille.ContainsKey(cleGrille))
 				{
 					_DicGrille.Add(cleGrille, new StuctureGrille());
