@@ -376,7 +376,7 @@ namespace norteRo.StockMini
 
 
                     // il n'y a pas de depot
-                    if (art.No_Article_Depot == art.NoArticle)
+                    if (art.No_Article_Depot == art.NoArticle || art.No_Article_Depot == "")
                         art.No_Article_Depot = null;
 
                     // calcul des qtés requises

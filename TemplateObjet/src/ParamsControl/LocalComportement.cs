@@ -59,7 +59,7 @@ namespace TemplateObjet.ParamsControl
         public string EtiquetteDefault => S("ParamEtiquetteDefault");
         public bool ForceEtiquette => _Params.GetBool("ParamForceEtiquette");
         public int TailleDefaut => Valeur("ParamsTailleDefaut", 60);
-        public string CollectionDefaut => S("ParamsCollectionDefaut");
+        public string CollectionDefaut => S("CollectionDefaut");
         public string MonnaieDefaut => S("ParamsMonnaieDefaut");
         public string PaysDefaut => S("ParamsPaysDefaut");
         public string SocieteDefaut => S("ParamsSocieteDefaut");

@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using norteRo.Metier.Mouvement;
+using norteRo.StockMini;
+using norteRo.Utilitaire;
+using PlugIns;
+using Polaris;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using TemplateObjet.ParamsControl;
+using VirtualObjects;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// Part 006_norteRo, job N2: the restock from alert levels (TacheCronReappro -> ManageReappro),
+    /// run by its label as the tasks screen and --tache run it, with its arguments stored as the
+    /// screen stores them; then the rules of the priorities (stores, suppliers) and quantities
+    /// (safety stock, what is already ordered, franco) and its error path.
+    /// </summary>
+    public class Part006ReapproTests
+    {
+        const string Libelle = "Réapprovisionnement par stocks d'alerte";
+
+        static long NouveauNo() => Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+
+        static long Long(string sql) => Convert.ToInt64(TestDb.Scalar(sql) ?? 0L);
+
+        /// <summary>The program with the stock treatments plug-in, the current collection set.</summary>
+        static RepEnvironment Programme(long Collection)
+        {
+            var valeurs = new ParamsValues(new ParamsSet());
+            valeurs.SetStored(new Dictionary<string, string> { { "CollectionDefaut", Collection.ToString() } });
+            // As the program: no licence file, so the unlicensed licence (what it gates stays closed).
+            var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0, IOLicence = IOLicence.IOLicence.NonLicencie() };
+            RepEnvironment.Current = env;
+            // As the program at start: the filter categories of the plug-ins (the article filter).
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
+            if (traitements == null)
+                PluginManager.Register(traitements = new PluginTraitementsStock());
+            traitements.ApplyParams(env.UserParams);
+            return env;
+        }
+
+        /// <summary>
+        /// Stores, a brand with its suppliers, a model of two sizes (S, M) in one colour, and the
+        /// articles of that colour in every store: (stock, alert level) per store and size.
+        /// </summary>
+        sealed class Jeu
+        {
+            public long Collection, Marque, Critmod, S, M;
+            public long[] Mags;
+            public int[] Codes;
+            public long[] Fourns;
+            public Dictionary<(long, long), long> Articles = new Dictionary<(long, long), long>();
+
+            public Jeu(int NbMags, int NbFourns, params (int stock, int qsm)[] StockParMagTaille)
+            {
+                Collection = NouveauNo(); Marque = NouveauNo(); Critmod = NouveauNo();
+                long grille = NouveauNo(), modele = NouveauNo();
+                S = NouveauNo(); M = NouveauNo();
+                Mags = Enumerable.Range(0, NbMags).Select(i => NouveauNo()).ToArray();
+                Codes = Mags.Select(m => (int)(m / 16384 % 30000)).ToArray();
+                Fourns = Enumerable.Range(0, NbFourns).Select(i => NouveauNo()).ToArray();
+                TestDb.Exec($"INSERT INTO collection (no_collection, libelle, date_debut) VALUES ({Collection}, 'Reappro {Collection}', now())");
+                for (int i = 0; i < NbMags; i++)
+                    TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, ordermagasin) VALUES ({Mags[i]}, {Codes[i]}, 'Magasin {i}', 'Ville', {i})");
+                TestDb.Exec($"INSERT INTO marque (no_marque, nom) VALUES ({Marque}, 'Marque {Marque}')");
+                foreach (long f in Fourns)
+                {
+                    TestDb.Exec($"INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({f}, 'Fournisseur {f}')");
+                    TestDb.Exec($"INSERT INTO lienfourmarque (no_lienfourmarque, no_fournisseur, no_marque) VALUES ({NouveauNo()}, {f}, {Marque})");
+                }
+                TestDb.Exec($@"
+INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'g{grille}');
+INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({S}, {grille}, 'S', 1), ({M}, {grille}, 'M', 2);
+INSERT INTO modele (no_modele, code_modele, libelle, no_grille_taille, no_marque) VALUES ({modele}, 'r{modele}', 'Modele {modele}', {grille}, {Marque});
+INSERT INTO critmod (no_critmod, no_modele, no_collection, libelle) VALUES ({Critmod}, {modele}, {Collection}, 'Rouge');
+INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Critmod + 1}, {Critmod}, {S}), ({Critmod + 2}, {Critmod}, {M});");
+                int k = 0;
+                foreach (long mag in Mags)
+                    foreach (long t in new[] { S, M })
+                    {
+                        var (stock, qsm) = StockParMagTaille[k++];
+                        long no = NouveauNo();
+                        Articles[(mag, t)] = no;
+                        TestDb.Exec($"INSERT INTO article (no_article, no_critmod, no_libtaille, no_dispotaille, no_magasin, stock, qsm, pa, pa_hc, pva, pvaht) " +
+                                    $"VALUES ({no}, {Critmod}, {t}, {(t == S ? Critmod + 1 : Critmod + 2)}, {mag}, {stock}, {qsm}, 10, 10, 40, 33.33)");
+                    }
+            }
+
+            /// <summary>A store of the game as the priorities list it.</summary>
+            public Magasin Mag(int i, bool Recoit, bool Donne, int PrioR = 0, int PrioE = 0)
+            {
+                return new Magasin(Mags[i].ToString(), i, Codes[i].ToString(), "Magasin " + i, "", "Ville")
+                { ActifR = Recoit, ActifE = Donne, PrioriteR = PrioR, PrioriteE = PrioE };
+            }
+
+            /// <summary>Quantity sent by store E to store R on the transfers written.</summary>
+            public long Transfere(int E, int R, long Taille) => Long(
+                $"SELECT COALESCE(sum(d.qt_cde), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) " +
+                $"WHERE m.no_magasin = {Mags[E]} AND m.no_magasinlien = {Mags[R]} AND m.sens = -1 AND d.no_article = {Articles[(Mags[E], Taille)]}");
+
+            /// <summary>Quantity ordered for store R from supplier F.</summary>
+            public long Commande(int R, long Fourn, long Taille) => Long(
+                $"SELECT COALESCE(sum(d.qt_cde), 0) FROM detcde AS d JOIN ligcde AS l USING(no_ligcde) JOIN entcde AS e USING(no_entcde) " +
+                $"WHERE e.no_magasin = {Mags[R]} AND e.no_fournisseur = {Fourn} AND d.no_article = {Articles[(Mags[R], Taille)]}");
+
+            public long Commandes() => Long($"SELECT count(*) FROM entcde AS e WHERE e.no_magasin IN ({string.Join(",", Mags)})");
+        }
+
+        /// <summary>Stores the task's arguments (as the tasks screen does), runs it by its label.</summary>
+        static (int code, string sortie, bool erreur, string message) Lancer(RepEnvironment Env, ReapproArgs Args)
+        {
+            using (var ctx = new ContexteMetier(null, Env))
+                ctx.SendToReplicateur(new InstInsertToUpdateMagic("crontache", new[] { "libelle" }, new[] { new Field("libelle", Libelle), new Field("args", Args.ToXml()) }));
+            var sortie = new StringWriter();
+            int code = LigneDeCommande.Executer(new[] { "--tache", Libelle }, sortie, Env);
+            return (code, sortie.ToString(), (bool)TestDb.Scalar($"SELECT erreur FROM crontache WHERE libelle = '{Libelle.Replace("'", "''")}'"),
+                (string)TestDb.Scalar($"SELECT message FROM crontache WHERE libelle = '{Libelle.Replace("'", "''")}'"));
+        }
+
+        static ReapproArgs Arguments(params Magasin[] Mags)
+        {
+            var a = new ReapproArgs { TypePriorite = (int)TypePrio.ForcedPrio, MethodeReappro = ManageReappro.MethReappro.Both };
+            a.PrioritesMagasin.Magasins.AddRange(Mags);
+            return a;
+        }
+
+        // N2: store 0 is below its alert level in both sizes (S: 0 of 3, M: 0 of 2); store 1 has
+        // 5 of S over an alert level of 1 and no M. The task sends the 3 S from store 1 to store
+        // 0, and orders the 2 M that no store can give from the brand's supplier.
+        [Fact]
+        public void N2_Reappro_TransfertEtCommande()
+        {
+            var j = new Jeu(2, 1, (0, 3), (0, 2), (5, 1), (0, 0));
+            var env = Programme(j.Collection);
+            var r = Lancer(env, Arguments(j.Mag(0, true, false), j.Mag(1, false, true)));
+
+            Assert.True(r.code == 0, r.sortie + r.message);
+            Assert.False(r.erreur, r.message);
+            Assert.Equal(3L, j.Transfere(1, 0, j.S));
+            Assert.Equal(0L, j.Transfere(1, 0, j.M));
+            Assert.Equal(2L, j.Commande(0, j.Fourns[0], j.M));
+            Assert.Equal(0L, j.Commande(0, j.Fourns[0], j.S));
+            Assert.Equal((long)RepCommon.TypeCde.CdeReappro, Long($"SELECT flag_type FROM entcde WHERE no_magasin = {j.Mags[0]}"));
+            Assert.Contains("le bon de transfert", r.message);
+            Assert.Contains("le bon de commande", r.message);
+        }
+
+        // Store priorities: of two givers, the one that is not active as giver sends nothing; the
+        // active one covers the need alone. A receiver that is not active gets nothing.
+        [Fact]
+        public void N2_PrioritesMagasins_DonneursEtReceveursActifs()
+        {
+            // store 0 needs 2 S; stores 1 and 2 have 4 S over 1; store 3 needs 2 S but is not a receiver.
+            var j = new Jeu(4, 1, (0, 2), (0, 0), (4, 1), (0, 0), (4, 1), (0, 0), (0, 2), (0, 0));
+            var env = Programme(j.Collection);
+            var a = Arguments(j.Mag(0, true, false), j.Mag(1, false, false), j.Mag(2, false, true), j.Mag(3, false, false));
+            a.MethodeReappro = ManageReappro.MethReappro.Tra;
+            var r = Lancer(env, a);
+
+            Assert.False(r.erreur, r.message);
+            Assert.Equal(0L, j.Transfere(1, 0, j.S));
+            Assert.Equal(2L, j.Transfere(2, 0, j.S));
+            Assert.Equal(0L, j.Transfere(2, 3, j.S));
+            Assert.Equal(0L, j.Commandes());
+        }
+
+        // Receiver priorities: two stores need 2 S each, the giver has only 2 to spare. With forced
+        // priorities the receiver listed first (PrioriteR) is served; with the priority code saved
+        // for the model (prioreappro, "store codes by priority"), the first store of the code is.
+        [Fact]
+        public void N2_PrioritesReceveurs_ForceesPuisCodeEnregistre()
+        {
+            var j = new Jeu(3, 1, (0, 2), (0, 0), (0, 2), (0, 0), (3, 1), (0, 0));
+            var a = Arguments(j.Mag(0, true, false, PrioR: 1), j.Mag(1, true, false, PrioR: 2), j.Mag(2, false, true));
+            a.MethodeReappro = ManageReappro.MethReappro.Tra;
+            Lancer(Programme(j.Collection), a);
+            Assert.Equal(2L, j.Transfere(2, 0, j.S));
+            Assert.Equal(0L, j.Transfere(2, 1, j.S));
+
+            var j2 = new Jeu(3, 1, (0, 2), (0, 0), (0, 2), (0, 0), (3, 1), (0, 0));
+            TestDb.Exec($"INSERT INTO prioreappro (no_prioreappro, no_critmod, code_reappro) VALUES ({NouveauNo()}, {j2.Critmod}, '{j2.Codes[1]}.{j2.Codes[0]}.{j2.Codes[2]}')");
+            var a2 = Arguments(j2.Mag(0, true, false, PrioR: 1), j2.Mag(1, true, false, PrioR: 2), j2.Mag(2, false, true));
+            a2.MethodeReappro = ManageReappro.MethReappro.Tra;
+            a2.TypePriorite = (int)TypePrio.SavedPrio;
+            Lancer(Programme(j2.Collection), a2);
+            Assert.Equal(0L, j2.Transfere(2, 0, j2.S));
+            Assert.Equal(2L, j2.Transfere(2, 1, j2.S));
+        }
+
+        // Supplier priorities: a brand with two suppliers orders from the one of highest priority
+        // when it is active, and from the brand's first supplier when that one is not.
+        [Fact]
+        public void N2_PrioritesFournisseurs()
+        {
+            var j = new Jeu(1, 2, (0, 2), (0, 0));
+            var env = Programme(j.Collection);
+            var a = Arguments(j.Mag(0, true, false));
+            a.MethodeReappro = ManageReappro.MethReappro.Cde;
+            a.PrioritesFournisseur.Fournisseurs.Add(new Fournisseur(j.Fourns[1].ToString(), 0m) { Priorite = 1 });
+            a.PrioritesFournisseur.Fournisseurs.Add(new Fournisseur(j.Fourns[0].ToString(), 0m) { Priorite = 2 });
+            Lancer(env, a);
+            Assert.Equal(2L, j.Commande(0, j.Fourns[1], j.S));
+            Assert.Equal(0L, j.Commande(0, j.Fourns[0], j.S));
+
+            var j2 = new Jeu(1, 2, (0, 2), (0, 0));
+            var a2 = Arguments(j2.Mag(0, true, false));
+            a2.MethodeReappro = ManageReappro.MethReappro.Cde;
+            a2.PrioritesFournisseur.Fournisseurs.Add(new Fournisseur(j2.Fourns[1].ToString(), 0m) { Priorite = 1, Actif = false });
+            Lancer(Programme(j2.Collection), a2);
+            Assert.Equal(0L, j2.Commande(0, j2.Fourns[1], j2.S));
+            Assert.Equal(2L, j2.Commande(0, j2.Fourns[0], j2.S));
+        }
+
+        // Quantities: the need is the alert level plus the safety stock, less the stock and what is
+        // already on order: 5 + 2 - 1 - 1 = 5 with a fixed safety stock of 2.
+        [Fact]
+        public void N2_Quantites_StockDeSecuriteEtDejaCommande()
+        {
+            var j = new Jeu(1, 1, (1, 5), (0, 0));
+            TestDb.Exec($"UPDATE article SET cde = 1 WHERE no_article = {j.Articles[(j.Mags[0], j.S)]}");
+            var env = Programme(j.Collection);
+            var a = Arguments(j.Mag(0, true, false));
+            a.MethodeReappro = ManageReappro.MethReappro.Cde;
+            a.StockSecuType = ManageReappro.StockSecu.Fixe;
+            a.StockSecuValue = 2;
+            Lancer(env, a);
+            Assert.Equal(5L, j.Commande(0, j.Fourns[0], j.S));
+        }
+
+        // Franco: with the franco kept, an order whose amount (2 x 10) stays below the supplier's
+        // free-shipping amount is not placed, and the task says nothing could be restocked.
+        [Fact]
+        public void N2_Franco_CommandeSousLeFrancoNonPassee()
+        {
+            var j = new Jeu(1, 1, (0, 2), (0, 0));
+            TestDb.Exec($"UPDATE fournisseur SET franco = 100 WHERE no_fournisseur = {j.Fourns[0]}");
+            var env = Programme(j.Collection);
+            var a = Arguments(j.Mag(0, true, false));
+            a.MethodeReappro = ManageReappro.MethReappro.Cde;
+            a.Franco = true;
+            var r = Lancer(env, a);
+            Assert.Equal(0L, j.Commandes());
+            Assert.False(r.erreur, r.message);
+            Assert.DoesNotContain("le bon de commande", r.message);
+        }
+
+        // Error path: an article to order whose brand has no supplier stops the task in error
+        // (message id 150995054), and no order is written.
+        [Fact]
+        public void N2_MarqueSansFournisseur_Erreur()
+        {
+            var j = new Jeu(1, 0, (0, 2), (0, 0));
+            var env = Programme(j.Collection);
+            var a = Arguments(j.Mag(0, true, false));
+            a.MethodeReappro = ManageReappro.MethReappro.Cde;
+            var r = Lancer(env, a);
+            Assert.True(r.erreur);
+            Assert.Contains("150995054", r.message);
+            Assert.Equal(0L, j.Commandes());
+        }
+    }
+}
