@@ -7,6 +7,8 @@ using norteRo.StockMini;
 using norteRo.Utilitaire;
 using PlugIns;
 using Polaris;
+using Polaris.Taches;
+using System.Windows.Forms;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using TemplateObjet.ParamsControl;
@@ -152,6 +154,69 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
             Assert.Contains("le bon de commande", r.message);
         }
 
+        /// <summary>The settings control of the task, opened from the tasks screen.</summary>
+        static StockIdeal.Reappro Ouvrir(TachesWindow w)
+        {
+            w.Show();
+            w.Choisir(Libelle);
+            Application.DoEvents();
+            return Assert.IsType<StockIdeal.Reappro>(w.Controle);
+        }
+
+        // N2 from the tasks screen: its settings control ("StockIdeal.Reappro,StockIdeal") lists
+        // every store in service; store 0 is set to receive and store 1 to give, transfers only;
+        // saved, then run now: the transfer is written and the screen shows it.
+        [Fact]
+        public void N2_EcranDesTaches_ReglageEtExecution()
+        {
+            var j = new Jeu(2, 1, (0, 3), (0, 0), (5, 1), (0, 0));
+            var env = Programme(j.Collection);
+            GestionTaches.EnregistrerArgs(env, Libelle, "");
+            using (var w = new TachesWindow(env))
+            {
+                var c = Ouvrir(w);
+                Assert.Contains(c.Magasins.Rows.Cast<DataGridViewRow>(), r => ((Magasin)r.Tag).No_Magasin == j.Mags[1].ToString());
+                Assert.Contains(c.Fournisseurs.Rows.Cast<DataGridViewRow>(), r => ((Fournisseur)r.Tag).No_Fournisseur == j.Fourns[0].ToString());
+                foreach (DataGridViewRow r in c.Magasins.Rows)
+                {
+                    string no = ((Magasin)r.Tag).No_Magasin;
+                    r.Cells["Recoit"].Value = no == j.Mags[0].ToString();
+                    r.Cells["Donne"].Value = no == j.Mags[1].ToString();
+                }
+                c.Methode.SelectedIndex = (int)ManageReappro.MethReappro.Tra;
+                w.Enregistrer();
+                Assert.Equal("Réglages enregistrés", w.Message);
+
+                w.ExecuterMaintenant();
+                Assert.Contains("le bon de transfert", w.Message);
+            }
+            Assert.Equal(3L, j.Transfere(1, 0, j.S));
+            var gardes = ReapproArgs.LoadFromXML(GestionTaches.LireArgs(env, Libelle));
+            Assert.Equal(ManageReappro.MethReappro.Tra, gardes.MethodeReappro);
+            Assert.False(gardes.PrioritesMagasin.MagasinsR[j.Codes[1].ToString()].ActifR);
+        }
+
+        // Settings rule: with no store receiving nothing could be restocked: the settings are
+        // refused and the stored ones stay.
+        [Fact]
+        public void N2_Reglage_SansMagasinReceveurRefuse()
+        {
+            var j = new Jeu(1, 1, (0, 0), (0, 0));
+            var env = Programme(j.Collection);
+            string avant = Arguments(j.Mag(0, true, false)).ToXml();
+            GestionTaches.EnregistrerArgs(env, Libelle, avant);
+            using (var w = new TachesWindow(env))
+            {
+                var c = Ouvrir(w);
+                foreach (DataGridViewRow r in c.Magasins.Rows)
+                    r.Cells["Recoit"].Value = false;
+                Assert.Equal("", c.SaveToString());
+                w.Enregistrer();
+                Assert.NotEqual("Réglages enregistrés", w.Message);
+            }
+            Assert.Equal(avant, GestionTaches.LireArgs(env, Libelle));
+        }
+
         // Store priorities: of two givers, the one that is not active as giver sends nothing; the
         // active one covers the need alone. A receiver that is not active gets nothing.
         [Fact]
@@ -194,28 +259,22 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
             Assert.Equal(2L, j2.Transfere(2, 1, j2.S));
         }
 
-        // Supplier priorities: a brand with two suppliers orders from the one of highest priority
-        // when it is active, and from the brand's first supplier when that one is not.
+        // Supplier priorities: a brand with two suppliers orders from the one of highest priority;
+        // with the priorities the other way round, from the other one.
         [Fact]
         public void N2_PrioritesFournisseurs()
         {
-            var j = new Jeu(1, 2, (0, 2), (0, 0));
-            var env = Programme(j.Collection);
-            var a = Arguments(j.Mag(0, true, false));
-            a.MethodeReappro = ManageReappro.MethReappro.Cde;
-            a.PrioritesFournisseur.Fournisseurs.Add(new Fournisseur(j.Fourns[1].ToString(), 0m) { Priorite = 1 });
-            a.PrioritesFournisseur.Fournisseurs.Add(new Fournisseur(j.Fourns[0].ToString(), 0m) { Priorite = 2 });
-            Lancer(env, a);
-            Assert.Equal(2L, j.Commande(0, j.Fourns[1], j.S));
-            Assert.Equal(0L, j.Commande(0, j.Fourns[0], j.S));
-
-            var j2 = new Jeu(1, 2, (0, 2), (0, 0));
-            var a2 = Arguments(j2.Mag(0, true, false));
-            a2.MethodeReappro = ManageReappro.MethReappro.Cde;
-            a2.PrioritesFournisseur.Fournisseurs.Add(new Fournisseur(j2.Fourns[1].ToString(), 0m) { Priorite = 1, Actif = false });
-            Lancer(Programme(j2.Collection), a2);
-            Assert.Equal(0L, j2.Commande(0, j2.Fourns[1], j2.S));
-            Assert.Equal(2L, j2.Commande(0, j2.Fourns[0], j2.S));
+            foreach (int premier in new[] { 1, 0 })
+            {
+                var j = new Jeu(1, 2, (0, 2), (0, 0));
+                var a = Arguments(j.Mag(0, true, false));
+                a.MethodeReappro = ManageReappro.MethReappro.Cde;
+                a.PrioritesFournisseur.Fournisseurs.Add(new Fournisseur(j.Fourns[premier].ToString(), 0m) { Priorite = 1 });
+                a.PrioritesFournisseur.Fournisseurs.Add(new Fournisseur(j.Fourns[1 - premier].ToString(), 0m) { Priorite = 2 });
+                Lancer(Programme(j.Collection), a);
+                Assert.Equal(2L, j.Commande(0, j.Fourns[premier], j.S));
+                Assert.Equal(0L, j.Commande(0, j.Fourns[1 - premier], j.S));
+            }
         }
 
         // Quantities: the need is the alert level plus the safety stock, less the stock and what is

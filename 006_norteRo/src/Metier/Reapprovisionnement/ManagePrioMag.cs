@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using norteRo.StockMini;
+using RepGestionSQL;
+using TemplateObjet;
 
 namespace norteRo.Metier.Reapprovisionnement
 {
@@ -16,6 +18,60 @@ namespace norteRo.Metier.Reapprovisionnement
     {
         /// <summary>The stores taking part in the restock.</summary>
         public List<Magasin> Magasins = new List<Magasin>();
+
+        /// <summary>
+        /// Reads the stores in service (not in quarantine): those already listed take their current
+        /// code and name and keep their flags and priorities, the others are added after them,
+        /// receiving and giving, with the next priorities. The settings control of the task lists
+        /// them so.
+        /// </summary>
+        public void LoadAllMags(ProgressTraitment Traitment, ISqlConnectionsPool SqlPool)
+        {
+            var parNo = new Dictionary<string, Magasin>();
+            int prioR = 0, prioE = 0;
+            foreach (Magasin m in Magasins)
+            {
+                if (m == null) continue;
+                if (!parNo.ContainsKey(m.No_Magasin))
+                    parNo.Add(m.No_Magasin, m);
+                prioR = Math.Max(prioR, m.PrioriteR);
+                prioE = Math.Max(prioE, m.PrioriteE);
+            }
+
+            var lus = new List<Magasin>();
+            SQLDirectReader reader = new SQLDirectReader(SqlPool,
+                "SELECT m.no_magasin, m.ordermagasin, m.code_magasin, m.nom, COALESCE(s.nom, ''), m.ville FROM magasin AS m " +
+                "LEFT JOIN societe AS s ON (s.no_societe = m.no_societe) WHERE m.quarantaine = 0 ORDER BY m.ordermagasin, m.code_magasin");
+            reader.DatasTraitment += delegate (SQLDirectReader Reader, SQLReaderResult Data)
+            {
+                while (Data.DataReader.Read())
+                {
+                    Reader.CancelCheck();
+                    lus.Add(new Magasin(Data.DataReader.GetString(0), Data.DataReader.GetInt32(1), Data.DataReader.GetString(2),
+                        Data.DataReader.GetString(3), Data.DataReader.GetString(4), Data.DataReader.GetString(5)));
+                }
+            };
+            reader.Execute(Traitment);
+
+            foreach (Magasin lu in lus)
+            {
+                if (parNo.TryGetValue(lu.No_Magasin, out Magasin connu))
+                {
+                    connu.Code_Magasin = lu.Code_Magasin;
+                    connu.Libelle = lu.Libelle;
+                    connu.Libelle_Societe = lu.Libelle_Societe;
+                    connu.Ville = lu.Ville;
+                    connu.OrderMagasin = lu.OrderMagasin;
+                }
+                else
+                {
+                    lu.PrioriteR = ++prioR;
+                    lu.PrioriteE = ++prioE;
+                    Magasins.Add(lu);
+                    parNo.Add(lu.No_Magasin, lu);
+                }
+            }
+        }
 
         /// <summary>A code as the priority codes give it ("003" and "3" are the same store).</summary>
         public static string CleCode(string Code)
