@@ -238,9 +238,10 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
 
         // Receiver priorities: two stores need 2 S each, the giver has only 2 to spare. With forced
         // priorities the receiver listed first (PrioriteR) is served; with the priority code saved
-        // for the model (prioreappro, "store codes by priority"), the first store of the code is.
+        // for the model (prioreappro, "store codes by priority"), the first store of the code is;
+        // with computed priorities (CalculPrioReapro), the store that sells the model.
         [Fact]
-        public void N2_PrioritesReceveurs_ForceesPuisCodeEnregistre()
+        public void N2_PrioritesReceveurs_ForceesEnregistreesCalculees()
         {
             var j = new Jeu(3, 1, (0, 2), (0, 0), (0, 2), (0, 0), (3, 1), (0, 0));
             var a = Arguments(j.Mag(0, true, false, PrioR: 1), j.Mag(1, true, false, PrioR: 2), j.Mag(2, false, true));
@@ -257,6 +258,17 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
             Lancer(Programme(j2.Collection), a2);
             Assert.Equal(0L, j2.Transfere(2, 0, j2.S));
             Assert.Equal(2L, j2.Transfere(2, 1, j2.S));
+
+            // Computed priorities: store 1 sold the model over the sales period, store 0 did not:
+            // store 1 comes first.
+            var j3 = new Jeu(3, 1, (0, 2), (0, 0), (0, 2), (0, 0), (3, 1), (0, 0));
+            TestDb.Exec($"INSERT INTO detvte (no_detvte, no_article, qt_vte, maj, date_vte) VALUES ({NouveauNo()}, {j3.Articles[(j3.Mags[1], j3.S)]}, 3, 2, now())");
+            var a3 = Arguments(j3.Mag(0, true, false, PrioR: 1), j3.Mag(1, true, false, PrioR: 2), j3.Mag(2, false, true));
+            a3.MethodeReappro = ManageReappro.MethReappro.Tra;
+            a3.TypePriorite = (int)TypePrio.AutoPrio;
+            Lancer(Programme(j3.Collection), a3);
+            Assert.Equal(0L, j3.Transfere(2, 0, j3.S));
+            Assert.Equal(2L, j3.Transfere(2, 1, j3.S));
         }
 
         // Supplier priorities: a brand with two suppliers orders from the one of highest priority;
