@@ -305,6 +305,26 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
             Assert.Equal(5L, j.Commande(0, j.Fourns[0], j.S));
         }
 
+        // Sales mode: the target stock is what was sold since the sales date (not the alert
+        // level), what is on order is not deducted: 1 in stock, 3 sold this week, 2 sold before the
+        // sales date: 3 are ordered.
+        [Fact]
+        public void N2_ModeVentes_ReassortDesVentes()
+        {
+            var j = new Jeu(1, 1, (1, 0), (0, 0));
+            long art = j.Articles[(j.Mags[0], j.S)];
+            TestDb.Exec($"UPDATE article SET cde = 5 WHERE no_article = {art}");
+            TestDb.Exec($"INSERT INTO detvte (no_detvte, no_article, qt_vte, maj, date_vte) VALUES " +
+                        $"({NouveauNo()}, {art}, 3, 2, now()::date - 2), ({NouveauNo()}, {art}, 2, 2, now()::date - 20)");
+            var a = Arguments(j.Mag(0, true, false));
+            a.MethodeReappro = ManageReappro.MethReappro.Cde;
+            a.Vente = true;
+            a.DateVte = DateTime.Today.AddDays(-7);
+            Lancer(Programme(j.Collection), a);
+            Assert.Equal(3L, j.Commande(0, j.Fourns[0], j.S));
+            Assert.Equal(0L, j.Commande(0, j.Fourns[0], j.M));
+        }
+
         // Franco: with the franco kept, an order whose amount (2 x 10) stays below the supplier's
         // free-shipping amount is not placed, and the task says nothing could be restocked.
         [Fact]
