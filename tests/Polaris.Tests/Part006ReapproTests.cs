@@ -271,6 +271,24 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
             Assert.Equal(2L, j3.Transfere(2, 1, j3.S));
         }
 
+        // Special depot: store 0's depot (magasin.code_depot: store 2, not in the priorities)
+        // supplies it first, before the giving store 1; without the option store 1 does.
+        [Fact]
+        public void N2_DepotSpecial_LeDepotDuMagasinDabord()
+        {
+            foreach (bool depot in new[] { true, false })
+            {
+                var j = new Jeu(3, 1, (0, 2), (0, 0), (5, 1), (0, 0), (3, 0), (0, 0));
+                TestDb.Exec($"UPDATE magasin SET code_depot = {j.Mags[2]} WHERE no_magasin = {j.Mags[0]}");
+                var a = Arguments(j.Mag(0, true, false), j.Mag(1, false, true));
+                a.MethodeReappro = ManageReappro.MethReappro.Tra;
+                a.DepotSpecial = depot;
+                Lancer(Programme(j.Collection), a);
+                Assert.Equal(depot ? 2L : 0L, j.Transfere(2, 0, j.S));
+                Assert.Equal(depot ? 0L : 2L, j.Transfere(1, 0, j.S));
+            }
+        }
+
         // Supplier priorities: a brand with two suppliers orders from the one of highest priority;
         // with the priorities the other way round, from the other one.
         [Fact]
