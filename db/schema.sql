@@ -1006,7 +1006,6 @@ CREATE TABLE IF NOT EXISTS entremisebanque (no_entremisebanque bigint PRIMARY KE
 ALTER TABLE entremisebanque ADD COLUMN IF NOT EXISTS code_remise text, ADD COLUMN IF NOT EXISTS date timestamp,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_comptebanque bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remisebanque numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS remisebanque (no_remisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -2104,3 +2103,7 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+-- s3bon: vouchers, bank deposits, ticket-service follow-up, stores (006 MetierBon, MetierRemiseBanque,
+-- MetierSuiviService, MetierMagasin).
+-- Deposit lines moved onto their slip (MetierRemiseBanque: remisebanque.no_entremisebanque).
+ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS no_entremisebanque bigint;

@@ -587,7 +587,7 @@ namespace RepMetier
             foreach (var l in _Liees)
             {
                 string cl = l._Comportement.NomNo_Interne;
-                if (Schema != null && Schema.ExisteColonne(Table, cl) && this[cl] == null && l.IsCreation && !l.IsDeleted && l._Remplie)
+                if (Schema != null && Schema.ExisteColonne(Table, cl) && this[cl] == null && l.IsCreation && !l.IsDeleted && (l._Remplie || l._AutoCalculs.Count > 0))
                 {
                     Champs.RemoveAll(f => f.Name == cl);
                     Champs.Add(new MagicField(cl, "", l.MagicNumber));

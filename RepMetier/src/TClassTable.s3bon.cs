@@ -31,7 +31,8 @@ namespace RepMetier
                 string cl = l._Comportement.NomNo_Interne;
                 bool portee = schema != null && schema.ExisteColonne(Table, cl) && !schema.ExisteColonne(l.Table, _Comportement.NomNo_Interne);
                 if (!portee || l.IsDeleted) continue;
-                if (!l.IsCreation) l.CloneNew();
+                // A new copy at each call (copies made one after the other before any is written).
+                l.CloneNew();
                 l.OublieCalculs();
                 l._Remplie = true;
                 _Valeurs.Remove(cl);

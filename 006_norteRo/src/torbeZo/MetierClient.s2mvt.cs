@@ -15,12 +15,16 @@ namespace torbeZo
         /// (stored in membre.ident as "prefix-reference", the prefix of the partner's settings).
         /// </summary>
         [Description("Client identifié par son numéro ou par votre référence")]
-        public class WebConnectClientMinimal
+        public class WebConnectClientMinimal : RepGestionSQL.AutoSql.IAutoSql
         {
+            // (s3bon) Read as the customer of a voucher (MetierBon.WebConnectBonClient): the
+            // reference is membre.ident without the partner's prefix (macro @@prefixKey).
             [Description("Numéro du client")]
+            [RepGestionSQL.AutoSql.AutoSql("{membre}.no_membre", "Numéro du client")]
             public long? NoMembre;
 
             [Description("Votre référence du client")]
+            [RepGestionSQL.AutoSql.AutoSql("(CASE WHEN '@@prefixKey' = '' THEN {membre}.ident WHEN SUBSTRING({membre}.ident, 1, LENGTH('@@prefixKey' || '-')) = '@@prefixKey' || '-' THEN SUBSTRING({membre}.ident, LENGTH('@@prefixKey' || '-') + 1) END)", "Votre référence du client")]
             public string RefExt;
 
             /// <summary>
