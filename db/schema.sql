@@ -2107,3 +2107,11 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- MetierSuiviService, MetierMagasin).
 -- Deposit lines moved onto their slip (MetierRemiseBanque: remisebanque.no_entremisebanque).
 ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS no_entremisebanque bigint;
+-- ISO 3166-1 codes of a country (MetierPays, MetierMagasin.IsAlgerie).
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS codeiso3166n1 smallint, ADD COLUMN IF NOT EXISTS codeiso3166a2 text,
+  ADD COLUMN IF NOT EXISTS codeiso3166a3 text;
+-- Parameter values per store and profile (quarantined with their store, MetierMagasin.InstructionDelete).
+CREATE TABLE IF NOT EXISTS params_magasin_profil (no_params_magasin_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
+  ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();

@@ -76,6 +76,7 @@ namespace RepGestionSQL
     {
         Query,
         Scalar,
-        NonQuery
+        NonQuery,
+        SYNC = Scalar
     }
 }

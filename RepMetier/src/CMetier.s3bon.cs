@@ -9,6 +9,21 @@ namespace RepMetier
         /// </summary>
         public bool ActiveAutoStepIndex { get; set; } = true;
 
+        /// <summary>
+        /// (s3bon) Adds a business plug-in to the object; called before the rows are built
+        /// (NewMetier), the plug-in then sees them built.
+        /// </summary>
+        public void AddPlugin(PluginMetier Plugin)
+        {
+            if (Plugin != null && !_PluginMetiers.Contains(Plugin)) _PluginMetiers.Add(Plugin);
+        }
+
+        public partial class ContexteCMetier
+        {
+            /// <summary>(s3bon) Context of rows read apart from any business object (lists).</summary>
+            public ContexteCMetier() : this(null) { }
+        }
+
         /// <summary>(s3bon) One item made in the current step of the progress, when there is one.</summary>
         void AvanceEtape(RepGestionBase.ContexteMetier ContexteMetier)
         {

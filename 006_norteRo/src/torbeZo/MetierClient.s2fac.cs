@@ -27,6 +27,8 @@ LEFT JOIN adresses AS a ON (a.no_adresses = fc.no_adresses) ";
                     for (int i = 0; i < r.DataReader.FieldCount; i++)
                         c._Lu[r.DataReader.GetName(i)] = r.DataReader.IsDBNull(i) ? null : r.DataReader.GetValue(i);
             }, Valeur);
+            // (s3bon) The member's row too, for the getters of MetierMembre (name, phones, mail).
+            if (c._Lu.TryGetValue("no_membre", out object no) && no != null) c.Load(Contexte, new RepMetier.ChampWhere("membre", "membre.no_membre = " + Convert.ToInt64(no)));
             return c;
         }
 
