@@ -29,9 +29,10 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// True when the row has its key (read from the base, or key given).
+        /// True when the row has its key (read from the base, or key given). A new row whose key was
+        /// just allotted by the save in progress (not yet committed) has none yet.
         /// </summary>
-        public bool IsPrimaryKey => this[_Comportement.NomNo_Interne] != null || MagicNumber.IsAlloue;
+        public bool IsPrimaryKey => this[_Comportement.NomNo_Interne] != null || (MagicNumber.IsAlloue && !IsCreation);
 
         /// <summary>
         /// Raised when the instructions of a save are built, with the whole list (the handler may

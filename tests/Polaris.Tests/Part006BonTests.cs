@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using norteRo.Metier.BaseSetup;
 using norteRo.Metier.Vente;
 using RepGestionBase;
 using RepMetier;
@@ -220,6 +221,179 @@ INSERT INTO membre (no_membre, nom, prenom, no_familleclient, quarantaine) VALUE
                 Assert.Equal(new[] { 1, 2 }, Assert.Throws<CheckDataException>(() => remise.Sauvegarde(ctx)).Erreurs);
             }
             Assert.Null(TestDb.Scalar($"SELECT no_entremisebanque FROM remisebanque WHERE no_remisebanque = {K(24)}"));
+        }
+
+        /// <summary>A company (with its SIRET), a currency and a country, the defaults of a new store.</summary>
+        static Action<IParamsValues> Referentiel(int Base)
+        {
+            TestDb.Exec($@"INSERT INTO societe (no_societe, nom, siret) VALUES ({K(Base)}, 'Société {Base}', '11122233300012');
+INSERT INTO monnaies (no_monnaies, nom, symbole) VALUES ({K(Base + 1)}, 'Euro', '€');
+INSERT INTO pays (no_pays, pays, codeiso) VALUES ({K(Base + 2)}, 'France', 'fr-fr');
+INSERT INTO magasin (no_magasin, code_magasin, nom, no_societe, no_monnaies, no_pays, ordermagasin) VALUES ({K(Base + 3)}, {Base + 600}, 'dépôt {Base}', {K(Base)}, {K(Base + 1)}, {K(Base + 2)}, 0);");
+            return p =>
+            {
+                p.SetValue("ParamsPaysDefaut", K(Base + 2).ToString());
+                p.SetValue("ParamsMonnaieDefaut", K(Base + 1).ToString());
+                p.SetValue("ParamsSocieteDefaut", K(Base).ToString());
+                p.SetValue("ParamsDepotDefaut", K(Base + 3).ToString());
+            };
+        }
+
+        // N15: a store is created with the next code and the defaults of the station, saved (last
+        // in the display order, with its company's name and currency symbol), read back, renamed,
+        // then deleted (quarantined with its parameters).
+        [Fact]
+        public void N15_Magasin_CreeReluModifieSupprime()
+        {
+            var defauts = Referentiel(40);
+            long no;
+            using (var ctx = Contexte(defauts))
+            {
+                short suivant = (short)(Convert.ToInt16(TestDb.Scalar("SELECT max(code_magasin) FROM magasin")) + 1);
+                var m = MetierMagasin.CreateMetierMagasin(ctx);
+                Assert.Equal(suivant, m.GetMagasinCodeMagasin());
+                m.SetMagasinNom(" Boutique N15 ");
+                m.SetMagasinVille("Lyon");
+                // Saved and read back, as the store screen shows it (flags take the base's defaults).
+                m.Sauvegarde(ctx, true);
+                no = Convert.ToInt64(TestDb.Scalar($"SELECT no_magasin FROM magasin WHERE code_magasin = {suivant}"));
+                Assert.Equal("boutique n15|Société 40|€|" + K(43) + "|127", TestDb.Scalar($"SELECT nom || '|' || t_nomsociete || '|' || t_symbole || '|' || code_depot || '|' || jourouverture FROM magasin WHERE no_magasin = {no}"));
+                Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM magasin WHERE no_magasin <> {no} AND ordermagasin >= (SELECT ordermagasin FROM magasin WHERE no_magasin = {no})")));
+
+                var relu = MetierMagasin.LoadFromMagasin(ctx, no);
+                Assert.Equal("lyon", relu.GetMagasinVille());
+                Assert.Equal("Société 40", relu.GetMagasinSociete());
+                relu.SetMagasinNom("Renommée");
+                relu.Sauvegarde(ctx);
+                TestDb.Exec($"INSERT INTO params_magasin (no_params_magasin, no_magasin, params_key, params_value) VALUES ({K(44)}, {no}, 'paramsavoirsjour', '12')");
+                ctx.SendToReplicateur(relu.InstructionDelete(no.ToString(), RepCommon.TypeQuarantaine.Utilisateur));
+            }
+            Assert.Equal("renommée", TestDb.Scalar($"SELECT nom FROM magasin WHERE no_magasin = {no}"));
+            Assert.NotEqual(0, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM magasin WHERE no_magasin = {no}")));
+            Assert.NotEqual(0, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM params_magasin WHERE no_params_magasin = {K(44)}")));
+        }
+
+        // N15 rules: a store without name (1), its own depot (7), a SIRET that is not of its
+        // company (8) is refused; a code outside 0-10000 is refused at once.
+        [Fact]
+        public void N15_Magasin_Controles()
+        {
+            var defauts = Referentiel(50);
+            using (var ctx = Contexte(defauts))
+            {
+                var m = MetierMagasin.LoadFromMagasin(ctx, K(53));
+                m.SetMagasinNom("");
+                m.SetMagasinNoMagasinDepot(K(53));
+                m.Siret = "99999999900012";
+                Assert.Equal(new[] { 1, 8, 7 }, m.ListCheckData(ctx));
+                m.SetMagasinNom("dépôt");
+                m.SetMagasinNoMagasinDepot(null);
+                m.Siret = "11122233300012";
+                Assert.Empty(m.ListCheckData(ctx));
+
+                var nouveau = MetierMagasin.CreateMetierMagasin(ctx);
+                var e = Assert.Throws<logger.UEG_Exception>(() => nouveau.SetMagasinCodeMagasin(10001));
+                Assert.Contains("[" + (int)logger.TypeErreur.DonneeInvalide + "]", e.Message);
+            }
+        }
+
+        // N15: a store made from a copy of another one takes its parameters (those kept per store
+        // in the parameter set) with a code of its own; the source keeps its own.
+        [Fact]
+        public void N15_Magasin_CopieAvecSesParametres()
+        {
+            var defauts = Referentiel(60);
+            TestDb.Exec($"INSERT INTO params_magasin (no_params_magasin, no_magasin, params_key, params_value) VALUES ({K(64)}, {K(63)}, 'paramsavoirsjour', '21'), ({K(65)}, {K(63)}, 'inconnu', 'x')");
+            var set = new ParamsSet();
+            set.AddParam(new Param("ParamsAvoirs", "ParamsAvoirsJour", "Nombre de jours de validité", ParamType.Int, 30, ParamLocation.magasin, ""));
+            set.AddParam(new Param("OptionsListes", "ADispo", "Gestion de la disponibilité", ParamType.Boolean, true, ParamLocation.poste, ""));
+            long no;
+            using (var ctx = Contexte(defauts))
+            {
+                var copie = MetierMagasin.CloneFromMagasin(ctx, K(63).ToString(), null, IOLicence.IOLicence.NonLicencie(), set);
+                copie.SetMagasinNom("copie 60");
+                copie.Sauvegarde(ctx);
+                no = Convert.ToInt64(TestDb.Scalar("SELECT no_magasin FROM magasin WHERE nom = 'copie 60'"));
+            }
+            Assert.NotEqual(K(63), no);
+            Assert.Equal("paramsavoirsjour=21", TestDb.Scalar($"SELECT string_agg(params_key || '=' || params_value, ',') FROM params_magasin WHERE no_magasin = {no}"));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM params_magasin WHERE no_magasin = {K(63)}")));
+        }
+
+        // N20: ticket service follow-up: the save that records the return of the item tells the
+        // customer (service set to e-mail) through the mail server: subject with the store and
+        // the service, the service's message merged for the customer.
+        [Fact]
+        public void N20_SuiviService_RetourPrevientLeClient()
+        {
+            var defauts = Referentiel(70);
+            string boite = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "polaris-smtp-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(boite);
+            var smtp = Part006TachesTestsStubs.Start("smtp_server.py", boite, out string url);
+            Environment.SetEnvironmentVariable("POLARIS_SMTP_HOST", "127.0.0.1");
+            Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", new Uri(url).Port.ToString());
+            try
+            {
+                TestDb.Exec($"INSERT INTO membre (no_membre, nom, prenom, mail, quarantaine) VALUES ({K(74)}, 'N20', 'Irène', 'irene@exemple.fr', 0)");
+                long noSuivi;
+                using (var ctx = Contexte(defauts))
+                {
+                    var service = new MetierTicketService();
+                    service.SetTicketServiceLibelle("Retouche");
+                    service.SetTicketServiceNoCritMod(16384);
+                    service.InfoService.Suivi = true;
+                    service.InfoService.Email = true;
+                    service.InfoService.SmsMessage = "Bonjour #Prenom#, votre retouche est prête";
+                    service.SauveXML();
+                    service.Sauvegarde(ctx);
+
+                    var suivi = new MetierSuiviService();
+                    suivi.SetTSSuivieNoMembre(K(74));
+                    suivi.SetTSSuivieNoMagasin(K(73));
+                    suivi.SetTSSuivieNoTSParams(service.GetTicketServiceNoTSParams());
+                    suivi.SetTSSuivieNoteClient("ourlet");
+                    suivi.Sauvegarde(ctx);
+                    noSuivi = suivi.GetTSSuivieNoTSSuivis();
+                    Assert.Empty(System.IO.Directory.GetFiles(boite));
+
+                    MetierSuiviService.ChangeEtat(ctx, noSuivi, dateretour: DateTime.Today);
+                }
+                var mails = System.IO.Directory.GetFiles(boite, "*.eml");
+                Assert.Single(mails);
+                string texte = System.IO.File.ReadAllText(mails[0]);
+                Assert.Contains("irene@exemple.fr", texte);
+                Assert.Contains("Irène, votre retouche est prête", DecodeMail(texte));
+                Assert.Contains("[DÉPÔT 70] Intervention(RETOUCHE)", DecodeMail(texte));
+
+                Assert.Equal(DateTime.Today, Convert.ToDateTime(TestDb.Scalar($"SELECT dateretour FROM ts_suivis WHERE no_ts_suivis = {noSuivi}")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("POLARIS_SMTP_HOST", null);
+                Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", null);
+                smtp.Kill();
+            }
+        }
+
+        /// <summary>The message as read: headers and body decoded (RFC 2047 words, base64/quoted-printable parts).</summary>
+        static string DecodeMail(string Eml)
+        {
+            var m = new System.Text.StringBuilder();
+            foreach (System.Text.RegularExpressions.Match w in System.Text.RegularExpressions.Regex.Matches(Eml, @"=\?utf-8\?([BQ])\?([^?]*)\?=", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+            {
+                string v = w.Groups[2].Value;
+                if (w.Groups[1].Value.ToUpper() == "B") { m.Append(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(v))); continue; }
+                var octets = new List<byte>();
+                for (int i = 0; i < v.Length; i++)
+                    if (v[i] == '=' && i + 2 < v.Length) { octets.Add(Convert.ToByte(v.Substring(i + 1, 2), 16)); i += 2; }
+                    else octets.Add((byte)(v[i] == '_' ? ' ' : v[i]));
+                m.Append(System.Text.Encoding.UTF8.GetString(octets.ToArray()));
+            }
+            int corps = Eml.IndexOf("\r\n\r\n");
+            string body = corps < 0 ? "" : Eml.Substring(corps + 4).Trim();
+            try { m.Append(" ").Append(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(body.Replace("\r\n", "")))); }
+            catch (FormatException) { m.Append(" ").Append(body); }
+            return m.ToString();
         }
     }
 }
