@@ -2115,3 +2115,47 @@ CREATE TABLE IF NOT EXISTS params_magasin_profil (no_params_magasin_profil bigin
 ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
   ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+-- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS actioncarte integer NOT NULL DEFAULT 0;
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS optionfidelite text;
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS optionpoint text;
+ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS magasins text NOT NULL DEFAULT '';
+CREATE TABLE IF NOT EXISTS typecartecadeau (no_typecartecadeau bigint PRIMARY KEY);
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS no_typecarte bigint;
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS point integer NOT NULL DEFAULT 0;
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS montant numeric(15,4);
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS pourcentage numeric(9,4);
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS cheque boolean NOT NULL DEFAULT false;
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS libelle text;
+ALTER TABLE typecartecadeau ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS rechargeable boolean NOT NULL DEFAULT false;
+ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS valeurmax boolean NOT NULL DEFAULT false;
+ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS maxvalue numeric(15,4) NOT NULL DEFAULT 0;
+
+-- s3mvt: stock counts, barcode batches and scan sessions (006 MetierInventaire, MetierBarre, MetierMvt.EntTraBar/TraCode)
+-- Scanned codes of a count file: kept codes (maj = OpMaj.Conservation) are skipped by MAJINVBAR unless forced.
+ALTER TABLE invcode ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0;
+-- A count line is keyed by its article and the store of its count, a counted colour by the colour
+-- and its count (MetierInventaire upserts and deletes them by these pairs).
+DO $$ BEGIN
+  IF NOT EXISTS (SELECT 1 FROM information_schema.key_column_usage WHERE table_name = 'invnewarticle' AND column_name = 'no_article' AND constraint_name LIKE '%pkey') THEN
+    ALTER TABLE invnewarticle DROP CONSTRAINT IF EXISTS invnewarticle_pkey;
+    ALTER TABLE invnewarticle ADD PRIMARY KEY (no_article, no_invmagasin);
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM information_schema.key_column_usage WHERE table_name = 'invnewcritmod' AND column_name = 'no_critmod' AND constraint_name LIKE '%pkey') THEN
+    ALTER TABLE invnewcritmod DROP CONSTRAINT IF EXISTS invnewcritmod_pkey;
+    ALTER TABLE invnewcritmod ADD PRIMARY KEY (no_critmod, no_invent);
+  END IF;
+END $$;
+-- s3dev: 009 price labels (EltronBon.LoadData reads the short classification of a model from the
+-- end of its chain: class, sector, type), 014 barcode terminals.
+-- The short labels (libellecourt, else libelle) of a classification and of its parents, from the
+-- top level down to it; empty for none.
+CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUAGE sql STABLE AS $$
+  WITH RECURSIVE ch(no_classification, no_classificationlien, lib, n) AS (
+    SELECT no_classification, no_classificationlien, COALESCE(NULLIF(libellecourt, ''), libelle, ''), 0 FROM classification WHERE no_classification = $1
+    UNION ALL
+    SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
+      FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
+  SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
