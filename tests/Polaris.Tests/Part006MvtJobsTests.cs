@@ -29,9 +29,12 @@ namespace Polaris.Tests
         /// As the program: the loader hands PluginTraitementsStock its parameters (its tasks and
         /// treatments are offered then), the filter categories are built.
         /// </summary>
-        static RepEnvironment Programme()
+        static RepEnvironment Programme(Dictionary<string, string> Reglages = null)
         {
-            var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0, IOLicence = IOLicence.IOLicence.NonLicencie() };
+            var valeurs = new ParamsValues(new ParamsSet());
+            if (Reglages != null)
+                valeurs.SetStored(Reglages);
+            var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0, IOLicence = IOLicence.IOLicence.NonLicencie() };
             RepEnvironment.Current = env;
             var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
             if (traitements == null)
@@ -235,6 +238,83 @@ namespace Polaris.Tests
             }
             Assert.Equal((int)InventaireStates.Valide, Convert.ToInt32(TestDb.Scalar($"SELECT state FROM invent WHERE no_invent = {inv}")));
             Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {entmvt}")));
+        }
+            /// <summary>Transfers are entered as direct transfers (the default of the stock plug-in).</summary>
+        static RepEnvironment ProgrammeTransferts() => Programme(new Dictionary<string, string> { { "OptionsPolitiqueDeSaisie", ((int)MetierMvt.PolitiqueDeSaisie.TransfertDirect).ToString() } });
+
+        /// <summary>A second store (receiving), returns its number.</summary>
+        static long Magasin(string Nom)
+        {
+            long mag = NouveauNo();
+            TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, t_nomsociete, no_monnaies) VALUES ({mag}, {mag / 16384 % 30000}, '{Nom}', 'Lyon', 'Societe', 16384)");
+            return mag;
+        }
+
+        /// <summary>
+        /// A barcode transfer batch as the handheld download writes it (ComPortable, file type 1):
+        /// the header with its first code, then the other codes on the header number returned.
+        /// </summary>
+        static long LotTransfert(ContexteMetier ctx, Stock s, long MagR, params (string Code, int Qte)[] Codes)
+        {
+            var ins = new RepGestionBase.Replication.Instructions();
+            ins.Add(MetierMvt.EntTraBar("Lot terminal", s.Collection.ToString(), DateTime.Now, 1.0m, MetierMvt.TypeUniversalMvt.EmissionTra, Codes[0].Code, Codes[0].Qte, s.Mag.ToString(), MagR.ToString()));
+            string no = ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.Higher, RepCommon.Constantes.JobTypes.PDA_IMPORT_INVBAR).ReturnNo_Interne("enttrabar");
+            ins.Clear();
+            foreach (var c in Codes.Skip(1))
+                ins.Add(MetierMvt.TraCode(c.Code, c.Qte, s.Mag.ToString(), MagR.ToString(), no));
+            if (ins.Count > 0)
+                ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.Higher, RepCommon.Constantes.JobTypes.PDA_IMPORT_INVBAR);
+            return Convert.ToInt64(no);
+        }
+
+        // N25: a barcode transfer batch downloaded from a handheld terminal becomes a transfer
+        // from its sending store to its receiving store (emission and reception, the scanned
+        // quantities per size); its codes and the batch are marked done; an unknown barcode is
+        // reported and left out.
+        [Fact]
+        public void N25_LotDeCodesBarres_DevientUnTransfert()
+        {
+            var env = ProgrammeTransferts();
+            var s = new Stock();
+            long magR = Magasin("Reception");
+            using (var ctx = Contexte(env))
+            {
+                long lot = LotTransfert(ctx, s, magR, (s.Code(s.T1), 3), (s.Code(s.T2), 1), ("888888", 2));
+
+                var mouvements = new List<long>();
+                var log = MetierMvt.MiseTransfertBarre(ctx, lot.ToString(), false, mouvements);
+
+                Assert.Contains("888888", log.ToString());
+                // The store movements written come back to the caller.
+                Assert.Contains(Compte($"SELECT no_mvtmagasin FROM mvtmagasin WHERE no_magasin = {s.Mag} AND no_magasinlien = {magR}"), mouvements);
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {s.Mag} AND no_magasinlien = {magR} AND typeent = 64"));
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {magR} AND no_magasinlien = {s.Mag} AND typeent = 128"));
+                Assert.Equal(3L, Compte($"SELECT sum(d.qt_cde) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {s.Mag} AND d.no_article = {s.ArtS}"));
+                Assert.Equal(1L, Compte($"SELECT sum(d.qt_cde) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {s.Mag} AND d.no_article = {s.ArtM}"));
+                Assert.Equal(2L, Compte($"SELECT count(*) FROM tracode WHERE no_enttrabar = {lot} AND maj = 2 AND qte_m = qte_d"));
+                Assert.Equal(2L, Compte($"SELECT maj FROM enttrabar WHERE no_enttrabar = {lot}"));
+                Assert.Equal(1L, Compte($"SELECT quarantaine FROM enttrabar WHERE no_enttrabar = {lot}"));
+            }
+        }
+
+        // N25 rule: a batch with only unknown barcodes writes no movement and leaves the batch
+        // to be done.
+        [Fact]
+        public void N25_LotSansCodeConnu_RienNestEcrit()
+        {
+            var env = ProgrammeTransferts();
+            var s = new Stock();
+            long magR = Magasin("Reception");
+            using (var ctx = Contexte(env))
+            {
+                long lot = LotTransfert(ctx, s, magR, ("777777", 2));
+
+                var log = MetierMvt.MiseTransfertBarre(ctx, lot.ToString(), false, new List<long>());
+
+                Assert.Contains("777777", log.ToString());
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin IN ({s.Mag}, {magR})"));
+                Assert.Equal(0L, Compte($"SELECT quarantaine FROM enttrabar WHERE no_enttrabar = {lot}"));
+            }
         }
     }
 }
