@@ -79,7 +79,7 @@ namespace Polaris.Tests
                 {
                     long code = NouveauNo();
                     TestDb.Exec($"INSERT INTO code (no_code, code, type) VALUES ({code}, '{Code(t)}', 0)");
-                    TestDb.Exec($"INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES ({NouveauNo()}, {code}, {Critmod}, {t})");
+                    TestDb.Exec($"INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille, no_dispotaille) VALUES ({NouveauNo()}, {code}, {Critmod}, {t}, {t + 1})");
                 }
             }
 
@@ -315,6 +315,135 @@ namespace Polaris.Tests
                 Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin IN ({s.Mag}, {magR})"));
                 Assert.Equal(0L, Compte($"SELECT quarantaine FROM enttrabar WHERE no_enttrabar = {lot}"));
             }
+        }
+            /// <summary>
+        /// The session the web-service host keeps for a handheld (keyed data), as the scan
+        /// services receive it.
+        /// </summary>
+        sealed class SessionTerminal : norteRo.Metier.IWebServiceSession
+        {
+            readonly Dictionary<string, object> _Donnees = new Dictionary<string, object>();
+            public string GetUnifiedID() => "terminal-1";
+            public string NoProfil => "16384";
+            public HashSet<string> GrantedApi { get; } = new HashSet<string>();
+            public RepGestionSQL.ServerSide.Rights Rights => null;
+            public T GetData<T>(string key, T defaultValue = default(T)) => _Donnees.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
+            public T GetMandatoryData<T>(string key) => (T)_Donnees[key];
+            public void SetData(string key, object data) { if (data == null) _Donnees.Remove(key); else _Donnees[key] = data; }
+            public void SetData<T>(string key, T data) => SetData(key, (object)data);
+            public string SessionName { get; set; }
+            public void Close() { }
+            public void Dispose() { }
+        }
+
+        static ContexteReplicateur ContexteApi(RepEnvironment env) => new ContexteReplicateur(new ProgressTraitment(), env);
+
+        /// <summary>A barcode entry of the store of the given type, saved; returns its number.</summary>
+        static long Saisie(ContexteMetier ctx, Stock s, norteRo.Metier.Mouvement.Barre.MetierBarre.TypeBarres Type, long? MagLien = null)
+        {
+            var b = new norteRo.Metier.Mouvement.Barre.MetierBarre();
+            b.TypeEnt = Type;
+            b.NoMagasin = s.Mag;
+            if (MagLien != null) b.NoMagasinlien = MagLien;
+            b.Libelle = "Saisie terminal";
+            b.Sauvegarde(ctx, true);
+            return b.NoBarreEnt.Value;
+        }
+
+        /// <summary>The codes read by the terminal added to the entry, as the OPN download does.</summary>
+        static void Scanner(ContexteMetier ctx, long NoBarreEnt, params (string Code, int Qte)[] Codes)
+        {
+            var b = norteRo.Metier.Mouvement.Barre.MetierBarre.LoadFromBarreEnt(ctx, NoBarreEnt);
+            foreach (var c in Codes)
+                b.AddBarre(ctx, new norteRo.Metier.Mouvement.Barre.MetierBarre.BarreCode { Code = c.Code, Qte = c.Qte });
+        }
+
+        // N29 (scan session, adjustment): codes read on a terminal into an adjustment entry, then
+        // the entry updated through the API: a closed stock adjustment of the store with the
+        // scanned quantities; the codes keep what was posted.
+        [Fact]
+        public void N29_SaisieAjustement_MiseAJourParLApi()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long no;
+            using (var ctx = Contexte(env))
+            {
+                no = Saisie(ctx, s, norteRo.Metier.Mouvement.Barre.MetierBarre.TypeBarres.Ajutement);
+                Scanner(ctx, no, (s.Code(s.T1), 2), (s.Code(s.T2), 1));
+            }
+            Assert.Equal(2L, Compte($"SELECT count(*) FROM barrecode WHERE no_barreent = {no}"));
+
+            using (var api = ContexteApi(env))
+                norteRo.Metier.Mouvement.Barre.MetierBarre.MajApi(api, new SessionTerminal(), no);
+
+            long ent = Compte($"SELECT max(e.no_entmvt) FROM entmvt AS e JOIN ligmvt AS l USING(no_entmvt) WHERE e.no_magasin = {s.Mag}");
+            Assert.Equal((int)RepCommon.TypeMvt.Ajustement, Convert.ToInt32(TestDb.Scalar($"SELECT flag_type FROM entmvt WHERE no_entmvt = {ent}")));
+            Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {ent}")));
+            Assert.Equal(2L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {ent} AND d.no_article = {s.ArtS}"));
+            Assert.Equal(1L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {ent} AND d.no_article = {s.ArtM}"));
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM barrecode WHERE no_barreent = {no} AND qte <> qtemaj"));
+        }
+
+        // N29 rule: a size set by the terminal (SetBarreCode) keeps one line per size: the newest
+        // line takes the quantity, the others are zeroed; a code of no size changes nothing.
+        [Fact]
+        public void N29_QuantiteParTaille_UneLigneParTaille()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long no;
+            using (var ctx = Contexte(env))
+            {
+                no = Saisie(ctx, s, norteRo.Metier.Mouvement.Barre.MetierBarre.TypeBarres.Ajutement);
+                Scanner(ctx, no, (s.Code(s.T1), 2), (s.Code(s.T1), 3));
+            }
+            using (var api = ContexteApi(env))
+            {
+                norteRo.Metier.Mouvement.Barre.MetierBarre.SetBarreCode(api, new SessionTerminal(), no.ToString(), s.Code(s.T1), 4);
+                norteRo.Metier.Mouvement.Barre.MetierBarre.SetBarreCode(api, new SessionTerminal(), no.ToString(), "0000424242", 9);
+            }
+            Assert.Equal(4L, Compte($"SELECT sum(qte) FROM barrecode WHERE no_barreent = {no}"));
+            Assert.Equal(1L, Compte($"SELECT count(*) FROM barrecode WHERE no_barreent = {no} AND qte <> 0"));
+            Assert.Equal(2L, Compte($"SELECT count(*) FROM barrecode WHERE no_barreent = {no}"));
+        }
+
+        // N29 error path: the API refuses an entry that does not exist.
+        [Fact]
+        public void N29_MiseAJourParLApi_SaisieInconnue()
+        {
+            var env = Programme();
+            using (var api = ContexteApi(env))
+            {
+                var e = Assert.ThrowsAny<Exception>(() => norteRo.Metier.Mouvement.Barre.MetierBarre.MajApi(api, new SessionTerminal(), 999999L * 16384));
+                Assert.Contains((999999L * 16384).ToString(), e.Message);
+            }
+        }
+
+        // N29 (scan session, shelf prices): the handheld command "chgpv" finds the store's draft
+        // in-store movement of the day (as an earlier scan left it, with the colour's line) and
+        // puts the scanned price on the articles of the scanned colour, the quantity being their
+        // stock; closing the session closes that movement.
+        [Fact]
+        public void N29_ScanDePrixEnRayon_PuisCloture()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long brouillon = NouveauNo();
+            TestDb.Exec($"INSERT INTO entmvt (no_entmvt, code_ent, no_magasin, tag, maj, date_ent, flag_type, no_collection, entmulti, libelle, coef_pa, quarantaine, annulation) VALUES ({brouillon}, {brouillon / 16384}, {s.Mag}, 'chgpv', -1, current_date, {(int)RepCommon.TypeMvt.INVENTAIRE_EDS}, {s.Collection}, {brouillon}, 'Saisie par Rayonnage', 1, 0, false)");
+            TestDb.Exec($"INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, ligmulti) VALUES ({NouveauNo()}, {brouillon}, {s.Critmod}, {brouillon})");
+            var session = new SessionTerminal();
+            List<long> clos;
+            using (var api = ContexteApi(env))
+            {
+                norteRo.Metier.Mouvement.MetierEntrer.ScanCommandes(api, session, new[] { "chgpv", s.Code(s.T1), "19.90", s.Mag.ToString() });
+                Assert.Equal((int)RepCommon.OpMaj.Brouillon, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {brouillon}")));
+                Assert.Equal(19.90m, Convert.ToDecimal(TestDb.Scalar($"SELECT d.pv FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {brouillon} AND d.no_article = {s.ArtS}")));
+
+                clos = norteRo.Metier.Mouvement.MetierEntrer.ScanCloture(api, session, "chgpv");
+                Assert.Contains(brouillon, clos);
+            }
+            Assert.NotEqual((int)RepCommon.OpMaj.Brouillon, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {clos[0]}")));
         }
     }
 }
