@@ -40,7 +40,7 @@ namespace RepGestionBase
         }
 
         /// <summary>
-        /// La transaction en cours d'un contexte ; EvCloture est levé à sa validation ou son annulation.
+        /// La transaction en cours d'un contexte ; EvCloture est levé à sa validation.
         /// </summary>
         public partial class ContexteTransaction
         {
@@ -251,13 +251,13 @@ namespace RepGestionBase
         }
 
         /// <summary>
-        /// Annule toute la transaction en cours (sans effet hors transaction) puis lève EvCloture.
+        /// Annule toute la transaction en cours (sans effet hors transaction). EvCloture n'est pas
+        /// levé : ses abonnés (clôtures de bons, journaux) ne s'exécutent qu'à la validation.
         /// </summary>
         public virtual void RollBack()
         {
             if (_NiveauTransaction == 0) return;
             _NiveauTransaction = 0;
-            var ct = _ContexteTransaction;
             try
             {
                 _Transaction.Rollback();
@@ -269,7 +269,6 @@ namespace RepGestionBase
                 _Transaction = null;
                 _ContexteTransaction = null;
             }
-            ct?.Cloture(false);
         }
 
         /// <summary>

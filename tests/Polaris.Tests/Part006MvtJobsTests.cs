@@ -445,5 +445,105 @@ namespace Polaris.Tests
             }
             Assert.NotEqual((int)RepCommon.OpMaj.Brouillon, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {clos[0]}")));
         }
+            /// <summary>
+        /// The central data of the fixture: its brand tagged by the central server SRV, and the
+        /// GTIN (type 1) barcode of each size, which the exchanges carry; returns the GTIN of size S.
+        /// </summary>
+        static string Central(Stock s)
+        {
+            long marque = NouveauNo();
+            TestDb.Exec($"INSERT INTO marque (no_marque, libelle, tagmeta) VALUES ({marque}, 'Marque', 'srv:{marque}')");
+            TestDb.Exec($"UPDATE modele SET no_marque = {marque} WHERE no_modele = {s.Modele}");
+            foreach (long t in new[] { s.T1, s.T2 })
+            {
+                long code = NouveauNo();
+                TestDb.Exec($"INSERT INTO code (no_code, code, type) VALUES ({code}, '5{t / 16384:000000000000}', 1)");
+                TestDb.Exec($"INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille, no_dispotaille) VALUES ({NouveauNo()}, {code}, {s.Critmod}, {t}, {t + 1})");
+            }
+            return $"5{s.T1 / 16384:000000000000}";
+        }
+
+        static ralrifen_Systeme.MetaCentral.EtatServeur Serveur(params int[] CodesMagasins) => new ralrifen_Systeme.MetaCentral.EtatServeur
+        {
+            ServeurLicenceID = "SRV",
+            MetaComportement = new ralrifen_Systeme.MetaCentral.MetaComportement { Magasins = CodesMagasins.Select(c => c.ToString()).ToList() },
+        };
+
+        // N30 (stock): a central stock received for a store (by GTIN and store code) that
+        // differs from the local one is booked as a closed central-stock correction of the
+        // difference.
+        [Fact]
+        public void N30_StockCentral_CorrigeLaDifference()
+        {
+            var env = Programme();
+            var s = new Stock();
+            string gtin = Central(s);
+            var central = new norteRo.Metier.Mouvement.MetierEntrer.RefStocks { RefDateExecute = DateTime.Now.AddHours(1) };
+            central.InfStocks.Add(new norteRo.Metier.Mouvement.MetierEntrer.RefStocks.InfStock { Code = gtin, CodeMagasin = s.CodeMag, Stock = 12 });
+            using (var ctx = Contexte(env))
+                norteRo.Metier.Mouvement.MetierEntrer.RefStocks.SetStock(ctx, Serveur(s.CodeMag).MetaComportement, central);
+
+            long ent = Compte($"SELECT max(no_entmvt) FROM entmvt WHERE no_magasin = {s.Mag} AND flag_type = {(int)RepCommon.TypeMvt.MvtMetaCentral}");
+            Assert.Equal(5L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {ent} AND d.no_article = {s.ArtS}"));
+            Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {ent}")));
+        }
+
+        // N30 rule: a central stock equal to the local one books nothing.
+        [Fact]
+        public void N30_Stock_EgalRienNestCorrige()
+        {
+            var env = Programme();
+            var s = new Stock();
+            string gtin = Central(s);
+            var central = new norteRo.Metier.Mouvement.MetierEntrer.RefStocks { RefDateExecute = DateTime.Now.AddHours(1) };
+            central.InfStocks.Add(new norteRo.Metier.Mouvement.MetierEntrer.RefStocks.InfStock { Code = gtin, CodeMagasin = s.CodeMag, Stock = 7 });
+            using (var ctx = Contexte(env))
+                norteRo.Metier.Mouvement.MetierEntrer.RefStocks.SetStock(ctx, Serveur(s.CodeMag).MetaComportement, central);
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM entmvt WHERE no_magasin = {s.Mag}"));
+        }
+
+        // N30 (movements): a closed reception of an exchanged store, of the central brand, is
+        // exported with its GTIN lines and its tag; imported on another store (as the central
+        // server sends it), it becomes a closed reception carrying that tag; sent again, it is not
+        // imported twice.
+        [Fact]
+        public void N30_Mouvement_ExportePuisImporteUneFois()
+        {
+            var env = Programme();
+            var s = new Stock();
+            string gtin = Central(s);
+            long ent = NouveauNo(), lig = NouveauNo();
+            long keytlr = ent / 16384;
+            TestDb.Exec($"INSERT INTO entmvt (no_entmvt, code_ent, keytlr, no_magasin, maj, date_ent, flag_type, no_collection, entmulti, libelle, tag, coef_pa, quarantaine, annulation) VALUES ({ent}, {keytlr}, {keytlr}, {s.Mag}, 2, current_date, {(int)RepCommon.TypeMvt.Reception}, {s.Collection}, {ent}, 'Arrivage', 'ARR', 1, 0, false)");
+            TestDb.Exec($"INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, ligmulti) VALUES ({lig}, {ent}, {s.Critmod}, {lig})");
+            TestDb.Exec($"INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, qt_liv, pa, pa_hc, pv) VALUES ({NouveauNo()}, {lig}, {s.ArtS}, 4, 12, 12, 30)");
+
+            var etat = Serveur(s.CodeMag);
+            var exportes = new List<norteRo.Metier.Mouvement.MetierEntrer.Mouvement>();
+            using (var ctx = Contexte(env))
+                norteRo.Metier.Mouvement.MetierEntrer.Mouvement.ExportMouvements(ctx, etat, exportes.Add);
+
+            var mvt = exportes.Single(m => m.Keytlr == keytlr);
+            Assert.Equal(gtin, mvt.Details.Single().Code);
+            Assert.Equal(4, mvt.Details.Single().Qte);
+            Assert.Equal(ralrifen_Systeme.MetaCentral.GetTagKeyTlr(keytlr, ""), etat.TagMouvement);
+
+            // The central server sends it to another site, for its store, under its own tag.
+            long magB = Magasin("Autre site");
+            TestDb.Exec($"INSERT INTO article (no_article, no_critmod, no_libtaille, no_dispotaille, no_magasin, stock, pa, pamp, pa_hc, pva) VALUES ({NouveauNo()}, {s.Critmod}, {s.T1}, {s.T1 + 1}, {magB}, 0, 12, 12, 12, 30)");
+            mvt.CodeMagasin = magB / 16384 % 30000;
+            mvt.TagMeta = ralrifen_Systeme.MetaCentral.GetTagKeyTlr(keytlr, "SRV");
+            for (int fois = 0; fois < 2; fois++)
+            {
+                bool envoye = false;
+                using (var ctx = Contexte(env))
+                    norteRo.Metier.Mouvement.MetierEntrer.Mouvement.ImportationMouvements(ctx, Serveur((int)mvt.CodeMagasin), tag => envoye ? null : (envoye = true) ? mvt : null, code => null);
+            }
+
+            Assert.Equal(1L, Compte($"SELECT count(*) FROM entmvt WHERE no_magasin = {magB} AND tagmeta = '{mvt.TagMeta}'"));
+            long importe = Compte($"SELECT no_entmvt FROM entmvt WHERE no_magasin = {magB}");
+            Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {importe}")));
+            Assert.Equal(4L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {importe}"));
+        }
     }
 }

@@ -8,7 +8,8 @@ namespace ralrifen_Systeme
     /// Tags of the central data (MetaCentral): an object shared between sites carries in its
     /// "tagmeta" column the tag of the site (licence) that created it: "LICENCEID:no" for master
     /// data keyed by their number, "LICENCEID:Kkeytlr" for documents keyed by their keytlr.
-    /// Importing a tagged object looks it up by tag to find the local number.
+    /// Importing a tagged object looks it up by tag to find the local number. Tags are kept in
+    /// lower case (every setter of a tagmeta column lowers it), so they are built and compared so.
     /// </summary>
     public static partial class MetaCentral
     {
@@ -49,19 +50,19 @@ namespace ralrifen_Systeme
         /// <summary>Tag of an object of number No created by the site LicenceID.</summary>
         public static string GetTag(long? No, string LicenceID)
         {
-            return (LicenceID ?? "") + Separateur + No;
+            return ((LicenceID ?? "") + Separateur + No).ToLower();
         }
 
         /// <summary>Tag of a document of key Keytlr created by the site LicenceID.</summary>
         public static string GetTagKeyTlr(long Keytlr, string LicenceID)
         {
-            return (LicenceID ?? "") + Separateur + MarqueKeytlr + Keytlr;
+            return ((LicenceID ?? "") + Separateur + MarqueKeytlr + Keytlr).ToLower();
         }
 
         /// <summary>Start of every tag of the site LicenceID (for a LIKE 'start%').</summary>
         public static string GetTagLike(string LicenceID)
         {
-            return (LicenceID ?? "") + Separateur;
+            return ((LicenceID ?? "") + Separateur).ToLower();
         }
 
         /// <summary>True when the tag is set.</summary>
@@ -75,25 +76,27 @@ namespace ralrifen_Systeme
         {
             string debut = GetTagLike(LicenceID) + MarqueKeytlr;
             long keytlr;
-            if (Tag != null && Tag.StartsWith(debut) && long.TryParse(Tag.Substring(debut.Length), out keytlr))
+            if (Tag != null && Tag.StartsWith(debut, StringComparison.OrdinalIgnoreCase) && long.TryParse(Tag.Substring(debut.Length), out keytlr))
                 return keytlr;
             return null;
         }
 
         /// <summary>
-        /// Local number (no_table) of the row of Table tagged Tag; when none and Message is given,
-        /// raises Message (formatted with the tag), else null.
+        /// Local number (no_table) of the row of Table tagged Tag, else null; when a tag is given
+        /// but no row carries it and Message is given, Message (formatted with the tag) goes to the
+        /// log as a warning (every caller goes on with null: default collection, reception without
+        /// order...).
         /// </summary>
         public static long? GetNoInterne(ContexteMetier ContexteMetier, string Tag, string Table, string Message)
         {
             long? no = null;
             if (TagExiste(Tag))
             {
-                foreach (long n in ContexteMetier.SqlList<long>("SELECT no_" + Table + " FROM " + Table + " WHERE tagmeta = {0} LIMIT 1", Tag))
+                foreach (long n in ContexteMetier.SqlList<long>("SELECT no_" + Table + " FROM " + Table + " WHERE tagmeta = {0} LIMIT 1", Tag.Trim().ToLower()))
                     no = n;
             }
-            if (no == null && !string.IsNullOrEmpty(Message))
-                throw new Exception(string.Format(Message, Tag));
+            if (no == null && TagExiste(Tag) && !string.IsNullOrEmpty(Message))
+                ContexteMetier.Logs.Warning(Message, Tag);
             return no;
         }
 
@@ -108,7 +111,7 @@ namespace ralrifen_Systeme
         {
             long? max = null;
             foreach (string table in new[] { "entcde", "entmvt" })
-                foreach (string tag in ContexteMetier.SqlList<string>("SELECT tagmeta FROM " + table + " WHERE tagmeta LIKE {0}", GetTagLike(LicenceID) + MarqueKeytlr + "%"))
+                foreach (string tag in ContexteMetier.SqlList<string>("SELECT tagmeta FROM " + table + " WHERE tagmeta LIKE {0}", (GetTagLike(LicenceID) + MarqueKeytlr).ToLower() + "%"))
                 {
                     long? k = GetKeytlr(tag, LicenceID);
                     if (k.HasValue && (max == null || k > max)) max = k;
