@@ -2148,3 +2148,14 @@ CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUA
     SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
       FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
   SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
+-- Totals of a barcode entry kept by the base (t_ columns): the quantity scanned and the number of
+-- codes already posted (MetierBarre.isCloture: an entry with posted codes is closed).
+CREATE OR REPLACE FUNCTION barreent_totaux() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  UPDATE barreent SET t_qte = (SELECT COALESCE(sum(qte), 0) FROM barrecode WHERE no_barreent = barreent.no_barreent),
+    t_n_codes_maj = (SELECT count(*) FROM barrecode WHERE no_barreent = barreent.no_barreent AND qtemaj <> 0)
+  WHERE no_barreent IN (SELECT no_barreent FROM (SELECT NEW.no_barreent WHERE TG_OP <> 'DELETE' UNION SELECT OLD.no_barreent WHERE TG_OP <> 'INSERT') AS t(no_barreent));
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS barrecode_totaux ON barrecode;
+CREATE TRIGGER barrecode_totaux AFTER INSERT OR UPDATE OR DELETE ON barrecode FOR EACH ROW EXECUTE FUNCTION barreent_totaux();

@@ -239,8 +239,15 @@ namespace Polaris.Tests
             Assert.Equal((int)InventaireStates.Valide, Convert.ToInt32(TestDb.Scalar($"SELECT state FROM invent WHERE no_invent = {inv}")));
             Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {entmvt}")));
         }
-            /// <summary>Transfers are entered as direct transfers (the default of the stock plug-in).</summary>
-        static RepEnvironment ProgrammeTransferts() => Programme(new Dictionary<string, string> { { "OptionsPolitiqueDeSaisie", ((int)MetierMvt.PolitiqueDeSaisie.TransfertDirect).ToString() } });
+            /// <summary>
+        /// Transfers are entered as direct transfers, the collection of barcode entries is found
+        /// by date (the defaults of the stock plug-in).
+        /// </summary>
+        static RepEnvironment ProgrammeTransferts() => Programme(new Dictionary<string, string>
+        {
+            { "OptionsPolitiqueDeSaisie", ((int)MetierMvt.PolitiqueDeSaisie.TransfertDirect).ToString() },
+            { "AutoCollection", "true" },
+        });
 
         /// <summary>A second store (receiving), returns its number.</summary>
         static long Magasin(string Nom)
@@ -544,6 +551,47 @@ namespace Polaris.Tests
             long importe = Compte($"SELECT no_entmvt FROM entmvt WHERE no_magasin = {magB}");
             Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {importe}")));
             Assert.Equal(4L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {importe}"));
+        }
+            // N25/N29 (transfer entry): codes read on a terminal into a transfer entry of the store
+        // towards another store, updated through the API: a transfer from the entry's store to
+        // the linked store with the scanned quantities; the entry is then closed (refused again).
+        [Fact]
+        public void N29_SaisieTransfert_MiseAJourParLApi()
+        {
+            var env = ProgrammeTransferts();
+            var s = new Stock();
+            long magR = Magasin("Reception");
+            long no;
+            using (var ctx = Contexte(env))
+            {
+                no = Saisie(ctx, s, norteRo.Metier.Mouvement.Barre.MetierBarre.TypeBarres.Transfert, magR);
+                Scanner(ctx, no, (s.Code(s.T1), 2), (s.Code(s.T2), 1));
+            }
+
+            using (var api = ContexteApi(env))
+                norteRo.Metier.Mouvement.Barre.MetierBarre.MajApi(api, new SessionTerminal(), no);
+
+            Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {s.Mag} AND no_magasinlien = {magR} AND typeent = 64"));
+            Assert.Equal(2L, Compte($"SELECT sum(d.qt_cde) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {s.Mag} AND d.no_article = {s.ArtS}"));
+            Assert.Equal(3L, Compte($"SELECT sum(d.qt_cde) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {magR} AND m.typeent = 128"));
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM barrecode WHERE no_barreent = {no} AND qte <> qtemaj"));
+            using (var api = ContexteApi(env))
+                Assert.ThrowsAny<Exception>(() => norteRo.Metier.Mouvement.Barre.MetierBarre.MajApi(api, new SessionTerminal(), no));
+        }
+
+        // N29 (scan session, zoning): the handheld command "zonecritmod" sets the shelf zone of
+        // the scanned colour; an unknown barcode changes nothing.
+        [Fact]
+        public void N29_ScanDeZonage_DuneCouleur()
+        {
+            var env = Programme();
+            var s = new Stock();
+            using (var api = ContexteApi(env))
+            {
+                norteRo.Metier.Mouvement.MetierModele.ScanCommandes(api, new SessionTerminal(), new[] { "zonecritmod", "00" + s.Code(s.T2), "Allee B" });
+                norteRo.Metier.Mouvement.MetierModele.ScanCommandes(api, new SessionTerminal(), new[] { "zonecritmod", "4040404040", "Allee C" });
+            }
+            Assert.Equal("allee b", TestDb.Scalar($"SELECT zonage FROM critmod WHERE no_critmod = {s.Critmod}"));
         }
     }
 }
