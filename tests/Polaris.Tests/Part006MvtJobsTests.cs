@@ -593,5 +593,54 @@ namespace Polaris.Tests
             }
             Assert.Equal("allee b", TestDb.Scalar($"SELECT zonage FROM critmod WHERE no_critmod = {s.Critmod}"));
         }
+            // N22 (direct entry): the grid of a colour shows per store and size the barcode, the
+        // counted and computed stock; an adjustment entered on one size of the grid is booked on
+        // the count's inventory receipt and added to the computed stock of that line.
+        [Fact]
+        public void N22_SaisieDirecte_GrilleEtAjustementDuneTaille()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long inv = Preparer(env, s, "Inventaire grille");
+            long fichier = FichierScan(inv, s, (s.Code(s.T1), 5));
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, new StringWriter(), env);
+
+            using (var ctx = Contexte(env))
+            {
+                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
+                var grille = inventaire.LoadCritmod(ctx, s.Critmod.ToString(), true);
+
+                var cellule = grille.Entetes[s.Mag].Datas[1];
+                Assert.Equal(s.Code(s.T1), cellule.Code_barres);
+                Assert.Equal(5, cellule.QSI);
+                Assert.Equal(7, cellule.QSR);
+                Assert.Equal(0, cellule.QSA);
+
+                cellule.QSA = cellule.QSI - cellule.QSR;
+                inventaire.AjustementAutomatique(ctx, s.Critmod, new List<MetierInventaire.SaisieDirecteInfos> { cellule });
+                Assert.Equal(cellule.QSA, cellule.QSOA);
+            }
+            long entmvt = Compte($"SELECT no_entmvt FROM invent WHERE no_invent = {inv}");
+            Assert.Equal(-2L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {entmvt} AND d.no_article = {s.ArtS}"));
+            Assert.Equal(5L, Compte($"SELECT ia.qsr FROM invnewarticle AS ia JOIN invmagasin AS im USING(no_invmagasin) WHERE im.no_invent = {inv} AND ia.no_article = {s.ArtS}"));
+        }
+
+        // N22 (markdown): a markdown given in percent is kept on the count lines of the filtered
+        // articles as a fraction, bounded to 100 %.
+        [Fact]
+        public void N22_Decote_EnPourcentBornee()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long inv = Preparer(env, s, "Inventaire decote");
+            using (var ctx = Contexte(env))
+            {
+                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
+                inventaire.SaisieDecode(ctx, FiltreMagasin(s.Mag), 25);
+                Assert.Equal(0.25m, Convert.ToDecimal(TestDb.Scalar($"SELECT ia.decote FROM invnewarticle AS ia JOIN invmagasin AS im USING(no_invmagasin) WHERE im.no_invent = {inv} AND ia.no_article = {s.ArtS}")));
+                inventaire.SaisieDecode(ctx, FiltreMagasin(s.Mag), 150);
+                Assert.Equal(1m, Convert.ToDecimal(TestDb.Scalar($"SELECT ia.decote FROM invnewarticle AS ia JOIN invmagasin AS im USING(no_invmagasin) WHERE im.no_invent = {inv} AND ia.no_article = {s.ArtS}")));
+            }
+        }
     }
 }
