@@ -10,7 +10,11 @@ bash db/create.sh "$TESTDB" || exit 1
 export POLARIS_DB_HOST=127.0.0.1 POLARIS_DB_PORT=5432 POLARIS_DB_NAME=$TESTDB POLARIS_DB_USER=polaris POLARIS_DB_PASSWORD=polaris
 RUNNER=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 OUT=$(mktemp)
-xvfb-run -a mono "$RUNNER" tests/Polaris.Tests/bin/Polaris.Tests.dll -noshadow -parallel none 2>&1 | tee "$OUT"
+# stubs/ptymodem: the serial-terminal stand-in is a pseudo-terminal, which Mono's SerialPort cannot
+# open without it (the modem-line requests a pty refuses); preloaded into the test run only.
+PRELOAD=""
+if command -v gcc >/dev/null && gcc -shared -fPIC -O2 -o bin/ptymodem.so stubs/ptymodem/ptymodem.c -ldl; then PRELOAD="LD_PRELOAD=$PWD/bin/ptymodem.so"; fi
+xvfb-run -a env $PRELOAD mono "$RUNNER" tests/Polaris.Tests/bin/Polaris.Tests.dll -noshadow -parallel none 2>&1 | tee "$OUT"
 RC=$?
 LINE=$(grep -E 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' "$OUT" | tail -1)
 TOTAL=$(echo "$LINE" | sed -E 's/.*Total: ([0-9]+).*/\1/')

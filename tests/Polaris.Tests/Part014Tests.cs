@@ -1,0 +1,356 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using logger;
+using PlugIns;
+using Polaris;
+using RepGestionBase;
+using SaisieCodeBarres;
+using SaisieCodeBarres.Communication;
+using SaisieCodeBarres.MajBar;
+using TemplateObjet;
+using TemplateObjet.ParamsControl;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// Part 014: barcode terminals. The program runs unlicensed: the download window
+    /// (ReceptionDonnee, menu of the plug-in) closes on the licence option SaisieInventaire; the
+    /// download itself (behind that check) is tried on the stand-ins: the serial terminal on a
+    /// pseudo-terminal (stubs/serial_terminal.py, opened through stubs/ptymodem preloaded by
+    /// tests/run.sh), the Opticon library (stubs/Opticon) and the licence server (stubs/licence_server.py).
+    /// </summary>
+    [Collection("Part001")]
+    public class Part014Tests
+    {
+        static long K(int n) => 9140000000L + n * 16384L;
+        static readonly object _Sync = new object();
+        static bool _Fait;
+
+        /// <summary>The program's start (connection, user, plug-ins, parameters); two stores (941, 942).</summary>
+        static void Demarrer()
+        {
+            lock (_Sync)
+            {
+                Reglages r = Reglages.Load();
+                Demarrage.Connecter(r);
+                Demarrage.ChargerUtilisateur("admin");
+                Demarrage.ChargerPlugins(r, delegate (string nom) { });
+                EnvironnementProgramme.Preparer(Demarrage.Pool);
+                if (_Fait) return;
+                TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({K(1)}, 941, 'Terminal Lille'), ({K(2)}, 942, 'Terminal Arras')");
+                _Fait = true;
+            }
+        }
+
+        /// <summary>A context whose user parameter ParamsFiltrePort keeps every serial port but LIEN out.</summary>
+        static ContexteMetier Contexte(string Lien)
+        {
+            var valeurs = new ParamsValues(new ParamsSet());
+            valeurs.SetStored(new Dictionary<string, string>
+            {
+                ["ParamsFiltrePort"] = string.Join(";", SerialPort.GetPortNames().Where(p => p != Lien)),
+            });
+            var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0, IOLicence = RepEnvironment.Current.IOLicence };
+            // As ReceptionDonnee runs it: in a progress window's treatment (its cancel button) with
+            // its three steps (port, transfer, saving).
+            var t = new DesignProgress.Traitment();
+            t.Stats.ClearSteps();
+            t.Stats.AddStep(new ProgressStep("Initialisation", "Recherche du port de communication", false));
+            t.Stats.AddStep(new ProgressStep("Téléchargement", "Transfert de données", true));
+            t.Stats.AddStep(new ProgressStep("Enregistrement", "Enregistrement des données dans la base", true));
+            return new ContexteMetier(t, env);
+        }
+
+        static object NouveauComPortable() =>
+            Activator.CreateInstance(typeof(ReceptionDonnee).Assembly.GetType("SaisieCodeBarres.Communication.ComPortable"), true);
+
+        /// <summary>ComPortable.Comunication (internal): the download of the terminal of this kind.</summary>
+        static void Telecharger(ContexteMetier ctx, List<string> journal, ListeSaisie.ListeSaisieType? type = null)
+        {
+            object com = NouveauComPortable();
+            try
+            {
+                com.GetType().GetMethod("Comunication").Invoke(com, new object[] { ctx, TypePortableInv.OPL_97xx, null, journal, type });
+            }
+            catch (TargetInvocationException e)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+            finally
+            {
+                // The end of the progress window's treatment: its cancel watcher stops.
+                ctx.ProgressTraitment.Cancel();
+            }
+        }
+
+        /// <summary>
+        /// The serial terminal stand-in holding LIGNES, on a pseudo-terminal linked to a free
+        /// /dev/ttyUSB name; returns the process and the name.
+        /// </summary>
+        static Process Terminal(string[] Lignes, out string Lien)
+        {
+            string fichier = Path.GetTempFileName();
+            File.WriteAllLines(fichier, Lignes);
+            Lien = "/dev/ttyUSB" + new Random().Next(100, 999);
+            string racine = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
+            var p = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(racine, "stubs", "serial_terminal.py")}\" \"{fichier}\" {Lien}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            Assert.Equal("ready", p.StandardOutput.ReadLine());
+            return p;
+        }
+
+        static void Arreter(Process p, string Lien)
+        {
+            try { if (!p.HasExited) p.Kill(); } catch (InvalidOperationException) { }
+            p.WaitForExit(5000);
+            if (File.Exists(Lien)) File.Delete(Lien);
+        }
+
+        static object[] Retour(ContexteMetier ctx) => (object[])ctx.ProgressTraitment.ContextReturnData;
+
+        /// <summary>
+        /// B1: the menu entry of the plug-in opens the download window, which closes at once with
+        /// the message of the missing licence option (the program is unlicensed).
+        /// </summary>
+        [Fact]
+        public void B1_MenuEntree_ReceptionDonnee_FermeeSansLicence()
+        {
+            Demarrer();
+            var entree = new PluginInfos().Entries.OfType<VFormPluginEntry>().Single(e => e.Label.EndsWith("&Réception des données du portable"));
+            Assert.Equal(typeof(ReceptionDonnee), entree.FormType);
+            var messages = new List<string>();
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f.GetType().Name.Contains("MessageBox"))
+                    {
+                        messages.Add(f.Text + "|" + string.Join("|", f.Controls.Cast<Control>().Select(c => c.Text)));
+                        f.Close();
+                    }
+            };
+            t.Start();
+            Form fenetre = entree.Open(null);
+            try
+            {
+                Part002Tests.WaitFor(() => fenetre.IsDisposed || !fenetre.Visible, v => v);
+                Assert.True(fenetre.IsDisposed || !fenetre.Visible);
+                Assert.Contains(messages, m => m.Contains("Option indisponible"));
+            }
+            finally
+            {
+                t.Stop();
+                if (!fenetre.IsDisposed) fenetre.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// B1: a count entry downloaded from the serial terminal (block protocol): one inventory
+        /// entry header of store 941 and its codes with their quantities; the window is given the
+        /// kind and the header (ContextReturnData).
+        /// </summary>
+        [Fact]
+        public void B1_Telechargement_InventaireDuTerminal()
+        {
+            Demarrer();
+            string lien;
+            var p = Terminal(new[] { "INV2", "13/12/2031", "FRS1", "941", "3012345000017q4", "3012345000024q1" }, out lien);
+            try
+            {
+                var journal = new List<string>();
+                using (var ctx = Contexte(lien))
+                {
+                    Telecharger(ctx, journal);
+                    object[] r = Retour(ctx);
+                    Assert.Equal(0, (int)r[0]);
+                    long no = Convert.ToInt64(r[1]);
+                    Assert.Contains("Communication établie sur le port : " + lien, journal);
+                    Assert.Equal(K(1), Convert.ToInt64(TestDb.Scalar($"SELECT no_magasin FROM entinvbar WHERE no_entinvbar = {no} AND maj = 0")));
+                    Assert.Equal("3012345000017=4;3012345000024=1", TestDb.Scalar($"SELECT string_agg(code || '=' || qte_d::int, ';' ORDER BY code) FROM invcode WHERE no_entinvbar = {no}"));
+                }
+            }
+            finally { Arreter(p, lien); }
+        }
+
+        /// <summary>
+        /// B1: a transfer downloaded (after its header lines, a "dSSScDDD" line names the sending and
+        /// receiving stores):
+        /// a transfer entry from 941 to 942 with its codes.
+        /// </summary>
+        [Fact]
+        public void B1_Telechargement_Transfert()
+        {
+            Demarrer();
+            string lien;
+            var p = Terminal(new[] { "TRA2", "13/12/2031", "", "", "-", "d941c942", "3012345000017q2" }, out lien);
+            try
+            {
+                using (var ctx = Contexte(lien))
+                {
+                    Telecharger(ctx, new List<string>(), ListeSaisie.ListeSaisieType.Transfert);
+                    object[] r = Retour(ctx);
+                    Assert.Equal(1, (int)r[0]);
+                    long no = Convert.ToInt64(r[1]);
+                    Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM enttrabar WHERE no_enttrabar = {no} AND maj = 0")));
+                    Assert.Equal($"3012345000017=2 {K(1)}>{K(2)}", TestDb.Scalar($"SELECT string_agg(code || '=' || qte_d::int || ' ' || no_magasinlien || '>' || no_magasin, ';') FROM tracode WHERE no_enttrabar = {no}"));
+                }
+            }
+            finally { Arreter(p, lien); }
+        }
+
+        /// <summary>A terminal holding another kind of entry than the one asked: refused, nothing saved.</summary>
+        [Fact]
+        public void B1_FichierIncompatible_Refuse()
+        {
+            Demarrer();
+            string lien;
+            long avant = Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM entinvbar"));
+            var p = Terminal(new[] { "INV1", "13/12/2031", "FRS1", "941", "3012345000017q1" }, out lien);
+            try
+            {
+                using (var ctx = Contexte(lien))
+                {
+                    var e = Assert.Throws<UEG_Exception>(() => Telecharger(ctx, new List<string>(), ListeSaisie.ListeSaisieType.Reception));
+                    Assert.Contains("16777340", e.Message);
+                }
+            }
+            finally { Arreter(p, lien); }
+            Assert.Equal(avant, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM entinvbar")));
+        }
+
+        /// <summary>Every port filtered out by the user parameter: no port, an error.</summary>
+        [Fact]
+        public void B1_AucunPort_Erreur()
+        {
+            Demarrer();
+            var journal = new List<string>();
+            using (var ctx = Contexte(null))
+            {
+                var e = Assert.Throws<UEG_Exception>(() => Telecharger(ctx, journal));
+                Assert.Contains("16777359", e.Message);
+            }
+            Assert.Contains("Aucun port série disponible", journal);
+        }
+
+        /// <summary>
+        /// B2: the OPN-2001 import loads the Opticon library and tries the ports named COM&lt;n&gt;;
+        /// Mono on Linux names its serial ports /dev/tty*, so the scanner (COM3 of the stand-in)
+        /// is never reached: nothing is imported.
+        /// </summary>
+        [Fact]
+        public void B2_OPN2001_PortsCOMAbsents_RienImporte()
+        {
+            Demarrer();
+            string dossier = Path.Combine(Path.GetTempPath(), "polaris_opn_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dossier);
+            File.WriteAllLines(Path.Combine(dossier, "COM3.txt"), new[] { "123456", "3012345000017" });
+            Environment.SetEnvironmentVariable("POLARIS_OPN2001", dossier);
+            string ancien = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            try
+            {
+                using (var ctx = new LienSGBDM.ContexteFrontEnd(new ProgressTraitment()))
+                {
+                    string serie;
+                    object r = OPNImport(ctx, ListeSaisie.ListeSaisieType.Inventaire, out serie);
+                    Assert.Equal(false, r);
+                }
+                Assert.Equal(2, File.ReadAllLines(Path.Combine(dossier, "COM3.txt")).Length);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(ancien);
+                Environment.SetEnvironmentVariable("POLARIS_OPN2001", null);
+            }
+        }
+
+        static Type OPN => typeof(ReceptionDonnee).Assembly.GetType("SaisieCodeBarres.Communication.OPN");
+
+        static object OPNImport(LienSGBDM.ContexteFrontEnd ctx, ListeSaisie.ListeSaisieType type, out string serie)
+        {
+            object[] a = { ctx, (ListeSaisie.ListeSaisieType?)type, null, null, null };
+            object r = OPN.GetMethod("ImportFromOPN2001", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, a);
+            serie = (string)a[2];
+            return r;
+        }
+
+        static object Appel(string nom, params object[] args)
+        {
+            try { return OPN.GetMethod(nom, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args); }
+            catch (TargetInvocationException e) { throw e.InnerException; }
+        }
+
+        /// <summary>
+        /// B2/B3: the device check and the device swap go to the licence server (the stand-in,
+        /// through the setting of the licence host), which refuses: an unknown device is not
+        /// accepted, and no swap is made.
+        /// </summary>
+        [Fact]
+        public void B3_ChangementAppareil_RefuseParLeServeurDeLicences()
+        {
+            Demarrer();
+            string racine = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
+            var p = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(racine, "stubs", "licence_server.py")}\" 0")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            string ancien;
+            NetworkLayer.Utilitaires.HttpClient.Redirections.TryGetValue(NetworkLayer.Utilitaires.HttpClient.HoteLicences, out ancien);
+            try
+            {
+                string port = p.StandardOutput.ReadLine().Trim().Split(' ', ':').Last();
+                NetworkLayer.Utilitaires.HttpClient.Redirections[NetworkLayer.Utilitaires.HttpClient.HoteLicences] = "http://127.0.0.1:" + port;
+                object check = Appel("_CheckDevice", new ProgressTraitment(), "OPN-2001", "123456");
+                Assert.True(check is int && (int)check != 0);
+                bool change;
+                try { change = (bool)Appel("_ChangeDevice", new ProgressTraitment(), "OPN-2001", "111111", "123456"); }
+                catch (Exception e) when (!(e is Xunit.Sdk.XunitException)) { change = false; }
+                Assert.False(change);
+            }
+            finally
+            {
+                if (ancien == null) NetworkLayer.Utilitaires.HttpClient.Redirections.Remove(NetworkLayer.Utilitaires.HttpClient.HoteLicences);
+                else NetworkLayer.Utilitaires.HttpClient.Redirections[NetworkLayer.Utilitaires.HttpClient.HoteLicences] = ancien;
+                try { p.Kill(); } catch (InvalidOperationException) { }
+                p.WaitForExit(5000);
+            }
+        }
+
+        /// <summary>
+        /// B4: the update after a download runs the update treatment of its kind (here MAJINVBAR of
+        /// the stock plug-in on a count entry with no inventory open: it says so and changes nothing).
+        /// </summary>
+        [Fact]
+        public void B4_MiseAJour_Inventaire_TraitementMAJINVBAR()
+        {
+            Demarrer();
+            long no = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+            TestDb.Exec($"INSERT INTO entinvbar (no_entinvbar, no_magasin, libelle, maj) VALUES ({no}, {K(1)}, 'FRS1', 0); INSERT INTO invcode (no_invcode, no_entinvbar, code, qte_d) VALUES (nextval('polaris_no'), {no}, '3012345000017', 4)");
+            var maj = new MAJInventaire();
+            Assert.Equal($"{no} off", maj.Arguments(no.ToString(), false));
+            var info = maj.Executer(new ProgressTraitment(), RepEnvironment.Current, no.ToString(), false);
+            Assert.NotNull(info);
+            Assert.Same(info, maj.Resultat);
+        }
+
+        /// <summary>An update whose treatment no plug-in offers is an error.</summary>
+        [Fact]
+        public void B4_MiseAJour_TraitementInconnu_Erreur()
+        {
+            Demarrer();
+            var e = Assert.Throws<UEG_Exception>(() => new MAJChangPrix().Executer(new ProgressTraitment(), RepEnvironment.Current, "16384", false));
+            Assert.Contains("MAJPRIXBAR", e.Message);
+        }
+    }
+}
