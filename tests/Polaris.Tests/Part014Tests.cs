@@ -208,6 +208,41 @@ namespace Polaris.Tests
             finally { Arreter(p, lien); }
         }
 
+        /// <summary>
+        /// B1: a delivery (receipt entry) and a supplier return downloaded in turn: the receipt of
+        /// store 942 from supplier label "FRS2" and the return (a positive stock adjustment entry,
+        /// as the code writes it) of store 941, each with its codes.
+        /// </summary>
+        [Fact]
+        public void B1_Telechargement_ReceptionEtRetour()
+        {
+            Demarrer();
+            var attendus = new[]
+            {
+                Tuple.Create(new[] { "LIV1", "13/12/2031", "FRS2", "942", "-", "3012345000024q6" }, "entrecbar", "reccode", K(2), "3012345000024=6"),
+                Tuple.Create(new[] { "RF1", "13/12/2031", "FRS2", "941", "-", "3012345000017q3" }, "entmvtbar", "mvtcode", K(1), "3012345000017=3"),
+            };
+            int type = 2;
+            foreach (var a in attendus)
+            {
+                string lien;
+                var p = Terminal(a.Item1, out lien);
+                try
+                {
+                    using (var ctx = Contexte(lien))
+                    {
+                        Telecharger(ctx, new List<string>());
+                        object[] r = Retour(ctx);
+                        Assert.Equal(type++, (int)r[0]);
+                        long no = Convert.ToInt64(r[1]);
+                        Assert.Equal(a.Item4, Convert.ToInt64(TestDb.Scalar($"SELECT no_magasin FROM {a.Item2} WHERE no_{a.Item2} = {no} AND maj = 0 AND libelle = 'FRS2'")));
+                        Assert.Equal(a.Item5, TestDb.Scalar($"SELECT string_agg(code || '=' || qte_d::int, ';') FROM {a.Item3} WHERE no_{a.Item2} = {no}"));
+                    }
+                }
+                finally { Arreter(p, lien); }
+            }
+        }
+
         /// <summary>A terminal holding another kind of entry than the one asked: refused, nothing saved.</summary>
         [Fact]
         public void B1_FichierIncompatible_Refuse()
