@@ -13,29 +13,16 @@ using Xunit;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 012_mellaNia: the task "Exportation EDI" (M3) run by its label. Waits (in tests/pending)
-    /// for TacheCronImportationLib.cs to build (006's MetierMvt.TypeUniversalMvt); then moves into
-    /// tests/Polaris.Tests (tried with a stand-in of that enum: passes).
+    /// Part 012_mellaNia: the task "Exportation EDI" (M3) run by its label.
     /// </summary>
     public class Part012EdiTests
     {
         static long K(int n) => 120500000000L + n * 16384L;
 
-        /// <summary>The entry of PlugInfos.GetEntries for this task (same label, class and rights).</summary>
-        public class PluginEdiEssai : Plugin
-        {
-            protected override string GetName() => "essai-ralrifen-Referencier-edi";
-
-            protected override PluginEntry[] GetEntries() => new PluginEntry[]
-            {
-                new PluginCronTache("Exportation EDI", typeof(TacheCronExportEDI), "Referencier.Utilitaires.ArgsExportationEDI, Referencier", "Import - Export", CSTRights.Menu_Excel_SaisieMasse, CSTRights.Menu_Excel_SaisieMasse_AM),
-            };
-        }
-
         static RepEnvironment Programme()
         {
             if (PluginTaches.FindCronTache("Exportation EDI") == null)
-                PluginManager.Register(new PluginEdiEssai());
+                PluginManager.Register(new mellaNia.PlugInfos());
             var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
             RepEnvironment.Current = env;
             return env;
