@@ -363,20 +363,35 @@ namespace Polaris.Tests
         }
 
         /// <summary>
-        /// B4: the update after a download runs the update treatment of its kind (here MAJINVBAR of
-        /// the stock plug-in on a count entry with no inventory open: it says so and changes nothing).
+        /// B4: the update after a download runs the update treatment of its kind: for a count
+        /// entry linked to an open inventory of store 941, MAJINVBAR (stock plug-in) adds the
+        /// counted quantity of the article to the inventory, marks the code done and the entry
+        /// updated.
         /// </summary>
         [Fact]
         public void B4_MiseAJour_Inventaire_TraitementMAJINVBAR()
         {
             Demarrer();
             long no = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
-            TestDb.Exec($"INSERT INTO entinvbar (no_entinvbar, no_magasin, libelle, maj) VALUES ({no}, {K(1)}, 'FRS1', 0); INSERT INTO invcode (no_invcode, no_entinvbar, code, qte_d) VALUES (nextval('polaris_no'), {no}, '3012345000017', 4)");
+            TestDb.Exec($@"
+INSERT INTO invent (no_invent, libelle, newformat, date, state) VALUES ({K(10)}, 'Inventaire 2031', true, '2031-12-13', 0) ON CONFLICT DO NOTHING;
+INSERT INTO invmagasin (no_invmagasin, no_invent, no_magasin) VALUES ({K(11)}, {K(10)}, {K(1)}) ON CONFLICT DO NOTHING;
+INSERT INTO libtaille (no_libtaille, libelle, ordre) VALUES ({K(12)}, 'U', 1) ON CONFLICT DO NOTHING;
+INSERT INTO modele (no_modele, code_modele, libelle) VALUES ({K(13)}, 'INV14', 'Gilet') ON CONFLICT DO NOTHING;
+INSERT INTO critmod (no_critmod, no_modele, libelle) VALUES ({K(14)}, {K(13)}, 'gris') ON CONFLICT DO NOTHING;
+INSERT INTO invnewcritmod (no_invnewcritmod, no_invent, no_critmod) VALUES ({K(15)}, {K(10)}, {K(14)}) ON CONFLICT DO NOTHING;
+INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin) VALUES ({K(16)}, {K(14)}, {K(12)}, {K(1)}) ON CONFLICT DO NOTHING;
+INSERT INTO code (no_code, code, type) VALUES ({K(17)}, '3014000000019', 1) ON CONFLICT DO NOTHING;
+INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES ({K(17)}, {K(17)}, {K(14)}, {K(12)}) ON CONFLICT DO NOTHING;
+INSERT INTO entinvbar (no_entinvbar, no_magasin, no_invent, libelle, maj) VALUES ({no}, {K(1)}, {K(10)}, 'FRS1', 0);
+INSERT INTO invcode (no_invcode, no_entinvbar, code, qte_d, qte_m) VALUES (nextval('polaris_no'), {no}, '3014000000019', 4, 0);");
             var maj = new MAJInventaire();
             Assert.Equal($"{no} off", maj.Arguments(no.ToString(), false));
             var info = maj.Executer(new ProgressTraitment(), RepEnvironment.Current, no.ToString(), false);
-            Assert.NotNull(info);
             Assert.Same(info, maj.Resultat);
+            Assert.Equal(4L, Convert.ToInt64(TestDb.Scalar($"SELECT sum(qsi) FROM invnewarticle WHERE no_invmagasin = {K(11)} AND no_article = {K(16)}")));
+            Assert.Equal(4L, Convert.ToInt64(TestDb.Scalar($"SELECT qte_m FROM invcode WHERE no_entinvbar = {no}")));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT maj FROM entinvbar WHERE no_entinvbar = {no}")));
         }
 
         /// <summary>An update whose treatment no plug-in offers is an error.</summary>
