@@ -1006,7 +1006,6 @@ CREATE TABLE IF NOT EXISTS entremisebanque (no_entremisebanque bigint PRIMARY KE
 ALTER TABLE entremisebanque ADD COLUMN IF NOT EXISTS code_remise text, ADD COLUMN IF NOT EXISTS date timestamp,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS no_comptebanque bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS remisebanque numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS remisebanque (no_remisebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
@@ -2111,6 +2110,18 @@ ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
   ADD COLUMN IF NOT EXISTS erreur text;
 -- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
 ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
+-- s3bon: vouchers, bank deposits, ticket-service follow-up, stores (006 MetierBon, MetierRemiseBanque,
+-- MetierSuiviService, MetierMagasin).
+-- Deposit lines moved onto their slip (MetierRemiseBanque: remisebanque.no_entremisebanque).
+ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS no_entremisebanque bigint;
+-- ISO 3166-1 codes of a country (MetierPays, MetierMagasin.IsAlgerie).
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS codeiso3166n1 smallint, ADD COLUMN IF NOT EXISTS codeiso3166a2 text,
+  ADD COLUMN IF NOT EXISTS codeiso3166a3 text;
+-- Parameter values per store and profile (quarantined with their store, MetierMagasin.InstructionDelete).
+CREATE TABLE IF NOT EXISTS params_magasin_profil (no_params_magasin_profil bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
+  ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 -- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS actioncarte integer NOT NULL DEFAULT 0;
@@ -2256,3 +2267,14 @@ ALTER TABLE critmod ADD COLUMN IF NOT EXISTS propriete1 text,
   ADD COLUMN IF NOT EXISTS propriete38 text,
   ADD COLUMN IF NOT EXISTS propriete39 text,
   ADD COLUMN IF NOT EXISTS propriete40 text;
+-- Totals of a barcode entry kept by the base (t_ columns): the quantity scanned and the number of
+-- codes already posted (MetierBarre.isCloture: an entry with posted codes is closed).
+CREATE OR REPLACE FUNCTION barreent_totaux() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  UPDATE barreent SET t_qte = (SELECT COALESCE(sum(qte), 0) FROM barrecode WHERE no_barreent = barreent.no_barreent),
+    t_n_codes_maj = (SELECT count(*) FROM barrecode WHERE no_barreent = barreent.no_barreent AND qtemaj <> 0)
+  WHERE no_barreent IN (SELECT no_barreent FROM (SELECT NEW.no_barreent WHERE TG_OP <> 'DELETE' UNION SELECT OLD.no_barreent WHERE TG_OP <> 'INSERT') AS t(no_barreent));
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS barrecode_totaux ON barrecode;
+CREATE TRIGGER barrecode_totaux AFTER INSERT OR UPDATE OR DELETE ON barrecode FOR EACH ROW EXECUTE FUNCTION barreent_totaux();
