@@ -2104,3 +2104,7 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+
+-- s3ven: the till's sale engine (piu_Ventes MetierDebit/MetierJourneeVente): ended days, parked debits
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS terminee boolean DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS enattente boolean DEFAULT false;

@@ -24,7 +24,7 @@ namespace piu_Ventes
         }
 
         /// <summary>A line of the sale.</summary>
-        public class DetVte
+        public partial class DetVte
         {
             public long No_DetVte;
             /// <summary>Rank of the line in the sale (order it was rung up).</summary>
@@ -64,7 +64,7 @@ namespace piu_Ventes
         }
 
         /// <summary>A payment of the sale.</summary>
-        public class ModReg
+        public partial class ModReg
         {
             public long No_ModReg;
             public decimal Rg;

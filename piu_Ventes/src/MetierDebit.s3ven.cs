@@ -1,0 +1,347 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using LoadResources;
+using norteRo;
+using RepCommon;
+using RepGestionBase;
+
+namespace piu_Ventes
+{
+    /// <summary>
+    /// (s3ven) The debit while the till rings it up: articles found through QueVeuxTu and priced
+    /// from their valuation (valorisation) and the VAT of their model's tax group, payments,
+    /// totals and change due, parking (Pause) and the save of the debit with its lines, payments
+    /// and VAT table (ligvte, detvte, modreg, tvavte). The sale screen of 015 calls these members.
+    /// </summary>
+    public partial class MetierDebit
+    {
+        public partial class DetVte
+        {
+            /// <summary>The debit the line belongs to.</summary>
+            public MetierDebit MetierDebit { get; internal set; }
+            public long? No_CritMod;
+            public long? No_LibTaille;
+            /// <summary>VAT rate of the line, in percent.</summary>
+            public decimal TauxTva;
+            /// <summary>Total price typed or computed before any discount (PV x quantity).</summary>
+            public decimal PVTSaisie => PV * QT_Vte;
+            public bool Defectueux;
+
+            public object GetNoCritMod() => No_CritMod;
+            public long GetNoDetVte() => No_DetVte;
+
+            /// <summary>Takes the line out of its debit.</summary>
+            public void Remove()
+            {
+                MetierDebit?._DetVtes.Remove(this);
+                MetierDebit?.Renumerote();
+            }
+
+            /// <summary>Total price without VAT of the line.</summary>
+            public decimal PVTHT => TauxTva == 0 ? PVT : Math.Round(PVT / (1 + TauxTva / 100m), 2);
+        }
+
+        public partial class ModReg
+        {
+            public MetierDebit MetierDebit { get; internal set; }
+            public long No_Reglement;
+            public string Type_Reg = "";
+            /// <summary>The payment was accepted by the card terminal (it must be cancelled on it).</summary>
+            public bool IsVerrouTPE { get; set; }
+            /// <summary>Amount as typed (in the payment's currency).</summary>
+            public decimal RgSaisie => ValeurDevise ?? Rg;
+
+            public void SetMontant(decimal Montant) { Rg = Montant; }
+
+            /// <summary>Takes the payment out of its debit.</summary>
+            public void Remove() { MetierDebit?._ModRegs.Remove(this); }
+        }
+
+        bool _EnAttente;
+        bool _Sauvee;
+
+        /// <summary>A new debit of a sales day, for a cashier, numbered NDebit (not saved yet).</summary>
+        internal static MetierDebit Nouveau(MetierJourneeVente Journee, long NDebit, Vendeur Caissier)
+        {
+            return new MetierDebit
+            {
+                MetierJourneeVente = Journee,
+                _NDebit = NDebit,
+                _Caissier = Caissier ?? new Vendeur(),
+                _Heure = DateTime.Now,
+                _TypeDebit = TypeDebit.Vente,
+            };
+        }
+
+        /// <summary>
+        /// Takes a saved debit up on the day given: its lines and payments know their debit, their
+        /// article, VAT rate and kind of payment again. A parked debit can be changed; a finished
+        /// one cannot.
+        /// </summary>
+        internal void Reprise(MetierJourneeVente Journee, ContexteMetier ContexteMetier)
+        {
+            MetierJourneeVente = Journee;
+            var lignes = _DetVtes.ToDictionary(d => d.No_DetVte);
+            ContexteMetier.SQLReader("SELECT no_detvte, no_critmod, COALESCE(taxe1, 0), COALESCE(defectueux, false) FROM detvte WHERE no_ligvte = {0}", data =>
+            {
+                var r = data.DataReader;
+                while (r.Read())
+                {
+                    if (!lignes.TryGetValue(Convert.ToInt64(r.GetValue(0)), out DetVte d)) continue;
+                    d.No_CritMod = r.IsDBNull(1) ? (long?)null : Convert.ToInt64(r.GetValue(1));
+                    d.TauxTva = r.GetDecimal(2);
+                    d.Defectueux = Convert.ToBoolean(r.GetValue(3));
+                }
+            }, _No_LigVte);
+            var regs = _ModRegs.ToDictionary(m => m.No_ModReg);
+            ContexteMetier.SQLReader("SELECT no_modreg, no_reglement, COALESCE(type_reg, '') FROM modreg WHERE no_ligvte = {0}", data =>
+            {
+                var r = data.DataReader;
+                while (r.Read())
+                {
+                    if (!regs.TryGetValue(Convert.ToInt64(r.GetValue(0)), out ModReg m)) continue;
+                    m.No_Reglement = r.IsDBNull(1) ? 0 : Convert.ToInt64(r.GetValue(1));
+                    m.Type_Reg = r.GetString(2);
+                }
+            }, _No_LigVte);
+            foreach (var d in _DetVtes) d.MetierDebit = this;
+            foreach (var m in _ModRegs) m.MetierDebit = this;
+            _EnAttente = ContexteMetier.SqlList<bool>("SELECT COALESCE(enattente, false) FROM ligvte WHERE no_ligvte = {0}", _No_LigVte).FirstOrDefault();
+            _Sauvee = !_EnAttente;
+        }
+
+        /// <summary>The debit has never been saved (no ligvte yet).</summary>
+        public bool IsCreation() => _No_LigVte == 0;
+        /// <summary>Nothing was rung up nor paid.</summary>
+        public bool IsVide() => _DetVtes.Count == 0 && _ModRegs.Count == 0;
+        /// <summary>Something was rung up or paid and the debit is not finished.</summary>
+        public bool IsSaisie() => !IsVide() && !_Sauvee;
+        /// <summary>The debit is parked.</summary>
+        public bool IsEnAttente() => _EnAttente;
+        /// <summary>A payment was accepted by the card terminal.</summary>
+        public bool IsVerrouTPE() => _ModRegs.Any(m => m.IsVerrouTPE);
+
+        void Renumerote()
+        {
+            for (int i = 0; i < _DetVtes.Count; i++) _DetVtes[i].Ordre = i;
+            _NLigne = _DetVtes.Count;
+        }
+
+        /// <summary>
+        /// Rings up what a code stands for (barcode, model code... as QueVeuxTu reads it): the
+        /// first article found, Qte times (a return makes the quantity negative), at the price Pv
+        /// when given. An unknown code is refused.
+        /// </summary>
+        public DetVte AddDetail(ContexteMetier ContexteMetier, string Code, QueVeuxTu.TAction TAction, int Qte, decimal? Pv)
+        {
+            var q = new QueVeuxTu();
+            q.Rechercher(ContexteMetier, Code ?? "");
+            var art = q.Informations.OfType<QueVeuxTu.RetourArticle>().FirstOrDefault();
+            if (art == null)
+                throw new InvalidOperationException(LoadPack.Translate("Code inconnu : ") + Code);
+            return AddDetail(ContexteMetier, art.No_CritMod, art.No_LibTaille, art.Code, TAction | q.Action, Qte, Pv);
+        }
+
+        /// <summary>
+        /// Adds a line of an article (colour line No_Critmod, size No_LibTaille): its price is the
+        /// valuation of the article (that of the user's profile first) unless Pv is given, its VAT
+        /// the rate in force on the sales day of its model's tax group. A return (TAction.Retour)
+        /// sells a negative quantity.
+        /// </summary>
+        public DetVte AddDetail(ContexteMetier ContexteMetier, long? No_Critmod, long? No_LibTaille, string Code, QueVeuxTu.TAction Action, int Qte, decimal? Pv)
+        {
+            if (No_Critmod == null)
+                throw new InvalidOperationException(LoadPack.Translate("Article inconnu"));
+            if (_Sauvee)
+                throw new InvalidOperationException(LoadPack.Translate("Le débit est terminé"));
+            if (Qte == 0) Qte = 1;
+            if ((Action & QueVeuxTu.TAction.Retour) != 0 && Qte > 0) Qte = -Qte;
+
+            long? profil = long.TryParse(ContexteMetier.UserParams?.No_Profil, out long p) ? p : (long?)null;
+            DateTime jour = MetierJourneeVente?.GetEntVteDateVte() ?? DateTime.Today;
+            var d = new DetVte { MetierDebit = this, No_CritMod = No_Critmod, No_LibTaille = No_LibTaille, Code = Code ?? "", QT_Vte = Qte, IsCritMod = true };
+            bool trouve = false;
+            ContexteMetier.SQLReader("SELECT COALESCE(v.pvttc, 0), COALESCE(tx.taux, 0), COALESCE(tx.libelle, ''), "
+                + "TRIM(COALESCE(m.libelle, '') || ' ' || COALESCE(cr.libelle, '')), COALESCE(m.no_sous_famille, 0), COALESCE(ma.nom, ''), "
+                + "COALESCE(m.garantielegale, ''), COALESCE(m.garantiedure, ''), COALESCE(m.unite, 0), COALESCE(m.tailleenvente, 0) "
+                + "FROM critmod AS cr JOIN modele AS m ON (m.no_modele = cr.no_modele) LEFT JOIN marque AS ma ON (ma.no_marque = m.no_marque) "
+                + "LEFT JOIN LATERAL (SELECT va.pvttc FROM valorisation AS va WHERE va.no_critmod = cr.no_critmod AND va.quarantaine = 0 "
+                + "ORDER BY (va.no_profil = {1}) DESC NULLS LAST, va.no_valorisation LIMIT 1) AS v ON true "
+                + "LEFT JOIN LATERAL (SELECT tt.taux, COALESCE(t.libelle, '') AS libelle FROM taxe AS t JOIN tauxtaxe AS tt ON (tt.no_taxe = t.no_taxe AND tt.quarantaine = 0) "
+                + "WHERE t.no_groupe_taxe = m.no_groupe_taxe AND t.quarantaine = 0 AND (tt.date_debut IS NULL OR tt.date_debut <= {2}) AND (tt.date_fin IS NULL OR tt.date_fin >= {2}) "
+                + "ORDER BY t.ordre, tt.date_debut DESC NULLS LAST LIMIT 1) AS tx ON true "
+                + "WHERE cr.no_critmod = {0}", data =>
+                {
+                    var r = data.DataReader;
+                    if (!r.Read()) return;
+                    trouve = true;
+                    d.PV = r.GetDecimal(0);
+                    d.TauxTva = r.GetDecimal(1);
+                    string lib = r.GetString(2);
+                    d.CodeTva = lib != "" ? lib : d.TauxTva.ToString("0.##", CultureInfo.InvariantCulture);
+                    d.Libelle = r.GetString(3);
+                    d._No_Sous_Famille = Convert.ToInt64(r.GetValue(4));
+                    d.LibMarque = r.GetString(5);
+                    d.GarantieLegale = r.GetString(6);
+                    d.GarantieDure = r.GetString(7);
+                    d.SystemeMetrique = (SystemeMetrique)r.GetInt32(8);
+                    d.TailleEnVente = r.GetInt32(9);
+                }, No_Critmod.Value, profil, jour);
+            if (!trouve)
+                throw new InvalidOperationException(LoadPack.Translate("Article inconnu"));
+            if (Pv.HasValue) d.PV = Pv.Value;
+            d.PVT = d.PV * d.QT_Vte;
+            d.GroupeEdit = (byte)(d.QT_Vte < 0 ? 1 : 0);
+            _DetVtes.Add(d);
+            Renumerote();
+            return d;
+        }
+
+        /// <summary>
+        /// Adds a payment of a kind of payment of the day. Without an amount, the payment takes
+        /// what is left to pay; with a percentage (a discount), that share of the lines' total.
+        /// </summary>
+        public ModReg AddReglement(MetierJourneeVente.Reglement Reglement, decimal? Montant = null, decimal? Pourcentage = null)
+        {
+            if (Reglement == null) throw new ArgumentNullException(nameof(Reglement));
+            if (_Sauvee)
+                throw new InvalidOperationException(LoadPack.Translate("Le débit est terminé"));
+            decimal rg;
+            if (Pourcentage.HasValue)
+                rg = Math.Round(GetTotalDetail() * Pourcentage.Value / 100m, 2);
+            else
+                rg = Montant ?? GetTotalDetail() - GetTotalReg();
+            var m = new ModReg
+            {
+                MetierDebit = this,
+                No_Reglement = Reglement.No_Reglement,
+                Type_Reg = Reglement.Type_Reg,
+                LibelleCourtReg = Reglement.Libelle,
+                ComportementReglement = Reglement.ComportementReglement,
+                No_Monnaies = Reglement.No_Monnaies,
+                Rg = rg,
+            };
+            _ModRegs.Add(m);
+            return m;
+        }
+
+        /// <summary>Total of the lines.</summary>
+        public decimal GetTotalDetail() => _DetVtes.Sum(d => d.PVT);
+
+        /// <summary>Total of the payments, the one given left out.</summary>
+        public decimal GetTotalReg(ModReg Sauf = null) => _ModRegs.Where(m => m != Sauf).Sum(m => m.Rg);
+
+        /// <summary>What is left to pay: negative when the customer gave more (change due).</summary>
+        public decimal GetRenduMonnaies() => GetTotalDetail() - GetTotalReg();
+
+        /// <summary>The payments cover the lines exactly or with change due, and there is something.</summary>
+        public bool IsEquilibrer() => !IsVide() && GetRenduMonnaies() <= 0;
+
+        /// <summary>The first payment with the behaviour given (and of the kind given, when one is).</summary>
+        public ModReg RechercherReg(ComportementReglement Comportement, string Type_Reg)
+        {
+            return _ModRegs.FirstOrDefault(m => (m.ComportementReglement & Comportement) != 0 && (Type_Reg == null || m.Type_Reg == Type_Reg));
+        }
+
+        /// <summary>
+        /// Parks the debit: it stays with its sales day, found again by its cashier
+        /// (MetierJourneeVente.GetMetierDebit) until it is taken up again.
+        /// </summary>
+        public void Pause()
+        {
+            if (IsVide()) return;
+            _EnAttente = true;
+            MetierJourneeVente?.MetAttente(this);
+        }
+
+        /// <summary>
+        /// Saves the debit in one transaction: the debit (ligvte), its lines, payments and VAT
+        /// table. Fin: the sale is finished (it must be balanced; the change due becomes a cash
+        /// out payment of the change); otherwise the debit is saved parked. A debit saved again
+        /// replaces its lines and payments.
+        /// </summary>
+        public void Sauvegarde(ContexteMetier ContexteMetier, bool Fin)
+        {
+            if (_Sauvee)
+                throw new InvalidOperationException(LoadPack.Translate("Le débit est terminé"));
+            if (Fin && !IsEquilibrer())
+                throw new InvalidOperationException(LoadPack.Translate("Le débit n'est pas soldé"));
+            if (MetierJourneeVente == null)
+                throw new InvalidOperationException(LoadPack.Translate("Journée de vente absente"));
+
+            var tva = _DetVtes.GroupBy(d => new { d.CodeTva, d.TauxTva }).Select(g => new TVAVte
+            {
+                CodeTVA = g.Key.CodeTva,
+                Taxe = g.Key.TauxTva,
+                PvtTTC = g.Sum(d => d.PVT),
+                PvtHT = g.Sum(d => d.PVTHT),
+            }).ToList();
+            foreach (var t in tva) t.TVA = t.PvtTTC - t.PvtHT;
+
+            ContexteMetier.Transaction();
+            try
+            {
+                if (_No_LigVte == 0)
+                {
+                    // The legal entity of the receipt's header is the store's latest one.
+                    _No_LigVte = ContexteMetier.SqlList<long>("INSERT INTO ligvte (no_ligvte, no_entvte, n_debit, no_caissier, heure, typedebit, annulation, ticket, libelle, modeecole, no_carte, no_rev_entite) "
+                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, false, 0, {5}, {6}, {7}, (SELECT max(no_rev_entite) FROM rev_entite WHERE no_magasin = {8})) RETURNING no_ligvte",
+                        MetierJourneeVente.GetEntVteNoEntVte(), _NDebit, _Caissier.No_Vendeur == 0 ? (object)null : _Caissier.No_Vendeur, _Heure, (int)_TypeDebit,
+                        _Libelle ?? "", ContexteMetier.ModeEcoleCaisse, _No_Carte, MetierJourneeVente.GetEntVteNoMagasin()).Single();
+                    _No_Rev_Entite = ContexteMetier.SqlList<long?>("SELECT no_rev_entite FROM ligvte WHERE no_ligvte = {0}", _No_LigVte).FirstOrDefault() ?? 0;
+                }
+                else
+                {
+                    ContexteMetier.SqlList<long>("DELETE FROM detvte WHERE no_ligvte = {0} RETURNING no_detvte", _No_LigVte);
+                    ContexteMetier.SqlList<long>("DELETE FROM modreg WHERE no_ligvte = {0} RETURNING no_modreg", _No_LigVte);
+                    ContexteMetier.SqlList<long>("DELETE FROM tvavte WHERE no_ligvte = {0} RETURNING no_tvavte", _No_LigVte);
+                }
+                _PVTTTC = GetTotalDetail();
+                _PVTHT = _DetVtes.Sum(d => d.PVTHT);
+                ContexteMetier.SqlList<long>("UPDATE ligvte SET pvtttc = {1}, pvtht = {2}, enattente = {3}, no_carte = {4}, libelle = {5}, t_lastmodif = now() WHERE no_ligvte = {0} RETURNING no_ligvte",
+                    _No_LigVte, _PVTTTC, _PVTHT, !Fin, _No_Carte, _Libelle ?? "");
+                DateTime jour = MetierJourneeVente.GetEntVteDateVte();
+                foreach (var d in _DetVtes)
+                {
+                    d.No_DetVte = ContexteMetier.SqlList<long>("INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, code, qt_vte, pv, pvt, pvtttc, pvtht, pvuttc, taxe1, tva, code_tva, "
+                        + "no_sous_famille, statut, defectueux, garantielegale, garantiedure, date_vte) "
+                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {5}, {6}, {4}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}) RETURNING no_detvte",
+                        _No_LigVte, d.No_CritMod, d.Code, d.QT_Vte, d.PV, d.PVT, d.PVTHT, d.TauxTva, d.PVT - d.PVTHT, d.CodeTva,
+                        d._No_Sous_Famille == 0 ? (object)null : d._No_Sous_Famille, (int)d.Statut, d.Defectueux, d.GarantieLegale, d.GarantieDure, jour).Single();
+                }
+                var montants = _ModRegs.ToDictionary(m => m, m => m.Rg);
+                decimal rendu = GetRenduMonnaies();
+                if (Fin && rendu < 0 && _ModRegs.Count > 0)
+                {
+                    // The change given back leaves the drawer: it lowers the cash payment (the
+                    // last payment of the default kind, else the last payment).
+                    var especes = _ModRegs.LastOrDefault(m => (m.ComportementReglement & ComportementReglement.Defaut) != 0) ?? _ModRegs.Last();
+                    montants[especes] += rendu;
+                }
+                foreach (var m in _ModRegs)
+                {
+                    m.No_ModReg = ContexteMetier.SqlList<long>("INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, type_reg, rg, no_monnaies, date_dif, no_cp_carte) "
+                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {6}) RETURNING no_modreg",
+                        _No_LigVte, m.No_Reglement == 0 ? (object)null : m.No_Reglement, m.Type_Reg, montants[m], m.No_Monnaies, m.Date_Dif, m.No_CP_Carte).Single();
+                }
+                foreach (var t in tva)
+                {
+                    ContexteMetier.SqlList<long>("INSERT INTO tvavte (no_tvavte, no_ligvte, code_tva, taxe1, tva, pvtht, pvtttc) VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}) RETURNING no_tvavte",
+                        _No_LigVte, t.CodeTVA, t.Taxe, t.TVA, t.PvtHT, t.PvtTTC);
+                }
+                ContexteMetier.Commit();
+            }
+            catch
+            {
+                ContexteMetier.RollBack();
+                throw;
+            }
+            _TVAVtes = tva;
+            _EnAttente = !Fin;
+            _Sauvee = Fin;
+            MetierJourneeVente.RetireAttente(this);
+        }
+    }
+}

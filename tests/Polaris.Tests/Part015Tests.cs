@@ -1,0 +1,211 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using ImpressionDirect.Ticket;
+using norteRo;
+using piu_Ventes;
+using RepCommon;
+using RepGestionBase;
+using TemplateObjet;
+using TemplateObjet.API;
+using TemplateObjet.ParamsControl;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// Part 015_Ventes: the till's sale as the sale screen drives it (piu_Ventes MetierJourneeVente
+    /// and MetierDebit): ring up articles through QueVeuxTu, payments and change (V3), park and
+    /// take up again (V4), save and print the receipt (V5). The sale screen itself
+    /// (OVentesNF525/StandardVentesNF525) does not compile yet: the tests start at the day the
+    /// screen opens.
+    /// </summary>
+    public class Part015Tests
+    {
+        static ContexteMetier Contexte(bool ModeEcole = false)
+        {
+            var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
+            RepEnvironment.Current = env;
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            return new ContexteMetier(new ProgressTraitment(), env) { ModeEcoleCaisse = ModeEcole };
+        }
+
+        static long No() => Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+
+        /// <summary>
+        /// A store with its legal entity, a cashier, cash (the default payment) and card payments,
+        /// and an article (model of a tax group at 20 %, colour line, size, barcode) valued 30.
+        /// </summary>
+        class Magasin
+        {
+            public long No_Magasin, No_Vendeur, No_Critmod;
+            public string Ean, Especes, Carte;
+
+            public Magasin()
+            {
+                string u = Guid.NewGuid().ToString("N").Substring(0, 6);
+                No_Magasin = No(); No_Vendeur = No(); No_Critmod = No();
+                long m = No(), lt = No(), c = No(), gt = No(), tx = No(), re = No();
+                Ean = Ean13.CalculEan("31" + new Random().Next(100000000, 999999999).ToString() + "1");
+                Especes = "e" + u; Carte = "c" + u;
+                TestDb.Exec($@"
+INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({No_Magasin}, {new Random().Next(100, 999)}, 'Boutique {u}');
+INSERT INTO rev_entite (no_rev_entite, nom, no_magasin) VALUES ({re}, 'Boutique {u}', {No_Magasin});
+INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({No_Vendeur}, 7, 'Morel', 'Jean');
+INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES
+  (nextval('polaris_no'), '{Especes}', 'Espèces', 'Espèces', {(int)ComportementReglement.Defaut}),
+  (nextval('polaris_no'), '{Carte}', 'Carte bancaire', 'CB', {(int)ComportementReglement.Carte});
+INSERT INTO groupe_taxe (no_groupe_taxe) VALUES ({gt});
+INSERT INTO taxe (no_taxe, libelle, no_groupe_taxe, ordre) VALUES ({tx}, 'T20', {gt}, 1);
+INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, taux, date_debut) VALUES (nextval('polaris_no'), {tx}, 20, '2000-01-01');
+INSERT INTO modele (no_modele, code_modele, libelle, no_groupe_taxe, quarantaine) VALUES ({m}, 'M{u}', 'robe', {gt}, 0);
+INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({No_Critmod}, {m}, 'rouge', 0);
+INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES ({lt}, 'T38', 0);
+INSERT INTO code (no_code, code, type) VALUES ({c}, '{Ean}', 0);
+INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {No_Critmod}, {lt});
+INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {No_Critmod}, 30);");
+            }
+
+            public MetierJourneeVente Journee(ContexteMetier c, DateTime? Jour = null) => MetierJourneeVente.Ouverture(c, No_Magasin, 1, Jour ?? DateTime.Today);
+        }
+
+        // V3: the day of the till opens for sales; two of the article are rung up by their
+        // barcode at its valued price, paid 50 by card and 20 in cash; 10 change is due; the
+        // finished debit is saved with its lines, payments (the change taken off the cash) and
+        // VAT table.
+        [Fact]
+        public void V3_Vente_ArticlesReglementsRendu()
+        {
+            var mag = new Magasin();
+            long no;
+            using (var c = Contexte())
+            {
+                var j = mag.Journee(c);
+                Assert.Equal(MetierJourneeVente.EtatVente.NonDemarre, j.IsAutoriseSaisie(c));
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                Assert.True(d.IsCreation());
+                var l = d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 2, null);
+                Assert.Equal(mag.No_Critmod, l.No_CritMod);
+                Assert.Equal(60m, d.GetTotalDetail());
+                d.AddReglement(j.GetReglement(mag.Carte), 50m);
+                Assert.False(d.IsEquilibrer());
+                d.AddReglement(j.GetReglement(mag.Especes.ToUpper()), 20m);
+                Assert.Equal(-10m, d.GetRenduMonnaies());
+                d.Sauvegarde(c, true);
+                no = d.GetLigVteNoLigVte().Value;
+                Assert.Equal(1, d.GetLigVteNDebit());
+            }
+            Assert.Equal("60|50.00", TestDb.Scalar($"SELECT pvtttc::int || '|' || round(pvtht, 2) FROM ligvte WHERE no_ligvte = {no} AND NOT enattente"));
+            Assert.Equal("2|30|60", TestDb.Scalar($"SELECT qt_vte || '|' || pv::int || '|' || pvt::int FROM detvte WHERE no_ligvte = {no}"));
+            Assert.Equal("10,50", TestDb.Scalar($"SELECT string_agg(rg::int::text, ',' ORDER BY rg) FROM modreg WHERE no_ligvte = {no}"));
+            Assert.Equal("T20|10.00", TestDb.Scalar($"SELECT code_tva || '|' || round(tva, 2) FROM tvavte WHERE no_ligvte = {no}"));
+        }
+
+        // V4: a debit parked by its cashier is found again by that cashier (not by another); a
+        // debit saved parked is taken up again, completed and finished; the next debit of the
+        // day is numbered after it.
+        [Fact]
+        public void V4_MiseEnAttente_Reprise()
+        {
+            var mag = new Magasin();
+            using (var c = Contexte())
+            {
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                d.Pause();
+                Assert.Null(j.GetMetierDebit(mag.No_Vendeur + 1, out int autre));
+                Assert.Same(d, j.GetMetierDebit(mag.No_Vendeur, out int cpt));
+                Assert.Equal(1, cpt);
+
+                d.Sauvegarde(c, false);
+                long no = d.GetLigVteNoLigVte().Value;
+                Assert.Equal(true, TestDb.Scalar($"SELECT enattente FROM ligvte WHERE no_ligvte = {no}"));
+
+                var r = j.LoadDebit(c, no);
+                Assert.True(r.IsSaisie());
+                r.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, 25m);
+                r.AddReglement(j.GetReglement(mag.Especes));
+                Assert.True(r.IsEquilibrer());
+                r.Sauvegarde(c, true);
+                Assert.Equal(no, r.GetLigVteNoLigVte());
+                Assert.Equal(2L, j.CreateDebit(c, mag.No_Vendeur).GetLigVteNDebit());
+            }
+            Assert.Equal("55|false|2", TestDb.Scalar($"SELECT l.pvtttc::int || '|' || l.enattente || '|' || (SELECT count(*) FROM detvte d WHERE d.no_ligvte = l.no_ligvte) FROM ligvte l JOIN entvte e USING (no_entvte) WHERE e.no_magasin = {mag.No_Magasin}"));
+        }
+
+        // V5: the finished sale's receipt goes to the Epson printer (a file): the line of the
+        // article, the total and the cash payment.
+        [Fact]
+        public void V5_FinDeVente_Ticket()
+        {
+            var mag = new Magasin();
+            string port = Path.Combine(Path.GetTempPath(), "polaris_v5_" + Guid.NewGuid().ToString("N") + ".prn");
+            File.WriteAllBytes(port, new byte[0]);
+            using (var c = Contexte())
+            {
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                d.AddReglement(j.GetReglement(mag.Especes));
+                d.Sauvegarde(c, true);
+                new TicketEpson { NomPort = port }.Print(c, MetierDebit.LoadFromLigVte(c, d.GetLigVteNoLigVte().Value), false);
+            }
+            string t = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(port));
+            Assert.Contains(mag.Ean, t);
+            Assert.Contains("TOTAL", t);
+            Assert.Contains("Esp\u008Aces", t);
+        }
+
+        // Rules: an unknown code is refused; a debit not paid in full cannot be finished; a
+        // return sells a negative quantity; a payment by percentage takes that share of the lines.
+        [Fact]
+        public void Regles_CodeInconnu_NonSolde_Retour()
+        {
+            var mag = new Magasin();
+            using (var c = Contexte())
+            {
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                Assert.Throws<InvalidOperationException>(() => d.AddDetail(c, "0000000000000", QueVeuxTu.TAction.Article, 1, null));
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                d.AddReglement(j.GetReglement(mag.Especes), 10m);
+                Assert.Throws<InvalidOperationException>(() => d.Sauvegarde(c, true));
+                Assert.True(d.IsCreation());
+                var r = d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Retour, 1, null);
+                Assert.Equal(-1, r.QT_Vte);
+                Assert.Equal(0m, d.GetTotalDetail());
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 2, null);
+                Assert.Equal(6m, d.AddReglement(j.GetReglement(mag.Especes), null, 10m).Rg);
+                Assert.Null(j.GetReglement("inconnu"));
+                Assert.Throws<InvalidOperationException>(() => j.CreateDebit(c, -1));
+            }
+        }
+
+        // Rules: a closed day, an ended day, a day of another date, and a school-mode till on a
+        // day holding real sales each say so before any sale is entered.
+        [Fact]
+        public void Regles_EtatDeLaJournee()
+        {
+            var mag = new Magasin();
+            using (var c = Contexte())
+            {
+                var hier = mag.Journee(c, DateTime.Today.AddDays(-1));
+                Assert.Equal(MetierJourneeVente.EtatVente.EnCours, hier.IsAutoriseSaisie(c));
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                d.AddReglement(j.GetReglement(mag.Especes));
+                d.Sauvegarde(c, true);
+                Assert.Throws<InvalidOperationException>(() => d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null));
+                using (var ecole = Contexte(true))
+                    Assert.Equal(MetierJourneeVente.EtatVente.ModeVenteReelle_Et_ModeEcoleMixte, j.IsAutoriseSaisie(ecole));
+                j.Terminer(c);
+                Assert.Equal(MetierJourneeVente.EtatVente.TermineeNonCloturee, j.IsAutoriseSaisie(c));
+                TestDb.Exec($"UPDATE entvte SET cloture = true WHERE no_entvte = {j.GetEntVteNoEntVte()}");
+                Assert.Equal(MetierJourneeVente.EtatVente.Cloture, j.IsAutoriseSaisie(c));
+            }
+        }
+    }
+}
