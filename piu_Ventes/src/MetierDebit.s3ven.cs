@@ -49,11 +49,20 @@ namespace piu_Ventes
             public long No_Reglement;
             public string Type_Reg = "";
             /// <summary>The payment was accepted by the card terminal (it must be cancelled on it).</summary>
-            public bool IsVerrouTPE { get; set; }
+            public bool IsVerrouTPE { get; private set; }
+
+            /// <summary>The card terminal accepted the payment: its amount is locked.</summary>
+            public void ActiveVerrouTPE() { IsVerrouTPE = true; }
             /// <summary>Amount as typed (in the payment's currency).</summary>
             public decimal RgSaisie => ValeurDevise ?? Rg;
 
-            public void SetMontant(decimal Montant) { Rg = Montant; }
+            /// <summary>Changes the amount; refused once the card terminal accepted the payment.</summary>
+            public void SetMontant(decimal Montant)
+            {
+                if (IsVerrouTPE)
+                    throw new InvalidOperationException(LoadPack.Translate("Ce mode de règlement a été validé par le TPE"));
+                Rg = Montant;
+            }
 
             /// <summary>Takes the payment out of its debit.</summary>
             public void Remove() { MetierDebit?._ModRegs.Remove(this); }

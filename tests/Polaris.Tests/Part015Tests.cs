@@ -207,5 +207,47 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 Assert.Equal(MetierJourneeVente.EtatVente.Cloture, j.IsAutoriseSaisie(c));
             }
         }
+
+        // V8: a card payment is sent to the payment terminal (the Concert stand-in, whose
+        // customer card allows up to 100.00): 30.00 is accepted and locks the payment line (its
+        // amount can no longer change); 150.00 is refused; the terminal saw both requests.
+        [Fact]
+        public void V8_PaiementCarte_TPEConcert()
+        {
+            var mag = new Magasin();
+            string journal = Path.GetTempFileName();
+            string stub = Path.Combine(Path.GetDirectoryName(typeof(Part015Tests).Assembly.Location), "..", "..", "..", "stubs", "tpe_concert.py");
+            var psi = new System.Diagnostics.ProcessStartInfo("python3", $"\"{stub}\" \"{journal}\" 10000 0") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var server = System.Diagnostics.Process.Start(psi))
+            using (var c = Contexte())
+            {
+                try
+                {
+                    ProtConcert.OptionTPE.OptionTpe.TpePort.Port = "tcp://127.0.0.1:" + server.StandardOutput.ReadLine();
+                    var j = mag.Journee(c);
+                    var d = j.CreateDebit(c, mag.No_Vendeur);
+                    d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                    var cb = d.AddReglement(j.GetReglement(mag.Carte));
+                    ProtConcert.StatTpe? stat = null;
+                    new ProtConcert.Tpe(cb.Rg, j.GetEntVteCaisse(), ProtConcert.OptionTPE.OptionTpe.CodeMonnaie, ProtConcert.OptionTPE.OptionTpe.TpePort.CreatePort(), null, (s, e) =>
+                    {
+                        stat = e.CodeTpe;
+                        ((ProtConcert.CommunicationTpe)s).CloseFrom();
+                        if (e.CodeTpe == ProtConcert.StatTpe.OK) cb.ActiveVerrouTPE();
+                    }, new RepMetier.MsgLog.UMsgLogCSTRights(null, "caisse", IOLicence.CSTRights.tracetpe, "")).Run();
+                    Assert.Equal(ProtConcert.StatTpe.OK, stat);
+                    Assert.True(d.IsVerrouTPE());
+                    Assert.Throws<InvalidOperationException>(() => cb.SetMontant(10m));
+
+                    new ProtConcert.Tpe(150m, j.GetEntVteCaisse(), "978", ProtConcert.OptionTPE.OptionTpe.TpePort.CreatePort(), null, (s, e) => stat = e.CodeTpe, null).Run();
+                    Assert.Equal(ProtConcert.StatTpe.Refuse, stat);
+                }
+                finally
+                {
+                    server.Kill();
+                }
+            }
+            Assert.Equal(new[] { "01;00003000;978;0", "01;00015000;978;7" }, File.ReadAllLines(journal));
+        }
     }
 }
