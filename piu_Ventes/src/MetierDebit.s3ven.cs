@@ -121,6 +121,17 @@ namespace piu_Ventes
             _Sauvee = !_EnAttente;
         }
 
+        /// <summary>
+        /// What the NF525 trail records of the debit (cancelled or abandoned): store, till, day,
+        /// debit number, cashier, lines, total and payments.
+        /// </summary>
+        public string InfoVente()
+        {
+            var j = MetierJourneeVente;
+            return string.Format(CultureInfo.InvariantCulture, "Magasin {0} Caisse {1} Journée {2:yyyyMMdd} Débit {3} Caissier {4} Lignes {5} Total {6:0.00} Règlements {7:0.00}",
+                j?.GetCodeMagasin(), j?.GetEntVteCaisse(), j?.GetEntVteDateVte(), _NDebit, _Caissier.Code_Vendeur, _DetVtes.Count, GetTotalDetail(), GetTotalReg());
+        }
+
         /// <summary>The debit has never been saved (no ligvte yet).</summary>
         public bool IsCreation() => _No_LigVte == 0;
         /// <summary>Nothing was rung up nor paid.</summary>
