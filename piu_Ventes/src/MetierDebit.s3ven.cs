@@ -247,6 +247,16 @@ namespace piu_Ventes
             return m;
         }
 
+        /// <summary>
+        /// The drawer opens at the end of the sale when money goes in or out of it: a payment
+        /// that is neither by card nor a discount, or change given back.
+        /// </summary>
+        public bool IsOpenTiroir()
+        {
+            return GetRenduMonnaies() < 0
+                || _ModRegs.Any(m => (m.ComportementReglement & (ComportementReglement.Carte | ComportementsRemise)) == 0);
+        }
+
         /// <summary>Total of the lines.</summary>
         public decimal GetTotalDetail() => _DetVtes.Sum(d => d.PVT);
 

@@ -135,8 +135,10 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
             Assert.Equal("55|false|2", TestDb.Scalar($"SELECT l.pvtttc::int || '|' || l.enattente || '|' || (SELECT count(*) FROM detvte d WHERE d.no_ligvte = l.no_ligvte) FROM ligvte l JOIN entvte e USING (no_entvte) WHERE e.no_magasin = {mag.No_Magasin}"));
         }
 
-        // V5: the finished sale's receipt goes to the Epson printer (a file): the line of the
-        // article, the total and the cash payment.
+        // V5: a sale paid in cash opens the drawer (the pulse goes to the receipt printer the
+        // drawer is wired to), then its receipt goes to the Epson printer (a file): the line of
+        // the article, the total and the cash payment. A sale paid by card alone keeps the
+        // drawer shut.
         [Fact]
         public void V5_FinDeVente_Ticket()
         {
@@ -150,12 +152,26 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
                 d.AddReglement(j.GetReglement(mag.Especes));
                 d.Sauvegarde(c, true);
+                Assert.True(d.IsOpenTiroir());
+                var avant = ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket;
+                ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = port;
+                try { ImpressionDirect.ParamIDirect.OptionIDirect.PortTiroir.OpenTiroir(c); }
+                finally { ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = avant; }
                 new TicketEpson { NomPort = port }.Print(c, MetierDebit.LoadFromLigVte(c, d.GetLigVteNoLigVte().Value), false);
             }
             string t = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(port));
+            Assert.StartsWith("\x1Bp\x00\x19\xFA", t);
             Assert.Contains(mag.Ean, t);
             Assert.Contains("TOTAL", t);
             Assert.Contains("Esp\u008Aces", t);
+            using (var c = Contexte())
+            {
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                d.AddReglement(j.GetReglement(mag.Carte));
+                Assert.False(d.IsOpenTiroir());
+            }
         }
 
         // Rules: an unknown code is refused; a debit not paid in full cannot be finished; a
