@@ -53,6 +53,9 @@ namespace piu_Ventes
 
             /// <summary>The card terminal accepted the payment: its amount is locked.</summary>
             public void ActiveVerrouTPE() { IsVerrouTPE = true; }
+
+            /// <summary>The tax-free condition and mode chosen for a tax-free payment (set by the sale screen).</summary>
+            public object TagDetaxe;
             /// <summary>Amount as typed (in the payment's currency).</summary>
             public decimal RgSaisie => ValeurDevise ?? Rg;
 

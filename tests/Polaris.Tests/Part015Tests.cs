@@ -289,5 +289,54 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM audit_nf525 WHERE code IN (2, 320) AND descriptif = '{info}'")));
             }
         }
+
+        // V9: a sale of 120.00 (20.00 of VAT) carrying a tax-free payment is saved, then sent to
+        // the tax-free service (stand-in: minimum 100.00, fee 15 %): it offers the refund of
+        // 17.00; the "shop" mode chosen, the till refunds it (the payment's amount, as the sale
+        // screen sets it) and the service confirms with the link of the form. A sale under the
+        // minimum is declined.
+        [Fact]
+        public void V9_Detaxe_ServiceSolPay()
+        {
+            var mag = new Magasin();
+            TestDb.Exec($"INSERT INTO reglement (no_reglement, type_reg, libelle, flag) VALUES (nextval('polaris_no'), 'd{mag.Especes}', 'Détaxe', {(int)ComportementReglement.Detaxe})");
+            string journal = Path.GetTempFileName();
+            string stub = Path.Combine(Path.GetDirectoryName(typeof(Part015Tests).Assembly.Location), "..", "..", "..", "stubs", "taxfree_server.py");
+            var psi = new System.Diagnostics.ProcessStartInfo("python3", $"\"{stub}\" \"{journal}\" 100.00 15 0") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var server = System.Diagnostics.Process.Start(psi))
+            using (var c = Contexte())
+            {
+                try
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_SOLPAY_URL", "http://127.0.0.1:" + server.StandardOutput.ReadLine());
+                    var j = mag.Journee(c);
+                    var d = j.CreateDebit(c, mag.No_Vendeur);
+                    d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 4, null);
+                    d.AddReglement(j.GetReglement(mag.Especes));
+                    var detaxe = d.AddReglement(j.GetReglement("d" + mag.Especes), 0m);
+                    d.Sauvegarde(c, true);
+
+                    string rid = piu_ClientApi.ExternalApi.SolPayApi.AddDetaxe(c, d, out var offre);
+                    var mode = offre.Conditions.Single().Modes.Single(m => m.Id == "shop");
+                    Assert.Equal(17.00m, mode.RefundAmount);
+                    detaxe.Rg = Math.Abs(mode.RefundAmount.Value);
+                    string url = piu_ClientApi.ExternalApi.SolPayApi.FinaliseDetaxe(c, d, rid, detaxe, "1", "shop");
+                    Assert.EndsWith("/form/" + rid, url);
+                    Assert.Equal($"{rid};{d.GetLigVteNoLigVte()};shop;17.00", File.ReadAllLines(journal).Single());
+
+                    var petite = j.CreateDebit(c, mag.No_Vendeur);
+                    petite.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                    petite.AddReglement(j.GetReglement(mag.Especes));
+                    petite.Sauvegarde(c, true);
+                    Assert.Equal("", piu_ClientApi.ExternalApi.SolPayApi.AddDetaxe(c, petite, out var aucune));
+                    Assert.Null(aucune);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_SOLPAY_URL", null);
+                    server.Kill();
+                }
+            }
+        }
     }
 }
