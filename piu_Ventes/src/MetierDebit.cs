@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using RepCommon;
 using RepGestionBase;
+using torbeZo;
 
 namespace piu_Ventes
 {
@@ -302,11 +303,14 @@ namespace piu_Ventes
         /// <summary>
         /// Sets which payments are discounts of the whole sale: those marked as a discount, except
         /// those that also have one of the given behaviours (a prepaid card bought, money taken
-        /// out, a purchase from the customer are not discounts of the sale).
+        /// out, a purchase from the customer are not discounts of the sale). Returns the first
+        /// payment that has one of the given behaviours (null: none), as the sale screen's card
+        /// panel looks for the card's discount.
         /// </summary>
-        public void RechercherRemise(ComportementReglement Exclus)
+        public ModReg RechercherRemise(ComportementReglement Exclus)
         {
             _RemisesExclues = Exclus;
+            return _ModRegs.FirstOrDefault(m => (m.ComportementReglement & Exclus) != 0);
         }
 
         bool IsRemise(ModReg m) => (m.ComportementReglement & ComportementsRemise) != 0 && (m.ComportementReglement & _RemisesExclues) == 0;
