@@ -135,8 +135,6 @@ namespace piu_Ventes
                 j?.GetCodeMagasin(), j?.GetEntVteCaisse(), j?.GetEntVteDateVte(), _NDebit, _Caissier.Code_Vendeur, _DetVtes.Count, GetTotalDetail(), GetTotalReg());
         }
 
-        /// <summary>The debit has never been saved (no ligvte yet).</summary>
-        public bool IsCreation() => _No_LigVte == 0;
         /// <summary>Nothing was rung up nor paid.</summary>
         public bool IsVide() => _DetVtes.Count == 0 && _ModRegs.Count == 0;
         /// <summary>Something was rung up or paid and the debit is not finished.</summary>
