@@ -338,5 +338,53 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 }
             }
         }
+
+        // V7: the dematerialised receipt of a saved sale is offered on the web ticket API
+        // (stand-in): the first answer gives the PIN shown to the customer; the till asks again
+        // until the customer's phone has fetched the receipt by its PIN. The sale's NF525
+        // signature (written by the program with its hidden key, absent here) is put in the row.
+        [Fact]
+        public void V7_TicketDematerialise_ApiTicket()
+        {
+            var mag = new Magasin();
+            string stub = Path.Combine(Path.GetDirectoryName(typeof(Part015Tests).Assembly.Location), "..", "..", "..", "stubs", "webticket_server.py");
+            var psi = new System.Diagnostics.ProcessStartInfo("python3", $"\"{stub}\" 0") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var server = System.Diagnostics.Process.Start(psi))
+            using (var c = Contexte())
+            {
+                try
+                {
+                    string baseUrl = "http://127.0.0.1:" + server.StandardOutput.ReadLine();
+                    var j = mag.Journee(c);
+                    var d = j.CreateDebit(c, mag.No_Vendeur);
+                    d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                    d.AddReglement(j.GetReglement(mag.Especes));
+                    d.Sauvegarde(c, true);
+                    long no = d.GetLigVteNoLigVte().Value;
+                    TestDb.Exec($"UPDATE ligvte SET signature = E'v1\\t20310502\\tSIG{no}' WHERE no_ligvte = {no}");
+                    string[] sig = ((string)c.SQLReader($"SELECT signature FROM ligvte WHERE no_ligvte = {no}")).Split('\t');
+
+                    var client = new piu_ClientApi.ClientApi.Ticket.ClientTicket(baseUrl + "/api/Ticket");
+                    client.SetSessionToken("S1");
+                    var demande = new ApiPolaris.Ticket.Ticket.TicketInfo { noTicket = no, Signature = sig[2], Montant = d.GetLigVtePVTTTC() };
+                    var info = client.TicketPostTicketActif(demande);
+                    Assert.InRange(info.CodePin, 1000, 9999);
+                    Assert.False(info.Activer);
+
+                    using (var wc = new System.Net.WebClient())
+                        Assert.Contains("30.00", wc.DownloadString(baseUrl + "/t/" + info.CodePin));
+                    var suite = client.TicketPostTicketActif(demande);
+                    Assert.True(suite.Activer);
+                    Assert.Equal(info.CodePin, suite.CodePin);
+
+                    demande.Signature = "AUTRE";
+                    Assert.Throws<System.Net.WebException>(() => client.TicketPostTicketActif(demande));
+                }
+                finally
+                {
+                    server.Kill();
+                }
+            }
+        }
     }
 }
