@@ -258,6 +258,61 @@ namespace piu_Ventes
                 || _ModRegs.Any(m => (m.ComportementReglement & (ComportementReglement.Carte | ComportementsRemise)) == 0);
         }
 
+        /// <summary>Kind of payment of the prepaid cards of the till (type_reg "cp").</summary>
+        public const string TypeRegCPCarte = "cp";
+
+        /// <summary>The prepaid card already pays (or is recharged) on this debit.</summary>
+        public bool IsCPCarteExiste(long No_CP_Carte) => _ModRegs.Any(m => m.No_CP_Carte == No_CP_Carte);
+
+        /// <summary>
+        /// Pays with a prepaid card (found by QueVeuxTu, its checks of store, dates, lock and
+        /// password done by the screen): what is left to pay, at most the card's balance. The
+        /// card is debited when the sale is saved finished. A card already on the debit, or
+        /// empty, is refused.
+        /// </summary>
+        public ModReg AddRegCPCarte(ContexteMetier ContexteMetier, QueVeuxTu.RetourCarteInterne CarteInterne)
+        {
+            if (CarteInterne?.No_CP_Carte == null) throw new ArgumentNullException(nameof(CarteInterne));
+            if (IsCPCarteExiste(CarteInterne.No_CP_Carte.Value))
+                throw new InvalidOperationException(LoadPack.Translate("La carte pré-payée est déjà utilisée sur ce débit"));
+            decimal solde = ContexteMetier.SqlList<decimal>("SELECT COALESCE(valeur, 0) FROM cp_carte WHERE no_cp_carte = {0}", CarteInterne.No_CP_Carte.Value).FirstOrDefault();
+            decimal reste = GetTotalDetail() - GetTotalReg();
+            if (solde <= 0 || reste <= 0)
+                throw new InvalidOperationException(LoadPack.Translate("La carte pré-payée est vide"));
+            var reg = MetierJourneeVente.GetReglement(TypeRegCPCarte)
+                ?? throw new InvalidOperationException(LoadPack.Translate("Aucun mode de règlement carte pré-payée (cp)"));
+            var m = AddReglement(reg, Math.Min(solde, reste));
+            m.No_CP_Carte = CarteInterne.No_CP_Carte;
+            return m;
+        }
+
+        /// <summary>
+        /// Recharges a prepaid card by its code: a payment of the kind that buys prepaid cards
+        /// (AchatPCarte), of the amount given (null: what the customer has paid beyond the
+        /// lines), negative as the money goes onto the card; the card is credited when the sale
+        /// is saved finished.
+        /// </summary>
+        public ModReg AddRechargeCPCarte(ContexteMetier ContexteMetier, string Code, decimal? Montant)
+        {
+            var q = new QueVeuxTu();
+            q.Rechercher(ContexteMetier, Code ?? "");
+            var carte = q.Informations.OfType<QueVeuxTu.RetourCarteInterne>().FirstOrDefault(ci => ci.No_CP_Carte != null)
+                ?? throw new InvalidOperationException(LoadPack.Translate("Carte pré-payée inconnue : ") + Code);
+            if (IsCPCarteExiste(carte.No_CP_Carte.Value))
+                throw new InvalidOperationException(LoadPack.Translate("La carte pré-payée est déjà utilisée sur ce débit"));
+            decimal montant = Montant ?? -GetRenduMonnaies();
+            if (montant <= 0)
+                throw new InvalidOperationException(LoadPack.Translate("Montant de recharge absent"));
+            long? no = ContexteMetier.SqlList<long?>("SELECT no_reglement FROM reglement WHERE quarantaine = 0 AND (COALESCE(flag, 0) & {0}) <> 0 ORDER BY no_reglement LIMIT 1",
+                (int)ComportementReglement.AchatPCarte).FirstOrDefault();
+            var reg = no == null ? null : MetierJourneeVente.GetReglement(no.Value);
+            if (reg == null)
+                throw new InvalidOperationException(LoadPack.Translate("Aucun mode de règlement d'achat de carte pré-payée"));
+            var m = AddReglement(reg, -montant);
+            m.No_CP_Carte = carte.No_CP_Carte;
+            return m;
+        }
+
         /// <summary>Total of the lines.</summary>
         public decimal GetTotalDetail() => _DetVtes.Sum(d => d.PVT);
 
@@ -356,6 +411,18 @@ namespace piu_Ventes
                     m.No_ModReg = ContexteMetier.SqlList<long>("INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, type_reg, rg, no_monnaies, date_dif, no_cp_carte) "
                         + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {6}) RETURNING no_modreg",
                         _No_LigVte, m.No_Reglement == 0 ? (object)null : m.No_Reglement, m.Type_Reg, montants[m], m.No_Monnaies, m.Date_Dif, m.No_CP_Carte).Single();
+                }
+                if (Fin)
+                {
+                    // Prepaid cards: a payment with the card takes its amount off the balance; a
+                    // recharge (negative payment) puts it on the card, which is then sold.
+                    foreach (var m in _ModRegs.Where(r => r.No_CP_Carte != null))
+                    {
+                        var soldes = ContexteMetier.SqlList<decimal>("UPDATE cp_carte SET valeur = COALESCE(valeur, 0) - {1}, vendue = vendue OR {1} < 0, t_lastmodif = now() "
+                            + "WHERE no_cp_carte = {0} RETURNING valeur", m.No_CP_Carte.Value, montants[m]);
+                        if (soldes.Count == 0 || soldes[0] < 0)
+                            throw new InvalidOperationException(LoadPack.Translate("Solde de la carte pré-payée insuffisant"));
+                    }
                 }
                 foreach (var t in tva)
                 {

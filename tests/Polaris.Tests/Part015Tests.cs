@@ -386,5 +386,46 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 }
             }
         }
+
+        // V11: a prepaid card (balance 50.00, sold, valid in the store) pays 50.00 of a sale of
+        // 60.00 (the rest in cash); it cannot pay twice on one debit; once the sale is saved the
+        // card is empty. Another sale recharges it with 20.00 paid in cash.
+        [Fact]
+        public void V11_CartePrePayee_PaiementEtRecharge()
+        {
+            var mag = new Magasin();
+            long param = No(), carte = No(), code = No();
+            string codeCarte = "9" + new Random().Next(10000000, 99999999).ToString();
+            TestDb.Exec($@"
+INSERT INTO reglement (no_reglement, type_reg, libelle, flag) SELECT nextval('polaris_no'), 'cp', 'Carte pré-payée', 0 WHERE NOT EXISTS (SELECT 1 FROM reglement WHERE type_reg = 'cp' AND quarantaine = 0);
+INSERT INTO reglement (no_reglement, type_reg, libelle, flag) SELECT nextval('polaris_no'), 'acp', 'Achat carte pré-payée', {(int)ComportementReglement.AchatPCarte} WHERE NOT EXISTS (SELECT 1 FROM reglement WHERE type_reg = 'acp' AND quarantaine = 0);
+INSERT INTO cp_param (no_cp_param, libelle) VALUES ({param}, 'Carte cadeau');
+INSERT INTO cp_magasin (no_cp_magasin, no_cp_param, no_magasin) VALUES (nextval('polaris_no'), {param}, {mag.No_Magasin});
+INSERT INTO code (no_code, code, type) VALUES ({code}, '{codeCarte}', {ConditionCode.CodeCarteInterne});
+INSERT INTO cp_carte (no_cp_carte, no_cp_param, no_code, valeur, vendue, date_depart) VALUES ({carte}, {param}, {code}, 50, true, '2000-01-01');");
+            using (var c = Contexte())
+            {
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 2, null);
+                var q = new QueVeuxTu();
+                q.Rechercher(c, codeCarte);
+                var ci = q.Informations.OfType<QueVeuxTu.RetourCarteInterne>().Single();
+                Assert.Contains(mag.No_Magasin.ToString(), ci.No_Magasins);
+                Assert.Equal(50m, d.AddRegCPCarte(c, ci).Rg);
+                Assert.True(d.IsCPCarteExiste(carte));
+                Assert.Throws<InvalidOperationException>(() => d.AddRegCPCarte(c, ci));
+                d.AddReglement(j.GetReglement(mag.Especes));
+                d.Sauvegarde(c, true);
+                Assert.Equal(0m, Convert.ToDecimal(TestDb.Scalar($"SELECT valeur FROM cp_carte WHERE no_cp_carte = {carte}")));
+
+                var r = j.CreateDebit(c, mag.No_Vendeur);
+                r.AddReglement(j.GetReglement(mag.Especes), 20m);
+                Assert.Equal(-20m, r.AddRechargeCPCarte(c, codeCarte, null).Rg);
+                Assert.True(r.IsEquilibrer());
+                r.Sauvegarde(c, true);
+            }
+            Assert.Equal(20m, Convert.ToDecimal(TestDb.Scalar($"SELECT valeur FROM cp_carte WHERE no_cp_carte = {carte}")));
+        }
     }
 }
