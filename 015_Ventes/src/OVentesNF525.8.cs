@@ -16,7 +16,7 @@ using Ventes.GestionVente;
 namespace Ventes
 {
     #region OVentesNF525
-    public partial class OVentesNF525 : Lieur.IOVentesNF525
+    public partial class OVentesNF525 : AvSaisie.Lieur.IOVentesNF525
     {
 
         #region Interface pour les cartes pré-payées

@@ -15,7 +15,7 @@ using LoadResources;
 using logger;
 using piu_ClientApi.ExternalApi;
 using norteRo.Metier.Mouvement;
-using norteRo.QueVeuxTu;
+using static norteRo.QueVeuxTu;
 using piu_Ventes;
 using piu_Ventes.CdeClient;
 using RepCommon;

@@ -21,7 +21,7 @@ using torbeZo;
 using torbeZo.FormPlus;
 using norteRo.Metier;
 using piu_LectureCodeBarres;
-using piu_Ventes.MetierDebit;
+using static piu_Ventes.MetierDebit;
 using piu_Ventes.MetierReglement;
 using Port.Serial;
 using ProtConcert;
