@@ -32,6 +32,16 @@ namespace piu_Ventes
             public object GetNoCritMod() => No_CritMod;
             public long GetNoDetVte() => No_DetVte;
 
+            /// <summary>The salesperson of the line (null: the debit's cashier).</summary>
+            public Vendeur Vendeur;
+
+            /// <summary>Gives the line to a salesperson (an unknown salesperson is refused).</summary>
+            public void SetVendeur(ContexteMetier ContexteMetier, long No_Vendeur)
+            {
+                Vendeur = LireVendeur(ContexteMetier, No_Vendeur)
+                    ?? throw new InvalidOperationException(LoadPack.Translate("Vendeur inconnu : ") + No_Vendeur);
+            }
+
             /// <summary>Takes the line out of its debit.</summary>
             public void Remove()
             {
@@ -313,6 +323,33 @@ namespace piu_Ventes
             return m;
         }
 
+        /// <summary>A salesperson not in quarantine; null when unknown.</summary>
+        internal static Vendeur LireVendeur(ContexteMetier ContexteMetier, long No_Vendeur)
+        {
+            Vendeur v = null;
+            ContexteMetier.SQLReader("SELECT COALESCE(code_vendeur, 0), COALESCE(nom, ''), COALESCE(prenom, '') FROM vendeur WHERE no_vendeur = {0} AND quarantaine = 0", data =>
+            {
+                if (!data.DataReader.Read()) return;
+                v = new Vendeur { No_Vendeur = No_Vendeur, Code_Vendeur = data.DataReader.GetInt32(0), Nom = data.DataReader.GetString(1), Prenom = data.DataReader.GetString(2) };
+            }, No_Vendeur);
+            return v;
+        }
+
+        /// <summary>The salesperson of the debit: that of its last line, else its cashier.</summary>
+        public Vendeur GetVendeur() => _DetVtes.LastOrDefault(d => d.Vendeur != null)?.Vendeur ?? _Caissier;
+
+        /// <summary>The customer's card becomes the debit's (the customer changes).</summary>
+        public void AddCarte(ContexteMetier ContexteMetier, torbeZo.MetierCarteClient Carte)
+        {
+            SetCarte(ContexteMetier, Carte?.No_Carte);
+        }
+
+        /// <summary>The debit has no customer any more.</summary>
+        public void RemoveClient(ContexteMetier ContexteMetier)
+        {
+            SetCarte(ContexteMetier, null);
+        }
+
         /// <summary>Total of the lines.</summary>
         public decimal GetTotalDetail() => _DetVtes.Sum(d => d.PVT);
 
@@ -392,10 +429,10 @@ namespace piu_Ventes
                 foreach (var d in _DetVtes)
                 {
                     d.No_DetVte = ContexteMetier.SqlList<long>("INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, code, qt_vte, pv, pvt, pvtttc, pvtht, pvuttc, taxe1, tva, code_tva, "
-                        + "no_sous_famille, statut, defectueux, garantielegale, garantiedure, date_vte) "
-                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {5}, {6}, {4}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}) RETURNING no_detvte",
+                        + "no_sous_famille, statut, defectueux, garantielegale, garantiedure, date_vte, no_vendeur) "
+                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {5}, {6}, {4}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}) RETURNING no_detvte",
                         _No_LigVte, d.No_CritMod, d.Code, d.QT_Vte, d.PV, d.PVT, d.PVTHT, d.TauxTva, d.PVT - d.PVTHT, d.CodeTva,
-                        d._No_Sous_Famille == 0 ? (object)null : d._No_Sous_Famille, (int)d.Statut, d.Defectueux, d.GarantieLegale, d.GarantieDure, jour).Single();
+                        d._No_Sous_Famille == 0 ? (object)null : d._No_Sous_Famille, (int)d.Statut, d.Defectueux, d.GarantieLegale, d.GarantieDure, jour, (d.Vendeur ?? _Caissier).No_Vendeur == 0 ? (object)null : (d.Vendeur ?? _Caissier).No_Vendeur).Single();
                 }
                 var montants = _ModRegs.ToDictionary(m => m, m => m.Rg);
                 decimal rendu = GetRenduMonnaies();

@@ -120,18 +120,8 @@ namespace piu_Ventes
         /// <summary>A new debit of the day for a cashier (vendeur), numbered after the last one.</summary>
         public MetierDebit CreateDebit(ContexteMetier ContexteMetier, long No_Caissier)
         {
-            var v = new MetierDebit.Vendeur { No_Vendeur = No_Caissier };
-            bool trouve = false;
-            ContexteMetier.SQLReader("SELECT COALESCE(code_vendeur, 0), COALESCE(nom, ''), COALESCE(prenom, '') FROM vendeur WHERE no_vendeur = {0} AND quarantaine = 0", data =>
-            {
-                if (!data.DataReader.Read()) return;
-                trouve = true;
-                v.Code_Vendeur = data.DataReader.GetInt32(0);
-                v.Nom = data.DataReader.GetString(1);
-                v.Prenom = data.DataReader.GetString(2);
-            }, No_Caissier);
-            if (!trouve)
-                throw new InvalidOperationException(LoadPack.Translate("Caissier inconnu : ") + No_Caissier);
+            var v = MetierDebit.LireVendeur(ContexteMetier, No_Caissier)
+                ?? throw new InvalidOperationException(LoadPack.Translate("Caissier inconnu : ") + No_Caissier);
             return MetierDebit.Nouveau(this, CalculMaxDebit(ContexteMetier) + 1, v);
         }
 

@@ -427,5 +427,38 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, no_code, valeur, vendue, date_de
             }
             Assert.Equal(20m, Convert.ToDecimal(TestDb.Scalar($"SELECT valeur FROM cp_carte WHERE no_cp_carte = {carte}")));
         }
+
+        // V3 changes: the customer's card is given to the debit and taken off again; a line
+        // rung up by the cashier is given to another salesperson, who becomes the debit's
+        // salesperson and is saved with the line; an unknown salesperson is refused.
+        [Fact]
+        public void V3_ChangementClientEtVendeur()
+        {
+            var mag = new Magasin();
+            long membre = No(), carte = No(), vendeuse = No();
+            TestDb.Exec($@"
+INSERT INTO membre (no_membre, nom, prenom, quarantaine) VALUES ({membre}, 'Durand', 'Marie', 0);
+INSERT INTO carte (no_carte, no_membre, quarantaine) VALUES ({carte}, {membre}, 0);
+INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({vendeuse}, 8, 'Petit', 'Anne');");
+            using (var c = Contexte())
+            {
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                d.AddCarte(c, torbeZo.MetierCarteClient.LoadFromCarte(c, carte));
+                Assert.True(d.IsMembre());
+                d.RemoveClient(c);
+                Assert.False(d.IsCarte());
+                d.AddCarte(c, torbeZo.MetierCarteClient.LoadFromCarte(c, carte));
+
+                var l = d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                Assert.Equal(7, d.GetVendeur().Code_Vendeur);
+                l.SetVendeur(c, vendeuse);
+                Assert.Equal(8, d.GetVendeur().Code_Vendeur);
+                Assert.Throws<InvalidOperationException>(() => l.SetVendeur(c, -1));
+                d.AddReglement(j.GetReglement(mag.Especes));
+                d.Sauvegarde(c, true);
+                Assert.Equal($"{vendeuse}|{carte}", TestDb.Scalar($"SELECT d.no_vendeur || '|' || l.no_carte FROM detvte d JOIN ligvte l USING (no_ligvte) WHERE l.no_ligvte = {d.GetLigVteNoLigVte()}"));
+            }
+        }
     }
 }
