@@ -64,6 +64,9 @@ namespace piu_Ventes
             /// <summary>The card terminal accepted the payment: its amount is locked.</summary>
             public void ActiveVerrouTPE() { IsVerrouTPE = true; }
 
+            /// <summary>The voucher (bon) this payment takes back.</summary>
+            public long? No_Bon;
+
             /// <summary>The tax-free condition and mode chosen for a tax-free payment (set by the sale screen).</summary>
             public object TagDetaxe;
             /// <summary>Amount as typed (in the payment's currency).</summary>
@@ -350,6 +353,57 @@ namespace piu_Ventes
             SetCarte(ContexteMetier, null);
         }
 
+        /// <summary>
+        /// Pays with a customer voucher (bon): its amount, or its percentage of the lines, at
+        /// most what is left to pay, in the kind of payment that takes back vouchers of its type
+        /// (MetierBon.GetTypeBonRetour). A voucher unknown, already taken back, out of date,
+        /// already on the debit or whose threshold the lines do not reach is refused. The voucher
+        /// is marked taken back when the sale is saved finished.
+        /// </summary>
+        public ModReg AddBonModReg(ContexteMetier ContexteMetier, long No_Bon)
+        {
+            if (_ModRegs.Any(m => m.No_Bon == No_Bon))
+                throw new InvalidOperationException(LoadPack.Translate("Le bon est déjà utilisé sur ce débit"));
+            bool trouve = false, rendu = false;
+            TemplateObjet.ParamsControl.TypeParametre.TType_Bon type = 0;
+            decimal montant = 0, pourcentage = 0, seuil = 0;
+            DateTime? validite = null;
+            ContexteMetier.SQLReader("SELECT COALESCE(type_bon, 0), COALESCE(montant, 0), COALESCE(pourcentage, 0), COALESCE(seuil, 0), date_validite, date_retour IS NOT NULL "
+                + "FROM bon WHERE no_bon = {0} AND quarantaine = 0", data =>
+                {
+                    var r = data.DataReader;
+                    if (!r.Read()) return;
+                    trouve = true;
+                    type = (TemplateObjet.ParamsControl.TypeParametre.TType_Bon)Convert.ToInt32(r.GetValue(0));
+                    montant = r.GetDecimal(1);
+                    pourcentage = r.GetDecimal(2);
+                    seuil = r.GetDecimal(3);
+                    validite = r.IsDBNull(4) ? (DateTime?)null : Convert.ToDateTime(r.GetValue(4));
+                    rendu = Convert.ToBoolean(r.GetValue(5));
+                }, No_Bon);
+            DateTime jour = MetierJourneeVente?.GetEntVteDateVte() ?? DateTime.Today;
+            if (!trouve) throw new InvalidOperationException(LoadPack.Translate("Bon inconnu : ") + No_Bon);
+            if (rendu) throw new InvalidOperationException(LoadPack.Translate("Le bon a déjà été utilisé"));
+            if (validite != null && validite.Value.Date < jour.Date) throw new InvalidOperationException(LoadPack.Translate("Le bon n'est plus valable"));
+            decimal total = GetTotalDetail();
+            if (total < seuil) throw new InvalidOperationException(LoadPack.Translate("Le montant des achats n'atteint pas le seuil du bon"));
+
+            MetierJourneeVente.Reglement reg = null;
+            ContexteMetier.SQLReader("SELECT no_reglement, COALESCE(flag, 0) FROM reglement WHERE quarantaine = 0 ORDER BY no_reglement", data =>
+            {
+                var r = data.DataReader;
+                while (reg == null && r.Read())
+                    if (norteRo.Metier.Vente.MetierBon.GetTypeBonRetour((ComportementReglement)r.GetInt32(1)) == type)
+                        reg = new MetierJourneeVente.Reglement { No_Reglement = Convert.ToInt64(r.GetValue(0)) };
+            });
+            reg = reg == null ? null : MetierJourneeVente.GetReglement(reg.No_Reglement);
+            if (reg == null) throw new InvalidOperationException(LoadPack.Translate("Aucun mode de règlement ne reprend ce type de bon"));
+            decimal valeur = pourcentage > 0 ? Math.Round(total * pourcentage / 100m, 2) : montant;
+            var m = AddReglement(reg, Math.Min(valeur, Math.Max(0, total - GetTotalReg())));
+            m.No_Bon = No_Bon;
+            return m;
+        }
+
         /// <summary>Total of the lines.</summary>
         public decimal GetTotalDetail() => _DetVtes.Sum(d => d.PVT);
 
@@ -445,9 +499,14 @@ namespace piu_Ventes
                 }
                 foreach (var m in _ModRegs)
                 {
-                    m.No_ModReg = ContexteMetier.SqlList<long>("INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, type_reg, rg, no_monnaies, date_dif, no_cp_carte) "
-                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {6}) RETURNING no_modreg",
-                        _No_LigVte, m.No_Reglement == 0 ? (object)null : m.No_Reglement, m.Type_Reg, montants[m], m.No_Monnaies, m.Date_Dif, m.No_CP_Carte).Single();
+                    m.No_ModReg = ContexteMetier.SqlList<long>("INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, type_reg, rg, no_monnaies, date_dif, no_cp_carte, no_bon) "
+                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}) RETURNING no_modreg",
+                        _No_LigVte, m.No_Reglement == 0 ? (object)null : m.No_Reglement, m.Type_Reg, montants[m], m.No_Monnaies, m.Date_Dif, m.No_CP_Carte, m.No_Bon).Single();
+                    // A voucher is taken back once: the first finished sale that saves it wins.
+                    if (Fin && m.No_Bon != null
+                        && ContexteMetier.SqlList<long>("UPDATE bon SET date_retour = {1}, n_retour = COALESCE(n_retour, 0) + 1, t_lastmodif = now() WHERE no_bon = {0} AND date_retour IS NULL RETURNING no_bon",
+                            m.No_Bon.Value, jour).Count == 0)
+                        throw new InvalidOperationException(LoadPack.Translate("Le bon a déjà été utilisé"));
                 }
                 if (Fin)
                 {

@@ -460,5 +460,40 @@ INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({vendeuse}, 
                 Assert.Equal($"{vendeuse}|{carte}", TestDb.Scalar($"SELECT d.no_vendeur || '|' || l.no_carte FROM detvte d JOIN ligvte l USING (no_ligvte) WHERE l.no_ligvte = {d.GetLigVteNoLigVte()}"));
             }
         }
+
+        // V3 vouchers: a credit note (avoir) of 40.00 pays part of a sale of 60.00 in the kind of
+        // payment that takes back credit notes; once the sale is saved the voucher is taken back
+        // and cannot pay again; a voucher out of date or above its threshold is refused.
+        [Fact]
+        public void V3_Bons_AvoirRepris()
+        {
+            var mag = new Magasin();
+            long avoir = No(), perime = No(), seuil = No();
+            int flagAvoir = (int)ComportementReglement.ReglAvoirClientEmis | 1;
+            TestDb.Exec($@"
+INSERT INTO reglement (no_reglement, type_reg, libelle, flag) SELECT nextval('polaris_no'), 'av', 'Avoir', {flagAvoir} WHERE NOT EXISTS (SELECT 1 FROM reglement WHERE flag = {flagAvoir} AND quarantaine = 0);
+INSERT INTO bon (no_bon, type_bon, montant, date_validite, quarantaine) VALUES
+  ({avoir}, {(int)TemplateObjet.ParamsControl.TypeParametre.TType_Bon.BonAvoir}, 40, now() + interval '1 month', 0),
+  ({perime}, {(int)TemplateObjet.ParamsControl.TypeParametre.TType_Bon.BonAvoir}, 10, '2001-01-01', 0);
+INSERT INTO bon (no_bon, type_bon, montant, seuil, quarantaine) VALUES ({seuil}, {(int)TemplateObjet.ParamsControl.TypeParametre.TType_Bon.BonAvoir}, 10, 100, 0);");
+            using (var c = Contexte())
+            {
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 2, null);
+                Assert.Throws<InvalidOperationException>(() => d.AddBonModReg(c, perime));
+                Assert.Throws<InvalidOperationException>(() => d.AddBonModReg(c, seuil));
+                Assert.Equal(40m, d.AddBonModReg(c, avoir).Rg);
+                Assert.Throws<InvalidOperationException>(() => d.AddBonModReg(c, avoir));
+                d.AddReglement(j.GetReglement(mag.Especes));
+                d.Sauvegarde(c, true);
+                Assert.NotNull(TestDb.Scalar($"SELECT date_retour FROM bon WHERE no_bon = {avoir}"));
+                Assert.Equal(40m, Convert.ToDecimal(TestDb.Scalar($"SELECT rg FROM modreg WHERE no_bon = {avoir}")));
+
+                var e = j.CreateDebit(c, mag.No_Vendeur);
+                e.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null);
+                Assert.Throws<InvalidOperationException>(() => e.AddBonModReg(c, avoir));
+            }
+        }
     }
 }
