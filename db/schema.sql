@@ -2131,3 +2131,15 @@ CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUA
     SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
       FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
   SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
+-- s3sup: database purge (006 MetierSuppressionBASE, job N11).
+-- A barcode batch put in quarantine by the purge is stamped then (t_lastmodif), so the purge
+-- deletes it only a month after it was flagged.
+CREATE OR REPLACE FUNCTION polaris_stamp_quarantaine() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  IF NEW.quarantaine IS DISTINCT FROM OLD.quarantaine AND NEW.t_lastmodif IS NOT DISTINCT FROM OLD.t_lastmodif THEN
+    NEW.t_lastmodif := now();
+  END IF;
+  RETURN NEW;
+END $$;
+DROP TRIGGER IF EXISTS barreent_quarantaine ON barreent;
+CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR EACH ROW EXECUTE FUNCTION polaris_stamp_quarantaine();

@@ -50,7 +50,7 @@ namespace norteRo.Utilitaire
                 // quarantaine = 1, and the next step deletes those flagged at least one month
                 // earlier by t_lastmodif.
                 try { mSupBase.QuarantaineTable(ContexteMetier, "barreent", "t_lastmodif"); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
-                try { mSupBase.SupTableUnParUn(ContexteMetier, "barreent", "t_lastmodif", (no) => { MetierInventaire.MasseDelete(ContexteMetier, no); }); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
+                try { mSupBase.SupTableUnParUn(ContexteMetier, "barreent", "t_lastmodif", (no) => { RepMetier.CMetier.DeleteMasseSQL(ContexteMetier, "barreent", no); }); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
                 try { mSupBase.SupTableUnParUn(ContexteMetier, "mailing", "t_lastmodif", (no) => { MetierMailing.MasseDelete(ContexteMetier, no); }); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
 
                 try { mSupBase.SupBon(ContexteMetier); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };

@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using PlugIns;
+using Polaris;
+using RepGestionBase;
+using TemplateObjet;
+using TemplateObjet.ParamsControl;
+using norteRo.Utilitaire;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// Part 006: the database purge (N11, MetierSuppressionBASE, a periodic treatment of the
+    /// daemon), started by a daemon pass (--daemon) as the program starts it.
+    /// </summary>
+    public class Part006PurgeTests
+    {
+        static long No() => Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
+
+        static bool Existe(string table, long no) => Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM {table} WHERE no_{table} = {no}")) > 0;
+
+        static RepEnvironment Programme(bool tlr = true)
+        {
+            var env = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0, IsTLR = tlr };
+            RepEnvironment.Current = env;
+            // The loader hands each plug-in its parameters: PluginTraitementsStock inscribes its
+            // periodic treatments then.
+            var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
+            if (traitements == null)
+                PluginManager.Register(traitements = new PluginTraitementsStock());
+            traitements.ApplyParams(env.UserParams);
+            return env;
+        }
+
+        static string Demon(RepEnvironment env)
+        {
+            var sortie = new StringWriter();
+            LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+            return sortie.ToString();
+        }
+
+        // N11: a daemon pass purges the rows quarantined more than a month ago (an order with its
+        // lines, a bare movement), leaves the recent ones, the live ones and the invoiced
+        // movement; it quarantines the barcode batches older than three months (kept for a month
+        // more) and deletes those quarantined earlier with their codes; the discount vouchers
+        // expired for a year and never returned go.
+        [Fact]
+        public void N11_Purge_ParUnPassageDuDemon()
+        {
+            var env = Programme();
+            long ech1 = No(), ech2 = No(), ech3 = No(), cde = No(), lig = No(), mvt1 = No(), mvt2 = No(), mag2 = No(),
+                bar1 = No(), bar2 = No(), code2 = No(), bon1 = No(), bon2 = No();
+            TestDb.Exec($@"
+INSERT INTO entech (no_entech, quarantaine, t_lastmodif) VALUES ({ech1}, 1, now() - interval '40 days'),
+  ({ech2}, 1, now() - interval '10 days'), ({ech3}, 0, now() - interval '400 days');
+INSERT INTO entcde (no_entcde, quarantaine, t_lastmodif) VALUES ({cde}, 1, now() - interval '40 days');
+INSERT INTO ligcde (no_ligcde, no_entcde, quarantaine) VALUES ({lig}, {cde}, 0);
+INSERT INTO mvtent (no_mvtent, quarantaine, t_lastmodif) VALUES ({mvt1}, 1, now() - interval '40 days'), ({mvt2}, 1, now() - interval '40 days');
+INSERT INTO mvtmagasin (no_mvtmagasin, no_mvtent) VALUES ({mag2}, {mvt2});
+INSERT INTO mvtmagasinfacture (no_mvtmagasinfacture, no_mvtmagasin) VALUES ({No()}, {mag2});
+INSERT INTO barreent (no_barreent, quarantaine, t_lastmodif) VALUES ({bar1}, 0, now() - interval '100 days'), ({bar2}, 1, now() - interval '40 days');
+INSERT INTO barrecode (no_barrecode, no_barreent, code) VALUES ({code2}, {bar2}, '3760001');
+INSERT INTO bon (no_bon, type_bon, date_validite, date_retour) VALUES ({bon1}, 1, now() - interval '13 months', NULL),
+  ({bon2}, 1, now() - interval '13 months', now() - interval '14 months');");
+
+            string sortie = Demon(env);
+            Assert.Contains("Suppression des données inutiles", sortie);
+            Assert.DoesNotContain("ERREUR Suppression des données inutiles", sortie);
+
+            Assert.False(Existe("entech", ech1));
+            Assert.True(Existe("entech", ech2));
+            Assert.True(Existe("entech", ech3));
+            Assert.False(Existe("entcde", cde));
+            Assert.False(Existe("ligcde", lig));
+            Assert.False(Existe("mvtent", mvt1));
+            Assert.True(Existe("mvtent", mvt2));
+            Assert.True(Existe("mvtmagasin", mag2));
+            Assert.True(Existe("barreent", bar1));
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT quarantaine FROM barreent WHERE no_barreent = {bar1}")));
+            Assert.False(Existe("barreent", bar2));
+            Assert.False(Existe("barrecode", code2));
+            Assert.False(Existe("bon", bon1));
+            Assert.True(Existe("bon", bon2));
+        }
+
+        // N11 rule: only the head site (TLR) purges: elsewhere the pass deletes and flags nothing.
+        [Fact]
+        public void N11_HorsTLR_RienNEstSupprime()
+        {
+            long ech = No(), bar = No();
+            TestDb.Exec($@"
+INSERT INTO entech (no_entech, quarantaine, t_lastmodif) VALUES ({ech}, 1, now() - interval '40 days');
+INSERT INTO barreent (no_barreent, quarantaine, t_lastmodif) VALUES ({bar}, 0, now() - interval '100 days');");
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme(tlr: false)))
+                MetierSuppressionBASE.Delete(ctx);
+            Assert.True(Existe("entech", ech));
+            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT quarantaine FROM barreent WHERE no_barreent = {bar}")));
+        }
+
+        // N11 rule: while a deferred operation (flag 2) is pending, the purge is put off whole.
+        [Fact]
+        public void N11_OperationEnDiffere_PurgeReportee()
+        {
+            long ech = No(), op = No();
+            TestDb.Exec($@"
+INSERT INTO entech (no_entech, quarantaine, t_lastmodif) VALUES ({ech}, 1, now() - interval '40 days');
+INSERT INTO operations (no_operations, flag) VALUES ({op}, 2);");
+            try
+            {
+                using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme()))
+                    MetierSuppressionBASE.Delete(ctx);
+                Assert.True(Existe("entech", ech));
+            }
+            finally
+            {
+                TestDb.Exec($"DELETE FROM operations WHERE no_operations = {op}");
+            }
+        }
+    }
+}
