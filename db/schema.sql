@@ -2143,3 +2143,6 @@ BEGIN
 END $$;
 DROP TRIGGER IF EXISTS barreent_quarantaine ON barreent;
 CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR EACH ROW EXECUTE FUNCTION polaris_stamp_quarantaine();
+-- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
+ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
+  ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;

@@ -118,5 +118,54 @@ INSERT INTO operations (no_operations, flag) VALUES ({op}, 2);");
                 TestDb.Exec($"DELETE FROM operations WHERE no_operations = {op}");
             }
         }
+
+        // N37: a price rule entered for the lines of a pending reception (a purchase price of 14
+        // for the model) is queued and saved as the profile's valuation linked to the line, then
+        // applied: the detail of the reception takes the price and the entry is emptied.
+        [Fact]
+        public void N37_ValorisationKilometre_SaisieAutoPuisApplicationDePrix()
+        {
+            long modele = No(), critmod = No(), entmvt = No(), ligmvt = No(), article = No(), detmvt = No(), dispo = No();
+            TestDb.Exec($@"
+INSERT INTO modele (no_modele, code_modele) VALUES ({modele}, 'VK{modele}');
+INSERT INTO critmod (no_critmod, no_modele, pm) VALUES ({critmod}, {modele}, false);
+INSERT INTO article (no_article, no_critmod, no_dispotaille, no_magasin) VALUES ({article}, {critmod}, {dispo}, 16384);
+INSERT INTO entmvt (no_entmvt, maj, annulation, flag_type, date_ent) VALUES ({entmvt}, 0, false, 1, now());
+INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod) VALUES ({ligmvt}, {entmvt}, {critmod});
+INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, pa, pa_hc, pv, pvht) VALUES ({detmvt}, {ligmvt}, {article}, 10, 10, 25, 20.83);");
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme()))
+            {
+                var vk = new norteRo.Metier.Mouvement.Entrer.ValorisationKilometre(Convert.ToInt64(ctx.UserParams.No_Profil));
+                vk.AppliqueSaisieAuto(ctx, $"m.no_modele = {modele}", "", 2, 14m, 0, 0m, new System.Collections.Generic.List<long> { entmvt });
+                object nov = TestDb.Scalar($"SELECT no_valorisation FROM valorisation WHERE no_profil = {ctx.UserParams.No_Profil} AND no_critmod = {critmod}");
+                Assert.NotNull(nov);
+                Assert.Equal(14m, Convert.ToDecimal(TestDb.Scalar($"SELECT pa FROM valorisation WHERE no_valorisation = {nov}")));
+                Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM valorisationlien WHERE no_valorisation = {nov} AND no_ligmvt = {ligmvt}")));
+                Assert.True(vk.CptValorisation(ctx) >= 1);
+
+                var info = vk.ApplicationDePrix(ctx, false);
+                Assert.Equal(14m, Convert.ToDecimal(TestDb.Scalar($"SELECT pa FROM detmvt WHERE no_detmvt = {detmvt}")));
+                Assert.Equal(25m, Convert.ToDecimal(TestDb.Scalar($"SELECT pv FROM detmvt WHERE no_detmvt = {detmvt}")));
+                Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM valorisation WHERE no_profil = {ctx.UserParams.No_Profil}")));
+            }
+        }
+
+        // N37 rule: a valuation whose prices are all zero counts (and is applied) only when zero
+        // purchase prices are accepted (OKPAZero).
+        [Fact]
+        public void N37_PrixAZero_RetenuSeulementAvecOKPAZero()
+        {
+            long profil = No(), critmod = No();
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme()))
+            {
+                var vk = new norteRo.Metier.Mouvement.Entrer.ValorisationKilometre(profil);
+                vk.AddVks(critmod, null, norteRo.Metier.Mouvement.Entrer.ValorisationKilometre.TypeP.pa, 0m);
+                vk.Sauvegarde(ctx);
+                Assert.False(vk.IsASauvegarde);
+                Assert.Equal(0L, vk.CptValorisation(ctx));
+                vk.OKPAZero = true;
+                Assert.Equal(1L, vk.CptValorisation(ctx));
+            }
+        }
     }
 }

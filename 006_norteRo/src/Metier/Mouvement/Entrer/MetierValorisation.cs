@@ -27,7 +27,7 @@ namespace norteRo.Metier.Mouvement.Entrer
         public decimal? Pa { get { return (decimal?)(_Valorisation)["pa"]; } set { _Valorisation["pa"] = value; } }
         public decimal? PCF { get { return (decimal?)(_Valorisation)["pcf"]; } set { _Valorisation["pcf"] = value; } }
         public decimal? PVTTC { get { return (decimal?)(_Valorisation)["pvttc"]; } set { _Valorisation["pvttc"] = value; } }
-        public decimal? PVHT { get { return (decimal?)(_Valorisation)["pvtht"]; } set { _Valorisation["pvtht"] = value; } }
+        public decimal? PVHT { get { return (decimal?)(_Valorisation)["pvht"]; } set { _Valorisation["pvht"] = value; } }
 
         TClassTable _Valorisation;
 
