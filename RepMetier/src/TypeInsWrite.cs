@@ -12,7 +12,6 @@ namespace RepMetier
         Change = READWRITE,
         /// <summary>Lecture seule : jamais écrite.</summary>
         Read,
-        LectureMagic = Read,
         Forbidden,
         /// <summary>Insertion seulement (les lignes lues ne sont pas mises à jour).</summary>
         INSERT,
@@ -27,5 +26,8 @@ namespace RepMetier
         TYPE_MANUAL,
         /// <summary>Les lignes sont supprimées puis réécrites.</summary>
         Delete,
+        /// <summary>Lue puis écrite comme READWRITE (MetierLotPlan : les magasins du plan ajoutés
+        /// en mémoire prennent leur clé à la sauvegarde).</summary>
+        LectureMagic,
     }
 }
