@@ -167,5 +167,45 @@ INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, pa, pa_hc, pv, pvht) VALUE
                 Assert.Equal(1L, vk.CptValorisation(ctx));
             }
         }
+
+        // N35: a lot plan is created for a store with a promotion group (20 %, one unit chosen by
+        // a filter), saved, read back and closed: plan, store, group and unit rows are in the
+        // base, the label is kept in lower case and the closed plan is marked modified.
+        [Fact]
+        public void N35_PlanDeLots_PromotionSauveeRelueCloturee()
+        {
+            long no;
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme()))
+            {
+                var plan = norteRo.Metier.Mouvement.MetierLotPlan.CreateLotPlan(ctx);
+                plan.SetLotPlanLibelle("Soldes ETE");
+                plan.SetLotPlanDateDebut(new DateTime(2026, 6, 24));
+                plan.SetLotPlanDateFin(new DateTime(2026, 7, 21));
+                plan.SetAllMagasin(new System.Collections.Generic.List<long> { 16384 });
+                var groupe = plan.AddPromoGroup();
+                groupe.Libelle = "Deux achetés";
+                groupe.Pourcentage = 20m;
+                var unite = groupe.GetPromoUnites().Single();
+                unite.Qte = 2;
+                unite.FiltreXML = "<filters quarantine=\"No\" />";
+                plan.Sauvegarde(ctx);
+                no = plan.GetLotPlanNoLotPlan().Value;
+            }
+            Assert.Equal("soldes ete", TestDb.Scalar($"SELECT libelle FROM lotplan WHERE no_lotplan = {no}"));
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM lotplanmagasin WHERE no_lotplan = {no} AND no_magasin = 16384")));
+            object ng = TestDb.Scalar($"SELECT no_promogroup FROM promogroup WHERE no_lotplan = {no}");
+            Assert.Equal(0.2m, Convert.ToDecimal(TestDb.Scalar($"SELECT pourcentage FROM promogroup WHERE no_promogroup = {ng}")));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT qte FROM promounite WHERE no_promogroup = {ng}")));
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme()))
+            {
+                var relu = norteRo.Metier.Mouvement.MetierLotPlan.LoadLotPlan(ctx, no);
+                Assert.Equal(new System.Collections.Generic.List<long> { 16384 }, relu.GetMagasins());
+                var g = relu.LoadPromoGroup(ctx, Convert.ToInt64(ng));
+                Assert.Equal(20m, g.Pourcentage);
+                Assert.Equal("Deux achetés", g.Libelle);
+                relu.Cloture(ctx);
+            }
+            Assert.Equal((long)RepCommon.OpMaj.OpModif, Convert.ToInt64(TestDb.Scalar($"SELECT maj FROM lotplan WHERE no_lotplan = {no}")));
+        }
     }
 }
