@@ -2181,3 +2181,18 @@ BEGIN
 END $$;
 DROP TRIGGER IF EXISTS barrecode_totaux ON barrecode;
 CREATE TRIGGER barrecode_totaux AFTER INSERT OR UPDATE OR DELETE ON barrecode FOR EACH ROW EXECUTE FUNCTION barreent_totaux();
+-- s3sup: database purge (006 MetierSuppressionBASE, job N11).
+-- A barcode batch put in quarantine by the purge is stamped then (t_lastmodif), so the purge
+-- deletes it only a month after it was flagged.
+CREATE OR REPLACE FUNCTION polaris_stamp_quarantaine() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  IF NEW.quarantaine IS DISTINCT FROM OLD.quarantaine AND NEW.t_lastmodif IS NOT DISTINCT FROM OLD.t_lastmodif THEN
+    NEW.t_lastmodif := now();
+  END IF;
+  RETURN NEW;
+END $$;
+DROP TRIGGER IF EXISTS barreent_quarantaine ON barreent;
+CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR EACH ROW EXECUTE FUNCTION polaris_stamp_quarantaine();
+-- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
+ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
+  ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
