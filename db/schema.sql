@@ -2103,13 +2103,10 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
--- s3imp: staged models of the imports (012 IModeleNew, UtilitaireTmpModele: the date a model was
--- queued for the daemon, its automatic-import flag, the error text of its last creation).
-ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
-  ADD COLUMN IF NOT EXISTS auto_importation boolean NOT NULL DEFAULT false,
-  ADD COLUMN IF NOT EXISTS erreur text;
--- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
-ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
+
+-- s3ven: the till's sale engine (piu_Ventes MetierDebit/MetierJourneeVente): ended days, parked debits
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS terminee boolean DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS enattente boolean DEFAULT false;
 -- s3bon: vouchers, bank deposits, ticket-service follow-up, stores (006 MetierBon, MetierRemiseBanque,
 -- MetierSuiviService, MetierMagasin).
 -- Deposit lines moved onto their slip (MetierRemiseBanque: remisebanque.no_entremisebanque).
@@ -2122,6 +2119,13 @@ CREATE TABLE IF NOT EXISTS params_magasin_profil (no_params_magasin_profil bigin
 ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
   ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+-- s3imp: staged models of the imports (012 IModeleNew, UtilitaireTmpModele: the date a model was
+-- queued for the daemon, its automatic-import flag, the error text of its last creation).
+ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
+  ADD COLUMN IF NOT EXISTS auto_importation boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS erreur text;
+-- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
 -- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS actioncarte integer NOT NULL DEFAULT 0;
@@ -2278,3 +2282,18 @@ BEGIN
 END $$;
 DROP TRIGGER IF EXISTS barrecode_totaux ON barrecode;
 CREATE TRIGGER barrecode_totaux AFTER INSERT OR UPDATE OR DELETE ON barrecode FOR EACH ROW EXECUTE FUNCTION barreent_totaux();
+-- s3sup: database purge (006 MetierSuppressionBASE, job N11).
+-- A barcode batch put in quarantine by the purge is stamped then (t_lastmodif), so the purge
+-- deletes it only a month after it was flagged.
+CREATE OR REPLACE FUNCTION polaris_stamp_quarantaine() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  IF NEW.quarantaine IS DISTINCT FROM OLD.quarantaine AND NEW.t_lastmodif IS NOT DISTINCT FROM OLD.t_lastmodif THEN
+    NEW.t_lastmodif := now();
+  END IF;
+  RETURN NEW;
+END $$;
+DROP TRIGGER IF EXISTS barreent_quarantaine ON barreent;
+CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR EACH ROW EXECUTE FUNCTION polaris_stamp_quarantaine();
+-- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
+ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
+  ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
