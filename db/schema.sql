@@ -2159,3 +2159,31 @@ BEGIN
 END $$;
 DROP TRIGGER IF EXISTS barrecode_totaux ON barrecode;
 CREATE TRIGGER barrecode_totaux AFTER INSERT OR UPDATE OR DELETE ON barrecode FOR EACH ROW EXECUTE FUNCTION barreent_totaux();
+-- Date of the last change of the model data exchanged with the central server (MetierModele.Modele.Load),
+-- and the date an article was created.
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE saison ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE niveau1 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE niveau2 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE niveau3 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE niveau4 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE article ADD COLUMN IF NOT EXISTS t_dateinsert timestamp DEFAULT now();
+-- A model's size/weight as MetierModele reads them: encombrement and poids whole numbers, volume
+-- the three dimensions (length, width, height) as an integer array.
+DO $$ BEGIN
+  IF (SELECT data_type FROM information_schema.columns WHERE table_name = 'modele' AND column_name = 'volume') <> 'ARRAY' THEN
+    ALTER TABLE modele ALTER COLUMN volume DROP DEFAULT;
+    ALTER TABLE modele ALTER COLUMN volume TYPE integer[] USING NULL;
+  END IF;
+  IF (SELECT data_type FROM information_schema.columns WHERE table_name = 'modele' AND column_name = 'encombrement') <> 'integer' THEN
+    ALTER TABLE modele ALTER COLUMN encombrement TYPE integer USING encombrement::integer;
+  END IF;
+  IF (SELECT data_type FROM information_schema.columns WHERE table_name = 'modele' AND column_name = 'poids') <> 'integer' THEN
+    ALTER TABLE modele ALTER COLUMN poids TYPE integer USING poids::integer;
+  END IF;
+END $$;

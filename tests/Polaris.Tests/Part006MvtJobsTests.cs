@@ -642,5 +642,27 @@ namespace Polaris.Tests
                 Assert.Equal(1m, Convert.ToDecimal(TestDb.Scalar($"SELECT ia.decote FROM invnewarticle AS ia JOIN invmagasin AS im USING(no_invmagasin) WHERE im.no_invent = {inv} AND ia.no_article = {s.ArtS}")));
             }
         }
+            // N30 (models): a model asked by the central server by one of its GTINs is exported with
+        // its colour, its sizes, their purchase and sale prices and their GTINs.
+        [Fact]
+        public void N30_Modele_ExporteParGtin()
+        {
+            var env = Programme();
+            var s = new Stock();
+            string gtin = Central(s);
+            // What a model of the base carries: its classification, type, size and weight, customs code, unit.
+            TestDb.Exec($"UPDATE modele SET no_classification = 16384, flag = 0, encombrement = 0, poids = 0, codedouane = '', unite = 0, tailleenvente = 1, tailleenachat = 1, quarantaine = 0 WHERE no_modele = {s.Modele}");
+            List<norteRo.Metier.Mouvement.MetierModele.Modele> modeles;
+            using (var ctx = Contexte(env))
+                modeles = norteRo.Metier.Mouvement.MetierModele.Modele.Load(ctx, Serveur(s.CodeMag), "00" + gtin);
+
+            var m = Assert.Single(modeles);
+            Assert.Equal(s.Critmod, m.NoCritmod);
+            Assert.Equal("M" + s.Modele, m.CodeModele);
+            Assert.Equal(2, m.Tailles.Count);
+            var taille = m.Tailles.Single(t => t.NoLibTaille == s.T1);
+            Assert.Equal(30m, taille.PVA);
+            Assert.Contains(gtin, taille.Gencods);
+        }
     }
 }
