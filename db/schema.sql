@@ -2115,6 +2115,13 @@ CREATE TABLE IF NOT EXISTS params_magasin_profil (no_params_magasin_profil bigin
 ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
   ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+-- s3imp: staged models of the imports (012 IModeleNew, UtilitaireTmpModele: the date a model was
+-- queued for the daemon, its automatic-import flag, the error text of its last creation).
+ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
+  ADD COLUMN IF NOT EXISTS auto_importation boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS erreur text;
+-- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
 -- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS actioncarte integer NOT NULL DEFAULT 0;
