@@ -542,9 +542,10 @@ namespace Polaris.Tests
             mvt.TagMeta = ralrifen_Systeme.MetaCentral.GetTagKeyTlr(keytlr, "SRV");
             for (int fois = 0; fois < 2; fois++)
             {
-                bool envoye = false;
+                // The server sends the movement once, then nothing more.
+                var envoi = new Queue<norteRo.Metier.Mouvement.MetierEntrer.Mouvement>(new[] { mvt });
                 using (var ctx = Contexte(env))
-                    norteRo.Metier.Mouvement.MetierEntrer.Mouvement.ImportationMouvements(ctx, Serveur((int)mvt.CodeMagasin), tag => envoye ? null : (envoye = true) ? mvt : null, code => null);
+                    norteRo.Metier.Mouvement.MetierEntrer.Mouvement.ImportationMouvements(ctx, Serveur((int)mvt.CodeMagasin), tag => envoi.Count > 0 ? envoi.Dequeue() : null, code => null);
             }
 
             Assert.Equal(1L, Compte($"SELECT count(*) FROM entmvt WHERE no_magasin = {magB} AND tagmeta = '{mvt.TagMeta}'"));
