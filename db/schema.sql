@@ -2103,6 +2103,10 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+
+-- s3ven: the till's sale engine (piu_Ventes MetierDebit/MetierJourneeVente): ended days, parked debits
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS terminee boolean DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS enattente boolean DEFAULT false;
 -- s3bon: vouchers, bank deposits, ticket-service follow-up, stores (006 MetierBon, MetierRemiseBanque,
 -- MetierSuiviService, MetierMagasin).
 -- Deposit lines moved onto their slip (MetierRemiseBanque: remisebanque.no_entremisebanque).
@@ -2205,3 +2209,18 @@ DO $$ BEGIN
     ALTER TABLE modele ALTER COLUMN poids TYPE integer USING poids::integer;
   END IF;
 END $$;
+-- s3sup: database purge (006 MetierSuppressionBASE, job N11).
+-- A barcode batch put in quarantine by the purge is stamped then (t_lastmodif), so the purge
+-- deletes it only a month after it was flagged.
+CREATE OR REPLACE FUNCTION polaris_stamp_quarantaine() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  IF NEW.quarantaine IS DISTINCT FROM OLD.quarantaine AND NEW.t_lastmodif IS NOT DISTINCT FROM OLD.t_lastmodif THEN
+    NEW.t_lastmodif := now();
+  END IF;
+  RETURN NEW;
+END $$;
+DROP TRIGGER IF EXISTS barreent_quarantaine ON barreent;
+CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR EACH ROW EXECUTE FUNCTION polaris_stamp_quarantaine();
+-- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
+ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
+  ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
