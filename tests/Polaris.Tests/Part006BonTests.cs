@@ -375,6 +375,52 @@ INSERT INTO magasin (no_magasin, code_magasin, nom, no_societe, no_monnaies, no_
             }
         }
 
+        // N20, behind the licence: a service that tells its customers by SMS needs the SMS
+        // account of the licence; unlicensed, the return is still recorded, no campaign reaches the
+        // provider and nothing is charged.
+        [Fact]
+        public void N20_SuiviService_SMSSansLicence()
+        {
+            var defauts = Referentiel(80);
+            string donnees = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "polaris-sms-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(donnees);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(donnees, "accounts.txt"), "CLIENT;secret;1000\n");
+            var stub = Part006TachesTestsStubs.Start("sms_server.py", donnees, out string url);
+            Environment.SetEnvironmentVariable("POLARIS_SMS_URL", url);
+            try
+            {
+                TestDb.Exec($"INSERT INTO membre (no_membre, nom, prenom, tel1, quarantaine) VALUES ({K(84)}, 'N20', 'Sms', '0611223366', 0)");
+                long noSuivi;
+                using (var ctx = Contexte(defauts))
+                {
+                    var service = new MetierTicketService();
+                    service.SetTicketServiceLibelle("Réparation");
+                    service.SetTicketServiceNoCritMod(16384);
+                    service.InfoService.Suivi = true;
+                    service.InfoService.SMS = true;
+                    service.InfoService.SmsMessage = "Votre réparation est prête";
+                    service.SauveXML();
+                    service.Sauvegarde(ctx);
+                    var suivi = new MetierSuiviService();
+                    suivi.SetTSSuivieNoMembre(K(84));
+                    suivi.SetTSSuivieNoMagasin(K(83));
+                    suivi.SetTSSuivieNoTSParams(service.GetTicketServiceNoTSParams());
+                    suivi.Sauvegarde(ctx);
+                    noSuivi = suivi.GetTSSuivieNoTSSuivis();
+                    MetierSuiviService.ChangeEtat(ctx, noSuivi, dateretour: DateTime.Today);
+                }
+                Assert.Equal(DateTime.Today, Convert.ToDateTime(TestDb.Scalar($"SELECT dateretour FROM ts_suivis WHERE no_ts_suivis = {noSuivi}")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("POLARIS_SMS_URL", null);
+                stub.Kill();
+            }
+            string campagnes = System.IO.Path.Combine(donnees, "campaigns");
+            Assert.False(System.IO.Directory.Exists(campagnes) && System.IO.Directory.GetFiles(campagnes).Any());
+            Assert.Equal("CLIENT;secret;1000", System.IO.File.ReadAllText(System.IO.Path.Combine(donnees, "accounts.txt")).Trim());
+        }
+
         /// <summary>The message as read: headers and body decoded (RFC 2047 words, base64/quoted-printable parts).</summary>
         static string DecodeMail(string Eml)
         {

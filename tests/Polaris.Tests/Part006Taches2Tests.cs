@@ -196,6 +196,39 @@ INSERT INTO clidiffusionlien (no_clidiffusionlien, no_clidiffusion, no_membre) V
             Assert.Equal("soldes n21", TestDb.Scalar($"SELECT libelle FROM mailing WHERE no_mailing = {no}"));
         }
 
+        // N21: a campaign with vouchers: each selected customer gets a mailing voucher (kind
+        // MAILING) of the amount given, valid the days given from the send date, with its own
+        // barcode, linked to his row of the mailing.
+        [Fact]
+        public void N21_CampagneMailing_BonsGeneres()
+        {
+            var env = Programme();
+            Filters.Extractor.ExtractCategory.BaseCachePath = Path.Combine(Path.GetTempPath(), "polaris-filtercache-n21b-{0}.xml");
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            TestDb.Exec($@"
+INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({K(40)}, 731, 'Boutique N21b');
+INSERT INTO clidiffusion (no_clidiffusion, canal) VALUES ({K(41)}, 2);
+INSERT INTO membre (no_membre, nom, prenom, no_magasin, quarantaine) VALUES ({K(42)}, 'N21b', 'Ana', {K(40)}, 0), ({K(43)}, 'N21b', 'Bob', {K(40)}, 0);
+INSERT INTO clidiffusionlien (no_clidiffusionlien, no_clidiffusion, no_membre) VALUES ({K(44)}, {K(41)}, {K(42)}), ({K(45)}, {K(41)}, {K(43)});");
+            string filtre = $"<filters quarantine=\"No\"><MagasinCli mode=\"Include\" MD=\"False\" CD=\"False\"><i>{K(40)}</i></MagasinCli></filters>";
+            long no;
+            using (var ctx = new ContexteMetier(new TemplateObjet.ProgressTraitment(), env))
+            {
+                var m = new MetierMailing();
+                m.SetMailingLibelle("Bons N21");
+                m.SetMailingDateExp(new DateTime(2026, 9, 1));
+                m.GetMailingParams().Methods = new[] { MetierMailing.TypeEnvoi.ExportEmail };
+                m.GetMailingParams().Bons = new MetierMailing.InfoBon { GenerationBon = true, Type = MetierMailing.TypeDeBon.Fix, Montant = 7.5m, NoMonnaies = 16384, NJour = 30, DateValid = DateTime.MinValue };
+                m.GetMailingParams().Filters.Add(new MetierMailing.MailingFilter(true, filtre, "Boutique N21b"));
+                m.Sauvegarde(ctx, true);
+                no = m.GetMailingNoMailing().Value;
+                m.CalculBons(ctx);
+            }
+            Assert.Equal("Ana 7.5 11 2026-10-01,Bob 7.5 11 2026-10-01", TestDb.Scalar($@"SELECT string_agg(m.prenom || ' ' || trim(trailing '0' from b.montant::text) || ' ' || b.type_bon || ' ' || to_char(b.date_validite, 'YYYY-MM-DD'), ',' ORDER BY m.prenom)
+FROM mailingmembre mm JOIN membre m USING (no_membre) JOIN bon b ON (b.no_bon = mm.no_bon) WHERE mm.no_mailing = {no}"));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(DISTINCT c.code) FROM mailingmembre mm JOIN bon b ON (b.no_bon = mm.no_bon) JOIN code c ON (c.no_code = b.no_code) WHERE mm.no_mailing = {no}")));
+        }
+
         // N21 rule: the SMS count of a message (the STOP notice added): 7-bit messages take 160
         // characters in one SMS, 153 a part beyond; one character outside the GSM alphabet makes
         // it 16-bit (70, then 67 a part).

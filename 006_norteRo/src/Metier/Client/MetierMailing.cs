@@ -2938,7 +2938,7 @@ namespace norteRo.Metier.Client
                 ContexteMetier.SQLReader(query, delegate(SQLReaderResult SqlDataResult)
                 {
                     listmailing.Add(new DonneeMailing(SqlDataResult.DataReader.GetInt64(0),
-                                                        SqlDataResult.DataReader.GetValue(1) != null ? (long?)SqlDataResult.DataReader.GetValue(1) : null,
+                                                        !SqlDataResult.DataReader.IsDBNull(1) ? (long?)SqlDataResult.DataReader.GetInt64(1) : null,
                                                         SqlDataResult.DataReader.GetDecimal(2)));
                 });
                 ContexteMetier.ProgressTraitment.Stats.ChangeToStep(0, listmailing.Count);
