@@ -340,7 +340,7 @@ INSERT INTO magasin (no_magasin, code_magasin, nom, no_societe, no_monnaies, no_
                 {
                     var service = new MetierTicketService();
                     service.SetTicketServiceLibelle("Retouche");
-                    service.SetTicketServiceNoCritMod(16384);
+                    service.SetTicketServiceNoCritMod(K(75));
                     service.InfoService.Suivi = true;
                     service.InfoService.Email = true;
                     service.InfoService.SmsMessage = "Bonjour #Prenom#, votre retouche est prête";
@@ -395,7 +395,7 @@ INSERT INTO magasin (no_magasin, code_magasin, nom, no_societe, no_monnaies, no_
                 {
                     var service = new MetierTicketService();
                     service.SetTicketServiceLibelle("Réparation");
-                    service.SetTicketServiceNoCritMod(16384);
+                    service.SetTicketServiceNoCritMod(K(85));
                     service.InfoService.Suivi = true;
                     service.InfoService.SMS = true;
                     service.InfoService.SmsMessage = "Votre réparation est prête";
