@@ -34,6 +34,18 @@ namespace Polaris.Tests
             return env;
         }
 
+        /// <summary>
+        /// Store codes are unique in a real base (MetierMagasin.Magasins keys the stores by code);
+        /// other tests of this scratch base reuse codes (901...): those get distinct codes first.
+        /// </summary>
+        static void MagasinsAUnCodeChacun()
+        {
+            TestDb.Exec(@"WITH d AS (SELECT no_magasin, row_number() OVER (PARTITION BY code_magasin ORDER BY no_magasin) AS r FROM magasin),
+ x AS (SELECT no_magasin, row_number() OVER (ORDER BY no_magasin) AS n FROM d WHERE r > 1),
+ mx AS (SELECT max(code_magasin) AS m FROM magasin)
+UPDATE magasin SET code_magasin = mx.m + x.n FROM x, mx WHERE x.no_magasin = magasin.no_magasin");
+        }
+
         static string Demon(RepEnvironment env)
         {
             var sortie = new StringWriter();
@@ -175,6 +187,7 @@ INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, pa, pa_hc, pv, pvht) VALUE
         public void N35_PlanDeLots_PromotionSauveeRelueCloturee()
         {
             long no;
+            MagasinsAUnCodeChacun();
             using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme()))
             {
                 var plan = norteRo.Metier.Mouvement.MetierLotPlan.CreateLotPlan(ctx);
@@ -206,6 +219,42 @@ INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, pa, pa_hc, pv, pvht) VALUE
                 relu.Cloture(ctx);
             }
             Assert.Equal((long)RepCommon.OpMaj.OpModif, Convert.ToInt64(TestDb.Scalar($"SELECT maj FROM lotplan WHERE no_lotplan = {no}")));
+        }
+
+        // N35: a bundle of three of a colour is made in a plan: a bundle model coded after the
+        // colour's model ("...x3") with its own colour is created, the bundle keeps its quantity,
+        // its component and one size row a size of the grid; a quantity of one makes no bundle.
+        [Fact]
+        public void N35_Lot_DeTroisCreeAvecSonModele()
+        {
+            long grille = No(), modele = No(), critmod = No(), t1 = No(), t2 = No(), no;
+            TestDb.Exec($@"
+INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'g{grille}');
+INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({t1}, {grille}, 'S', 0), ({t2}, {grille}, 'M', 1);
+INSERT INTO modele (no_modele, code_modele, libelle, no_grille_taille) VALUES ({modele}, 'LP{modele}', 'Chaussette', {grille});
+INSERT INTO critmod (no_critmod, no_modele) VALUES ({critmod}, {modele});
+INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({critmod + 1}, {critmod}, {t1}), ({critmod + 2}, {critmod}, {t2});
+INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispotaille, pa, pva, stock) VALUES
+  ({No()}, {critmod}, 16384, {t1}, {critmod + 1}, 2, 5, 9), ({No()}, {critmod}, 16384, {t2}, {critmod + 2}, 2, 5, 6);");
+            MagasinsAUnCodeChacun();
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme()))
+            {
+                var plan = norteRo.Metier.Mouvement.MetierLotPlan.CreateLotPlan(ctx);
+                plan.SetLotPlanLibelle("Lots");
+                plan.SetAllMagasin(new System.Collections.Generic.List<long> { 16384 });
+                Assert.Null(plan.LoadOrCreatCritmodToLotQte(ctx, critmod, 1));
+                var lot = plan.LoadOrCreatCritmodToLotQte(ctx, critmod, 3);
+                Assert.Equal(2, lot.GetLotPrix(ctx).Count);
+                plan.Sauvegarde(ctx);
+                no = plan.GetLotPlanNoLotPlan().Value;
+            }
+            object modeleLot = TestDb.Scalar($"SELECT no_modele FROM modele WHERE lower(code_modele) = 'lp{modele}x3'");
+            Assert.NotNull(modeleLot);
+            object nolot = TestDb.Scalar($"SELECT no_lot FROM lot WHERE no_lotplan = {no}");
+            Assert.Equal(3L, Convert.ToInt64(TestDb.Scalar($"SELECT qte FROM lot WHERE no_lot = {nolot}")));
+            Assert.Equal(Convert.ToInt64(modeleLot), Convert.ToInt64(TestDb.Scalar($"SELECT c.no_modele FROM lot JOIN critmod AS c USING(no_critmod) WHERE no_lot = {nolot}")));
+            Assert.Equal(critmod, Convert.ToInt64(TestDb.Scalar($"SELECT no_critmod FROM lotcomposant WHERE no_lot = {nolot}")));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM lottaille WHERE no_lot = {nolot}")));
         }
     }
 }
