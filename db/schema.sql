@@ -2103,6 +2103,10 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 -- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+
+-- s3ven: the till's sale engine (piu_Ventes MetierDebit/MetierJourneeVente): ended days, parked debits
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS terminee boolean DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS enattente boolean DEFAULT false;
 -- s3bon: vouchers, bank deposits, ticket-service follow-up, stores (006 MetierBon, MetierRemiseBanque,
 -- MetierSuiviService, MetierMagasin).
 -- Deposit lines moved onto their slip (MetierRemiseBanque: remisebanque.no_entremisebanque).
@@ -2115,6 +2119,13 @@ CREATE TABLE IF NOT EXISTS params_magasin_profil (no_params_magasin_profil bigin
 ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
   ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+-- s3imp: staged models of the imports (012 IModeleNew, UtilitaireTmpModele: the date a model was
+-- queued for the daemon, its automatic-import flag, the error text of its last creation).
+ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
+  ADD COLUMN IF NOT EXISTS auto_importation boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS erreur text;
+-- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
 -- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS actioncarte integer NOT NULL DEFAULT 0;
@@ -2159,6 +2170,17 @@ CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUA
     SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
       FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
   SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
+-- Totals of a barcode entry kept by the base (t_ columns): the quantity scanned and the number of
+-- codes already posted (MetierBarre.isCloture: an entry with posted codes is closed).
+CREATE OR REPLACE FUNCTION barreent_totaux() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  UPDATE barreent SET t_qte = (SELECT COALESCE(sum(qte), 0) FROM barrecode WHERE no_barreent = barreent.no_barreent),
+    t_n_codes_maj = (SELECT count(*) FROM barrecode WHERE no_barreent = barreent.no_barreent AND qtemaj <> 0)
+  WHERE no_barreent IN (SELECT no_barreent FROM (SELECT NEW.no_barreent WHERE TG_OP <> 'DELETE' UNION SELECT OLD.no_barreent WHERE TG_OP <> 'INSERT') AS t(no_barreent));
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS barrecode_totaux ON barrecode;
+CREATE TRIGGER barrecode_totaux AFTER INSERT OR UPDATE OR DELETE ON barrecode FOR EACH ROW EXECUTE FUNCTION barreent_totaux();
 -- s3sup: database purge (006 MetierSuppressionBASE, job N11).
 -- A barcode batch put in quarantine by the purge is stamped then (t_lastmodif), so the purge
 -- deletes it only a month after it was flagged.
