@@ -256,5 +256,40 @@ INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispot
             Assert.Equal(critmod, Convert.ToInt64(TestDb.Scalar($"SELECT no_critmod FROM lotcomposant WHERE no_lot = {nolot}")));
             Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM lottaille WHERE no_lot = {nolot}")));
         }
+
+        // N35: two bundles of three are put in stock for the first size: the plan's reception
+        // receives the bundles and takes six of the colour out of stock, and the plan keeps the
+        // reception.
+        [Fact]
+        public void N35_Lot_StockDuModeleTransfereDansLeLot()
+        {
+            long grille = No(), modele = No(), critmod = No(), t1 = No(), t2 = No(), no;
+            TestDb.Exec($@"
+INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'g{grille}');
+INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({t1}, {grille}, 'S', 0), ({t2}, {grille}, 'M', 1);
+INSERT INTO modele (no_modele, code_modele, libelle, no_grille_taille) VALUES ({modele}, 'LQ{modele}', 'Chaussette', {grille});
+INSERT INTO critmod (no_critmod, no_modele) VALUES ({critmod}, {modele});
+INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({critmod + 1}, {critmod}, {t1}), ({critmod + 2}, {critmod}, {t2});
+INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispotaille, pa, pva, stock) VALUES
+  ({No()}, {critmod}, 16384, {t1}, {critmod + 1}, 2, 5, 9), ({No()}, {critmod}, 16384, {t2}, {critmod + 2}, 2, 5, 6);");
+            MagasinsAUnCodeChacun();
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), Programme()))
+            {
+                var plan = norteRo.Metier.Mouvement.MetierLotPlan.CreateLotPlan(ctx);
+                plan.SetLotPlanLibelle("Lots stock");
+                plan.SetAllMagasin(new System.Collections.Generic.List<long> { 16384 });
+                var lot = plan.LoadOrCreatCritmodToLotQte(ctx, critmod, 3);
+                var prix = lot.GetLotPrix(ctx).Single(p => p.Taille.No_LibTaille == t1);
+                prix.NewQte = 2;
+                plan.Sauvegarde(ctx);
+                no = plan.GetLotPlanNoLotPlan().Value;
+            }
+            object entmvt = TestDb.Scalar($"SELECT no_entmvt FROM lotplan WHERE no_lotplan = {no}");
+            Assert.NotNull(entmvt);
+            Assert.Equal(-6L, Convert.ToInt64(TestDb.Scalar($@"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt)
+ WHERE l.no_entmvt = {entmvt} AND l.no_critmod = {critmod}")));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($@"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt)
+ WHERE l.no_entmvt = {entmvt} AND l.no_critmod <> {critmod}")));
+        }
     }
 }
