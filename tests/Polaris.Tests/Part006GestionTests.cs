@@ -164,7 +164,7 @@ INSERT INTO invcode (no_invcode, no_entinvbar, code, qte_d, qte_m, quarantaine) 
         {
             var env = Programme();
             // The corrections are written in the store's current collection (its setting).
-            ((ParamsValues)env.UserParams).SetStored(new System.Collections.Generic.Dictionary<string, string> { { "ParamsCollectionDefaut", "16384" } });
+            ((ParamsValues)env.UserParams).SetStored(new System.Collections.Generic.Dictionary<string, string> { { "CollectionDefaut", "16384" } });
             long article = Article(300, "N6", 2, 12m);
             long magasin = K(300);
             TestDb.Exec($@"
