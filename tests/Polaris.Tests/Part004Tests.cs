@@ -13,31 +13,6 @@ using Xunit;
 
 namespace Polaris.Tests
 {
-    /// <summary>
-    /// The voucher parameters that quaveZa's ApplyParams reads are declared by the stock plug-in
-    /// of part 006 (PluginGestionStock.SetParamsList, category GestionBon), which these tests do
-    /// not load: this plug-in declares those keys as 006 does.
-    /// </summary>
-    public class BonsDe006 : Plugin
-    {
-        protected override string GetName() => "test-bons-006";
-        protected override PluginEntry[] GetEntries() => new PluginEntry[0];
-
-        public override void SetParamsList(ParamsSet Params)
-        {
-            Params.AddCategory(new ParamCategory("Magasins", "GestionBon", LoadPack.Translate("Gestion des bons"), string.Empty));
-            foreach (string b in new[] { "ParamsChequecadeau", "ParamsArrhes", "ParamsAcomptes", "ParamsBonscadeaux", "ParamsAvoirs" })
-            {
-                Params.AddCategory(new ParamCategory("GestionBon", b, 0, b));
-                Params.AddParam(new Param(b, b + "Jour", "Nombre de jours de validité", ParamType.Int, 30, ParamLocation.magasin, ""));
-                Params.AddParam(new Param(b, b + "Support", "Support d'impression", ParamType.Enum, OptionsBon.TSupport.TICKET, ParamLocation.magasin, ""));
-                Params.AddParam(new Param(b, b + "Textdebut", "Message du début du ticket", ParamType.Text, string.Empty, ParamLocation.magasin, ""));
-                Params.AddParam(new Param(b, b + "TextFin", "Message de la fin du ticket", ParamType.Text, string.Empty, ParamLocation.magasin, ""));
-                Params.AddParam(new Param(b, b + "Titre", "Titre du bon", ParamType.String, string.Empty, ParamLocation.magasin, ""));
-            }
-        }
-    }
-
     public class Part004Tests
     {
         const long Magasin = 4000016384L;
@@ -46,7 +21,8 @@ namespace Polaris.Tests
         static RepEnvironment Demarrer()
         {
             if (!PluginManager.Plugins.OfType<quaveZa.PlugInfos>().Any()) PluginManager.Register(new quaveZa.PlugInfos());
-            if (!PluginManager.Plugins.OfType<BonsDe006>().Any()) PluginManager.Register(new BonsDe006());
+            // The voucher parameters that quaveZa's ApplyParams reads are declared by the stock plug-in of 006.
+            if (!PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any()) PluginManager.Register(new norteRo.PluginGestionStock());
             var env = new RepEnvironment(TestDb.Pool, null);
             GestionParametres.Initialiser(env, Magasin, "poste-004");
             return env;

@@ -194,5 +194,49 @@ namespace Polaris.Tests
                 Assert.Equal(0L, Compte($"SELECT count(*) FROM soldeprix WHERE no_soldeprix = {sp}"));
             }
         }
+
+        // N31 from where the program starts the automatic invoicing (a daemon pass): yesterday's
+        // sale to a customer card is to be invoiced (daily period, by store); the invoice cannot be
+        // signed without the signing key, so the treatment fails and no invoice of that sale is
+        // left in the base, nor is the sale marked as invoiced.
+        [Fact]
+        public void N31_FacturationAutomatique_ParUnPassageDuDemon_RefuseeSansSignature()
+        {
+            var set = new ParamsSet();
+            new norteRo.PluginGestionStock().SetParamsList(set);
+            var valeurs = new ParamsValues(set);
+            valeurs.SetStored(new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "AutoFactDebit", "True" }, { "FactDebitInterval", MetierFacture.IntervaleFacturation.Journaliere.ToString() },
+                { "FactDebitOnlyCredit", "False" }, { "FactCliMode", MetierFacture.ModeFacturationMembre.Magasin.ToString() },
+            });
+            var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0 };
+            RepEnvironment.Current = env;
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            norteRo.Utilitaire.PluginTraitementsStock.Inscrire();
+
+            long societe = NouveauNo(), magasin = Magasin("Boutique N31", 16384), membre = NouveauNo(), carte = NouveauNo();
+            long entvte = NouveauNo(), ligvte = NouveauNo();
+            long article = Modele(NouveauNo(), 24m, magasin)[0];
+            // The day of the sale (entvte.date_vte), as the period bounds compare it.
+            string hier = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
+            TestDb.Exec($@"
+INSERT INTO rev_entite (no_rev_entite, nom, no_pays) VALUES ({societe + 1}, 'Societe N31', 1949696), ({magasin + 1}, 'Boutique N31', 1949696);
+INSERT INTO societe (no_societe, nom, no_rev_entite) VALUES ({societe}, 'Societe N31', {societe + 1});
+UPDATE magasin SET no_societe = {societe}, no_pays = 1949696, no_rev_entite = {magasin + 1} WHERE no_magasin = {magasin};
+INSERT INTO membre (no_membre, nom, prenom, quarantaine) VALUES ({membre}, 'Martin', 'Lea', 0);
+INSERT INTO carte (no_carte, no_membre) VALUES ({carte}, {membre});
+INSERT INTO entvte (no_entvte, no_magasin, date_vte, caisse) VALUES ({entvte}, {magasin}, '{hier}', 1);
+INSERT INTO ligvte (no_ligvte, no_entvte, no_carte, annulation, flag, keytlr) VALUES ({ligvte}, {entvte}, {carte}, false, 0, 1);
+INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pvuttc, pvtttc, maj, date_vte, quarantaine) VALUES ({NouveauNo()}, {ligvte}, {article}, 1, 24, 24, 2, '{hier}', 0);");
+
+            var sortie = new System.IO.StringWriter();
+            Polaris.LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+
+            Assert.Contains("ERREUR Facturation automatique : [" + logger.ErrorsLibrary.SignatureNF525Impossible + "]", sortie.ToString());
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM ligvtefacture WHERE no_ligvte = {ligvte}"));
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM facture WHERE no_membre = {membre}"));
+            Assert.Equal(0L, Compte($"SELECT flag FROM ligvte WHERE no_ligvte = {ligvte}"));
+        }
     }
 }

@@ -28,6 +28,9 @@ namespace Polaris.Tests
             var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
             if (traitements == null)
                 PluginManager.Register(traitements = new PluginTraitementsStock());
+            // The tasks of stock management are offered by the stock plug-in.
+            if (!PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any())
+                PluginManager.Register(new norteRo.PluginGestionStock());
             traitements.ApplyParams(env.UserParams);
             return env;
         }
@@ -183,6 +186,42 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pamp, maj, date_vt
             Assert.Equal(-1, Convert.ToInt32(TestDb.Scalar($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {bon}")));
             Assert.Equal(magasin, Convert.ToInt64(TestDb.Scalar($"SELECT no_magasin FROM entmvt WHERE no_entmvt = {bon}")));
             Assert.Contains("Création du bon", sortie);
+        }
+
+        // N1: the stock plug-in's pages are in the parameters screen: the general options at the
+        // top of the tree, their pages in order below; the default label type can be entered only
+        // once it is forced, and a value entered is kept for the station.
+        [Fact]
+        public void N1_PagesDuPluginDeStock_DansLEcranDesParametres()
+        {
+            if (!PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any())
+                PluginManager.Register(new norteRo.PluginGestionStock());
+            var env = new RepEnvironment(TestDb.Pool, null);
+            Polaris.Parametres.GestionParametres.Initialiser(env, 16384, "poste-n1");
+            using (var w = new Polaris.Parametres.ParamsWindow(env))
+            {
+                w.Show();
+                System.Windows.Forms.Application.DoEvents();
+                var generales = w.Arbre.Nodes.Find("OptionsGenerales", true).Single();
+                Assert.Null(generales.Parent);
+                Assert.Equal("OptionsGenerales", w.Arbre.Nodes.Find("OptionsGeneralesSaisies", true).Single().Parent.Name);
+                Assert.NotEmpty(w.Arbre.Nodes.Find("OptionsGeneralesPVF", true));
+                Assert.NotEmpty(w.Arbre.Nodes.Find("ParamsChequecadeau", true));
+
+                w.AfficherCategorie("OptionsGenerales");
+                Assert.Equal("ABCDEFGHIJ", w.Editeur("MotPACode").Text);
+                w.Editeur("MotPACode").Text = "KLMNOPQRST";
+
+                w.AfficherCategorie("OptionsEtiquette");
+                var force = (System.Windows.Forms.CheckBox)w.Editeur("ParamForceEtiquette");
+                force.Checked = false;
+                Assert.False(w.Editeur("ParamEtiquetteDefault").Enabled);
+                force.Checked = true;
+                Assert.True(w.Editeur("ParamEtiquetteDefault").Enabled);
+                w.Enregistrer();
+            }
+            Assert.Equal("KLMNOPQRST", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-n1' AND lower(params_key) = 'motpacode'"));
+            Assert.Equal("KLMNOPQRST", env.UserParams.GetString("MotPACode"));
         }
     }
 }

@@ -29,6 +29,9 @@ namespace Polaris.Tests
             var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
             if (traitements == null)
                 PluginManager.Register(traitements = new PluginTraitementsStock());
+            // The tasks of stock management are offered by the stock plug-in.
+            if (!PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any())
+                PluginManager.Register(new norteRo.PluginGestionStock());
             traitements.ApplyParams(env.UserParams);
             return env;
         }

@@ -35,10 +35,13 @@ namespace Polaris.Tests
         {
             var env = Environnement();
             // The loader hands each plug-in its parameters: PluginTraitementsStock inscribes its
-            // periodic treatments then (and, until PluginGestionStock builds, offers its tasks).
+            // periodic treatments then; the stock plug-in offers the tasks.
             var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
             if (traitements == null)
                 PluginManager.Register(traitements = new PluginTraitementsStock());
+            // The tasks of stock management are offered by the stock plug-in.
+            if (!PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any())
+                PluginManager.Register(new norteRo.PluginGestionStock());
             traitements.ApplyParams(env.UserParams);
             return env;
         }

@@ -1,7 +1,3 @@
-using System.Collections.Generic;
-using IOLicence;
-using LoadResources;
-using norteRo.GeoLocalisation;
 using norteRo.StockMini;
 using PlugIns;
 using RepGestionBase;
@@ -14,10 +10,10 @@ namespace norteRo.Utilitaire
     /// Inscribes the periodic treatments of stock management that nothing else calls, so that the
     /// daemon (--daemon) runs them once a pass: the stock-alert scan (ScanStockIdealAlerts, which
     /// itself runs once every IntervalleVerifAlertesStock passes of the same daemon) and the
-    /// showroom statistics views (MaterialView), and (PluginTraitementsStock.Mailing.cs) the SMS
-    /// returns (MetierMailing.AutoRetour).
-    /// Until PluginGestionStock builds, it also offers the scheduled tasks of PluginGestionStock.GetEntries
-    /// whose classes build (same label, class, settings control and right): they move there with it.
+    /// showroom statistics views (MaterialView), the automatic invoicing (MetierFacture.AutoCreateAllFactures),
+    /// and (PluginTraitementsStock.Mailing.cs) the SMS
+    /// returns (MetierMailing.AutoRetour). The scheduled tasks of stock management are offered by
+    /// PluginGestionStock.GetEntries.
     /// </summary>
     public partial class PluginTraitementsStock : Plugin
     {
@@ -28,37 +24,13 @@ namespace norteRo.Utilitaire
 
         protected override PluginEntry[] GetEntries()
         {
-            var l = new List<PluginEntry>
-            {
-                new PluginCronTache(LoadPack.Translate("Localisation de villes"), typeof(TacheCronCoordonnees), "", CSTRights.GEOLOCALISATION),
-                new PluginCronTache(LoadPack.Translate("Fusion de clients(obsolète)"), typeof(torbeZo.TacheFusion), "CronDesigner.CronTabConfControls.ArgsFusion,CronDesigner", LoadPack.Translate("Système"), CSTRights.FUSION_CLIENTS),
-            };
-            EntreesMailing(l);
-            EntreesReappro(l);
-            EntreesInventaire(l);
-            EntreesDefectueux(l);
-            EntreesPATemporel(l);
-            return l.ToArray();
+            return new PluginEntry[0];
         }
-
-        /// <summary>The tasks of the mailing (PluginTraitementsStock.Mailing.cs, built with MetierMailing).</summary>
-        static partial void EntreesMailing(List<PluginEntry> Entrees);
 
         /// <summary>The periodic treatments of the mailing (PluginTraitementsStock.Mailing.cs).</summary>
         static partial void InscrireMailing();
 
-        // The entries of the tasks that wait for the movement classes, each in its own file built
-        // with the task it names: PluginTraitementsStock.Reappro.cs (TacheCronReappro),
-        // .Inventaire.cs (TacheCronPrepInv, MAJINVBAR), .Defectueux.cs (TacheCronGDefectueux),
-        // .PATemporel.cs (TacheCronPATemporel), .Suppression.cs (the database purge).
-        static partial void EntreesReappro(List<PluginEntry> Entrees);
-
-        static partial void EntreesInventaire(List<PluginEntry> Entrees);
-
-        static partial void EntreesDefectueux(List<PluginEntry> Entrees);
-
-        static partial void EntreesPATemporel(List<PluginEntry> Entrees);
-
+        /// <summary>The database purge (PluginTraitementsStock.Suppression.cs, built with MetierSuppressionBASE).</summary>
         static partial void InscrireSuppression();
 
         public override void ApplyParams(IParamsValues ParamsValues)
@@ -79,6 +51,9 @@ namespace norteRo.Utilitaire
                 _ScanAlertes.EntryPoint();
             });
             TraitementsPeriodiques.Ajouter("Vues matérialisées showroom", ctx => MaterialView.traitement(ctx));
+            // The invoices of the period the invoicing parameters set (sales to customers, internal
+            // sales, wholesale), each signed (NF525) as it is written.
+            TraitementsPeriodiques.Ajouter("Facturation automatique", ctx => norteRo.Metier.Mouvement.MetierFacture.AutoCreateAllFactures(ctx));
             InscrireMailing();
             InscrireSuppression();
         }
