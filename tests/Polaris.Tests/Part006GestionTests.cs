@@ -91,6 +91,12 @@ INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, qt_liv, pa, pa_hc, t_flag_
             long article = Article(0, "N8", 15, 0m);
             long magasin = K(0);
             DateTime j = DateTime.Today.AddDays(-3);
+            // The program runs for this store, whose company's financial year began a month ago
+            // (lines before it are left as they are).
+            env.NoMagasin = magasin;
+            TestDb.Exec($@"
+INSERT INTO societe (no_societe, nom, date_exercice) VALUES ({K(50)}, 'Societe N8', '{D(DateTime.Today.AddDays(-30))}');
+UPDATE magasin SET no_societe = {K(50)} WHERE no_magasin = {magasin};");
             Reception(20, article, magasin, 10, 10m, j);
             Reception(30, article, magasin, 10, 20m, j.AddDays(2));
             TestDb.Exec($@"
