@@ -28,6 +28,9 @@ namespace Polaris.Tests
             var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
             if (traitements == null)
                 PluginManager.Register(traitements = new PluginTraitementsStock());
+            // The tasks of stock management are offered by the stock plug-in.
+            if (!PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any())
+                PluginManager.Register(new norteRo.PluginGestionStock());
             traitements.ApplyParams(env.UserParams);
             return env;
         }
@@ -88,6 +91,12 @@ INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, qt_liv, pa, pa_hc, t_flag_
             long article = Article(0, "N8", 15, 0m);
             long magasin = K(0);
             DateTime j = DateTime.Today.AddDays(-3);
+            // The program runs for this store, whose company's financial year began a month ago
+            // (lines before it are left as they are).
+            env.NoMagasin = magasin;
+            TestDb.Exec($@"
+INSERT INTO societe (no_societe, nom, date_exercice) VALUES ({K(50)}, 'Societe N8', '{D(DateTime.Today.AddDays(-30))}');
+UPDATE magasin SET no_societe = {K(50)} WHERE no_magasin = {magasin};");
             Reception(20, article, magasin, 10, 10m, j);
             Reception(30, article, magasin, 10, 20m, j.AddDays(2));
             TestDb.Exec($@"
@@ -164,7 +173,7 @@ INSERT INTO invcode (no_invcode, no_entinvbar, code, qte_d, qte_m, quarantaine) 
         {
             var env = Programme();
             // The corrections are written in the store's current collection (its setting).
-            ((ParamsValues)env.UserParams).SetStored(new System.Collections.Generic.Dictionary<string, string> { { "ParamsCollectionDefaut", "16384" } });
+            ((ParamsValues)env.UserParams).SetStored(new System.Collections.Generic.Dictionary<string, string> { { "CollectionDefaut", "16384" } });
             long article = Article(300, "N6", 2, 12m);
             long magasin = K(300);
             TestDb.Exec($@"
@@ -183,6 +192,42 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pamp, maj, date_vt
             Assert.Equal(-1, Convert.ToInt32(TestDb.Scalar($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {bon}")));
             Assert.Equal(magasin, Convert.ToInt64(TestDb.Scalar($"SELECT no_magasin FROM entmvt WHERE no_entmvt = {bon}")));
             Assert.Contains("Création du bon", sortie);
+        }
+
+        // N1: the stock plug-in's pages are in the parameters screen: the general options at the
+        // top of the tree, their pages in order below; the default label type can be entered only
+        // once it is forced, and a value entered is kept for the station.
+        [Fact]
+        public void N1_PagesDuPluginDeStock_DansLEcranDesParametres()
+        {
+            if (!PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any())
+                PluginManager.Register(new norteRo.PluginGestionStock());
+            var env = new RepEnvironment(TestDb.Pool, null);
+            Polaris.Parametres.GestionParametres.Initialiser(env, 16384, "poste-n1");
+            using (var w = new Polaris.Parametres.ParamsWindow(env))
+            {
+                w.Show();
+                System.Windows.Forms.Application.DoEvents();
+                var generales = w.Arbre.Nodes.Find("OptionsGenerales", true).Single();
+                Assert.Null(generales.Parent);
+                Assert.Equal("OptionsGenerales", w.Arbre.Nodes.Find("OptionsGeneralesSaisies", true).Single().Parent.Name);
+                Assert.NotEmpty(w.Arbre.Nodes.Find("OptionsGeneralesPVF", true));
+                Assert.NotEmpty(w.Arbre.Nodes.Find("ParamsChequecadeau", true));
+
+                w.AfficherCategorie("OptionsGenerales");
+                Assert.Equal("ABCDEFGHIJ", w.Editeur("MotPACode").Text);
+                w.Editeur("MotPACode").Text = "KLMNOPQRST";
+
+                w.AfficherCategorie("OptionsEtiquette");
+                var force = (System.Windows.Forms.CheckBox)w.Editeur("ParamForceEtiquette");
+                force.Checked = false;
+                Assert.False(w.Editeur("ParamEtiquetteDefault").Enabled);
+                force.Checked = true;
+                Assert.True(w.Editeur("ParamEtiquetteDefault").Enabled);
+                w.Enregistrer();
+            }
+            Assert.Equal("KLMNOPQRST", TestDb.Scalar("SELECT params_value FROM params_poste WHERE poste = 'poste-n1' AND lower(params_key) = 'motpacode'"));
+            Assert.Equal("KLMNOPQRST", env.UserParams.GetString("MotPACode"));
         }
     }
 }
