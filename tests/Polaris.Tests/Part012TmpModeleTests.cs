@@ -35,7 +35,7 @@ namespace Polaris.Tests
             TestDb.Exec($@"
 INSERT INTO grille_taille (no_grille_taille, libelle, use, quarantaine) VALUES ({K(n)}, 'grille {n}', 1, 0);
 INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre, quarantaine) VALUES ({K(n) + 1}, {K(n)}, 's', 1, 0), ({K(n) + 2}, {K(n)}, 'm', 2, 0);
-INSERT INTO magasin (no_magasin, code_magasin, nom, quarantaine) VALUES ({K(n + 1)}, {980 + n}, 'Boutique {n}', 0);
+INSERT INTO magasin (no_magasin, code_magasin, nom, quarantaine) VALUES ({K(n + 1)}, {900 + n}, 'Boutique {n}', 0);
 INSERT INTO sous_famille (no_sous_famille, no_groupe_taxe, no_etiquette) VALUES ({K(n + 2)}, 16384, 16384);");
         }
 
