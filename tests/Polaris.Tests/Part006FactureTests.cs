@@ -223,7 +223,7 @@ namespace Polaris.Tests
             TestDb.Exec($@"
 INSERT INTO rev_entite (no_rev_entite, nom, no_pays) VALUES ({societe + 1}, 'Societe N31', 1949696), ({magasin + 1}, 'Boutique N31', 1949696);
 INSERT INTO societe (no_societe, nom, no_rev_entite) VALUES ({societe}, 'Societe N31', {societe + 1});
-UPDATE magasin SET no_societe = {societe}, no_pays = 1949696, no_rev_entite = {magasin + 1} WHERE no_magasin = {magasin};
+UPDATE magasin SET code_magasin = 9631, no_societe = {societe}, no_pays = 1949696, no_rev_entite = {magasin + 1} WHERE no_magasin = {magasin};
 INSERT INTO membre (no_membre, nom, prenom, quarantaine) VALUES ({membre}, 'Martin', 'Lea', 0);
 INSERT INTO carte (no_carte, no_membre) VALUES ({carte}, {membre});
 INSERT INTO entvte (no_entvte, no_magasin, date_vte, caisse) VALUES ({entvte}, {magasin}, '{hier}', 1);

@@ -56,7 +56,7 @@ namespace Polaris.Tests
         static long Article(int Base, string Code, int Stock, decimal Pamp)
         {
             TestDb.Exec($@"
-INSERT INTO magasin (no_magasin, code_magasin, nom, ville, quarantaine) VALUES ({K(Base)}, {600 + Base}, 'Boutique {Code}', 'Lyon', 0);
+INSERT INTO magasin (no_magasin, code_magasin, nom, ville, quarantaine) VALUES ({K(Base)}, {9600 + Base / 100}, 'Boutique {Code}', 'Lyon', 0);
 INSERT INTO niveau1 (no_niveau1, libelle) VALUES ({K(Base + 1)}, 'Femme');
 INSERT INTO niveau2 (no_niveau2, libelle) VALUES ({K(Base + 2)}, 'Robe');
 INSERT INTO niveau3 (no_niveau3, libelle) VALUES ({K(Base + 3)}, 'Longue');
