@@ -2170,6 +2170,107 @@ CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUA
     SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
       FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
   SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
+-- The free properties of a model (60) and of a colour (40) that the model imports read and write.
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS propriete1 text,
+  ADD COLUMN IF NOT EXISTS propriete2 text,
+  ADD COLUMN IF NOT EXISTS propriete3 text,
+  ADD COLUMN IF NOT EXISTS propriete4 text,
+  ADD COLUMN IF NOT EXISTS propriete5 text,
+  ADD COLUMN IF NOT EXISTS propriete6 text,
+  ADD COLUMN IF NOT EXISTS propriete7 text,
+  ADD COLUMN IF NOT EXISTS propriete8 text,
+  ADD COLUMN IF NOT EXISTS propriete9 text,
+  ADD COLUMN IF NOT EXISTS propriete10 text,
+  ADD COLUMN IF NOT EXISTS propriete11 text,
+  ADD COLUMN IF NOT EXISTS propriete12 text,
+  ADD COLUMN IF NOT EXISTS propriete13 text,
+  ADD COLUMN IF NOT EXISTS propriete14 text,
+  ADD COLUMN IF NOT EXISTS propriete15 text,
+  ADD COLUMN IF NOT EXISTS propriete16 text,
+  ADD COLUMN IF NOT EXISTS propriete17 text,
+  ADD COLUMN IF NOT EXISTS propriete18 text,
+  ADD COLUMN IF NOT EXISTS propriete19 text,
+  ADD COLUMN IF NOT EXISTS propriete20 text,
+  ADD COLUMN IF NOT EXISTS propriete21 text,
+  ADD COLUMN IF NOT EXISTS propriete22 text,
+  ADD COLUMN IF NOT EXISTS propriete23 text,
+  ADD COLUMN IF NOT EXISTS propriete24 text,
+  ADD COLUMN IF NOT EXISTS propriete25 text,
+  ADD COLUMN IF NOT EXISTS propriete26 text,
+  ADD COLUMN IF NOT EXISTS propriete27 text,
+  ADD COLUMN IF NOT EXISTS propriete28 text,
+  ADD COLUMN IF NOT EXISTS propriete29 text,
+  ADD COLUMN IF NOT EXISTS propriete30 text,
+  ADD COLUMN IF NOT EXISTS propriete31 text,
+  ADD COLUMN IF NOT EXISTS propriete32 text,
+  ADD COLUMN IF NOT EXISTS propriete33 text,
+  ADD COLUMN IF NOT EXISTS propriete34 text,
+  ADD COLUMN IF NOT EXISTS propriete35 text,
+  ADD COLUMN IF NOT EXISTS propriete36 text,
+  ADD COLUMN IF NOT EXISTS propriete37 text,
+  ADD COLUMN IF NOT EXISTS propriete38 text,
+  ADD COLUMN IF NOT EXISTS propriete39 text,
+  ADD COLUMN IF NOT EXISTS propriete40 text,
+  ADD COLUMN IF NOT EXISTS propriete41 text,
+  ADD COLUMN IF NOT EXISTS propriete42 text,
+  ADD COLUMN IF NOT EXISTS propriete43 text,
+  ADD COLUMN IF NOT EXISTS propriete44 text,
+  ADD COLUMN IF NOT EXISTS propriete45 text,
+  ADD COLUMN IF NOT EXISTS propriete46 text,
+  ADD COLUMN IF NOT EXISTS propriete47 text,
+  ADD COLUMN IF NOT EXISTS propriete48 text,
+  ADD COLUMN IF NOT EXISTS propriete49 text,
+  ADD COLUMN IF NOT EXISTS propriete50 text,
+  ADD COLUMN IF NOT EXISTS propriete51 text,
+  ADD COLUMN IF NOT EXISTS propriete52 text,
+  ADD COLUMN IF NOT EXISTS propriete53 text,
+  ADD COLUMN IF NOT EXISTS propriete54 text,
+  ADD COLUMN IF NOT EXISTS propriete55 text,
+  ADD COLUMN IF NOT EXISTS propriete56 text,
+  ADD COLUMN IF NOT EXISTS propriete57 text,
+  ADD COLUMN IF NOT EXISTS propriete58 text,
+  ADD COLUMN IF NOT EXISTS propriete59 text,
+  ADD COLUMN IF NOT EXISTS propriete60 text;
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS propriete1 text,
+  ADD COLUMN IF NOT EXISTS propriete2 text,
+  ADD COLUMN IF NOT EXISTS propriete3 text,
+  ADD COLUMN IF NOT EXISTS propriete4 text,
+  ADD COLUMN IF NOT EXISTS propriete5 text,
+  ADD COLUMN IF NOT EXISTS propriete6 text,
+  ADD COLUMN IF NOT EXISTS propriete7 text,
+  ADD COLUMN IF NOT EXISTS propriete8 text,
+  ADD COLUMN IF NOT EXISTS propriete9 text,
+  ADD COLUMN IF NOT EXISTS propriete10 text,
+  ADD COLUMN IF NOT EXISTS propriete11 text,
+  ADD COLUMN IF NOT EXISTS propriete12 text,
+  ADD COLUMN IF NOT EXISTS propriete13 text,
+  ADD COLUMN IF NOT EXISTS propriete14 text,
+  ADD COLUMN IF NOT EXISTS propriete15 text,
+  ADD COLUMN IF NOT EXISTS propriete16 text,
+  ADD COLUMN IF NOT EXISTS propriete17 text,
+  ADD COLUMN IF NOT EXISTS propriete18 text,
+  ADD COLUMN IF NOT EXISTS propriete19 text,
+  ADD COLUMN IF NOT EXISTS propriete20 text,
+  ADD COLUMN IF NOT EXISTS propriete21 text,
+  ADD COLUMN IF NOT EXISTS propriete22 text,
+  ADD COLUMN IF NOT EXISTS propriete23 text,
+  ADD COLUMN IF NOT EXISTS propriete24 text,
+  ADD COLUMN IF NOT EXISTS propriete25 text,
+  ADD COLUMN IF NOT EXISTS propriete26 text,
+  ADD COLUMN IF NOT EXISTS propriete27 text,
+  ADD COLUMN IF NOT EXISTS propriete28 text,
+  ADD COLUMN IF NOT EXISTS propriete29 text,
+  ADD COLUMN IF NOT EXISTS propriete30 text,
+  ADD COLUMN IF NOT EXISTS propriete31 text,
+  ADD COLUMN IF NOT EXISTS propriete32 text,
+  ADD COLUMN IF NOT EXISTS propriete33 text,
+  ADD COLUMN IF NOT EXISTS propriete34 text,
+  ADD COLUMN IF NOT EXISTS propriete35 text,
+  ADD COLUMN IF NOT EXISTS propriete36 text,
+  ADD COLUMN IF NOT EXISTS propriete37 text,
+  ADD COLUMN IF NOT EXISTS propriete38 text,
+  ADD COLUMN IF NOT EXISTS propriete39 text,
+  ADD COLUMN IF NOT EXISTS propriete40 text;
 -- Totals of a barcode entry kept by the base (t_ columns): the quantity scanned and the number of
 -- codes already posted (MetierBarre.isCloture: an entry with posted codes is closed).
 CREATE OR REPLACE FUNCTION barreent_totaux() RETURNS trigger LANGUAGE plpgsql AS $$
@@ -2181,6 +2282,34 @@ BEGIN
 END $$;
 DROP TRIGGER IF EXISTS barrecode_totaux ON barrecode;
 CREATE TRIGGER barrecode_totaux AFTER INSERT OR UPDATE OR DELETE ON barrecode FOR EACH ROW EXECUTE FUNCTION barreent_totaux();
+-- Date of the last change of the model data exchanged with the central server (MetierModele.Modele.Load),
+-- and the date an article was created.
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE saison ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE niveau1 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE niveau2 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE niveau3 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE niveau4 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE categorie1 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE categorie2 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE categorie3 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE categorie4 ADD COLUMN IF NOT EXISTS t_lastmaj timestamp DEFAULT now();
+ALTER TABLE article ADD COLUMN IF NOT EXISTS t_dateinsert timestamp DEFAULT now();
+-- A model's size/weight as MetierModele reads them: encombrement and poids whole numbers, volume
+-- the three dimensions (length, width, height) as an integer array.
+DO $$ BEGIN
+  IF (SELECT data_type FROM information_schema.columns WHERE table_name = 'modele' AND column_name = 'volume') <> 'ARRAY' THEN
+    ALTER TABLE modele ALTER COLUMN volume DROP DEFAULT;
+    ALTER TABLE modele ALTER COLUMN volume TYPE integer[] USING NULL;
+  END IF;
+  IF (SELECT data_type FROM information_schema.columns WHERE table_name = 'modele' AND column_name = 'encombrement') <> 'integer' THEN
+    ALTER TABLE modele ALTER COLUMN encombrement TYPE integer USING encombrement::integer;
+  END IF;
+  IF (SELECT data_type FROM information_schema.columns WHERE table_name = 'modele' AND column_name = 'poids') <> 'integer' THEN
+    ALTER TABLE modele ALTER COLUMN poids TYPE integer USING poids::integer;
+  END IF;
+END $$;
 -- s3sup: database purge (006 MetierSuppressionBASE, job N11).
 -- A barcode batch put in quarantine by the purge is stamped then (t_lastmodif), so the purge
 -- deletes it only a month after it was flagged.
