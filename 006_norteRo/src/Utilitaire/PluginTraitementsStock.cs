@@ -40,14 +40,20 @@ namespace norteRo.Utilitaire
 
         static ScanStockIdealAlerts _ScanAlertes;
 
+        static RepEnvironment _ScanEnvironnement;
+
         /// <summary>Inscribes the treatments (again: each name once).</summary>
         public static void Inscrire()
         {
-            // One scanner for the life of the daemon: it counts the passes between two scans.
+            // One scanner for the life of the daemon's environment: it counts the passes between
+            // two scans, with the interval of that environment's parameters.
             TraitementsPeriodiques.Ajouter("Alertes de stock", ctx =>
             {
-                if (_ScanAlertes == null)
+                if (_ScanAlertes == null || _ScanEnvironnement != ctx.RepEnvironment)
+                {
                     _ScanAlertes = new ScanStockIdealAlerts(ctx.ProgressTraitment, new ReplicationDaemon(ctx.RepEnvironment));
+                    _ScanEnvironnement = ctx.RepEnvironment;
+                }
                 _ScanAlertes.EntryPoint();
             });
             TraitementsPeriodiques.Ajouter("Vues matérialisées showroom", ctx => MaterialView.traitement(ctx));
