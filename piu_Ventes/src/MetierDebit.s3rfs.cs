@@ -103,7 +103,7 @@ namespace piu_Ventes
         /// <summary>A new debit rung up on the day (not saved), without customer.</summary>
         public static MetierDebit NouveauDebit(MetierJourneeVente Journee)
         {
-            return new MetierDebit { MetierJourneeVente = Journee, _Heure = DateTime.Now, _TypeDebit = TypeDebit.Vente };
+            return Nouveau(Journee, 0, null);
         }
 
         /// <summary>

@@ -10,6 +10,17 @@ namespace torbeZo
     /// </summary>
     public partial class MetierClient : MetierMembre
     {
+        /// <summary>The member of this number when it is live (not quarantined), else null.</summary>
+        static long? NoMembreVivant(ContexteMetier ctx, long NoMembre)
+        {
+            long? no = null;
+            ctx.SQLReader("SELECT no_membre FROM membre WHERE no_membre = {0} AND quarantaine = 0", r =>
+            {
+                if (r.DataReader.Read()) no = r.DataReader.GetInt64(0);
+            }, NoMembre);
+            return no;
+        }
+
         /// <summary>
         /// The customer of a partner request, given by its number or by the partner's own reference
         /// (stored in membre.ident as "prefix-reference", the prefix of the partner's settings).
@@ -34,14 +45,7 @@ namespace torbeZo
             public long? GetNoMembre(ContexteMetier ctx, string prefixKey)
             {
                 long? no = null;
-                if (NoMembre != null)
-                {
-                    ctx.SQLReader("SELECT no_membre FROM membre WHERE no_membre = {0} AND quarantaine = 0", r =>
-                    {
-                        if (r.DataReader.Read()) no = r.DataReader.GetInt64(0);
-                    }, NoMembre.Value);
-                    return no;
-                }
+                if (NoMembre != null) return NoMembreVivant(ctx, NoMembre.Value);
                 if (string.IsNullOrWhiteSpace(RefExt)) return null;
                 string ident = string.IsNullOrEmpty(prefixKey) ? RefExt.Trim() : prefixKey + "-" + RefExt.Trim();
                 ctx.SQLReader("SELECT no_membre FROM membre WHERE ident = {0} AND quarantaine = 0 ORDER BY no_membre LIMIT 1", r =>

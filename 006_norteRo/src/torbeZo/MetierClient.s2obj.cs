@@ -23,14 +23,7 @@ namespace torbeZo
             public long? GetNoMembre(ContexteMetier ctx, string prefixKey)
             {
                 long? no = null;
-                if (NoMembre != null)
-                {
-                    ctx.SQLReader("SELECT no_membre FROM membre WHERE no_membre = {0} AND quarantaine = 0", r =>
-                    {
-                        if (r.DataReader.Read()) no = r.DataReader.GetInt64(0);
-                    }, NoMembre.Value);
-                    return no;
-                }
+                if (NoMembre != null) return NoMembreVivant(ctx, NoMembre.Value);
                 if (string.IsNullOrWhiteSpace(RefExt)) return null;
                 ctx.SQLReader("SELECT c.no_membre FROM cachemembre AS c JOIN membre AS m ON (m.no_membre = c.no_membre) WHERE c.prefix = {0} AND c.cle = {1} AND c.quarantaine = 0 AND m.quarantaine = 0 ORDER BY c.no_cachemembre LIMIT 1", r =>
                 {
