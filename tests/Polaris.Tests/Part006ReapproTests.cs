@@ -41,6 +41,9 @@ namespace Polaris.Tests
             RepEnvironment.Current = env;
             // As the program at start: the filter categories of the plug-ins (the article filter).
             Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            // The stock plug-in offers the task (PluginGestionStock.GetEntries), as the program loads it.
+            if (!PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any())
+                PluginManager.Register(new norteRo.PluginGestionStock());
             var traitements = PluginManager.Plugins.OfType<PluginTraitementsStock>().FirstOrDefault();
             if (traitements == null)
                 PluginManager.Register(traitements = new PluginTraitementsStock());
