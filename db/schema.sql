@@ -2325,3 +2325,14 @@ CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR
 -- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
 ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
   ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
+-- s4ivt: sales-history import (012 IVente through piu_Ventes MetierJourneeVente/MetierDebit): a day
+-- filled by an import, whose sales may leave the stock as it is or not update the loyalty cards;
+-- the ticket's tag (how the import finds a ticket already imported), software and the line's
+-- promotional set.
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS stockfixe boolean NOT NULL DEFAULT false;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS majcarte boolean NOT NULL DEFAULT true;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS importation boolean NOT NULL DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tag text;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS nomlogiciel text;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS typeensemble text;
+CREATE INDEX IF NOT EXISTS ligvte_tag ON ligvte (tag);

@@ -443,7 +443,7 @@ namespace piu_Ventes
         {
             if (_Sauvee)
                 throw new InvalidOperationException(LoadPack.Translate("Le débit est terminé"));
-            if (Fin && !IsEquilibrer())
+            if (Fin && !IsEquilibrer() && !(IsRecuperation && !IsVide()))
                 throw new InvalidOperationException(LoadPack.Translate("Le débit n'est pas soldé"));
             if (MetierJourneeVente == null)
                 throw new InvalidOperationException(LoadPack.Translate("Journée de vente absente"));
@@ -490,7 +490,7 @@ namespace piu_Ventes
                 }
                 var montants = _ModRegs.ToDictionary(m => m, m => m.Rg);
                 decimal rendu = GetRenduMonnaies();
-                if (Fin && rendu < 0 && _ModRegs.Count > 0)
+                if (Fin && rendu < 0 && _ModRegs.Count > 0 && !IsRecuperation)
                 {
                     // The change given back leaves the drawer: it lowers the cash payment (the
                     // last payment of the default kind, else the last payment).
@@ -525,6 +525,7 @@ namespace piu_Ventes
                     ContexteMetier.SqlList<long>("INSERT INTO tvavte (no_tvavte, no_ligvte, code_tva, taxe1, tva, pvtht, pvtttc) VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}) RETURNING no_tvavte",
                         _No_LigVte, t.CodeTVA, t.Taxe, t.TVA, t.PvtHT, t.PvtTTC);
                 }
+                SauvegardeComplement(ContexteMetier);
                 ContexteMetier.Commit();
             }
             catch

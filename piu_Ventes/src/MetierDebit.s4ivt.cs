@@ -1,0 +1,185 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using LoadResources;
+using norteRo;
+using RepCommon;
+using RepGestionBase;
+
+namespace piu_Ventes
+{
+    /// <summary>
+    /// (s4ivt) The debit as the sales-history import (012 IVente) fills it, in the shape IVente
+    /// calls: the customer by the code of his card, lines by sub-family, payments by their code,
+    /// the ticket's tag, label, hour and software, the purchase price and promotional set of a
+    /// line, the foreign-currency amount of a payment. Everything goes through the till's debit
+    /// (s3ven): the lines, payments and the save are the till's; what the till does not write
+    /// (tag, software, outside sale, purchase price, set, currency amount) is written by
+    /// SauvegardeComplement in the same transaction.
+    /// </summary>
+    public partial class MetierDebit
+    {
+        public partial class DetVte
+        {
+            /// <summary>Weighted average purchase price of the line (detvte.pamp).</summary>
+            public decimal PAMP;
+
+            /// <summary>The line belongs to a promotional set (detvte.typeensemble: the kind of set).</summary>
+            public bool IsPromoEnsemble { get; private set; }
+            public string TypeEnsemble { get; private set; } = "";
+
+            /// <summary>Marks the line as part of a promotional set of a kind (or not).</summary>
+            public void SetIsPromoEnsemble(bool PromoEnsemble, string Type)
+            {
+                IsPromoEnsemble = PromoEnsemble;
+                TypeEnsemble = PromoEnsemble ? Type ?? "" : "";
+            }
+
+            /// <summary>
+            /// The line is sold on markdown or promotion: part of a promotional set, or its total
+            /// is below its unit price times its quantity.
+            /// </summary>
+            public bool IsSoldeOrPromo => IsPromoEnsemble || Math.Abs(PVT) < Math.Abs(PV * QT_Vte);
+        }
+
+        public partial class ModReg
+        {
+            /// <summary>
+            /// Amount paid in the payment's foreign currency (0: paid in the store's currency).
+            /// With a known rate, the amount in the store's currency follows.
+            /// </summary>
+            public void SetDevise(decimal Valeur)
+            {
+                ValeurDevise = Valeur == 0 ? (decimal?)null : Valeur;
+                if (ValeurDevise != null && Taux != null && Taux != 0)
+                    SetMontant(Math.Round(Valeur / Taux.Value, 2));
+            }
+        }
+
+        string _Tag = "";
+        string _NomLogiciel;
+        bool _ExterieurSaisi;
+
+        /// <summary>Tag of the ticket (ligvte.tag): the import finds a ticket already imported by it.</summary>
+        public string GetLigVteTag() => _Tag;
+        public void SetLigVteTag(string Tag) { _Tag = Tag ?? ""; }
+
+        /// <summary>Label of the ticket (ligvte.libelle).</summary>
+        public void SetLigVteLibelle(string Libelle) { _Libelle = Libelle ?? ""; }
+
+        /// <summary>Hour of the ticket (ligvte.heure).</summary>
+        public void SetLigVteHeure(DateTime Heure)
+        {
+            if (Heure != DateTime.MinValue) _Heure = Heure;
+        }
+
+        /// <summary>
+        /// Name of the software that made the ticket (ligvte.nomlogiciel): an import names itself;
+        /// "" or null: this program.
+        /// </summary>
+        public void SetNomLogiciel(string NomLogiciel) { _NomLogiciel = string.IsNullOrEmpty(NomLogiciel) ? null : NomLogiciel; }
+
+        /// <summary>A sale made outside the store (ligvte.exterieur).</summary>
+        public void SetExterieur(bool Exterieur)
+        {
+            _Exterieur = Exterieur;
+            _ExterieurSaisi = true;
+        }
+
+        /// <summary>
+        /// The customer of the debit: the card given by its number, else the newest card of a
+        /// member (of the kind given when one is), else the card of a customer found by
+        /// QueVeuxTu, else the card whose code is given (the customer code QueVeuxTu reads).
+        /// With nothing given, or nothing found, the debit has no customer (IsCarte is false).
+        /// </summary>
+        public void AddCarte(ContexteMetier ContexteMetier, long? No_Carte, long? No_Membre, long? No_TypeCarte, string Code, QueVeuxTu.RetourClient Client)
+        {
+            long? carte = No_Carte;
+            if (carte == null && No_Membre != null)
+                carte = ContexteMetier.SqlList<long>("SELECT no_carte FROM carte WHERE no_membre = {0} AND quarantaine = 0 AND ({1}::bigint IS NULL OR no_typecarte = {1}) ORDER BY no_carte DESC LIMIT 1",
+                    No_Membre.Value, No_TypeCarte).Cast<long?>().FirstOrDefault();
+            if (carte == null && Client != null && Client.No_Carte != 0)
+                carte = Client.No_Carte;
+            if (carte == null && !string.IsNullOrWhiteSpace(Code))
+            {
+                var q = new QueVeuxTu();
+                q.Rechercher(ContexteMetier, q.Client.ToString() + q.Separateur + Code.Trim());
+                carte = q.Informations.OfType<QueVeuxTu.RetourClient>().Where(c => c.No_Carte != 0).Select(c => (long?)c.No_Carte).FirstOrDefault();
+            }
+            SetCarte(ContexteMetier, carte);
+        }
+
+        /// <summary>
+        /// Adds a line of a sub-family (a sale by sub-family, without article): its label, the
+        /// VAT of the sub-family's tax group in force on the sales day, Qte times at the price Pv
+        /// (0 when none is given). An unknown sub-family is refused.
+        /// </summary>
+        public DetVte AddDetail(ContexteMetier ContexteMetier, long No_Sous_Famille, int Qte, decimal? Pv)
+        {
+            if (_Sauvee)
+                throw new InvalidOperationException(LoadPack.Translate("Le débit est terminé"));
+            if (Qte == 0) Qte = 1;
+            DateTime jour = MetierJourneeVente?.GetEntVteDateVte() ?? DateTime.Today;
+            var d = new DetVte { MetierDebit = this, QT_Vte = Qte, IsCritMod = false, IsVteRFS = true, _No_Sous_Famille = No_Sous_Famille };
+            bool trouve = false;
+            ContexteMetier.SQLReader("SELECT COALESCE(sf.code_rfs, ''), COALESCE(sf.libelle, ''), COALESCE(tx.taux, 0), COALESCE(tx.libelle, ''), COALESCE(cl.libelle, sf.libelle, '') "
+                + "FROM sous_famille AS sf LEFT JOIN classification AS cl ON (cl.no_classification = sf.no_classification) "
+                + "LEFT JOIN LATERAL (SELECT tt.taux, COALESCE(t.libelle, '') AS libelle FROM taxe AS t JOIN tauxtaxe AS tt ON (tt.no_taxe = t.no_taxe AND tt.quarantaine = 0) "
+                + "WHERE t.no_groupe_taxe = COALESCE(sf.no_groupe_taxe, cl.no_groupe_taxe) AND t.quarantaine = 0 AND (tt.date_debut IS NULL OR tt.date_debut <= {1}) AND (tt.date_fin IS NULL OR tt.date_fin >= {1}) "
+                + "ORDER BY t.ordre, tt.date_debut DESC NULLS LAST LIMIT 1) AS tx ON true "
+                + "WHERE sf.no_sous_famille = {0}", data =>
+                {
+                    var r = data.DataReader;
+                    if (!r.Read()) return;
+                    trouve = true;
+                    d.Code = r.GetString(0);
+                    d.Libelle = r.GetString(1);
+                    d.TauxTva = r.GetDecimal(2);
+                    string lib = r.GetString(3);
+                    d.CodeTva = lib != "" ? lib : d.TauxTva.ToString("0.##", CultureInfo.InvariantCulture);
+                    d.LibelleRFS = r.GetString(4);
+                }, No_Sous_Famille, jour);
+            if (!trouve)
+                throw new InvalidOperationException(LoadPack.Translate("Sous-famille inconnue : ") + No_Sous_Famille);
+            d.PV = Pv ?? 0m;
+            d.PVT = d.PV * d.QT_Vte;
+            d.GroupeEdit = (byte)(d.QT_Vte < 0 ? 1 : 0);
+            _DetVtes.Add(d);
+            Renumerote();
+            return d;
+        }
+
+        /// <summary>
+        /// Adds a payment by the code of its kind (reglement.type_reg, case ignored) of the amount
+        /// given. An unknown kind is refused.
+        /// </summary>
+        public ModReg AddModReg(string Type_Reg, decimal Rg)
+        {
+            var reg = MetierJourneeVente?.GetReglement(Type_Reg)
+                ?? throw new InvalidOperationException(LoadPack.Translate("Mode de règlement inconnu : ") + Type_Reg);
+            return AddReglement(reg, Rg);
+        }
+
+        /// <summary>Recovered data (the day's Recuperation): the debit is saved as recorded.</summary>
+        bool IsRecuperation => MetierJourneeVente?.Recuperation ?? false;
+
+        /// <summary>
+        /// Writes, in the transaction of Sauvegarde, what the till's save leaves out: the
+        /// ticket's tag, software and outside sale, the lines' purchase price and promotional set,
+        /// the payments' foreign-currency amount and rate.
+        /// </summary>
+        partial void SauvegardeComplement(ContexteMetier ContexteMetier);
+
+        partial void SauvegardeComplement(ContexteMetier ContexteMetier)
+        {
+            ContexteMetier.SqlList<long>("UPDATE ligvte SET tag = {1}, nomlogiciel = {2}, exterieur = CASE WHEN {3} THEN {4} ELSE exterieur END WHERE no_ligvte = {0} RETURNING no_ligvte",
+                _No_LigVte, _Tag == "" ? null : _Tag, _NomLogiciel, _ExterieurSaisi, _Exterieur);
+            foreach (var d in _DetVtes.Where(l => l.PAMP != 0 || l.IsPromoEnsemble))
+                ContexteMetier.SqlList<long>("UPDATE detvte SET pamp = {1}, typeensemble = {2} WHERE no_detvte = {0} RETURNING no_detvte",
+                    d.No_DetVte, d.PAMP, d.IsPromoEnsemble ? d.TypeEnsemble : null);
+            foreach (var m in _ModRegs.Where(r => r.ValeurDevise != null || r.Taux != null))
+                ContexteMetier.SqlList<long>("UPDATE modreg SET valeurdevise = {1}, taux = {2} WHERE no_modreg = {0} RETURNING no_modreg",
+                    m.No_ModReg, m.ValeurDevise, m.Taux);
+        }
+    }
+}
