@@ -2325,3 +2325,6 @@ CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR
 -- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
 ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
   ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
+
+-- s4cli: customer import (IClient): the password of the customer's web account
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;

@@ -10,11 +10,11 @@ namespace TemplateObjet
         public double NbToDo;
         public double NbMade;
 
-        public ProgressStep(string Title, string Explain, bool HaveProgress = false)
+        public ProgressStep(string Title, string Explain, bool autoincrement = false)
         {
             this.Title = Title ?? "";
             this.Explain = Explain ?? "";
-            this.HaveProgress = HaveProgress;
+            this.HaveProgress = autoincrement;
         }
 
         public override string ToString() => Title;

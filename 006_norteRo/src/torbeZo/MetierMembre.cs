@@ -56,13 +56,14 @@ namespace torbeZo
             return ret;
         }
 
+        /// <summary>
+        /// The member of the card that has this code (codecarte), else of the card of this number;
+        /// an empty member (no number) when there is none.
+        /// </summary>
         public static MetierMembre LoadCode(ContexteMetier Contexte, string Code)
         {
-            long? no = null;
-            if (long.TryParse((Code ?? "").Trim(), out long n))
-                Contexte.SQLReader("SELECT no_membre FROM carte WHERE no_carte = {0} AND quarantaine = 0",
-                    r => { if (r.DataReader.Read()) no = Convert.ToInt64(r.DataReader.GetValue(0)); }, n);
-            return no == null ? null : LoadFromMembre(Contexte, no.Value);
+            long? no = NoMembreDuCode(Contexte, Code);
+            return no == null ? new MetierMembre() : LoadFromMembre(Contexte, no.Value);
         }
 
         public static MetierMembre LoadMail(ContexteMetier Contexte, string Mail)
@@ -72,7 +73,7 @@ namespace torbeZo
             {
                 if (r.DataReader.Read()) no = r.DataReader.GetInt64(0);
             }, (Mail ?? "").Trim());
-            return no == null ? null : LoadFromMembre(Contexte, no.Value);
+            return no == null ? new MetierMembre() : LoadFromMembre(Contexte, no.Value);
         }
 
         /// <summary>A new member (written by the next Sauvegarde).</summary>
@@ -99,6 +100,7 @@ namespace torbeZo
         [ErreurAttribut("9 : La famille du client est absente")]
         [ErreurAttribut("13 : Le téléphone portable est invalide")]
         [ErreurAttribut("14 : Le téléphone fixe est invalide")]
+        [ErreurAttribut("15 : Le code de la carte est déjà celui d'une autre carte")]
         public override List<int> ListCheckData(ContexteMetier ContexteMetier)
         {
             var ret = new List<int>();
@@ -114,6 +116,7 @@ namespace torbeZo
             if (_Membre["no_familleclient"] == null) ret.Add(9);
             if (!TelValide(GetMembreTel1())) ret.Add(13);
             if (!TelValide(GetMembreTel2())) ret.Add(14);
+            ret.AddRange(ErreursCodesCartes(ContexteMetier));
             return ret;
         }
 

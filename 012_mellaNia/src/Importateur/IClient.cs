@@ -154,7 +154,7 @@ namespace mellaNia.Importateur
         public override TImp TypeImport => TImp.Client;
 
         public IClient(IExtracteur IExtracteur, IParamsValues UserParams, OptionImp OptionImp, string No_Param_Referencier, string No_Magasin)
-            : base(IExtracteur, UserParams, OptionImp, No_Param_Referencier, "", merge: false)
+            : base(IExtracteur, UserParams, OptionImp, No_Param_Referencier, "", false, "")
         {
             _No_Magasin = No_Magasin;
             _Cpt = 0;
