@@ -2336,3 +2336,6 @@ ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tag text;
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS nomlogiciel text;
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS typeensemble text;
 CREATE INDEX IF NOT EXISTS ligvte_tag ON ligvte (tag);
+
+-- s4cli: customer import (IClient): the password of the customer's web account
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;
