@@ -6,11 +6,17 @@ namespace AvForm
     {
         bool _IUFaite;
 
+        string _NomDeSauveGarde;
+
         /// <summary>
         /// Section under which the window keeps its user preferences (ConfortParams): the type
-        /// name of the window.
+        /// name of the window unless the window names it.
         /// </summary>
-        public string NomDeSauveGarde => GetType().FullName;
+        public string NomDeSauveGarde
+        {
+            get { return string.IsNullOrEmpty(_NomDeSauveGarde) ? GetType().FullName : _NomDeSauveGarde; }
+            set { _NomDeSauveGarde = value; }
+        }
 
         /// <summary>
         /// Applies the user's comfort settings to the window; called once when it is first shown.

@@ -7,7 +7,7 @@ namespace AvTextBox
     /// A box choosing one row of a reference table (TableToUse) by its number: Choix is the
     /// number as text, NextGenChoix the same as a key (null when nothing is chosen).
     /// </summary>
-    public partial class AvRechFile : VegaControl.VTextBox
+    public partial class AvRechFile : AvAbstractRecherche
     {
         /// <summary>Reference tables the box can search.</summary>
         public enum table
@@ -26,10 +26,10 @@ namespace AvTextBox
         /// <summary>Numbers the search leaves out (separated by ';').</summary>
         public string IgnoreRef { get; set; } = "";
 
-        public string Choix
+        public override string Choix
         {
-            get { return (Text ?? "").Trim(); }
-            set { Text = value ?? ""; }
+            get { return _Choix ?? (Text ?? "").Trim(); }
+            set { _Choix = null; Text = value ?? ""; }
         }
 
         public long? NextGenChoix
