@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using AvForm;
-using GestionVte.Tactile;
 using VegaControl;
 
 namespace Ventes

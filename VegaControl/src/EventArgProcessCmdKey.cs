@@ -1,10 +1,10 @@
 using System;
 using System.Windows.Forms;
 
-namespace AvForm
+namespace VegaControl
 {
     /// <summary>
-    /// A key the window receives before its controls (VForm.ProcessCmdKey): Keys is the key with
+    /// A key the window receives before its controls (ProcessCmdKey of the window): Keys is the key with
     /// its modifiers; a subscriber that handles it sets Traiter, and the key goes no further.
     /// </summary>
     public class EventArgProcessCmdKey : EventArgs
