@@ -2325,3 +2325,13 @@ CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR
 -- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
 ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
   ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
+
+-- s4frm: dialogs of the sale screen. Bank deposit of a sales day (FinJourneeNF525.RemiseEnBanque,
+-- MetierJourneeVente.RemiseEnBanque): a deposit line is the amount of a kind of payment of a day,
+-- moved onto a slip of a bank account.
+ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS no_entvte bigint, ADD COLUMN IF NOT EXISTS no_reglement bigint,
+  ADD COLUMN IF NOT EXISTS montant numeric NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS comptebanque (no_comptebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE comptebanque ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();

@@ -18,7 +18,7 @@ using AvForm;
 using DesignProgress;
 using piu_ClientApi.ExternalApi;
 using piu_Systeme;
-using piu_Systeme.IMail;
+using ralrifen_Systeme.IMail;
 using piu_Ventes;
 using norteRo;
 using norteRo.Metier.Mouvement;
