@@ -12,3 +12,18 @@ namespace piu_Ventes
         }
     }
 }
+
+namespace piu_Ventes
+{
+    public partial class MetierDebit
+    {
+        /// <summary>
+        /// The summary of the debit (Synthese) as it stands in memory, once loaded; the treatment
+        /// of the loading action is the one given.
+        /// </summary>
+        public Synthese LoadSynthese(TemplateObjet.ProgressTraitment Traitment)
+        {
+            return Synthese.De(this);
+        }
+    }
+}
