@@ -137,7 +137,7 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                     null, null, () => accorde = true, () => refuse = true);
             Assert.False(accorde);
             Assert.True(refuse);
-            Assert.Equal(new[] { CSTRights.ListCarte }, demandes);
+            Assert.Equal(CSTRights.ListCarte, Assert.Single(demandes));
         }
 
         // A prepaid card sold (AddInfoCarteNF525): its first day, last day and holder are written
