@@ -2325,3 +2325,32 @@ CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR
 -- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
 ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
   ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
+
+-- s4crt: sale screen cards, customer orders, service messages
+CREATE TABLE IF NOT EXISTS ttmessage (no_ttmessage bigint PRIMARY KEY);
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS typemessage integer NOT NULL DEFAULT 0;
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS sujet text NOT NULL DEFAULT '';
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS prioritaire boolean NOT NULL DEFAULT false;
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS dateprevisionnel timestamp;
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS etat integer NOT NULL DEFAULT 0;
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS origine text;
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS no_origine bigint;
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS date_creation timestamp DEFAULT now();
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
+ALTER TABLE ts_params ADD COLUMN IF NOT EXISTS no_ttmessage bigint;
+CREATE TABLE IF NOT EXISTS cp_carinforef (no_cp_carinforef bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE cp_carinforef ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '';
+ALTER TABLE cp_carinforef ADD COLUMN IF NOT EXISTS terminal_url text NOT NULL DEFAULT '';
+ALTER TABLE cp_carinforef ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+ALTER TABLE cp_carte ADD COLUMN IF NOT EXISTS no_cp_carinforef bigint;
+ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS donnerutilisateur boolean NOT NULL DEFAULT false;
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS date_validite timestamp;
+ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS no_membre bigint;
+ALTER TABLE si_ligcdecli ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint;
+ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS no_si_ligcdecli bigint;
+ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS no_libtaille bigint;
+ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0;
+ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte_livree integer NOT NULL DEFAULT 0;
+ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS pvttc numeric(15,4) NOT NULL DEFAULT 0;

@@ -1992,6 +1992,18 @@ WHERE c.code = calcodage('{1}')  AND c.type = {2}", (System.Int32)TypeInformatio
             Freepry = 10,
             [Description("Carte Cadeaux")]
             CarteCadeau = 11,
+            // Names the sale screen gives to the results above, and the kinds it ignores.
+            SousFamille = Freepry,
+            Professionnel = Sous_famille,
+            ChequeCadeauxInterne = CarteCadeau,
+            [Description("Marque")]
+            Marque = 12,
+            [Description("Taille")]
+            Taille = 13,
+            [Description("Entité de vente")]
+            EntiteVente = 14,
+            [Description("Inconnue")]
+            Inconnue = 15,
         }
 
         private string _CalculQuery(string Query, string Champs)

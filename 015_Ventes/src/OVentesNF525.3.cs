@@ -44,6 +44,7 @@ using System.Web;
 using piu_Ventes;
 using quaveZa;
 using Clients;
+using norteRo.Metier.Vente;
 
 namespace Ventes
 {

@@ -47,7 +47,7 @@ namespace Ventes
 				{
 					// Only quotes and orders are kept; other order types are dropped before any
 					// query is built.
-					if (metierCdeClient.TypeCommande == MetierCdeClient.TypeCdeClient.DEVIS || metierCdeClient.TypeCommande == MetierCdeClient.TypeCdeClient.COMMANDE)
+					if (metierCdeClient.TypeCommande == MetierCdeClient.TypeCdeClient.Devis || metierCdeClient.TypeCommande == MetierCdeClient.TypeCdeClient.Commande)
 					{
 						list2.Add(metierCdeClient);
 						foreach (MetierCdeClient.SiLigCdeCli siLigCdeCli in metierCdeClient.GetSiLigCdeClis())

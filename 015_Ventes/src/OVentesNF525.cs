@@ -18,7 +18,7 @@ namespace Ventes
     using torbeZo;
     using piu_ClientApi;
     using piu_ClientApi.ExternalApi;
-    using piu_ClientApi.ExternalApi.SolPayApi;
+    using static piu_ClientApi.ExternalApi.SolPayApi;
     using norteRo;
     using norteRo.Metier.Vente;
     using piu_Parametrage;

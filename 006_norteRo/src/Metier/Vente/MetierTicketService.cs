@@ -14,7 +14,7 @@ using static RepCommon.Constantes;
 
 namespace norteRo.Metier.Vente
 {
-  public class MetierTicketService : CMetier
+  public partial class MetierTicketService : CMetier
   {
     public cInfoService InfoService { get { return _InfoService; } }
     cInfoService _InfoService = new cInfoService();
@@ -108,7 +108,7 @@ namespace norteRo.Metier.Vente
       }
     }
 
-    public class cInfoService : SerializableXml<cInfoService>
+    public partial class cInfoService : SerializableXml<cInfoService>
     {
       public string Titre = "";
       public string[] TextTicket = new string[] { };
