@@ -1992,9 +1992,13 @@ WHERE c.code = calcodage('{1}')  AND c.type = {2}", (System.Int32)TypeInformatio
             Freepry = 10,
             [Description("Carte Cadeaux")]
             CarteCadeau = 11,
-            // Names the sale screen gives to the results above, and the kinds it ignores.
+            // Names the sale screen gives to the results above (same descriptions, since the name
+            // of a shared value may be either), and the kinds it ignores.
+            [Description("Freepry")]
             SousFamille = Freepry,
+            [Description("Sous-Famille")]
             Professionnel = Sous_famille,
+            [Description("Carte Cadeaux")]
             ChequeCadeauxInterne = CarteCadeau,
             [Description("Marque")]
             Marque = 12,
