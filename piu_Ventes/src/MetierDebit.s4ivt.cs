@@ -45,14 +45,13 @@ namespace piu_Ventes
         public partial class ModReg
         {
             /// <summary>
-            /// Amount paid in the payment's foreign currency (0: paid in the store's currency).
-            /// With a known rate, the amount in the store's currency follows.
+            /// Paid in the payment's currency: the amount in the store's currency is the amount
+            /// given times the rate (a rate of 0 or none: the amount as it is).
             /// </summary>
-            public void SetDevise(decimal Valeur)
+            public void SetDevise(decimal Montant)
             {
-                ValeurDevise = Valeur == 0 ? (decimal?)null : Valeur;
-                if (ValeurDevise != null && Taux != null && Taux != 0)
-                    SetMontant(Math.Round(Valeur / Taux.Value, 2));
+                ValeurDevise = Montant;
+                SetMontant(Math.Round(Montant * (Taux == null || Taux == 0 ? 1m : Taux.Value), 2));
             }
         }
 
@@ -65,7 +64,7 @@ namespace piu_Ventes
         public void SetLigVteTag(string Tag) { _Tag = Tag ?? ""; }
 
         /// <summary>Label of the ticket (ligvte.libelle).</summary>
-        public void SetLigVteLibelle(string Libelle) { _Libelle = Libelle ?? ""; }
+        public void SetLigVteLibelle(string Libelle) => _Libelle = Libelle ?? "";
 
         /// <summary>Hour of the ticket (ligvte.heure).</summary>
         public void SetLigVteHeure(DateTime Heure)
@@ -77,7 +76,7 @@ namespace piu_Ventes
         /// Name of the software that made the ticket (ligvte.nomlogiciel): an import names itself;
         /// "" or null: this program.
         /// </summary>
-        public void SetNomLogiciel(string NomLogiciel) { _NomLogiciel = string.IsNullOrEmpty(NomLogiciel) ? null : NomLogiciel; }
+        public void SetNomLogiciel(string Nom) => _NomLogiciel = Nom;
 
         /// <summary>A sale made outside the store (ligvte.exterieur).</summary>
         public void SetExterieur(bool Exterieur)
@@ -173,11 +172,11 @@ namespace piu_Ventes
         partial void SauvegardeComplement(ContexteMetier ContexteMetier)
         {
             ContexteMetier.SqlList<long>("UPDATE ligvte SET tag = {1}, nomlogiciel = {2}, exterieur = CASE WHEN {3} THEN {4} ELSE exterieur END WHERE no_ligvte = {0} RETURNING no_ligvte",
-                _No_LigVte, _Tag == "" ? null : _Tag, _NomLogiciel, _ExterieurSaisi, _Exterieur);
+                _No_LigVte, _Tag == "" ? null : _Tag, string.IsNullOrEmpty(_NomLogiciel) ? null : _NomLogiciel, _ExterieurSaisi, _Exterieur);
             foreach (var d in _DetVtes.Where(l => l.PAMP != 0 || l.IsPromoEnsemble))
                 ContexteMetier.SqlList<long>("UPDATE detvte SET pamp = {1}, typeensemble = {2} WHERE no_detvte = {0} RETURNING no_detvte",
                     d.No_DetVte, d.PAMP, d.IsPromoEnsemble ? d.TypeEnsemble : null);
-            foreach (var m in _ModRegs.Where(r => r.ValeurDevise != null || r.Taux != null))
+            foreach (var m in _ModRegs.Where(r => (r.ValeurDevise ?? 0) != 0 || r.Taux != null))
                 ContexteMetier.SqlList<long>("UPDATE modreg SET valeurdevise = {1}, taux = {2} WHERE no_modreg = {0} RETURNING no_modreg",
                     m.No_ModReg, m.ValeurDevise, m.Taux);
         }
