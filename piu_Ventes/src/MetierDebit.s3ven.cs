@@ -525,7 +525,7 @@ namespace piu_Ventes
                     ContexteMetier.SqlList<long>("INSERT INTO tvavte (no_tvavte, no_ligvte, code_tva, taxe1, tva, pvtht, pvtttc) VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}) RETURNING no_tvavte",
                         _No_LigVte, t.CodeTVA, t.Taxe, t.TVA, t.PvtHT, t.PvtTTC);
                 }
-                SauvegardeComplement(ContexteMetier);
+                SauvegardeComplement(ContexteMetier, Fin);
                 ContexteMetier.Commit();
             }
             catch

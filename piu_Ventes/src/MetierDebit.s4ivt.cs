@@ -165,11 +165,12 @@ namespace piu_Ventes
         /// <summary>
         /// Writes, in the transaction of Sauvegarde, what the till's save leaves out: the
         /// ticket's tag, software and outside sale, the lines' purchase price and promotional set,
-        /// the payments' foreign-currency amount and rate.
+        /// the payments' foreign-currency amount and rate; for a finished ticket of a day filled
+        /// by an import, the stock of the store's articles and the customer's card counters.
         /// </summary>
-        partial void SauvegardeComplement(ContexteMetier ContexteMetier);
+        partial void SauvegardeComplement(ContexteMetier ContexteMetier, bool Fin);
 
-        partial void SauvegardeComplement(ContexteMetier ContexteMetier)
+        partial void SauvegardeComplement(ContexteMetier ContexteMetier, bool Fin)
         {
             ContexteMetier.SqlList<long>("UPDATE ligvte SET tag = {1}, nomlogiciel = {2}, exterieur = CASE WHEN {3} THEN {4} ELSE exterieur END WHERE no_ligvte = {0} RETURNING no_ligvte",
                 _No_LigVte, _Tag == "" ? null : _Tag, string.IsNullOrEmpty(_NomLogiciel) ? null : _NomLogiciel, _ExterieurSaisi, _Exterieur);
@@ -179,6 +180,32 @@ namespace piu_Ventes
             foreach (var m in _ModRegs.Where(r => (r.ValeurDevise ?? 0) != 0 || r.Taux != null))
                 ContexteMetier.SqlList<long>("UPDATE modreg SET valeurdevise = {1}, taux = {2} WHERE no_modreg = {0} RETURNING no_modreg",
                     m.No_ModReg, m.ValeurDevise, m.Taux);
+            var jour = MetierJourneeVente;
+            if (jour == null || !jour.Importation || !Fin) return;
+            // A ticket of a day filled by an import: the store's stock of its articles (unless the
+            // day's sales leave the stock as it is) and its customer's card (unless the day's
+            // sales do not update the cards) take the sale, as the till's sale would.
+            if (!jour.StockFixe)
+            {
+                foreach (var d in _DetVtes.Where(l => l.No_CritMod != null && l.No_LibTaille != null))
+                {
+                    long? article = ContexteMetier.SqlList<long>("SELECT no_article FROM article WHERE no_critmod = {0} AND no_libtaille = {1} AND no_magasin = {2} AND quarantaine = 0 ORDER BY no_article LIMIT 1",
+                        d.No_CritMod.Value, d.No_LibTaille.Value, jour.GetEntVteNoMagasin()).Cast<long?>().FirstOrDefault()
+                        ?? ContexteMetier.SqlList<long>("INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin, stock, quarantaine) VALUES (nextval('polaris_no'), {0}, {1}, {2}, 0, 0) RETURNING no_article",
+                            d.No_CritMod.Value, d.No_LibTaille.Value, jour.GetEntVteNoMagasin()).Single();
+                    ContexteMetier.SqlList<long>("UPDATE article SET stock = COALESCE(stock, 0) - {1}, premiere_date_vte = LEAST(premiere_date_vte, {2}), derniere_date_vte = GREATEST(derniere_date_vte, {2}), t_lastmodif = now() "
+                        + "WHERE no_article = {0} RETURNING no_article", article.Value, d.QT_Vte, jour.GetEntVteDateVte());
+                    ContexteMetier.SqlList<long>("UPDATE detvte SET no_article = {1} WHERE no_detvte = {0} RETURNING no_detvte", d.No_DetVte, article.Value);
+                }
+            }
+            if (jour.MajCarte && _No_Carte != null)
+            {
+                int articles = _DetVtes.Sum(l => l.QT_Vte);
+                decimal vente = GetTotalDetail();
+                ContexteMetier.SqlList<long>("UPDATE carte SET n_passage = COALESCE(n_passage, 0) + 1, total_passage = COALESCE(total_passage, 0) + 1, n_article = COALESCE(n_article, 0) + {1}, "
+                    + "total_article = COALESCE(total_article, 0) + {1}, vente = COALESCE(vente, 0) + {2}, total_vente = COALESCE(total_vente, 0) + {2}, date_passage = GREATEST(date_passage, {3}), t_lastmodif = now() "
+                    + "WHERE no_carte = {0} RETURNING no_carte", _No_Carte.Value, articles, vente, jour.GetEntVteDateVte());
+            }
         }
     }
 }

@@ -123,7 +123,8 @@ INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({f}, 'Caisses {u}');");
         // for the till), the two tickets are written with their lines (an article by its barcode
         // with its purchase price, a line without barcode under the task's sub-family), their
         // payments and VAT, the customer of the second ticket found by the code of his card;
-        // each ticket keeps its tag (date-store-till-number); the file is recorded (MD5).
+        // each ticket keeps its tag (date-store-till-number); the store's stock of the article and
+        // the customer's card take the sales; the file is recorded (MD5).
         [Fact]
         public void M1_Importations_HistoriqueDeVentes()
         {
@@ -146,6 +147,8 @@ INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({f}, 'Caisses {u}');");
             Assert.Equal($"{d.Especes}|50.0000;{d.Carte}|25.0000", d.Valeur($"SELECT string_agg(type_reg || '|' || rg::numeric(15,4), ';' ORDER BY no_modreg) FROM modreg WHERE no_ligvte = {t1}"));
             Assert.Equal(12.5m, Convert.ToDecimal(d.Valeur($"SELECT sum(tva) FROM tvavte WHERE no_ligvte = {t1}")));
             Assert.Equal(d.No_Carte, Convert.ToInt64(d.Valeur($"SELECT no_carte FROM ligvte WHERE no_ligvte = {t2}")));
+            Assert.Equal("1|1|25.0000|2026-03-02", d.Valeur($"SELECT n_passage || '|' || n_article || '|' || total_vente::numeric(15,4) || '|' || date_passage::date FROM carte WHERE no_carte = {d.No_Carte}"));
+            Assert.Equal(-3L, Convert.ToInt64(d.Valeur("SELECT stock FROM article WHERE no_magasin = @mag")));
             Assert.Equal((int)StatutVte.Promo, Convert.ToInt32(d.Valeur($"SELECT statut FROM detvte WHERE no_ligvte = {t2}")));
             Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM filecontrol WHERE type = {(long)TImp.Vente} AND size = {new FileInfo(Path.Combine(d.Dossier, "ventes-1.csv")).Length}")));
         }
@@ -186,7 +189,7 @@ INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({f}, 'Caisses {u}');");
 
         // Data recovery: the tickets are written as the file records them, an unbalanced one and
         // the payments beyond the lines (no change taken off) included; the options leave the
-        // stock of the day's sales as it is and turn the loyalty cards' update off.
+        // stock as it is and turn the loyalty cards' update off (the customer's card is not counted).
         [Fact]
         public void M1_Vente_Recuperation_StockFixe_SansCartes()
         {
@@ -195,9 +198,11 @@ INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({f}, 'Caisses {u}');");
                 .SetOption(OptionImportion.MajCarteDisabled, TBool.True));
             var res = d.Importer(env, "ventes-rec.csv", d.Entete(),
                 Donnees.Ticket(1), Donnees.Ligne(d.Ean, 1, 30, 30), Donnees.Reglement(d.Especes, 20),
-                Donnees.Ticket(2), Donnees.Ligne(d.Ean, 1, 30, 30), Donnees.Reglement(d.Especes, 50));
+                Donnees.Ticket(2, d.CodeClient), Donnees.Ligne(d.Ean, 1, 30, 30), Donnees.Reglement(d.Especes, 50));
             Assert.False(res.IsError, res.Message);
             Assert.Equal(2L, d.Tickets());
+            Assert.Equal(0L, Convert.ToInt64(d.Valeur("SELECT count(*) FROM article WHERE no_magasin = @mag")));
+            Assert.Equal(0, Convert.ToInt32(TestDb.Scalar($"SELECT COALESCE(n_passage, 0) FROM carte WHERE no_carte = {d.No_Carte}")));
             Assert.Equal(20m, Convert.ToDecimal(d.Valeur($"SELECT rg FROM modreg JOIN ligvte USING (no_ligvte) WHERE tag = '2026-03-02-{d.Code_Magasin}-1-16384'")));
             Assert.Equal(50m, Convert.ToDecimal(d.Valeur($"SELECT rg FROM modreg JOIN ligvte USING (no_ligvte) WHERE tag = '2026-03-02-{d.Code_Magasin}-1-32768'")));
             Assert.Equal(1L, Convert.ToInt64(d.Valeur("SELECT count(*) FROM entvte WHERE no_magasin = @mag AND stockfixe AND NOT majcarte")));
