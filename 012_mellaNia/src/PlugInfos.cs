@@ -41,6 +41,10 @@ namespace mellaNia
             Params.AddParam(new Param("OptionImportation", "ParamsEtipSousFamille", 5030, LoadPack.Translate("Etiquettes pour l'importation des sous-familles"), ParamType.Etiquettes, "", ParamLocation.ServeurPoste, LoadPack.Translate("Etiquettes pour l'importation des sous-familles")));
 
             Params.AddParam(new Param("OptionImportation", "ParamsSaisonSousFamille", 5040, LoadPack.Translate("Saison pour l'importation des sous-familles"), ParamType.Saison, "", ParamLocation.ServeurPoste, LoadPack.Translate("Saison pour l'importation des sous-familles")));
+
+            // The customer import (IClient) reads these two for the customers whose line gives no ident / no sex.
+            Params.AddParam(new Param("OptionImportation", "IdentDefaut", 5050, LoadPack.Translate("Identifiant par défaut des clients importés"), ParamType.String, "", ParamLocation.ServeurPoste, LoadPack.Translate("Identifiant (M., Mme...) des clients importés dont la ligne n'en donne pas")));
+            Params.AddParam(new Param("OptionImportation", "SexeDefaut", 5060, LoadPack.Translate("Sexe par défaut des clients importés"), ParamType.Enum, TemplateObjet.Sexe.Indetermine, ParamLocation.ServeurPoste, LoadPack.Translate("Sexe des clients importés quand ni la ligne ni l'identifiant ne le donnent")));
             #endregion
 
         }

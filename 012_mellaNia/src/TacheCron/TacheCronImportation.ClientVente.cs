@@ -16,9 +16,10 @@ namespace mellaNia.TacheCron
                 case TImp.Client:
                     Importateur = new IClient(ie, ctx.UserParams, Options, a.No_Param_Referencier, a.No_Magasin);
                     break;
-                case TImp.Vente:
-                    Importateur = new IVente(ie, ctx.UserParams, Options, a.No_Param_Referencier, a.No_Sous_Famille, a.No_Vendeur, a.ForcerMonnaies, a.No_Monnaies, a.SansModifStock);
-                    break;
+                // Sales history: IVente.cs is left out of the build until it compiles; then:
+                // case TImp.Vente:
+                //     Importateur = new IVente(ie, ctx.UserParams, Options, a.No_Param_Referencier, a.No_Sous_Famille, a.No_Vendeur, a.ForcerMonnaies, a.No_Monnaies, a.SansModifStock);
+                //     break;
             }
         }
     }

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using mellaNia.Common;
+using mellaNia.TacheCron;
+using NetworkLayer.Utilitaires;
+using Polaris.Taches;
+using PlugIns;
+using RepGestionBase;
+using TemplateObjet.ParamsControl;
+using Xunit;
+
+namespace Polaris.Tests
+{
+    /// <summary>
+    /// Part 012_mellaNia: the customer files of the task "Importations" (M1, importer IClient) run by
+    /// the task's label (the plug-in registered as the loader would with the licence option
+    /// TB_REFERENCER, which is not granted here), with the parameters the plug-ins declare.
+    /// </summary>
+    public class Part012ClientTests
+    {
+        static long K(int n) => 120900000000L + n * 16384L;
+
+        static RepEnvironment Programme()
+        {
+            if (PluginTaches.FindCronTache("Importations") == null)
+                PluginManager.Register(new mellaNia.PlugInfos());
+            var set = new ParamsSet();
+            new norteRo.PluginGestionStock().SetParamsList(set);
+            new mellaNia.PlugInfos().SetParamsList(set);
+            var valeurs = new ParamsValues(set);
+            valeurs.SetStored(new Dictionary<string, string> { { "ParamsPaysDefaut", "1949696" } });
+            var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0 };
+            RepEnvironment.Current = env;
+            // The mailing lists the customer files name (courier, e-mail, SMS, phone).
+            TestDb.Exec(@"INSERT INTO clidiffusion (no_clidiffusion, libelle, canal) VALUES (16384, 'Courrier', 0), (32768, 'E-mail', 1)
+ON CONFLICT DO NOTHING;");
+            return env;
+        }
+
+        static string Dossier()
+        {
+            string d = Path.Combine(Path.GetTempPath(), "polaris-clients-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(d);
+            return d;
+        }
+
+        /// <summary>
+        /// A supplier's reference whose customer files are "code;nom;prénom;mail;adresse;code
+        /// postal;ville;type de carte;points;liste e-mail;groupe;chef" after a header line, and its
+        /// card type (label "carte n").
+        /// </summary>
+        static void Referencier(int n, bool CodesLibres = false)
+        {
+            var options = new OptionImp();
+            options[TImp.Client].SetChamp(ChampDImportation.Gencod, 0).SetChamp(ChampDImportation.NomClient, 1)
+                .SetChamp(ChampDImportation.PrenomClient, 2).SetChamp(ChampDImportation.email, 3)
+                .SetChamp(ChampDImportation.Adresse1, 4).SetChamp(ChampDImportation.CodePostal, 5).SetChamp(ChampDImportation.Ville, 6)
+                .SetChamp(ChampDImportation.TypeCarte, 7).SetChamp(ChampDImportation.NPoint, 8).SetChamp(ChampDImportation.ld_Email, 9)
+                .SetChamp(ChampDImportation.GroupeFamilleClient, 10).SetChamp(ChampDImportation.ChefClient, 11)
+                .SetOption(OptionImportion.Separateur, TSeparateur.PointVirgule).SetOption(OptionImportion.SautLigne, 1)
+                .SetOption(OptionImportion.CodeBizarre, CodesLibres ? TBool.True : TBool.False);
+            TestDb.Exec($@"
+INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({K(n * 10 + 1)}, 'Fichier clients {n}');
+INSERT INTO param_referencier (no_param_referencier, libelle, no_fournisseur, donneexml) VALUES ({K(n * 10 + 2)}, 'clients {n}', {K(n * 10 + 1)}, '{options.ToXml().Replace("'", "''")}');
+INSERT INTO typecarte (no_typecarte, libelle) VALUES ({K(n * 10 + 3)}, 'carte {n}');");
+        }
+
+        static ralrifen_Systeme.Utilitaire.CronTache.CronTacheRunOutArgs Lancer(RepEnvironment env, int n, string Dir, string Masque)
+        {
+            var args = new CronArgsImportation { No_Param_Referencier = K(n * 10 + 2).ToString(), No_Magasin = "16384", URL = new VNWURL { Protocol = "file", Path = Dir } };
+            args.TypeFileImport.Add(new CronArgsImportation.ImportFile { TImp = TImp.Client, TypeFile = Masque });
+            GestionTaches.EnregistrerArgs(env, "Importations", args.ToXml());
+            return GestionTaches.Executer(env, "Importations");
+        }
+
+        const string Entete = "code;nom;prenom;mail;adresse;cp;ville;carte;points;email;groupe;chef\n";
+
+        static object Valeur(string Sql) => TestDb.Scalar(Sql);
+
+        // M1: a customer file of the folder creates each customer: the member, his client family in
+        // the task's store with its address, his card of the kind named with its points and its
+        // code (the leading zeros dropped), and his place on the e-mail list.
+        [Fact]
+        public void M1_Importations_ClientsDepuisUnDossier()
+        {
+            var env = Programme();
+            Referencier(1);
+            string dir = Dossier();
+            File.WriteAllText(Path.Combine(dir, "clients.csv"), Entete
+                + "0012091;Dupont;Marie;Marie.Dupont@Exemple.fr;1 rue des Lilas;75001;Paris;carte 1;120;oui;;\n"
+                + "12092;Martin;Paul;;;;;;0;non;;\n");
+            var res = Lancer(env, 1, dir, "clients*.csv");
+            Assert.False(res.IsError, res.Message);
+
+            long membre = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'DUPONT' AND prenom = 'marie'"));
+            Assert.Equal("marie.dupont@exemple.fr", Valeur($"SELECT mail FROM membre WHERE no_membre = {membre}"));
+            Assert.Equal(true, Valeur($"SELECT chef FROM membre WHERE no_membre = {membre}"));
+            Assert.Equal("1 rue des Lilas|75001|Paris|1949696|16384", Valeur($@"SELECT a.adresse1 || '|' || a.code_postal || '|' || a.ville || '|' || a.no_pays || '|' || f.no_magasin
+FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.no_membre = {membre}"));
+            Assert.Equal($"{K(13)}|120", Valeur($"SELECT no_typecarte || '|' || n_point::int FROM carte WHERE no_membre = {membre}"));
+            Assert.Equal("12091", Valeur($@"SELECT co.code FROM carte c JOIN codecarte cc USING (no_carte) JOIN code co ON (co.no_code = cc.no_code)
+WHERE c.no_membre = {membre} AND co.type = 7"));
+            Assert.Equal(32768L, Convert.ToInt64(Valeur($"SELECT string_agg(no_clidiffusion::text, ',') FROM clidiffusionlien WHERE no_membre = {membre}")));
+
+            // The second customer: the default card kind of the parameters (no kind named), no list.
+            long martin = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'MARTIN' AND prenom = 'paul'"));
+            Assert.Equal(16384L, Convert.ToInt64(Valeur($"SELECT no_typecarte FROM carte WHERE no_membre = {martin}")));
+            Assert.Equal(0L, Convert.ToInt64(Valeur($"SELECT count(*) FROM clidiffusionlien WHERE no_membre = {martin}")));
+            Assert.NotEqual(Valeur($"SELECT no_familleclient FROM membre WHERE no_membre = {membre}"), Valeur($"SELECT no_familleclient FROM membre WHERE no_membre = {martin}"));
+            Assert.Equal(1L, Convert.ToInt64(Valeur($"SELECT count(*) FROM filecontrol WHERE type = {(long)TImp.Client}")));
+        }
+    }
+}
