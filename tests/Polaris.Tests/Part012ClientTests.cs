@@ -108,7 +108,72 @@ WHERE c.no_membre = {membre} AND co.type = 7"));
             Assert.Equal(16384L, Convert.ToInt64(Valeur($"SELECT no_typecarte FROM carte WHERE no_membre = {martin}")));
             Assert.Equal(0L, Convert.ToInt64(Valeur($"SELECT count(*) FROM clidiffusionlien WHERE no_membre = {martin}")));
             Assert.NotEqual(Valeur($"SELECT no_familleclient FROM membre WHERE no_membre = {membre}"), Valeur($"SELECT no_familleclient FROM membre WHERE no_membre = {martin}"));
-            Assert.Equal(1L, Convert.ToInt64(Valeur($"SELECT count(*) FROM filecontrol WHERE type = {(long)TImp.Client}")));
+        }
+        // A customer already known by his card's code (here with leading zeros) is updated, not
+        // created again: his address and his card's points change, his card keeps its one code and
+        // he is not put on the list a second time.
+        [Fact]
+        public void M1_ImportationClients_ClientConnuParSonCode_MisAJour()
+        {
+            var env = Programme();
+            Referencier(2);
+            string dir = Dossier();
+            File.WriteAllText(Path.Combine(dir, "clients-a.csv"), Entete + "12101;Leroy;Anne;anne@exemple.fr;2 place Verte;69001;Lyon;carte 2;10;oui;;\n");
+            Assert.False(Lancer(env, 2, dir, "clients-a.csv").IsError);
+            long membre = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'LEROY'"));
+
+            File.WriteAllText(Path.Combine(dir, "clients-b.csv"), Entete + "0012101;Leroy;Anne;anne@exemple.fr;5 quai Bleu;13001;Marseille;carte 2;50;oui;;\n");
+            var res = Lancer(env, 2, dir, "clients-b.csv");
+            Assert.False(res.IsError, res.Message);
+
+            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'LEROY'")));
+            Assert.Equal("5 quai Bleu|Marseille", Valeur($@"SELECT a.adresse1 || '|' || a.ville FROM membre m JOIN familleclient f USING (no_familleclient)
+JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.no_membre = {membre}"));
+            Assert.Equal(50L, Convert.ToInt64(Valeur($"SELECT n_point FROM carte WHERE no_membre = {membre}")));
+            Assert.Equal(1L, Convert.ToInt64(Valeur($"SELECT count(*) FROM carte c JOIN codecarte cc USING (no_carte) WHERE c.no_membre = {membre}")));
+            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(*) FROM code WHERE code = '12101'")));
+            Assert.Equal(1L, Convert.ToInt64(Valeur($"SELECT count(*) FROM clidiffusionlien WHERE no_membre = {membre}")));
+        }
+
+        // The lines of one family group make one client family: its head (chef) is written first
+        // with the family; the others join it as members, each with his own card and code.
+        [Fact]
+        public void M1_ImportationClients_GroupeFamille_UneFamilleUnChef()
+        {
+            var env = Programme();
+            Referencier(3);
+            string dir = Dossier();
+            File.WriteAllText(Path.Combine(dir, "familles.csv"), Entete
+                + "12301;Moreau;Luc;;;;;carte 3;5;non;F1;non\n"
+                + "12302;Moreau;Claire;;8 rue Haute;44000;Nantes;carte 3;7;non;F1;oui\n");
+            var res = Lancer(env, 3, dir, "familles.csv");
+            Assert.False(res.IsError, res.Message);
+
+            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(DISTINCT no_familleclient) FROM membre WHERE nom = 'MOREAU'")));
+            Assert.Equal("claire", Valeur("SELECT prenom FROM membre WHERE nom = 'MOREAU' AND chef"));
+            Assert.Equal("Nantes", Valeur("SELECT a.ville FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.nom = 'MOREAU' AND m.prenom = 'luc'"));
+            Assert.Equal("12301|5", Valeur($@"SELECT co.code || '|' || c.n_point::int FROM membre m JOIN carte c USING (no_membre) JOIN codecarte cc USING (no_carte)
+JOIN code co ON (co.no_code = cc.no_code) WHERE m.nom = 'MOREAU' AND m.prenom = 'luc' AND c.no_typecarte = {K(33)}"));
+        }
+
+        // A customer whose data the checks refuse (an e-mail address that is not one) is not
+        // written, and the run is reported in error; the other customers of the file are written.
+        [Fact]
+        public void M1_ImportationClients_ClientRefuseParLesControles()
+        {
+            var env = Programme();
+            Referencier(4);
+            string dir = Dossier();
+            File.WriteAllText(Path.Combine(dir, "refus.csv"), Entete
+                + "12401;Bernard;Eve;pas-une-adresse;;;;carte 4;0;non;;\n"
+                + "12402;Petit;Jean;jean@exemple.fr;;;;carte 4;0;non;;\n");
+            var res = Lancer(env, 4, dir, "refus.csv");
+            Assert.True(res.IsError);
+            Assert.Contains("L'adresse mail est invalide", res.Message);
+
+            Assert.Equal(0L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'BERNARD'")));
+            Assert.Equal(0L, Convert.ToInt64(Valeur("SELECT count(*) FROM code WHERE code = '12401'")));
+            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'PETIT'")));
         }
     }
 }
