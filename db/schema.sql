@@ -2364,3 +2364,6 @@ ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS no_libtaille bigint;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte_livree integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS pvttc numeric(15,4) NOT NULL DEFAULT 0;
+
+-- s4cli: customer import (IClient): the password of the customer's web account
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;
