@@ -67,7 +67,7 @@ namespace Listes
         internal void ColonnesChangees()
         {
             _Vue.Columns.Clear();
-            foreach (var c in Columns) _Vue.Columns.Add(c.Text, c.Width);
+            foreach (var c in Columns) _Vue.Columns.Add(c.Text, c.NonVisible ? 0 : c.Width);
         }
 
         /// <summary>Replaces the rows by these ones (texts by column).</summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Listes
@@ -5,9 +6,10 @@ namespace Listes
     /// <summary>
     /// A list showing the objects of a list in memory: setting Liste fills one line per object,
     /// each line's cells being written by the AppelLigneParLigne callback (cell i under column i,
-    /// the last cell holding the object itself).
+    /// the last cell holding the object itself). A list with buttons and entry in its cells
+    /// (ListeAvecBouton): GeneListeNonThread builds the lines again from Liste.
     /// </summary>
-    public partial class BrowseMem<T> : BListView
+    public partial class BrowseMem<T> : ListeAvecBouton
     {
         public delegate void TAppelLigneParLigne(List<T> Liste, T DonneeDansListe, BListViewItem Ligne);
 
@@ -27,19 +29,18 @@ namespace Listes
             }
         }
 
-        /// <summary>Rewrites every line from Liste.</summary>
+        /// <summary>Rewrites every line from Liste (the selected position is kept).</summary>
         public void Remplir()
         {
-            List<BListViewItem> lignes = new List<BListViewItem>();
-            int nb = Columns.Count;
-            foreach (T donnee in _Liste)
-            {
-                BListViewItem ligne = new BListViewItem(nb);
-                ligne.data[nb].donnee = donnee;
-                AppelLigneParLigne?.Invoke(_Liste, donnee, ligne);
-                lignes.Add(ligne);
-            }
-            SetLignes(lignes);
+            int ancien = Selected;
+            var lignes = new BListViewItemCollection();
+            BListViewItem choisi = null;
+            Construire(ref choisi, lignes);
+            BeginUpdate();
+            Items.Clear();
+            Items.AddRange(lignes);
+            EndUpdate();
+            if (Items.Count > 0) Selected = Math.Max(0, Math.Min(ancien, Items.Count - 1));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace Listes
@@ -11,5 +12,8 @@ namespace Listes
         object Donnee { get; set; }
 
         Control Control { get; }
+
+        /// <summary>The editor lost the focus (the owner of the list may end the entry).</summary>
+        event EventHandler LostFocus;
     }
 }

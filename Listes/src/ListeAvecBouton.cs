@@ -7,11 +7,12 @@ namespace Listes
     /// A list tied to action buttons (create, modify, clone, delete, select) placed elsewhere on
     /// the form; a button given is enabled only when its action applies to the selected line.
     /// ApresConstructionListe is raised once the list itself is built (its window created), so
-    /// that the owner fills it then; filling Items later does not raise it again.
+    /// that the owner fills it then; filling Items later does not raise it again (a list of
+    /// objects in memory, BrowseMem, raises it after each generation of its lines).
     /// </summary>
     public partial class ListeAvecBouton : BListView
     {
-        public event EventHandler<EventBrowseArgs> ApresConstructionListe;
+        public event EventBrowse ApresConstructionListe;
 
         public Control BClone { get; set; }
         public Control BCreer { get; set; }
@@ -45,6 +46,12 @@ namespace Listes
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
+            OnApresConstructionListe();
+        }
+
+        /// <summary>Raises ApresConstructionListe with the lines shown.</summary>
+        protected void OnApresConstructionListe()
+        {
             ApresConstructionListe?.Invoke(this, new EventBrowseArgs(this, Items.Count));
         }
     }

@@ -60,6 +60,7 @@ namespace Listes
             base.OnCreateControl();
             if (_SuiviSelection) return;
             _SuiviSelection = true;
+            SuivreClavierEtEntetes();
             // A row left by the mouse or the keyboard: EvAvantSelectedIndexChanged with it.
             _Vue.ItemSelectionChanged += (s, e) =>
             {
@@ -106,6 +107,7 @@ namespace Listes
         public void GeneListeNonThread()
         {
             TerminerSaisie(false);
+            _NoEdition++;
             int ancien = Selected;
             var lignes = new BListViewItemCollection();
             BListViewItem choisi = null;
@@ -119,6 +121,7 @@ namespace Listes
             Selected = index;
             if (ActiveFocus && CanFocus) Focus();
             ApresGenerationList?.Invoke(this, EventArgs.Empty);
+            ApresGeneration();
         }
 
         public override void EndUpdate()
@@ -153,17 +156,24 @@ namespace Listes
         {
             if (Ligne < 0 || Ligne >= Items.Count || Colonne < 0 || Colonne >= Columns.Count || !Columns[Colonne].ColonneEdit) return;
             TerminerSaisie(false);
+            int tour = ++_NoEdition;
             Selected = Ligne;
+            if (!EditionPermise(Ligne, Colonne) || tour != _NoEdition) return;
             _LigneEdition = Ligne;
             _ColonneEdition = Colonne;
             var editeur = Editeur(Colonne);
             editeur.Donnee = Items[Ligne].data[Colonne].donnee;
+            // SelectEdit may change the value given to the editor, or move the entry to another cell.
+            SelectEdit?.Invoke(this, new EventArgsEdit(Ligne, Colonne) { ControlSaisie = editeur, Positionrelative = Columns[Colonne].PosIndex });
+            if (tour != _NoEdition || _LigneEdition != Ligne || _ColonneEdition != Colonne) return;
             if (!SaisieBox) return;
             Control c = editeur.Control;
             if (c.Parent != _Vue)
             {
                 c.KeyDown -= Editeur_KeyDown;
                 c.KeyDown += Editeur_KeyDown;
+                c.PreviewKeyDown -= Editeur_PreviewKeyDown;
+                c.PreviewKeyDown += Editeur_PreviewKeyDown;
                 _Vue.Controls.Add(c);
             }
             if (Ligne < _Vue.Items.Count && Colonne < _Vue.Columns.Count)
@@ -184,8 +194,22 @@ namespace Listes
 
         void Editeur_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Enter) { ValiderSaisie(); e.Handled = true; }
-            else if (e.KeyCode == Keys.Escape) { TerminerSaisie(false); e.Handled = true; }
+            if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Tab && !e.Shift)
+            {
+                // Tab validates and goes on to the next cell; Enter validates only.
+                TabPress = e.KeyCode == Keys.Tab;
+                e.Handled = true;
+                e.SuppressKeyPress = true;
+                ValiderSaisie();
+                TabPress = false;
+            }
+            else if (e.KeyCode == Keys.Escape) { TerminerSaisie(false); e.Handled = true; if (CanFocus) Focus(); }
+        }
+
+        /// <summary>Tab, Enter and Escape reach the editor (not the window's dialog keys).</summary>
+        void Editeur_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+        {
+            if (e.KeyCode == Keys.Tab || e.KeyCode == Keys.Enter || e.KeyCode == Keys.Escape) e.IsInputKey = true;
         }
 
         /// <summary>
@@ -197,9 +221,10 @@ namespace Listes
         {
             if (_LigneEdition < 0) return false;
             int l = _LigneEdition, c = _ColonneEdition;
-            var e = new EventArgsEdit(l, c);
+            var e = new EventArgsEdit(l, c) { ControlSaisie = Editeur(c), Positionrelative = Columns[c].PosIndex };
             ValideChampSaisie?.Invoke(this, e);
             if (!e.Valide) return false;
+            if (ValideEdit != null) return ValiderParLeProprietaire(e);
             Items[l].data[c].donnee = Editeur(c).Donnee;
             EvColonneEdit?.Invoke(this, new EventArgsEdit(l, c));
             TerminerSaisie(true);
@@ -231,6 +256,7 @@ namespace Listes
             readonly TextBox _Texte = new TextBox { Visible = false, BorderStyle = BorderStyle.FixedSingle };
             public object Donnee { get => _Texte.Text; set => _Texte.Text = value == null ? "" : Convert.ToString(value); }
             public Control Control => _Texte;
+            public event EventHandler LostFocus { add { _Texte.LostFocus += value; } remove { _Texte.LostFocus -= value; } }
         }
     }
 }

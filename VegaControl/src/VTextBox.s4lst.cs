@@ -1,0 +1,31 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace VegaControl
+{
+    public partial class VTextBox
+    {
+        /// <summary>Tab pressed in the box: Cancel keeps the focus in the box.</summary>
+        public class EventArgTab : CancelEventArgs
+        {
+        }
+
+        /// <summary>Raised when Tab is pressed in the box (Enter too in a window where Enter
+        /// acts as Tab), before the focus moves on.</summary>
+        public event EventHandler<EventArgTab> PressTabKey;
+
+        /// <summary>Raises PressTabKey; true when a handler kept the focus in the box.</summary>
+        public bool OnPressTabKey(EventArgTab e)
+        {
+            PressTabKey?.Invoke(this, e);
+            return e.Cancel;
+        }
+
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if (keyData == Keys.Tab && OnPressTabKey(new EventArgTab())) return true;
+            return base.ProcessDialogKey(keyData);
+        }
+    }
+}
