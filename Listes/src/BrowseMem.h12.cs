@@ -32,6 +32,7 @@ namespace Listes
         /// <summary>Rewrites every line from Liste (the selected position is kept).</summary>
         public void Remplir()
         {
+            AnnuleSaisie();
             int ancien = Selected;
             var lignes = new BListViewItemCollection();
             BListViewItem choisi = null;
