@@ -2337,9 +2337,6 @@ ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS nomlogiciel text;
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS typeensemble text;
 CREATE INDEX IF NOT EXISTS ligvte_tag ON ligvte (tag);
 
--- s4cli: customer import (IClient): the password of the customer's web account
-ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;
-
 -- s4frm: dialogs of the sale screen. Bank deposit of a sales day (FinJourneeNF525.RemiseEnBanque,
 -- MetierJourneeVente.RemiseEnBanque): a deposit line is the amount of a kind of payment of a day,
 -- moved onto a slip of a bank account.
@@ -2378,3 +2375,6 @@ ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS no_libtaille bigint;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte_livree integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS pvttc numeric(15,4) NOT NULL DEFAULT 0;
+
+-- s4cli: customer import (IClient): the password of the customer's web account
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;

@@ -118,8 +118,8 @@ namespace mellaNia.TacheCron
                     return IModele.CreateIModele(ie, up, Options, r, "", a.No_Marque, a.No_Saison, a.ListMagasin, a.ForcerMonnaies, a.No_Monnaies, a.TempListe);
                 case TImp.Client:
                 case TImp.Vente:
-                    // Customers and sales history: their importers (TacheCronImportation.ClientVente.cs)
-                    // enter with IClient and IVente; until then the kind is not supported.
+                    // Customers and sales history: their importers (IClient, IVente) are made in
+                    // TacheCronImportation.ClientVente.cs.
                     Extracteur cv = null;
                     ImportateurClientVente(Type, ie, ctx, Options, ref cv);
                     if (cv != null) return cv;
@@ -141,7 +141,7 @@ namespace mellaNia.TacheCron
             }
         }
 
-        /// <summary>The importer of customers or of sales history (left null while they are not built).</summary>
+        /// <summary>The importer of customers or of sales history.</summary>
         partial void ImportateurClientVente(TImp Type, IExtracteur ie, ContexteReplicateur ctx, OptionImp Options, ref Extracteur Importateur);
 
         static Regex Masque(string Filtre)
