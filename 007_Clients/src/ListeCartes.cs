@@ -45,7 +45,7 @@ WHERE c.no_carte = {0}", r =>
                 if (!r.DataReader.Read()) return;
                 string nom = (r.DataReader.GetString(0) + " " + r.DataReader.GetString(1) + " " + r.DataReader.GetString(2)).Trim();
                 string type = r.DataReader.GetString(3);
-                int x = ParamIDirect.OptionIDirect.EltronCarte == 0 ? 40 : 20;
+                int x = !ParamIDirect.OptionIDirect.EltronCarte ? 40 : 20;
                 var sb = new StringBuilder();
                 sb.Append("\nN\nq640\nQ400,24\n");
                 sb.Append(Texte(x, 40, 4, type));

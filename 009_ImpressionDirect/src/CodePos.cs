@@ -63,6 +63,7 @@ namespace ImpressionDirect
         {
             if (!IsPort()) throw new IOException("Port " + NomPort);
             _Sortie.Clear();
+            _Texte.Clear();
             _Ouvert = true;
             Eltron.Port.Debut(this);
         }
@@ -109,6 +110,7 @@ namespace ImpressionDirect
 
         public void Write(string texte)
         {
+            _Texte.Append(texte);
             foreach (char c in texte ?? "")
                 foreach (char c2 in ConvertChar(c))
                     _Sortie.Add((byte)c2);
@@ -117,6 +119,7 @@ namespace ImpressionDirect
         public void WriteLn(string texte)
         {
             Write(texte);
+            _Texte.AppendLine();
             _Sortie.AddRange(SautLigne);
         }
 

@@ -15,22 +15,23 @@ namespace ImpressionDirect
         /// <summary>Print the loyalty card of a member as soon as he is created.</summary>
         public bool EltronAutoCli;
 
-        /// <summary>Card layout of the Eltron card printer (0: the plain one).</summary>
-        public int EltronCarte;
+        /// <summary>Cards are printed on the Eltron card printer (and with its narrow layout).</summary>
+        public bool EltronCarte;
 
         /// <summary>
         /// Port of the Eltron card printer: a file or device path, or tcp://host:port for a
         /// network printer (see stubs/raw_printer.py).
         /// </summary>
-        public string PortEltronCarte = "";
+        public PortImprimante PortEltronCarte = "";
 
         /// <summary>Reads the settings from the station's parameter values.</summary>
         public void Appliquer(TemplateObjet.ParamsControl.IParamsValues Valeurs)
         {
             EltronAutoCli = Valeurs.GetBool("EltronAutoCli");
-            int.TryParse(Valeurs.GetString("EltronCarte") ?? "", out EltronCarte);
+            EltronCarte = Valeurs.GetBool("EltronCarte");
             PortEltronCarte = Valeurs.GetString("PortEltronCarte") ?? "";
             AppliquerEdition(Valeurs);
+            AppliquerCaisse(Valeurs);
         }
 
         /// <summary>Sends raw bytes to a printer port; an empty port is an error.</summary>

@@ -10,7 +10,7 @@ namespace CustomReports
     /// report engine (see VReport.ReportOutput): Build runs the description's queries for the keys
     /// and keeps the rows; RenderInto / RenderToFile write them as plain text.
     /// </summary>
-    public class CustomReport
+    public partial class CustomReport
     {
         public readonly CustomReportDesc Desc;
         public string[] Keys { get; private set; } = new string[0];

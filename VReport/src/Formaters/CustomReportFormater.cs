@@ -8,7 +8,7 @@ namespace VReport.Formaters
     /// specimen text when the documents are not real ones (training/isolated mode). Stand-in of
     /// the engine's page formatter: the pages are plain text (see ReportOutput).
     /// </summary>
-    public class CustomReportFormater
+    public partial class CustomReportFormater
     {
         public readonly bool Specimen;
         public readonly string SpecimenText;

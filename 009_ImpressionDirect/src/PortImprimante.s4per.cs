@@ -1,0 +1,145 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using LoadResources;
+using ImpressionDirect.Ticket;
+using piu_Ventes;
+using ralrifen_Systeme.IMail;
+using RepGestionBase;
+using TemplateObjet.API;
+
+namespace ImpressionDirect
+{
+    public partial class PortImprimante
+    {
+        /// <summary>
+        /// (s4per) Prints the receipt of a saved sale on this port (TicketEpson; SansPrix: a gift
+        /// receipt without prices) when the port is set, and when Mail also sends it to the
+        /// customer's address (a valid Email). Motif: why it is printed (written to the log).
+        /// </summary>
+        public void PrintTicket(ContexteMetier Contexte, MetierDebit Debit, bool SansPrix, string Motif, string Email, bool Mail)
+        {
+            if (IsParametrage)
+            {
+                new TicketEpson { NomPort = Nom }.Print(Contexte, Debit, SansPrix);
+                logger.ULog.AppLog.Info("Ticket {0} imprimé : {1}", Debit.GetLigVteNoLigVte(), Motif ?? "");
+            }
+            if (Mail && FormatString.IsMail(Email))
+                EnvoiMail(Contexte, Email, LoadPack.Translate("Votre ticket de caisse"), TexteTicket(Contexte, Debit, SansPrix));
+        }
+
+        /// <summary>
+        /// (s4per) Prints the sale on the till journal roll of this port (the receipt without the
+        /// cut being kept apart); nothing when the port is not set.
+        /// </summary>
+        public void PrintBandeCaisse(ContexteMetier Contexte, MetierDebit Debit)
+        {
+            if (!IsParametrage)
+                return;
+            new TicketEpson { NomPort = Nom }.Print(Contexte, Debit, false);
+        }
+
+        /// <summary>(s4per) Prints the notice of an article sold as defective (its label and code).</summary>
+        public void MessageDefectueur(ContexteMetier Contexte, string Libelle, string Code)
+        {
+            if (!IsParametrage)
+                return;
+            var p = new TEpson { NomPort = Nom };
+            p.Open();
+            try
+            {
+                p.Command(CodePos.InitPrint);
+                p.CommandCodePage();
+                p.Command(CodePos.Centrer);
+                p.Command(CodePos.FontAGrasX);
+                p.WriteLn(LoadPack.Translate("ARTICLE DEFECTUEUX"));
+                p.Command(CodePos.FontANormal);
+                p.Command(CodePos.Gauche);
+                p.WriteLn(Libelle ?? "");
+                p.WriteLn(Code ?? "");
+                p.WriteLn(DateTime.Now.ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture));
+                p.CutTicket();
+            }
+            finally
+            {
+                p.Close();
+            }
+        }
+
+        /// <summary>
+        /// (s4per) Prints the ticket of a prepaid card (its code, balance and validity) on this
+        /// port when it is set, and when Mail also sends it to a valid Email.
+        /// </summary>
+        public void TicketCartePrePayer(ContexteMetier Contexte, MetierCPCarte Carte, string Email, MetierDebit Debit, bool Mail)
+        {
+            if (Carte == null)
+                return;
+            NumberFormatInfo nfi = Debit?.MetierJourneeVente?.GetNumberFormatInfo() ?? LoadPack.CurrentCulture.NumberFormat;
+            var p = new TEpson { NomPort = IsParametrage ? Nom : Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) };
+            p.Open();
+            try
+            {
+                p.Command(CodePos.InitPrint);
+                p.CommandCodePage();
+                p.Command(CodePos.Centrer);
+                p.Command(CodePos.FontAGras);
+                p.WriteLn(LoadPack.Translate("CARTE PRE-PAYEE"));
+                p.Command(CodePos.FontANormal);
+                p.WriteLn(Carte.GetCodeCode());
+                p.WriteLn(string.Format(nfi, LoadPack.Translate("Solde : {0:c}"), Carte.GetCPCarteValeur()));
+                if (Carte.GetCPCarteDateValidite().HasValue)
+                    p.WriteLn(string.Format(LoadPack.Translate("Valable jusqu'au {0:dd/MM/yyyy}"), Carte.GetCPCarteDateValidite().Value));
+                if (!string.IsNullOrEmpty(Carte.GetCodeCode()))
+                    p.PrintCodeBarreX(Carte.GetCodeCode());
+                p.Command(CodePos.Gauche);
+                p.CutTicket();
+                if (Mail && FormatString.IsMail(Email))
+                    EnvoiMail(Contexte, Email, LoadPack.Translate("Votre carte pré-payée"), p.Texte);
+            }
+            finally
+            {
+                if (IsParametrage) p.Close();
+                else p.Sortie.Clear();
+            }
+        }
+
+        /// <summary>
+        /// (s4per) Prints the label of an internal card (its number as a barcode) on the Eltron
+        /// card printer of this port (EPL2).
+        /// </summary>
+        public void PrintEtiquetteCarteInterne(ContexteMetier Contexte, string NoCarte)
+        {
+            var epl = new StringBuilder();
+            epl.Append("\nN\nq640\nQ400,24\n");
+            epl.Append("A40,40,0,4,1,1,N,\"" + LoadPack.Translate("Carte") + " " + NoCarte + "\"\n");
+            epl.Append("B40,110,0,1,3,6,100,B,\"" + NoCarte + "\"\n");
+            epl.Append("P1\n");
+            ParamIDirect.EnvoiPort(Nom, Encoding.GetEncoding(850).GetBytes(epl.ToString()));
+        }
+
+        /// <summary>(s4per) The receipt of a saved sale as text (what TicketEpson prints, without the printer's commands).</summary>
+        public static string TexteTicket(ContexteMetier Contexte, MetierDebit Debit, bool SansPrix)
+        {
+            string fichier = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                var t = new TicketEpson { NomPort = fichier };
+                t.Print(Contexte, Debit, SansPrix);
+                return t.Texte;
+            }
+            finally
+            {
+                File.Delete(fichier);
+            }
+        }
+
+        /// <summary>(s4per) Sends a ticket as the text of an e-mail to one address.</summary>
+        static void EnvoiMail(ContexteMetier Contexte, string Email, string Sujet, string Texte)
+        {
+            var m = new UMessage { Subject = Sujet, BigBodyIsHTML = false, BigBody = Texte ?? "" };
+            m.AddRecipient(Email.Trim());
+            m.Send(Contexte);
+        }
+    }
+}

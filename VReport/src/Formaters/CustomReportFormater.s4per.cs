@@ -1,0 +1,6 @@
+namespace VReport.Formaters
+{
+    public partial class CustomReportFormater : IPrintableFormater
+    {
+    }
+}
