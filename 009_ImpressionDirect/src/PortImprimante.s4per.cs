@@ -45,12 +45,8 @@ namespace ImpressionDirect
         {
             if (!IsParametrage)
                 return;
-            var p = new TEpson { NomPort = Nom };
-            p.Open();
-            try
+            Imprime(p =>
             {
-                p.Command(CodePos.InitPrint);
-                p.CommandCodePage();
                 p.Command(CodePos.Centrer);
                 p.Command(CodePos.FontAGrasX);
                 p.WriteLn(LoadPack.Translate("ARTICLE DEFECTUEUX"));
@@ -59,12 +55,7 @@ namespace ImpressionDirect
                 p.WriteLn(Libelle ?? "");
                 p.WriteLn(Code ?? "");
                 p.WriteLn(DateTime.Now.ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture));
-                p.CutTicket();
-            }
-            finally
-            {
-                p.Close();
-            }
+            });
         }
 
         /// <summary>
@@ -76,12 +67,8 @@ namespace ImpressionDirect
             if (Carte == null)
                 return;
             NumberFormatInfo nfi = Debit?.MetierJourneeVente?.GetNumberFormatInfo() ?? LoadPack.CurrentCulture.NumberFormat;
-            var p = new TEpson { NomPort = IsParametrage ? Nom : Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) };
-            p.Open();
-            try
+            string texte = Imprime(p =>
             {
-                p.Command(CodePos.InitPrint);
-                p.CommandCodePage();
                 p.Command(CodePos.Centrer);
                 p.Command(CodePos.FontAGras);
                 p.WriteLn(LoadPack.Translate("CARTE PRE-PAYEE"));
@@ -92,14 +79,69 @@ namespace ImpressionDirect
                     p.WriteLn(string.Format(LoadPack.Translate("Valable jusqu'au {0:dd/MM/yyyy}"), Carte.GetCPCarteDateValidite().Value));
                 if (!string.IsNullOrEmpty(Carte.GetCodeCode()))
                     p.PrintCodeBarreX(Carte.GetCodeCode());
+            });
+            if (Mail && FormatString.IsMail(Email))
+                EnvoiMail(Contexte, Email, LoadPack.Translate("Votre carte pré-payée"), texte);
+        }
+
+        /// <summary>
+        /// (s4per) Prints copy number Copie of the ticket of a service sold (its title, its
+        /// texts, the customer's note, the sale it belongs to and, for a tracked service, its
+        /// tracking number as a barcode) on this port when it is set; when Mail the first copy
+        /// is also sent to a valid Email. Titre: the title printed (null: the service's).
+        /// </summary>
+        public void TicketService(ContexteMetier Contexte, norteRo.Metier.Vente.MetierTicketService Service, string Email, MetierDebit Debit,
+            string NoteClient, string Titre, int Copie, long? NoTSSuivi, bool Mail)
+        {
+            if (Service == null)
+                return;
+            string titre = Titre ?? (!string.IsNullOrEmpty(Service.InfoService?.Titre) ? Service.InfoService.Titre : Service.GetTicketServiceLibelle());
+            string texte = Imprime(p =>
+            {
+                p.Command(CodePos.Centrer);
+                p.Command(CodePos.FontAGras);
+                p.WriteLn((titre ?? "").ToUpper());
+                p.Command(CodePos.FontANormal);
+                if (Copie > 1)
+                    p.WriteLn(LoadPack.StringFormat("Copie n° {0}", Copie));
+                p.Command(CodePos.Gauche);
+                foreach (string l in Service.InfoService?.TextTicket ?? new string[0])
+                    p.WriteLn(l);
+                if (!string.IsNullOrEmpty(NoteClient))
+                    p.WriteLn(NoteClient);
+                if (Debit?.GetLigVteNoLigVte() != null)
+                    p.WriteLn(LoadPack.StringFormat("Vente {0} du {1:dd/MM/yyyy}", Signature.FormatNF525DocumentNoInterne(Debit.GetLigVteNoLigVte().Value), Debit.MetierJourneeVente?.GetEntVteDateVte() ?? DateTime.Today));
+                if (NoTSSuivi.HasValue)
+                {
+                    p.WriteLn(LoadPack.StringFormat("Suivi n° {0}", NoTSSuivi.Value));
+                    p.PrintCodeBarreX(NoTSSuivi.Value.ToString(CultureInfo.InvariantCulture));
+                }
+            });
+            if (Mail && Copie <= 1 && FormatString.IsMail(Email))
+                EnvoiMail(Contexte, Email, titre, texte);
+        }
+
+        /// <summary>
+        /// (s4per) Prints a ticket written by Contenu on this port, cut at its end, when the port
+        /// is set; returns its text (also when it is not printed).
+        /// </summary>
+        public string Imprime(Action<TEpson> Contenu)
+        {
+            string fichier = IsParametrage ? null : Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var p = new TEpson { NomPort = fichier ?? Nom };
+            p.Open();
+            try
+            {
+                p.Command(CodePos.InitPrint);
+                p.CommandCodePage();
+                Contenu(p);
                 p.Command(CodePos.Gauche);
                 p.CutTicket();
-                if (Mail && FormatString.IsMail(Email))
-                    EnvoiMail(Contexte, Email, LoadPack.Translate("Votre carte pré-payée"), p.Texte);
+                return p.Texte;
             }
             finally
             {
-                if (IsParametrage) p.Close();
+                if (fichier == null) p.Close();
                 else p.Sortie.Clear();
             }
         }
@@ -135,7 +177,7 @@ namespace ImpressionDirect
         }
 
         /// <summary>(s4per) Sends a ticket as the text of an e-mail to one address.</summary>
-        static void EnvoiMail(ContexteMetier Contexte, string Email, string Sujet, string Texte)
+        public static void EnvoiMail(ContexteMetier Contexte, string Email, string Sujet, string Texte)
         {
             var m = new UMessage { Subject = Sujet, BigBodyIsHTML = false, BigBody = Texte ?? "" };
             m.AddRecipient(Email.Trim());

@@ -29,6 +29,7 @@ using LoadResources;
 using TemplateObjet.API;
 using RepGestionBase.Utilitaire.IMessage;
 using CustomReports;
+using VReport.Formaters;
 using GestionVteBis.TicketService;
 using RepCommon;
 using Listes;

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using piu_Ventes;
 using RepGestionBase;
+using TemplateObjet.API;
 
 namespace Ventes
 {
@@ -27,6 +28,21 @@ namespace Ventes
             string AdresseTicket, CpCarte Carte, string Imprimante, string Email)
         {
             FinImpressionAndPreview(c, Fenetre, Document, Copies, Rep, Titre + (CA_Ticket == 0 ? " (web)" : ""), AdresseTicket, Carte, Imprimante, Email);
+        }
+    
+        /// <summary>
+        /// (s4per) Prints the image of the sale's web address (a QR code the customer scans to
+        /// get the sale: Adresse) on the receipt printer; nothing without a receipt printer.
+        /// </summary>
+        void ImageGen(ContexteMetier c, Form Fenetre, AdresseWebClient Adresse)
+        {
+            if (Adresse == null || !ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket.IsParametrage)
+                return;
+            var imp = new Impression();
+            var ligne = new ImpressionDirect.LigneImpression(LoadResources.LoadPack.Translate("Votre ticket en ligne"), "", 4, ImpressionDirect.TypeAlignement.Centre);
+            ligne.Url = Adresse.ToURL();
+            imp.AjoutLigne(ligne);
+            ImprimeDocument(c, imp, 1, "ticket-web", null, "");
         }
     }
 }
