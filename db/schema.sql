@@ -2325,3 +2325,9 @@ CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR
 -- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
 ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
   ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
+
+-- s4per: touch keypads of the sale screen (015 OVentesNF525: ParamVente_ChangementDeClavier reads a
+-- keypad by number, CommandeCaisse v/h/vh by label; donnees holds GestionVte.Tactile.ToucheTactilesXML).
+CREATE TABLE IF NOT EXISTS clavierstactile (no_clavierstactile bigint PRIMARY KEY);
+ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '';
+ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS donnees text NOT NULL DEFAULT '';

@@ -105,6 +105,7 @@ namespace ImpressionDirect
 
         public void Write(List<byte> octets)
         {
+            _Texte.Append(TexteDe(octets));
             _Sortie.AddRange(octets);
         }
 

@@ -33,7 +33,12 @@ namespace Port
                 if (Total)
                     ligne2 = montant;
                 else
+                {
                     ligne2 = Qte + " x " + Prix.ToString("0.00", CultureInfo.InvariantCulture).Replace('.', ',') + " = " + montant;
+                    // Too long for the line: the amount alone.
+                    if (ligne2.Length > Largeur)
+                        ligne2 = montant;
+                }
                 return new[] { Cadre(Text, Largeur, false), Cadre(ligne2, Largeur, true) };
             }
 
