@@ -86,12 +86,12 @@ namespace ImpressionDirect
 
         /// <summary>
         /// (s4per) Prints copy number Copie of the ticket of a service sold (its title, its
-        /// texts, the customer's note, the sale it belongs to and, for a tracked service, its
+        /// texts, the lines of the customer's note, the sale it belongs to and, for a tracked service, its
         /// tracking number as a barcode) on this port when it is set; when Mail the first copy
         /// is also sent to a valid Email. Titre: the title printed (null: the service's).
         /// </summary>
         public void TicketService(ContexteMetier Contexte, norteRo.Metier.Vente.MetierTicketService Service, string Email, MetierDebit Debit,
-            string NoteClient, string Titre, int Copie, long? NoTSSuivi, bool Mail)
+            string[] NoteClients, string Titre, int Copie, long? NoTSSuivi, bool Mail)
         {
             if (Service == null)
                 return;
@@ -107,8 +107,8 @@ namespace ImpressionDirect
                 p.Command(CodePos.Gauche);
                 foreach (string l in Service.InfoService?.TextTicket ?? new string[0])
                     p.WriteLn(l);
-                if (!string.IsNullOrEmpty(NoteClient))
-                    p.WriteLn(NoteClient);
+                foreach (string l in NoteClients ?? new string[0])
+                    p.WriteLn(l);
                 if (Debit?.GetLigVteNoLigVte() != null)
                     p.WriteLn(LoadPack.StringFormat("Vente {0} du {1:dd/MM/yyyy}", Signature.FormatNF525DocumentNoInterne(Debit.GetLigVteNoLigVte().Value), Debit.MetierJourneeVente?.GetEntVteDateVte() ?? DateTime.Today));
                 if (NoTSSuivi.HasValue)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -17,12 +16,6 @@ namespace Ventes
         /// journal, invoice), so that two prints never mix on the same printer.
         /// </summary>
         private readonly object _MutexEdition = new object();
-
-        /// <summary>
-        /// (s4per) Numbers of the internal prepaid cards of the sale being printed, whose labels
-        /// PrintTicket prints on the Eltron card printer.
-        /// </summary>
-        private List<long> listCpCarte = new List<long>();
 
         /// <summary>
         /// (s4per) Tells the user that the document cannot be printed: the edition it needs is not
