@@ -2378,3 +2378,9 @@ ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS pvttc numeric(15,4) NOT NULL D
 
 -- s4cli: customer import (IClient): the password of the customer's web account
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;
+
+-- s4per: touch keypads of the sale screen (015 OVentesNF525: ParamVente_ChangementDeClavier reads a
+-- keypad by number, CommandeCaisse v/h/vh by label; donnees holds GestionVte.Tactile.ToucheTactilesXML).
+CREATE TABLE IF NOT EXISTS clavierstactile (no_clavierstactile bigint PRIMARY KEY);
+ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '';
+ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS donnees text NOT NULL DEFAULT '';
