@@ -19,25 +19,22 @@ namespace AvForm
         }
 
         /// <summary>
-        /// The control that takes the focus whenever the window becomes active again (null: the
-        /// window's own choice). Setting it while the window is active focuses it at once.
+        /// The control that takes the focus the next time the window becomes active (after a
+        /// window it opened has closed, for example); null: the window's own choice.
         /// </summary>
         public Control FocusControl
         {
             get { return _FocusControl; }
-            set
-            {
-                _FocusControl = value;
-                if (value != null && ActiveForm == this && value.CanFocus)
-                    value.Focus();
-            }
+            set { _FocusControl = value; }
         }
 
         protected override void OnActivated(EventArgs e)
         {
             base.OnActivated(e);
-            if (_FocusControl != null && !_FocusControl.IsDisposed && _FocusControl.CanFocus)
-                _FocusControl.Focus();
+            Control c = _FocusControl;
+            _FocusControl = null;
+            if (c != null && !c.IsDisposed && c.CanFocus)
+                c.Focus();
         }
 
         /// <summary>
