@@ -122,22 +122,28 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
             }
         }
 
-        // Rights asked as a list (QDroit): the first is held; the second is not and nobody
-        // unlocks it: the refusal runs, the grant does not, and the supervisor was asked for the
-        // second right only.
+        // The end of a sale asks the rights of its debit (GetDroit, QDroit): encashing, and
+        // handling defective articles for a line sold defective. The cashier holds the first
+        // only and nobody unlocks the second: the refusal runs, not the grant, and the
+        // supervisor was asked for the second right only.
         [Fact]
-        public void VerrouListeDeDroits_UnDroitRefuseRefuseTout()
+        public void FinDeVente_DroitsDuDebit_UnRefuseRefuseTout()
         {
+            var mag = new Magasin();
             var demandes = new List<CSTRights>();
             SGBDM.Replicateur.CurrentRights = new IORights(CSTRights.Menu_MagasinEncaissement);
             VBVerrouNext.DemandeSuperviseur = (f, d) => { demandes.Add(d); return null; };
             bool accorde = false, refuse = false;
             using (var c = Contexte())
-                VBVerrouNext.Autorisation(c, new List<QDroit> { new QDroit(CSTRights.Menu_MagasinEncaissement), new QDroit(CSTRights.ListCarte) },
-                    null, null, () => accorde = true, () => refuse = true);
+            {
+                var j = mag.Journee(c);
+                var d = j.CreateDebit(c, mag.No_Vendeur);
+                d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null).Defectueux = true;
+                VBVerrouNext.Autorisation(c, d.GetDroit(), null, null, () => accorde = true, () => refuse = true);
+            }
             Assert.False(accorde);
             Assert.True(refuse);
-            Assert.Equal(CSTRights.ListCarte, Assert.Single(demandes));
+            Assert.Equal(CSTRights.GESTION_DEFECTUEUX, Assert.Single(demandes));
         }
 
         // A prepaid card sold (AddInfoCarteNF525): its first day, last day and holder are written

@@ -1,6 +1,4 @@
-using IOLicence;
-
-namespace AvControl
+namespace IOLicence
 {
     /// <summary>
     /// A right an action asks (VBVerrouNext.Autorisation of a list): Droit must be held, or
