@@ -44,7 +44,8 @@ namespace Mailer
                     Fichier.CopyTo(ms);
                     donnees = ms.ToArray();
                 }
-                message.AddAttachment(new UMessageAttachment { Nom = "ticket" + Extension(donnees), Donnees = donnees });
+                string extension = Extension(donnees);
+                message.AddAttachment(new UMessageAttachment { Nom = "ticket" + extension, Donnees = donnees, MimeType = TypeMime(extension) });
             }
             message.Send(null);
         }
@@ -55,6 +56,17 @@ namespace Mailer
             if (d.Length >= 4 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G') return ".png";
             if (d.Length >= 2 && d[0] == 0xFF && d[1] == 0xD8) return ".jpg";
             return ".txt";
+        }
+
+        static string TypeMime(string Extension)
+        {
+            switch (Extension)
+            {
+                case ".pdf": return "application/pdf";
+                case ".png": return "image/png";
+                case ".jpg": return "image/jpeg";
+                default: return "text/plain";
+            }
         }
     }
 }

@@ -146,6 +146,38 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
             Assert.Equal(CSTRights.GESTION_DEFECTUEUX, Assert.Single(demandes));
         }
 
+        // The receipt e-mailed from the sale (Mailer.Mail.SendAttach, as the screen sends it: the
+        // user's redirection turned off): the message reaches the customer through the mail
+        // server with the receipt joined, named after its content (a PDF).
+        [Fact]
+        public void TicketParMail_AuClientAvecLeTicketJoint()
+        {
+            string boite = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "polaris-smtp-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(boite);
+            var smtp = Part006TachesTestsStubs.Start("smtp_server.py", boite, out string url);
+            Environment.SetEnvironmentVariable("POLARIS_SMTP_HOST", "127.0.0.1");
+            Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", new Uri(url).Port.ToString());
+            try
+            {
+                var p = new ParamsValues(new ParamsSet());
+                p.SetStored(new Dictionary<string, string> { ["ParamsRedirectionMail"] = "essais@boutique.example" });
+                var mail = new Mailer.Mail(p);
+                Assert.True(mail.RedirectionMail.Activation);
+                mail.RedirectionMail.Activation = false;
+                mail.SendAttach("client@exemple.fr", "Votre ticket", "<p>Bonjour</p>", new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 ticket")));
+                string texte = System.IO.File.ReadAllText(Assert.Single(System.IO.Directory.GetFiles(boite, "*.eml")));
+                Assert.Contains("client@exemple.fr", texte);
+                Assert.DoesNotContain("essais@boutique.example", texte);
+                Assert.Contains("ticket.pdf", texte);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("POLARIS_SMTP_HOST", null);
+                Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", null);
+                smtp.Kill();
+            }
+        }
+
         // A prepaid card sold (AddInfoCarteNF525): its first day, last day and holder are written
         // on it; a last day before the first is refused.
         [Fact]

@@ -110,7 +110,7 @@ namespace ralrifen_Systeme.IMail
                 mail.Body = mail.IsBodyHtml ? "<html><body>" + corps + "</body></html>" : corps;
                 mail.BodyEncoding = Encoding;
                 foreach (UMessageAttachment a in _Attachments)
-                    mail.Attachments.Add(new Attachment(new MemoryStream(a.Donnees), a.Nom, a.MimeType));
+                    mail.Attachments.Add(new Attachment(new MemoryStream(a.Donnees), a.Nom, a.MimeType ?? "application/octet-stream"));
                 using (var smtp = new SmtpClient(host, port))
                 {
                     if (!string.IsNullOrEmpty(user)) smtp.Credentials = new NetworkCredential(user, password ?? "");
