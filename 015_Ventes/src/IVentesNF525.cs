@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using AvForm;
+using GestionVte.Tactile;
 using VegaControl;
 
 namespace Ventes
