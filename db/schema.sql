@@ -2354,3 +2354,13 @@ ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS no_libtaille bigint;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte_livree integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS pvttc numeric(15,4) NOT NULL DEFAULT 0;
+
+-- s4frm: dialogs of the sale screen. Bank deposit of a sales day (FinJourneeNF525.RemiseEnBanque,
+-- MetierJourneeVente.RemiseEnBanque): a deposit line is the amount of a kind of payment of a day,
+-- moved onto a slip of a bank account.
+ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS no_entvte bigint, ADD COLUMN IF NOT EXISTS no_reglement bigint,
+  ADD COLUMN IF NOT EXISTS montant numeric NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS comptebanque (no_comptebanque bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE comptebanque ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
