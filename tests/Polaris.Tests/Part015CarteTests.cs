@@ -154,7 +154,7 @@ INSERT INTO modreg (no_modreg, no_ligvte, rg, no_cp_carte) VALUES (nextval('pola
             TestDb.Exec($@"
 INSERT INTO adresses (no_adresses, adresse1, code_postal, ville) VALUES ({adr}, '3 rue Haute', '59000', 'Lille');
 INSERT INTO familleclient (no_familleclient, no_adresses) VALUES ({fam}, {adr});
-INSERT INTO membre (no_membre, nom, prenom, mail, no_familleclient) VALUES ({m1}, 'Petit', 'Paul', 'paul@exemple.fr', {fam}), ({m2}, 'Grand', 'Luc', 'luc', NULL);
+INSERT INTO membre (no_membre, nom, prenom, mail, no_familleclient) VALUES ({m1}, 'Petit', 'Paul', 'paul{m1}@exemple.fr', {fam}), ({m2}, 'Grand', 'Luc', 'luc', NULL);
 INSERT INTO carte (no_carte, no_membre, quarantaine) VALUES ({c1}, {m1}, 0), ({c2}, {m2}, 0);");
             using (var c = Contexte())
             {
