@@ -88,13 +88,13 @@ INSERT INTO typecarte (no_typecarte, libelle) VALUES ({K(n * 10 + 3)}, 'carte {n
             Referencier(1);
             string dir = Dossier();
             File.WriteAllText(Path.Combine(dir, "clients.csv"), Entete
-                + "0012091;Dupont;Marie;Marie.Dupont@Exemple.fr;1 rue des Lilas;75001;Paris;carte 1;120;oui;;\n"
-                + "12092;Martin;Paul;;;;;;0;non;;\n");
+                + "0012091;Quennec;Maelle;Maelle.Quennec@Exemple-Import.fr;1 rue des Lilas;75001;Paris;carte 1;120;oui;;\n"
+                + "12092;Vauquelin;Paul;;;;;;0;non;;\n");
             var res = Lancer(env, 1, dir, "clients*.csv");
             Assert.False(res.IsError, res.Message);
 
-            long membre = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'DUPONT' AND prenom = 'marie'"));
-            Assert.Equal("marie.dupont@exemple.fr", Valeur($"SELECT mail FROM membre WHERE no_membre = {membre}"));
+            long membre = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'QUENNEC' AND prenom = 'maelle'"));
+            Assert.Equal("maelle.quennec@exemple-import.fr", Valeur($"SELECT mail FROM membre WHERE no_membre = {membre}"));
             Assert.Equal(true, Valeur($"SELECT chef FROM membre WHERE no_membre = {membre}"));
             Assert.Equal("1 rue des Lilas|75001|Paris|1949696|16384", Valeur($@"SELECT a.adresse1 || '|' || a.code_postal || '|' || a.ville || '|' || a.no_pays || '|' || f.no_magasin
 FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.no_membre = {membre}"));
@@ -104,7 +104,7 @@ WHERE c.no_membre = {membre} AND co.type = 7"));
             Assert.Equal(32768L, Convert.ToInt64(Valeur($"SELECT string_agg(no_clidiffusion::text, ',') FROM clidiffusionlien WHERE no_membre = {membre}")));
 
             // The second customer: the default card kind of the parameters (no kind named), no list.
-            long martin = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'MARTIN' AND prenom = 'paul'"));
+            long martin = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'VAUQUELIN' AND prenom = 'paul'"));
             Assert.Equal(16384L, Convert.ToInt64(Valeur($"SELECT no_typecarte FROM carte WHERE no_membre = {martin}")));
             Assert.Equal(0L, Convert.ToInt64(Valeur($"SELECT count(*) FROM clidiffusionlien WHERE no_membre = {martin}")));
             Assert.NotEqual(Valeur($"SELECT no_familleclient FROM membre WHERE no_membre = {membre}"), Valeur($"SELECT no_familleclient FROM membre WHERE no_membre = {martin}"));
@@ -118,15 +118,15 @@ WHERE c.no_membre = {membre} AND co.type = 7"));
             var env = Programme();
             Referencier(2);
             string dir = Dossier();
-            File.WriteAllText(Path.Combine(dir, "clients-a.csv"), Entete + "12101;Leroy;Anne;anne@exemple.fr;2 place Verte;69001;Lyon;carte 2;10;oui;;\n");
+            File.WriteAllText(Path.Combine(dir, "clients-a.csv"), Entete + "12101;Lescaut;Anne;anne.lescaut@exemple-import.fr;2 place Verte;69001;Lyon;carte 2;10;oui;;\n");
             Assert.False(Lancer(env, 2, dir, "clients-a.csv").IsError);
-            long membre = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'LEROY'"));
+            long membre = Convert.ToInt64(Valeur("SELECT no_membre FROM membre WHERE nom = 'LESCAUT'"));
 
-            File.WriteAllText(Path.Combine(dir, "clients-b.csv"), Entete + "0012101;Leroy;Anne;anne@exemple.fr;5 quai Bleu;13001;Marseille;carte 2;50;oui;;\n");
+            File.WriteAllText(Path.Combine(dir, "clients-b.csv"), Entete + "0012101;Lescaut;Anne;anne.lescaut@exemple-import.fr;5 quai Bleu;13001;Marseille;carte 2;50;oui;;\n");
             var res = Lancer(env, 2, dir, "clients-b.csv");
             Assert.False(res.IsError, res.Message);
 
-            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'LEROY'")));
+            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'LESCAUT'")));
             Assert.Equal("5 quai Bleu|Marseille", Valeur($@"SELECT a.adresse1 || '|' || a.ville FROM membre m JOIN familleclient f USING (no_familleclient)
 JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.no_membre = {membre}"));
             Assert.Equal(50L, Convert.ToInt64(Valeur($"SELECT n_point FROM carte WHERE no_membre = {membre}")));
@@ -144,16 +144,16 @@ JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.no_membre = {membre}"
             Referencier(3);
             string dir = Dossier();
             File.WriteAllText(Path.Combine(dir, "familles.csv"), Entete
-                + "12301;Moreau;Luc;;;;;carte 3;5;non;F1;non\n"
-                + "12302;Moreau;Claire;;8 rue Haute;44000;Nantes;carte 3;7;non;F1;oui\n");
+                + "12301;Morvandiau;Luc;;;;;carte 3;5;non;F1;non\n"
+                + "12302;Morvandiau;Claire;;8 rue Haute;44000;Nantes;carte 3;7;non;F1;oui\n");
             var res = Lancer(env, 3, dir, "familles.csv");
             Assert.False(res.IsError, res.Message);
 
-            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(DISTINCT no_familleclient) FROM membre WHERE nom = 'MOREAU'")));
-            Assert.Equal("claire", Valeur("SELECT prenom FROM membre WHERE nom = 'MOREAU' AND chef"));
-            Assert.Equal("Nantes", Valeur("SELECT a.ville FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.nom = 'MOREAU' AND m.prenom = 'luc'"));
+            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(DISTINCT no_familleclient) FROM membre WHERE nom = 'MORVANDIAU'")));
+            Assert.Equal("claire", Valeur("SELECT prenom FROM membre WHERE nom = 'MORVANDIAU' AND chef"));
+            Assert.Equal("Nantes", Valeur("SELECT a.ville FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.nom = 'MORVANDIAU' AND m.prenom = 'luc'"));
             Assert.Equal("12301|5", Valeur($@"SELECT co.code || '|' || c.n_point::int FROM membre m JOIN carte c USING (no_membre) JOIN codecarte cc USING (no_carte)
-JOIN code co ON (co.no_code = cc.no_code) WHERE m.nom = 'MOREAU' AND m.prenom = 'luc' AND c.no_typecarte = {K(33)}"));
+JOIN code co ON (co.no_code = cc.no_code) WHERE m.nom = 'MORVANDIAU' AND m.prenom = 'luc' AND c.no_typecarte = {K(33)}"));
         }
 
         // A customer whose data the checks refuse (an e-mail address that is not one) is not
@@ -165,15 +165,34 @@ JOIN code co ON (co.no_code = cc.no_code) WHERE m.nom = 'MOREAU' AND m.prenom = 
             Referencier(4);
             string dir = Dossier();
             File.WriteAllText(Path.Combine(dir, "refus.csv"), Entete
-                + "12401;Bernard;Eve;pas-une-adresse;;;;carte 4;0;non;;\n"
-                + "12402;Petit;Jean;jean@exemple.fr;;;;carte 4;0;non;;\n");
+                + "12401;Berthelin;Eve;pas-une-adresse;;;;carte 4;0;non;;\n"
+                + "12402;Pettigrew;Jean;jean.pettigrew@exemple-import.fr;;;;carte 4;0;non;;\n");
             var res = Lancer(env, 4, dir, "refus.csv");
             Assert.True(res.IsError);
             Assert.Contains("L'adresse mail est invalide", res.Message);
 
-            Assert.Equal(0L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'BERNARD'")));
+            Assert.Equal(0L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'BERTHELIN'")));
             Assert.Equal(0L, Convert.ToInt64(Valeur("SELECT count(*) FROM code WHERE code = '12401'")));
-            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'PETIT'")));
+            Assert.Equal(1L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'PETTIGREW'")));
+        }
+        // A card code belongs to one card: a new customer whose code is still the code of a live
+        // card (of a member no longer live, so not found by it) is refused.
+        [Fact]
+        public void M1_ImportationClients_CodeDUneAutreCarte_Refuse()
+        {
+            var env = Programme();
+            Referencier(5);
+            TestDb.Exec($@"
+INSERT INTO membre (no_membre, nom, quarantaine) VALUES ({K(54)}, 'ANCIEN', 1);
+INSERT INTO carte (no_carte, no_membre, no_typecarte) VALUES ({K(55)}, {K(54)}, {K(53)});
+INSERT INTO code (no_code, code, type) VALUES ({K(56)}, '12501', 7);
+INSERT INTO codecarte (no_codecarte, no_carte, no_code) VALUES ({K(57)}, {K(55)}, {K(56)});");
+            string dir = Dossier();
+            File.WriteAllText(Path.Combine(dir, "code.csv"), Entete + "12501;Novarese;Leo;;;;;carte 5;0;non;;\n");
+            var res = Lancer(env, 5, dir, "code.csv");
+            Assert.True(res.IsError);
+            Assert.Contains("Le code de la carte est déjà celui d'une autre carte", res.Message);
+            Assert.Equal(0L, Convert.ToInt64(Valeur("SELECT count(*) FROM membre WHERE nom = 'NOVARESE'")));
         }
     }
 }

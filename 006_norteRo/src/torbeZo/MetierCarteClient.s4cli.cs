@@ -21,6 +21,8 @@ namespace torbeZo
             public string Code;
             public long? No_Code;
             public bool DejaLie;
+            /// <summary>Key of the code row inserted (allotted by the save).</summary>
+            public MagicNumber Magic;
         }
 
         readonly List<CodeNouveau> _CodesNouveaux = new List<CodeNouveau>();
@@ -133,9 +135,9 @@ FROM code AS co WHERE lower(co.code) = lower({0}) AND co.type = {1} AND co.quara
                     noCode = new MagicField("no_code", c.No_Code.Value);
                 else
                 {
-                    noCode = new MagicField("no_code");
-                    Ins.Add(new InsInsertMagic("code", noCode, new Field("code", c.Code), new Field("type", ConditionCode.CodeCarteClient)));
-                    noCode = new MagicField("no_code", "", noCode.Magic);
+                    c.Magic = new MagicNumber();
+                    Ins.Add(new InsInsertMagic("code", new MagicField("no_code", c.Magic), new Field("code", c.Code), new Field("type", ConditionCode.CodeCarteClient)));
+                    noCode = new MagicField("no_code", c.Magic);
                 }
                 Ins.Add(new InsInsertMagic("codecarte", new MagicField("no_codecarte"), _Carte.GetMagicField("no_carte"), noCode));
             }
@@ -145,7 +147,7 @@ FROM code AS co WHERE lower(co.code) = lower({0}) AND co.type = {1} AND co.quara
         internal void CodesEcrits()
         {
             foreach (CodeNouveau c in _CodesNouveaux)
-                _Codes.Add(new CodeCarte { No_Code = c.No_Code ?? 0, Code = c.Code });
+                _Codes.Add(new CodeCarte { No_Code = c.No_Code ?? c.Magic?.ValeurLong ?? 0, Code = c.Code });
             _CodesNouveaux.Clear();
         }
     }
