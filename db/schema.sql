@@ -2326,9 +2326,6 @@ CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR
 ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
   ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
 
--- s4cli: customer import (IClient): the password of the customer's web account
-ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;
-
 -- s4frm: dialogs of the sale screen. Bank deposit of a sales day (FinJourneeNF525.RemiseEnBanque,
 -- MetierJourneeVente.RemiseEnBanque): a deposit line is the amount of a kind of payment of a day,
 -- moved onto a slip of a bank account.
@@ -2367,3 +2364,12 @@ ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS no_libtaille bigint;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte_livree integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS pvttc numeric(15,4) NOT NULL DEFAULT 0;
+
+-- s4cli: customer import (IClient): the password of the customer's web account
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;
+
+-- s4per: touch keypads of the sale screen (015 OVentesNF525: ParamVente_ChangementDeClavier reads a
+-- keypad by number, CommandeCaisse v/h/vh by label; donnees holds GestionVte.Tactile.ToucheTactilesXML).
+CREATE TABLE IF NOT EXISTS clavierstactile (no_clavierstactile bigint PRIMARY KEY);
+ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '';
+ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS donnees text NOT NULL DEFAULT '';
