@@ -55,7 +55,7 @@ namespace Ventes
                 object f = v is object[] a ? (a.Length > 0 ? a[0] : null) : v;
                 return f == null ? "" : Convert.ToDecimal(f).ToString("P2", CultureInfo.CurrentCulture);
             };
-            Defectueux.Formateur = v => v is bool b ? (b ? LoadResources.LoadPack.Translate("Oui") : "") : Convert.ToString(v is object[] a && a.Length > 1 ? a[1] : v, CultureInfo.CurrentCulture);
+            Defectueux.Formateur = v => v is CarteDefaut c ? (c == CarteDefaut.CarteOBSELEC ? LoadResources.LoadPack.Translate("Oui") : "") : Convert.ToString(v, CultureInfo.CurrentCulture);
             Vendeur.Formateur = v => v is object[] a && a.Length > 2 ? (Convert.ToString(a[0], CultureInfo.CurrentCulture) + " - " + Convert.ToString(a[1]) + " " + Convert.ToString(a[2])).Trim() : Convert.ToString(v, CultureInfo.CurrentCulture);
             LigneTotal = true;
         }
@@ -89,7 +89,7 @@ namespace Ventes
                 Ligne.data[PVTHS.Index].donnee = avant;
                 Ligne.data[PVTT.Index].donnee = d.PVT;
                 Ligne.data[Statut.Index].donnee = d.Statut;
-                Ligne.data[Defectueux.Index].donnee = d.Defectueux;
+                Ligne.data[Defectueux.Index].donnee = d.Defectueux ? CarteDefaut.CarteOBSELEC : CarteDefaut.CarteNORMAL;
                 Ligne.data[RFS.Index].donnee = d.LibelleRFS;
                 MetierDebit.Vendeur v = d.Vendeur ?? d.MetierDebit?.GetCaissier();
                 Ligne.data[Vendeur.Index].donnee = v == null ? null : new object[] { v.Code_Vendeur, v.Nom, v.Prenom, v.No_Vendeur };
