@@ -171,5 +171,34 @@ namespace Polaris.Tests
                 Assert.False(v.OnValidating());
             }
         }
+
+        // The sale window takes Enter as Tab (EnterTab): the search box is asked first
+        // (PressTabKey: a code typed keeps the focus there), an empty box lets the focus move on.
+        [Fact]
+        public void EnterTab_EntreeDemandeALaZoneDeRechercheAvantDAvancer()
+        {
+            lock (_Sync)
+            {
+                using (var f = new AvForm.VForm { EnterTab = true })
+                {
+                    var recherche = new VegaControl.VTextBox { TabIndex = 0 };
+                    var suivant = new VegaControl.VTextBox { TabIndex = 1, Top = 30 };
+                    f.Controls.Add(recherche);
+                    f.Controls.Add(suivant);
+                    int appels = 0;
+                    recherche.PressTabKey += (s, e) => { appels++; e.Cancel = recherche.Text != ""; };
+                    f.Show();
+                    Application.DoEvents();
+                    f.ActiveControl = recherche;
+                    recherche.Text = "123";
+                    Assert.True((bool)Appel(f, "ProcessDialogKey", Keys.Enter));
+                    Assert.Same(recherche, f.ActiveControl);
+                    recherche.Text = "";
+                    Assert.True((bool)Appel(f, "ProcessDialogKey", Keys.Enter));
+                    Assert.Same(suivant, f.ActiveControl);
+                    Assert.Equal(2, appels);
+                }
+            }
+        }
     }
 }
