@@ -74,6 +74,36 @@ namespace Polaris.Tests
         }
 
         /// <summary>
+        /// A touch key types its text into the entry that has the focus (the sale's code box),
+        /// the key itself never taking the focus: "12~" types 12 then Enter.
+        /// </summary>
+        [Fact]
+        public void Touche_Tactile_Tape_Dans_La_Saisie()
+        {
+            using (var f = new Form())
+            {
+                var saisie = new TextBox { Location = new System.Drawing.Point(0, 0) };
+                int entrees = 0;
+                saisie.KeyDown += (s2, e2) => { if (e2.KeyCode == Keys.Enter) entrees++; };
+                var clavier = new ControleTactile { Location = new System.Drawing.Point(0, 40) };
+                f.Controls.Add(saisie);
+                f.Controls.Add(clavier);
+                clavier.Build(new ToucheTactiles(new[] { new ToucheTactiles.Touche { Libelle = "12", Texte = "12~" } }), 40, false);
+                f.Show();
+                f.Activate();
+                saisie.Focus();
+                Application.DoEvents();
+                // A touch is a click on the key (OnClick: PerformClick leaves out unselectable buttons).
+                typeof(Button).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(clavier.Controls[0], new object[] { EventArgs.Empty });
+                for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(10); }
+                Assert.Equal("12", saisie.Text);
+                Assert.Equal(1, entrees);
+                Assert.True(saisie.Focused);
+            }
+        }
+
+        /// <summary>
         /// What the screen queues for the customer display (a line, then the total) reaches its
         /// port as two 20-character lines each, after the clear command (the euro sign in the
         /// display's code page).

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using System.Text;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace GestionVte.Tactile
@@ -8,7 +8,7 @@ namespace GestionVte.Tactile
     /// <summary>
     /// Shows a touch keypad (ToucheTactiles) beside the sale. Its keys never take the focus: a
     /// key types its text into the control of the window that has it (the sale entry), as the
-    /// keyboard would.
+    /// keyboard would (see Frappe).
     /// </summary>
     public class ControleTactile : UserControl
     {
@@ -68,7 +68,6 @@ namespace GestionVte.Tactile
                 {
                     Size = new Size(0, 0);
                 }
-                Dock = DockStyle.None;
             }
             finally
             {
@@ -84,8 +83,59 @@ namespace GestionVte.Tactile
             Control cible = ControleActif(FindForm());
             if (cible == null)
                 return;
-            cible.Focus();
-            SendKeys.SendWait(b.Touche.Texte);
+            Frappe(cible, b.Touche.Texte);
+        }
+
+        const int WM_KEYDOWN = 0x100;
+
+        /// <summary>
+        /// Types a key's text into the control as the keyboard would: characters are inserted at
+        /// the caret of a text box; "~" or "{ENTER}" press Enter, "{F5}", "{TAB}"... the key named
+        /// (a Keys name), which goes first through the window's command keys (ProcessCmdKey), then
+        /// to the control (KeyDown).
+        /// </summary>
+        public static void Frappe(Control Cible, string Texte)
+        {
+            for (int i = 0; i < Texte.Length; i++)
+            {
+                char c = Texte[i];
+                Keys touche = Keys.None;
+                if (c == '~')
+                    touche = Keys.Enter;
+                else if (c == '{')
+                {
+                    int fin = Texte.IndexOf('}', i + 1);
+                    if (fin > i + 1)
+                    {
+                        string nom = Texte.Substring(i + 1, fin - i - 1);
+                        i = fin;
+                        if (nom.Length == 1)
+                        {
+                            Insere(Cible, nom);
+                            continue;
+                        }
+                        if (!Enum.TryParse(nom, true, out touche))
+                            continue;
+                    }
+                }
+                if (touche == Keys.None)
+                {
+                    Insere(Cible, c.ToString());
+                    continue;
+                }
+                Message m = Message.Create(Cible.Handle, WM_KEYDOWN, (IntPtr)(int)touche, IntPtr.Zero);
+                if (Cible.PreProcessMessage(ref m))
+                    continue;
+                var args = new KeyEventArgs(touche);
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Cible, new object[] { args });
+            }
+        }
+
+        static void Insere(Control Cible, string Texte)
+        {
+            var t = Cible as TextBoxBase;
+            if (t != null && !t.ReadOnly)
+                t.SelectedText = Texte;
         }
 
         /// <summary>The innermost control having the focus in the window (null: none).</summary>

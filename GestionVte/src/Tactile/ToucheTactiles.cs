@@ -7,8 +7,8 @@ namespace GestionVte.Tactile
 {
     /// <summary>
     /// The keys of a touch keypad of the sale screen. Each key sits on a grid cell (Ligne,
-    /// Colonne; it may span several cells) and types its Texte into the sale entry when pressed,
-    /// written as for SendKeys ("~" or "{ENTER}" validates: "3760001234567~" sells an article).
+    /// Colonne; it may span several cells) and types its Texte into the sale entry when pressed
+    /// ("~" or "{ENTER}" validates: "3760001234567~" sells an article; see ControleTactile.Frappe).
     /// </summary>
     public partial class ToucheTactiles : List<ToucheTactiles.Touche>
     {
@@ -18,7 +18,7 @@ namespace GestionVte.Tactile
         {
             /// <summary>Label shown on the key ("|" or a line feed starts a new line).</summary>
             [XmlAttribute] public string Libelle = "";
-            /// <summary>What the key types into the sale entry (SendKeys syntax).</summary>
+            /// <summary>What the key types into the sale entry ("~" Enter, "{F5}" a named key).</summary>
             [XmlAttribute] public string Texte = "";
             [XmlAttribute] public int Ligne;
             [XmlAttribute] public int Colonne;
