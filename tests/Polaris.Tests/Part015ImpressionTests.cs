@@ -202,6 +202,45 @@ namespace Polaris.Tests
             Assert.EndsWith("\x1D\x56\x42\x00", t);
         }
 
+        /// <summary>
+        /// The picture of a voucher's web address (the deferred-payment voucher of the sale's
+        /// end) is printed only for the specific edition activated on the station (user parameter
+        /// FRTS) and a receipt printer: its name, the QR code, no cut so that the voucher follows.
+        /// </summary>
+        [Fact]
+        public void Image_Bon_Edition_Specifique()
+        {
+            string port = NouveauPort();
+            PortImprimante ancien = ParamIDirect.OptionIDirect.PortTicket;
+            try
+            {
+                var p = new ParamsValues(new ParamsSet());
+                RepEnvironment.Current = new RepEnvironment(TestDb.Pool, p);
+                using (var c = new LienSGBDM.ContexteFrontEnd(new ProgressTraitment()))
+                {
+                    Assert.Null(c.GetFRTSActived());
+                    p.SetStored(new System.Collections.Generic.Dictionary<string, string> { ["FRTS"] = "Aviaria" });
+                    LienSGBDM.FRTSActived frts = c.GetFRTSActived();
+                    Assert.Equal("Aviaria", frts.Nom);
+
+                    ParamIDirect.OptionIDirect.PortTicket = "";
+                    Assert.Null(ImpressionDirect.Entier.GestionImpressionEntier.InitGestionImpressionEntier());
+                    ParamIDirect.OptionIDirect.PortTicket = port;
+                    double numimage = 0;
+                    ImpressionDirect.Entier.GestionImpressionEntier.InitGestionImpressionEntier().AddPictureEcon(frts, ref numimage, "https://example.org/bon/42", false);
+                    Assert.Equal(1, numimage);
+                }
+                string t = Lu(port);
+                Assert.Contains("Aviaria\n", t);
+                Assert.Contains("\x1D\x28\x6B\x1D\x00\x31\x50\x30https://example.org/bon/42", t);
+                Assert.DoesNotContain("\x1D\x56\x42\x00", t);
+            }
+            finally
+            {
+                ParamIDirect.OptionIDirect.PortTicket = ancien;
+            }
+        }
+
         /// <summary>A sale of these tests (keys n0+...): store, day at till 3, cashier, one line paid in cash.</summary>
         static long Vente(int n0)
         {

@@ -96,7 +96,7 @@ namespace Ventes
                         p.Command(Police(l));
                         p.WriteLn(l.Texte);
                         if (!string.IsNullOrEmpty(l.Url))
-                            QRCode(p, l.Url);
+                            p.PrintQRCode(l.Url);
                     }
                     p.Command(CodePos.Gauche);
                     p.Command(CodePos.FontANormal);
@@ -114,21 +114,6 @@ namespace Ventes
             if (l.Taille >= 6) return CodePos.FontAGrasX;
             if (l.Taille <= 3) return l.Gras ? CodePos.FontBGras : CodePos.FontBNormal;
             return l.Gras || l.Taille == 5 ? CodePos.FontAGras : CodePos.FontANormal;
-        }
-
-        /// <summary>Prints a text as a centred QR code (ESC/POS GS ( k, model 2).</summary>
-        static void QRCode(CodePos p, string Texte)
-        {
-            byte[] d = Encoding.UTF8.GetBytes(Texte);
-            int n = d.Length + 3;
-            p.Command(CodePos.Centrer);
-            p.Command(new byte[] { 0x1D, 0x28, 0x6B, 0x04, 0x00, 0x31, 0x41, 0x32, 0x00 });
-            p.Command(new byte[] { 0x1D, 0x28, 0x6B, 0x03, 0x00, 0x31, 0x43, 0x06 });
-            p.Command(new byte[] { 0x1D, 0x28, 0x6B, 0x03, 0x00, 0x31, 0x45, 0x30 });
-            p.Command(new byte[] { 0x1D, 0x28, 0x6B, (byte)(n % 256), (byte)(n / 256), 0x31, 0x50, 0x30 });
-            p.Command(d);
-            p.Command(new byte[] { 0x1D, 0x28, 0x6B, 0x03, 0x00, 0x31, 0x51, 0x30 });
-            p.Command(CodePos.SautLigne);
         }
     }
 }
