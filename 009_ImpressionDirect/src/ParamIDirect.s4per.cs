@@ -23,10 +23,17 @@ namespace ImpressionDirect
         /// <summary>(s4per) Reads the ports of the till's devices from the station's parameter values.</summary>
         public void AppliquerCaisse(IParamsValues Valeurs)
         {
-            PortAfficheur = Valeurs.GetString("PortAfficheur") ?? "";
-            PortCheque = Valeurs.GetString("PortCheque") ?? "";
-            PortBand = Valeurs.GetString("PortBand") ?? "";
+            PortAfficheur = PortDe(Valeurs, "PortAfficheur", "POLARIS_PORT_AFFICHEUR");
+            PortCheque = PortDe(Valeurs, "PortCheque", "POLARIS_PORT_CHEQUE");
+            PortBand = PortDe(Valeurs, "PortBand", "POLARIS_PORT_BANDE");
             EditeTicketCP_Carte = Valeurs.GetBool("EditeTicketCP_Carte");
+        }
+
+        /// <summary>A port as set in the parameter, else the environment's default ("" none).</summary>
+        static string PortDe(IParamsValues Valeurs, string Parametre, string Environnement)
+        {
+            string v = Valeurs.GetString(Parametre);
+            return !string.IsNullOrWhiteSpace(v) ? v : Environment.GetEnvironmentVariable(Environnement) ?? "";
         }
     }
 }
