@@ -2325,3 +2325,11 @@ CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR
 -- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
 ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
   ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
+-- s4eng: the sale screen's engine (stores outside, town; receipts sent by e-mail; model photos; voucher codes and currency of the payments)
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS ville text;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS ticketmail integer DEFAULT 0;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_sequencephoto bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS transacid text;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS valeurdevise numeric;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS taux numeric;

@@ -33,6 +33,7 @@ namespace DesignProgress
         public string Titre
         {
             get { return Title == null ? "" : Title.ToString(); }
+            set { Title = value ?? ""; }
         }
 
         /// <summary>Time (ms) the treatment may run before the progress window appears.</summary>
@@ -151,6 +152,24 @@ namespace DesignProgress
             bar.Style = ProgressBarStyle.Marquee;
             bar.SetBounds(12, 24, 296, 20);
             w.Controls.Add(bar);
+            // The text and the steps of the treatment (what the user must read or do meanwhile).
+            Label texte = new Label { AutoSize = false };
+            texte.SetBounds(12, 50, 296, 60);
+            w.Controls.Add(texte);
+            EventHandler maj = delegate
+            {
+                if (w.IsDisposed) return;
+                if (w.InvokeRequired) { try { w.BeginInvoke(new Action(delegate { texte.Text = TexteEtapes(); })); } catch (InvalidOperationException) { } return; }
+                texte.Text = TexteEtapes();
+            };
+            maj(null, EventArgs.Empty);
+            Stats.Changed += maj;
+            w.FormClosed += delegate { Stats.Changed -= maj; };
+            Button annuler = new Button { Text = LoadResources.LoadPack.Translate("Annuler") };
+            annuler.SetBounds(233, 114, 75, 23);
+            annuler.Click += delegate { UserCancel(); annuler.Enabled = false; };
+            w.Controls.Add(annuler);
+            w.ClientSize = new System.Drawing.Size(320, 146);
             _ProgressWindow = w;
             if (owner != null && !owner.IsDisposed) w.Show(owner); else w.Show();
         }

@@ -13,9 +13,9 @@ namespace LienSGBDM
         /// with the treatment of the action. An error of the action is shown to the window's user
         /// and the second delegate is not run.
         /// </summary>
-        public static void Action(Form Fenetre, Action<ContexteMetier> Traitement, Action<ProgressTraitment> Fin = null)
+        public static void Action(Form Fenetre, Action<ContexteFrontEnd> Traitement, Action<DesignProgress.Traitment> Fin = null)
         {
-            var t = new ProgressTraitment();
+            var t = new DesignProgress.Traitment();
             try
             {
                 using (var ctx = new ContexteFrontEnd(t))

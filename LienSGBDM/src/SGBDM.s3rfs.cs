@@ -11,11 +11,11 @@ namespace LienSGBDM
         /// treatment. Erreur (when given) receives an error of the action instead of the window's
         /// user, and Fin is then not run; Attente shows the wait cursor while the action runs.
         /// </summary>
-        public static void Action(Form Fenetre, Action<ContexteFrontEnd> Traitement, Action<ProgressTraitment> Fin, Action<Exception> Erreur, bool Attente)
+        public static void Action(Form Fenetre, Action<ContexteFrontEnd> Traitement, Action<DesignProgress.Traitment> Fin, Action<Exception> Erreur, bool Attente)
         {
             Cursor avant = Cursor.Current;
             if (Attente) Cursor.Current = Cursors.WaitCursor;
-            var t = new ProgressTraitment();
+            var t = new DesignProgress.Traitment();
             try
             {
                 using (var ctx = new ContexteFrontEnd(t))

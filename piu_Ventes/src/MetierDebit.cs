@@ -33,7 +33,13 @@ namespace piu_Ventes
             public string Code = "";
             public string Libelle = "";
             public string CodeTva = "";
-            public int QT_Vte;
+            int _QT_Vte;
+            /// <summary>Quantity sold (negative: returned); a line rung up is priced again when it changes.</summary>
+            public int QT_Vte
+            {
+                get => _QT_Vte;
+                set { _QT_Vte = value; if (MetierDebit != null && !MetierDebit._Sauvee) Recalcule(); }
+            }
             /// <summary>Unit price (incl. VAT).</summary>
             public decimal PV;
             /// <summary>Line total (incl. VAT), after the line's discounts.</summary>
@@ -273,7 +279,7 @@ namespace piu_Ventes
         public bool GetLigVteExterieur() => _Exterieur;
         public long? GetLigVteCompteCarte() => _CompteCarte;
         public decimal GetLigVtePVTHT() => _PVTHT;
-        public decimal GetLigVtePVTTTC() => _PVTTTC;
+        public decimal? GetLigVtePVTTTC() => _PVTTTC;
         public int GetLigVteNLigne() => _NLigne;
         public string GetLigVteMessage() => _Message;
         public string GetLigVteLibelle() => _Libelle;

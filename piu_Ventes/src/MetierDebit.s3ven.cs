@@ -25,8 +25,15 @@ namespace piu_Ventes
             public long? No_LibTaille;
             /// <summary>VAT rate of the line, in percent.</summary>
             public decimal TauxTva;
-            /// <summary>Total price typed or computed before any discount (PV x quantity).</summary>
-            public decimal PVTSaisie => PV * QT_Vte;
+            /// <summary>
+            /// Total price typed or computed before any discount (PV x quantity). Typing a lower
+            /// total gives the difference as the line's fixed discount.
+            /// </summary>
+            public decimal PVTSaisie
+            {
+                get => PV * QT_Vte;
+                set { PVRemise = Math.Max(0m, Math.Abs(PV * QT_Vte) - Math.Abs(value)); }
+            }
             public bool Defectueux;
 
             public object GetNoCritMod() => No_CritMod;
@@ -199,7 +206,7 @@ namespace piu_Ventes
             bool trouve = false;
             ContexteMetier.SQLReader("SELECT COALESCE(v.pvttc, 0), COALESCE(tx.taux, 0), COALESCE(tx.libelle, ''), "
                 + "TRIM(COALESCE(m.libelle, '') || ' ' || COALESCE(cr.libelle, '')), COALESCE(m.no_sous_famille, 0), COALESCE(ma.nom, ''), "
-                + "COALESCE(m.garantielegale, ''), COALESCE(m.garantiedure, ''), COALESCE(m.unite, 0), COALESCE(m.tailleenvente, 0) "
+                + "COALESCE(m.garantielegale, ''), COALESCE(m.garantiedure, ''), COALESCE(m.unite, 0), COALESCE(m.tailleenvente, 0), m.no_sequencephoto "
                 + "FROM critmod AS cr JOIN modele AS m ON (m.no_modele = cr.no_modele) LEFT JOIN marque AS ma ON (ma.no_marque = m.no_marque) "
                 + "LEFT JOIN LATERAL (SELECT va.pvttc FROM valorisation AS va WHERE va.no_critmod = cr.no_critmod AND va.quarantaine = 0 "
                 + "ORDER BY (va.no_profil = {1}) DESC NULLS LAST, va.no_valorisation LIMIT 1) AS v ON true "
@@ -222,9 +229,11 @@ namespace piu_Ventes
                     d.GarantieDure = r.GetString(7);
                     d.SystemeMetrique = (SystemeMetrique)r.GetInt32(8);
                     d.TailleEnVente = r.GetInt32(9);
+                    d._No_SequencePhoto = r.IsDBNull(10) ? (long?)null : Convert.ToInt64(r.GetValue(10));
                 }, No_Critmod.Value, profil, jour);
             if (!trouve)
                 throw new InvalidOperationException(LoadPack.Translate("Article inconnu"));
+            d.PVCatalogue = d.PV;
             if (Pv.HasValue) d.PV = Pv.Value;
             d.PVT = d.PV * d.QT_Vte;
             d.GroupeEdit = (byte)(d.QT_Vte < 0 ? 1 : 0);
@@ -296,6 +305,7 @@ namespace piu_Ventes
                 ?? throw new InvalidOperationException(LoadPack.Translate("Aucun mode de règlement carte pré-payée (cp)"));
             var m = AddReglement(reg, Math.Min(solde, reste));
             m.No_CP_Carte = CarteInterne.No_CP_Carte;
+            m.MetierCPCarte = MetierCPCarte.LoadFromCPCarte(ContexteMetier, CarteInterne.No_CP_Carte.Value);
             return m;
         }
 
@@ -323,6 +333,8 @@ namespace piu_Ventes
                 throw new InvalidOperationException(LoadPack.Translate("Aucun mode de règlement d'achat de carte pré-payée"));
             var m = AddReglement(reg, -montant);
             m.No_CP_Carte = carte.No_CP_Carte;
+            m.MetierCPCarte = MetierCPCarte.LoadFromCPCarte(ContexteMetier, carte.No_CP_Carte.Value);
+            m.IsCreationCPCarte = true;
             return m;
         }
 
@@ -499,15 +511,18 @@ namespace piu_Ventes
                 }
                 foreach (var m in _ModRegs)
                 {
-                    m.No_ModReg = ContexteMetier.SqlList<long>("INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, type_reg, rg, no_monnaies, date_dif, no_cp_carte, no_bon) "
-                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}) RETURNING no_modreg",
-                        _No_LigVte, m.No_Reglement == 0 ? (object)null : m.No_Reglement, m.Type_Reg, montants[m], m.No_Monnaies, m.Date_Dif, m.No_CP_Carte, m.No_Bon).Single();
+                    m.No_ModReg = ContexteMetier.SqlList<long>("INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, type_reg, rg, no_monnaies, date_dif, no_cp_carte, no_bon, transacid, valeurdevise, taux) "
+                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}) RETURNING no_modreg",
+                        _No_LigVte, m.No_Reglement == 0 ? (object)null : m.No_Reglement, m.Type_Reg, montants[m], m.No_Monnaies, m.Date_Dif, m.No_CP_Carte, m.No_Bon,
+                        string.IsNullOrEmpty(m.TransacId) ? null : m.TransacId, m.ValeurDevise, m.Taux).Single();
                     // A voucher is taken back once: the first finished sale that saves it wins.
                     if (Fin && m.No_Bon != null
                         && ContexteMetier.SqlList<long>("UPDATE bon SET date_retour = {1}, n_retour = COALESCE(n_retour, 0) + 1, t_lastmodif = now() WHERE no_bon = {0} AND date_retour IS NULL RETURNING no_bon",
                             m.No_Bon.Value, jour).Count == 0)
                         throw new InvalidOperationException(LoadPack.Translate("Le bon a déjà été utilisé"));
                 }
+                if (Fin)
+                    VendreCartesPrePayees(ContexteMetier);
                 if (Fin)
                 {
                     // Prepaid cards: a payment with the card takes its amount off the balance; a

@@ -57,7 +57,7 @@ namespace piu_Ventes
         public int GetEntVteCaisse() => _Caisse;
         public DateTime GetEntVteDateVte() => _DateVte;
         /// <summary>Code of the store of the day.</summary>
-        public int GetCodeMagasin() => _CodeMagasin;
+        public int? GetCodeMagasin() => _CodeMagasin;
 
         /// <summary>Symbol of the store's currency ("€" when the store has none).</summary>
         public string GetSymboleMonnaire() => _Symbole != "" ? _Symbole : "€";

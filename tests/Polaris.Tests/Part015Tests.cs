@@ -366,7 +366,7 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
 
                     var client = new piu_ClientApi.ClientApi.Ticket.ClientTicket(baseUrl + "/api/Ticket");
                     client.SetSessionToken("S1");
-                    var demande = new ApiPolaris.Ticket.Ticket.TicketInfo { noTicket = no, Signature = sig[2], Montant = d.GetLigVtePVTTTC() };
+                    var demande = new ApiPolaris.Ticket.Ticket.TicketInfo { noTicket = no, Signature = sig[2], Montant = d.GetLigVtePVTTTC().Value };
                     var info = client.TicketPostTicketActif(demande);
                     Assert.InRange(info.CodePin, 1000, 9999);
                     Assert.False(info.Activer);

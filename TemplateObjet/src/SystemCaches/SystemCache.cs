@@ -61,8 +61,8 @@ namespace TemplateObjet.SystemCaches
         public SystemCache(ISqlConnectionsPoolPrimaire Pool)
         {
             Magasins = new CacheItemList<Magasin>(Pool,
-                "SELECT no_magasin, code_magasin, nom, no_societe, code_depot, ville, (SELECT s.nom FROM societe AS s WHERE s.no_societe = magasin.no_societe), no_monnaies FROM magasin",
-                r => new Magasin { No = r.GetInt64(0), Code = r.IsDBNull(1) ? 0 : Convert.ToInt32(r.GetValue(1)), Nom = Texte(r, 2), NoSociete = LongN(r, 3) ?? 0, NoDepot = LongN(r, 4), Ville = Texte(r, 5), NomSociete = Texte(r, 6), NoMonnaie = LongN(r, 7) ?? 0 });
+                "SELECT no_magasin, code_magasin, nom, no_societe, code_depot, ville, (SELECT s.nom FROM societe AS s WHERE s.no_societe = magasin.no_societe), no_monnaies, COALESCE(exterieur, false) FROM magasin",
+                r => new Magasin { No = r.GetInt64(0), Code = r.IsDBNull(1) ? 0 : Convert.ToInt32(r.GetValue(1)), Nom = Texte(r, 2), NoSociete = LongN(r, 3) ?? 0, NoDepot = LongN(r, 4), Ville = Texte(r, 5), NomSociete = Texte(r, 6), NoMonnaie = LongN(r, 7) ?? 0, Exterieur = Convert.ToBoolean(r.GetValue(8)) });
             Profils = new CacheItemList<Profil>(Pool,
                 "SELECT no_profil, nom, no_magasin, no_rev_user FROM profil",
                 r => new Profil { No = r.GetInt64(0), Nom = Texte(r, 1), no_magasin = LongN(r, 2), no_rev_user = LongN(r, 3) });
