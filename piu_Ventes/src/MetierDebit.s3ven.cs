@@ -27,12 +27,12 @@ namespace piu_Ventes
             public decimal TauxTva;
             /// <summary>
             /// Total price typed or computed before any discount (PV x quantity). Typing a lower
-            /// total gives the difference as the line's fixed discount.
+            /// total (after the sale percentage) gives the difference as the line's fixed discount.
             /// </summary>
             public decimal PVTSaisie
             {
                 get => PV * QT_Vte;
-                set { PVRemise = Math.Max(0m, Math.Abs(PV * QT_Vte) - Math.Abs(value)); }
+                set { PVRemise = Math.Max(0m, Math.Abs(PVSD) - Math.Abs(value)); }
             }
             public bool Defectueux;
 

@@ -376,8 +376,8 @@ namespace piu_Ventes
             foreach (var c in Cartes ?? new List<MetierCarteClient>())
             {
                 if (!c.IsValide(jour)) { Fermer.Add(c); continue; }
-                long? typ = c.MetierTypeCarteClient?.GetTypeCarteNoTypeCarte();
-                var magasins = typ == null ? new List<long>() : ContexteMetier.SqlList<long>("SELECT no_magasin FROM cartemagasin WHERE no_typecarte = {0} AND quarantaine = 0 AND no_magasin IS NOT NULL", typ.Value);
+                var magasins = ContexteMetier.SqlList<long>("SELECT cm.no_magasin FROM carte AS ca JOIN cartemagasin AS cm ON(cm.no_typecarte = ca.no_typecarte) "
+                    + "WHERE ca.no_carte = {0} AND cm.quarantaine = 0 AND cm.no_magasin IS NOT NULL", c.No_Carte);
                 if (magasins.Count == 0) OuvertPortable.Add(c);
                 else if (magasins.Contains(magasin)) OuvertLocales.Add(c);
                 else Fermer.Add(c);
@@ -601,5 +601,29 @@ namespace piu_Ventes
             string c = (Code ?? "").Trim();
             return c != "" && _ModRegs.Any(m => m.No_CP_Carte != null && m.MetierCPCarte != null && m.MetierCPCarte.GetCodeCode().Trim() == c);
         }
+
+        /// <summary>The payments of the sale (with the discounts or not), those the filter keeps (null: all).</summary>
+        public List<ModReg> GetModRegs(bool AvecRemises, Func<ModReg, bool> Filtre)
+        {
+            var l = GetModRegs(AvecRemises);
+            return Filtre == null ? l : l.Where(Filtre).ToList();
+        }
+
+        /// <summary>The first payment of the kind of this code (type_reg, case ignored); null: none.</summary>
+        public ModReg RechercherReg(string Type_Reg)
+        {
+            return _ModRegs.FirstOrDefault(m => string.Equals((m.Type_Reg ?? "").Trim(), (Type_Reg ?? "").Trim(), StringComparison.OrdinalIgnoreCase));
+        }
+
+        readonly List<long> _CdeClis = new List<long>();
+
+        /// <summary>A customer order (si_entcdecli) taken into the sale: its articles are rung up by the screen.</summary>
+        public void AddCdeClis(long No_Si_EntCdeCli)
+        {
+            if (!_CdeClis.Contains(No_Si_EntCdeCli)) _CdeClis.Add(No_Si_EntCdeCli);
+        }
+
+        /// <summary>The customer orders taken into the sale.</summary>
+        public List<long> GetCdeClis() => new List<long>(_CdeClis);
     }
 }

@@ -143,10 +143,11 @@ namespace piu_Ventes
         /// The oldest debit parked by a cashier, taken out of the parked debits; cpt: how many
         /// the cashier had parked. Null when none.
         /// </summary>
-        public MetierDebit GetMetierDebit(long No_Vendeur, out int cpt)
+        public MetierDebit GetMetierDebit(long? No_Vendeur, out int cpt)
         {
             lock (_EnAttente)
             {
+                if (No_Vendeur == null) { cpt = 0; return null; }
                 var l = _EnAttente.Where(d => d.GetCaissier().No_Vendeur == No_Vendeur).ToList();
                 cpt = l.Count;
                 if (l.Count == 0) return null;
