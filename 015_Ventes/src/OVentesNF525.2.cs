@@ -497,7 +497,7 @@ namespace Ventes
                                 _MetierDebit = metierdebit;
                                 if (cpt == 0)
                                     _FenetreVente.Initialisation(2);
-                                _FenetreVente.ModifierNomOperationEnCours(_MetierDebit.GetNomLogiciel);
+                                _FenetreVente.ModifierNomOperationEnCours(_MetierDebit.GetNomLogiciel());
                             }, () =>
                             {
                                 // refus

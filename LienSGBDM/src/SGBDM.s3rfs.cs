@@ -11,7 +11,7 @@ namespace LienSGBDM
         /// treatment. Erreur (when given) receives an error of the action instead of the window's
         /// user, and Fin is then not run; Attente shows the wait cursor while the action runs.
         /// </summary>
-        public static void Action(Form Fenetre, Action<ContexteFrontEnd> Traitement, Action<DesignProgress.Traitment> Fin, Action<Exception> Erreur, bool Attente)
+        public static void Action(Form Fenetre, Action<ContexteFrontEnd> Traitement, Action<DesignProgress.Traitment> Fin, Action<Exception> Erreur, bool Attente = false)
         {
             Cursor avant = Cursor.Current;
             if (Attente) Cursor.Current = Cursors.WaitCursor;

@@ -345,7 +345,7 @@ namespace piu_Ventes
             return logger.Crypte.CodeCleDebit(champs.Length >= 3 ? champs[2] : "");
         }
 
-        public string GetNomLogiciel() => LoadResources.LoadPack.Nomlogiciel;
+        public string GetNomLogiciel() => string.IsNullOrEmpty(_NomLogiciel) ? LoadResources.LoadPack.Nomlogiciel : _NomLogiciel;
         public Version GetVersionProgramme() => LoadResources.LoadPack.GetVersion();
     }
 }

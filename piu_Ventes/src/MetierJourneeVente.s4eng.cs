@@ -148,5 +148,8 @@ namespace piu_Ventes
             h(Debit, Ligne);
             return true;
         }
+
+        /// <summary>The environment the day was read in (its server and web API): the links of the till's services.</summary>
+        public RepEnvironment GetRepGestionBase() => _Contexte?.RepEnvironment ?? RepEnvironment.Current;
     }
 }
