@@ -77,11 +77,17 @@ namespace piu_Ventes
                 Recalcule();
             }
 
-            /// <summary>A touch key of discount: P100 percent off, the line becoming a return when the action is one.</summary>
-            public void SetSolde(int P100, QueVeuxTu.TAction Action)
+            /// <summary>
+            /// A key of discount typed in the search: Facteur euros off the line (action Euro), else
+            /// Facteur percent off; the line becomes a return when the action is one.
+            /// </summary>
+            public void SetSolde(int Facteur, QueVeuxTu.TAction Action)
             {
                 if ((Action & QueVeuxTu.TAction.Retour) != 0 && QT_Vte > 0) QT_Vte = -QT_Vte;
-                SetSolde(P100);
+                if ((Action & QueVeuxTu.TAction.Euro) != 0)
+                    PVRemise = Facteur;
+                else
+                    SetSolde((decimal)Facteur);
             }
 
             /// <summary>A touch key of quantity: the line is sold Facteur times (a return stays a return).</summary>
