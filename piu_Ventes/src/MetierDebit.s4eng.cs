@@ -45,8 +45,6 @@ namespace piu_Ventes
             public CDonneeCartePrePayer DonneeCartePrePayer;
             /// <summary>The line sells a prepaid card of the till.</summary>
             public bool IsDonneeCarteInterne => DonneeCartePrePayer != null;
-            /// <summary>The defective article's reason must still be asked.</summary>
-            public bool IsMessageDefectueux = true;
             internal long? _No_SequencePhoto;
 
             /// <summary>Unit price typed (or the article's): changing it prices the line again.</summary>

@@ -10,15 +10,6 @@ using TemplateObjet.ParamsControl.TypeParametre;
 
 namespace piu_Ventes
 {
-    /// <summary>A line to ring up on a debit, queued by another part of the program (touch keys, orders...).</summary>
-    public class AddVenteEventArgs : EventArgs
-    {
-        public string Code = "";
-        public QueVeuxTu.TAction TAction = QueVeuxTu.TAction.VENDRE;
-        public int Qte = 1;
-        public decimal? Pv;
-    }
-
     /// <summary>
     /// (s4eng) What the sale screen asks of the sales day besides the engine's: its date and
     /// currency, the store's town and the order cheques are made out to, the services of the
