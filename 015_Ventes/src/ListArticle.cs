@@ -75,7 +75,7 @@ namespace Ventes
             _Liste.Items.Clear();
             if (_No_LigVte == null)
                 return;
-            SGBDM.Action(this, delegate (RepGestionBase.ContexteMetier c)
+            SGBDM.Action(this, delegate (ContexteFrontEnd c)
             {
                 _Lignes = MetierDebit.LoadFromLigVte(c, _No_LigVte.Value).GetDetVtes();
             });
@@ -104,7 +104,7 @@ namespace Ventes
             if (choisies.Count == 0 || _MetierDebit == null)
                 return;
             bool fait = false;
-            SGBDM.Action(this, delegate (RepGestionBase.ContexteMetier c)
+            SGBDM.Action(this, delegate (ContexteFrontEnd c)
             {
                 foreach (MetierDebit.DetVte d in choisies)
                     _MetierDebit.AddDetail(c, d.No_CritMod, d.No_LibTaille, d.Code, QueVeuxTu.TAction.Retour, d.QT_Vte, d.PV);
