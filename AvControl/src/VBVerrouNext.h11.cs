@@ -24,7 +24,7 @@ namespace AvControl
         public static Func<Form, CSTRights, string> DemandeSuperviseur = DialogueSuperviseur;
 
         public static void Autorisation(ContexteMetier Contexte, CSTRights Droit, CSTRights DroitSansDeverrouillage,
-            Form Fenetre, RepMetier.MsgLog.UMsgLogCSTRights Log, Action Accorde, Action Refuse)
+            Form Fenetre, RepMetier.MsgLog.UMsgLogCSTRights Log, Action Accorde, Action Refuse = null)
         {
             var droits = SGBDM.Replicateur.CurrentRights;
             if (droits != null && droits.ContainsAll(Droit))

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using LoadResources;
 using norteRo;
+using norteRo.Metier.Vente;
 using RepCommon;
 using RepGestionBase;
 
@@ -52,6 +53,7 @@ namespace piu_Ventes
             /// <summary>Takes the line out of its debit.</summary>
             public void Remove()
             {
+                A_Supprimer = true;
                 MetierDebit?._DetVtes.Remove(this);
                 MetierDebit?.Renumerote();
             }
@@ -413,6 +415,7 @@ namespace piu_Ventes
             decimal valeur = pourcentage > 0 ? Math.Round(total * pourcentage / 100m, 2) : montant;
             var m = AddReglement(reg, Math.Min(valeur, Math.Max(0, total - GetTotalReg())));
             m.No_Bon = No_Bon;
+            m._MetierRetourBon = MetierBon.LoadFromBon(ContexteMetier, No_Bon);
             return m;
         }
 

@@ -46,6 +46,8 @@ namespace piu_Ventes
             /// <summary>The line sells a prepaid card of the till.</summary>
             public bool IsDonneeCarteInterne => DonneeCartePrePayer != null;
             internal long? _No_SequencePhoto;
+            /// <summary>The line was taken out of its debit (a screen still holding it leaves it alone).</summary>
+            public bool A_Supprimer { get; internal set; }
 
             /// <summary>Unit price typed (or the article's): changing it prices the line again.</summary>
             public decimal PVUSaisie
@@ -629,5 +631,34 @@ namespace piu_Ventes
 
         /// <summary>The customer orders taken into the sale.</summary>
         public List<long> GetCdeClis() => new List<long>(_CdeClis);
+
+        /// <summary>
+        /// The sale belongs to a service managed on an outside site (the screen's outside site
+        /// hands it): its service tickets are printed as that site says.
+        /// </summary>
+        public bool IntegreConnecteAvecAutreDomaine { get; set; }
+
+        /// <summary>The debit modifies a saved ticket (its service is managed again).</summary>
+        public bool IsModifGestion() => NoLigVteModif != null;
+
+        /// <summary>The vouchers the sale issued (bon.no_ligvte: credit notes, deposits, gift vouchers).</summary>
+        public List<MetierBon> GetBonDebit(ContexteMetier ContexteMetier)
+        {
+            if (_No_LigVte == 0) return new List<MetierBon>();
+            return ContexteMetier.SqlList<long>("SELECT no_bon FROM bon WHERE no_ligvte = {0} AND quarantaine = 0 ORDER BY no_bon", _No_LigVte)
+                .Select(no => MetierBon.LoadFromBon(ContexteMetier, no)).ToList();
+        }
+
+        /// <summary>The vouchers the sale takes back (its payments by voucher).</summary>
+        public List<MetierBon> GetBonRetour() => _ModRegs.Where(m => m._MetierRetourBon != null).Select(m => m._MetierRetourBon).ToList();
+
+        /// <summary>The rights the end of the sale asks: a defective article needs the management of defective articles.</summary>
+        public List<AvControl.QDroit> GetDroit()
+        {
+            var l = new List<AvControl.QDroit>();
+            if (_DetVtes.Any(d => d.Defectueux))
+                l.Add(new AvControl.QDroit(IOLicence.CSTRights.GESTION_DEFECTUEUX));
+            return l;
+        }
     }
 }

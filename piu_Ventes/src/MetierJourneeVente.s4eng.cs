@@ -142,5 +142,17 @@ namespace piu_Ventes
 
         /// <summary>The environment the day was read in (its server and web API): the links of the till's services.</summary>
         public RepEnvironment GetRepGestionBase() => _Contexte?.RepEnvironment ?? RepEnvironment.Current;
+
+        /// <summary>Number of the till of the day.</summary>
+        public long GetEntVteNoCaisse() => _Caisse;
+
+        /// <summary>Copies of the sale receipt the till prints (user parameter ParamsNombreCopieTicketVente; at least 1).</summary>
+        public int GetEntVteNombreCopieTicketVente() => Math.Max(1, Parametre.CurrentUser.Params?.GetInt32("ParamsNombreCopieTicketVente") ?? 1);
+
+        /// <summary>Name of the day's store.</summary>
+        public string GetNomMagasin() => _Contexte?.SqlList<string>("SELECT COALESCE(nom, '') FROM magasin WHERE no_magasin = {0}", _No_Magasin).FirstOrDefault() ?? "";
+
+        /// <summary>Name of the company of the day's store.</summary>
+        public string GetNomSociete() => _Contexte?.SqlList<string>("SELECT COALESCE(s.nom, '') FROM magasin AS m JOIN societe AS s ON(s.no_societe = m.no_societe) WHERE m.no_magasin = {0}", _No_Magasin).FirstOrDefault() ?? "";
     }
 }
