@@ -651,14 +651,5 @@ namespace piu_Ventes
 
         /// <summary>The vouchers the sale takes back (its payments by voucher).</summary>
         public List<MetierBon> GetBonRetour() => _ModRegs.Where(m => m._MetierRetourBon != null).Select(m => m._MetierRetourBon).ToList();
-
-        /// <summary>The rights the end of the sale asks: a defective article needs the management of defective articles.</summary>
-        public List<AvControl.QDroit> GetDroit()
-        {
-            var l = new List<AvControl.QDroit>();
-            if (_DetVtes.Any(d => d.Defectueux))
-                l.Add(new AvControl.QDroit(IOLicence.CSTRights.GESTION_DEFECTUEUX));
-            return l;
-        }
     }
 }
