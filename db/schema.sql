@@ -2333,6 +2333,17 @@ ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_sequencephoto bigint;
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS transacid text;
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS valeurdevise numeric;
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS taux numeric;
+-- s4ivt: sales-history import (012 IVente through piu_Ventes MetierJourneeVente/MetierDebit): a day
+-- filled by an import, whose sales may leave the stock as it is or not update the loyalty cards;
+-- the ticket's tag (how the import finds a ticket already imported), software and the line's
+-- promotional set.
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS stockfixe boolean NOT NULL DEFAULT false;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS majcarte boolean NOT NULL DEFAULT true;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS importation boolean NOT NULL DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tag text;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS nomlogiciel text;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS typeensemble text;
+CREATE INDEX IF NOT EXISTS ligvte_tag ON ligvte (tag);
 
 -- s4frm: dialogs of the sale screen. Bank deposit of a sales day (FinJourneeNF525.RemiseEnBanque,
 -- MetierJourneeVente.RemiseEnBanque): a deposit line is the amount of a kind of payment of a day,
