@@ -238,16 +238,6 @@ namespace piu_Ventes
                 }
             }
 
-            /// <summary>
-            /// Paid in the payment's currency: the amount in the store's currency is the amount
-            /// given times the rate (a rate of 0 or none: the amount as it is).
-            /// </summary>
-            public void SetDevise(decimal Montant)
-            {
-                ValeurDevise = Montant;
-                SetMontant(Math.Round(Montant * (Taux == null || Taux == 0 ? 1m : Taux.Value), 2));
-            }
-
             /// <summary>A discount of P100 percent of the lines.</summary>
             public void SetP100Remise(decimal P100)
             {
@@ -286,13 +276,6 @@ namespace piu_Ventes
         public void SetVariableLocal(string Nom, object Valeur) { lock (_VariablesLocales) _VariablesLocales[Nom] = Valeur; }
         /// <summary>A value kept with the debit (null: none).</summary>
         public object GetVariableLocal(string Nom) { lock (_VariablesLocales) return _VariablesLocales.TryGetValue(Nom, out object v) ? v : null; }
-
-        string _NomLogiciel;
-        /// <summary>Name of the program written on the receipt ("" or null: the program's own).</summary>
-        public void SetNomLogiciel(string Nom) => _NomLogiciel = Nom;
-
-        /// <summary>The note of the debit (printed on the receipt).</summary>
-        public void SetLigVteLibelle(string Libelle) => _Libelle = Libelle ?? "";
 
         /// <summary>The debit is a copy of another one (IsClone), the ticket it corrects (NoLigVteAnnulation).</summary>
         public bool IsClone { get; internal set; }
