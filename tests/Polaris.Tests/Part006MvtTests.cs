@@ -44,7 +44,7 @@ namespace Polaris.Tests
                 MagE = NouveauNo(); MagR = NouveauNo(); Collection = NouveauNo(); Modele = NouveauNo(); Critmod = NouveauNo();
                 T1 = NouveauNo(); T2 = NouveauNo();
                 long grille = NouveauNo();
-                CodeE = (int)(MagE / 16384 % 30000); CodeR = (int)(MagR / 16384 % 30000);
+                CodeE = (int)(MagE / 16384 % 8000); CodeR = (int)(MagR / 16384 % 8000);
                 TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({MagE}, {CodeE}, 'Emetteur', 'Paris'), ({MagR}, {CodeR}, 'Recepteur', 'Lyon')");
                 TestDb.Exec($"INSERT INTO collection (no_collection, libelle, date_debut) VALUES ({Collection}, 'Hiver', now())");
                 TestDb.Exec($"INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'Grille')");

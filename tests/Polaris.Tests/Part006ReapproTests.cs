@@ -69,7 +69,7 @@ namespace Polaris.Tests
                 long grille = NouveauNo(), modele = NouveauNo();
                 S = NouveauNo(); M = NouveauNo();
                 Mags = Enumerable.Range(0, NbMags).Select(i => NouveauNo()).ToArray();
-                Codes = Mags.Select(m => (int)(m / 16384 % 30000)).ToArray();
+                Codes = Mags.Select(m => (int)(m / 16384 % 8000)).ToArray();
                 Fourns = Enumerable.Range(0, NbFourns).Select(i => NouveauNo()).ToArray();
                 TestDb.Exec($"INSERT INTO collection (no_collection, libelle, date_debut) VALUES ({Collection}, 'Reappro {Collection}', now())");
                 for (int i = 0; i < NbMags; i++)
