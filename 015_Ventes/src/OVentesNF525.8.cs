@@ -5,10 +5,8 @@ using AvSaisie;
 using norteRo;
 using piu_Ventes;
 using TemplateObjet;
-using LectureCodeBarres;
 using DesignProgress;
 using logger;
-using GestionVteBis.Cartepaiement;
 using LoadResources;
 using Ventes.GestionVente;
 
