@@ -37,7 +37,16 @@ namespace Polaris.Tests
             return p;
         }
 
-        static string Lu(string port) => Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(port));
+        /// <summary>What the port received (read sharing the file with a writer: the display writes from its own thread).</summary>
+        static string Lu(string port)
+        {
+            using (var f = new FileStream(port, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var m = new MemoryStream())
+            {
+                f.CopyTo(m);
+                return Encoding.GetEncoding(28591).GetString(m.ToArray());
+            }
+        }
 
         /// <summary>
         /// A keypad saved in clavierstactile is read back by its label as the screen's command
