@@ -39,16 +39,6 @@ namespace Ventes
             };
         }
 
-        /// <summary>The data of a payment as its cell holds it: { value, behaviour }.</summary>
-        static object[] Donnees(MetierDebit.ModReg m)
-        {
-            ComportementReglement c = m.ComportementReglement;
-            object v = null;
-            if ((c & ComportementReglement.Echeance) == ComportementReglement.Echeance) v = m.Date_Dif;
-            else if ((c & (ComportementReglement.Devise | ComportementReglement.DevisePleinBillet)) != 0) v = m.Taux;
-            return new object[] { v, c };
-        }
-
         /// <summary>Writes the cells of a payment, then the callbacks of the list.</summary>
         public override void OnAppelLigneParLigne(System.Collections.Generic.List<MetierDebit.ModReg> Liste, MetierDebit.ModReg m, BListViewItem Ligne)
         {
@@ -56,7 +46,7 @@ namespace Ventes
             {
                 Ligne.data[Libelle.Index].donnee = m.LibelleCourtReg;
                 Ligne.data[Montant.Index].donnee = new object[] { m.RgSaisie, m.Rg };
-                Ligne.data[DonneeReg.Index].donnee = Donnees(m);
+                Ligne.data[DonneeReg.Index].donnee = (object[])m.DataReg;
             }
             base.OnAppelLigneParLigne(Liste, m, Ligne);
         }
