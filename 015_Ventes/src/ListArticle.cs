@@ -66,6 +66,11 @@ namespace Ventes
             Load += delegate { Charger(); };
         }
 
+        /// <summary>The articles of the sale line the sale view points at (its number as the view holds it).</summary>
+        public ListArticle(MetierDebit MetierDebit, ulong No_LigVte) : this(MetierDebit, (long)No_LigVte)
+        {
+        }
+
         /// <summary>The lines shown (those of the past sale).</summary>
         public IReadOnlyList<MetierDebit.DetVte> Lignes => _Lignes;
 

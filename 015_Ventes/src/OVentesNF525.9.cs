@@ -616,11 +616,11 @@ namespace Ventes
 				MetierFacture metierFacture = MetierFacture.CreateOrFacture(ctx, this.metierdebit.GetLigVteNoLigVte().Value.ToString(), true, value, null, null, null, null, null, null, null, null, null, null, null, null);
 				if (metierFacture != null)
 				{
-					bool flag;
+					bool flag = false;
 					CustomReport[] facturesReports = MetierFacture.GetFacturesReports(ctx, new string[]
 					{
 						metierFacture.GetFactureNoFacture().ToString()
-					}, out flag, "Demande automatique", null);
+					}, ref flag, "Demande automatique", null);
 					if (facturesReports != null && facturesReports.Length != 0)
 					{
 						// Isolated mode, training mode or the flag returned with the reports turns
