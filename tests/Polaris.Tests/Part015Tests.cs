@@ -50,7 +50,7 @@ namespace Polaris.Tests
                 Ean = Ean13.CalculEan("31" + new Random().Next(100000000, 999999999).ToString() + "1");
                 Especes = "e" + u; Carte = "c" + u;
                 TestDb.Exec($@"
-INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({No_Magasin}, {No_Magasin / 16384 % 10000}, 'Boutique {u}');
+INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({No_Magasin}, {No_Magasin / 16384 % 8000}, 'Boutique {u}');
 INSERT INTO rev_entite (no_rev_entite, nom, no_magasin) VALUES ({re}, 'Boutique {u}', {No_Magasin});
 INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({No_Vendeur}, 7, 'Morel', 'Jean');
 INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES
@@ -366,7 +366,7 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
 
                     var client = new piu_ClientApi.ClientApi.Ticket.ClientTicket(baseUrl + "/api/Ticket");
                     client.SetSessionToken("S1");
-                    var demande = new ApiPolaris.Ticket.Ticket.TicketInfo { noTicket = no, Signature = sig[2], Montant = d.GetLigVtePVTTTC() };
+                    var demande = new ApiPolaris.Ticket.Ticket.TicketInfo { noTicket = no, Signature = sig[2], Montant = d.GetLigVtePVTTTC().Value };
                     var info = client.TicketPostTicketActif(demande);
                     Assert.InRange(info.CodePin, 1000, 9999);
                     Assert.False(info.Activer);
