@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using LoadResources;
 using norteRo;
@@ -109,43 +108,12 @@ namespace piu_Ventes
         }
 
         /// <summary>
-        /// Adds a line of a sub-family (a sale by sub-family, without article): its label, the
-        /// VAT of the sub-family's tax group in force on the sales day, Qte times at the price Pv
-        /// (0 when none is given). An unknown sub-family is refused.
+        /// Adds a line of a sub-family (a sale by sub-family, without article), Qte times at the
+        /// price Pv (0 when none is given): the till's sale by sub-family (the 7-argument AddDetail).
         /// </summary>
         public DetVte AddDetail(ContexteMetier ContexteMetier, long No_Sous_Famille, int Qte, decimal? Pv)
         {
-            if (_Sauvee)
-                throw new InvalidOperationException(LoadPack.Translate("Le débit est terminé"));
-            if (Qte == 0) Qte = 1;
-            DateTime jour = MetierJourneeVente?.GetEntVteDateVte() ?? DateTime.Today;
-            var d = new DetVte { MetierDebit = this, QT_Vte = Qte, IsCritMod = false, IsVteRFS = true, _No_Sous_Famille = No_Sous_Famille };
-            bool trouve = false;
-            ContexteMetier.SQLReader("SELECT COALESCE(sf.code_rfs, ''), COALESCE(sf.libelle, ''), COALESCE(tx.taux, 0), COALESCE(tx.libelle, ''), COALESCE(cl.libelle, sf.libelle, '') "
-                + "FROM sous_famille AS sf LEFT JOIN classification AS cl ON (cl.no_classification = sf.no_classification) "
-                + "LEFT JOIN LATERAL (SELECT tt.taux, COALESCE(t.libelle, '') AS libelle FROM taxe AS t JOIN tauxtaxe AS tt ON (tt.no_taxe = t.no_taxe AND tt.quarantaine = 0) "
-                + "WHERE t.no_groupe_taxe = COALESCE(sf.no_groupe_taxe, cl.no_groupe_taxe) AND t.quarantaine = 0 AND (tt.date_debut IS NULL OR tt.date_debut <= {1}) AND (tt.date_fin IS NULL OR tt.date_fin >= {1}) "
-                + "ORDER BY t.ordre, tt.date_debut DESC NULLS LAST LIMIT 1) AS tx ON true "
-                + "WHERE sf.no_sous_famille = {0}", data =>
-                {
-                    var r = data.DataReader;
-                    if (!r.Read()) return;
-                    trouve = true;
-                    d.Code = r.GetString(0);
-                    d.Libelle = r.GetString(1);
-                    d.TauxTva = r.GetDecimal(2);
-                    string lib = r.GetString(3);
-                    d.CodeTva = lib != "" ? lib : d.TauxTva.ToString("0.##", CultureInfo.InvariantCulture);
-                    d.LibelleRFS = r.GetString(4);
-                }, No_Sous_Famille, jour);
-            if (!trouve)
-                throw new InvalidOperationException(LoadPack.Translate("Sous-famille inconnue : ") + No_Sous_Famille);
-            d.PV = Pv ?? 0m;
-            d.PVT = d.PV * d.QT_Vte;
-            d.GroupeEdit = (byte)(d.QT_Vte < 0 ? 1 : 0);
-            _DetVtes.Add(d);
-            Renumerote();
-            return d;
+            return AddDetail(ContexteMetier, (long?)No_Sous_Famille, Qte, Pv, null, null, null);
         }
 
         /// <summary>
