@@ -51,8 +51,9 @@ namespace Polaris.Tests
             {
                 string u = Guid.NewGuid().ToString("N").Substring(0, 6);
                 No_Magasin = No(); No_Vendeur = No(); No_Sous_Famille = No(); No_Carte = No(); No_Referencier = No();
-                // A code of its own (20000 up: the other tests keep below), from its key.
-                Code_Magasin = 20000 + (int)(No_Magasin / 16384 % 10000);
+                // A code of its own (9000 to 9899: the other tests keep below; a store code stays
+                // under 10000), from its key.
+                Code_Magasin = 9000 + (int)(No_Magasin / 16384 % 900);
                 long m = No(), lt = No(), c = No(), gt = No(), tx = No(), cr = No(), mb = No(), cc = No(), f = No();
                 Ean = Ean13.CalculEan("32" + new Random().Next(100000000, 999999999).ToString() + "1");
                 Especes = "e" + u; Carte = "c" + u; CodeClient = "9" + new Random().Next(10000000, 99999999);
