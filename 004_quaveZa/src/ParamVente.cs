@@ -9,7 +9,7 @@ namespace quaveZa
     /// <summary>
     /// class contenant les options liee a la vente
     /// </summary>
-    public class ParamVente : ICloneable
+    public partial class ParamVente : ICloneable
     {
         public ParamVente()
         {

@@ -251,6 +251,7 @@ namespace quaveZa
 			ParamVente.OptionVente.ForceLaSaisieDUnClient = ParamsValues.GetBool( "ParamForceLaSaisieDUnClient" );
 			ParamVente.OptionVente.RefuserLesArticleInexistant = ParamsValues.GetBool( "RefuserLesArticleInexistant" );
 			ParamVente.OptionVente.ValiderLeCodeDebit = ParamsValues.GetBool( "ParamsValiderLeCodeDebit" );
+			ParamVente.OptionVente.ReservationAcompte = ParamsValues.GetBool( "ParamAcompteReservation" );
 
 			// Définition des claviers tactiles
 			ParamVente.OptionVente.TactileBas = ParamsValues.GetBool( "ParamsCTActiveBas" );

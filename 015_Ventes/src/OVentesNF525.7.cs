@@ -350,8 +350,8 @@ namespace Ventes
 
                                 var gr = lr.DetailReservation();
 
-                                bool ReservationAcompte = piu_Ventes.ParamVente.OptionVente.ReservationAcompte;
-                                string DescriptionReservationAcompte = piu_Ventes.ParamVente.OptionVente.DescriptionReservationAcompte;
+                                bool ReservationAcompte = quaveZa.ParamVente.OptionVente.ReservationAcompte;
+                                string DescriptionReservationAcompte = quaveZa.ParamVente.OptionVente.DescriptionReservationAcompte;
 
                                 dic.Add("Ent_No", lr.Ret);
                                 dic.Add("NoClient", lr.NoClient);
