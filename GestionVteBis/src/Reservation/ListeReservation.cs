@@ -86,10 +86,11 @@ namespace GestionVteBis.Reservation
             vStatut.SetBounds(176, 316, 456, 20);
             vStatut.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
-            var reprendre = Bouton(LoadPack.Translate("Reprendre"), 8);
-            var client = Bouton(LoadPack.Translate("Client"), 112);
-            var imprimer = Bouton(LoadPack.Translate("Imprimer"), 216);
-            var fermer = Bouton(LoadPack.Translate("Fermer"), 536);
+            vGrille.Name = "vGrille";
+            var reprendre = Bouton("vReprendre", LoadPack.Translate("Reprendre"), 8);
+            var client = Bouton("vClient", LoadPack.Translate("Client"), 112);
+            var imprimer = Bouton("vImprimer", LoadPack.Translate("Imprimer"), 216);
+            var fermer = Bouton("vFermer", LoadPack.Translate("Fermer"), 536);
             fermer.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             fermer.DialogResult = DialogResult.Cancel;
             reprendre.Click += delegate { Reprendre(); };
@@ -102,9 +103,9 @@ namespace GestionVteBis.Reservation
             Load += delegate { Charger(); };
         }
 
-        VegaControl.VButton Bouton(string texte, int gauche)
+        VegaControl.VButton Bouton(string nom, string texte, int gauche)
         {
-            return new VegaControl.VButton { Text = texte, Left = gauche, Top = 344, Width = 96, Height = 28, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
+            return new VegaControl.VButton { Name = nom, Text = texte, Left = gauche, Top = 344, Width = 96, Height = 28, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
         }
 
         /// <summary>Reads the reservations and the report of the slip, then shows them.</summary>
