@@ -74,6 +74,36 @@ namespace Polaris.Tests
         }
 
         /// <summary>
+        /// A touch key types its text into the entry that has the focus (the sale's code box),
+        /// the key itself never taking the focus: "12~" types 12 then Enter.
+        /// </summary>
+        [Fact]
+        public void Touche_Tactile_Tape_Dans_La_Saisie()
+        {
+            using (var f = new Form())
+            {
+                var saisie = new TextBox { Location = new System.Drawing.Point(0, 0) };
+                int entrees = 0;
+                saisie.KeyDown += (s2, e2) => { if (e2.KeyCode == Keys.Enter) entrees++; };
+                var clavier = new ControleTactile { Location = new System.Drawing.Point(0, 40) };
+                f.Controls.Add(saisie);
+                f.Controls.Add(clavier);
+                clavier.Build(new ToucheTactiles(new[] { new ToucheTactiles.Touche { Libelle = "12", Texte = "12~" } }), 40, false);
+                f.Show();
+                f.Activate();
+                saisie.Focus();
+                Application.DoEvents();
+                // A touch is a click on the key (OnClick: PerformClick leaves out unselectable buttons).
+                typeof(Button).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(clavier.Controls[0], new object[] { EventArgs.Empty });
+                for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(10); }
+                Assert.Equal("12", saisie.Text);
+                Assert.Equal(1, entrees);
+                Assert.True(saisie.Focused);
+            }
+        }
+
+        /// <summary>
         /// What the screen queues for the customer display (a line, then the total) reaches its
         /// port as two 20-character lines each, after the clear command (the euro sign in the
         /// display's code page).
@@ -170,6 +200,45 @@ namespace Polaris.Tests
             string t = Lu(port);
             Assert.Contains("TOTAL", t);
             Assert.EndsWith("\x1D\x56\x42\x00", t);
+        }
+
+        /// <summary>
+        /// The picture of a voucher's web address (the deferred-payment voucher of the sale's
+        /// end) is printed only for the specific edition activated on the station (user parameter
+        /// FRTS) and a receipt printer: its name, the QR code, no cut so that the voucher follows.
+        /// </summary>
+        [Fact]
+        public void Image_Bon_Edition_Specifique()
+        {
+            string port = NouveauPort();
+            PortImprimante ancien = ParamIDirect.OptionIDirect.PortTicket;
+            try
+            {
+                var p = new ParamsValues(new ParamsSet());
+                RepEnvironment.Current = new RepEnvironment(TestDb.Pool, p);
+                using (var c = new LienSGBDM.ContexteFrontEnd(new ProgressTraitment()))
+                {
+                    Assert.Null(c.GetFRTSActived());
+                    p.SetStored(new System.Collections.Generic.Dictionary<string, string> { ["FRTS"] = "Aviaria" });
+                    LienSGBDM.FRTSActived frts = c.GetFRTSActived();
+                    Assert.Equal("Aviaria", frts.Nom);
+
+                    ParamIDirect.OptionIDirect.PortTicket = "";
+                    Assert.Null(ImpressionDirect.Entier.GestionImpressionEntier.InitGestionImpressionEntier());
+                    ParamIDirect.OptionIDirect.PortTicket = port;
+                    double numimage = 0;
+                    ImpressionDirect.Entier.GestionImpressionEntier.InitGestionImpressionEntier().AddPictureEcon(frts, ref numimage, "https://example.org/bon/42", false);
+                    Assert.Equal(1, numimage);
+                }
+                string t = Lu(port);
+                Assert.Contains("Aviaria\n", t);
+                Assert.Contains("\x1D\x28\x6B\x1D\x00\x31\x50\x30https://example.org/bon/42", t);
+                Assert.DoesNotContain("\x1D\x56\x42\x00", t);
+            }
+            finally
+            {
+                ParamIDirect.OptionIDirect.PortTicket = ancien;
+            }
         }
 
         /// <summary>A sale of these tests (keys n0+...): store, day at till 3, cashier, one line paid in cash.</summary>
