@@ -2396,7 +2396,6 @@ ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS donnees text NOT NULL DEFAU
 -- s4res: reservations of the sale screen (GestionVteBis.Reservation.ListeReservation): a customer's
 -- entry of kind CSTEnt_TypeEntree (1 = reservation) holding the articles kept aside in a parked
 -- debit (no_ligvte), its amounts, and whether it was taken back.
-CREATE TABLE IF NOT EXISTS si_entcdecli (no_si_entcdecli bigint PRIMARY KEY);
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS ent_typeentree integer NOT NULL DEFAULT 0;
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS no_ligvte bigint;
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS date_cde timestamp;
