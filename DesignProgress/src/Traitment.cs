@@ -127,9 +127,11 @@ namespace DesignProgress
         private void Complete(Exception error)
         {
             CloseProgressWindow();
-            Form form = _Owner == null ? null : _Owner.FindForm();
+            Form form = _Owner == null || _Owner.IsDisposed ? null : _Owner.FindForm();
             if (form != null && !form.IsDisposed)
                 form.UseWaitCursor = false;
+            else
+                form = null;
             bool handled = false;
             if (TraitmentComplete != null)
                 TraitmentComplete(this, error, ref handled);
