@@ -64,6 +64,10 @@ ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS derniere_execution_ok timestamp,
   ADD COLUMN IF NOT EXISTS erreur boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
+-- Schedule of a task (tasks screen): the daemon runs an active task when prochaine_execution (NULL:
+-- at once) is reached, then moves it on by periodicite hours (0: at every tick).
+ALTER TABLE crontache ADD COLUMN IF NOT EXISTS periodicite integer NOT NULL DEFAULT 24,
+  ADD COLUMN IF NOT EXISTS prochaine_execution timestamp;
 
 -- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
 CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);

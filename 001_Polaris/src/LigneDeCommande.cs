@@ -7,8 +7,9 @@ namespace Polaris
 {
     /// <summary>
     /// Les lancements sans fenêtre : --tache "libellé" (une tâche planifiée, son message écrit),
-    /// --maj NOM "args" (un traitement de mise à jour), --daemon (un passage des tâches actives et
-    /// des traitements périodiques). Program.Main les appelle une fois la base connectée et les
+    /// --maj NOM "args" (un traitement de mise à jour), --daemon (le service : à chaque tour, les
+    /// tâches actives dues et les traitements périodiques ; un tour par DemonIntervalle secondes,
+    /// jusqu'à son arrêt ou DemonTours tours). Program.Main les appelle une fois la base connectée et les
     /// plug-ins chargés (RepEnvironment.Current prêt).
     /// </summary>
     public static class LigneDeCommande
@@ -41,13 +42,13 @@ namespace Polaris
                 Console.Error.WriteLine(e.Message);
                 return 2;
             }
-            return Executer(Args);
+            return Executer(Args, null, null, Reglages);
         }
 
         /// <summary>
         /// Exécute la commande ; rend le code de sortie (0 : sans erreur).
         /// </summary>
-        public static int Executer(string[] Args, TextWriter Sortie = null, RepEnvironment Environnement = null)
+        public static int Executer(string[] Args, TextWriter Sortie = null, RepEnvironment Environnement = null, Reglages Reglages = null)
         {
             Sortie = Sortie ?? Console.Out;
             Environnement = Environnement ?? RepEnvironment.Current;
@@ -72,11 +73,18 @@ namespace Polaris
                         }
                     default:
                         {
+                            Reglages = Reglages ?? Reglages.Load();
                             int erreurs = 0;
-                            foreach (var r in GestionTaches.PassageDemon(Environnement))
+                            for (int tour = 1; Reglages.DemonTours <= 0 || tour <= Reglages.DemonTours; tour++)
                             {
-                                Sortie.WriteLine((r.Item2 ? "ERREUR " : "") + r.Item1 + (r.Item3 != "" ? " : " + r.Item3 : ""));
-                                if (r.Item2) erreurs++;
+                                if (tour > 1) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(Reglages.DemonIntervalle));
+                                Sortie.WriteLine("-- " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                                foreach (var r in GestionTaches.PassageDemon(Environnement))
+                                {
+                                    Sortie.WriteLine((r.Item2 ? "ERREUR " : "") + r.Item1 + (r.Item3 != "" ? " : " + r.Item3 : ""));
+                                    if (r.Item2) erreurs++;
+                                }
+                                Sortie.Flush();
                             }
                             return erreurs > 0 ? 1 : 0;
                         }

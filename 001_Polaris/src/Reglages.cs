@@ -7,7 +7,7 @@ namespace Polaris
     /// <summary>
     /// Settings of the program: Polaris.exe.config beside the program (appSettings), each value
     /// overridable by an environment variable (database: see SqlConnectionSettings; POLARIS_USER,
-    /// POLARIS_SPECIFICS, POLARIS_UPDATE_URL).
+    /// POLARIS_SPECIFICS, POLARIS_UPDATE_URL, POLARIS_DEMON_*).
     /// </summary>
     public class Reglages
     {
@@ -17,6 +17,10 @@ namespace Polaris
         public string[] SpecificsNeeds = new string[0];
         public string UpdateServerURL = "";
         public string ShowroomCCVURL = "";
+        /// <summary>Daemon (--daemon): seconds between two ticks (hourly by default; env
+        /// POLARIS_DEMON_INTERVALLE) and ticks before it ends (0: until stopped; env POLARIS_DEMON_TOURS).</summary>
+        public int DemonIntervalle = 3600;
+        public int DemonTours = 0;
 
         public static Reglages Load()
         {
@@ -26,6 +30,8 @@ namespace Polaris
             r.SpecificsNeeds = Get("SpecificsNeeds", "POLARIS_SPECIFICS", "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToArray();
             r.UpdateServerURL = Get("UpdateServerURL", "POLARIS_UPDATE_URL", r.UpdateServerURL);
             r.ShowroomCCVURL = Get("ShowroomCCVURL", "POLARIS_SHOWROOMCCV_URL", r.ShowroomCCVURL);
+            r.DemonIntervalle = int.Parse(Get("DemonIntervalle", "POLARIS_DEMON_INTERVALLE", r.DemonIntervalle.ToString()));
+            r.DemonTours = int.Parse(Get("DemonTours", "POLARIS_DEMON_TOURS", r.DemonTours.ToString()));
             return r;
         }
 

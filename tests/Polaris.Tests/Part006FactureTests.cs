@@ -231,7 +231,7 @@ INSERT INTO ligvte (no_ligvte, no_entvte, no_carte, annulation, flag, keytlr) VA
 INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pvuttc, pvtttc, maj, date_vte, quarantaine) VALUES ({NouveauNo()}, {ligvte}, {article}, 1, 24, 24, 2, '{hier}', 0);");
 
             var sortie = new System.IO.StringWriter();
-            Polaris.LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+            Polaris.LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env, new Reglages { DemonTours = 1 });
 
             Assert.Contains("ERREUR Facturation automatique : [" + logger.ErrorsLibrary.SignatureNF525Impossible + "]", sortie.ToString());
             Assert.Equal(0L, Compte($"SELECT count(*) FROM ligvtefacture WHERE no_ligvte = {ligvte}"));

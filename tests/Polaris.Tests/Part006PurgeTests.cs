@@ -49,7 +49,7 @@ UPDATE magasin SET code_magasin = mx.m + x.n FROM x, mx WHERE x.no_magasin = mag
         static string Demon(RepEnvironment env)
         {
             var sortie = new StringWriter();
-            LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+            LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env, new Reglages { DemonTours = 1 });
             return sortie.ToString();
         }
 

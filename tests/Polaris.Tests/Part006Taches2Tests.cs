@@ -147,7 +147,7 @@ INSERT INTO clidiffusionlien (no_clidiffusionlien, no_clidiffusion, no_membre) V
             var sortie = new StringWriter();
             try
             {
-                LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+                LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env, new Reglages { DemonTours = 1 });
             }
             finally
             {

@@ -112,21 +112,21 @@ INSERT INTO article (no_article, no_critmod, no_magasin, stock, pamp) VALUES ({K
 INSERT INTO entmvt (no_entmvt, no_collection, quarantaine, annulation, maj, flag_type) VALUES ({K(17)}, {K(10)}, 0, false, 2, 1);
 INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, qt_liv) VALUES ({K(18)}, {K(17)}, {K(14)}, 3);");
             var sortie = new StringWriter();
-            LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+            LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env, new Reglages { DemonTours = 1 });
             Assert.Contains("Vues matérialisées showroom", sortie.ToString());
             Assert.DoesNotContain("ERREUR Vues matérialisées showroom", sortie.ToString());
             Assert.Equal(50m, Convert.ToDecimal(TestDb.Scalar($"SELECT pastock FROM showroom_hierarchie_stock WHERE no_magasin = {K(16)} AND no_collection = {K(10)}")));
             Assert.Equal(3m, Convert.ToDecimal(TestDb.Scalar($"SELECT qt_liv FROM showroom_commande_n_liv WHERE no_marque = {K(13)} AND no_collection = {K(10)}")));
         }
 
-        // N10: a daemon pass scans the stock alerts: an article of the alert's stores that sold
+        // N10: the daemon scans the stock alerts once every IntervalleVerifAlertesStock ticks: an article of the alert's stores that sold
         // more than the alert's share of its stock is recorded in alerte_article, and the alert
         // list is mailed to the profiles subscribed to the alerts.
         [Fact]
         public void N10_AlertesDeStock_ParUnPassageDuDemon()
         {
             var env = Programme();
-            ((ParamsValues)env.UserParams).SetStored(new System.Collections.Generic.Dictionary<string, string> { { "IntervalleVerifAlertesStock", "1" } });
+            ((ParamsValues)env.UserParams).SetStored(new System.Collections.Generic.Dictionary<string, string> { { "IntervalleVerifAlertesStock", "3" } });
             // The filter catalogue, as the program builds it on the applied parameters.
             Filters.Extractor.ExtractCategory.BaseCachePath = Path.Combine(Path.GetTempPath(), "polaris-filtercache-n10-{0}.xml");
             Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
@@ -151,7 +151,9 @@ INSERT INTO profil_infosyst (no_profil_infosyst, no_profil, type_info) VALUES ({
             var sortie = new StringWriter();
             try
             {
-                LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env);
+                LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env, new Reglages { DemonTours = 2, DemonIntervalle = 0 });
+                Assert.Null(TestDb.Scalar($"SELECT enalerte FROM alerte_article WHERE no_alerte = {K(26)}"));
+                LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env, new Reglages { DemonTours = 1 });
             }
             finally
             {
@@ -159,7 +161,6 @@ INSERT INTO profil_infosyst (no_profil_infosyst, no_profil, type_info) VALUES ({
                 Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", null);
                 smtp.Kill();
             }
-            Assert.True(sortie.ToString().Contains("Alertes de stock") && !sortie.ToString().Contains("ERREUR Alertes de stock"), sortie.ToString());
             Assert.Contains("Alertes de stock", sortie.ToString());
             Assert.DoesNotContain("ERREUR Alertes de stock", sortie.ToString());
             Assert.Equal(true, TestDb.Scalar($"SELECT enalerte FROM alerte_article WHERE no_alerte = {K(26)} AND no_article = {K(24)}"));
@@ -203,6 +204,27 @@ INSERT INTO entvte (no_entvte, no_membre, quarantaine) VALUES ({K(32)}, {K(31)},
             Assert.Equal(1, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM membre WHERE no_membre = {K(31)}")));
             Assert.Equal(0, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM membre WHERE no_membre = {K(30)}")));
             Assert.Equal("0611223344", TestDb.Scalar($"SELECT tel1 FROM membre WHERE no_membre = {K(30)}"));
+        }
+
+        // The daemon ticks: a task made active from the tasks screen, every 24 hours from the next
+        // tick, runs at the first tick and not at the second; its next run is a day later.
+        [Fact]
+        public void Demon_TacheDue_UneFoisJusquaSaProchaineExecution()
+        {
+            var env = Programme();
+            using (var w = new TachesWindow(env))
+            {
+                w.Show();
+                w.Choisir("Fusion de clients(obsolète)");
+                w.Actif.Checked = true;
+                w.Periodicite.Value = 24;
+                w.Prochaine.Checked = false;
+                w.Enregistrer();
+            }
+            var sortie = new StringWriter();
+            LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env, new Reglages { DemonTours = 2, DemonIntervalle = 0 });
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(sortie.ToString(), "Fusion de clients"));
+            Assert.InRange((DateTime)TestDb.Scalar("SELECT prochaine_execution FROM crontache WHERE libelle = 'Fusion de clients(obsolète)'"), DateTime.Now.AddHours(23), DateTime.Now.AddHours(24));
         }
     }
 }

@@ -60,6 +60,32 @@ namespace Polaris.Taches
         }
 
         /// <summary>
+        /// Planification de la tâche : active, toutes les combien d'heures (0 : à chaque tour du
+        /// démon), prochaine exécution (null : au prochain tour). Une tâche sans ligne : active, 24 h.
+        /// </summary>
+        public static Tuple<bool, int, DateTime?> LirePlanification(RepEnvironment Environnement, string Libelle)
+        {
+            var res = Tuple.Create(true, 24, (DateTime?)null);
+            using (var ctx = Contexte(Environnement))
+                ctx.SQLReader("SELECT actif, periodicite, prochaine_execution FROM crontache WHERE libelle = {0}", data =>
+                {
+                    if (data.DataReader.Read())
+                        res = Tuple.Create(data.DataReader.GetBoolean(0), data.DataReader.GetInt32(1), data.DataReader.IsDBNull(2) ? (DateTime?)null : data.DataReader.GetDateTime(2));
+                }, Libelle);
+            return res;
+        }
+
+        /// <summary>
+        /// Garde la planification de la tâche.
+        /// </summary>
+        public static void EnregistrerPlanification(RepEnvironment Environnement, string Libelle, bool Actif, int Periodicite, DateTime? Prochaine)
+        {
+            using (var ctx = Contexte(Environnement))
+                ctx.SendToReplicateur(new InstInsertToUpdateMagic("crontache", new[] { "libelle" }, new[] { new Field("libelle", Libelle),
+                    new Field("actif", Actif), new Field("periodicite", Periodicite), new Field("prochaine_execution", Prochaine ?? (object)Field.Nil) }));
+        }
+
+        /// <summary>
         /// Exécute la tâche de ce libellé avec ses arguments gardés ; le résultat (erreur,
         /// message, date) est gardé dans crontache.
         /// </summary>
@@ -119,18 +145,24 @@ namespace Polaris.Taches
         }
 
         /// <summary>
-        /// Un passage du démon : chaque tâche active gardée dans crontache, puis chaque traitement
-        /// périodique inscrit. Rend (nom, erreur, message) de chacun.
+        /// Un tour du démon : chaque tâche active gardée dans crontache dont la prochaine exécution
+        /// est atteinte (elle avance ensuite de sa périodicité au-delà de maintenant), puis chaque
+        /// traitement périodique inscrit. Rend (nom, erreur, message) de chacun.
         /// </summary>
         public static List<Tuple<string, bool, string>> PassageDemon(RepEnvironment Environnement)
         {
             var res = new List<Tuple<string, bool, string>>();
             List<string> actives;
+            DateTime maintenant = DateTime.Now;
             using (var ctx = Contexte(Environnement))
-                actives = ctx.SqlList<string>("SELECT libelle FROM crontache WHERE actif ORDER BY no_crontache");
+                actives = ctx.SqlList<string>("SELECT libelle FROM crontache WHERE actif AND (prochaine_execution IS NULL OR prochaine_execution <= {0}) ORDER BY no_crontache", maintenant);
             foreach (string l in actives)
             {
                 if (PluginTaches.FindCronTache(l) == null) continue;
+                var p = LirePlanification(Environnement, l);
+                DateTime? suivante = p.Item2 > 0 ? p.Item3 ?? maintenant : (DateTime?)null;
+                while (suivante <= maintenant) suivante = suivante.Value.AddHours(p.Item2);
+                EnregistrerPlanification(Environnement, l, p.Item1, p.Item2, suivante);
                 var r = Executer(Environnement, l);
                 res.Add(Tuple.Create(l, r.IsError, r.Message ?? ""));
             }

@@ -13,7 +13,8 @@ namespace Polaris.Taches
     /// L'écran des tâches planifiées : les tâches de tous les plug-ins par catégorie ; pour la
     /// tâche choisie, son contrôle de réglage (chargé depuis le nom que donne son PluginCronTache)
     /// reçoit les arguments gardés ; Enregistrer garde ce qu'il rend ; Exécuter maintenant lance la
-    /// tâche et montre son message.
+    /// tâche et montre son message. Sa planification (active, toutes les N heures, prochaine
+    /// exécution), que suit le démon, est gardée avec les réglages.
     /// </summary>
     public class TachesWindow : Form
     {
@@ -23,6 +24,9 @@ namespace Polaris.Taches
         readonly TextBox _Message = new TextBox { Dock = DockStyle.Bottom, Height = 90, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
         readonly Button _Enregistrer = new Button { Text = LoadPack.Translate("Enregistrer les réglages"), Width = 170 };
         readonly Button _Executer = new Button { Text = LoadPack.Translate("Exécuter maintenant"), Width = 170 };
+        readonly CheckBox _Actif = new CheckBox { Text = LoadPack.Translate("Active"), AutoSize = true };
+        readonly NumericUpDown _Periodicite = new NumericUpDown { Maximum = 8760, Width = 60 };
+        readonly DateTimePicker _Prochaine = new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = "dd/MM/yyyy HH:mm", ShowCheckBox = true, Width = 160 };
         ICronConfControl _Controle;
 
         public TachesWindow() : this(RepEnvironment.Current) { }
@@ -36,6 +40,8 @@ namespace Polaris.Taches
             var bas = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft };
             bas.Controls.Add(_Executer);
             bas.Controls.Add(_Enregistrer);
+            bas.Controls.AddRange(new Control[] { _Prochaine, new Label { Text = LoadPack.Translate("Prochaine exécution"), AutoSize = true },
+                _Periodicite, new Label { Text = LoadPack.Translate("Toutes les (heures)"), AutoSize = true }, _Actif });
             Controls.Add(_Reglage);
             Controls.Add(_Liste);
             Controls.Add(_Message);
@@ -67,6 +73,11 @@ namespace Polaris.Taches
         /// </summary>
         public string Message => _Message.Text;
 
+        /// <summary>La planification de la tâche choisie (Prochaine non cochée : au prochain tour du démon).</summary>
+        public CheckBox Actif => _Actif;
+        public NumericUpDown Periodicite => _Periodicite;
+        public DateTimePicker Prochaine => _Prochaine;
+
         /// <summary>
         /// Choisit la tâche de ce libellé.
         /// </summary>
@@ -84,6 +95,11 @@ namespace Polaris.Taches
             var t = TacheChoisie;
             _Enregistrer.Enabled = _Executer.Enabled = t != null;
             if (t == null) return;
+            var p = GestionTaches.LirePlanification(_Environnement, t.Label);
+            _Actif.Checked = p.Item1;
+            _Periodicite.Value = p.Item2;
+            _Prochaine.Value = p.Item3 ?? DateTime.Now;
+            _Prochaine.Checked = p.Item3 != null;
             try
             {
                 _Controle = t.CreateConfControl();
@@ -118,6 +134,7 @@ namespace Polaris.Taches
                 return;
             }
             GestionTaches.EnregistrerArgs(_Environnement, t.Label, args, profil);
+            GestionTaches.EnregistrerPlanification(_Environnement, t.Label, _Actif.Checked, (int)_Periodicite.Value, _Prochaine.Checked ? _Prochaine.Value : (DateTime?)null);
             _Controle?.PostData(profil.ToString());
             _Message.Text = LoadPack.Translate("Réglages enregistrés");
         }
