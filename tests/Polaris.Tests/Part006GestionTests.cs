@@ -139,6 +139,48 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pamp, maj, date_vt
             Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM invnewcritmod WHERE no_invent = {invent} AND no_critmod = {K(106)}")));
         }
 
+        /// <summary>The arguments of the task as the task reads them.</summary>
+        static T Lus<T>(RepEnvironment env, string Libelle) where T : SerializableXml<T>, new()
+        {
+            var t = (ralrifen_Systeme.Utilitaire.CronTacheWithArgs<T>)Polaris.Taches.GestionTaches.Trouver(Libelle).CreateTache();
+            t.SetArgs(Polaris.Taches.GestionTaches.LireArgs(env, Libelle));
+            return t.Configuration;
+        }
+
+        // The settings panels of N4, N5, N6, N8 on the tasks screen: each saves its task's
+        // arguments and the task reads them; the count preparation runs under the name entered.
+        [Fact]
+        public void PanneauxDeReglage_N4_N5_N6_N8()
+        {
+            var env = Programme();
+            Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
+            Article(500, "P18", 1, 10m);
+            Args("Préparation d'inventaire", new norteRo.Utilitaire.Inventaires.Inventaire { XMLFilter = FiltreMagasin(K(500)) }.ToXml());
+            using (var w = new Polaris.Taches.TachesWindow(env))
+            {
+                w.Show();
+                w.Choisir("Préparation d'inventaire");
+                Assert.IsType<Inventaires.InvPreparationCtrl>(w.Controle).Nom.Text = "Comptage P18";
+                w.Enregistrer();
+                w.ExecuterMaintenant();
+                Assert.Contains("Comptage P18", w.Message);
+                w.Choisir("SMS et Mailing automatique");
+                Assert.IsType<Mailing.AutoSMS>(w.Controle).NJourA.Value = 2;
+                w.Enregistrer();
+                w.Choisir("Recalcul PAMP temporel");
+                Assert.IsType<CronDesigner.CronTabConfControls.ArgsPaTemporel>(w.Controle).FinExercice.Checked = true;
+                w.Enregistrer();
+                w.Choisir("Gestion des défectueux");
+                Assert.IsType<CronDesigner.CronTabConfControls.ArgsGDefectueux>(w.Controle);
+                w.Enregistrer();
+                Assert.Equal("Réglages enregistrés", w.Message);
+            }
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM invent WHERE libelle = 'comptage p18'")));
+            Assert.Equal(2, Lus<SMSAutoOptions>(env, "SMS et Mailing automatique").NJourA);
+            Assert.True(Lus<ParametrePATemporel>(env, "Recalcul PAMP temporel").modifFinExercice);
+            Assert.NotNull(Lus<ParametreDefectueux>(env, "Gestion des défectueux"));
+        }
+
         // N7: MAJINVBAR merges a barcode count file into its count: the scanned quantity of a code
         // goes to the entered quantity of its article, the code is marked as applied and the file
         // is closed.
