@@ -976,6 +976,7 @@ namespace norteRo
                 new PluginCronTache(LoadPack.Translate("SMS et Mailing automatique"), typeof(TacheCronSMSAuto), "Mailing.AutoSMS", CSTRights.SMS_AUTO),
                 new PluginCronTache(LoadPack.Translate("Gestion des défectueux"), typeof(TacheCronGDefectueux), "CronDesigner.CronTabConfControls.ArgsGDefectueux, CronDesigner", LoadPack.Translate("Système"), CSTRights.GESTION_DEFECTUEUX),
                 new PluginMAJTraitment("MAJINVBAR", typeof(MAJInvBar), CSTRights.ADMIN),
+                new PluginMAJTraitment("MAJTRABAR", typeof(MAJTraBar), CSTRights.ADMIN),
                 new PluginCronTache(LoadPack.Translate("Recalcul PAMP temporel"), typeof(TacheCronPATemporel), "CronDesigner.CronTabConfControls.ArgsPaTemporel, CronDesigner", LoadPack.Translate("Système"), CSTRights.ADMIN),
                 new PluginCronTache(LoadPack.Translate("Fusion de clients(obsolète)"), typeof(TacheFusion), "CronDesigner.CronTabConfControls.ArgsFusion,CronDesigner", LoadPack.Translate("Système"), CSTRights.FUSION_CLIENTS)
             };

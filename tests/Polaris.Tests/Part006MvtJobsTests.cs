@@ -307,6 +307,25 @@ namespace Polaris.Tests
             }
         }
 
+        // MAJTRABAR, the update after a download (014, B4): run by its name, the treatment turns
+        // the downloaded batch into its transfer; an unknown treatment or task name exits non-zero.
+        [Fact]
+        public void MAJTRABAR_LotTelecharge_DevientUnTransfert()
+        {
+            var env = ProgrammeTransferts();
+            var s = new Stock();
+            long magR = Magasin("Reception MAJTRABAR");
+            long lot;
+            using (var ctx = Contexte(env))
+                lot = LotTransfert(ctx, s, magR, (s.Code(s.T1), 2));
+            var sortie = new System.IO.StringWriter();
+            Assert.True(Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJTRABAR", lot + " off" }, sortie, env) == 0, sortie.ToString());
+            Assert.Equal(2L, Compte($"SELECT sum(d.qt_cde) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {s.Mag} AND m.no_magasinlien = {magR} AND d.no_article = {s.ArtS}"));
+            Assert.Equal(2L, Compte($"SELECT maj FROM enttrabar WHERE no_enttrabar = {lot}"));
+            Assert.NotEqual(0, Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJXXXBAR", lot + " off" }, sortie, env));
+            Assert.NotEqual(0, Polaris.LigneDeCommande.Executer(new[] { "--tache", "Tâche inconnue" }, sortie, env));
+        }
+
         // N25 rule: a batch with only unknown barcodes writes no movement and leaves the batch
         // to be done.
         [Fact]
