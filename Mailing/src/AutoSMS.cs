@@ -70,14 +70,15 @@ namespace Mailing
         {
             MetierMailing.MailingParams p = _Args.MailingParams;
             _Args.TypeFiltre = _TypeFiltre.SelectedIndex;
-            _Args.NJourA = (int)_NJourA.Value;
+            // Mono's NumericUpDown keeps its Value until the text typed is validated: the text is read.
+            _Args.NJourA = int.TryParse(_NJourA.Text, out int jours) ? jours : (int)_NJourA.Value;
             _Args.AutoSMS = _EnvoiSMS.Checked;
             p.AllClient = _TousLesClients.Checked;
             p.Methods = _Methodes.CheckedItems.Cast<MetierMailing.TypeEnvoi>().ToArray();
             p.SmsMessage = _Message.Text;
             p.Bons = p.Bons ?? new MetierMailing.InfoBon();
             p.Bons.GenerationBon = _Bons.Checked;
-            p.Bons.Montant = _Montant.Value;
+            p.Bons.Montant = decimal.TryParse(_Montant.Text, out decimal montant) ? montant : _Montant.Value;
             _Args.MailingParams = p;
             return _Args.ToXml();
         }

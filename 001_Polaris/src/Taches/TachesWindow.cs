@@ -134,7 +134,8 @@ namespace Polaris.Taches
                 return;
             }
             GestionTaches.EnregistrerArgs(_Environnement, t.Label, args, profil);
-            GestionTaches.EnregistrerPlanification(_Environnement, t.Label, _Actif.Checked, (int)_Periodicite.Value, _Prochaine.Checked ? _Prochaine.Value : (DateTime?)null);
+            // Mono's NumericUpDown keeps its Value until the text typed is validated: the text is read.
+            GestionTaches.EnregistrerPlanification(_Environnement, t.Label, _Actif.Checked, int.TryParse(_Periodicite.Text, out int heures) ? heures : (int)_Periodicite.Value, _Prochaine.Checked ? _Prochaine.Value : (DateTime?)null);
             _Controle?.PostData(profil.ToString());
             _Message.Text = LoadPack.Translate("Réglages enregistrés");
         }
