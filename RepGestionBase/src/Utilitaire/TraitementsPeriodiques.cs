@@ -5,8 +5,8 @@ namespace RepGestionBase.Utilitaire
 {
     /// <summary>
     /// Traitements périodiques que rien d'autre n'appelle (scan des alertes, purge, vues
-    /// matérialisées...) : chaque partie inscrit les siens, le démon (--daemon) les passe tous une
-    /// fois, dans l'ordre d'inscription.
+    /// matérialisées...) : chaque partie inscrit les siens, le démon (--daemon) les passe tous à
+    /// chaque tour, dans l'ordre d'inscription.
     /// </summary>
     public static partial class TraitementsPeriodiques
     {
