@@ -107,14 +107,14 @@ namespace piu_Ventes
             return r;
         }
 
-        /// <summary>The highest debit number of the day (saved or parked here), 0 when none.</summary>
+        /// <summary>The next debit number of the day: after the highest saved or parked here, 1 when none.</summary>
         public long CalculMaxDebit(ContexteMetier ContexteMetier)
         {
             long max = ContexteMetier.SqlList<long?>("SELECT max(n_debit) FROM ligvte WHERE no_entvte = {0}", _No_EntVte).FirstOrDefault() ?? 0;
             lock (_EnAttente)
                 foreach (var d in _EnAttente)
                     max = Math.Max(max, d.GetLigVteNDebit() ?? 0);
-            return max;
+            return max + 1;
         }
 
         /// <summary>A new debit of the day for a cashier (vendeur), numbered after the last one.</summary>
@@ -122,7 +122,7 @@ namespace piu_Ventes
         {
             var v = MetierDebit.LireVendeur(ContexteMetier, No_Caissier)
                 ?? throw new InvalidOperationException(LoadPack.Translate("Caissier inconnu : ") + No_Caissier);
-            return MetierDebit.Nouveau(this, CalculMaxDebit(ContexteMetier) + 1, v);
+            return MetierDebit.Nouveau(this, CalculMaxDebit(ContexteMetier), v);
         }
 
         /// <summary>A saved debit of the day (finished or parked), taken up again.</summary>

@@ -109,7 +109,7 @@ namespace piu_Ventes
             }
             var jour = source.MetierJourneeVente.GetEntVteNoEntVte() == _No_EntVte ? this : source.MetierJourneeVente;
             source.Reprise(jour, ContexteMetier);
-            var copie = MetierDebit.Nouveau(jour, jour.CalculMaxDebit(ContexteMetier) + 1, source.GetCaissier());
+            var copie = MetierDebit.Nouveau(jour, jour.CalculMaxDebit(ContexteMetier), source.GetCaissier());
             copie.IsClone = true;
             foreach (var d in source.GetDetVtes())
             {
