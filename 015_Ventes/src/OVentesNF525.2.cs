@@ -144,6 +144,12 @@ namespace Ventes
 
         public void Add(string Recherche, Control control, decimal p100 = 0)
         {
+            // FinTransaction ends the sale (FinDeDebit) instead of being searched.
+            if (string.Equals(Recherche, FinTransaction, StringComparison.OrdinalIgnoreCase))
+            {
+                FinDeDebit();
+                return;
+            }
             // The comparison ignores case, so "EB" is rewritten too; Recherche must not be null.
             if (Recherche.ToLower() == "eb")
                 Recherche = "eh"; // NF525
@@ -500,7 +506,8 @@ namespace Ventes
         /// <summary>
         /// Validates the end of the sale. A failed data check moves the user to the faulty spot.
         /// After that, a missing client is refused, then a ticket of type 2 for a member whose card
-        /// is not an invoice card. Only then are the debit's rights checked.
+        /// is not an invoice card. Only then are the debit's rights checked; granted, the sale is
+        /// saved and its receipt printed (FinVenteData).
         /// </summary>
         private void FinDeDebit()
         {
@@ -558,7 +565,8 @@ namespace Ventes
                     bool isclone = _MetierDebit.IsClone;
                     string url = "";
                     // The rights list comes from the debit. The first callback gathers the service
-                    // ticket link only when the debit has service tickets.
+                    // ticket link only when the debit has service tickets, then saves the sale and
+                    // prints its receipt (FinVenteData).
                     VBVerrouNext.Autorisation(new ContexteFrontEnd(new Traitment()), lqdroit, _FenetreVente.GetForm(), _MetierJourneeVente.GetUMsgLogEntVte(), () =>
                     {
                         if (metierdebit.GetTicketServices().Count != 0)
@@ -568,6 +576,7 @@ namespace Ventes
                                 url = link;
                             });
                         }
+                        new FinVenteData { vente = this, url = url, metierdebit = metierdebit, metierdebitold = metierdebitold, isclone = isclone }.LanceSauvegarde();
                     }, () =>
                     {
                         // On refusal, the debit captured before the rights check becomes the

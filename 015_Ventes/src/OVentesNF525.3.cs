@@ -65,9 +65,10 @@ namespace Ventes
 				#region Service
 
 				object Mutex = new object();
-				// This local is set to 0 for an external sale but is not read again in the code
-				// shown; the member check further down reads _FenetreVente.Ticket directly.
+				// This local is set to 0 for an external sale; the receipt (PrintTicket) is printed
+				// with it, while the member check further down reads _FenetreVente.Ticket directly.
 				int ticket = _FenetreVente.Ticket;
+				TSaisieVenteEtCaisse tsSaisie = new TSaisieVenteEtCaisse { tl = this, metierdebit = metierdebit, metierdebitold = metierdebitold, email = email ?? "", typedeImpressionTicket = typedeImpressionTicket };
 				List<long> listCpCarte = new List<long>();
 				foreach (MetierDebit.DetVte detvte in metierdebit.GetDetVtes())
 				{
@@ -175,9 +176,11 @@ namespace Ventes
 					ticket = 0;
 					ULog.AppLog.NF525.Audit150_ImprimanteIndisponible(
 						string.Format("Impression ticket {0} désactivée, car la vente est extérieure", RepGestionBase.Signature.FormatNF525DocumentNoInterne(metierdebit.GetLigVteNoLigVte().Value)));
+					PrintTicketExterne(tsSaisie, metierdebit.GetModeEcole() == true);
 				}
 				else
 				{
+					PrintTicket(tsSaisie, ticket, metierdebit.GetModeEcole() == true);
 					// Each payment line may trigger a cheque print, a voucher print, or both. The
 					// user is asked each time before anything prints.
 					foreach (MetierDebit.ModReg modreg in metierdebit.GetModRegs(true, null))
