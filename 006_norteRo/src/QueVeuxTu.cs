@@ -184,7 +184,7 @@ namespace norteRo
             /// <summary>
             /// Annuler le produit
             /// </summary>
-            AnnuleProduit = 1L << 31,
+            AnnuleProduit = DefectueP100,
             /// <summary>
             /// Avoir
             /// </summary>
@@ -208,11 +208,11 @@ namespace norteRo
             /// <summary>
             /// Remise en euros
             /// </summary>
-            Euro = 1L << 37,
+            Euro = RemiseP100,
             /// <summary>
             /// Factorisation
             /// </summary>
-            Facto = 1L << 38,
+            Facto = Multiplicateur,
             /// <summary>
             /// Forçage du taux de remise générale
             /// </summary>
@@ -236,15 +236,15 @@ namespace norteRo
             /// <summary>
             /// Numéro de remboursement
             /// </summary>
-            NumeroRemboursement = 1L << 44,
+            NumeroRemboursement = AutoRemiseP100,
             /// <summary>
             /// Remise en pourcentage
             /// </summary>
-            Pourcentage = 1L << 45,
+            Pourcentage = P100,
             /// <summary>
             /// Remboursement
             /// </summary>
-            Remboursement = 1L << 46,
+            Remboursement = AutoReg,
             /// <summary>
             /// Saisir
             /// </summary>
