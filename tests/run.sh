@@ -3,7 +3,7 @@
 # db/schema.sql, runs every test under xvfb-run and ends with "N passed, N failed".
 set -o pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all
+export MONO_IOMAP=all MONO_WINFORMS_XIM_STYLE=disabled
 dotnet build Polaris.sln -nologo -v q || exit 1
 TESTDB=${POLARIS_TEST_DB:-polaris_test}
 bash db/create.sh "$TESTDB" || exit 1
