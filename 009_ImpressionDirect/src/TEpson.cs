@@ -85,10 +85,15 @@ namespace ImpressionDirect
             Command(Gauche);
         }
 
-        /// <summary>Avance puis coupe le papier.</summary>
+        /// <summary>
+        /// Avance puis coupe le papier : le ticket coupé part au port tout de suite, de sorte
+        /// qu'une imprimante en panne échoue dans l'impression du ticket (qui l'inscrit au journal
+        /// NF525) et non dans Close.
+        /// </summary>
         public void CutTicket()
         {
             Command(Coupe);
+            EnvoyerSortie();
         }
     }
 }

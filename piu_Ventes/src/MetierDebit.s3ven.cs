@@ -466,7 +466,7 @@ namespace piu_Ventes
             var tva = _DetVtes.GroupBy(d => new { d.CodeTva, d.TauxTva }).Select(g => new TVAVte
             {
                 CodeTVA = g.Key.CodeTva,
-                Taxe = g.Key.TauxTva,
+                Taxe = 1 + g.Key.TauxTva / 100m,
                 PvtTTC = g.Sum(d => d.PVT),
                 PvtHT = g.Sum(d => d.PVTHT),
             }).ToList();
