@@ -30,24 +30,51 @@ namespace Polaris.Tests
 
         static long No() => Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
 
+        /// <summary>Types a text into a box of the screen and presses Tab there, as the cashier does.</summary>
+        static void Tape(Form f, Control c, string texte)
+        {
+            f.ActiveControl = c;
+            c.Text = texte;
+            if (!(bool)Part002Tests.Appel(c, "ProcessDialogKey", Keys.Tab))
+                Part002Tests.Appel(f, "ProcessDialogKey", Keys.Tab);
+            Part002Tests.WaitFor(() => f.UseWaitCursor, b => !b);
+            Application.DoEvents();
+        }
+
+        // V3/V5 from the menu entry, keys into the screen: the first debit of the day starts;
+        // two articles, a quantity code (*3), a voucher and a card payment by code (*gc..:35)
+        // are entered; a wrong code and an FT of an unbalanced debit are refused; paid in cash
+        // with change, FT saves the sale (lines, payments, VAT, voucher taken back) and the
+        // receipt with the drawer pulse goes to the printer port.
         [Fact]
-        public void V3_MenuCaisse_OuvreLEcranDeVente()
+        public void V3_V5_Caisse_VenteAuClavierJusquauTicket()
         {
             Demarrer();
             string u = Guid.NewGuid().ToString("N").Substring(0, 6);
-            long gt = No(), tx = No(), m = No(), cm = No(), lt = No(), c = No();
-            string ean = Ean13.CalculEan("33" + new Random().Next(100000000, 999999999).ToString() + "1");
+            long gt = No(), tx = No(), m = No(), cm1 = No(), cm2 = No(), lt = No(), c1 = No(), c2 = No(), cb = No(), bon = No();
+            int vendeur = new Random().Next(1000, 9000);
+            string ean1 = Ean13.CalculEan("33" + new Random().Next(100000000, 999999999).ToString() + "1"), ean2 = Ean13.CalculEan(ean1.Substring(0, 11) + "2"), eanBon = Ean13.CalculEan(ean1.Substring(0, 11) + "3");
+            int flagAvoir = (int)RepCommon.ComportementReglement.ReglAvoirClientEmis | 1;
             TestDb.Exec($@"
-INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), 'e{u}', 'Espèces', 'Espèces', {(int)RepCommon.ComportementReglement.Defaut});
+INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES (nextval('polaris_no'), {vendeur}, 'Morel', 'Jean');
+INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), 'e{u}', 'Espèces', 'Espèces', {(int)RepCommon.ComportementReglement.Defaut}),
+  (nextval('polaris_no'), 'c{u}', 'Carte', 'CB', {(int)RepCommon.ComportementReglement.Carte});
+INSERT INTO reglement (no_reglement, type_reg, libelle, flag) SELECT nextval('polaris_no'), 'av', 'Avoir', {flagAvoir} WHERE NOT EXISTS (SELECT 1 FROM reglement WHERE flag = {flagAvoir} AND quarantaine = 0);
 INSERT INTO groupe_taxe (no_groupe_taxe) VALUES ({gt});
 INSERT INTO taxe (no_taxe, libelle, no_groupe_taxe, ordre) VALUES ({tx}, 'T20', {gt}, 1);
 INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, taux, date_debut) VALUES (nextval('polaris_no'), {tx}, 20, '2000-01-01');
 INSERT INTO modele (no_modele, code_modele, libelle, no_groupe_taxe, quarantaine) VALUES ({m}, 'M{u}', 'jupe', {gt}, 0);
-INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({cm}, {m}, 'bleu', 0);
+INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({cm1}, {m}, 'bleu', 0), ({cm2}, {m}, 'rouge', 0);
 INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES ({lt}, 'T40', 0);
-INSERT INTO code (no_code, code, type) VALUES ({c}, '{ean}', 0);
-INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {cm}, {lt});
-INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {cm}, 25);");
+INSERT INTO code (no_code, code, type) VALUES ({c1}, '{ean1}', 0), ({c2}, '{ean2}', 0), ({cb}, '{eanBon}', {(int)RepCommon.TTypeDeCode.CodeBonClient});
+INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c1}, {cm1}, {lt}), (nextval('polaris_no'), {c2}, {cm2}, {lt});
+INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {cm1}, 30), (nextval('polaris_no'), {cm2}, 25);
+INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_code, no_monnaies, quarantaine) VALUES ({bon}, {(int)TemplateObjet.ParamsControl.TypeParametre.TType_Bon.BonAvoir}, 10, now() + interval '1 month', false, 0, {cb}, 16384, 0);");
+            long magasin = RepEnvironment.Current.NoMagasin;
+            long attendu = Convert.ToInt64(TestDb.Scalar($"SELECT COALESCE(max(n_debit), 0) + 1 FROM ligvte WHERE no_entvte IN (SELECT no_entvte FROM entvte WHERE no_magasin = {magasin} AND date_vte::date = current_date)"));
+            string port = System.IO.Path.GetTempFileName();
+            var avant = ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket;
+            ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = port;
             var messages = new List<string>();
             var t = new Timer { Interval = 100 };
             t.Tick += (s, e) =>
@@ -55,28 +82,50 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                     if (f.GetType().Name.Contains("MessageBox"))
                     {
-                        messages.Add(f.Text + "|" + string.Join("|", f.Controls.Cast<Control>().Select(x => x.Text)));
+                        messages.Add(Convert.ToString(Part002Tests.Champ(f, "msgbox_text")));
                         f.Close();
                     }
             };
             t.Start();
-            var entree = new PluginVentes().Entries.OfType<PluginVentes.CaissePluginEntry>().Single();
             Form fenetre = null;
             try
             {
-                fenetre = entree.Open(null);
-                Assert.True(fenetre is StandardVentesNF525, string.Join(" / ", messages) + " forms: " + string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name)) + " mag " + RepEnvironment.Current?.NoMagasin);
+                fenetre = new PluginVentes().Entries.OfType<PluginVentes.CaissePluginEntry>().Single().Open(null);
                 var w = (IVentesNF525)fenetre;
                 Part002Tests.WaitFor(() => fenetre.Visible, v => v);
-                Assert.True(fenetre.Visible);
-                Assert.NotNull(w.ControlRecherche);
-                Assert.NotNull(w.ListDetvte);
+                Assert.Equal(attendu, w.ValeurNDebit);
+                Tape(fenetre, w.ControlNDebit, attendu.ToString());
+                Tape(fenetre, w.ControlCaissier, vendeur.ToString());
+                Assert.True(w.ControlRecherche.Enabled);
+                foreach (string code in new[] { ean1, "*3", ean2, eanBon, $"*gc{u}:35" })
+                    Tape(fenetre, w.ControlRecherche, code);
+                Assert.Equal(2, w.ListReglement.Items.Count);
+                Tape(fenetre, w.ControlRecherche, "ZZZ999");
+                Assert.Equal(System.Drawing.Color.MistyRose, w.ControlRecherche.BackColor);
+                Tape(fenetre, w.ControlRecherche, "FT");
+                Part002Tests.WaitFor(() => messages.Count, n => n > 0);
+                Assert.Contains("Le débit n'est pas soldé", string.Join(" / ", messages));
+                Tape(fenetre, w.ControlRecherche, $"*ge{u}:80");
+                Tape(fenetre, w.ControlRecherche, "FT");
+                Assert.Equal(attendu + 1, Part002Tests.WaitFor(() => w.ValeurNDebit, n => n == attendu + 1));
             }
             finally
             {
                 t.Stop();
+                ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = avant;
                 if (fenetre != null && !fenetre.IsDisposed) fenetre.Dispose();
             }
+            long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM ligvte l JOIN modreg r USING (no_ligvte) WHERE r.type_reg = 'c{u}'"));
+            Assert.Equal("115|false|1", TestDb.Scalar($"SELECT pvtttc::int || '|' || enattente || '|' || ticket FROM ligvte WHERE no_ligvte = {no}"));
+            Assert.Equal("1x25,3x90", TestDb.Scalar($"SELECT string_agg(qt_vte || 'x' || pvt::int, ',' ORDER BY pvt) FROM detvte WHERE no_ligvte = {no}"));
+            Assert.Equal($"10,35,70|{bon}", TestDb.Scalar($"SELECT string_agg(rg::int::text, ',' ORDER BY rg) || '|' || max(no_bon) FROM modreg WHERE no_ligvte = {no}"));
+            Assert.Equal("1.20|19.17", TestDb.Scalar($"SELECT round(taxe1, 2) || '|' || round(tva, 2) FROM tvavte WHERE no_ligvte = {no}"));
+            Assert.NotNull(TestDb.Scalar($"SELECT date_retour FROM bon WHERE no_bon = {bon}"));
+            string ticket = System.Text.Encoding.GetEncoding(28591).GetString(System.IO.File.ReadAllBytes(port));
+            Assert.StartsWith("\x1Bp", ticket);
+            Assert.Contains("3 x " + ean1, ticket);
+            Assert.Contains("115,00", ticket);
+            Assert.Contains(" 20,00 ", ticket);
         }
     }
 }
