@@ -438,12 +438,14 @@ namespace piu_Ventes
         }
 
         /// <summary>
-        /// Parks the debit: it stays with its sales day, found again by its cashier
+        /// Parks the debit: it is saved parked (ligvte.enattente, through the context of its
+        /// day) and stays with its sales day, found again by its cashier
         /// (MetierJourneeVente.GetMetierDebit) until it is taken up again.
         /// </summary>
         public void Pause()
         {
             if (IsVide()) return;
+            if (MetierJourneeVente?._Contexte != null) Sauvegarde(MetierJourneeVente._Contexte, false);
             _EnAttente = true;
             MetierJourneeVente?.MetAttente(this);
         }

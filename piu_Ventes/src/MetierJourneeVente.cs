@@ -22,7 +22,7 @@ namespace piu_Ventes
         long? _No_SecondeMonnaie;
         string _SecondeSymbole = "";
         string _SecondeNom = "";
-        ContexteMetier _Contexte;
+        internal ContexteMetier _Contexte;
 
         /// <summary>Reads the sales day and its store's currencies.</summary>
         public static MetierJourneeVente LoadFromEntVte(ContexteMetier ContexteMetier, long No_EntVte)

@@ -115,6 +115,8 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 sauve.Sauvegarde(c, false);
                 Assert.Equal(2, j.GetNombreDebitsEnAttente(c));
                 j.RepriseDebit(c, local);
+                local.AddReglement(j.GetReglement(mag.Especes), 30m);
+                local.Sauvegarde(c, true);
                 var repris = j.LoadDebit(c, sauve.GetLigVteNoLigVte().Value);
                 repris.AddReglement(j.GetReglement(mag.Especes), 30m);
                 repris.Sauvegarde(c, true);

@@ -102,9 +102,9 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
             Assert.Equal("T20|10.00", TestDb.Scalar($"SELECT code_tva || '|' || round(tva, 2) FROM tvavte WHERE no_ligvte = {no}"));
         }
 
-        // V4: a debit parked by its cashier is found again by that cashier (not by another); a
-        // debit saved parked is taken up again, completed and finished; the next debit of the
-        // day is numbered after it.
+        // V4: a debit parked by its cashier is found again by that cashier (not by another); it
+        // is saved parked (found after a restart), taken up again, completed and finished; the
+        // next debit of the day is numbered after it.
         [Fact]
         public void V4_MiseEnAttente_Reprise()
         {
@@ -119,7 +119,6 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 Assert.Same(d, j.GetMetierDebit(mag.No_Vendeur, out int cpt));
                 Assert.Equal(1, cpt);
 
-                d.Sauvegarde(c, false);
                 long no = d.GetLigVteNoLigVte().Value;
                 Assert.Equal(true, TestDb.Scalar($"SELECT enattente FROM ligvte WHERE no_ligvte = {no}"));
 
