@@ -250,6 +250,20 @@ namespace Polaris.Tests
             }
         }
 
+        /// <summary>
+        /// A receipt printer that does not answer (a network port nobody listens on): the print
+        /// fails and the failure is in the NF525 trail as event 150.
+        /// </summary>
+        [Fact]
+        public void Ticket_ImprimanteEnPanne_Audit150()
+        {
+            long no = Vente(30);
+            RepGestionBase.PisteAuditNF525.Brancher(TestDb.Pool);
+            using (var ctx = Contexte())
+                Assert.ThrowsAny<Exception>(() => new PortImprimante("tcp://127.0.0.1:18169").PrintTicket(ctx, MetierDebit.LoadFromLigVte(ctx, no), false, "", "", false));
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM audit_nf525 WHERE code = 150 AND descriptif LIKE '%{RepGestionBase.Signature.FormatNF525DocumentNoInterne(no)}%127.0.0.1:18169%'")));
+        }
+
         /// <summary>A sale of these tests (keys n0+...): store, day at till 3, cashier, one line paid in cash.</summary>
         static long Vente(int n0)
         {
