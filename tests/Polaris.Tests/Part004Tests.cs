@@ -112,8 +112,16 @@ namespace Polaris.Tests
             Assert.Equal("21", ParamVente.OptionVente.No_Caissier);
 
             GestionParametres.Enregistrer(env, new Dictionary<string, object> { { "ParamsCassierMagasin", false } });
-            Assert.True(ParamVente.OptionVente.AutoCaissier);
-            Assert.Equal("22", ParamVente.OptionVente.No_Caissier);
+            try
+            {
+                Assert.True(ParamVente.OptionVente.AutoCaissier);
+                Assert.Equal("22", ParamVente.OptionVente.No_Caissier);
+            }
+            finally
+            {
+                // The profile cashier is kept in params_global: the other sale-screen tests ask for a cashier.
+                GestionParametres.Enregistrer(env, new Dictionary<string, object> { { "ParamsCassierProfil", false } });
+            }
         }
     }
 }
