@@ -32,8 +32,10 @@ namespace Polaris.Tests
         static long K(int n) => 9140000000L + n * 16384L;
         static readonly object _Sync = new object();
         static bool _Fait;
+        /// <summary>The codes of the two stores: three digits (the terminal's format), free in the base when the class starts.</summary>
+        static string C1, C2;
 
-        /// <summary>The program's start (connection, user, plug-ins, parameters); two stores (941, 942).</summary>
+        /// <summary>The program's start (connection, user, plug-ins, parameters); two stores (C1, C2).</summary>
         static void Demarrer()
         {
             lock (_Sync)
@@ -44,7 +46,9 @@ namespace Polaris.Tests
                 Demarrage.ChargerPlugins(r, delegate (string nom) { });
                 EnvironnementProgramme.Preparer(Demarrage.Pool);
                 if (_Fait) return;
-                TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({K(1)}, 941, 'Terminal Lille'), ({K(2)}, 942, 'Terminal Arras')");
+                string[] codes = Convert.ToString(TestDb.Scalar("SELECT string_agg(c::text, ',') FROM (SELECT c FROM generate_series(941, 999) c WHERE NOT EXISTS (SELECT 1 FROM magasin WHERE code_magasin = c) ORDER BY c LIMIT 2) x")).Split(',');
+                C1 = codes[0]; C2 = codes[1];
+                TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({K(1)}, {C1}, 'Terminal Lille'), ({K(2)}, {C2}, 'Terminal Arras')");
                 _Fait = true;
             }
         }
@@ -164,7 +168,7 @@ namespace Polaris.Tests
         {
             Demarrer();
             string lien;
-            var p = Terminal(new[] { "INV2", "13/12/2031", "FRS1", "941", "3012345000017q4", "3012345000024q1" }, out lien);
+            var p = Terminal(new[] { "INV2", "13/12/2031", "FRS1", C1, "3012345000017q4", "3012345000024q1" }, out lien);
             try
             {
                 var journal = new List<string>();
@@ -192,7 +196,7 @@ namespace Polaris.Tests
         {
             Demarrer();
             string lien;
-            var p = Terminal(new[] { "TRA2", "13/12/2031", "", "", "-", "d941c942", "3012345000017q2" }, out lien);
+            var p = Terminal(new[] { "TRA2", "13/12/2031", "", "", "-", $"d{C1}c{C2}", "3012345000017q2" }, out lien);
             try
             {
                 using (var ctx = Contexte(lien))
@@ -219,8 +223,8 @@ namespace Polaris.Tests
             Demarrer();
             var attendus = new[]
             {
-                Tuple.Create(new[] { "LIV1", "13/12/2031", "FRS2", "942", "-", "3012345000024q6" }, "entrecbar", "reccode", K(2), "3012345000024=6"),
-                Tuple.Create(new[] { "RF1", "13/12/2031", "FRS2", "941", "-", "3012345000017q3" }, "entmvtbar", "mvtcode", K(1), "3012345000017=3"),
+                Tuple.Create(new[] { "LIV1", "13/12/2031", "FRS2", C2, "-", "3012345000024q6" }, "entrecbar", "reccode", K(2), "3012345000024=6"),
+                Tuple.Create(new[] { "RF1", "13/12/2031", "FRS2", C1, "-", "3012345000017q3" }, "entmvtbar", "mvtcode", K(1), "3012345000017=3"),
             };
             int type = 2;
             foreach (var a in attendus)
@@ -250,7 +254,7 @@ namespace Polaris.Tests
             Demarrer();
             string lien;
             long avant = Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM entinvbar"));
-            var p = Terminal(new[] { "INV1", "13/12/2031", "FRS1", "941", "3012345000017q1" }, out lien);
+            var p = Terminal(new[] { "INV1", "13/12/2031", "FRS1", C1, "3012345000017q1" }, out lien);
             try
             {
                 using (var ctx = Contexte(lien))
