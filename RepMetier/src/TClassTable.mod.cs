@@ -55,7 +55,8 @@ namespace RepMetier
 
         /// <summary>
         /// The linked row of table Nom is replaced by Ligne, written with this row (inserted when
-        /// new, its changes written otherwise; this row takes its key).
+        /// new, its changes written otherwise; this row takes its key). A new Ligne given the key
+        /// of a row of the base is that row: linked, not inserted again.
         /// </summary>
         public void SetTableWrite(string Nom, TClassTable Ligne)
         {
@@ -82,6 +83,7 @@ namespace RepMetier
             else _Liees.Add(Ligne);
             string cle = Ligne._Comportement.NomNo_Interne;
             object no = Ligne[cle];
+            if (Ligne.IsCreation && no != null) Ligne.SetNotCreation(Convert.ToInt64(no));
             if (!Ligne.IsCreation && no != null) this[cle] = no;
             else if (Ligne.IsCreation && no == null) this[cle] = null;
         }

@@ -222,17 +222,20 @@ INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, pa, pa_hc, pv, pvht) VALUE
         }
 
         // N35: a bundle of three of a colour is made in a plan: a bundle model coded after the
-        // colour's model ("...x3") with its own colour is created, the bundle keeps its quantity,
+        // colour's model ("...x3") with its own colour, linked to the colour's collection and
+        // season (existing rows, kept as they are), is created, the bundle keeps its quantity,
         // its component and one size row a size of the grid; a quantity of one makes no bundle.
         [Fact]
         public void N35_Lot_DeTroisCreeAvecSonModele()
         {
-            long grille = No(), modele = No(), critmod = No(), t1 = No(), t2 = No(), no;
+            long grille = No(), modele = No(), critmod = No(), t1 = No(), t2 = No(), col = No(), no;
             TestDb.Exec($@"
 INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'g{grille}');
 INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({t1}, {grille}, 'S', 0), ({t2}, {grille}, 'M', 1);
 INSERT INTO modele (no_modele, code_modele, libelle, no_grille_taille) VALUES ({modele}, 'LP{modele}', 'Chaussette', {grille});
-INSERT INTO critmod (no_critmod, no_modele) VALUES ({critmod}, {modele});
+INSERT INTO saison (no_saison, libelle) VALUES ({col}, 'ete');
+INSERT INTO collection (no_collection, libelle, no_saison) VALUES ({col}, 'ete {col}', {col});
+INSERT INTO critmod (no_critmod, no_modele, no_collection, no_saison) VALUES ({critmod}, {modele}, {col}, {col});
 INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({critmod + 1}, {critmod}, {t1}), ({critmod + 2}, {critmod}, {t2});
 INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispotaille, pa, pva, stock) VALUES
   ({No()}, {critmod}, 16384, {t1}, {critmod + 1}, 2, 5, 9), ({No()}, {critmod}, 16384, {t2}, {critmod + 2}, 2, 5, 6);");
@@ -253,6 +256,8 @@ INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispot
             object nolot = TestDb.Scalar($"SELECT no_lot FROM lot WHERE no_lotplan = {no}");
             Assert.Equal(3L, Convert.ToInt64(TestDb.Scalar($"SELECT qte FROM lot WHERE no_lot = {nolot}")));
             Assert.Equal(Convert.ToInt64(modeleLot), Convert.ToInt64(TestDb.Scalar($"SELECT c.no_modele FROM lot JOIN critmod AS c USING(no_critmod) WHERE no_lot = {nolot}")));
+            Assert.Equal($"{col} {col} ete {col} ete", TestDb.Scalar($@"SELECT c.no_collection || ' ' || c.no_saison || ' ' || o.libelle || ' ' || s.libelle
+ FROM lot JOIN critmod AS c USING(no_critmod) JOIN collection AS o USING(no_collection) JOIN saison AS s ON s.no_saison = c.no_saison WHERE no_lot = {nolot}"));
             Assert.Equal(critmod, Convert.ToInt64(TestDb.Scalar($"SELECT no_critmod FROM lotcomposant WHERE no_lot = {nolot}")));
             Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM lottaille WHERE no_lot = {nolot}")));
         }
