@@ -97,13 +97,15 @@ namespace Polaris.Tests
             }
         }
 
-        // N38: a preparation table of colours is saved with its colours, under the user's
-        // profile (audit user read from the profile cache), and tagged from the date.
+        // N38: a preparation table of colours is saved from the program's environment with its
+        // colours, under the user's profile (audit user read from the session's profile cache),
+        // and tagged from the date.
         [Fact]
         public void N38_TablePreparation_SauveeAvecSesCouleursEtSonTag()
         {
             long fournisseur = NouveauNo(), c1 = NouveauNo(), c2 = NouveauNo();
-            using (var ctx = Contexte())
+            Part002Tests.Demarrer();
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), RepEnvironment.Current))
             {
                 string tag = new MetierTablePrepare().Sauvegarde(ctx, "prep_h7", 3, "Transporteur A", fournisseur, new[] { c1, c2 });
                 Assert.Matches(@"^[A-Z]{3}-\d{4}-\d{2}$", tag);

@@ -66,7 +66,7 @@ namespace Polaris.Parametres
             foreach (string orpheline in new List<string>(set.CategoriesOrphelines()))
                 set.AddCategory(new ParamCategory("", orpheline, orpheline, ""));
             Set = set;
-            Valeurs = new ParamsValues(set) { No_Profil = NoProfil, Username = Username ?? "", No_Magasin = NoMagasin.ToString() };
+            Valeurs = new ParamsValues(set) { No_Profil = NoProfil, Username = Username ?? "", No_Magasin = NoMagasin.ToString(), SystemCache = new TemplateObjet.SystemCaches.SystemCache(Environnement.Pool) };
             Environnement.UserParams = Valeurs;
             Recharger(Environnement);
             return Valeurs;
