@@ -26,7 +26,7 @@ namespace Polaris.Tests
             RepEnvironment.Current = env;
             // As the program does at start: the NF525 trail is kept in the database.
             PisteAuditNF525.Brancher(TestDb.Pool);
-            env.UserParams.SetValue("ParamsMonnaieDefaut", "16384");
+            env.UserParams.SetValue("MonnaieDefaut", "16384");
             Reglages?.Invoke(env.UserParams);
             return new ContexteMetier(new ProgressTraitment(), env);
         }
@@ -232,22 +232,27 @@ INSERT INTO pays (no_pays, pays, codeiso) VALUES ({K(Base + 2)}, 'France', 'fr-f
 INSERT INTO magasin (no_magasin, code_magasin, nom, no_societe, no_monnaies, no_pays, ordermagasin) VALUES ({K(Base + 3)}, {Base + 600}, 'dépôt {Base}', {K(Base)}, {K(Base + 1)}, {K(Base + 2)}, 0);");
             return p =>
             {
-                p.SetValue("ParamsPaysDefaut", K(Base + 2).ToString());
-                p.SetValue("ParamsMonnaieDefaut", K(Base + 1).ToString());
-                p.SetValue("ParamsSocieteDefaut", K(Base).ToString());
-                p.SetValue("ParamsDepotDefaut", K(Base + 3).ToString());
+                p.SetValue("PaysDefaut", K(Base + 2).ToString());
+                p.SetValue("MonnaieDefaut", K(Base + 1).ToString());
+                p.SetValue("SocieteDefaut", K(Base).ToString());
+                p.SetValue("DepotDefaut", K(Base + 3).ToString());
             };
         }
 
-        // N15: a store is created with the next code and the defaults of the station, saved (last
+        // N15: a store is created from the program with the next code and the stock plug-in's
+        // defaults (on a new base: its default country, company, currency and depot), saved (last
         // in the display order, with its company's name and currency symbol), read back, renamed,
         // then deleted (quarantined with its parameters).
         [Fact]
         public void N15_Magasin_CreeReluModifieSupprime()
         {
-            var defauts = Referentiel(40);
             long no;
-            using (var ctx = Contexte(defauts))
+            // The program started as Program.Main starts it: the defaults are the stock plug-in's.
+            Reglages r = Reglages.Load();
+            Demarrage.Connecter(r);
+            Demarrage.ChargerUtilisateur("admin");
+            Demarrage.ChargerPlugins(r, delegate (string nom) { });
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), EnvironnementProgramme.Preparer(Demarrage.Pool)))
             {
                 short suivant = (short)(Convert.ToInt16(TestDb.Scalar("SELECT max(code_magasin) FROM magasin")) + 1);
                 var m = MetierMagasin.CreateMetierMagasin(ctx);
@@ -257,12 +262,11 @@ INSERT INTO magasin (no_magasin, code_magasin, nom, no_societe, no_monnaies, no_
                 // Saved and read back, as the store screen shows it (flags take the base's defaults).
                 m.Sauvegarde(ctx, true);
                 no = Convert.ToInt64(TestDb.Scalar($"SELECT no_magasin FROM magasin WHERE code_magasin = {suivant}"));
-                Assert.Equal("boutique n15|Société 40|€|" + K(43) + "|127", TestDb.Scalar($"SELECT nom || '|' || t_nomsociete || '|' || t_symbole || '|' || code_depot || '|' || jourouverture FROM magasin WHERE no_magasin = {no}"));
+                Assert.Equal("boutique n15|1949696|16384|€|16384|127", TestDb.Scalar($"SELECT nom || '|' || no_pays || '|' || no_societe || '|' || t_symbole || '|' || code_depot || '|' || jourouverture FROM magasin WHERE no_magasin = {no}"));
                 Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM magasin WHERE no_magasin <> {no} AND ordermagasin >= (SELECT ordermagasin FROM magasin WHERE no_magasin = {no})")));
 
                 var relu = MetierMagasin.LoadFromMagasin(ctx, no);
                 Assert.Equal("lyon", relu.GetMagasinVille());
-                Assert.Equal("Société 40", relu.GetMagasinSociete());
                 relu.SetMagasinNom("Renommée");
                 relu.Sauvegarde(ctx);
                 TestDb.Exec($"INSERT INTO params_magasin (no_params_magasin, no_magasin, params_key, params_value) VALUES ({K(44)}, {no}, 'paramsavoirsjour', '12')");

@@ -29,7 +29,6 @@ namespace Polaris.Tests
             new norteRo.PluginGestionStock().SetParamsList(set);
             new mellaNia.PlugInfos().SetParamsList(set);
             var valeurs = new ParamsValues(set);
-            valeurs.SetStored(new Dictionary<string, string> { { "ParamsPaysDefaut", "1949696" } });
             var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0 };
             RepEnvironment.Current = env;
             // The mailing lists the customer files name (courier, e-mail, SMS, phone).

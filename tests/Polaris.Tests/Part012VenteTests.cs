@@ -217,7 +217,7 @@ INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({f}, 'Caisses {u}');");
             var env = Programme();
             long pays = No(), type = No();
             TestDb.Exec($"INSERT INTO pays (no_pays, pays) VALUES ({pays}, 'France'); INSERT INTO typecarte (no_typecarte, libelle) VALUES ({type}, 'Fidélité');");
-            ((ParamsValues)env.UserParams).SetValue("ParamsPaysDefaut", pays.ToString());
+            ((ParamsValues)env.UserParams).SetValue("PaysDefaut", pays.ToString());
             ((ParamsValues)env.UserParams).SetValue("CarteDefaut", type.ToString());
             var d = new Donnees();
             string code = "8" + new Random().Next(10000000, 99999999), nom = "NOUVEAU" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();

@@ -63,10 +63,10 @@ namespace TemplateObjet.ParamsControl
         public bool ForceEtiquette => _Params.GetBool("ParamForceEtiquette");
         public int TailleDefaut => Valeur("ParamsTailleDefaut", 60);
         public string CollectionDefaut => S("CollectionDefaut");
-        public string MonnaieDefaut => S("ParamsMonnaieDefaut");
-        public string PaysDefaut => S("ParamsPaysDefaut");
-        public string SocieteDefaut => S("ParamsSocieteDefaut");
-        public string DepotDefaut => S("ParamsDepotDefaut");
+        public string MonnaieDefaut => S("MonnaieDefaut");
+        public string PaysDefaut => S("PaysDefaut");
+        public string SocieteDefaut => S("SocieteDefaut");
+        public string DepotDefaut => S("DepotDefaut");
         public int JourDebutSemaine => Valeur("JourDebutSemaine", 1);
         public bool AutoCollection => _Params.GetBool("AutoCollection");
 
