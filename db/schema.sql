@@ -1421,7 +1421,7 @@ ALTER TABLE invcritmod ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS invnewarticle (no_invnewarticle bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE invnewarticle ADD COLUMN IF NOT EXISTS decote numeric DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_invent bigint,
+  ADD COLUMN IF NOT EXISTS no_article bigint,
   ADD COLUMN IF NOT EXISTS no_invmagasin bigint, ADD COLUMN IF NOT EXISTS pamp numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS qsb integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qsi integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS qsr integer DEFAULT 0, ADD COLUMN IF NOT EXISTS qtransit integer DEFAULT 0,

@@ -81,13 +81,15 @@ namespace RepMetier
             if (Nos.Count == 0) return;
             var schema = InfoColonnes.Get(ContexteMetier.SqlConnection, ContexteMetier.SqlTransaction);
             string pk = schema.ClePrimaire(Table) ?? "no_" + Table;
-            // The rows of the same document: tables of the same family (same first three letters,
-            // mvtent -> mvtmagasin -> mvtlig -> mvtdet) that carry the key.
-            string famille = Table.Length >= 3 ? Table.Substring(0, 3) : Table;
+            // The rows of the same document: tables that carry the key, of the same family (same
+            // first three letters, mvtent -> mvtmagasin -> mvtlig -> mvtdet; the header, line and
+            // detail tables of a kind, entcde -> ligcde -> detcde). Other tables carrying the key
+            // are other documents (a reception's entmvt.no_entcde, its ligmvt.no_ligcde).
+            string famille = Famille(Table);
             if (Niveau < 3)
                 foreach (var t in schema.ClesPrimaires.Keys.ToList())
                 {
-                    if (t == Table || !t.StartsWith(famille) || !schema.ExisteColonne(t, pk) || schema.ClePrimaire(t) == pk) continue;
+                    if (t == Table || Famille(t) != famille || !schema.ExisteColonne(t, pk) || schema.ClePrimaire(t) == pk) continue;
                     var filles = new List<long>();
                     foreach (var bloc in Blocs(Nos, 1000))
                         filles.AddRange(ContexteMetier.SqlList<long>("SELECT " + schema.ClePrimaire(t) + " FROM " + t + " WHERE " + pk + " IN (" + string.Join(",", bloc) + ")"));
@@ -98,6 +100,9 @@ namespace RepMetier
                 ins.Add(new InstructionDeleteMasse(Table, string.Join(",", bloc), pk + " IN ({0})"));
             ContexteMetier.SendToReplicateur(ins);
         }
+
+        static string Famille(string Table) => Table.Length > 3 && new[] { "ent", "lig", "det" }.Contains(Table.Substring(0, 3)) ? "*" + Table.Substring(3)
+            : Table.Length >= 3 ? Table.Substring(0, 3) : Table;
 
         static IEnumerable<List<long>> Blocs(List<long> Nos, int Taille)
         {

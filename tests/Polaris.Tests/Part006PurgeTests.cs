@@ -54,7 +54,7 @@ UPDATE magasin SET code_magasin = mx.m + x.n FROM x, mx WHERE x.no_magasin = mag
         }
 
         // N11: a daemon pass purges the rows quarantined more than a month ago (an order with its
-        // lines, a bare movement), leaves the recent ones, the live ones and the invoiced
+        // lines and their sizes, a count with its stores and lines, a bare movement), leaves the recent ones, the live ones and the invoiced
         // movement; it quarantines the barcode batches older than three months (kept for a month
         // more) and deletes those quarantined earlier with their codes; the discount vouchers
         // expired for a year and never returned go.
@@ -63,12 +63,16 @@ UPDATE magasin SET code_magasin = mx.m + x.n FROM x, mx WHERE x.no_magasin = mag
         {
             var env = Programme();
             long ech1 = No(), ech2 = No(), ech3 = No(), cde = No(), lig = No(), mvt1 = No(), mvt2 = No(), mag2 = No(),
-                bar1 = No(), bar2 = No(), code2 = No(), bon1 = No(), bon2 = No();
+                bar1 = No(), bar2 = No(), code2 = No(), bon1 = No(), bon2 = No(), det = No(), inv = No(), invmag = No();
             TestDb.Exec($@"
 INSERT INTO entech (no_entech, quarantaine, t_lastmodif) VALUES ({ech1}, 1, now() - interval '40 days'),
   ({ech2}, 1, now() - interval '10 days'), ({ech3}, 0, now() - interval '400 days');
 INSERT INTO entcde (no_entcde, quarantaine, t_lastmodif) VALUES ({cde}, 1, now() - interval '40 days');
 INSERT INTO ligcde (no_ligcde, no_entcde, quarantaine) VALUES ({lig}, {cde}, 0);
+INSERT INTO detcde (no_detcde, no_ligcde) VALUES ({det}, {lig});
+INSERT INTO invent (no_invent, quarantaine, t_lastmodif) VALUES ({inv}, 1, now() - interval '40 days');
+INSERT INTO invmagasin (no_invmagasin, no_invent) VALUES ({invmag}, {inv});
+INSERT INTO invnewarticle (no_article, no_invmagasin) VALUES ({No()}, {invmag});
 INSERT INTO mvtent (no_mvtent, quarantaine, t_lastmodif) VALUES ({mvt1}, 1, now() - interval '40 days'), ({mvt2}, 1, now() - interval '40 days');
 INSERT INTO mvtmagasin (no_mvtmagasin, no_mvtent) VALUES ({mag2}, {mvt2});
 INSERT INTO mvtmagasinfacture (no_mvtmagasinfacture, no_mvtmagasin) VALUES ({No()}, {mag2});
@@ -86,6 +90,9 @@ INSERT INTO bon (no_bon, type_bon, date_validite, date_retour) VALUES ({bon1}, 1
             Assert.True(Existe("entech", ech3));
             Assert.False(Existe("entcde", cde));
             Assert.False(Existe("ligcde", lig));
+            Assert.False(Existe("detcde", det));
+            Assert.False(Existe("invent", inv));
+            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM invnewarticle WHERE no_invmagasin = {invmag}")));
             Assert.False(Existe("mvtent", mvt1));
             Assert.True(Existe("mvtent", mvt2));
             Assert.True(Existe("mvtmagasin", mag2));
