@@ -176,10 +176,13 @@ namespace RepMetier
 
     public partial class TClassTables
     {
-        /// <summary>Orders the rows of the list.</summary>
+        /// <summary>Orders the rows of the list. The rows stay in the list while they are compared
+        /// (a comparer may look a row up in it: MetierMvt's by magic number).</summary>
         public void Sort(IComparer<TClassTable> Comparer)
         {
-            _Lignes.Sort(Comparer);
+            var triees = _Lignes.OrderBy(l => l, Comparer).ToList();
+            _Lignes.Clear();
+            _Lignes.AddRange(triees);
         }
     }
 }

@@ -136,22 +136,28 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
             return a;
         }
 
-        // N2: store 0 is below its alert level in both sizes (S: 0 of 3, M: 0 of 2); store 1 has
-        // 5 of S over an alert level of 1 and no M. The task sends the 3 S from store 1 to store
-        // 0, and orders the 2 M that no store can give from the brand's supplier.
+        // N2: stores 0 and 1 receive, below their alert levels (S: 0 of 3 and 0 of 2, M: 0 of 2
+        // and 0 of 1); store 2 has 5 of S over an alert level of 1 and no M. The task sends 3 S
+        // to store 0 and the 1 S left over the level to store 1, and orders what no store can
+        // give from the brand's supplier (1 S for store 1, the M of both). Run again, it finds
+        // what the first run made incoming (transfers, orders) and sends or orders nothing more.
         [Fact]
         public void N2_Reappro_TransfertEtCommande()
         {
-            var j = new Jeu(2, 1, (0, 3), (0, 2), (5, 1), (0, 0));
+            var j = new Jeu(3, 1, (0, 3), (0, 2), (0, 2), (0, 1), (5, 1), (0, 0));
             var env = Programme(j.Collection);
-            var r = Lancer(env, Arguments(j.Mag(0, true, false), j.Mag(1, false, true)));
+            var args = Arguments(j.Mag(0, true, false, 1), j.Mag(1, true, false, 2), j.Mag(2, false, true));
+            var r = Lancer(env, args);
 
             Assert.True(r.code == 0, r.sortie + r.message);
             Assert.False(r.erreur, r.message);
-            Assert.Equal(3L, j.Transfere(1, 0, j.S));
-            Assert.Equal(0L, j.Transfere(1, 0, j.M));
+            Assert.Equal(3L, j.Transfere(2, 0, j.S));
+            Assert.Equal(1L, j.Transfere(2, 1, j.S));
+            Assert.Equal(0L, j.Transfere(2, 0, j.M));
             Assert.Equal(2L, j.Commande(0, j.Fourns[0], j.M));
             Assert.Equal(0L, j.Commande(0, j.Fourns[0], j.S));
+            Assert.Equal(1L, j.Commande(1, j.Fourns[0], j.S));
+            Assert.Equal(1L, j.Commande(1, j.Fourns[0], j.M));
             Assert.Equal((long)RepCommon.TypeCde.CdeReappro, Long($"SELECT flag_type FROM entcde WHERE no_magasin = {j.Mags[0]}"));
             Assert.Contains("le bon de transfert", r.message);
             Assert.Contains("le bon de commande", r.message);
