@@ -2404,3 +2404,142 @@ ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS mtresttc numeric(15,4) NOT NUL
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS mtresht numeric(15,4) NOT NULL DEFAULT 0;
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS ent_associationinterneformulaire text NOT NULL DEFAULT '';
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS reprise boolean NOT NULL DEFAULT false;
+
+-- h19: the stock counters of article, kept by the base with the meaning the SQL of
+-- MetierModele.CalCulVieProduit gives them. Flows move with the validated rows written (a row
+-- deleted is history purged: the stock keeps what it did): qlv and stock by the quantities
+-- delivered of validated receptions (entmvt maj 2, flag_type <= 255, detmvt.qt_liv); qrc (+stock)
+-- by transfers received, qrd (-stock) by transfers sent, qvt (-stock) by sales through a movement
+-- (mvtmagasin maj 2, typeent 128, 64, 192, mvtdet.qt_mvt); qvt (-stock) by the finished sale lines
+-- of a day whose stock is not fixed (detvte, linked to the store's article by its barcode, maj 2
+-- once applied). The outstanding quantities are those of the rows at each change of an article:
+-- qtrarep transfers to receive here (typeent 128, maj 1), qtraem sent from here and not received,
+-- qcim internal orders here (typeent 32, maj 2), qcip asked of here, cde supplier orders (entcde
+-- maj 2, qt_cde - qt_liv - qt_ann).
+CREATE OR REPLACE FUNCTION article_flux(p_article bigint, p_stock integer, p_qlv integer, p_qrc integer, p_qrd integer, p_qvt integer) RETURNS void LANGUAGE sql AS $$
+  UPDATE article SET stock = COALESCE(stock, 0) + p_stock, qlv = COALESCE(qlv, 0) + p_qlv, qrc = COALESCE(qrc, 0) + p_qrc,
+    qrd = COALESCE(qrd, 0) + p_qrd, qvt = COALESCE(qvt, 0) + p_qvt WHERE no_article = p_article $$;
+-- The articles of the colour and size of p_article in the stores given are read again (their
+-- outstanding quantities recomputed by article_encours).
+CREATE OR REPLACE FUNCTION article_touche(p_article bigint, p_magasins bigint[]) RETURNS void LANGUAGE sql AS $$
+  UPDATE article AS a SET cde = a.cde FROM article AS x
+  WHERE x.no_article = p_article AND a.no_critmod = x.no_critmod AND a.no_libtaille = x.no_libtaille AND a.no_magasin = ANY(p_magasins) $$;
+CREATE OR REPLACE FUNCTION article_encours() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT COALESCE(sum(d.qt_cde - d.qt_a - d.qt_mvtcde) FILTER (WHERE e.typeent = 128 AND e.maj = 1 AND e.no_magasin = NEW.no_magasin AND d.no_article = NEW.no_article), 0),
+         COALESCE(sum(d.qt_cde - d.qt_a - d.qt_mvtcde) FILTER (WHERE e.typeent = 128 AND e.maj = 1 AND e.no_magasinlien = NEW.no_magasin), 0),
+         COALESCE(sum(d.qt_cde - d.qt_a - d.qt_mvtcde) FILTER (WHERE e.typeent = 32 AND e.maj = 2 AND e.no_magasin = NEW.no_magasin AND d.no_article = NEW.no_article), 0),
+         COALESCE(sum(d.qt_cde - d.qt_a - d.qt_mvtcde) FILTER (WHERE e.typeent = 32 AND e.maj = 2 AND e.no_magasinlien = NEW.no_magasin), 0)
+    INTO NEW.qtrarep, NEW.qtraem, NEW.qcim, NEW.qcip
+    FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS e USING(no_mvtmagasin) JOIN article AS aa ON aa.no_article = d.no_article
+    WHERE aa.no_critmod = NEW.no_critmod AND aa.no_libtaille = NEW.no_libtaille AND d.qt_cde - d.qt_a - d.qt_mvtcde > 0;
+  NEW.cde := COALESCE((SELECT sum(d.qt_cde - d.qt_liv - d.qt_ann) FROM detcde AS d JOIN ligcde AS l USING(no_ligcde) JOIN entcde AS e USING(no_entcde)
+    WHERE d.no_article = NEW.no_article AND e.no_magasin = NEW.no_magasin AND e.maj = 2), 0);
+  RETURN NEW;
+END $$;
+DROP TRIGGER IF EXISTS article_encours ON article;
+CREATE TRIGGER article_encours BEFORE UPDATE ON article FOR EACH ROW EXECUTE FUNCTION article_encours();
+-- Receptions.
+CREATE OR REPLACE FUNCTION detmvt_stock() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  IF TG_OP = 'UPDATE' AND EXISTS (SELECT 1 FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = OLD.no_ligmvt AND e.maj = 2 AND e.flag_type <= 255) THEN
+    PERFORM article_flux(OLD.no_article, -OLD.qt_liv, -OLD.qt_liv, 0, 0, 0);
+  END IF;
+  IF EXISTS (SELECT 1 FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = NEW.no_ligmvt AND e.maj = 2 AND e.flag_type <= 255) THEN
+    PERFORM article_flux(NEW.no_article, NEW.qt_liv, NEW.qt_liv, 0, 0, 0);
+  END IF;
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS detmvt_stock ON detmvt;
+CREATE TRIGGER detmvt_stock AFTER INSERT OR UPDATE OF qt_liv, no_article, no_ligmvt ON detmvt FOR EACH ROW EXECUTE FUNCTION detmvt_stock();
+CREATE OR REPLACE FUNCTION entmvt_stock() RETURNS trigger LANGUAGE plpgsql AS $$
+DECLARE s integer := (CASE WHEN NEW.maj = 2 AND NEW.flag_type <= 255 THEN 1 ELSE 0 END) - (CASE WHEN OLD.maj = 2 AND OLD.flag_type <= 255 THEN 1 ELSE 0 END);
+BEGIN
+  IF s <> 0 THEN
+    PERFORM article_flux(d.no_article, s * d.qt_liv, s * d.qt_liv, 0, 0, 0) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = NEW.no_entmvt;
+  END IF;
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS entmvt_stock ON entmvt;
+CREATE TRIGGER entmvt_stock AFTER UPDATE OF maj, flag_type ON entmvt FOR EACH ROW EXECUTE FUNCTION entmvt_stock();
+-- Store movements: the flows of a validated row (s = 1 applied, -1 taken back), then the
+-- outstanding quantities of the colour and size in both stores.
+CREATE OR REPLACE FUNCTION mvtdet_flux(p_article bigint, p_qte integer, p_typeent integer, p_maj integer, s integer) RETURNS void LANGUAGE sql AS $$
+  SELECT article_flux(p_article, s * CASE p_typeent WHEN 128 THEN p_qte ELSE -p_qte END, 0,
+    CASE p_typeent WHEN 128 THEN s * p_qte ELSE 0 END, CASE p_typeent WHEN 64 THEN s * p_qte ELSE 0 END, CASE p_typeent WHEN 192 THEN s * p_qte ELSE 0 END)
+  WHERE p_maj = 2 AND p_typeent IN (64, 128, 192) $$;
+CREATE OR REPLACE FUNCTION mvtdet_stock() RETURNS trigger LANGUAGE plpgsql AS $$
+DECLARE e record;
+BEGIN
+  IF TG_OP = 'UPDATE' THEN
+    SELECT m.typeent, m.maj INTO e FROM mvtlig l JOIN mvtmagasin m USING(no_mvtmagasin) WHERE l.no_mvtlig = OLD.no_mvtlig;
+    PERFORM mvtdet_flux(OLD.no_article, OLD.qt_mvt, e.typeent, e.maj, -1);
+  END IF;
+  IF TG_OP <> 'DELETE' THEN
+    SELECT m.typeent, m.maj, m.no_magasin, m.no_magasinlien INTO e FROM mvtlig l JOIN mvtmagasin m USING(no_mvtmagasin) WHERE l.no_mvtlig = NEW.no_mvtlig;
+    PERFORM mvtdet_flux(NEW.no_article, NEW.qt_mvt, e.typeent, e.maj, 1);
+    PERFORM article_touche(NEW.no_article, ARRAY[e.no_magasin, e.no_magasinlien]);
+  ELSE
+    SELECT m.no_magasin, m.no_magasinlien INTO e FROM mvtlig l JOIN mvtmagasin m USING(no_mvtmagasin) WHERE l.no_mvtlig = OLD.no_mvtlig;
+    PERFORM article_touche(OLD.no_article, ARRAY[e.no_magasin, e.no_magasinlien]);
+  END IF;
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS mvtdet_stock ON mvtdet;
+CREATE TRIGGER mvtdet_stock AFTER INSERT OR DELETE OR UPDATE OF qt_mvt, qt_cde, qt_a, qt_mvtcde, no_article, no_mvtlig ON mvtdet FOR EACH ROW EXECUTE FUNCTION mvtdet_stock();
+CREATE OR REPLACE FUNCTION mvtmagasin_stock() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  PERFORM mvtdet_flux(d.no_article, d.qt_mvt, OLD.typeent, OLD.maj, -1), mvtdet_flux(d.no_article, d.qt_mvt, NEW.typeent, NEW.maj, 1),
+    article_touche(d.no_article, ARRAY[NEW.no_magasin, NEW.no_magasinlien, OLD.no_magasinlien])
+    FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) WHERE l.no_mvtmagasin = NEW.no_mvtmagasin;
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS mvtmagasin_stock ON mvtmagasin;
+CREATE TRIGGER mvtmagasin_stock AFTER UPDATE OF maj, typeent, no_magasinlien ON mvtmagasin FOR EACH ROW
+  WHEN (OLD.maj IS DISTINCT FROM NEW.maj OR OLD.typeent IS DISTINCT FROM NEW.typeent OR OLD.no_magasinlien IS DISTINCT FROM NEW.no_magasinlien) EXECUTE FUNCTION mvtmagasin_stock();
+-- Supplier orders.
+CREATE OR REPLACE FUNCTION detcde_encours() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  IF TG_OP <> 'INSERT' THEN UPDATE article SET cde = cde WHERE no_article = OLD.no_article; END IF;
+  IF TG_OP <> 'DELETE' THEN UPDATE article SET cde = cde WHERE no_article = NEW.no_article; END IF;
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS detcde_encours ON detcde;
+CREATE TRIGGER detcde_encours AFTER INSERT OR DELETE OR UPDATE OF qt_cde, qt_liv, qt_ann, no_article ON detcde FOR EACH ROW EXECUTE FUNCTION detcde_encours();
+CREATE OR REPLACE FUNCTION entcde_encours() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  UPDATE article SET cde = cde WHERE no_article IN (SELECT d.no_article FROM detcde d JOIN ligcde l USING(no_ligcde) WHERE l.no_entcde = NEW.no_entcde);
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS entcde_encours ON entcde;
+CREATE TRIGGER entcde_encours AFTER UPDATE OF maj, no_magasin ON entcde FOR EACH ROW EXECUTE FUNCTION entcde_encours();
+-- Sales: a line of a finished ticket (not parked) of a day whose stock is not fixed; the line
+-- takes the store's article of its barcode (made when the store has none, as a sale import does).
+CREATE OR REPLACE FUNCTION detvte_stock() RETURNS trigger LANGUAGE plpgsql AS $$
+DECLARE v record; t record;
+BEGIN
+  IF TG_OP = 'UPDATE' AND OLD.maj = 2 AND OLD.no_article IS NOT NULL THEN
+    PERFORM article_flux(OLD.no_article, OLD.qt_vte, 0, 0, 0, -OLD.qt_vte);
+    NEW.maj := 0;
+  END IF;
+  SELECT e.no_magasin, COALESCE(e.stockfixe, false) OR COALESCE(l.enattente, false) AS reste INTO v
+    FROM ligvte AS l JOIN entvte AS e USING(no_entvte) WHERE l.no_ligvte = NEW.no_ligvte;
+  IF v.no_magasin IS NULL OR v.reste THEN RETURN NEW; END IF;
+  IF NEW.no_article IS NULL THEN
+    SELECT cc.no_critmod, cc.no_libtaille INTO t FROM code AS c JOIN critcode AS cc USING(no_code) WHERE c.code = NEW.code ORDER BY cc.no_critcode LIMIT 1;
+    IF t.no_critmod IS NOT NULL THEN
+      NEW.no_article := (SELECT no_article FROM article WHERE no_critmod = t.no_critmod AND no_libtaille = t.no_libtaille AND no_magasin = v.no_magasin AND quarantaine = 0 ORDER BY no_article LIMIT 1);
+      IF NEW.no_article IS NULL THEN
+        INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin, stock, quarantaine)
+          VALUES (nextval('polaris_no'), t.no_critmod, t.no_libtaille, v.no_magasin, 0, 0) RETURNING no_article INTO NEW.no_article;
+      END IF;
+    END IF;
+  END IF;
+  IF NEW.no_article IS NOT NULL THEN
+    PERFORM article_flux(NEW.no_article, -NEW.qt_vte, 0, 0, 0, NEW.qt_vte);
+    NEW.maj := 2;
+  END IF;
+  RETURN NEW;
+END $$;
+DROP TRIGGER IF EXISTS detvte_stock ON detvte;
+CREATE TRIGGER detvte_stock BEFORE INSERT OR UPDATE OF no_article, qt_vte ON detvte FOR EACH ROW EXECUTE FUNCTION detvte_stock();

@@ -151,8 +151,9 @@ namespace piu_Ventes
             var jour = MetierJourneeVente;
             if (jour == null || !jour.Importation || !Fin) return;
             // A ticket of a day filled by an import: the store's stock of its articles (unless the
-            // day's sales leave the stock as it is) and its customer's card (unless the day's
-            // sales do not update the cards) take the sale, as the till's sale would.
+            // day's sales leave the stock as it is: the base moves it once a line has its article)
+            // and its customer's card (unless the day's sales do not update the cards) take the
+            // sale, as the till's sale would.
             if (!jour.StockFixe)
             {
                 foreach (var d in _DetVtes.Where(l => l.No_CritMod != null && l.No_LibTaille != null))
@@ -161,7 +162,7 @@ namespace piu_Ventes
                         d.No_CritMod.Value, d.No_LibTaille.Value, jour.GetEntVteNoMagasin()).Cast<long?>().FirstOrDefault()
                         ?? ContexteMetier.SqlList<long>("INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin, stock, quarantaine) VALUES (nextval('polaris_no'), {0}, {1}, {2}, 0, 0) RETURNING no_article",
                             d.No_CritMod.Value, d.No_LibTaille.Value, jour.GetEntVteNoMagasin()).Single();
-                    ContexteMetier.SqlList<long>("UPDATE article SET stock = COALESCE(stock, 0) - {1}, premiere_date_vte = LEAST(premiere_date_vte, {2}), derniere_date_vte = GREATEST(derniere_date_vte, {2}), t_lastmodif = now() "
+                    ContexteMetier.SqlList<long>("UPDATE article SET premiere_date_vte = LEAST(premiere_date_vte, {2}), derniere_date_vte = GREATEST(derniere_date_vte, {2}), t_lastmodif = now() "
                         + "WHERE no_article = {0} RETURNING no_article", article.Value, d.QT_Vte, jour.GetEntVteDateVte());
                     ContexteMetier.SqlList<long>("UPDATE detvte SET no_article = {1} WHERE no_detvte = {0} RETURNING no_detvte", d.No_DetVte, article.Value);
                 }

@@ -115,13 +115,14 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pamp, maj, date_vt
         static string FiltreMagasin(long Magasin) => $"<filters quarantine=\"No\"><Magasin mode=\"Include\" MD=\"False\" CD=\"False\"><i>{Magasin}</i></Magasin></filters>";
 
         // N4: the task prepares a count of the stores of its filter at its date: the stock then is
-        // the stock now plus what was sold since (3 + 2), written on the count's article line.
+        // the stock now plus what was sold since (5 less the sale of 2, plus 2), written on the
+        // count's article line.
         [Fact]
         public void N4_PreparationInventaire_StockALaDateDuComptage()
         {
             var env = Programme();
             Filters.FilterComponent.ReconstructBuildinCategories(env.UserParams);
-            long article = Article(100, "N4", 3, 10m);
+            long article = Article(100, "N4", 5, 10m);
             long magasin = K(100);
             TestDb.Exec($@"
 INSERT INTO entvte (no_entvte, no_magasin, date_vte, caisse) VALUES ({K(120)}, {magasin}, '{D(DateTime.Now)}', 1);

@@ -106,7 +106,7 @@ namespace Polaris.Tests
         }
 
         // N23: a movement document read back from one of its store movements, validated (direct
-        // transfer), then deleted with all its rows (as the base purge does).
+        // transfer: the stock moves), then deleted with all its rows (as the base purge does).
         [Fact]
         public void N23_Mouvement_ChargeValideSupprime()
         {
@@ -125,6 +125,7 @@ namespace Polaris.Tests
                 // Direct transfer: both sides validated at once, the ordered quantities moved.
                 Assert.Equal(2L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_mvtent = {ent} AND maj = {(int)RepCommon.OpMaj.Validee}"));
                 Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_mvtent = {ent} AND d.qt_mvt <> d.qt_cde"));
+                Assert.Equal("7|3", TestDb.Scalar($"SELECT string_agg(stock::text, '|' ORDER BY no_magasin = {j.MagR}) FROM article WHERE no_critmod = {j.Critmod} AND no_libtaille = {j.T1}"));
 
                 MetierMvt.MasseDelete(ctx, ent);
                 Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_mvtent = {ent}"));

@@ -34,7 +34,10 @@ namespace Polaris.Tests
         /// <summary>The program with the stock treatments plug-in, the current collection set.</summary>
         static RepEnvironment Programme(long Collection)
         {
-            var valeurs = new ParamsValues(new ParamsSet());
+            // The parameters the stock plug-in declares (the station's transfer policy: direct).
+            var set = new ParamsSet();
+            new norteRo.PluginGestionStock().SetParamsList(set);
+            var valeurs = new ParamsValues(set);
             valeurs.SetStored(new Dictionary<string, string> { { "CollectionDefaut", Collection.ToString() } });
             // As the program: no licence file, so the unlicensed licence (what it gates stays closed).
             var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0, IOLicence = IOLicence.IOLicence.NonLicencie() };
@@ -115,6 +118,14 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
                 $"SELECT COALESCE(sum(d.qt_cde), 0) FROM detcde AS d JOIN ligcde AS l USING(no_ligcde) JOIN entcde AS e USING(no_entcde) " +
                 $"WHERE e.no_magasin = {Mags[R]} AND e.no_fournisseur = {Fourn} AND d.no_article = {Articles[(Mags[R], Taille)]}");
 
+            /// <summary>A validated supplier order of Qte of a size for store R, still to deliver.</summary>
+            public void Commander(int R, long Taille, int Qte)
+            {
+                long e = NouveauNo(), l = NouveauNo();
+                TestDb.Exec($"INSERT INTO entcde (no_entcde, no_magasin, maj) VALUES ({e}, {Mags[R]}, 2); INSERT INTO ligcde (no_ligcde, no_entcde) VALUES ({l}, {e}); " +
+                            $"INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde) VALUES ({NouveauNo()}, {l}, {Articles[(Mags[R], Taille)]}, {Qte})");
+            }
+
             public long Commandes() => Long($"SELECT count(*) FROM entcde AS e WHERE e.no_magasin IN ({string.Join(",", Mags)})");
         }
 
@@ -161,6 +172,11 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
             Assert.Equal((long)RepCommon.TypeCde.CdeReappro, Long($"SELECT flag_type FROM entcde WHERE no_magasin = {j.Mags[0]}"));
             Assert.Contains("le bon de transfert", r.message);
             Assert.Contains("le bon de commande", r.message);
+            long commandes = j.Commandes();
+            Assert.False(Lancer(env, args).erreur);
+            Assert.Equal(3L, j.Transfere(2, 0, j.S));
+            Assert.Equal(1L, j.Transfere(2, 1, j.S));
+            Assert.Equal(commandes, j.Commandes());
         }
 
         /// <summary>The settings control of the task, opened from the tasks screen.</summary>
@@ -322,7 +338,7 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
         public void N2_Quantites_StockDeSecuriteEtDejaCommande()
         {
             var j = new Jeu(1, 1, (1, 5), (0, 0));
-            TestDb.Exec($"UPDATE article SET cde = 1 WHERE no_article = {j.Articles[(j.Mags[0], j.S)]}");
+            j.Commander(0, j.S, 1);
             var env = Programme(j.Collection);
             var a = Arguments(j.Mag(0, true, false));
             a.MethodeReappro = ManageReappro.MethReappro.Cde;
@@ -340,7 +356,7 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
         {
             var j = new Jeu(1, 1, (1, 0), (0, 0));
             long art = j.Articles[(j.Mags[0], j.S)];
-            TestDb.Exec($"UPDATE article SET cde = 5 WHERE no_article = {art}");
+            j.Commander(0, j.S, 5);
             TestDb.Exec($"INSERT INTO detvte (no_detvte, no_article, qt_vte, maj, date_vte) VALUES " +
                         $"({NouveauNo()}, {art}, 3, 2, now()::date - 2), ({NouveauNo()}, {art}, 2, 2, now()::date - 20)");
             var a = Arguments(j.Mag(0, true, false));

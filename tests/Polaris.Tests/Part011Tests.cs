@@ -63,7 +63,7 @@ namespace Polaris.Tests
 INSERT INTO magasin (no_magasin, code_magasin, nom, quarantaine) VALUES ({K(s * 20 + 1)}, {700 + s}, 'Boutique {s}', 0);
 INSERT INTO modele (no_modele, code_modele, libelle) VALUES ({K(s * 20 + 2)}, 'MOD{s}', 'Modèle {s}');
 INSERT INTO critmod (no_critmod, no_modele, quarantaine) VALUES ({K(s * 20 + 3)}, {K(s * 20 + 2)}, 0);
-INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, stock) VALUES ({K(s * 20 + 4)}, {K(s * 20 + 3)}, {K(s * 20 + 1)}, {K(s * 20 + 9)}, 7);
+INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, stock) VALUES ({K(s * 20 + 4)}, {K(s * 20 + 3)}, {K(s * 20 + 1)}, {K(s * 20 + 9)}, 9);
 INSERT INTO code (no_code, code, type, quarantaine) VALUES ({K(s * 20 + 5)}, '37000000{s:00000}', 0, 0);
 INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille, quarantaine) VALUES ({K(s * 20 + 6)}, {K(s * 20 + 5)}, {K(s * 20 + 3)}, {K(s * 20 + 9)}, 0);
 INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte, quarantaine) VALUES ({K(s * 20 + 7)}, {K(s * 20 + 1)}, 1, '{jour:yyyy-MM-dd}', 0);
@@ -129,7 +129,8 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, code, qt_vte, pvt, quarant
             Assert.True(File.Exists(Path.Combine(dir, "top.csv")));
         }
 
-        // V2: "Jaldadex Comarch" writes the stock of each barcode of the chosen stores.
+        // V2: "Jaldadex Comarch" writes the stock of each barcode of the chosen stores (9 less the
+        // sale of 2).
         [Fact]
         public void V2_JaldadexComarch_StocksParCodeBarre()
         {

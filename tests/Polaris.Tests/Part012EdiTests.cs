@@ -59,7 +59,7 @@ namespace Polaris.Tests
 INSERT INTO magasin (no_magasin, code_magasin, nom, quarantaine) VALUES ({K(s * 20 + 1)}, {800 + s}, 'Boutique {s}', 0);
 INSERT INTO modele (no_modele, code_modele, libelle, quarantaine) VALUES ({K(s * 20 + 2)}, 'EDI{s}', 'Modèle {s}', 0);
 INSERT INTO critmod (no_critmod, no_modele, quarantaine) VALUES ({K(s * 20 + 3)}, {K(s * 20 + 2)}, 0);
-INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, stock) VALUES ({K(s * 20 + 4)}, {K(s * 20 + 3)}, {K(s * 20 + 1)}, {K(s * 20 + 9)}, 5);
+INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, stock) VALUES ({K(s * 20 + 4)}, {K(s * 20 + 3)}, {K(s * 20 + 1)}, {K(s * 20 + 9)}, 8);
 INSERT INTO code (no_code, code, type, quarantaine) VALUES ({K(s * 20 + 5)}, '35000000{s:00000}', 0, 0);
 INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille, quarantaine) VALUES ({K(s * 20 + 6)}, {K(s * 20 + 5)}, {K(s * 20 + 3)}, {K(s * 20 + 9)}, 0);
 INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte, flag, quarantaine) VALUES ({K(s * 20 + 7)}, {K(s * 20 + 1)}, 1, now(), 0, 0);
@@ -97,7 +97,8 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_article, code, qt_vte, pvt, quarant
             Assert.Empty(Directory.GetFiles(dir, "*.zip"));
         }
 
-        // The stock report of a store with the segments counted in UNT (UNH to UNT).
+        // The stock report of a store (8 less the sale of 3) with the segments counted in UNT (UNH
+        // to UNT).
         [Fact]
         public void M3_ExportationEDI_Invrpt_StockParCodeBarre()
         {

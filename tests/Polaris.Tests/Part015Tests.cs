@@ -73,7 +73,7 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
         // V3: the day of the till opens for sales; two of the article are rung up by their
         // barcode at its valued price, paid 50 by card and 20 in cash; 10 change is due; the
         // finished debit is saved with its lines, payments (the change taken off the cash) and
-        // VAT table.
+        // VAT table; the store's stock of the article takes the sale.
         [Fact]
         public void V3_Vente_ArticlesReglementsRendu()
         {
@@ -100,6 +100,7 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
             Assert.Equal("2|30|60", TestDb.Scalar($"SELECT qt_vte || '|' || pv::int || '|' || pvt::int FROM detvte WHERE no_ligvte = {no}"));
             Assert.Equal("10,50", TestDb.Scalar($"SELECT string_agg(rg::int::text, ',' ORDER BY rg) FROM modreg WHERE no_ligvte = {no}"));
             Assert.Equal("T20|10.00", TestDb.Scalar($"SELECT code_tva || '|' || round(tva, 2) FROM tvavte WHERE no_ligvte = {no}"));
+            Assert.Equal("-2|2", TestDb.Scalar($"SELECT stock || '|' || qvt FROM article WHERE no_critmod = {mag.No_Critmod} AND no_magasin = {mag.No_Magasin}"));
         }
 
         // V4: a debit parked by its cashier is found again by that cashier (not by another); a
