@@ -438,12 +438,14 @@ namespace piu_Ventes
         }
 
         /// <summary>
-        /// Parks the debit: it stays with its sales day, found again by its cashier
+        /// Parks the debit: it is saved parked (ligvte.enattente, through the context of its
+        /// day) and stays with its sales day, found again by its cashier
         /// (MetierJourneeVente.GetMetierDebit) until it is taken up again.
         /// </summary>
         public void Pause()
         {
             if (IsVide()) return;
+            if (MetierJourneeVente?._Contexte != null) Sauvegarde(MetierJourneeVente._Contexte, false);
             _EnAttente = true;
             MetierJourneeVente?.MetAttente(this);
         }
@@ -466,7 +468,7 @@ namespace piu_Ventes
             var tva = _DetVtes.GroupBy(d => new { d.CodeTva, d.TauxTva }).Select(g => new TVAVte
             {
                 CodeTVA = g.Key.CodeTva,
-                Taxe = g.Key.TauxTva,
+                Taxe = 1 + g.Key.TauxTva / 100m,
                 PvtTTC = g.Sum(d => d.PVT),
                 PvtHT = g.Sum(d => d.PVTHT),
             }).ToList();
