@@ -54,7 +54,7 @@ UPDATE magasin SET code_magasin = mx.m + x.n FROM x, mx WHERE x.no_magasin = mag
         }
 
         // N11: a daemon pass purges the rows quarantined more than a month ago (an order with its
-        // lines, a bare movement), leaves the recent ones, the live ones and the invoiced
+        // lines and their sizes, a count with its stores and lines, a bare movement), leaves the recent ones, the live ones and the invoiced
         // movement; it quarantines the barcode batches older than three months (kept for a month
         // more) and deletes those quarantined earlier with their codes; the discount vouchers
         // expired for a year and never returned go.
@@ -63,12 +63,16 @@ UPDATE magasin SET code_magasin = mx.m + x.n FROM x, mx WHERE x.no_magasin = mag
         {
             var env = Programme();
             long ech1 = No(), ech2 = No(), ech3 = No(), cde = No(), lig = No(), mvt1 = No(), mvt2 = No(), mag2 = No(),
-                bar1 = No(), bar2 = No(), code2 = No(), bon1 = No(), bon2 = No();
+                bar1 = No(), bar2 = No(), code2 = No(), bon1 = No(), bon2 = No(), det = No(), inv = No(), invmag = No();
             TestDb.Exec($@"
 INSERT INTO entech (no_entech, quarantaine, t_lastmodif) VALUES ({ech1}, 1, now() - interval '40 days'),
   ({ech2}, 1, now() - interval '10 days'), ({ech3}, 0, now() - interval '400 days');
 INSERT INTO entcde (no_entcde, quarantaine, t_lastmodif) VALUES ({cde}, 1, now() - interval '40 days');
 INSERT INTO ligcde (no_ligcde, no_entcde, quarantaine) VALUES ({lig}, {cde}, 0);
+INSERT INTO detcde (no_detcde, no_ligcde) VALUES ({det}, {lig});
+INSERT INTO invent (no_invent, quarantaine, t_lastmodif) VALUES ({inv}, 1, now() - interval '40 days');
+INSERT INTO invmagasin (no_invmagasin, no_invent) VALUES ({invmag}, {inv});
+INSERT INTO invnewarticle (no_article, no_invmagasin) VALUES ({No()}, {invmag});
 INSERT INTO mvtent (no_mvtent, quarantaine, t_lastmodif) VALUES ({mvt1}, 1, now() - interval '40 days'), ({mvt2}, 1, now() - interval '40 days');
 INSERT INTO mvtmagasin (no_mvtmagasin, no_mvtent) VALUES ({mag2}, {mvt2});
 INSERT INTO mvtmagasinfacture (no_mvtmagasinfacture, no_mvtmagasin) VALUES ({No()}, {mag2});
@@ -86,6 +90,9 @@ INSERT INTO bon (no_bon, type_bon, date_validite, date_retour) VALUES ({bon1}, 1
             Assert.True(Existe("entech", ech3));
             Assert.False(Existe("entcde", cde));
             Assert.False(Existe("ligcde", lig));
+            Assert.False(Existe("detcde", det));
+            Assert.False(Existe("invent", inv));
+            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM invnewarticle WHERE no_invmagasin = {invmag}")));
             Assert.False(Existe("mvtent", mvt1));
             Assert.True(Existe("mvtent", mvt2));
             Assert.True(Existe("mvtmagasin", mag2));
@@ -222,17 +229,20 @@ INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, pa, pa_hc, pv, pvht) VALUE
         }
 
         // N35: a bundle of three of a colour is made in a plan: a bundle model coded after the
-        // colour's model ("...x3") with its own colour is created, the bundle keeps its quantity,
+        // colour's model ("...x3") with its own colour, linked to the colour's collection and
+        // season (existing rows, kept as they are), is created, the bundle keeps its quantity,
         // its component and one size row a size of the grid; a quantity of one makes no bundle.
         [Fact]
         public void N35_Lot_DeTroisCreeAvecSonModele()
         {
-            long grille = No(), modele = No(), critmod = No(), t1 = No(), t2 = No(), no;
+            long grille = No(), modele = No(), critmod = No(), t1 = No(), t2 = No(), col = No(), no;
             TestDb.Exec($@"
 INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'g{grille}');
 INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({t1}, {grille}, 'S', 0), ({t2}, {grille}, 'M', 1);
 INSERT INTO modele (no_modele, code_modele, libelle, no_grille_taille) VALUES ({modele}, 'LP{modele}', 'Chaussette', {grille});
-INSERT INTO critmod (no_critmod, no_modele) VALUES ({critmod}, {modele});
+INSERT INTO saison (no_saison, libelle) VALUES ({col}, 'ete');
+INSERT INTO collection (no_collection, libelle, no_saison) VALUES ({col}, 'ete {col}', {col});
+INSERT INTO critmod (no_critmod, no_modele, no_collection, no_saison) VALUES ({critmod}, {modele}, {col}, {col});
 INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({critmod + 1}, {critmod}, {t1}), ({critmod + 2}, {critmod}, {t2});
 INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispotaille, pa, pva, stock) VALUES
   ({No()}, {critmod}, 16384, {t1}, {critmod + 1}, 2, 5, 9), ({No()}, {critmod}, 16384, {t2}, {critmod + 2}, 2, 5, 6);");
@@ -253,6 +263,8 @@ INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispot
             object nolot = TestDb.Scalar($"SELECT no_lot FROM lot WHERE no_lotplan = {no}");
             Assert.Equal(3L, Convert.ToInt64(TestDb.Scalar($"SELECT qte FROM lot WHERE no_lot = {nolot}")));
             Assert.Equal(Convert.ToInt64(modeleLot), Convert.ToInt64(TestDb.Scalar($"SELECT c.no_modele FROM lot JOIN critmod AS c USING(no_critmod) WHERE no_lot = {nolot}")));
+            Assert.Equal($"{col} {col} ete {col} ete", TestDb.Scalar($@"SELECT c.no_collection || ' ' || c.no_saison || ' ' || o.libelle || ' ' || s.libelle
+ FROM lot JOIN critmod AS c USING(no_critmod) JOIN collection AS o USING(no_collection) JOIN saison AS s ON s.no_saison = c.no_saison WHERE no_lot = {nolot}"));
             Assert.Equal(critmod, Convert.ToInt64(TestDb.Scalar($"SELECT no_critmod FROM lotcomposant WHERE no_lot = {nolot}")));
             Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM lottaille WHERE no_lot = {nolot}")));
         }

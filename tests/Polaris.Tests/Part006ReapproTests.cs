@@ -34,7 +34,10 @@ namespace Polaris.Tests
         /// <summary>The program with the stock treatments plug-in, the current collection set.</summary>
         static RepEnvironment Programme(long Collection)
         {
-            var valeurs = new ParamsValues(new ParamsSet());
+            // The parameters the stock plug-in declares (the station's transfer policy: direct).
+            var set = new ParamsSet();
+            new norteRo.PluginGestionStock().SetParamsList(set);
+            var valeurs = new ParamsValues(set);
             valeurs.SetStored(new Dictionary<string, string> { { "CollectionDefaut", Collection.ToString() } });
             // As the program: no licence file, so the unlicensed licence (what it gates stays closed).
             var env = new RepEnvironment(TestDb.Pool, valeurs) { NUR = 0, IOLicence = IOLicence.IOLicence.NonLicencie() };
@@ -115,6 +118,14 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
                 $"SELECT COALESCE(sum(d.qt_cde), 0) FROM detcde AS d JOIN ligcde AS l USING(no_ligcde) JOIN entcde AS e USING(no_entcde) " +
                 $"WHERE e.no_magasin = {Mags[R]} AND e.no_fournisseur = {Fourn} AND d.no_article = {Articles[(Mags[R], Taille)]}");
 
+            /// <summary>A validated supplier order of Qte of a size for store R, still to deliver.</summary>
+            public void Commander(int R, long Taille, int Qte)
+            {
+                long e = NouveauNo(), l = NouveauNo();
+                TestDb.Exec($"INSERT INTO entcde (no_entcde, no_magasin, maj) VALUES ({e}, {Mags[R]}, 2); INSERT INTO ligcde (no_ligcde, no_entcde) VALUES ({l}, {e}); " +
+                            $"INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde) VALUES ({NouveauNo()}, {l}, {Articles[(Mags[R], Taille)]}, {Qte})");
+            }
+
             public long Commandes() => Long($"SELECT count(*) FROM entcde AS e WHERE e.no_magasin IN ({string.Join(",", Mags)})");
         }
 
@@ -136,25 +147,36 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
             return a;
         }
 
-        // N2: store 0 is below its alert level in both sizes (S: 0 of 3, M: 0 of 2); store 1 has
-        // 5 of S over an alert level of 1 and no M. The task sends the 3 S from store 1 to store
-        // 0, and orders the 2 M that no store can give from the brand's supplier.
+        // N2: stores 0 and 1 receive, below their alert levels (S: 0 of 3 and 0 of 2, M: 0 of 2
+        // and 0 of 1); store 2 has 5 of S over an alert level of 1 and no M. The task sends 3 S
+        // to store 0 and the 1 S left over the level to store 1, and orders what no store can
+        // give from the brand's supplier (1 S for store 1, the M of both). Run again, it finds
+        // what the first run made incoming (transfers, orders) and sends or orders nothing more.
         [Fact]
         public void N2_Reappro_TransfertEtCommande()
         {
-            var j = new Jeu(2, 1, (0, 3), (0, 2), (5, 1), (0, 0));
+            var j = new Jeu(3, 1, (0, 3), (0, 2), (0, 2), (0, 1), (5, 1), (0, 0));
             var env = Programme(j.Collection);
-            var r = Lancer(env, Arguments(j.Mag(0, true, false), j.Mag(1, false, true)));
+            var args = Arguments(j.Mag(0, true, false, 1), j.Mag(1, true, false, 2), j.Mag(2, false, true));
+            var r = Lancer(env, args);
 
             Assert.True(r.code == 0, r.sortie + r.message);
             Assert.False(r.erreur, r.message);
-            Assert.Equal(3L, j.Transfere(1, 0, j.S));
-            Assert.Equal(0L, j.Transfere(1, 0, j.M));
+            Assert.Equal(3L, j.Transfere(2, 0, j.S));
+            Assert.Equal(1L, j.Transfere(2, 1, j.S));
+            Assert.Equal(0L, j.Transfere(2, 0, j.M));
             Assert.Equal(2L, j.Commande(0, j.Fourns[0], j.M));
             Assert.Equal(0L, j.Commande(0, j.Fourns[0], j.S));
+            Assert.Equal(1L, j.Commande(1, j.Fourns[0], j.S));
+            Assert.Equal(1L, j.Commande(1, j.Fourns[0], j.M));
             Assert.Equal((long)RepCommon.TypeCde.CdeReappro, Long($"SELECT flag_type FROM entcde WHERE no_magasin = {j.Mags[0]}"));
             Assert.Contains("le bon de transfert", r.message);
             Assert.Contains("le bon de commande", r.message);
+            long commandes = j.Commandes();
+            Assert.False(Lancer(env, args).erreur);
+            Assert.Equal(3L, j.Transfere(2, 0, j.S));
+            Assert.Equal(1L, j.Transfere(2, 1, j.S));
+            Assert.Equal(commandes, j.Commandes());
         }
 
         /// <summary>The settings control of the task, opened from the tasks screen.</summary>
@@ -316,7 +338,7 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
         public void N2_Quantites_StockDeSecuriteEtDejaCommande()
         {
             var j = new Jeu(1, 1, (1, 5), (0, 0));
-            TestDb.Exec($"UPDATE article SET cde = 1 WHERE no_article = {j.Articles[(j.Mags[0], j.S)]}");
+            j.Commander(0, j.S, 1);
             var env = Programme(j.Collection);
             var a = Arguments(j.Mag(0, true, false));
             a.MethodeReappro = ManageReappro.MethReappro.Cde;
@@ -334,7 +356,7 @@ INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({Crit
         {
             var j = new Jeu(1, 1, (1, 0), (0, 0));
             long art = j.Articles[(j.Mags[0], j.S)];
-            TestDb.Exec($"UPDATE article SET cde = 5 WHERE no_article = {art}");
+            j.Commander(0, j.S, 5);
             TestDb.Exec($"INSERT INTO detvte (no_detvte, no_article, qt_vte, maj, date_vte) VALUES " +
                         $"({NouveauNo()}, {art}, 3, 2, now()::date - 2), ({NouveauNo()}, {art}, 2, 2, now()::date - 20)");
             var a = Arguments(j.Mag(0, true, false));
