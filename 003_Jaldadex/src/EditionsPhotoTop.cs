@@ -70,11 +70,16 @@ namespace Jaldadex
         public int Nombre { get { return (int)_Nombre.Value; } set { _Nombre.Value = value; } }
 
         /// <summary>
-        /// Reads the top of the period (Du to Au included) and shows it.
+        /// Reads the top of the period (Du to Au included) and shows it; a reversed period is
+        /// refused with a message.
         /// </summary>
         public void Calculer()
         {
-            if (Au < Du) throw new ArgumentException(LoadPack.Translate("La date de fin précède la date de début"));
+            if (Au < Du)
+            {
+                MessageBox.Show(this, LoadPack.Translate("La date de fin précède la date de début"), Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
             var lignes = new List<LigneTop>();
             using (var ctx = new ContexteMetier(new ProgressTraitment()))
             {

@@ -152,13 +152,19 @@ namespace Polaris.Tests
             finally { f.Close(); }
         }
 
-        // A period that ends before it starts is refused.
+        // A period that ends before it starts is refused with a message; the window stays open.
         [Fact]
         public void J1_TopPhotos_PeriodReversed_Refused()
         {
             RepEnvironment.Current = new RepEnvironment(TestDb.Pool, new ParamsValues(new ParamsSet())) { NUR = 0 };
             using (var f = new EditionsPhotoTop { Du = new DateTime(2031, 3, 31), Au = new DateTime(2031, 3, 1) })
-                Assert.Throws<ArgumentException>(() => f.Calculer());
+            {
+                f.Show();
+                var messages = TestDb.Messages(() => ((Button)f.Controls.Find("vCalculer", true)[0]).PerformClick());
+                Assert.Equal(new[] { "Top photos|OK" }, messages);
+                Assert.Empty(f.Lignes);
+                Assert.True(f.Visible);
+            }
         }
     }
 }

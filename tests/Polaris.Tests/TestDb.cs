@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
 using RepGestionSQL;
 using TemplateObjet;
 
@@ -44,6 +47,25 @@ namespace Polaris.Tests
             r.DatasTraitment += (rd, res) => n = res.SqlNbRowAltered;
             r.Execute(new ProgressTraitment());
             return n;
+        }
+
+        /// <summary>Runs Action while the message boxes it shows are read and closed; gives their texts.</summary>
+        public static List<string> Messages(Action Action)
+        {
+            var messages = new List<string>();
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
+                {
+                    messages.Add(f.Text + "|" + string.Join("|", f.Controls.Cast<Control>().Select(c => c.Text)));
+                    f.Close();
+                }
+            };
+            t.Start();
+            try { Action(); }
+            finally { t.Dispose(); }
+            return messages;
         }
 
         /// <summary>First column of the last row of a query, null when no row</summary>
