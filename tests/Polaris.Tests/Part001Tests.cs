@@ -373,5 +373,34 @@ namespace Polaris.Tests
             Exception e = Assert.ThrowsAny<Exception>(() => new AuditNF525Forwarder(new RepClient.RepStream()));
             Assert.Equal("Impossible de charger la clé de chiffrement de transmission des journaux", e.Message);
         }
+
+        // The program's start puts it in French whatever the machine's locale: euros and amounts
+        // in French, and a date typed day first on the parameters screen is kept as that day.
+        [Fact]
+        public void P1_Demarrage_EnFrancais_DateDeParametre()
+        {
+            lock (_Sync)
+            {
+                var avant = System.Threading.Thread.CurrentThread.CurrentCulture;
+                try
+                {
+                    typeof(MainWindow).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "--tache", "-" } });
+                    Assert.Equal("1 234,50 €", 1234.5m.ToString("C").Replace('\u00a0', ' ').Replace('\u202f', ' '));
+                    using (var w = new Polaris.Parametres.ParamsWindow())
+                    {
+                        w.Show();
+                        w.AfficherCategorie("OptionsSolde");
+                        w.Editeur("ParamDateSoleDebut").Text = "11/12/2026";
+                        w.Enregistrer();
+                    }
+                    Assert.Equal(new DateTime(2026, 12, 11), RepGestionBase.RepEnvironment.Current.UserParams.GetValue("ParamDateSoleDebut"));
+                }
+                finally
+                {
+                    System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = null;
+                    System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = avant;
+                }
+            }
+        }
     }
 }

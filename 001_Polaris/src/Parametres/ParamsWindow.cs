@@ -137,7 +137,10 @@ namespace Polaris.Parametres
                 return co;
             }
             var tb = new TextBox { Text = v == null ? "" : Param.ToStored(v), Width = 240, UseSystemPasswordChar = p.Type == ParamType.Password, Multiline = p.Type == ParamType.Text, Height = p.Type == ParamType.Text ? 60 : 22 };
-            tb.TextChanged += (s, e) => Changer(p, tb.Text);
+            // A date is read as typed (the program's culture, day first) and kept as a date, so that
+            // it is stored in the one format Param.FromStored reads.
+            bool date = p.Type == ParamType.DATE || p.Type == ParamType.DateTime;
+            tb.TextChanged += (s, e) => Changer(p, date && DateTime.TryParse(tb.Text, out DateTime d) ? (object)d : tb.Text);
             return tb;
         }
 
