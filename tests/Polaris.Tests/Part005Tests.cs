@@ -94,6 +94,19 @@ namespace Polaris.Tests
             Assert.Equal("/tmp/compta-e1", g.URL.Path);
         }
 
+        // The tasks screen shows the whole panel, at least at its own size: its place scrolls.
+        [Fact]
+        public void E1_ComptaOptions_PanneauEntier()
+        {
+            using (var w = new TachesWindow(Environnement()))
+            {
+                ComptaOptions c = Ouvrir(w);
+                Assert.True(c.Width >= 800 && c.Height >= 600, c.Size.ToString());
+                Assert.True(Un<AvMultiMag>(c).Height > 100, Un<AvMultiMag>(c).Size.ToString());
+                Assert.True(((ScrollableControl)c.Parent).VerticalScroll.Visible);
+            }
+        }
+
         // Without a journal checked the settings are refused: nothing is saved.
         [Fact]
         public void SansJournal_RienNestEnregistre()

@@ -80,6 +80,7 @@ namespace Polaris.Taches
         void Afficher()
         {
             _Reglage.Controls.Clear();
+            _Reglage.AutoScrollMinSize = Size.Empty;
             _Controle = null;
             var t = TacheChoisie;
             _Enregistrer.Enabled = _Executer.Enabled = t != null;
@@ -90,7 +91,8 @@ namespace Polaris.Taches
                 if (_Controle != null)
                 {
                     _Controle.LoadFromString(GestionTaches.LireArgs(_Environnement, t.Label));
-                    if (_Controle is Control c) { c.Dock = DockStyle.Fill; _Reglage.Controls.Add(c); }
+                    // The panel fills its place and keeps at least its own size: the place scrolls.
+                    if (_Controle is Control c) { _Reglage.AutoScrollMinSize = c.Size; c.Dock = DockStyle.Fill; _Reglage.Controls.Add(c); }
                 }
                 else if (t.ConfControl != "")
                     _Reglage.Controls.Add(new Label { AutoSize = true, Text = LoadPack.StringFormat("Contrôle de réglage introuvable : {0}", t.ConfControl) });

@@ -26,9 +26,13 @@ namespace CronDesigner.LocalControls
         public SendWorkControl()
         {
             var table = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2 };
+            // The fields take the width left by the labels (the control's width), not more.
+            table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+            table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             Action<string, Control> ligne = (texte, c) =>
             {
                 table.Controls.Add(new Label { Text = LoadResources.LoadPack.Translate(texte), AutoSize = true, Padding = new Padding(0, 4, 0, 0) });
+                c.Anchor = AnchorStyles.Left | AnchorStyles.Right;
                 table.Controls.Add(c);
             };
             var choix = new FlowLayoutPanel { AutoSize = true };
