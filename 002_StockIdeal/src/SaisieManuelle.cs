@@ -28,7 +28,7 @@ namespace StockIdeal
         {
             Text = LoadPack.Translate("Saisie manuelle des stocks idéaux");
             ClientSize = new Size(1000, 600);
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 280 };
+            var split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
             ListeModeles.Dock = DockStyle.Fill;
             ListeModeles.MultiSelect = true;
             Grille.Dock = DockStyle.Fill;
@@ -39,6 +39,8 @@ namespace StockIdeal
             bas.Controls.AddRange(new Control[] { _Fermer, _Enregistrer });
             Controls.Add(split);
             Controls.Add(bas);
+            // The model list keeps its width once the split has the window's size.
+            split.SplitterDistance = 280;
             ListeModeles.EvNewSelectModele += (s, e) => ChargerModele(ListeModeles.Choix);
             _Enregistrer.Click += (s, e) => Enregistrer();
             _Fermer.Click += (s, e) => Close();
@@ -78,7 +80,7 @@ namespace StockIdeal
         public void Enregistrer()
         {
             var references = Grille.SauveRef();
-            List<string> groupe = ListeModeles.ToArrayNo();
+            List<string> groupe = ListeModeles.Coches;
             if (!groupe.Contains(ListeModeles.Choix)) groupe = new List<string> { ListeModeles.Choix };
             var t = new Traitment(LoadPack.Translate("Enregistrement des stocks idéaux"));
             t.TraitmentProc += (Traitment Source, TemplateObjet.ProgressStats Stats) =>

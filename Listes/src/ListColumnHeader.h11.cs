@@ -23,6 +23,8 @@ namespace Listes
         {
             if (Colonne == null) return;
             Colonne.ListView = _Liste;
+            // A column given no position takes its place in the list.
+            if (Colonne.PosIndex == 0) Colonne.PosIndex = Count;
             base.Add(Colonne);
             _Liste?.ColonnesChangees();
         }

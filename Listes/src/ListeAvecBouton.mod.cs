@@ -112,6 +112,9 @@ namespace Listes
             var lignes = new BListViewItemCollection();
             BListViewItem choisi = null;
             ThreadStart?.Invoke(ref choisi, lignes);
+            // An entry the procedure started holds a value of the rows left: it starts again on the new rows.
+            int ligneSaisie = _LigneEdition, colonneSaisie = _ColonneEdition;
+            TerminerSaisie(false);
             BeginUpdate();
             Items.Clear();
             Items.AddRange(lignes);
@@ -122,6 +125,7 @@ namespace Listes
             if (ActiveFocus && CanFocus) Focus();
             ApresGenerationList?.Invoke(this, EventArgs.Empty);
             ApresGeneration();
+            if (ligneSaisie >= 0 && !EnSaisie) EditCase(Math.Min(ligneSaisie, Items.Count - 1), colonneSaisie);
         }
 
         public override void EndUpdate()
@@ -168,22 +172,26 @@ namespace Listes
             if (tour != _NoEdition || _LigneEdition != Ligne || _ColonneEdition != Colonne) return;
             if (!SaisieBox) return;
             Control c = editeur.Control;
-            if (c.Parent != _Vue)
+            // The editor lies over the list (inside it, Mono draws the rows above it).
+            if (c.Parent != this)
             {
                 c.KeyDown -= Editeur_KeyDown;
                 c.KeyDown += Editeur_KeyDown;
                 c.PreviewKeyDown -= Editeur_PreviewKeyDown;
                 c.PreviewKeyDown += Editeur_PreviewKeyDown;
-                _Vue.Controls.Add(c);
+                Controls.Add(c);
             }
             if (Ligne < _Vue.Items.Count && Colonne < _Vue.Columns.Count)
             {
                 var r = Colonne == 0 ? _Vue.Items[Ligne].Bounds : _Vue.Items[Ligne].SubItems[Colonne].Bounds;
-                c.SetBounds(r.X, r.Y, Math.Max(20, _Vue.Columns[Colonne].Width), r.Height);
+                var p = PointToClient(_Vue.PointToScreen(r.Location));
+                c.SetBounds(p.X, p.Y, Math.Max(20, _Vue.Columns[Colonne].Width), r.Height);
             }
             c.Visible = true;
             c.BringToFront();
             if (c.CanFocus) c.Focus();
+            // What is typed replaces the value shown.
+            (c as TextBoxBase)?.SelectAll();
         }
 
         IControlSaisie Editeur(int Colonne)
@@ -227,7 +235,7 @@ namespace Listes
             if (ValideEdit != null) return ValiderParLeProprietaire(e);
             Items[l].data[c].donnee = Editeur(c).Donnee;
             EvColonneEdit?.Invoke(this, new EventArgsEdit(l, c));
-            TerminerSaisie(true);
+            Suite(l, e.Positionrelative);
             return true;
         }
 

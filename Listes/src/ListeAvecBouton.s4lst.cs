@@ -99,11 +99,16 @@ namespace Listes
                 if (c.Visible && c.CanFocus) c.Focus();
                 return false;
             }
-            int ligne = e.Ligne;
-            TerminerSaisie(true);
-            if (TabPress && CaseEditActivate) CaseSuivante(ligne, e.Positionrelative);
-            else if (CanFocus) Focus();
+            Suite(e.Ligne, e.Positionrelative);
             return true;
+        }
+
+        /// <summary>The entry taken: it ends; Tab goes on to the next editable cell after Position.</summary>
+        void Suite(int Ligne, int Position)
+        {
+            TerminerSaisie(true);
+            if (TabPress && CaseEditActivate) CaseSuivante(Ligne, Position);
+            else if (CanFocus) Focus();
         }
 
         /// <summary>Editable columns, in their order of position.</summary>
@@ -156,6 +161,13 @@ namespace Listes
         void SuivreClavierEtEntetes()
         {
             _Vue.KeyDown += Vue_KeyDown;
+            // A click on an editable cell starts its entry.
+            _Vue.MouseUp += (s, e) =>
+            {
+                var hit = _Vue.HitTest(e.Location);
+                if (SaisieBox && e.Button == MouseButtons.Left && hit.SubItem != null)
+                    EditCase(hit.Item.Index, hit.Item.SubItems.IndexOf(hit.SubItem));
+            };
             _Vue.ColumnClick += (s, e) =>
             {
                 if (!HeaderCliquable || e.Column < 0 || e.Column >= Columns.Count) return;

@@ -29,12 +29,9 @@ namespace SelectionUniversel
         /// <summary>Search mode: the list is only filled on demand (Rechercher).</summary>
         public bool ModeRecherche { get; set; }
 
-        /// <summary>Several models can be ticked (ToArrayNo gives the ticked ones).</summary>
-        public bool MultiSelect
-        {
-            get { return _Liste.CheckOnClick; }
-            set { _Liste.CheckOnClick = value; }
-        }
+        /// <summary>Several models can be ticked (ToArrayNo gives the ticked ones). A click shows a
+        /// model; a click on the model shown (or the space bar) ticks it.</summary>
+        public bool MultiSelect { get; set; }
 
         /// <summary>Size the selection is restricted to (0: every size).</summary>
         public long No_LibTaille { get; set; }
@@ -111,11 +108,21 @@ namespace SelectionUniversel
             if (_Liste.SelectedIndex + 1 < _Nos.Count) _Liste.SelectedIndex++;
         }
 
+        /// <summary>Critmod numbers of the ticked models (none ticked: empty).</summary>
+        public List<string> Coches
+        {
+            get
+            {
+                var r = new List<string>();
+                foreach (int i in _Liste.CheckedIndices) r.Add(_Nos[i]);
+                return r;
+            }
+        }
+
         /// <summary>Critmod numbers of the ticked models, or of every listed model when none is ticked.</summary>
         public List<string> ToArrayNo()
         {
-            var r = new List<string>();
-            foreach (int i in _Liste.CheckedIndices) r.Add(_Nos[i]);
+            var r = Coches;
             if (r.Count == 0) r.AddRange(_Nos);
             return r;
         }

@@ -50,8 +50,9 @@ namespace Polaris.Tests
         static int LigneMagasin(ListeAvecBouton grille) =>
             grille.Items.FindIndex(l => Convert.ToString(l.data[0].Tag) == "16384");
 
-        // S1: "Saisie manuelle" (the form the menu opens): the model is searched, its grid shows
-        // one row per store; the level typed in the cell of size M is saved to article.qsm.
+        // S1: "Saisie manuelle" (the form the menu opens): two models listed, none ticked; the
+        // levels typed in the cells of sizes S and M (Tab goes from one to the next) are saved to
+        // article.qsm of the model shown only.
         [Fact]
         public void S1_SaisieManuelle_SaisitEtEnregistreLeStockIdeal()
         {
@@ -59,24 +60,29 @@ namespace Polaris.Tests
             {
                 Demarrer();
                 var (code, critmod, grille) = Modele();
+                var autre = Modele();
                 using (var f = new SaisieManuelle())
                 {
                     f.Show();
                     Application.DoEvents();
-                    f.ListeModeles.Rechercher(code);
-                    Assert.Equal(critmod.ToString(), f.ListeModeles.Choix);
+                    f.ListeModeles.Rechercher("si");
+                    f.ListeModeles.Choix = critmod.ToString();
                     var browse = (ListeAvecBouton)Champ(f.Grille, "browseQte");
-                    int ligne = WaitFor(() => LigneMagasin(browse), i => i >= 0);
-                    Assert.True(ligne >= 0);
-                    int colM = browse.Columns.IndexOf(browse.Columns.Find(c => c.Text == "M"));
-                    browse.EditCase(ligne, colM);
-                    browse.ControlSaisies[1].Donnee = "4";
-                    Assert.True(browse.ValiderSaisie());
-                    Assert.Equal(4, Convert.ToInt32(browse.Items[ligne].data[1].donnee));
+                    int ligne = WaitFor(() => LigneMagasin(browse), i => i >= 0 && Convert.ToString(browse.Items[i].data[1].Tag) == critmod.ToString());
+                    int colS = browse.Columns.IndexOf(browse.Columns.Find(c => c.Text == "S"));
+                    browse.EditCase(ligne, colS);
+                    foreach (string valeur in new[] { "2", "5" })
+                    {
+                        var editeur = browse.ControlSaisies[1].Control;
+                        editeur.Text = valeur;
+                        Appel(editeur, "OnKeyDown", new KeyEventArgs(Keys.Tab));
+                    }
+                    Assert.Equal(7, Convert.ToInt32(browse.Items[ligne].data[1].donnee));
                     Assert.True(f.Grille.HasBeenAModification);
                     f.Enregistrer();
-                    Assert.Equal(4L, WaitFor(() => Qsm(critmod, grille + 2), q => q == 4));
-                    Assert.Equal(0L, Qsm(critmod, grille + 1));
+                    Assert.Equal(5L, WaitFor(() => Qsm(critmod, grille + 2), q => q == 5));
+                    Assert.Equal(2L, Qsm(critmod, grille + 1));
+                    Assert.Equal(0L, Qsm(autre.Critmod, autre.Grille + 1) + Qsm(autre.Critmod, autre.Grille + 2));
                 }
             }
         }
