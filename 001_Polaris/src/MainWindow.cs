@@ -67,6 +67,10 @@ namespace Polaris
         {
             foreach (PluginEntry e in entries)
             {
+                // A model action starts from the "Modèles" menu, on a model chosen in a list.
+                PluginSelectModele action = e as PluginSelectModele;
+                if (action != null && action.IsAllowed(rights))
+                    MenuOf(new[] { LoadResources.LoadPack.Translate("&Modèles") }, 1).Add(action.Label, null, delegate { new ChoixModele(action).Show(this); });
                 if (!e.IsMenuEntry || !e.IsAllowed(rights))
                     continue;
                 PluginMenuSeparator sep = e as PluginMenuSeparator;

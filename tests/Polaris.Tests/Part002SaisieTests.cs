@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Listes;
 using norteRo.Metier.Mouvement;
@@ -46,6 +47,16 @@ namespace Polaris.Tests
 
         static long Qsm(long critmod, long taille) =>
             Convert.ToInt64(TestDb.Scalar($"SELECT COALESCE(qsm, 0) FROM article WHERE no_critmod = {critmod} AND no_libtaille = {taille} AND no_magasin = 16384") ?? 0L);
+
+        /// <summary>The model action from the main menu, on the model of this code.</summary>
+        static Form Ouvrir(Polaris.MainWindow w, string code)
+        {
+            w.Show();
+            w.FindItem("&Modèles|Saisie manuelle des stocks idéaux").PerformClick();
+            var choix = Application.OpenForms.OfType<Polaris.ChoixModele>().Single();
+            choix.ListeModeles.Rechercher(code);
+            return choix.Ouvrir();
+        }
 
         static int LigneMagasin(ListeAvecBouton grille) =>
             grille.Items.FindIndex(l => Convert.ToString(l.data[0].Tag) == "16384");
@@ -114,8 +125,9 @@ namespace Polaris.Tests
             }
         }
 
-        // S5: the model action opens the entry on the chosen colour; the automatic fill with a
-        // fixed quantity gives every article shown that level, saved to article.qsm.
+        // S5: the model action, in the main window's "Modèles" menu, opens the entry on the
+        // colour chosen in its model list; the automatic fill with a fixed quantity gives every
+        // article shown that level, saved to article.qsm.
         [Fact]
         public void S5_ActionModele_RemplissageAutomatiqueEnregistre()
         {
@@ -123,9 +135,9 @@ namespace Polaris.Tests
             {
                 Demarrer();
                 var (code, critmod, grille) = Modele();
-                using (var f = new SaisieManuelle(critmod.ToString()))
+                using (var w = new Polaris.MainWindow(new PluginInfos().Entries, LienSGBDM.SGBDM.Replicateur.CurrentRights))
+                using (var f = (SaisieManuelle)Ouvrir(w, code))
                 {
-                    f.Show();
                     Application.DoEvents();
                     Assert.Equal(critmod.ToString(), WaitFor(() => f.ListeModeles.Choix, c => c != ""));
                     var browse = (ListeAvecBouton)Champ(f.Grille, "browseQte");
