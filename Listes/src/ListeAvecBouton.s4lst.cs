@@ -165,8 +165,9 @@ namespace Listes
             _Vue.MouseUp += (s, e) =>
             {
                 var hit = _Vue.HitTest(e.Location);
+                // Once the list has ended its own handling of the click (it keeps the focus else).
                 if (SaisieBox && e.Button == MouseButtons.Left && hit.SubItem != null)
-                    EditCase(hit.Item.Index, hit.Item.SubItems.IndexOf(hit.SubItem));
+                    BeginInvoke((Action)(() => EditCase(hit.Item.Index, hit.Item.SubItems.IndexOf(hit.SubItem))));
             };
             _Vue.ColumnClick += (s, e) =>
             {
