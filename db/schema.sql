@@ -64,6 +64,10 @@ ALTER TABLE crontache ADD COLUMN IF NOT EXISTS libelle text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS derniere_execution_ok timestamp,
   ADD COLUMN IF NOT EXISTS erreur boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
+-- Schedule of a task (tasks screen): the daemon runs an active task when prochaine_execution (NULL:
+-- at once) is reached, then moves it on by periodicite hours (0: at every tick).
+ALTER TABLE crontache ADD COLUMN IF NOT EXISTS periodicite integer NOT NULL DEFAULT 24,
+  ADD COLUMN IF NOT EXISTS prochaine_execution timestamp;
 
 -- Reference dates kept by scheduled tasks (CronTache.GetDateRef / InserDateRef).
 CREATE TABLE IF NOT EXISTS crondateref (no_crondateref bigint PRIMARY KEY);
@@ -876,7 +880,7 @@ ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS no_carte bigint, ADD COLUMN IF NOT EXISTS no_entvte bigint,
   ADD COLUMN IF NOT EXISTS no_ligvteann bigint,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS signature text,
-  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(), ADD COLUMN IF NOT EXISTS transacid text;
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS detvte (no_detvte bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS code text, ADD COLUMN IF NOT EXISTS code_tva text,
   ADD COLUMN IF NOT EXISTS date_vte timestamp, ADD COLUMN IF NOT EXISTS dateliv timestamp,
