@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Listes;
 using norteRo.Metier.Mouvement;
@@ -47,11 +48,22 @@ namespace Polaris.Tests
         static long Qsm(long critmod, long taille) =>
             Convert.ToInt64(TestDb.Scalar($"SELECT COALESCE(qsm, 0) FROM article WHERE no_critmod = {critmod} AND no_libtaille = {taille} AND no_magasin = 16384") ?? 0L);
 
+        /// <summary>The model action from the main menu, on the model of this code.</summary>
+        static Form Ouvrir(Polaris.MainWindow w, string code)
+        {
+            w.Show();
+            w.FindItem("&Modèles|Saisie manuelle des stocks idéaux").PerformClick();
+            var choix = Application.OpenForms.OfType<Polaris.ChoixModele>().Single();
+            choix.ListeModeles.Rechercher(code);
+            return choix.Ouvrir();
+        }
+
         static int LigneMagasin(ListeAvecBouton grille) =>
             grille.Items.FindIndex(l => Convert.ToString(l.data[0].Tag) == "16384");
 
-        // S1: "Saisie manuelle" (the form the menu opens): the model is searched, its grid shows
-        // one row per store; the level typed in the cell of size M is saved to article.qsm.
+        // S1: "Saisie manuelle" (the form the menu opens): two models listed, none ticked; the
+        // levels typed in the cells of sizes S and M (Tab goes from one to the next) are saved to
+        // article.qsm of the model shown only.
         [Fact]
         public void S1_SaisieManuelle_SaisitEtEnregistreLeStockIdeal()
         {
@@ -59,24 +71,29 @@ namespace Polaris.Tests
             {
                 Demarrer();
                 var (code, critmod, grille) = Modele();
+                var autre = Modele();
                 using (var f = new SaisieManuelle())
                 {
                     f.Show();
                     Application.DoEvents();
-                    f.ListeModeles.Rechercher(code);
-                    Assert.Equal(critmod.ToString(), f.ListeModeles.Choix);
+                    f.ListeModeles.Rechercher("si");
+                    f.ListeModeles.Choix = critmod.ToString();
                     var browse = (ListeAvecBouton)Champ(f.Grille, "browseQte");
-                    int ligne = WaitFor(() => LigneMagasin(browse), i => i >= 0);
-                    Assert.True(ligne >= 0);
-                    int colM = browse.Columns.IndexOf(browse.Columns.Find(c => c.Text == "M"));
-                    browse.EditCase(ligne, colM);
-                    browse.ControlSaisies[1].Donnee = "4";
-                    Assert.True(browse.ValiderSaisie());
-                    Assert.Equal(4, Convert.ToInt32(browse.Items[ligne].data[1].donnee));
+                    int ligne = WaitFor(() => LigneMagasin(browse), i => i >= 0 && Convert.ToString(browse.Items[i].data[1].Tag) == critmod.ToString());
+                    int colS = browse.Columns.IndexOf(browse.Columns.Find(c => c.Text == "S"));
+                    browse.EditCase(ligne, colS);
+                    foreach (string valeur in new[] { "2", "5" })
+                    {
+                        var editeur = browse.ControlSaisies[1].Control;
+                        editeur.Text = valeur;
+                        Appel(editeur, "OnKeyDown", new KeyEventArgs(Keys.Tab));
+                    }
+                    Assert.Equal(7, Convert.ToInt32(browse.Items[ligne].data[1].donnee));
                     Assert.True(f.Grille.HasBeenAModification);
                     f.Enregistrer();
-                    Assert.Equal(4L, WaitFor(() => Qsm(critmod, grille + 2), q => q == 4));
-                    Assert.Equal(0L, Qsm(critmod, grille + 1));
+                    Assert.Equal(5L, WaitFor(() => Qsm(critmod, grille + 2), q => q == 5));
+                    Assert.Equal(2L, Qsm(critmod, grille + 1));
+                    Assert.Equal(0L, Qsm(autre.Critmod, autre.Grille + 1) + Qsm(autre.Critmod, autre.Grille + 2));
                 }
             }
         }
@@ -108,8 +125,9 @@ namespace Polaris.Tests
             }
         }
 
-        // S5: the model action opens the entry on the chosen colour; the automatic fill with a
-        // fixed quantity gives every article shown that level, saved to article.qsm.
+        // S5: the model action, in the main window's "Modèles" menu, opens the entry on the
+        // colour chosen in its model list; the automatic fill with a fixed quantity gives every
+        // article shown that level, saved to article.qsm.
         [Fact]
         public void S5_ActionModele_RemplissageAutomatiqueEnregistre()
         {
@@ -117,9 +135,9 @@ namespace Polaris.Tests
             {
                 Demarrer();
                 var (code, critmod, grille) = Modele();
-                using (var f = new SaisieManuelle(critmod.ToString()))
+                using (var w = new Polaris.MainWindow(new PluginInfos().Entries, LienSGBDM.SGBDM.Replicateur.CurrentRights))
+                using (var f = (SaisieManuelle)Ouvrir(w, code))
                 {
-                    f.Show();
                     Application.DoEvents();
                     Assert.Equal(critmod.ToString(), WaitFor(() => f.ListeModeles.Choix, c => c != ""));
                     var browse = (ListeAvecBouton)Champ(f.Grille, "browseQte");
