@@ -121,18 +121,47 @@ namespace velleMex
                         Listinfos.Sort((x, y) => x.Name.CompareTo(y.Name));
                         foreach (string regex in regexs)
                         {
-                            // Local names and masks are both lower-cased, so the duplicated
-                            // upper-case masks match nothing new here. Keys, and the copied file
-                            // names, are stored in lower case.
+                            // Local names and masks are both lower-cased for the match, so the
+                            // duplicated upper-case masks match nothing new here. Keys, and the
+                            // copied file names, keep the name found.
                             Regex match = new Regex(("^" + regex.ToLower() + "$").Replace("?", "(.)").Replace("*", "(.*)"));
                             foreach (FileInfo ftpInfoFile in Listinfos)
                             {
-                                if (match.IsMatch(ftpInfoFile.Name.ToLower()) && !ListFiles.ContainsKey(ftpInfoFile.Name.ToLower()))
+                                if (match.IsMatch(ftpInfoFile.Name.ToLower()) && !ListFiles.ContainsKey(ftpInfoFile.Name))
                                 {
-                                    ListFiles.Add(ftpInfoFile.Name.ToLower(), "");
+                                    ListFiles.Add(ftpInfoFile.Name, "");
                                     ctx.Logs.Info(LoadPack.StringFormat("Copie du fichier : {0}", ftpInfoFile));
-                                    ftpInfoFile.CopyTo(fpath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + ftpInfoFile.Name.ToLower(), true);
+                                    ftpInfoFile.CopyTo(fpath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + ftpInfoFile.Name, true);
                                 }
+                            }
+                        }
+                    }
+
+                    // The archive is made only when some file was fetched, before the zip
+                    // files fetched are unpacked and removed from the working folder. The static
+                    // counter keeps two archives created in the same second from sharing a name, and the
+                    // ":" characters of the sortable date are replaced because they are not
+                    // allowed in Windows file names.
+                    if (ListFiles.Count > 0)
+                    {
+                        string pathbackupall = ctx.Daemon.Config.ZonePath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + "ArchiveConversion-" + ctx.Daemon.Licence.Name;
+                        if (!Directory.Exists(pathbackupall))
+                        {
+                            Directory.CreateDirectory(pathbackupall);
+                            ctx.Logs.Info(LoadPack.StringFormat("Création du dossier {0}", pathbackupall));
+                        }
+                        string archivetostock = pathbackupall.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + LoadPack.StringFormat("Archive-{0:s}-{1}.zip", DateTime.Now, CptArchive++).Replace(':', '.');
+
+                        ctx.Logs.Info(LoadPack.StringFormat("Création de l'archive : {0}", archivetostock));
+                        using (FileStream fs = new FileStream(archivetostock, FileMode.OpenOrCreate))
+                        using (ZipSecurizedArchive stream = new ZipSecurizedArchive(fs))
+                        {
+                            stream.Password = null;
+                            foreach (string s in ListFiles.Keys)
+                            {
+                                // Files are added from the working folder by their recorded key,
+                                // the exact name found.
+                                stream.AddFile(fpath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + s, s);
                             }
                         }
                     }
@@ -394,35 +423,6 @@ namespace velleMex
                         }
                     }
 
-                    // The archive is made only when some file was fetched. The static counter
-                    // keeps two archives created in the same second from sharing a name, and the
-                    // ":" characters of the sortable date are replaced because they are not
-                    // allowed in Windows file names.
-                    if (ListFiles.Count > 0)
-                    {
-                        string pathbackupall = ctx.Daemon.Config.ZonePath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + "ArchiveConversion-" + ctx.Daemon.Licence.Name;
-                        if (!Directory.Exists(pathbackupall))
-                        {
-                            Directory.CreateDirectory(pathbackupall);
-                            ctx.Logs.Info(LoadPack.StringFormat("Création du dossier {0}", pathbackupall));
-                        }
-                        string archivetostock = pathbackupall.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + LoadPack.StringFormat("Archive-{0:s}-{1}.zip", DateTime.Now, CptArchive++).Replace(':', '.');
-
-                        ctx.Logs.Info(LoadPack.StringFormat("Création de l'archive : {0}", archivetostock));
-                        using (FileStream fs = new FileStream(archivetostock, FileMode.OpenOrCreate))
-                        using (ZipSecurizedArchive stream = new ZipSecurizedArchive(fs))
-                        {
-                            stream.Password = null;
-                            foreach (string s in ListFiles.Keys)
-                            {
-                                // Files are added from the working folder by their recorded key,
-                                // which for FTP is the exact remote name and not a lower-cased
-                                // one.
-                                stream.AddFile(fpath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + s.ToLower(), s);
-                            }
-                        }
-                    }
-
                     // Source deletion happens after the output and the archive are written. An
                     // exception before this point leaves the source files in place for the next
                     // run.
@@ -450,8 +450,6 @@ namespace velleMex
                             _Configuration.URL.Path = _Configuration.URL.Path.Replace('/', Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
                             foreach (string key in ListFiles.Keys)
                             {
-                                // Local keys are lower case, so on a case-sensitive file system a
-                                // mixed-case source file would not be found for deletion.
                                 File.Delete(_Configuration.URL.Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + key);
                             }
                         }

@@ -42,15 +42,14 @@ namespace Polaris.Tests
         }
 
         // V1: the DT42/DT43 files of the folder become the sales file Brilatix-Vente-<day>.csv
-        // (E day/store/till, D sale, A lines, R payments), the sources are archived and deleted.
-        // (The task keeps the names of a local folder in lower case, as on the maker's Windows
-        // file system: the sources here are named in lower case.)
+        // (E day/store/till, D sale, A lines, R payments), the sources are archived and deleted
+        // under the names they were found with (mixed case).
         [Fact]
         public void V1_Brilatix_DepuisUnDossier()
         {
             string source = Dossier("src"), sortie = Dossier("out"), zone = Dossier("zone");
-            File.WriteAllLines(Path.Combine(source, "dt42_0001.txt"), new[] { Dt42("T1", "3700000000011", 2, "30", "60"), Dt42("T2", "3700000000012", 1, "-15", "-15") });
-            File.WriteAllLines(Path.Combine(source, "dt43_0001.txt"), new[] { "x|y|T1|z|w|CB|60", "x|y|T2|z|w|ES|-15" });
+            File.WriteAllLines(Path.Combine(source, "DT42_0001.Txt"), new[] { Dt42("T1", "3700000000011", 2, "30", "60"), Dt42("T2", "3700000000012", 1, "-15", "-15") });
+            File.WriteAllLines(Path.Combine(source, "Dt43_0001.txt"), new[] { "x|y|T1|z|w|CB|60", "x|y|T2|z|w|ES|-15" });
             File.WriteAllText(Path.Combine(source, "autre.txt"), "garde");
             var env = Programme(zone);
             var args = new CronArgsBrilatix { URL = new VNWURL { Protocol = "file", Path = source }, CheminFichier = sortie, DeleteServeur = true };
@@ -66,19 +65,24 @@ namespace Polaris.Tests
             Assert.StartsWith("R|cb|60.00|", csv[3]);
             Assert.StartsWith("D|t2|", csv[4]);
             Assert.Contains("|-1|15.00|-15.00|", csv[5]);
-            Assert.Single(Directory.GetFiles(Directory.GetDirectories(zone, "ArchiveConversion-*")[0], "Archive-*.zip"));
-            Assert.False(File.Exists(Path.Combine(source, "dt42_0001.txt")));
-            Assert.False(File.Exists(Path.Combine(source, "dt43_0001.txt")));
+            Assert.Equal(new[] { "DT42_0001.Txt", "Dt43_0001.txt" }, Archive(zone));
+            Assert.Empty(Directory.GetFiles(source, "?t4*"));
             Assert.True(File.Exists(Path.Combine(source, "autre.txt")));
         }
 
+        static string[] Archive(string Zone)
+        {
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(Directory.GetFiles(Directory.GetDirectories(Zone, "ArchiveConversion-*")[0], "Archive-*.zip").Single()))
+                return zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+        }
+
         // M5: a source archive (dt42_*.zip) is unpacked in the work folder (Extracteur.DecompressionLocal)
-        // and its DT42/DT43 files converted like the plain ones; the archive is deleted at the source.
+        // and its DT42/DT43 files converted like the plain ones; the archive is archived, then deleted at the source.
         [Fact]
         public void M5_Brilatix_ArchiveDecompressee()
         {
             string source = Dossier("zip"), sortie = Dossier("zout"), zone = Dossier("zzone");
-            using (var fs = File.Create(Path.Combine(source, "dt42_0002.zip")))
+            using (var fs = File.Create(Path.Combine(source, "DT42_0002.Zip")))
             using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(fs))
             {
                 foreach (var f in new[] { Tuple.Create("dt42_0002.txt", Dt42("Z1", "3700000000029", 3, "10", "30")), Tuple.Create("dt43_0002.txt", "x|y|Z1|z|w|ES|30") })
@@ -99,7 +103,8 @@ namespace Polaris.Tests
             Assert.StartsWith("D|z1|", csv[1]);
             Assert.Contains("|3|10.00|30.00|", csv[2]);
             Assert.StartsWith("R|es|30.00|", csv[3]);
-            Assert.False(File.Exists(Path.Combine(source, "dt42_0002.zip")));
+            Assert.Equal(new[] { "DT42_0002.Zip" }, Archive(zone));
+            Assert.False(File.Exists(Path.Combine(source, "DT42_0002.Zip")));
         }
     }
 }
