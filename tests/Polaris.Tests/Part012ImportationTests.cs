@@ -4,8 +4,12 @@ using mellaNia;
 using mellaNia.Common;
 using mellaNia.TacheCron;
 using NetworkLayer.Utilitaires;
+using System.Linq;
+using System.Windows.Forms;
+using CronDesigner.LocalControls;
 using Polaris.Taches;
 using PlugIns;
+using Referencier.Utilitaires;
 using RepGestionBase;
 using TemplateObjet.ParamsControl;
 using Xunit;
@@ -93,6 +97,44 @@ namespace Polaris.Tests
             Assert.Contains("1 en erreur", res.Message);
             Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM marque WHERE nom = 'deuxieme'")));
             Assert.True(File.Exists(Path.Combine(dir, "marques-b.csv")));
+        }
+
+        /// <summary>The control of a panel whose text is Texte (Apres 1: the field after that label).</summary>
+        static Control Champ(Control Panneau, string Texte, int Apres = 1)
+        {
+            var table = Panneau.Controls[0].Controls.Cast<Control>().ToList();
+            return table[table.FindIndex(c => c.Text == Texte) + Apres];
+        }
+
+        // M1: the tasks screen opens the panels of the three tasks by the strings of PlugInfos
+        // (Referencier.Utilitaires); what is typed in the panel of "Importations" is saved and
+        // read by the task.
+        [Fact]
+        public void M1_EcranDesTaches_PanneauxDesTaches()
+        {
+            var env = Programme();
+            Referencier(3);
+            string dir = Dossier();
+            File.WriteAllText(Path.Combine(dir, "marques-c.csv"), "fournisseur;programme\nC01;panneau\n");
+            using (var w = new TachesWindow(env))
+            {
+                w.Show();
+                w.Choisir("Importation de photos");
+                Assert.IsType<ArgsPhotoParDossier>(w.Controle);
+                w.Choisir("Exportation EDI");
+                Assert.IsType<ArgsExportationEDI>(w.Controle);
+                w.Choisir("Importations");
+                var p = Assert.IsType<ArgsImportations>(w.Controle);
+                Champ(p, "Référencier (numéro)").Text = K(32).ToString();
+                Champ(p, "Fichiers à importer (type;masque, un par ligne)").Text = "Marque;marques-c*.csv";
+                ((SendWorkControl)Champ(p, "Fichiers à importer (type;masque, un par ligne)", 2)).FilePath = dir;
+                ((CheckBox)Champ(p, "Supprimer les fichiers importés à la source", 0)).Checked = true;
+                w.Enregistrer();
+                w.ExecuterMaintenant();
+                Assert.StartsWith("1 fichiers importés, 0 en erreur", w.Message);
+            }
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM ref_marque WHERE code_marque = 'C01' AND no_param_referencier = {K(32)}")));
+            Assert.False(File.Exists(Path.Combine(dir, "marques-c.csv")));
         }
     }
 }
