@@ -2124,6 +2124,10 @@ ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, AD
 ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
   ADD COLUMN IF NOT EXISTS auto_importation boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS erreur text;
+-- h21: what a staged model is filed under (IModeleNew: a model staged again replaces the row of its collection).
+ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_marque bigint,
+  ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_classification bigint,
+  ADD COLUMN IF NOT EXISTS no_modele bigint;
 -- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
 ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
 -- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
@@ -2168,6 +2172,14 @@ CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUA
     SELECT no_classification, no_classificationlien, COALESCE(NULLIF(libellecourt, ''), libelle, ''), 0 FROM classification WHERE no_classification = $1
     UNION ALL
     SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
+      FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
+  SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
+-- h21: the labels of the classification chain, top level first (the staged-model imports of 012 name a sub-family by it).
+CREATE OR REPLACE FUNCTION getnomclassification(bigint) RETURNS text[] LANGUAGE sql STABLE AS $$
+  WITH RECURSIVE ch(no_classification, no_classificationlien, lib, n) AS (
+    SELECT no_classification, no_classificationlien, libelle, 0 FROM classification WHERE no_classification = $1
+    UNION ALL
+    SELECT c.no_classification, c.no_classificationlien, c.libelle, ch.n + 1
       FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
   SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
 -- The free properties of a model (60) and of a colour (40) that the model imports read and write.

@@ -17,7 +17,11 @@ namespace RepCommon
         ReceptionCde = 1,
         RecCde = 1,
         Commande = 2,
-        ReceptionMvt = 3,
+        /// <summary>
+        /// A reception written as a stock entry (StockEntre): the price-change documents of the
+        /// imports (IPrix), whose details carry no quantity and are kept when a price changes.
+        /// </summary>
+        ReceptionMvt = 256,
         Entree = 4,
         EntreeAchat = 5,
         EntreeDClient = 6,

@@ -136,5 +136,110 @@ namespace Polaris.Tests
             Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM ref_marque WHERE code_marque = 'C01' AND no_param_referencier = {K(32)}")));
             Assert.False(File.Exists(Path.Combine(dir, "marques-c.csv")));
         }
+
+        /// <summary>
+        /// A reference whose model files are "code;label;sub-family;colour;size;barcode;price;cost;collection"
+        /// and price files "barcode;price;collection", with its collection E26, store, size grid (s, m),
+        /// sub-family ROBES and brand; the arguments of the task over a new folder.
+        /// </summary>
+        static CronArgsImportation Catalogue(int n)
+        {
+            var options = new OptionImp();
+            options[TImp.Modele].SetChamp(ChampDImportation.Code_modele, 0).SetChamp(ChampDImportation.LibModele, 1).SetChamp(ChampDImportation.Groupe0, 2)
+                .SetChamp(ChampDImportation.Niveau1, 3).SetChamp(ChampDImportation.Taille, 4).SetChamp(ChampDImportation.Gencod, 5)
+                .SetChamp(ChampDImportation.PV, 6).SetChamp(ChampDImportation.PA, 7).SetChamp(ChampDImportation.Collection, 8)
+                .SetOption(OptionImportion.Separateur, TSeparateur.PointVirgule).SetOption(OptionImportion.SautLigne, 1);
+            options[TImp.ChangementPrix].SetChamp(ChampDImportation.Gencod, 0).SetChamp(ChampDImportation.PV, 1).SetChamp(ChampDImportation.Collection, 2)
+                .SetOption(OptionImportion.Separateur, TSeparateur.PointVirgule).SetOption(OptionImportion.SautLigne, 1);
+            TestDb.Exec($@"INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({K(n)}, 'Fournisseur {n}');
+INSERT INTO param_referencier (no_param_referencier, libelle, no_fournisseur, donneexml) VALUES ({K(n + 1)}, 'ref {n}', {K(n)}, '{options.ToXml().Replace("'", "''")}');
+INSERT INTO collection (no_collection, libelle, date_debut, no_saison) VALUES ({K(n + 2)}, 'Ete {n}', '2026-01-01', 16384);
+INSERT INTO ref_collection (no_param_referencier, code_collection, no_collection) VALUES ({K(n + 1)}, 'E26', {K(n + 2)});
+INSERT INTO magasin (no_magasin, code_magasin, nom, no_monnaies, quarantaine) VALUES ({K(n + 3)}, {8700 + n}, 'Boutique {n}', 16384, 0);
+INSERT INTO grille_taille (no_grille_taille, libelle, use, quarantaine) VALUES ({K(n + 4)}, 'grille {n}', 1, 0);
+INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre, quarantaine) VALUES ({K(n + 5)}, {K(n + 4)}, 's', 1, 0), ({K(n + 6)}, {K(n + 4)}, 'm', 2, 0);
+INSERT INTO sous_famille (no_sous_famille, no_groupe_taxe, no_etiquette) VALUES ({K(n + 7)}, 16384, 16384);
+INSERT INTO ref_sous_famille (no_param_referencier, code_sous_famille, no_sous_famille) VALUES ({K(n + 1)}, 'ROBES', {K(n + 7)});
+INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({K(n + 8)}, 'Marque {n}', 0);");
+            var args = new CronArgsImportation { No_Param_Referencier = K(n + 1).ToString(), No_Marque = K(n + 8).ToString(), No_Saison = "16384", URL = new VNWURL { Protocol = "file", Path = Dossier() } };
+            args.ListMagasin.Add(K(n + 3).ToString());
+            return args;
+        }
+
+        static CronArgsImportation Fichier(CronArgsImportation Args, TImp Type, string Nom, string Contenu)
+        {
+            File.WriteAllText(Path.Combine(Args.URL.Path, Nom), Contenu);
+            Args.TypeFileImport.Clear();
+            Args.TypeFileImport.Add(new CronArgsImportation.ImportFile { TImp = Type, TypeFile = Nom });
+            return Args;
+        }
+
+        static string Modeles(string Code, string Couleur, string Collection, int n) =>
+            $"code;lib;rfs;coul;t;ean;pv;pa;col\n{Code};Robe;ROBES;{Couleur};s;361{n:0000}000011;59.90;20;{Collection}\n{Code};Robe;ROBES;{Couleur};m;361{n:0000}000012;59.90;20;{Collection}\n";
+
+        // M1: a models file creates the model in the collection of its column (an existing row,
+        // linked, not inserted again), its colour, the articles of the task's store and the
+        // barcodes of its sizes; in a file with an unknown collection, that model is refused and
+        // nothing of it written (the others are).
+        [Fact]
+        public void M1_Importations_ModelesDepuisUnFichier()
+        {
+            var env = Programme();
+            var args = Catalogue(40);
+            var res = Lancer(env, Fichier(args, TImp.Modele, "modeles.csv", Modeles("ROBE40", "rouge", "E26", 40)));
+            Assert.False(res.IsError, res.Message);
+            long modele = Convert.ToInt64(TestDb.Scalar("SELECT no_modele FROM modele WHERE code_modele = 'robe40'"));
+            Assert.Equal(K(42), Convert.ToInt64(TestDb.Scalar($"SELECT no_collection FROM critmod WHERE no_modele = {modele}")));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM article a JOIN critmod c USING (no_critmod) WHERE c.no_modele = {modele} AND a.no_magasin = {K(43)} AND a.pva = 59.90")));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM code WHERE code LIKE '3610040%'")));
+
+            res = Lancer(env, Fichier(args, TImp.Modele, "modeles-b.csv", Modeles("JUPE40", "bleu", "E26", 41) + "JUPE41;Jupe;ROBES;vert;s;3610041000099;30;10;X99\n"));
+            Assert.Contains("1 en erreur", res.Message);
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM modele WHERE code_modele IN ('jupe40', 'jupe41')")));
+            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM code WHERE code = '3610041000099'")));
+        }
+
+        // M1: a prices file writes the price-change document of the store and collection (a stock
+        // entry whose details carry the new price and no quantity, closed); its closing reprices
+        // the other sizes of the colour in stock; the same file is refused the second time (MD5).
+        [Fact]
+        public void M1_Importations_PrixDepuisUnFichier()
+        {
+            var env = Programme();
+            var args = Catalogue(50);
+            Assert.False(Lancer(env, Fichier(args, TImp.Modele, "modeles.csv", Modeles("ROBE50", "rouge", "E26", 50))).IsError);
+            TestDb.Exec("UPDATE article SET stock = 3 FROM critcode cc JOIN code c USING (no_code) WHERE c.code = '3610050000012' AND cc.no_critmod = article.no_critmod AND cc.no_libtaille = article.no_libtaille");
+            var res = Lancer(env, Fichier(args, TImp.ChangementPrix, "prix.csv", "code;pv;col\n3610050000011;45;E26\n"));
+            Assert.StartsWith("1 fichiers importés, 0 en erreur", res.Message);
+
+            string prix = $"SELECT d.pv FROM detmvt d JOIN ligmvt USING (no_ligmvt) JOIN entmvt e USING (no_entmvt) JOIN article a USING (no_article) JOIN code c ON c.code = '{{0}}' JOIN critcode cc ON cc.no_code = c.no_code AND cc.no_critmod = a.no_critmod AND cc.no_libtaille = a.no_libtaille WHERE e.flag_type = {{1}} AND e.maj = 2 AND e.no_collection = {K(52)}";
+            Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar(string.Format(prix, "3610050000011", (int)RepCommon.TypeMvt.ReceptionMvt))));
+            Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar(string.Format(prix, "3610050000012", (int)RepCommon.TypeMvt.AjustementPrix))));
+
+            res = Lancer(env, args);
+            Assert.Contains("1 en erreur", res.Message);
+        }
+
+        // M2: a models file imported into the staged list (TempListe) keeps each model with its
+        // collection in tmpmodele; once queued, the daemon's worker creates it.
+        [Fact]
+        public void M2_Importations_ModelesEnAttenteDepuisUnFichier()
+        {
+            var env = Programme();
+            new mellaNia.PlugInfos().ApplyParams(env.UserParams);
+            var args = Catalogue(60);
+            args.TempListe = true;
+            var res = Lancer(env, Fichier(args, TImp.Modele, "attente.csv", Modeles("ROBE60", "rouge", "E26", 60)));
+            Assert.False(res.IsError, res.Message);
+            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM modele WHERE code_modele = 'robe60'")));
+
+            // Queued as the review of the staged list does (datemodele), more than a minute ago.
+            Assert.Equal(1, TestDb.Exec($"UPDATE tmpmodele SET datemodele = now() - interval '2 minutes' WHERE no_collection = {K(62)}"));
+            var passage = GestionTaches.PassageDemon(env).Single(r => r.Item1 == "Modèles temporaires");
+            Assert.False(passage.Item2, passage.Item3);
+            long modele = Convert.ToInt64(TestDb.Scalar("SELECT no_modele FROM modele WHERE lower(code_modele) = 'robe60'"));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM article a JOIN critmod c USING (no_critmod) WHERE c.no_modele = {modele} AND a.no_magasin = {K(63)}")));
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM code WHERE code = '3610060000012'")));
+        }
     }
 }

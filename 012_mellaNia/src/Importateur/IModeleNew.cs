@@ -298,9 +298,9 @@ namespace mellaNia.Importateur
                 list.Add("http://" + p1.img_preview_zoom.Replace("\\", ""));
         }
 
-        GroupRef marqueref = new GroupRef();
-        GroupRef collectionref = new GroupRef();
-        GroupRef saisonref = new GroupRef();
+        GroupRef marqueref;
+        GroupRef collectionref;
+        GroupRef saisonref;
 
         /// <summary>
         /// The grid group is the lower-cased country group, joined by "-" to the
