@@ -137,6 +137,7 @@ CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY);
 ALTER TABLE familleclient ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS typecarte (no_typecarte bigint PRIMARY KEY);
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS quarantaine smallint NOT NULL DEFAULT 0;
+INSERT INTO typecarte (no_typecarte, libelle) VALUES (16384, 'Carte de fidélité') ON CONFLICT DO NOTHING;
 CREATE TABLE IF NOT EXISTS membre (no_membre bigint PRIMARY KEY);
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS prenom text NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS no_familleclient bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,

@@ -172,6 +172,8 @@ namespace TemplateRecord
                 var annuler = new Button { Text = LoadResources.LoadPack.Translate("Annuler"), DialogResult = DialogResult.Cancel };
                 var ok = new Button { Text = LoadResources.LoadPack.Translate("Valider") };
                 ok.Click += (s, e) => _Panel.Valider();
+                // A window shown without ShowDialog does not close on its DialogResult.
+                annuler.Click += (s, e) => Close();
                 boutons.Controls.Add(annuler);
                 boutons.Controls.Add(ok);
                 Panel.Dock = DockStyle.Fill;

@@ -54,7 +54,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
             var p = new ParamsValues(new ParamsSet());
             p.SetStored(new System.Collections.Generic.Dictionary<string, string>
             {
-                ["CarteDefaut"] = K(1).ToString(),
+                ["ParamsCarteDefaut"] = K(1).ToString(),
                 ["ParamsIdentDefaut"] = "Mr;Mme;Mlle",
                 ["ParamsIdentLibre"] = "1",
                 ["EvtClient1"] = "Mariage",

@@ -218,7 +218,7 @@ INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({f}, 'Caisses {u}');");
             long pays = No(), type = No();
             TestDb.Exec($"INSERT INTO pays (no_pays, pays) VALUES ({pays}, 'France'); INSERT INTO typecarte (no_typecarte, libelle) VALUES ({type}, 'Fidélité');");
             ((ParamsValues)env.UserParams).SetValue("ParamsPaysDefaut", pays.ToString());
-            ((ParamsValues)env.UserParams).SetValue("CarteDefaut", type.ToString());
+            ((ParamsValues)env.UserParams).SetValue("ParamsCarteDefaut", type.ToString());
             var d = new Donnees();
             string code = "8" + new Random().Next(10000000, 99999999), nom = "NOUVEAU" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
             var res = d.Importer(env, "ventes-cli.csv", d.Entete(), Donnees.Ticket(1, code, nom), Donnees.Ligne(d.Ean, 1, 30, 30), Donnees.Reglement(d.Carte, 30));

@@ -65,6 +65,13 @@ namespace torbeZo
 
         #endregion
 
+        /// <summary>The live members of the client's family ("NOM Prénom"), the head first.</summary>
+        public List<string> GetMembresFamille(ContexteMetier Contexte)
+        {
+            return Contexte.SqlList<string>("SELECT trim(COALESCE(nom, '') || ' ' || COALESCE(prenom, '')) FROM membre WHERE no_familleclient = {0} AND quarantaine = 0 ORDER BY chef DESC, no_membre",
+                GetFamilleClientNoFamilleClient() ?? -1L);
+        }
+
         public override List<int> ListCheckData(ContexteMetier ContexteMetier)
         {
             List<int> ret = base.ListCheckData(ContexteMetier);

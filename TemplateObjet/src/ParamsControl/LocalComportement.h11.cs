@@ -18,8 +18,8 @@ namespace TemplateObjet.ParamsControl
                 _Params = Params;
             }
 
-            /// <summary>Card type (typecarte number) given to a new member.</summary>
-            public string CarteDefaut => _Params.GetString("CarteDefaut") ?? "";
+            /// <summary>Card type (typecarte number) given to a new member (parameter ParamsCarteDefaut of 006).</summary>
+            public string CarteDefaut => _Params.GetString("ParamsCarteDefaut") ?? "";
         }
     }
 }
