@@ -192,6 +192,34 @@ namespace quaveZa
 			Params.AddCategory( new ParamCategory( "OptionsVente", "OptionsPromo", 0, LoadPack.Translate( "Gestion des promotions par ensemble" ) ) );
 			// The value is copied into OptionVente.Promotion.
 			Params.AddParam( new Param( "OptionsPromo", "OptionsPromoEnsemble", LoadPack.Translate( "Calculer des promotions articles au lieu de remise caisse" ), ParamType.BoolCheck, false, ParamLocation.Vente, LoadPack.Translate( "Calculer des promotions articles au lieu de remise caisse" ) ) );
+
+			// The printers of the station (ImpressionDirect.ParamIDirect) and its card payment
+			// terminal (ProtConcert.OptionTPE): a port is a file or device path, or tcp://host:port.
+			Params.AddCategory( new ParamCategory( "ParamHardware", "ParamsImprimantes", 0, LoadPack.Translate( "Imprimantes" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "PortTicket", 7000, LoadPack.Translate( "Port de l'imprimante ticket" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Port de l'imprimante ticket (Epson)" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "PortBand", 7001, LoadPack.Translate( "Port de la bande de contrôle" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Port de l'imprimante de la bande de contrôle (vide : aucune)" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "PortCheque", 7002, LoadPack.Translate( "Port de l'imprimante chèque" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Port de l'imprimante chèque (vide : aucune)" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "PortAfficheur", 7003, LoadPack.Translate( "Port de l'afficheur client" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Port de l'afficheur client (vide : aucun)" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "TypeRegroupement", 7010, LoadPack.Translate( "Regroupement des lignes du ticket" ), ParamType.Enum, piu_Ventes.TypeRegroupementTicket.Aucun, ParamLocation.HarWork, LoadPack.Translate( "Regroupement des lignes du ticket" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EditeRemiseTotal", 7011, LoadPack.Translate( "Imprimer le pourcentage de remise globale" ), ParamType.BoolCheck, true, ParamLocation.HarWork, LoadPack.Translate( "Imprimer le pourcentage de remise globale" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EditeTTelFaxMag", 7012, LoadPack.Translate( "Imprimer le téléphone et le fax du magasin" ), ParamType.BoolCheck, true, ParamLocation.HarWork, LoadPack.Translate( "Imprimer le téléphone et le fax du magasin" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EditeTMailMag", 7013, LoadPack.Translate( "Imprimer l'e-mail du magasin" ), ParamType.BoolCheck, false, ParamLocation.HarWork, LoadPack.Translate( "Imprimer l'e-mail du magasin" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EditeLogo", 7014, LoadPack.Translate( "Imprimer le logo" ), ParamType.BoolCheck, false, ParamLocation.HarWork, LoadPack.Translate( "Imprimer le logo en tête du ticket" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "FichierLogo", 7015, LoadPack.Translate( "Fichier du logo" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Image du logo ({0} : numéro du magasin)" ) ) );
+			Params.AddDependency( new ParamDependency( "FichierLogo", "EditeLogo", true ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "MessageDeFinDeTicket", 7016, LoadPack.Translate( "Message de fin de ticket" ), ParamType.Texte, "", ParamLocation.HarWork, LoadPack.Translate( "Message imprimé au pied de chaque ticket" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EditeTicketCP_Carte", 7017, LoadPack.Translate( "Imprimer un ticket par carte pré-payée vendue" ), ParamType.BoolCheck, false, ParamLocation.HarWork, LoadPack.Translate( "Imprimer un ticket par carte pré-payée vendue" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "PortEltronCarte", 7020, LoadPack.Translate( "Port de l'imprimante de cartes (Eltron)" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Port de l'imprimante de cartes de fidélité" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EltronCarte", 7021, LoadPack.Translate( "Cartes imprimées sur l'imprimante Eltron" ), ParamType.BoolCheck, false, ParamLocation.HarWork, LoadPack.Translate( "Cartes imprimées sur l'imprimante Eltron" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EltronAutoCli", 7022, LoadPack.Translate( "Imprimer la carte à la création d'un membre" ), ParamType.BoolCheck, false, ParamLocation.HarWork, LoadPack.Translate( "Imprimer la carte de fidélité dès la création d'un membre" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "PortEltron", 7030, LoadPack.Translate( "Port de l'imprimante d'étiquettes (Eltron/Zebra)" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Port de l'imprimante d'étiquettes de prix" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EltronBonActif", 7031, LoadPack.Translate( "Étiquettes sur les codes EAN seulement" ), ParamType.BoolCheck, false, ParamLocation.HarWork, LoadPack.Translate( "Les étiquettes ne prennent que les codes EAN" ) ) );
+			Params.AddParam( new Param( "ParamsImprimantes", "EltronBonGencod", 7032, LoadPack.Translate( "Début des codes EAN des étiquettes" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Les étiquettes ne prennent que les codes EAN qui commencent ainsi" ) ) );
+			Params.AddDependency( new ParamDependency( "EltronBonGencod", "EltronBonActif", true ) );
+			Params.AddCategory( new ParamCategory( "ParamHardware", "ParamsTPE", 0, LoadPack.Translate( "Terminal de paiement" ) ) );
+			Params.AddParam( new Param( "ParamsTPE", "TpeActif", 7100, LoadPack.Translate( "Terminal de paiement connecté" ), ParamType.BoolCheck, false, ParamLocation.HarWork, LoadPack.Translate( "Les paiements par carte sont envoyés au terminal (protocole Concert)" ) ) );
+			Params.AddParam( new Param( "ParamsTPE", "TpePort", 7101, LoadPack.Translate( "Port du terminal de paiement" ), ParamType.String, "", ParamLocation.HarWork, LoadPack.Translate( "Port série (COM1, /dev/ttyS0) ou tcp://hôte:port" ) ) );
+			Params.AddDependency( new ParamDependency( "TpePort", "TpeActif", true ) );
 		}
 
 		/// <summary>
@@ -328,6 +356,9 @@ namespace quaveZa
 			// The enum cast must match the RepCommon.TypeAffichageVte default given at
 			// declaration, or it throws.
 			ParamVente.OptionVente.TypeAffichageVte = (RepCommon.TypeAffichageVte)ParamsValues.GetValue( "ParamsTypeAffichageVte" );
+			ImpressionDirect.ParamIDirect.OptionIDirect.Appliquer( ParamsValues );
+			ProtConcert.OptionTPE.OptionTpe.Actif = ParamsValues.GetBool( "TpeActif" );
+			ProtConcert.OptionTPE.OptionTpe.TpePort.Port = ParamsValues.GetString( "TpePort" ) ?? "";
 		}
 
 		/// <summary>

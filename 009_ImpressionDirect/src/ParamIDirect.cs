@@ -24,12 +24,17 @@ namespace ImpressionDirect
         /// </summary>
         public PortImprimante PortEltronCarte = "";
 
+        /// <summary>Port of the Eltron/Zebra label printer (price labels, EltronBon).</summary>
+        public PortImprimante PortEltron = "";
+
         /// <summary>Reads the settings from the station's parameter values.</summary>
         public void Appliquer(TemplateObjet.ParamsControl.IParamsValues Valeurs)
         {
             EltronAutoCli = Valeurs.GetBool("EltronAutoCli");
             EltronCarte = Valeurs.GetBool("EltronCarte");
             PortEltronCarte = Valeurs.GetString("PortEltronCarte") ?? "";
+            PortEltron = Valeurs.GetString("PortEltron") ?? "";
+            PortTicket = PortDe(Valeurs, "PortTicket", "POLARIS_PORT_TICKET");
             AppliquerEdition(Valeurs);
             AppliquerCaisse(Valeurs);
         }

@@ -34,7 +34,7 @@ namespace Polaris.Tests
         static readonly object Verrou = new object();
         static bool _Pret;
 
-        static void Preparer(bool AutoCarte = false, string Port = "")
+        static void Preparer()
         {
             lock (Verrou)
             {
@@ -62,8 +62,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
             });
             Parametre.CurrentUser.Init(p, "test007");
             SGBDM.Replicateur.CurrentRights = new IORights(CSTRights.ListCarte);
-            ImpressionDirect.ParamIDirect.OptionIDirect.EltronAutoCli = AutoCarte;
-            ImpressionDirect.ParamIDirect.OptionIDirect.PortEltronCarte = Port;
+            ImpressionDirect.ParamIDirect.OptionIDirect.EltronAutoCli = false;
             AvControl.VBVerrouNext.DemandeSuperviseur = (f, d) => null;
         }
 
@@ -176,13 +175,27 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
             Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM membre WHERE nom = '{nom}'")));
         }
 
-        // C3: with EltronAutoCli on, the new member's card goes to the card printer port (here a
-        // file standing for the printer): EPL text with the card number and its barcode.
+        // C3: with the automatic card print set on the parameters screen (page "Imprimantes"),
+        // the new member's card goes to the card printer port (here a file standing for the
+        // printer): EPL text with the card number and its barcode.
         [Fact]
         public void C3_CarteImpriméeApresCreation()
         {
             string port = Path.GetTempFileName();
-            Preparer(true, port);
+            Preparer();
+            if (!PlugIns.PluginManager.Plugins.OfType<quaveZa.PlugInfos>().Any()) PlugIns.PluginManager.Register(new quaveZa.PlugInfos());
+            if (!PlugIns.PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any()) PlugIns.PluginManager.Register(new norteRo.PluginGestionStock());
+            var env = new RepEnvironment(TestDb.Pool, null);
+            Polaris.Parametres.GestionParametres.Initialiser(env, K(5), "poste-007");
+            using (var w = new Polaris.Parametres.ParamsWindow(env))
+            {
+                w.Show();
+                w.AfficherCategorie("ParamsImprimantes");
+                ((CheckBox)w.Editeur("EltronAutoCli")).Checked = true;
+                w.Editeur("PortEltronCarte").Text = port;
+                w.Enregistrer();
+            }
+            Polaris.Parametres.GestionParametres.Enregistrer(env, new System.Collections.Generic.Dictionary<string, object> { { "ParamsCarteDefaut", K(1).ToString() } });
             string nom = "CARTE" + U();
             var (m, f) = Ouvrir();
             using (f)
