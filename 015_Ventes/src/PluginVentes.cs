@@ -13,7 +13,8 @@ namespace Ventes
     /// <summary>
     /// The plug-in of the till (no plug-in of the first commit opens the sale screen): one menu
     /// entry "Ventes|Caisse" that opens the sale screen (OVentesNF525.PluginRun) on today's
-    /// sales day of the station's store and till, created when there is none yet.
+    /// sales day of the station's store and till, created when there is none yet; the treatment
+    /// ETIQUETTES prints the price labels of a movement document.
     /// </summary>
     public class PluginVentes : Plugin
     {
@@ -26,7 +27,9 @@ namespace Ventes
         {
             return new PluginEntry[]
             {
-                new CaissePluginEntry(LoadPack.Translate("&Ventes") + "|" + LoadPack.Translate("&Caisse..."))
+                new CaissePluginEntry(LoadPack.Translate("&Ventes") + "|" + LoadPack.Translate("&Caisse...")),
+                // The price labels of a movement document on the label printer (--maj ETIQUETTES "no_mvtent").
+                new PluginMAJTraitment("ETIQUETTES", typeof(ImpressionDirect.Eltron.MAJEtiquettesEltron))
             };
         }
 

@@ -137,6 +137,31 @@ INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, qt_liv, pv, pa) VALUES ({K
         }
 
         /// <summary>
+        /// I2 from the program: the treatment ETIQUETTES (--maj) of the till's plug-in prints the
+        /// labels of the reception document on the label port set on the parameters screen.
+        /// </summary>
+        [Fact]
+        public void I2_MAJEtiquettes_DocumentSurLePortDEtiquettes()
+        {
+            Donnees();
+            string port = NouveauPort();
+            Contexte().Dispose();
+            if (!PlugIns.PluginManager.Plugins.OfType<quaveZa.PlugInfos>().Any()) PlugIns.PluginManager.Register(new quaveZa.PlugInfos());
+            if (!PlugIns.PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any()) PlugIns.PluginManager.Register(new norteRo.PluginGestionStock());
+            if (!PlugIns.PluginManager.Plugins.OfType<Ventes.PluginVentes>().Any()) PlugIns.PluginManager.Register(new Ventes.PluginVentes());
+            var env = RepEnvironment.Current;
+            Polaris.Parametres.GestionParametres.Initialiser(env, K(0), "poste-009");
+            Polaris.Parametres.GestionParametres.Enregistrer(env, new Dictionary<string, object> { { "PortEltron", port }, { "EltronBonActif", false } });
+            ParamIDirect.OptionIDirect.EltronDelay = ParamIDirect.OptionIDirect.EltronDelayo1 = 1;
+            var sortie = new StringWriter();
+            Assert.True(0 == Polaris.LigneDeCommande.Executer(new[] { "--maj", "ETIQUETTES", K(18).ToString() }, sortie, env), sortie.ToString());
+            string epl = Lu(port);
+            Assert.Contains("\"ELT1\"", epl);
+            Assert.Contains("P2\n", epl);
+            Assert.Equal(3, Regex.Matches(epl, @"\^RFW,H").Count);
+        }
+
+        /// <summary>
         /// I2 from a saved filter: no lines given, LoadData reads the lines that the user's filter
         /// keeps (here the model of the jacket); the labels read are then printed as they are.
         /// </summary>
