@@ -197,5 +197,51 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                 Assert.Equal("Roubaix", TestDb.Scalar($"SELECT a.ville FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.no_membre = {no}"));
             });
         }
+
+        // V8 from the screen: the terminal switched on in the parameters (TpeActif, TpePort: the
+        // Concert stand-in, ceiling 100.00); a card payment's amount typed in the payment list and
+        // validated by Tab is sent to it: 35.00 accepted (the line is locked), 150.00 refused.
+        [Fact]
+        public void V8_PaiementCarte_DepuisLEcran_TPE()
+        {
+            Demarrer();
+            string journal = System.IO.Path.GetTempFileName();
+            long vendeur = No();
+            TestDb.Exec($@"INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES ({vendeur}, 9, 'Caissier');
+INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) SELECT nextval('polaris_no'), 'cb', 'Carte bancaire', 'CB', {(int)RepCommon.ComportementReglement.Carte} WHERE NOT EXISTS (SELECT 1 FROM reglement WHERE type_reg = 'cb' AND quarantaine = 0);");
+            string stub = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(Part015CaisseTests).Assembly.Location), "..", "..", "..", "stubs", "tpe_concert.py");
+            var psi = new System.Diagnostics.ProcessStartInfo("python3", $"\"{stub}\" \"{journal}\" 10000 0") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var serveur = System.Diagnostics.Process.Start(psi))
+                try
+                {
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "TpeActif", true }, { "TpePort", "tcp://127.0.0.1:" + serveur.StandardOutput.ReadLine() } });
+                    Caisse(new List<string>(), fenetre =>
+                    {
+                        var o = (OVentesNF525)Part002Tests.Champ(fenetre, "_OVentes");
+                        var w = (IVentesNF525)fenetre;
+                        o.DebutDeLaVente(vendeur);
+                        Part002Tests.WaitFor(() => Part002Tests.Champ(o, "_PhaseDeVente"), v => (PhaseDeVente)v == PhaseDeVente.Vente);
+                        int n = 0;
+                        foreach (string montant in new[] { "35", "150" })
+                        {
+                            Tape(fenetre, w.ControlRecherche, $"*gcb:{montant}");
+                            var l = w.ListReglement;
+                            l.EditCase(n, l.Montant.Index);
+                            var editeur = (Listes.BControlSaisieUnite)l.ControlSaisies[l.Montant.TypeSaisie];
+                            editeur.Texte = montant;
+                            Part002Tests.Appel(editeur, "OnKeyDown", new KeyEventArgs(Keys.Tab));
+                            n++;
+                            Part002Tests.WaitFor(() => System.IO.File.ReadAllLines(journal).Length, c => c == n);
+                        }
+                        Assert.Equal(new[] { ";00003500;978;0", ";00015000;978;7" }, System.IO.File.ReadAllLines(journal).Select(x => x.Substring(x.IndexOf(';'))));
+                        Assert.True(((piu_Ventes.MetierDebit)Part002Tests.Champ(o, "_MetierDebit")).IsVerrouTPE());
+                    });
+                }
+                finally
+                {
+                    serveur.Kill();
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "TpeActif", false }, { "TpePort", "" } });
+                }
+        }
     }
 }
