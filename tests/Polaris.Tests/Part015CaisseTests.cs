@@ -165,14 +165,9 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
         {
             Demarrer();
             string nom = "CLI" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
-            long vendeur = No();
-            TestDb.Exec($"INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES ({vendeur}, 7, 'Caissier')");
             Caisse(new List<string>(), fenetre =>
             {
-                // The cashier chosen in the window starts the sale.
-                var o = (OVentesNF525)Part002Tests.Champ(fenetre, "_OVentes");
-                o.DebutDeLaVente(vendeur);
-                Part002Tests.WaitFor(() => Part002Tests.Champ(o, "_PhaseDeVente"), v => (PhaseDeVente)v == PhaseDeVente.Vente);
+                var o = Vente(fenetre);
                 Touche(fenetre, Keys.F3);
                 var p = PanneauClient();
                 Saisir(p, "vTextBoxNom", nom);
@@ -206,21 +201,15 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
         {
             Demarrer();
             string journal = System.IO.Path.GetTempFileName();
-            long vendeur = No();
-            TestDb.Exec($@"INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES ({vendeur}, 9, 'Caissier');
-INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) SELECT nextval('polaris_no'), 'cb', 'Carte bancaire', 'CB', {(int)RepCommon.ComportementReglement.Carte} WHERE NOT EXISTS (SELECT 1 FROM reglement WHERE type_reg = 'cb' AND quarantaine = 0);");
-            string stub = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(Part015CaisseTests).Assembly.Location), "..", "..", "..", "stubs", "tpe_concert.py");
-            var psi = new System.Diagnostics.ProcessStartInfo("python3", $"\"{stub}\" \"{journal}\" 10000 0") { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var serveur = System.Diagnostics.Process.Start(psi))
+            TestDb.Exec($@"INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) SELECT nextval('polaris_no'), 'cb', 'Carte bancaire', 'CB', {(int)RepCommon.ComportementReglement.Carte} WHERE NOT EXISTS (SELECT 1 FROM reglement WHERE type_reg = 'cb' AND quarantaine = 0);");
+            using (var serveur = StandIn("tpe_concert.py", $"\"{journal}\" 10000 0"))
                 try
                 {
                     Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "TpeActif", true }, { "TpePort", "tcp://127.0.0.1:" + serveur.StandardOutput.ReadLine() } });
                     Caisse(new List<string>(), fenetre =>
                     {
-                        var o = (OVentesNF525)Part002Tests.Champ(fenetre, "_OVentes");
+                        var o = Vente(fenetre);
                         var w = (IVentesNF525)fenetre;
-                        o.DebutDeLaVente(vendeur);
-                        Part002Tests.WaitFor(() => Part002Tests.Champ(o, "_PhaseDeVente"), v => (PhaseDeVente)v == PhaseDeVente.Vente);
                         int n = 0;
                         foreach (string montant in new[] { "35", "150" })
                         {
@@ -242,6 +231,82 @@ INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) SELE
                     serveur.Kill();
                     Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "TpeActif", false }, { "TpePort", "" } });
                 }
+        }
+
+        /// <summary>A stand-in of stubs/ started with these arguments (its port is its first line out).</summary>
+        static System.Diagnostics.Process StandIn(string Script, string Arguments)
+        {
+            string stub = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(Part015CaisseTests).Assembly.Location), "..", "..", "..", "stubs", Script);
+            return System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3", $"\"{stub}\" {Arguments}") { UseShellExecute = false, RedirectStandardOutput = true });
+        }
+
+        /// <summary>Starts a sale on the screen for a new cashier, as choosing him in the window does.</summary>
+        static OVentesNF525 Vente(Form Fenetre)
+        {
+            long vendeur = No();
+            TestDb.Exec($"INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES ({vendeur}, 9, 'Caissier')");
+            var o = (OVentesNF525)Part002Tests.Champ(Fenetre, "_OVentes");
+            o.DebutDeLaVente(vendeur);
+            Part002Tests.WaitFor(() => Part002Tests.Champ(o, "_PhaseDeVente"), v => (PhaseDeVente)v == PhaseDeVente.Vente);
+            return o;
+        }
+
+        // V9 from the screen: a sale of 120.00 (20.00 of VAT) with a tax-free payment typed
+        // (payment kind Détaxe): the service (stand-in: minimum 100.00, fee 15 %) offers its
+        // refunds, the cashier chooses "shop" (17.00 refunded at the till), the rest is paid in
+        // cash and FT saves the sale, whose save finalises the refund with the service.
+        [Fact]
+        public void V9_Detaxe_DepuisLEcran_Finalisee()
+        {
+            Demarrer();
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6), journal = System.IO.Path.GetTempFileName();
+            long gt = No(), tx = No(), m = No(), cm = No(), lt = No(), c = No();
+            string ean = Ean13.CalculEan("34" + new Random().Next(100000000, 999999999).ToString() + "1");
+            TestDb.Exec($@"
+INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), 'e{u}', 'Espèces', 'Espèces', {(int)RepCommon.ComportementReglement.Defaut}),
+  (nextval('polaris_no'), 'd{u}', 'Détaxe', 'Détaxe', {(int)RepCommon.ComportementReglement.Detaxe});
+INSERT INTO groupe_taxe (no_groupe_taxe) VALUES ({gt});
+INSERT INTO taxe (no_taxe, libelle, no_groupe_taxe, ordre) VALUES ({tx}, 'T20', {gt}, 1);
+INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, taux, date_debut) VALUES (nextval('polaris_no'), {tx}, 20, '2000-01-01');
+INSERT INTO modele (no_modele, code_modele, libelle, no_groupe_taxe, quarantaine) VALUES ({m}, 'M{u}', 'manteau', {gt}, 0);
+INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({cm}, {m}, 'noir', 0);
+INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES ({lt}, 'T40', 0);
+INSERT INTO code (no_code, code, type) VALUES ({c}, '{ean}', 0);
+INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {cm}, {lt});
+INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {cm}, 30);");
+            using (var serveur = StandIn("taxfree_server.py", $"\"{journal}\" 100.00 15 0"))
+                try
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_SOLPAY_URL", "http://127.0.0.1:" + serveur.StandardOutput.ReadLine());
+                    var messages = new List<string>();
+                    Caisse(messages, fenetre =>
+                    {
+                        var w = (IVentesNF525)fenetre;
+                        Vente(fenetre);
+                        foreach (string code in new[] { ean, "*4", $"*gd{u}:0" })
+                            Tape(fenetre, w.ControlRecherche, code);
+                        var choix = Part002Tests.WaitFor(() => Application.OpenForms.OfType<Ventes.GestionVente.ChoixDetaxeNF525>().FirstOrDefault(), f => f != null);
+                        Assert.True(choix != null, string.Join(" / ", messages));
+                        var liste = choix.Controls.OfType<ListView>().Single();
+                        Assert.Equal(2, liste.Items.Count);
+                        liste.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "Remboursement en magasin").Selected = true;
+                        choix.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                        Part002Tests.WaitFor(() => choix.IsDisposed || !choix.Visible, v => v);
+                        Tape(fenetre, w.ControlRecherche, $"*ge{u}:103");
+                        long avant = w.ValeurNDebit;
+                        Tape(fenetre, w.ControlRecherche, "FT");
+                        Part002Tests.WaitFor(() => w.ValeurNDebit, n => n != avant);
+                        Part002Tests.WaitFor(() => System.IO.File.ReadAllLines(journal).Length, n => n > 0);
+                    });
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_SOLPAY_URL", null);
+                    serveur.Kill();
+                }
+            long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM modreg WHERE type_reg = 'd{u}'"));
+            Assert.Equal("17.00", TestDb.Scalar($"SELECT rg::numeric(10,2)::text FROM modreg WHERE type_reg = 'd{u}'"));
+            Assert.EndsWith($";{no};shop;17.00", System.IO.File.ReadAllLines(journal).Single());
         }
     }
 }
