@@ -41,6 +41,7 @@ namespace Polaris
             SGBDM.RendreConnexion(test);
             GestionMiseAJour.UpdateServerURL = reglages.UpdateServerURL;
             Polaris.WebAppShowroomCCV.Adresse = reglages.ShowroomCCVURL;
+            SGBDM.Replicateur.WebAPI.WebServiceURI = reglages.WebServiceURL;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Polaris
     /// <summary>
     /// Settings of the program: Polaris.exe.config beside the program (appSettings), each value
     /// overridable by an environment variable (database: see SqlConnectionSettings; POLARIS_USER,
-    /// POLARIS_SPECIFICS, POLARIS_UPDATE_URL).
+    /// POLARIS_SPECIFICS, POLARIS_UPDATE_URL, POLARIS_WEBSERVICE_URL).
     /// </summary>
     public class Reglages
     {
@@ -17,6 +17,8 @@ namespace Polaris
         public string[] SpecificsNeeds = new string[0];
         public string UpdateServerURL = "";
         public string ShowroomCCVURL = "";
+        /// <summary>Address of the program's web API (dematerialised receipts: its route /api/Ticket).</summary>
+        public string WebServiceURL = "";
 
         public static Reglages Load()
         {
@@ -26,6 +28,7 @@ namespace Polaris
             r.SpecificsNeeds = Get("SpecificsNeeds", "POLARIS_SPECIFICS", "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToArray();
             r.UpdateServerURL = Get("UpdateServerURL", "POLARIS_UPDATE_URL", r.UpdateServerURL);
             r.ShowroomCCVURL = Get("ShowroomCCVURL", "POLARIS_SHOWROOMCCV_URL", r.ShowroomCCVURL);
+            r.WebServiceURL = Get("WebServiceURL", "POLARIS_WEBSERVICE_URL", r.WebServiceURL);
             return r;
         }
 

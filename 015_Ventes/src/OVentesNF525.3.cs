@@ -181,6 +181,10 @@ namespace Ventes
 				else
 				{
 					PrintTicket(tsSaisie, ticket, metierdebit.GetModeEcole() == true);
+					// A dematerialised receipt: the till shows the PIN the web API gives the sale
+					// and waits until the customer has fetched it.
+					if (typedeImpressionTicket == 3)
+						new TicketClientData { typedeImpressionTicket = typedeImpressionTicket, email = email, metierdebit = metierdebit, metierdebitold = metierdebitold, vente = this }.AttenteTicketClient(null);
 					// Each payment line may trigger a cheque print, a voucher print, or both. The
 					// user is asked each time before anything prints.
 					foreach (MetierDebit.ModReg modreg in metierdebit.GetModRegs(true, null))

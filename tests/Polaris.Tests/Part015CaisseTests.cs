@@ -260,20 +260,8 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
         {
             Demarrer();
             string u = Guid.NewGuid().ToString("N").Substring(0, 6), journal = System.IO.Path.GetTempFileName();
-            long gt = No(), tx = No(), m = No(), cm = No(), lt = No(), c = No();
-            string ean = Ean13.CalculEan("34" + new Random().Next(100000000, 999999999).ToString() + "1");
-            TestDb.Exec($@"
-INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), 'e{u}', 'Espèces', 'Espèces', {(int)RepCommon.ComportementReglement.Defaut}),
-  (nextval('polaris_no'), 'd{u}', 'Détaxe', 'Détaxe', {(int)RepCommon.ComportementReglement.Detaxe});
-INSERT INTO groupe_taxe (no_groupe_taxe) VALUES ({gt});
-INSERT INTO taxe (no_taxe, libelle, no_groupe_taxe, ordre) VALUES ({tx}, 'T20', {gt}, 1);
-INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, taux, date_debut) VALUES (nextval('polaris_no'), {tx}, 20, '2000-01-01');
-INSERT INTO modele (no_modele, code_modele, libelle, no_groupe_taxe, quarantaine) VALUES ({m}, 'M{u}', 'manteau', {gt}, 0);
-INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({cm}, {m}, 'noir', 0);
-INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES ({lt}, 'T40', 0);
-INSERT INTO code (no_code, code, type) VALUES ({c}, '{ean}', 0);
-INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {cm}, {lt});
-INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {cm}, 30);");
+            string ean = Article(u);
+            TestDb.Exec($@"INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), 'd{u}', 'Détaxe', 'Détaxe', {(int)RepCommon.ComportementReglement.Detaxe});");
             using (var serveur = StandIn("taxfree_server.py", $"\"{journal}\" 100.00 15 0"))
                 try
                 {
@@ -307,6 +295,62 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
             long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM modreg WHERE type_reg = 'd{u}'"));
             Assert.Equal("17.00", TestDb.Scalar($"SELECT rg::numeric(10,2)::text FROM modreg WHERE type_reg = 'd{u}'"));
             Assert.EndsWith($";{no};shop;17.00", System.IO.File.ReadAllLines(journal).Single());
+        }
+
+        /// <summary>An article at 30.00 (VAT 20 %) and the cash payment e{u}; gives its EAN.</summary>
+        static string Article(string u)
+        {
+            long gt = No(), tx = No(), m = No(), cm = No(), lt = No(), c = No();
+            string ean = Ean13.CalculEan("34" + new Random().Next(100000000, 999999999).ToString() + "1");
+            TestDb.Exec($@"
+INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), 'e{u}', 'Espèces', 'Espèces', {(int)RepCommon.ComportementReglement.Defaut});
+INSERT INTO groupe_taxe (no_groupe_taxe) VALUES ({gt});
+INSERT INTO taxe (no_taxe, libelle, no_groupe_taxe, ordre) VALUES ({tx}, 'T20', {gt}, 1);
+INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, taux, date_debut) VALUES (nextval('polaris_no'), {tx}, 20, '2000-01-01');
+INSERT INTO modele (no_modele, code_modele, libelle, no_groupe_taxe, quarantaine) VALUES ({m}, 'M{u}', 'manteau', {gt}, 0);
+INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({cm}, {m}, 'noir', 0);
+INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES ({lt}, 'T40', 0);
+INSERT INTO code (no_code, code, type) VALUES ({c}, '{ean}', 0);
+INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {cm}, {lt});
+INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {cm}, 30);");
+            return ean;
+        }
+
+        // V7 from the screen: receipts by e-mail switched on (OptionsTicketMailActif), FT opens
+        // the receipt dialog and "Dématérialisé" starts the wait for the PIN the web API (setting
+        // WebServiceURL: the stand-in) gives the sale. The sale has no NF525 signature (the key
+        // is not in the repository): the wait stops there, before the API is asked.
+        [Fact]
+        public void V7_TicketDematerialise_DepuisLEcran()
+        {
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6);
+            using (var serveur = StandIn("webticket_server.py", "0"))
+                try
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_WEBSERVICE_URL", "http://127.0.0.1:" + serveur.StandardOutput.ReadLine());
+                    Demarrer();
+                    string ean = Article(u);
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "OptionsTicketMailActif", true } });
+                    int erreurs = logger.ULog.AppLog.Entries.Count;
+                    Caisse(new List<string>(), fenetre =>
+                    {
+                        var w = (IVentesNF525)fenetre;
+                        Vente(fenetre);
+                        Tape(fenetre, w.ControlRecherche, ean);
+                        Tape(fenetre, w.ControlRecherche, $"*ge{u}:30");
+                        Tape(fenetre, w.ControlRecherche, "FT");
+                        var dialogue = Part002Tests.WaitFor(() => Application.OpenForms.OfType<Ventes.GestionVente.AppelImpression>().FirstOrDefault(), f => f != null);
+                        dialogue.Controls.Find("Dematerialise", true).Cast<Button>().Single().PerformClick();
+                        var fin = Part002Tests.WaitFor(() => logger.ULog.AppLog.Entries.Skip(erreurs).FirstOrDefault(e => e.Message.Contains("SGBDM.ActionTraitement")), e => e != null);
+                        Assert.Contains("AttenteTicketClient", fin.Exception.StackTrace);
+                    });
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_WEBSERVICE_URL", null);
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "OptionsTicketMailActif", false } });
+                    serveur.Kill();
+                }
         }
     }
 }
