@@ -25,6 +25,7 @@ namespace Polaris.Parametres
             new[] { "", "OptionsServices", "Services" },
             new[] { "", "OptionsListes", "Listes" },
             new[] { "", "VReport", "Éditions" },
+            new[] { "", "ParamHardware", "Matériel" },
         };
 
         public static ParamsSet Set { get; private set; } = new ParamsSet();
