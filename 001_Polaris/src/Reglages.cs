@@ -7,7 +7,7 @@ namespace Polaris
     /// <summary>
     /// Settings of the program: Polaris.exe.config beside the program (appSettings), each value
     /// overridable by an environment variable (database: see SqlConnectionSettings; POLARIS_USER,
-    /// POLARIS_SPECIFICS, POLARIS_UPDATE_URL, POLARIS_DEMON_*).
+    /// POLARIS_SPECIFICS, POLARIS_UPDATE_URL, POLARIS_DEMON_*, POLARIS_WEBSERVICE_URL).
     /// </summary>
     public class Reglages
     {
@@ -21,6 +21,8 @@ namespace Polaris
         /// POLARIS_DEMON_INTERVALLE) and ticks before it ends (0: until stopped; env POLARIS_DEMON_TOURS).</summary>
         public int DemonIntervalle = 3600;
         public int DemonTours = 0;
+        /// <summary>Address of the program's web API (dematerialised receipts: its route /api/Ticket).</summary>
+        public string WebServiceURL = "";
 
         public static Reglages Load()
         {
@@ -32,6 +34,7 @@ namespace Polaris
             r.ShowroomCCVURL = Get("ShowroomCCVURL", "POLARIS_SHOWROOMCCV_URL", r.ShowroomCCVURL);
             r.DemonIntervalle = int.Parse(Get("DemonIntervalle", "POLARIS_DEMON_INTERVALLE", r.DemonIntervalle.ToString()));
             r.DemonTours = int.Parse(Get("DemonTours", "POLARIS_DEMON_TOURS", r.DemonTours.ToString()));
+            r.WebServiceURL = Get("WebServiceURL", "POLARIS_WEBSERVICE_URL", r.WebServiceURL);
             return r;
         }
 

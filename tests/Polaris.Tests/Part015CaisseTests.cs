@@ -76,44 +76,31 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             var avant = ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket;
             ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = port;
             var messages = new List<string>();
-            var t = new Timer { Interval = 100 };
-            t.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f.GetType().Name.Contains("MessageBox"))
-                    {
-                        messages.Add(Convert.ToString(Part002Tests.Champ(f, "msgbox_text")));
-                        f.Close();
-                    }
-            };
-            t.Start();
-            Form fenetre = null;
             try
             {
-                fenetre = new PluginVentes().Entries.OfType<PluginVentes.CaissePluginEntry>().Single().Open(null);
-                var w = (IVentesNF525)fenetre;
-                Part002Tests.WaitFor(() => fenetre.Visible, v => v);
-                Assert.Equal(attendu, w.ValeurNDebit);
-                Tape(fenetre, w.ControlNDebit, attendu.ToString());
-                Tape(fenetre, w.ControlCaissier, vendeur.ToString());
-                Assert.True(w.ControlRecherche.Enabled);
-                foreach (string code in new[] { ean1, "*3", ean2, eanBon, $"*gc{u}:35" })
-                    Tape(fenetre, w.ControlRecherche, code);
-                Assert.Equal(2, w.ListReglement.Items.Count);
-                Tape(fenetre, w.ControlRecherche, "ZZZ999");
-                Assert.Equal(System.Drawing.Color.MistyRose, w.ControlRecherche.BackColor);
-                Tape(fenetre, w.ControlRecherche, "FT");
-                Part002Tests.WaitFor(() => messages.Count, n => n > 0);
-                Assert.Contains("Le débit n'est pas soldé", string.Join(" / ", messages));
-                Tape(fenetre, w.ControlRecherche, $"*ge{u}:80");
-                Tape(fenetre, w.ControlRecherche, "FT");
-                Assert.Equal(attendu + 1, Part002Tests.WaitFor(() => w.ValeurNDebit, n => n == attendu + 1));
+                Caisse(messages, fenetre =>
+                {
+                    var w = (IVentesNF525)fenetre;
+                    Assert.Equal(attendu, w.ValeurNDebit);
+                    Tape(fenetre, w.ControlNDebit, attendu.ToString());
+                    Tape(fenetre, w.ControlCaissier, vendeur.ToString());
+                    Assert.True(w.ControlRecherche.Enabled);
+                    foreach (string code in new[] { ean1, "*3", ean2, eanBon, $"*gc{u}:35" })
+                        Tape(fenetre, w.ControlRecherche, code);
+                    Assert.Equal(2, w.ListReglement.Items.Count);
+                    Tape(fenetre, w.ControlRecherche, "ZZZ999");
+                    Assert.Equal(System.Drawing.Color.MistyRose, w.ControlRecherche.BackColor);
+                    Tape(fenetre, w.ControlRecherche, "FT");
+                    Part002Tests.WaitFor(() => messages.Count, n => n > 0);
+                    Assert.Contains("Le débit n'est pas soldé", string.Join(" / ", messages));
+                    Tape(fenetre, w.ControlRecherche, $"*ge{u}:80");
+                    Tape(fenetre, w.ControlRecherche, "FT");
+                    Assert.Equal(attendu + 1, Part002Tests.WaitFor(() => w.ValeurNDebit, n => n == attendu + 1));
+                });
             }
             finally
             {
-                t.Stop();
                 ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = avant;
-                if (fenetre != null && !fenetre.IsDisposed) fenetre.Dispose();
             }
             long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM ligvte l JOIN modreg r USING (no_ligvte) WHERE r.type_reg = 'c{u}'"));
             Assert.Equal("115|false|1", TestDb.Scalar($"SELECT pvtttc::int || '|' || enattente || '|' || ticket FROM ligvte WHERE no_ligvte = {no}"));
@@ -126,6 +113,244 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             Assert.Contains("3 x " + ean1, ticket);
             Assert.Contains("115,00", ticket);
             Assert.Contains(" 20,00 ", ticket);
+        }
+
+        /// <summary>
+        /// Opens the sale screen from its menu entry and runs Corps on it; message boxes are
+        /// closed (their texts kept in Messages).
+        /// </summary>
+        static void Caisse(List<string> Messages, Action<Form> Corps)
+        {
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f.GetType().Name.Contains("MessageBox"))
+                    {
+                        Messages.Add(Convert.ToString(Part002Tests.Champ(f, "msgbox_text")));
+                        f.Close();
+                    }
+            };
+            t.Start();
+            var entree = new PluginVentes().Entries.OfType<PluginVentes.CaissePluginEntry>().Single();
+            Form fenetre = null;
+            try
+            {
+                fenetre = entree.Open(null);
+                Part002Tests.WaitFor(() => fenetre?.Visible ?? false, v => v);
+                Corps(fenetre);
+            }
+            finally
+            {
+                t.Stop();
+                if (fenetre != null && !fenetre.IsDisposed) fenetre.Dispose();
+            }
+        }
+
+        /// <summary>A key of the sale screen, as the window hands it to the screen (ProcessCmdKey).</summary>
+        static void Touche(Form Fenetre, Keys Touche) =>
+            Fenetre.GetType().GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Fenetre, new object[] { new Message(), Touche });
+
+        /// <summary>The client panel the key opened (its window shown), or fails.</summary>
+        static Clients.ClientsModif PanneauClient() =>
+            (Clients.ClientsModif)Part002Tests.WaitFor(() => Application.OpenForms.OfType<TemplateRecord.RecordMetier.RecordWindow>().FirstOrDefault(f => f.Visible), f => f != null)?.GetContain()
+            ?? throw new Xunit.Sdk.XunitException("pas de fiche client");
+
+        static void Saisir(Control Panneau, string Nom, string Texte) => Panneau.Controls.Find(Nom, true).Single().Text = Texte;
+
+        // Client panel: F3 on a sale without a member creates a client (family, address, card of
+        // the default type) that becomes the sale's client; F4 on it opens him and saves a change.
+        [Fact]
+        public void V3_F3NouveauClient_F4Modification()
+        {
+            Demarrer();
+            string nom = "CLI" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+            Caisse(new List<string>(), fenetre =>
+            {
+                var o = Vente(fenetre);
+                Touche(fenetre, Keys.F3);
+                var p = PanneauClient();
+                Saisir(p, "vTextBoxNom", nom);
+                Saisir(p, "vTextBoxPrenom", "Léa");
+                Saisir(p, "vTextBoxAdresse1", "3 rue des Lilas");
+                Saisir(p, "vTextBoxCodePostal", "59000");
+                Saisir(p, "vTextBoxVille", "Lille");
+                Saisir(p, "vTextBoxEMail", "lea@exemple.fr");
+                p.Valider();
+                Assert.True(p.GetIfRecordValidated());
+                long no = Convert.ToInt64(p.GetActiveReference());
+                Assert.Equal("Léa|Lille|59000|16384", TestDb.Scalar($"SELECT m.prenom || '|' || a.ville || '|' || a.code_postal || '|' || c.no_typecarte FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) JOIN carte c ON (c.no_membre = m.no_membre) WHERE m.nom = '{nom}'"));
+                Assert.True(Part002Tests.WaitFor(() => ((piu_Ventes.MetierDebit)Part002Tests.Champ(o, "_MetierDebit")).IsMembre(), v => v));
+
+                Touche(fenetre, Keys.F4);
+                p = PanneauClient();
+                Assert.Equal(no.ToString(), p.GetActiveReference());
+                Assert.Equal("Lille", p.Controls.Find("vTextBoxVille", true).Single().Text);
+                Assert.Contains(nom + " Léa", ((ListBox)p.Controls.Find("vListeMembres", true).Single()).Items.Cast<string>());
+                Saisir(p, "vTextBoxVille", "Roubaix");
+                p.Valider();
+                Assert.Equal("Roubaix", TestDb.Scalar($"SELECT a.ville FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.no_membre = {no}"));
+            });
+        }
+
+        // V8 from the screen: the terminal switched on in the parameters (TpeActif, TpePort: the
+        // Concert stand-in, ceiling 100.00); a card payment's amount typed in the payment list and
+        // validated by Tab is sent to it: 35.00 accepted (the line is locked), 150.00 refused.
+        [Fact]
+        public void V8_PaiementCarte_DepuisLEcran_TPE()
+        {
+            Demarrer();
+            string journal = System.IO.Path.GetTempFileName();
+            TestDb.Exec($@"INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) SELECT nextval('polaris_no'), 'cb', 'Carte bancaire', 'CB', {(int)RepCommon.ComportementReglement.Carte} WHERE NOT EXISTS (SELECT 1 FROM reglement WHERE type_reg = 'cb' AND quarantaine = 0);");
+            using (var serveur = StandIn("tpe_concert.py", $"\"{journal}\" 10000 0"))
+                try
+                {
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "TpeActif", true }, { "TpePort", "tcp://127.0.0.1:" + serveur.StandardOutput.ReadLine() } });
+                    Caisse(new List<string>(), fenetre =>
+                    {
+                        var o = Vente(fenetre);
+                        var w = (IVentesNF525)fenetre;
+                        int n = 0;
+                        foreach (string montant in new[] { "35", "150" })
+                        {
+                            Tape(fenetre, w.ControlRecherche, $"*gcb:{montant}");
+                            var l = w.ListReglement;
+                            l.EditCase(n, l.Montant.Index);
+                            var editeur = (Listes.BControlSaisieUnite)l.ControlSaisies[l.Montant.TypeSaisie];
+                            editeur.Texte = montant;
+                            Part002Tests.Appel(editeur, "OnKeyDown", new KeyEventArgs(Keys.Tab));
+                            n++;
+                            Part002Tests.WaitFor(() => System.IO.File.ReadAllLines(journal).Length, c => c == n);
+                        }
+                        Assert.Equal(new[] { ";00003500;978;0", ";00015000;978;7" }, System.IO.File.ReadAllLines(journal).Select(x => x.Substring(x.IndexOf(';'))));
+                        Assert.True(((piu_Ventes.MetierDebit)Part002Tests.Champ(o, "_MetierDebit")).IsVerrouTPE());
+                    });
+                }
+                finally
+                {
+                    serveur.Kill();
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "TpeActif", false }, { "TpePort", "" } });
+                }
+        }
+
+        /// <summary>A stand-in of stubs/ started with these arguments (its port is its first line out).</summary>
+        static System.Diagnostics.Process StandIn(string Script, string Arguments)
+        {
+            string stub = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(Part015CaisseTests).Assembly.Location), "..", "..", "..", "stubs", Script);
+            return System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3", $"\"{stub}\" {Arguments}") { UseShellExecute = false, RedirectStandardOutput = true });
+        }
+
+        /// <summary>Starts a sale on the screen for a new cashier, as choosing him in the window does.</summary>
+        static OVentesNF525 Vente(Form Fenetre)
+        {
+            long vendeur = No();
+            TestDb.Exec($"INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES ({vendeur}, 9, 'Caissier')");
+            var o = (OVentesNF525)Part002Tests.Champ(Fenetre, "_OVentes");
+            o.DebutDeLaVente(vendeur);
+            Part002Tests.WaitFor(() => Part002Tests.Champ(o, "_PhaseDeVente"), v => (PhaseDeVente)v == PhaseDeVente.Vente);
+            return o;
+        }
+
+        // V9 from the screen: a sale of 120.00 (20.00 of VAT) with a tax-free payment typed
+        // (payment kind Détaxe): the service (stand-in: minimum 100.00, fee 15 %) offers its
+        // refunds, the cashier chooses "shop" (17.00 refunded at the till), the rest is paid in
+        // cash and FT saves the sale, whose save finalises the refund with the service.
+        [Fact]
+        public void V9_Detaxe_DepuisLEcran_Finalisee()
+        {
+            Demarrer();
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6), journal = System.IO.Path.GetTempFileName();
+            string ean = Article(u);
+            TestDb.Exec($@"INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), 'd{u}', 'Détaxe', 'Détaxe', {(int)RepCommon.ComportementReglement.Detaxe});");
+            using (var serveur = StandIn("taxfree_server.py", $"\"{journal}\" 100.00 15 0"))
+                try
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_SOLPAY_URL", "http://127.0.0.1:" + serveur.StandardOutput.ReadLine());
+                    var messages = new List<string>();
+                    Caisse(messages, fenetre =>
+                    {
+                        var w = (IVentesNF525)fenetre;
+                        Vente(fenetre);
+                        foreach (string code in new[] { ean, "*4", $"*gd{u}:0" })
+                            Tape(fenetre, w.ControlRecherche, code);
+                        var choix = Part002Tests.WaitFor(() => Application.OpenForms.OfType<Ventes.GestionVente.ChoixDetaxeNF525>().FirstOrDefault(), f => f != null);
+                        Assert.True(choix != null, string.Join(" / ", messages));
+                        var liste = choix.Controls.OfType<ListView>().Single();
+                        Assert.Equal(2, liste.Items.Count);
+                        liste.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "Remboursement en magasin").Selected = true;
+                        choix.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                        Part002Tests.WaitFor(() => choix.IsDisposed || !choix.Visible, v => v);
+                        Tape(fenetre, w.ControlRecherche, $"*ge{u}:103");
+                        long avant = w.ValeurNDebit;
+                        Tape(fenetre, w.ControlRecherche, "FT");
+                        Part002Tests.WaitFor(() => w.ValeurNDebit, n => n != avant);
+                        Part002Tests.WaitFor(() => System.IO.File.ReadAllLines(journal).Length, n => n > 0);
+                    });
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_SOLPAY_URL", null);
+                    serveur.Kill();
+                }
+            long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM modreg WHERE type_reg = 'd{u}'"));
+            Assert.Equal("17.00", TestDb.Scalar($"SELECT rg::numeric(10,2)::text FROM modreg WHERE type_reg = 'd{u}'"));
+            Assert.EndsWith($";{no};shop;17.00", System.IO.File.ReadAllLines(journal).Single());
+        }
+
+        /// <summary>An article at 30.00 (VAT 20 %) and the cash payment e{u}; gives its EAN.</summary>
+        static string Article(string u)
+        {
+            long gt = No(), tx = No(), m = No(), cm = No(), lt = No(), c = No();
+            string ean = Ean13.CalculEan("34" + new Random().Next(100000000, 999999999).ToString() + "1");
+            TestDb.Exec($@"
+INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), 'e{u}', 'Espèces', 'Espèces', {(int)RepCommon.ComportementReglement.Defaut});
+INSERT INTO groupe_taxe (no_groupe_taxe) VALUES ({gt});
+INSERT INTO taxe (no_taxe, libelle, no_groupe_taxe, ordre) VALUES ({tx}, 'T20', {gt}, 1);
+INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, taux, date_debut) VALUES (nextval('polaris_no'), {tx}, 20, '2000-01-01');
+INSERT INTO modele (no_modele, code_modele, libelle, no_groupe_taxe, quarantaine) VALUES ({m}, 'M{u}', 'manteau', {gt}, 0);
+INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({cm}, {m}, 'noir', 0);
+INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES ({lt}, 'T40', 0);
+INSERT INTO code (no_code, code, type) VALUES ({c}, '{ean}', 0);
+INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {cm}, {lt});
+INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {cm}, 30);");
+            return ean;
+        }
+
+        // V7 from the screen: receipts by e-mail switched on (OptionsTicketMailActif), FT opens
+        // the receipt dialog and "Dématérialisé" starts the wait for the PIN the web API (setting
+        // WebServiceURL: the stand-in) gives the sale. The sale has no NF525 signature (the key
+        // is not in the repository): the wait stops there, before the API is asked.
+        [Fact]
+        public void V7_TicketDematerialise_DepuisLEcran()
+        {
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6);
+            using (var serveur = StandIn("webticket_server.py", "0"))
+                try
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_WEBSERVICE_URL", "http://127.0.0.1:" + serveur.StandardOutput.ReadLine());
+                    Demarrer();
+                    string ean = Article(u);
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "OptionsTicketMailActif", true } });
+                    int erreurs = logger.ULog.AppLog.Entries.Count;
+                    Caisse(new List<string>(), fenetre =>
+                    {
+                        var w = (IVentesNF525)fenetre;
+                        Vente(fenetre);
+                        Tape(fenetre, w.ControlRecherche, ean);
+                        Tape(fenetre, w.ControlRecherche, $"*ge{u}:30");
+                        Tape(fenetre, w.ControlRecherche, "FT");
+                        var dialogue = Part002Tests.WaitFor(() => Application.OpenForms.OfType<Ventes.GestionVente.AppelImpression>().FirstOrDefault(), f => f != null);
+                        dialogue.Controls.Find("Dematerialise", true).Cast<Button>().Single().PerformClick();
+                        var fin = Part002Tests.WaitFor(() => logger.ULog.AppLog.Entries.Skip(erreurs).FirstOrDefault(e => e.Message.Contains("SGBDM.ActionTraitement")), e => e != null);
+                        Assert.Contains("AttenteTicketClient", fin.Exception.StackTrace);
+                    });
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_WEBSERVICE_URL", null);
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "OptionsTicketMailActif", false } });
+                    serveur.Kill();
+                }
         }
     }
 }
