@@ -46,7 +46,7 @@ namespace piu_Ventes
 
         /// <summary>
         /// The sales day of a store's till on a date: the one not in quarantine, created when
-        /// there is none yet.
+        /// there is none yet, with the debits saved parked on it as its parked debits.
         /// </summary>
         public static MetierJourneeVente Ouverture(ContexteMetier ContexteMetier, long No_Magasin, int Caisse, DateTime Jour)
         {
@@ -55,7 +55,11 @@ namespace piu_Ventes
             long no = nos.Count > 0 ? nos[0]
                 : ContexteMetier.SqlList<long>("INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte, cloture, terminee) VALUES (nextval('polaris_no'), {0}, {1}, {2}, false, false) RETURNING no_entvte",
                     No_Magasin, Caisse, Jour.Date).Single();
-            return LoadFromEntVte(ContexteMetier, no);
+            var j = LoadFromEntVte(ContexteMetier, no);
+            // The debits saved parked on the day (a program restarted) are parked again, to be taken up and finished.
+            foreach (long l in ContexteMetier.SqlList<long>("SELECT no_ligvte FROM ligvte WHERE no_entvte = {0} AND COALESCE(enattente, false) AND quarantaine = 0 ORDER BY n_debit", no))
+                j.MetAttente(j.LoadDebit(ContexteMetier, l));
+            return j;
         }
 
         /// <summary>

@@ -104,8 +104,9 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
         }
 
         // V4: a debit parked by its cashier is found again by that cashier (not by another); it
-        // is saved parked (found after a restart), taken up again, completed and finished; the
-        // next debit of the day is numbered after it.
+        // is saved parked; after a restart the day opened again lists it parked (as the list of
+        // parked debits offers it), it is taken up, completed and finished in its row; the next
+        // debit of the day is numbered after it.
         [Fact]
         public void V4_MiseEnAttente_Reprise()
         {
@@ -123,7 +124,9 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 long no = d.GetLigVteNoLigVte().Value;
                 Assert.Equal(true, TestDb.Scalar($"SELECT enattente FROM ligvte WHERE no_ligvte = {no}"));
 
-                var r = j.LoadDebit(c, no);
+                j = mag.Journee(c);
+                var r = j.GetDebitsEnAttente().Single();
+                j.RepriseDebit(c, r);
                 Assert.True(r.IsSaisie());
                 r.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, 25m);
                 r.AddReglement(j.GetReglement(mag.Especes));
