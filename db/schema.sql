@@ -1202,7 +1202,7 @@ ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS annulation boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS flag_type integer DEFAULT 0, ADD COLUMN IF NOT EXISTS frais numeric DEFAULT 0,
   ADD COLUMN IF NOT EXISTS heureutc timestamp, ADD COLUMN IF NOT EXISTS keytlr bigint,
   ADD COLUMN IF NOT EXISTS libelle text, ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS majattend boolean DEFAULT false, ADD COLUMN IF NOT EXISTS majpv integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS majattend boolean DEFAULT false, ADD COLUMN IF NOT EXISTS majpv boolean DEFAULT true,
   ADD COLUMN IF NOT EXISTS memo text, ADD COLUMN IF NOT EXISTS multi boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_double_monnaie bigint,
   ADD COLUMN IF NOT EXISTS no_entcde bigint, ADD COLUMN IF NOT EXISTS no_entech bigint,
@@ -2560,3 +2560,20 @@ BEGIN
 END $$;
 DROP TRIGGER IF EXISTS detvte_stock ON detvte;
 CREATE TRIGGER detvte_stock BEFORE INSERT OR UPDATE OF no_article, qt_vte ON detvte FOR EACH ROW EXECUTE FUNCTION detvte_stock();
+-- h21b: the sale prices of article, applied by the base as the replication server applies a closed
+-- document (MetierEntrer.Cloture sends only entmvt.maj 2; a detail writes pva/pvaht on a new article
+-- only): once validated, a reception (flag_type < 63), a price change (128, 129, 131, 132: those
+-- that MetierEntrer.Cloture writes for the other sizes in stock) or a stock entry (256, 288: the
+-- price documents of the imports) gives each article of its details the detail's pv / pvht when
+-- not 0, unless it is a cancellation or says not to (majpv false: ValorisationKilometre).
+CREATE OR REPLACE FUNCTION entmvt_prix() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  UPDATE article AS a SET pva = CASE WHEN d.pv <> 0 THEN d.pv ELSE a.pva END, pvaht = CASE WHEN d.pvht <> 0 THEN d.pvht ELSE a.pvaht END
+    FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = NEW.no_entmvt AND a.no_article = d.no_article AND (d.pv <> 0 OR d.pvht <> 0);
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS entmvt_prix ON entmvt;
+CREATE TRIGGER entmvt_prix AFTER UPDATE OF maj ON entmvt FOR EACH ROW
+  WHEN (NEW.maj = 2 AND OLD.maj IS DISTINCT FROM 2 AND NOT COALESCE(NEW.annulation, false) AND COALESCE(NEW.majpv, true)
+    AND (NEW.flag_type < 63 OR NEW.flag_type IN (128, 129, 131, 132, 256, 288)))
+  EXECUTE FUNCTION entmvt_prix();

@@ -201,7 +201,8 @@ INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({K(n + 8)}, 'Marque {n}
 
         // M1: a prices file writes the price-change document of the store and collection (a stock
         // entry whose details carry the new price and no quantity, closed); its closing reprices
-        // the other sizes of the colour in stock; the same file is refused the second time (MD5).
+        // the other sizes of the colour in stock; both sizes of the store then sell at the new
+        // price; the same file is refused the second time (MD5).
         [Fact]
         public void M1_Importations_PrixDepuisUnFichier()
         {
@@ -215,6 +216,7 @@ INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({K(n + 8)}, 'Marque {n}
             string prix = $"SELECT d.pv FROM detmvt d JOIN ligmvt USING (no_ligmvt) JOIN entmvt e USING (no_entmvt) JOIN article a USING (no_article) JOIN code c ON c.code = '{{0}}' JOIN critcode cc ON cc.no_code = c.no_code AND cc.no_critmod = a.no_critmod AND cc.no_libtaille = a.no_libtaille WHERE e.flag_type = {{1}} AND e.maj = 2 AND e.no_collection = {K(52)}";
             Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar(string.Format(prix, "3610050000011", (int)RepCommon.TypeMvt.ReceptionMvt))));
             Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar(string.Format(prix, "3610050000012", (int)RepCommon.TypeMvt.AjustementPrix))));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM article a JOIN critcode cc USING (no_critmod, no_libtaille) JOIN code c USING (no_code) WHERE c.code LIKE '3610050%' AND a.no_magasin = {K(53)} AND a.pva = 45")));
 
             res = Lancer(env, args);
             Assert.Contains("1 en erreur", res.Message);
