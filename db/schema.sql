@@ -2129,7 +2129,7 @@ ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, AD
 ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
   ADD COLUMN IF NOT EXISTS auto_importation boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS erreur text;
--- h21: what a staged model is filed under (IModeleNew: a model staged again replaces the row of its collection).
+-- what a staged model is filed under (IModeleNew: a model staged again replaces the row of its collection).
 ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_marque bigint,
   ADD COLUMN IF NOT EXISTS no_fournisseur bigint, ADD COLUMN IF NOT EXISTS no_classification bigint,
   ADD COLUMN IF NOT EXISTS no_modele bigint;
@@ -2179,7 +2179,7 @@ CREATE OR REPLACE FUNCTION getsclassificationcourt(bigint) RETURNS text[] LANGUA
     SELECT c.no_classification, c.no_classificationlien, COALESCE(NULLIF(c.libellecourt, ''), c.libelle, ''), ch.n + 1
       FROM classification AS c JOIN ch ON c.no_classification = ch.no_classificationlien WHERE ch.n < 50)
   SELECT COALESCE(array_agg(lib ORDER BY n DESC), '{}') FROM ch $$;
--- h21: the labels of the classification chain, top level first (the staged-model imports of 012 name a sub-family by it).
+-- the labels of the classification chain, top level first (the staged-model imports of 012 name a sub-family by it).
 CREATE OR REPLACE FUNCTION getnomclassification(bigint) RETURNS text[] LANGUAGE sql STABLE AS $$
   WITH RECURSIVE ch(no_classification, no_classificationlien, lib, n) AS (
     SELECT no_classification, no_classificationlien, libelle, 0 FROM classification WHERE no_classification = $1
@@ -2422,10 +2422,11 @@ ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS mtresht numeric(15,4) NOT NULL
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS ent_associationinterneformulaire text NOT NULL DEFAULT '';
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS reprise boolean NOT NULL DEFAULT false;
 
--- h19: the stock counters of article, kept by the base with the meaning the SQL of
+-- The stock counters of article, kept by the base with the meaning the SQL of
 -- MetierModele.CalCulVieProduit gives them. Flows move with the validated rows written (a row
 -- deleted is history purged: the stock keeps what it did): qlv and stock by the quantities
--- delivered of validated receptions (entmvt maj 2, flag_type <= 255, detmvt.qt_liv); qrc (+stock)
+-- delivered of validated receptions (entmvt maj 2, flag_type <= 255 but the price and label changes
+-- 128..254, whose quantity is the stock they reprice, detmvt.qt_liv); qrc (+stock)
 -- by transfers received, qrd (-stock) by transfers sent, qvt (-stock) by sales through a movement
 -- (mvtmagasin maj 2, typeent 128, 64, 192, mvtdet.qt_mvt); qvt (-stock) by the finished sale lines
 -- of a day whose stock is not fixed (detvte, linked to the store's article by its barcode, maj 2
@@ -2459,10 +2460,10 @@ CREATE TRIGGER article_encours BEFORE UPDATE ON article FOR EACH ROW EXECUTE FUN
 -- Receptions.
 CREATE OR REPLACE FUNCTION detmvt_stock() RETURNS trigger LANGUAGE plpgsql AS $$
 BEGIN
-  IF TG_OP = 'UPDATE' AND EXISTS (SELECT 1 FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = OLD.no_ligmvt AND e.maj = 2 AND e.flag_type <= 255) THEN
+  IF TG_OP = 'UPDATE' AND EXISTS (SELECT 1 FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = OLD.no_ligmvt AND e.maj = 2 AND e.flag_type <= 255 AND e.flag_type NOT BETWEEN 128 AND 254) THEN
     PERFORM article_flux(OLD.no_article, -OLD.qt_liv, -OLD.qt_liv, 0, 0, 0);
   END IF;
-  IF EXISTS (SELECT 1 FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = NEW.no_ligmvt AND e.maj = 2 AND e.flag_type <= 255) THEN
+  IF EXISTS (SELECT 1 FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = NEW.no_ligmvt AND e.maj = 2 AND e.flag_type <= 255 AND e.flag_type NOT BETWEEN 128 AND 254) THEN
     PERFORM article_flux(NEW.no_article, NEW.qt_liv, NEW.qt_liv, 0, 0, 0);
   END IF;
   RETURN NULL;
@@ -2470,7 +2471,7 @@ END $$;
 DROP TRIGGER IF EXISTS detmvt_stock ON detmvt;
 CREATE TRIGGER detmvt_stock AFTER INSERT OR UPDATE OF qt_liv, no_article, no_ligmvt ON detmvt FOR EACH ROW EXECUTE FUNCTION detmvt_stock();
 CREATE OR REPLACE FUNCTION entmvt_stock() RETURNS trigger LANGUAGE plpgsql AS $$
-DECLARE s integer := (CASE WHEN NEW.maj = 2 AND NEW.flag_type <= 255 THEN 1 ELSE 0 END) - (CASE WHEN OLD.maj = 2 AND OLD.flag_type <= 255 THEN 1 ELSE 0 END);
+DECLARE s integer := (CASE WHEN NEW.maj = 2 AND NEW.flag_type <= 255 AND NEW.flag_type NOT BETWEEN 128 AND 254 THEN 1 ELSE 0 END) - (CASE WHEN OLD.maj = 2 AND OLD.flag_type <= 255 AND OLD.flag_type NOT BETWEEN 128 AND 254 THEN 1 ELSE 0 END);
 BEGIN
   IF s <> 0 THEN
     PERFORM article_flux(d.no_article, s * d.qt_liv, s * d.qt_liv, 0, 0, 0) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = NEW.no_entmvt;
@@ -2560,7 +2561,7 @@ BEGIN
 END $$;
 DROP TRIGGER IF EXISTS detvte_stock ON detvte;
 CREATE TRIGGER detvte_stock BEFORE INSERT OR UPDATE OF no_article, qt_vte ON detvte FOR EACH ROW EXECUTE FUNCTION detvte_stock();
--- h21b: the sale prices of article, applied by the base as the replication server applies a closed
+-- the sale prices of article, applied by the base as the replication server applies a closed
 -- document (MetierEntrer.Cloture sends only entmvt.maj 2; a detail writes pva/pvaht on a new article
 -- only): once validated, a reception (flag_type < 63), a price change (128, 129, 131, 132: those
 -- that MetierEntrer.Cloture writes for the other sizes in stock) or a stock entry (256, 288: the
