@@ -217,6 +217,8 @@ INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({K(n + 8)}, 'Marque {n}
             Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar(string.Format(prix, "3610050000011", (int)RepCommon.TypeMvt.ReceptionMvt))));
             Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar(string.Format(prix, "3610050000012", (int)RepCommon.TypeMvt.AjustementPrix))));
             Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM article a JOIN critcode cc USING (no_critmod, no_libtaille) JOIN code c USING (no_code) WHERE c.code LIKE '3610050%' AND a.no_magasin = {K(53)} AND a.pva = 45")));
+            // The price change of the size in stock carries its stock as quantity: repriced, not moved.
+            Assert.Equal(3L, Convert.ToInt64(TestDb.Scalar($"SELECT a.stock FROM article a JOIN critcode cc USING (no_critmod, no_libtaille) JOIN code c USING (no_code) WHERE c.code = '3610050000012' AND a.no_magasin = {K(53)}")));
 
             res = Lancer(env, args);
             Assert.Contains("1 en erreur", res.Message);
