@@ -36,7 +36,7 @@ namespace Listes
         public bool SelectParClickDroit { get; set; }
 
         /// <summary>True: the list takes the focus when it is built again.</summary>
-        public bool ActiveFocus { get; set; } = true;
+        public bool ActiveFocus { get; set; }
 
         /// <summary>The row selected before the current selection change.</summary>
         public BListViewItem PreSelectedItem { get; private set; }

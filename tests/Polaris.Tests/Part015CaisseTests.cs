@@ -85,8 +85,12 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                     Tape(fenetre, w.ControlNDebit, attendu.ToString());
                     Tape(fenetre, w.ControlCaissier, vendeur.ToString());
                     Assert.True(w.ControlRecherche.Enabled);
-                    foreach (string code in new[] { ean1, "*3", ean2, eanBon, $"*gc{u}:35" })
+                    foreach (string code in new[] { ean1, "*3", ean2, eanBon })
+                    {
                         Tape(fenetre, w.ControlRecherche, code);
+                        Assert.True(w.ControlRecherche.Focused, code); // the next code goes into the box too
+                    }
+                    Tape(fenetre, w.ControlRecherche, $"*gc{u}:35");
                     Assert.Equal(2, w.ListReglement.Items.Count);
                     Tape(fenetre, w.ControlRecherche, "ZZZ999");
                     Assert.Equal(System.Drawing.Color.MistyRose, w.ControlRecherche.BackColor);
