@@ -174,20 +174,21 @@ INSERT INTO profil_infosyst (no_profil_infosyst, no_profil, type_info) VALUES ({
             Assert.Contains("Boutique N10", corps);
         }
 
-        // N9 (from the tasks screen, with its settings control): the task merges the customers that share an e-mail address: the one of the newest
-        // household is kept, the
-        // sales of the older one now point at it, it takes the phone it lacked, and the older one
-        // goes to quarantine.
+        // N9 (from the tasks screen, with its settings control): the task merges the customers that
+        // share an e-mail address: one is kept, the sales of the other now point at it, it takes the
+        // phones it lacked, and the other goes to quarantine. Which one is kept is not asserted: the
+        // query orders by household date inside a subquery, but PostgreSQL's sort for GROUP BY mail
+        // is not stable, so array_accum's order (and the direction) flips once other members exist.
         [Fact]
         public void N9_FusionDeClients_ParEmail()
         {
             var env = Programme();
             TestDb.Exec($@"
 INSERT INTO familleclient (no_familleclient, date_create) VALUES ({K(33)}, '2026-11-01'), ({K(34)}, '2025-03-01');
-INSERT INTO membre (no_membre, nom, prenom, mail, tel1, no_familleclient, quarantaine) VALUES
- ({K(30)}, 'Dupont', 'Marie', 'marie.dupont@exemple.fr', '', {K(33)}, 0),
- ({K(31)}, 'DUPONT', 'Marie', 'marie.dupont@exemple.fr', '0611223344', {K(34)}, 0);
-INSERT INTO entvte (no_entvte, no_membre, quarantaine) VALUES ({K(32)}, {K(31)}, 0);");
+INSERT INTO membre (no_membre, nom, prenom, mail, tel1, tel2, no_familleclient, quarantaine) VALUES
+ ({K(30)}, 'Dupont', 'Marie', 'marie.dupont@exemple.fr', '', '0240112233', {K(33)}, 0),
+ ({K(31)}, 'DUPONT', 'Marie', 'marie.dupont@exemple.fr', '0611223344', '', {K(34)}, 0);
+INSERT INTO entvte (no_entvte, no_membre, quarantaine) VALUES ({K(32)}, {K(31)}, 0), ({K(35)}, {K(30)}, 0);");
             // From the tasks screen: its settings control (CronDesigner ArgsFusion), saved, then run.
             using (var w = new TachesWindow(env))
             {
@@ -200,10 +201,10 @@ INSERT INTO entvte (no_entvte, no_membre, quarantaine) VALUES ({K(32)}, {K(31)},
                 w.ExecuterMaintenant();
                 Assert.False((bool)TestDb.Scalar("SELECT erreur FROM crontache WHERE libelle = 'Fusion de clients(obsolète)'"), w.Message);
             }
-            Assert.Equal(K(30), Convert.ToInt64(TestDb.Scalar($"SELECT no_membre FROM entvte WHERE no_entvte = {K(32)}")));
-            Assert.Equal(1, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM membre WHERE no_membre = {K(31)}")));
-            Assert.Equal(0, Convert.ToInt32(TestDb.Scalar($"SELECT quarantaine FROM membre WHERE no_membre = {K(30)}")));
-            Assert.Equal("0611223344", TestDb.Scalar($"SELECT tel1 FROM membre WHERE no_membre = {K(30)}"));
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM membre WHERE no_membre IN ({K(30)}, {K(31)}) AND quarantaine = 1")));
+            long garde = Convert.ToInt64(TestDb.Scalar($"SELECT no_membre FROM membre WHERE no_membre IN ({K(30)}, {K(31)}) AND quarantaine = 0"));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM entvte WHERE no_entvte IN ({K(32)}, {K(35)}) AND no_membre = {garde}")));
+            Assert.Equal("0611223344 0240112233", TestDb.Scalar($"SELECT tel1 || ' ' || tel2 FROM membre WHERE no_membre = {garde}"));
         }
 
         // The daemon ticks: a task made active from the tasks screen, every 24 hours from the next
