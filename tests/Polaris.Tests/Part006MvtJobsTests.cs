@@ -500,14 +500,15 @@ namespace Polaris.Tests
 
         // N30 (stock): a central stock received for a store (by GTIN and store code) that
         // differs from the local one is booked as a closed central-stock correction of the
-        // difference.
+        // difference. The export is dated now (not later): a correction dated tomorrow (as Now + 1h is
+        // after 23:00) is closed as temporary (maj 1) by Cloture.
         [Fact]
         public void N30_StockCentral_CorrigeLaDifference()
         {
             var env = Programme();
             var s = new Stock();
             string gtin = Central(s);
-            var central = new norteRo.Metier.Mouvement.MetierEntrer.RefStocks { RefDateExecute = DateTime.Now.AddHours(1) };
+            var central = new norteRo.Metier.Mouvement.MetierEntrer.RefStocks { RefDateExecute = DateTime.Now };
             central.InfStocks.Add(new norteRo.Metier.Mouvement.MetierEntrer.RefStocks.InfStock { Code = gtin, CodeMagasin = s.CodeMag, Stock = 12 });
             using (var ctx = Contexte(env))
                 norteRo.Metier.Mouvement.MetierEntrer.RefStocks.SetStock(ctx, Serveur(s.CodeMag).MetaComportement, central);
