@@ -54,7 +54,7 @@ namespace Polaris.Tests
         {
             long m = NouveauNo();
             TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, ordermagasin, no_monnaies, t_symbole, enpvht, quarantaine) " +
-                        $"VALUES ({m}, {m % 1000}, '{Nom}', 'Lyon', 1, {Monnaie}, 'E', false, 0)");
+                        $"VALUES ({m}, {TestDb.CodeMagasinLibre(m)}, '{Nom}', 'Lyon', 1, {Monnaie}, 'E', false, 0)");
             return m;
         }
 

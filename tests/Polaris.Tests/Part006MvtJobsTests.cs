@@ -68,7 +68,7 @@ namespace Polaris.Tests
                 Mag = NouveauNo(); Collection = NouveauNo(); Modele = NouveauNo(); Critmod = NouveauNo();
                 T1 = NouveauNo(); T2 = NouveauNo(); ArtS = NouveauNo(); ArtM = NouveauNo();
                 long grille = NouveauNo();
-                CodeMag = (int)(Mag / 16384 % 8000);
+                CodeMag = TestDb.CodeMagasinLibre(Mag);
                 TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, t_nomsociete, no_monnaies) VALUES ({Mag}, {CodeMag}, 'Boutique', 'Nantes', 'Societe', 16384)");
                 TestDb.Exec($"INSERT INTO collection (no_collection, libelle, date_debut) VALUES ({Collection}, 'Ete', now())");
                 TestDb.Exec($"INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'Grille')");
@@ -256,7 +256,7 @@ namespace Polaris.Tests
         static long Magasin(string Nom)
         {
             long mag = NouveauNo();
-            TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, t_nomsociete, no_monnaies) VALUES ({mag}, {mag / 16384 % 8000}, '{Nom}', 'Lyon', 'Societe', 16384)");
+            TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, t_nomsociete, no_monnaies) VALUES ({mag}, {TestDb.CodeMagasinLibre(mag)}, '{Nom}', 'Lyon', 'Societe', 16384)");
             return mag;
         }
 
@@ -561,7 +561,7 @@ namespace Polaris.Tests
             // The central server sends it to another site, for its store, under its own tag.
             long magB = Magasin("Autre site");
             TestDb.Exec($"INSERT INTO article (no_article, no_critmod, no_libtaille, no_dispotaille, no_magasin, stock, pa, pamp, pa_hc, pva) VALUES ({NouveauNo()}, {s.Critmod}, {s.T1}, {s.T1 + 1}, {magB}, 0, 12, 12, 12, 30)");
-            mvt.CodeMagasin = magB / 16384 % 8000;
+            mvt.CodeMagasin = Convert.ToInt32(TestDb.Scalar($"SELECT code_magasin FROM magasin WHERE no_magasin = {magB}"));
             mvt.TagMeta = ralrifen_Systeme.MetaCentral.GetTagKeyTlr(keytlr, "SRV");
             for (int fois = 0; fois < 2; fois++)
             {

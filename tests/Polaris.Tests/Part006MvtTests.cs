@@ -44,8 +44,10 @@ namespace Polaris.Tests
                 MagE = NouveauNo(); MagR = NouveauNo(); Collection = NouveauNo(); Modele = NouveauNo(); Critmod = NouveauNo();
                 T1 = NouveauNo(); T2 = NouveauNo();
                 long grille = NouveauNo();
-                CodeE = (int)(MagE / 16384 % 8000); CodeR = (int)(MagR / 16384 % 8000);
-                TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({MagE}, {CodeE}, 'Emetteur', 'Paris'), ({MagR}, {CodeR}, 'Recepteur', 'Lyon')");
+                CodeE = TestDb.CodeMagasinLibre(MagE);
+                TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({MagE}, {CodeE}, 'Emetteur', 'Paris')");
+                CodeR = TestDb.CodeMagasinLibre(MagR);
+                TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({MagR}, {CodeR}, 'Recepteur', 'Lyon')");
                 TestDb.Exec($"INSERT INTO collection (no_collection, libelle, date_debut) VALUES ({Collection}, 'Hiver', now())");
                 TestDb.Exec($"INSERT INTO grille_taille (no_grille_taille, libelle) VALUES ({grille}, 'Grille')");
                 TestDb.Exec($"INSERT INTO libtaille (no_libtaille, libelle, no_grille_taille, ordre) VALUES ({T1}, 'S', {grille}, 1), ({T2}, 'M', {grille}, 2)");

@@ -72,11 +72,11 @@ namespace Polaris.Tests
                 long grille = NouveauNo(), modele = NouveauNo();
                 S = NouveauNo(); M = NouveauNo();
                 Mags = Enumerable.Range(0, NbMags).Select(i => NouveauNo()).ToArray();
-                Codes = Mags.Select(m => (int)(m / 16384 % 8000)).ToArray();
+                Codes = new int[NbMags];
                 Fourns = Enumerable.Range(0, NbFourns).Select(i => NouveauNo()).ToArray();
                 TestDb.Exec($"INSERT INTO collection (no_collection, libelle, date_debut) VALUES ({Collection}, 'Reappro {Collection}', now())");
                 for (int i = 0; i < NbMags; i++)
-                    TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, ordermagasin) VALUES ({Mags[i]}, {Codes[i]}, 'Magasin {i}', 'Ville', {i})");
+                    TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, ordermagasin) VALUES ({Mags[i]}, {Codes[i] = TestDb.CodeMagasinLibre(Mags[i])}, 'Magasin {i}', 'Ville', {i})");
                 TestDb.Exec($"INSERT INTO marque (no_marque, nom) VALUES ({Marque}, 'Marque {Marque}')");
                 foreach (long f in Fourns)
                 {

@@ -51,8 +51,8 @@ namespace Polaris.Tests
             {
                 string u = Guid.NewGuid().ToString("N").Substring(0, 6);
                 No_Magasin = No(); No_Vendeur = No(); No_Sous_Famille = No(); No_Carte = No(); No_Referencier = No();
-                // A code of its own (8000 up: the other tests keep below; a store created takes the highest code + 1, at most 10000), from its key.
-                Code_Magasin = 8000 + (int)(No_Magasin / 16384 % 1000);
+                // A code of its own (8000 up: the other tests keep below; a store created takes the highest code + 1, at most 10000), free, from its key.
+                Code_Magasin = TestDb.CodeMagasinLibre(No_Magasin, 8000, 8699);
                 long m = No(), lt = No(), c = No(), gt = No(), tx = No(), cr = No(), mb = No(), cc = No(), f = No();
                 Ean = Ean13.CalculEan("32" + new Random().Next(100000000, 999999999).ToString() + "1");
                 Especes = "e" + u; Carte = "c" + u; CodeClient = "9" + new Random().Next(10000000, 99999999);

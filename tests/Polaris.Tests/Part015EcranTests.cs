@@ -45,7 +45,7 @@ namespace Polaris.Tests
                 Ean = Ean13.CalculEan("32" + new Random().Next(100000000, 999999999).ToString() + "1");
                 Especes = "e" + u;
                 TestDb.Exec($@"
-INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({No_Magasin}, {No_Magasin / 16384 % 8000}, 'Boutique {u}');
+INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({No_Magasin}, {TestDb.CodeMagasinLibre(No_Magasin)}, 'Boutique {u}');
 INSERT INTO rev_entite (no_rev_entite, nom, no_magasin) VALUES (nextval('polaris_no'), 'Boutique {u}', {No_Magasin});
 INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({No_Vendeur}, 8, 'Roux', 'Anne');
 INSERT INTO reglement (no_reglement, type_reg, libelle, libellecourt, flag) VALUES (nextval('polaris_no'), '{Especes}', 'Espèces', 'Espèces', {(int)ComportementReglement.Defaut});

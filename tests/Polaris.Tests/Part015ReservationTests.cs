@@ -54,7 +54,7 @@ namespace Polaris.Tests
                 long m = No(), cm = No(), lt = No(), c = No(), gt = No(), tx = No();
                 Ean = "29" + (No() % 100000000000L).ToString("D11");
                 TestDb.Exec($@"
-INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({No_Magasin}, {No_Magasin / 16384 % 10000}, 'Boutique {u}');
+INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({No_Magasin}, {TestDb.CodeMagasinLibre(No_Magasin)}, 'Boutique {u}');
 INSERT INTO rev_entite (no_rev_entite, nom, no_magasin) VALUES (nextval('polaris_no'), 'Boutique {u}', {No_Magasin});
 INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom) VALUES ({No_Vendeur}, 7, 'Morel', 'Jean');
 INSERT INTO membre (no_membre, nom, prenom) VALUES ({No_Membre}, 'Durand', 'Lea');

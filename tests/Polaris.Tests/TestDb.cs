@@ -68,6 +68,10 @@ namespace Polaris.Tests
             return messages;
         }
 
+        /// <summary>A store code free in the base now, in De-A (1000-7999 by default: the fixed test codes stay outside),
+        /// from the key: for a store that the program finds by its code, which two stores must not share.</summary>
+        public static int CodeMagasinLibre(long No, int De = 1000, int A = 7999) => Convert.ToInt32(Scalar($"SELECT min(c) FROM generate_series({De + No / 16384 % (A - De)}, {A}) c WHERE NOT EXISTS (SELECT 1 FROM magasin WHERE code_magasin = c)"));
+
         /// <summary>First column of the last row of a query, null when no row</summary>
         public static object Scalar(string sql)
         {
