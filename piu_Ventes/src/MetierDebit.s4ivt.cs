@@ -162,8 +162,8 @@ namespace piu_Ventes
                         d.No_CritMod.Value, d.No_LibTaille.Value, jour.GetEntVteNoMagasin()).Cast<long?>().FirstOrDefault()
                         ?? ContexteMetier.SqlList<long>("INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin, stock, quarantaine) VALUES (nextval('polaris_no'), {0}, {1}, {2}, 0, 0) RETURNING no_article",
                             d.No_CritMod.Value, d.No_LibTaille.Value, jour.GetEntVteNoMagasin()).Single();
-                    ContexteMetier.SqlList<long>("UPDATE article SET premiere_date_vte = LEAST(premiere_date_vte, {2}), derniere_date_vte = GREATEST(derniere_date_vte, {2}), t_lastmodif = now() "
-                        + "WHERE no_article = {0} RETURNING no_article", article.Value, d.QT_Vte, jour.GetEntVteDateVte());
+                    ContexteMetier.SqlList<long>("UPDATE article SET premiere_date_vte = LEAST(premiere_date_vte, {1}), derniere_date_vte = GREATEST(derniere_date_vte, {1}), t_lastmodif = now() "
+                        + "WHERE no_article = {0} RETURNING no_article", article.Value, jour.GetEntVteDateVte());
                     ContexteMetier.SqlList<long>("UPDATE detvte SET no_article = {1} WHERE no_detvte = {0} RETURNING no_detvte", d.No_DetVte, article.Value);
                 }
             }
