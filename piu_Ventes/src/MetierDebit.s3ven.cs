@@ -60,6 +60,8 @@ namespace piu_Ventes
 
             /// <summary>Total price without VAT of the line.</summary>
             public decimal PVTHT => TauxTva == 0 ? PVT : Math.Round(PVT / (1 + TauxTva / 100m), 2);
+            /// <summary>Discount of the line without VAT.</summary>
+            public decimal RemiseArtHT => Math.Round(RemiseArtTTC / (1 + TauxTva / 100m), 2);
         }
 
         public partial class ModReg
@@ -471,6 +473,8 @@ namespace piu_Ventes
                 Taxe = 1 + g.Key.TauxTva / 100m,
                 PvtTTC = g.Sum(d => d.PVT),
                 PvtHT = g.Sum(d => d.PVTHT),
+                RemiseArtTTC = g.Sum(d => d.RemiseArtTTC),
+                RemiseArtHT = g.Sum(d => d.RemiseArtHT),
             }).ToList();
             foreach (var t in tva) t.TVA = t.PvtTTC - t.PvtHT;
 
@@ -500,10 +504,10 @@ namespace piu_Ventes
                 foreach (var d in _DetVtes)
                 {
                     d.No_DetVte = ContexteMetier.SqlList<long>("INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, code, qt_vte, pv, pvt, pvtttc, pvtht, pvuttc, taxe1, tva, code_tva, "
-                        + "no_sous_famille, statut, defectueux, garantielegale, garantiedure, date_vte, no_vendeur) "
-                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {5}, {6}, {4}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}) RETURNING no_detvte",
+                        + "no_sous_famille, statut, defectueux, garantielegale, garantiedure, date_vte, no_vendeur, remiseartttc, remiseartht) "
+                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {5}, {6}, {4}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}, {17}, {18}) RETURNING no_detvte",
                         _No_LigVte, d.No_CritMod, d.Code, d.QT_Vte, d.PV, d.PVT, d.PVTHT, d.TauxTva, d.PVT - d.PVTHT, d.CodeTva,
-                        d._No_Sous_Famille == 0 ? (object)null : d._No_Sous_Famille, (int)d.Statut, d.Defectueux, d.GarantieLegale, d.GarantieDure, jour, (d.Vendeur ?? _Caissier).No_Vendeur == 0 ? (object)null : (d.Vendeur ?? _Caissier).No_Vendeur).Single();
+                        d._No_Sous_Famille == 0 ? (object)null : d._No_Sous_Famille, (int)d.Statut, d.Defectueux, d.GarantieLegale, d.GarantieDure, jour, (d.Vendeur ?? _Caissier).No_Vendeur == 0 ? (object)null : (d.Vendeur ?? _Caissier).No_Vendeur, d.RemiseArtTTC, d.RemiseArtHT).Single();
                 }
                 var montants = _ModRegs.ToDictionary(m => m, m => m.Rg);
                 decimal rendu = GetRenduMonnaies();
@@ -542,8 +546,8 @@ namespace piu_Ventes
                 }
                 foreach (var t in tva)
                 {
-                    ContexteMetier.SqlList<long>("INSERT INTO tvavte (no_tvavte, no_ligvte, code_tva, taxe1, tva, pvtht, pvtttc) VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}) RETURNING no_tvavte",
-                        _No_LigVte, t.CodeTVA, t.Taxe, t.TVA, t.PvtHT, t.PvtTTC);
+                    ContexteMetier.SqlList<long>("INSERT INTO tvavte (no_tvavte, no_ligvte, code_tva, taxe1, tva, pvtht, pvtttc, remiseartht, remiseartttc) VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}) RETURNING no_tvavte",
+                        _No_LigVte, t.CodeTVA, t.Taxe, t.TVA, t.PvtHT, t.PvtTTC, t.RemiseArtHT, t.RemiseArtTTC);
                 }
                 SauvegardeComplement(ContexteMetier, Fin);
                 ContexteMetier.Commit();

@@ -119,6 +119,39 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             Assert.Contains(" 20,00 ", ticket);
         }
 
+        // A line discounted by *%10 on the screen is saved with its discount (detvte, tvavte)
+        // and the receipt, printed from the sale read back, shows it.
+        [Fact]
+        public void V3_RemiseLigne_EnregistreeEtImprimee()
+        {
+            Demarrer();
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6), ean = Article(u), port = System.IO.Path.GetTempFileName();
+            var avant = ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket;
+            ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = port;
+            try
+            {
+                Caisse(new List<string>(), fenetre =>
+                {
+                    var w = (IVentesNF525)fenetre;
+                    Vente(fenetre);
+                    foreach (string code in new[] { ean, "*%10", $"*ge{u}:27" })
+                        Tape(fenetre, w.ControlRecherche, code);
+                    long debit = w.ValeurNDebit;
+                    Tape(fenetre, w.ControlRecherche, "FT");
+                    Part002Tests.WaitFor(() => w.ValeurNDebit, n => n != debit);
+                });
+            }
+            finally
+            {
+                ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = avant;
+            }
+            long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM modreg WHERE type_reg = 'e{u}'"));
+            Assert.Equal("3.00|2.50|3.00|2.50", TestDb.Scalar($"SELECT d.remiseartttc::numeric(9,2) || '|' || d.remiseartht::numeric(9,2) || '|' || t.remiseartttc::numeric(9,2) || '|' || t.remiseartht::numeric(9,2) FROM detvte d JOIN tvavte t USING (no_ligvte) WHERE no_ligvte = {no}"));
+            string ticket = System.Text.Encoding.GetEncoding(28591).GetString(System.IO.File.ReadAllBytes(port));
+            Assert.Contains("Solde -3,00", ticket);
+            Assert.Contains("Rem TTC : 3,00", ticket);
+        }
+
         /// <summary>
         /// Opens the sale screen from its menu entry and runs Corps on it; message boxes are
         /// closed (their texts kept in Messages).
