@@ -73,6 +73,22 @@ namespace Polaris.Tests
             Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM fournisseur WHERE nom = '{nom}'")));
         }
 
+        // N15 rule: a brand or a company without a country is refused with code 2; nothing is written.
+        [Fact]
+        public void N15_MarqueEtSocieteSansPays_Refusees()
+        {
+            string nom = "marque" + Unique();
+            var m = new MetierMarque();
+            m.SetMarqueNom(nom);
+            using (var ctx = Contexte())
+            {
+                Assert.Contains(2, m.ListCheckData(ctx));
+                Assert.Throws<CheckDataException>(() => m.Sauvegarde(ctx, false));
+                Assert.Contains(2, new MetierSociete().ListCheckData(ctx));
+            }
+            Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM marque WHERE nom = '{nom}'")));
+        }
+
         // N19: suppliers and their brands from a central server are imported under tags built
         // from the server's licence and their central numbers; a second import updates the same
         // rows instead of adding new ones.

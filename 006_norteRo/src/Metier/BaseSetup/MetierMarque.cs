@@ -55,7 +55,7 @@ namespace norteRo.Metier.BaseSetup
         public string GetMarqueMailSC() => (string)_Marque["mail_sc"];
         public string GetMarqueMailSL() => (string)_Marque["mail_sl"];
         public string GetMarqueMailSU() => (string)_Marque["mail_su"];
-        public long GetMarqueNoPays() => (long)_Marque["no_pays"];
+        public long GetMarqueNoPays() => _Marque["no_pays"] != null ? (long)_Marque["no_pays"] : 0;
         /// <summary>
         /// A missing number reads as 0, which is what unsaved brands return.
         /// </summary>
@@ -96,8 +96,7 @@ namespace norteRo.Metier.BaseSetup
             // Both null and empty names are rejected; SetMarqueNom trims, so a name of only spaces
             // ends up here too.
             if (GetMarqueNom() == "" || GetMarqueNom() == null) ListErreurs.Add(1);
-            // Zero means the country was never set; GetMarqueNoPays casts directly and so expects
-            // the field to hold a long.
+            // Zero means the country was never set; GetMarqueNoPays reads a missing one as 0.
             if (GetMarqueNoPays() == 0) ListErreurs.Add(2);
 
             if (!_Importation)

@@ -272,11 +272,11 @@ namespace norteRo.Metier.BaseSetup
         }
 
         /// <summary>
-        /// The hard cast throws if no_pays is null. Use NoPays when the country may be unset.
+        /// A country not set reads as 0.
         /// </summary>
         public long GetSocietesNoPays()
         {
-            return (long)_Societe["no_pays"];
+            return NoPays ?? 0;
         }
         public long? NoPays
         {
