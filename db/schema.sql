@@ -2426,14 +2426,15 @@ ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS reprise boolean NOT NULL DEFAU
 -- MetierModele.CalCulVieProduit gives them. Flows move with the validated rows written (a row
 -- deleted is history purged: the stock keeps what it did): qlv and stock by the quantities
 -- delivered of validated receptions (entmvt maj 2, flag_type <= 255 but the price and label changes
--- 128..254, whose quantity is the stock they reprice, detmvt.qt_liv); qrc (+stock)
+-- 128..254, whose quantity is the stock they reprice, detmvt.qt_liv; the stock alone by the central
+-- stock corrections, 270, booked as the difference to the central stock); qrc (+stock)
 -- by transfers received, qrd (-stock) by transfers sent, qvt (-stock) by sales through a movement
 -- (mvtmagasin maj 2, typeent 128, 64, 192, mvtdet.qt_mvt); qvt (-stock) by the finished sale lines
 -- of a day whose stock is not fixed (detvte, linked to the store's article by its barcode, maj 2
 -- once applied). The outstanding quantities are those of the rows at each change of an article:
 -- qtrarep transfers to receive here (typeent 128, maj 1), qtraem sent from here and not received,
 -- qcim internal orders here (typeent 32, maj 2), qcip asked of here, cde supplier orders (entcde
--- maj 2, qt_cde - qt_liv - qt_ann).
+-- maj 2, qt_cde - qt_liv - qt_ann; detcde.qt_liv moves with the reception details that point to it).
 CREATE OR REPLACE FUNCTION article_flux(p_article bigint, p_stock integer, p_qlv integer, p_qrc integer, p_qrd integer, p_qvt integer) RETURNS void LANGUAGE sql AS $$
   UPDATE article SET stock = COALESCE(stock, 0) + p_stock, qlv = COALESCE(qlv, 0) + p_qlv, qrc = COALESCE(qrc, 0) + p_qrc,
     qrd = COALESCE(qrd, 0) + p_qrd, qvt = COALESCE(qvt, 0) + p_qvt WHERE no_article = p_article $$;
@@ -2457,24 +2458,26 @@ BEGIN
 END $$;
 DROP TRIGGER IF EXISTS article_encours ON article;
 CREATE TRIGGER article_encours BEFORE UPDATE ON article FOR EACH ROW EXECUTE FUNCTION article_encours();
--- Receptions.
+-- Receptions: a detail moves the stock, qlv (not a central correction, 270) and the quantity
+-- delivered of the order detail it receives (detcde.qt_liv, so cde).
+CREATE OR REPLACE FUNCTION detmvt_flux(p_article bigint, p_detcde bigint, p_qte integer, p_flag integer) RETURNS void LANGUAGE sql AS $$
+  SELECT article_flux(p_article, p_qte, CASE WHEN p_flag <= 255 THEN p_qte ELSE 0 END, 0, 0, 0);
+  UPDATE detcde SET qt_liv = qt_liv + p_qte WHERE no_detcde = p_detcde $$;
 CREATE OR REPLACE FUNCTION detmvt_stock() RETURNS trigger LANGUAGE plpgsql AS $$
 BEGIN
-  IF TG_OP = 'UPDATE' AND EXISTS (SELECT 1 FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = OLD.no_ligmvt AND e.maj = 2 AND e.flag_type <= 255 AND e.flag_type NOT BETWEEN 128 AND 254) THEN
-    PERFORM article_flux(OLD.no_article, -OLD.qt_liv, -OLD.qt_liv, 0, 0, 0);
+  IF TG_OP = 'UPDATE' THEN
+    PERFORM detmvt_flux(OLD.no_article, OLD.no_detcde, -OLD.qt_liv, e.flag_type) FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = OLD.no_ligmvt AND e.maj = 2 AND (e.flag_type < 128 OR e.flag_type IN (255, 270));
   END IF;
-  IF EXISTS (SELECT 1 FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = NEW.no_ligmvt AND e.maj = 2 AND e.flag_type <= 255 AND e.flag_type NOT BETWEEN 128 AND 254) THEN
-    PERFORM article_flux(NEW.no_article, NEW.qt_liv, NEW.qt_liv, 0, 0, 0);
-  END IF;
+  PERFORM detmvt_flux(NEW.no_article, NEW.no_detcde, NEW.qt_liv, e.flag_type) FROM ligmvt l JOIN entmvt e USING(no_entmvt) WHERE l.no_ligmvt = NEW.no_ligmvt AND e.maj = 2 AND (e.flag_type < 128 OR e.flag_type IN (255, 270));
   RETURN NULL;
 END $$;
 DROP TRIGGER IF EXISTS detmvt_stock ON detmvt;
-CREATE TRIGGER detmvt_stock AFTER INSERT OR UPDATE OF qt_liv, no_article, no_ligmvt ON detmvt FOR EACH ROW EXECUTE FUNCTION detmvt_stock();
+CREATE TRIGGER detmvt_stock AFTER INSERT OR UPDATE OF qt_liv, no_article, no_ligmvt, no_detcde ON detmvt FOR EACH ROW EXECUTE FUNCTION detmvt_stock();
 CREATE OR REPLACE FUNCTION entmvt_stock() RETURNS trigger LANGUAGE plpgsql AS $$
-DECLARE s integer := (CASE WHEN NEW.maj = 2 AND NEW.flag_type <= 255 AND NEW.flag_type NOT BETWEEN 128 AND 254 THEN 1 ELSE 0 END) - (CASE WHEN OLD.maj = 2 AND OLD.flag_type <= 255 AND OLD.flag_type NOT BETWEEN 128 AND 254 THEN 1 ELSE 0 END);
+DECLARE s integer := (CASE WHEN NEW.maj = 2 AND (NEW.flag_type < 128 OR NEW.flag_type IN (255, 270)) THEN 1 ELSE 0 END) - (CASE WHEN OLD.maj = 2 AND (OLD.flag_type < 128 OR OLD.flag_type IN (255, 270)) THEN 1 ELSE 0 END);
 BEGIN
   IF s <> 0 THEN
-    PERFORM article_flux(d.no_article, s * d.qt_liv, s * d.qt_liv, 0, 0, 0) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = NEW.no_entmvt;
+    PERFORM detmvt_flux(d.no_article, d.no_detcde, s * d.qt_liv, CASE s WHEN 1 THEN NEW.flag_type ELSE OLD.flag_type END) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = NEW.no_entmvt;
   END IF;
   RETURN NULL;
 END $$;

@@ -86,7 +86,8 @@ INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}
         }
             // N28: a reception against the order: 3 of the 4 ordered units are received through
         // MetierRecCde (as the barcode batches do), saved and closed: the reception carries the
-        // order's line, its detail the quantity received.
+        // order's line, its detail the quantity received; the order detail counts the 3 delivered
+        // and the article the 1 still on order (what the restock reads).
         [Fact]
         public void N28_ReceptionSurCommande_QuantiteRecueEtLienCommande()
         {
@@ -107,6 +108,8 @@ INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}
             Assert.Equal(3L, Long($"SELECT sum(d.qt_liv) FROM detmvt d JOIN ligmvt l USING(no_ligmvt) WHERE l.no_entmvt = {mvt}"));
             Assert.Equal(1L, Long($"SELECT count(*) FROM ligmvt l JOIN ligcde c USING(no_ligcde) WHERE l.no_entmvt = {mvt} AND c.no_entcde = {cde}"));
             Assert.Equal(2L, Long($"SELECT maj FROM entmvt WHERE no_entmvt = {mvt}"));
+            Assert.Equal(3L, Long($"SELECT d.qt_liv FROM detcde d JOIN ligcde l USING(no_ligcde) WHERE l.no_entcde = {cde}"));
+            Assert.Equal(1L, Long($"SELECT cde FROM article WHERE no_critmod = {d.critmod} AND no_libtaille = {d.taille}"));
         }
 
         // N27 rule: a cancelled order not yet received is kept, flagged cancelled, and so are

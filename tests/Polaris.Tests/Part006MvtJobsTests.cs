@@ -500,7 +500,7 @@ namespace Polaris.Tests
 
         // N30 (stock): a central stock received for a store (by GTIN and store code) that
         // differs from the local one is booked as a closed central-stock correction of the
-        // difference. The export is dated now (not later): a correction dated tomorrow (as Now + 1h is
+        // difference, which moves the stock to the central one. The export is dated now (not later): a correction dated tomorrow (as Now + 1h is
         // after 23:00) is closed as temporary (maj 1) by Cloture.
         [Fact]
         public void N30_StockCentral_CorrigeLaDifference()
@@ -516,6 +516,7 @@ namespace Polaris.Tests
             long ent = Compte($"SELECT max(no_entmvt) FROM entmvt WHERE no_magasin = {s.Mag} AND flag_type = {(int)RepCommon.TypeMvt.MvtMetaCentral}");
             Assert.Equal(5L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {ent} AND d.no_article = {s.ArtS}"));
             Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {ent}")));
+            Assert.Equal(12L, Compte($"SELECT stock FROM article WHERE no_article = {s.ArtS}"));
         }
 
         // N30 rule: a central stock equal to the local one books nothing.
