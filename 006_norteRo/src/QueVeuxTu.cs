@@ -818,7 +818,7 @@ namespace norteRo
                                 break;
                             case 'g':
                                 q3 = valeur.Substring(1).Split(':');
-                                if (q3.Length == 2 && FormatString.IsNumeric(q3[1]) && q3[0].Length > 0)
+                                if (q3.Length == 2 && q3[1].IsNumeric() && q3[0].Length > 0)
                                 {
                                     if (q3[0][0] == '%')
                                     {

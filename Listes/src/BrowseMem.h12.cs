@@ -29,7 +29,7 @@ namespace Listes
             }
         }
 
-        /// <summary>Rewrites every line from Liste (the selected position is kept).</summary>
+        /// <summary>Rewrites every line from Liste (the line of SelectReference is selected, else the position is kept).</summary>
         public void Remplir()
         {
             AnnuleSaisie();
@@ -41,7 +41,7 @@ namespace Listes
             Items.Clear();
             Items.AddRange(lignes);
             EndUpdate();
-            if (Items.Count > 0) Selected = Math.Max(0, Math.Min(ancien, Items.Count - 1));
+            if (Items.Count > 0) Selected = choisi != null ? Items.IndexOf(choisi) : Math.Max(0, Math.Min(ancien, Items.Count - 1));
         }
     }
 }

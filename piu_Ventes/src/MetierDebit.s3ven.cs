@@ -27,12 +27,12 @@ namespace piu_Ventes
             /// <summary>VAT rate of the line, in percent.</summary>
             public decimal TauxTva;
             /// <summary>
-            /// Total price typed or computed before any discount (PV x quantity). Typing a lower
-            /// total (after the sale percentage) gives the difference as the line's fixed discount.
+            /// Total price of the line after its discounts (PVT). Typing a lower total (after the
+            /// sale percentage) gives the difference as the line's fixed discount.
             /// </summary>
             public decimal PVTSaisie
             {
-                get => PV * QT_Vte;
+                get => PVT;
                 set { PVRemise = Math.Max(0m, Math.Abs(PVSD) - Math.Abs(value)); }
             }
             public bool Defectueux;

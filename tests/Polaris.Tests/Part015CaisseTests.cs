@@ -119,6 +119,27 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             Assert.Contains(" 20,00 ", ticket);
         }
 
+        // Issue 24: after two articles, *3 and a discount act on the line just rung up (the
+        // second); the total row of the lines shows the net total; a payment of a given amount
+        // takes cents, typed with a comma or a dot.
+        [Fact]
+        public void V3_CodesSurLaDerniereLigne_TotalNet_ReglementAvecCentimes()
+        {
+            Demarrer();
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6), ean1 = Article(u), ean2 = Article(u.Substring(1) + "x");
+            Caisse(new List<string>(), fenetre =>
+            {
+                var w = (IVentesNF525)fenetre;
+                Vente(fenetre);
+                foreach (string code in new[] { ean1, ean2, "*3", "*%10", $"*ge{u}:24,63", $"*ge{u}:24.63" })
+                    Tape(fenetre, w.ControlRecherche, code);
+                var l = w.ListDetvte;
+                Assert.Equal("1x30,3x81", string.Join(",", l.Liste.Select(d => d.QT_Vte + "x" + d.PVT.ToString("0"))));
+                Assert.Equal(111m, l.donneeTotal.data[l.PVT.Index].Decimal);
+                Assert.Equal(new[] { 24.63m, 24.63m }, w.ListReglement.Liste.Select(r => r.Rg));
+            });
+        }
+
         /// <summary>
         /// Opens the sale screen from its menu entry and runs Corps on it; message boxes are
         /// closed (their texts kept in Messages).
