@@ -9,7 +9,10 @@ namespace Listes
     [ToolboxItem(false)]
     public partial class BColumnHeader : Component
     {
-        public string Text { get; set; } = "";
+        string _Text = "";
+
+        /// <summary>Title of the column; a change is shown by its list.</summary>
+        public string Text { get { return _Text; } set { _Text = value; ListView?.ColonnesModifiees(); } }
 
         public int Width { get; set; } = 60;
 

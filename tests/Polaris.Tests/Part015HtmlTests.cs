@@ -111,6 +111,7 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
             try
             {
                 var r = Liste(f, "browseR");
+                Assert.Equal("Rayon|CA TTC", string.Join("|", r.Controls.OfType<ListView>().Single().Columns.Cast<ColumnHeader>().Take(2).Select(c => c.Text)));
                 Assert.Single(r.Items);
                 Assert.Equal("R1 - Femme", r.TexteCellule(r.Items[0], 0));
                 Assert.Equal(200m, Convert.ToDecimal(Cellule(r, 0, 1)));
