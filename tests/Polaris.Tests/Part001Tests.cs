@@ -392,6 +392,8 @@ namespace Polaris.Tests
                         w.AfficherCategorie("OptionsSolde");
                         w.Editeur("ParamDateSoleDebut").Text = "11/12/2026";
                         w.Enregistrer();
+                        w.AfficherCategorie("OptionsSolde");
+                        Assert.Equal("11/12/2026", w.Editeur("ParamDateSoleDebut").Text);
                     }
                     Assert.Equal(new DateTime(2026, 12, 11), RepGestionBase.RepEnvironment.Current.UserParams.GetValue("ParamDateSoleDebut"));
                 }

@@ -136,7 +136,7 @@ namespace Polaris.Parametres
                 co.SelectedIndexChanged += (s, e) => Changer(p, co.SelectedItem);
                 return co;
             }
-            var tb = new TextBox { Text = v == null ? "" : Param.ToStored(v), Width = 240, UseSystemPasswordChar = p.Type == ParamType.Password, Multiline = p.Type == ParamType.Text, Height = p.Type == ParamType.Text ? 60 : 22 };
+            var tb = new TextBox { Text = v is DateTime dt ? dt.ToString(dt.TimeOfDay == TimeSpan.Zero ? "d" : null) : v == null ? "" : Param.ToStored(v), Width = 240, UseSystemPasswordChar = p.Type == ParamType.Password, Multiline = p.Type == ParamType.Text, Height = p.Type == ParamType.Text ? 60 : 22 };
             // A date is read as typed (the program's culture, day first) and kept as a date, so that
             // it is stored in the one format Param.FromStored reads.
             bool date = p.Type == ParamType.DATE || p.Type == ParamType.DateTime;
