@@ -151,6 +151,12 @@ namespace Clients
             _MetierClient.SetMembreTel1(avPhoneTelPortable.Number);
             _MetierClient.SetMembreTel2(avPhoneTelBureau.Number);
             _MetierClient.SetMembreMail(vTextBoxEMail.Text);
+            if (!IsInCreation) return;
+            // As on the member panel, the title of a new client gives his sex; his new family takes his name.
+            string t = vTextBoxIdent.Text.ToUpper();
+            _MetierClient.SetMembreSexe(Array.IndexOf(new[] { "M", "MR", "M.", "MR." }, t) >= 0 ? TemplateObjet.Sexe.Homme
+                : Array.IndexOf(new[] { "MME", "MRS", "MLLE", "MISS", "MME.", "MRS.", "MLLE.", "MISS." }, t) >= 0 ? TemplateObjet.Sexe.Femme : TemplateObjet.Sexe.NonDefini);
+            _MetierClient.SetFamilleClientLibelle(vTextBoxNom.Text + " " + vTextBoxPrenom.Text);
         }
 
         /// <summary>A label and its box at (x, y) of a group, the label above the box.</summary>

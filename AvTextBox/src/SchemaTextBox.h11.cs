@@ -34,5 +34,17 @@ namespace LienSGBDM.UIs
                     : value == TAffichage.Mail ? System.Windows.Forms.CharacterCasing.Lower : System.Windows.Forms.CharacterCasing.Normal;
             }
         }
+
+        /// <summary>PremiereMajuscule: the first letter is raised, the rest stays as typed.</summary>
+        protected override void OnTextChanged(System.EventArgs e)
+        {
+            if (_Affichage == TAffichage.PremiereMajuscule && Text.Length > 0 && char.IsLower(Text[0]))
+            {
+                int p = SelectionStart;
+                Text = char.ToUpper(Text[0]) + Text.Substring(1);
+                SelectionStart = p;
+            }
+            else base.OnTextChanged(e);
+        }
     }
 }

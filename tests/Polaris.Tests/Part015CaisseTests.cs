@@ -163,7 +163,8 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
         static void Saisir(Control Panneau, string Nom, string Texte) => Panneau.Controls.Find(Nom, true).Single().Text = Texte;
 
         // Client panel: F3 on a sale without a member creates a client (family, address, card of
-        // the default type) that becomes the sale's client; F4 on it opens him and saves a change.
+        // the default type; "Mme" gives the sex, the first name a capital, the family his name) that
+        // becomes the sale's client; F4 on it opens him and saves a change.
         [Fact]
         public void V3_F3NouveauClient_F4Modification()
         {
@@ -174,8 +175,9 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                 var o = Vente(fenetre);
                 Touche(fenetre, Keys.F3);
                 var p = PanneauClient();
+                Saisir(p, "vTextBoxIdent", "Mme");
                 Saisir(p, "vTextBoxNom", nom);
-                Saisir(p, "vTextBoxPrenom", "Léa");
+                Saisir(p, "vTextBoxPrenom", "léa");
                 Saisir(p, "vTextBoxAdresse1", "3 rue des Lilas");
                 Saisir(p, "vTextBoxCodePostal", "59000");
                 Saisir(p, "vTextBoxVille", "Lille");
@@ -183,7 +185,7 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                 p.Valider();
                 Assert.True(p.GetIfRecordValidated());
                 long no = Convert.ToInt64(p.GetActiveReference());
-                Assert.Equal("Léa|Lille|59000|16384", TestDb.Scalar($"SELECT m.prenom || '|' || a.ville || '|' || a.code_postal || '|' || c.no_typecarte FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) JOIN carte c ON (c.no_membre = m.no_membre) WHERE m.nom = '{nom}'"));
+                Assert.Equal($"Léa|Lille|59000|16384|2|{nom} Léa", TestDb.Scalar($"SELECT m.prenom || '|' || a.ville || '|' || a.code_postal || '|' || c.no_typecarte || '|' || m.sexe || '|' || f.libelle FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) JOIN carte c ON (c.no_membre = m.no_membre) WHERE m.nom = '{nom}'"));
                 Assert.True(Part002Tests.WaitFor(() => ((piu_Ventes.MetierDebit)Part002Tests.Champ(o, "_MetierDebit")).IsMembre(), v => v));
 
                 Touche(fenetre, Keys.F4);

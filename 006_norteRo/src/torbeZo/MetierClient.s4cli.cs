@@ -105,6 +105,7 @@ namespace torbeZo
 
         public void SetFamilleClientDateCreate(DateTime Date) => Famille("date_create", Date);
         public void SetFamilleClientNoMagasin(long No_Magasin) => Famille("no_magasin", No_Magasin);
+        public void SetFamilleClientLibelle(string s) => Famille("libelle", Nettoie(s));
 
         public void SetMembreRaisonSocial(string s) => Membre("raisonsociale", Nettoie(s));
         public void SetMembreTVAIntra(string s) => Membre("tva_intra", Nettoie(s));
