@@ -98,12 +98,10 @@ namespace Jaldadex
             // Any other method leaves the URL and e-mail fields as they were loaded.
             switch (sendWorkControl1.SelectedMethod)
             {
-                // The loaded URL object is changed in place, so its other fields survive. FTP and
-                // e-mail replace it whole.
+                // Each method replaces the URL whole (a folder keeps no FTP host).
                 case SendWorkMethods.File:
 
-                    this._OptionBrilatix.URL.Protocol = "file";
-                    this._OptionBrilatix.URL.Path = sendWorkControl1.FilePath;
+                    this._OptionBrilatix.URL = sendWorkControl1.URLAddress;
 
                     break;
 

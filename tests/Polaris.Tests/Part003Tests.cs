@@ -46,6 +46,13 @@ namespace Polaris.Tests
             Assert.True(relu.NonReTelechargement);
             Assert.True(relu.DeleteServeur);
             Assert.False(relu.Archive);
+
+            // Switched back to a folder, the task's source is that folder (no FTP host left).
+            var envoi = (CronDesigner.LocalControls.SendWorkControl)((Control)panneau).Controls.Find("sendWorkControl1", true)[0];
+            envoi.SelectedMethod = SendWorkMethods.File;
+            envoi.FilePath = "/tmp/brilatix-src";
+            relu = CronArgsBrilatix.LoadFromXML(panneau.SaveToString());
+            Assert.Equal("file||/tmp/brilatix-src", relu.URL.Protocol + "|" + relu.URL.Host + "|" + relu.URL.Path);
         }
 
         // Empty saved arguments (a new task) give the default options, which save back.
