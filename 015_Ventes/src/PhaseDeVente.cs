@@ -11,7 +11,7 @@ namespace Ventes
         CodeCassier,
         /// <summary>A debit is rung up: articles and payments may be entered.</summary>
         Vente,
-        /// <summary>The debit is being parked or ended (the screen waits).</summary>
-        EnAttente,
+        /// <summary>Between sales (a debit parked or ended): the phase Aucune under the name the screen sets.</summary>
+        EnAttente = Aucune,
     }
 }

@@ -237,6 +237,41 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                 }
         }
 
+        // Between sales (issue 25): "R. en banque" (Ctrl+F12) opens the bank deposit and "Fin de j."
+        // (F12) the day's totals; accepted, the day is closed under entvte.cloture, the flag the
+        // accounting export reads.
+        [Fact]
+        public void V3_EntreLesVentes_RemiseEnBanque_FinDeJournee()
+        {
+            Demarrer();
+            int caisse = Convert.ToInt32(TestDb.Scalar("SELECT COALESCE(max(caisse), 0) + 1 FROM entvte"));
+            LienSGBDM.SGBDM.Replicateur.CurrentToken.CodeCaisse = caisse;
+            TestDb.Exec($"INSERT INTO comptebanque (libelle, no_magasin) VALUES ('Banque', {RepEnvironment.Current.NoMagasin})");
+            var fenetres = new List<string>();
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                foreach (var f in Application.OpenForms.OfType<AvForm.VForm>().Where(f => f.Modal).ToList())
+                {
+                    fenetres.Add(f.Text);
+                    ((Button)(f.Text.StartsWith("Fin") ? f.AcceptButton : f.CancelButton)).PerformClick();
+                }
+            };
+            var messages = new List<string>();
+            t.Start();
+            try
+            {
+                Caisse(messages, fenetre => { Touche(fenetre, Keys.F12 | Keys.Control); Touche(fenetre, Keys.F12); });
+            }
+            finally
+            {
+                t.Stop();
+            }
+            Assert.Equal(new[] { "Remise en banque", "Fin de journée" }, fenetres.Select(f => f.Substring(0, f.IndexOf(" - "))));
+            Assert.Contains("La journée est terminée.", messages);
+            Assert.Equal(true, TestDb.Scalar($"SELECT cloture FROM entvte WHERE caisse = {caisse} AND date_vte::date = current_date"));
+        }
+
         /// <summary>A stand-in of stubs/ started with these arguments (its port is its first line out).</summary>
         static System.Diagnostics.Process StandIn(string Script, string Arguments)
         {
