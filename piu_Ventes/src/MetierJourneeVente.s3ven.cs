@@ -177,10 +177,10 @@ namespace piu_Ventes
             lock (_EnAttente) _EnAttente.Remove(d);
         }
 
-        /// <summary>Marks the day as ended (end of day done): no sale may be entered any more.</summary>
+        /// <summary>Closes the day (end of day done, entvte.cloture, what the accounting export reads): no sale may be entered any more.</summary>
         public void Terminer(ContexteMetier ContexteMetier)
         {
-            ContexteMetier.SqlList<long>("UPDATE entvte SET terminee = true, t_lastmodif = now() WHERE no_entvte = {0} RETURNING no_entvte", _No_EntVte);
+            ContexteMetier.SqlList<long>("UPDATE entvte SET cloture = true, t_lastmodif = now() WHERE no_entvte = {0} RETURNING no_entvte", _No_EntVte);
         }
     }
 }

@@ -220,9 +220,9 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 Assert.Throws<InvalidOperationException>(() => d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 1, null));
                 using (var ecole = Contexte(true))
                     Assert.Equal(MetierJourneeVente.EtatVente.ModeVenteReelle_Et_ModeEcoleMixte, j.IsAutoriseSaisie(ecole));
-                j.Terminer(c);
+                TestDb.Exec($"UPDATE entvte SET terminee = true WHERE no_entvte = {j.GetEntVteNoEntVte()}");
                 Assert.Equal(MetierJourneeVente.EtatVente.TermineeNonCloturee, j.IsAutoriseSaisie(c));
-                TestDb.Exec($"UPDATE entvte SET cloture = true WHERE no_entvte = {j.GetEntVteNoEntVte()}");
+                j.Terminer(c);
                 Assert.Equal(MetierJourneeVente.EtatVente.Cloture, j.IsAutoriseSaisie(c));
             }
         }
