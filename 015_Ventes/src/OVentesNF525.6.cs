@@ -274,8 +274,8 @@ namespace Ventes
 									delegate(object s1,EventArgsTPE eTPE)
 									{
 										// OK and OtherCode lock the line, and CanEditLine then
-										// refuses it. Any other result sends focus back to the
-										// payment list so the amount can be entered again.
+										// refuses it. Any other result takes the unpaid line off
+										// and sends focus back to the payment list.
 										if (eTPE.CodeTpe==StatTpe.OK
 											||eTPE.CodeTpe==StatTpe.OtherCode)
 										{
@@ -287,8 +287,9 @@ namespace Ventes
 										}
 										else
 										{
+											MetierModreg.Remove();
+											AfficheDebit();
 											_FenetreVente.ListReglement.Focus();
-											_FenetreVente.ListReglement.Invalidate();
 										}
 									},MsgLog);
 								_TPE.Run();

@@ -199,7 +199,8 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
 
         // V8 from the screen: the terminal switched on in the parameters (TpeActif, TpePort: the
         // Concert stand-in, ceiling 100.00); a card payment's amount typed in the payment list and
-        // validated by Tab is sent to it: 35.00 accepted (the line is locked), 150.00 refused.
+        // validated by Tab is sent to it: 35.00 accepted (the line is locked), 150.00 refused (the
+        // line is taken off, the debit is not paid by it).
         [Fact]
         public void V8_PaiementCarte_DepuisLEcran_TPE()
         {
@@ -227,6 +228,7 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                             Part002Tests.WaitFor(() => System.IO.File.ReadAllLines(journal).Length, c => c == n);
                         }
                         Assert.Equal(new[] { ";00003500;978;0", ";00015000;978;7" }, System.IO.File.ReadAllLines(journal).Select(x => x.Substring(x.IndexOf(';'))));
+                        Assert.Equal(1, Part002Tests.WaitFor(() => w.ListReglement.Items.Count, c => c == 1)); // the refused payment is taken off
                         Assert.True(((piu_Ventes.MetierDebit)Part002Tests.Champ(o, "_MetierDebit")).IsVerrouTPE());
                     });
                 }
