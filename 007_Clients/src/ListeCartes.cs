@@ -12,7 +12,7 @@ namespace Clients
     /// <summary>
     /// The loyalty cards. PrintCarte prints cards on the Eltron card printer
     /// (ParamIDirect.OptionIDirect.PortEltronCarte), in EPL2: the member's title and names, the
-    /// card type, and the card number as text and as a Code 128 barcode.
+    /// card type, and the card's code (the code the till reads) as text and as a Code 128 barcode.
     /// </summary>
     public partial class ListeCartes
     {
@@ -38,7 +38,8 @@ namespace Clients
         public static string CommandesCarte(ContexteMetier Contexte, long NoCarte)
         {
             string ret = "";
-            Contexte.SQLReader(@"SELECT COALESCE(m.ident, ''), COALESCE(m.nom, ''), COALESCE(m.prenom, ''), COALESCE(t.libelle, '')
+            Contexte.SQLReader(@"SELECT COALESCE(m.ident, ''), COALESCE(m.nom, ''), COALESCE(m.prenom, ''), COALESCE(t.libelle, ''),
+ COALESCE((SELECT co.code FROM codecarte cc JOIN code co ON co.no_code = cc.no_code WHERE cc.no_carte = c.no_carte AND cc.quarantaine = 0 AND co.quarantaine = 0 AND co.type = {1} ORDER BY cc.no_codecarte DESC LIMIT 1), c.no_carte::text)
 FROM carte c LEFT JOIN membre m ON m.no_membre = c.no_membre LEFT JOIN typecarte t ON t.no_typecarte = c.no_typecarte
 WHERE c.no_carte = {0}", r =>
             {
@@ -50,11 +51,12 @@ WHERE c.no_carte = {0}", r =>
                 sb.Append("\nN\nq640\nQ400,24\n");
                 sb.Append(Texte(x, 40, 4, type));
                 sb.Append(Texte(x, 110, 3, nom));
-                sb.Append(Texte(x, 170, 3, NoCarte.ToString()));
-                sb.Append("B" + x + ",230,0,1,3,6,100,N,\"" + NoCarte + "\"\n");
+                string code = r.DataReader.GetString(4);
+                sb.Append(Texte(x, 170, 3, code));
+                sb.Append("B" + x + ",230,0,1,3,6,100,N,\"" + code + "\"\n");
                 sb.Append("P1\n");
                 ret = sb.ToString();
-            }, NoCarte);
+            }, NoCarte, RepCommon.ConditionCode.CodeCarteClient);
             return ret;
         }
 

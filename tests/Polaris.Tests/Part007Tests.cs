@@ -177,7 +177,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
 
         // C3: with the automatic card print set on the parameters screen (page "Imprimantes"),
         // the new member's card goes to the card printer port (here a file standing for the
-        // printer): EPL text with the card number and its barcode.
+        // printer): EPL text with the card's code (type 7, its number) and its barcode.
         [Fact]
         public void C3_CarteImpriméeApresCreation()
         {
@@ -208,6 +208,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
             string epl = File.ReadAllText(port);
             Assert.Contains("A40,110,0,3,1,1,N,\"Mr " + nom + " Luc\"", epl);
             Assert.Contains("B40,230,0,1,3,6,100,N,\"" + carte + "\"", epl);
+            Assert.Equal(carte.ToString(), TestDb.Scalar($"SELECT co.code FROM codecarte JOIN code co USING (no_code) WHERE no_carte = {carte} AND co.type = 7"));
             Assert.Contains("\"Carte or\"", epl);
             Assert.EndsWith("P1\n", epl);
         }

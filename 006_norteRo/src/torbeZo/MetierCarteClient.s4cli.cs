@@ -124,9 +124,13 @@ FROM code AS co WHERE lower(co.code) = lower({0}) AND co.type = {1} AND co.quara
             return ok;
         }
 
-        /// <summary>The inserts of the new codes (code row when new, codecarte link to this card).</summary>
+        /// <summary>
+        /// The inserts of the new codes (code row when new, codecarte link to this card); a new card
+        /// given no code gets its number as its code.
+        /// </summary>
         internal void InstructionsCodes(Instructions Ins)
         {
+            if (_Carte.IsCreation && _Codes.Count == 0 && _CodesNouveaux.Count == 0) _CodesNouveaux.Add(new CodeNouveau());
             foreach (CodeNouveau c in _CodesNouveaux)
             {
                 if (c.DejaLie) continue;
@@ -136,7 +140,7 @@ FROM code AS co WHERE lower(co.code) = lower({0}) AND co.type = {1} AND co.quara
                 else
                 {
                     c.Magic = new MagicNumber();
-                    Ins.Add(new InsInsertMagic("code", new MagicField("no_code", c.Magic), new Field("code", c.Code), new Field("type", ConditionCode.CodeCarteClient)));
+                    Ins.Add(new InsInsertMagic("code", new MagicField("no_code", c.Magic), new Field("code", (object)c.Code ?? _Carte.GetMagicField("no_carte")), new Field("type", ConditionCode.CodeCarteClient)));
                     noCode = new MagicField("no_code", c.Magic);
                 }
                 Ins.Add(new InsInsertMagic("codecarte", new MagicField("no_codecarte"), _Carte.GetMagicField("no_carte"), noCode));
@@ -147,7 +151,7 @@ FROM code AS co WHERE lower(co.code) = lower({0}) AND co.type = {1} AND co.quara
         internal void CodesEcrits()
         {
             foreach (CodeNouveau c in _CodesNouveaux)
-                _Codes.Add(new CodeCarte { No_Code = c.No_Code ?? c.Magic?.ValeurLong ?? 0, Code = c.Code });
+                _Codes.Add(new CodeCarte { No_Code = c.No_Code ?? c.Magic?.ValeurLong ?? 0, Code = c.Code ?? GetCarteClientNoCarte().ToString() });
             _CodesNouveaux.Clear();
         }
     }

@@ -166,7 +166,7 @@ WHERE lower(co.code) = lower({0}) AND co.type = {1} AND co.quarantaine = 0 ORDER
         public override Instructions GetInstructions()
         {
             Instructions ins = base.GetInstructions();
-            foreach (MetierCarteClient carte in _CartesMetier)
+            foreach (MetierCarteClient carte in GetCartes())
                 carte.InstructionsCodes(ins);
             foreach (long no in _DiffusionsAEcrire)
                 ins.Add(new InsInsertMagic("clidiffusionlien", new MagicField("no_clidiffusionlien"),
