@@ -255,7 +255,8 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
 
         // V8 from the screen: the terminal switched on in the parameters (TpeActif, TpePort: the
         // Concert stand-in, ceiling 100.00); a card payment's amount typed in the payment list and
-        // validated by Tab is sent to it: 35.00 accepted (the line is locked), 150.00 refused.
+        // validated by Tab is sent to it: 35.00 accepted (the line is locked), 150.00 refused (the
+        // line is taken off, the debit is not paid by it).
         [Fact]
         public void V8_PaiementCarte_DepuisLEcran_TPE()
         {
@@ -283,6 +284,7 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                             Part002Tests.WaitFor(() => System.IO.File.ReadAllLines(journal).Length, c => c == n);
                         }
                         Assert.Equal(new[] { ";00003500;978;0", ";00015000;978;7" }, System.IO.File.ReadAllLines(journal).Select(x => x.Substring(x.IndexOf(';'))));
+                        Assert.Equal(1, Part002Tests.WaitFor(() => w.ListReglement.Items.Count, c => c == 1)); // the refused payment is taken off
                         Assert.True(((piu_Ventes.MetierDebit)Part002Tests.Champ(o, "_MetierDebit")).IsVerrouTPE());
                     });
                 }
@@ -291,6 +293,41 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                     serveur.Kill();
                     Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "TpeActif", false }, { "TpePort", "" } });
                 }
+        }
+
+        // Between sales (issue 25): "R. en banque" (Ctrl+F12) opens the bank deposit and "Fin de j."
+        // (F12) the day's totals; accepted, the day is closed under entvte.cloture, the flag the
+        // accounting export reads.
+        [Fact]
+        public void V3_EntreLesVentes_RemiseEnBanque_FinDeJournee()
+        {
+            Demarrer();
+            int caisse = Convert.ToInt32(TestDb.Scalar("SELECT COALESCE(max(caisse), 0) + 1 FROM entvte"));
+            LienSGBDM.SGBDM.Replicateur.CurrentToken.CodeCaisse = caisse;
+            TestDb.Exec($"INSERT INTO comptebanque (libelle, no_magasin) VALUES ('Banque', {RepEnvironment.Current.NoMagasin})");
+            var fenetres = new List<string>();
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                foreach (var f in Application.OpenForms.OfType<AvForm.VForm>().Where(f => f.Modal).ToList())
+                {
+                    fenetres.Add(f.Text);
+                    ((Button)(f.Text.StartsWith("Fin") ? f.AcceptButton : f.CancelButton)).PerformClick();
+                }
+            };
+            var messages = new List<string>();
+            t.Start();
+            try
+            {
+                Caisse(messages, fenetre => { Touche(fenetre, Keys.F12 | Keys.Control); Touche(fenetre, Keys.F12); });
+            }
+            finally
+            {
+                t.Stop();
+            }
+            Assert.Equal(new[] { "Remise en banque", "Fin de journée" }, fenetres.Select(f => f.Substring(0, f.IndexOf(" - "))));
+            Assert.Contains("La journée est terminée.", messages);
+            Assert.Equal(true, TestDb.Scalar($"SELECT cloture FROM entvte WHERE caisse = {caisse} AND date_vte::date = current_date"));
         }
 
         /// <summary>A stand-in of stubs/ started with these arguments (its port is its first line out).</summary>
