@@ -494,7 +494,7 @@ namespace piu_Ventes
                 }
                 _PVTTTC = GetTotalDetail();
                 _PVTHT = _DetVtes.Sum(d => d.PVTHT);
-                ContexteMetier.SqlList<long>("UPDATE ligvte SET pvtttc = {1}, pvtht = {2}, enattente = {3}, no_carte = {4}, libelle = {5}, t_lastmodif = now() WHERE no_ligvte = {0} RETURNING no_ligvte",
+                ContexteMetier.SqlList<long>("UPDATE ligvte SET pvtttc = {1}, pvtht = {2}, enattente = {3}, no_carte = {4}, libelle = {5}, quarantaine = 0, t_lastmodif = now() WHERE no_ligvte = {0} RETURNING no_ligvte",
                     _No_LigVte, _PVTTTC, _PVTHT, !Fin, _No_Carte, _Libelle ?? "");
                 DateTime jour = MetierJourneeVente.GetEntVteDateVte();
                 foreach (var d in _DetVtes)

@@ -137,10 +137,14 @@ namespace piu_Ventes
             return d;
         }
 
-        /// <summary>Takes a debit up again: it leaves the parked debits.</summary>
+        /// <summary>
+        /// Takes a debit up again: it leaves the parked debits, its saved row too (in quarantine
+        /// until it is saved again), so a debit cancelled is not parked again at the next opening.
+        /// </summary>
         public void RepriseDebit(ContexteMetier ContexteMetier, MetierDebit MetierDebit)
         {
             RetireAttente(MetierDebit);
+            ContexteMetier.SqlList<long>("UPDATE ligvte SET quarantaine = 1, t_lastmodif = now() WHERE no_ligvte = {0} AND enattente RETURNING no_ligvte", MetierDebit.GetLigVteNoLigVte() ?? 0);
         }
 
         /// <summary>

@@ -271,7 +271,8 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
 
         // V4 cancel: a debit being entered is abandoned (after the manager's authorisation the
         // screen records it): the NF525 trail gets the cancelled sale (event 2) and the abandon
-        // (event 320) with the debit's number, lines and total; the debit leaves the parked ones.
+        // (event 320) with the debit's number, lines and total; the debit taken up and cancelled
+        // leaves the parked ones, after a restart too (issue 24, item 6).
         [Fact]
         public void V4_AnnulationDebit_TraceNF525()
         {
@@ -284,11 +285,13 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 d.AddDetail(c, mag.Ean, QueVeuxTu.TAction.Article, 2, null);
                 d.Pause();
                 Assert.Same(d, j.GetMetierDebit(mag.No_Vendeur, out int cpt));
+                j.RepriseDebit(c, d);
                 string info = d.InfoVente();
                 Assert.Contains("Lignes 1 Total 60.00", info);
                 logger.ULog.AppLog.NF525.AuditFonctionEditeur(logger.FonctionEditeurAuditNF525.AnnulationVente, info);
                 logger.ULog.AppLog.NF525.Audit320_Abandonvente(info);
                 Assert.Empty(j.GetDebitsEnAttente());
+                Assert.Empty(mag.Journee(c).GetDebitsEnAttente());
                 Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM audit_nf525 WHERE code IN (2, 320) AND descriptif = '{info}'")));
             }
         }
