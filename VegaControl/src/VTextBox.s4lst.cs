@@ -27,5 +27,16 @@ namespace VegaControl
             if (keyData == Keys.Tab && OnPressTabKey(new EventArgTab())) return true;
             return base.ProcessDialogKey(keyData);
         }
+
+        /// <summary>
+        /// Mono runs the key handling of the box (its ProcessCmdKey and ProcessDialogKey, the
+        /// window's keys, PressTabKey) outside the error handler of the message loop: an error
+        /// raised there goes to Application.ThreadException as the other errors of a screen.
+        /// </summary>
+        public override bool PreProcessMessage(ref Message msg)
+        {
+            try { return base.PreProcessMessage(ref msg); }
+            catch (Exception e) { Application.OnThreadException(e); return true; }
+        }
     }
 }

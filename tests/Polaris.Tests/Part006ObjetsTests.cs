@@ -122,11 +122,13 @@ namespace Polaris.Tests
         }
 
         // N20: a ticket service saved with its options (SMS notice) is found by the sale screen
-        // through its article reference, its options read back.
+        // through its article reference, its options read back; a deleted (quarantined) one of
+        // the same article is left out.
         [Fact]
         public void N20_TicketService_TrouveParSaReference()
         {
             long critmod = 60700000000L + 16384L * new Random().Next(1, 100000);
+            TestDb.Exec($"INSERT INTO ts_params (no_ts_params, libelle, no_critmod, quarantaine) VALUES (nextval('polaris_no'), 'supprimé', {critmod}, 1)");
             var ts = new MetierTicketService();
             ts.SetTicketServiceLibelle("Retouche " + Unique());
             ts.SetTicketServiceNoCritMod(critmod);

@@ -119,6 +119,48 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             Assert.Contains(" 20,00 ", ticket);
         }
 
+        // Issue 24, item 7: an error raised by a key of the screen (FT on an article that two
+        // ticket services claim) is shown as the program's other errors and the screen goes on
+        // with its debit (the errors seen where Program.Main's handler gets them); Mono's message
+        // loop hands the key to the box (PreProcessMessage) outside its error handler.
+        [Fact]
+        public void V3_ErreurSurUneTouche_MontreeLaVenteGardee()
+        {
+            Demarrer();
+            long m = No(), cm = No(), lt = No(), c = No();
+            string ean = Ean13.CalculEan("34" + new Random().Next(100000000, 999999999).ToString() + "1");
+            TestDb.Exec($@"
+INSERT INTO modele (no_modele, code_modele, libelle, quarantaine) VALUES ({m}, 'M{m}', 'retouche', 0);
+INSERT INTO critmod (no_critmod, no_modele, libelle, quarantaine) VALUES ({cm}, {m}, 'ourlet', 0);
+INSERT INTO libtaille (no_libtaille, libelle, quarantaine) VALUES ({lt}, 'TU', 0);
+INSERT INTO code (no_code, code, type) VALUES ({c}, '{ean}', 0);
+INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {cm}, {lt});
+INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {cm}, 12);
+INSERT INTO ts_params (no_ts_params, libelle, no_critmod) VALUES (nextval('polaris_no'), 'ourlet', {cm}), (nextval('polaris_no'), 'ourlet bis', {cm});");
+            var messages = new List<string>();
+            System.Threading.ThreadExceptionEventHandler vu = (s, e) => messages.Add(e.Exception.Message);
+            Application.ThreadException += vu;
+            try
+            {
+                Caisse(messages, fenetre =>
+                {
+                    var o = Vente(fenetre);
+                    var w = (IVentesNF525)fenetre;
+                    Tape(fenetre, w.ControlRecherche, ean);
+                    w.ControlRecherche.Text = "FT";
+                    var tab = Message.Create(w.ControlRecherche.Handle, 0x100, (IntPtr)Keys.Tab, IntPtr.Zero);
+                    Assert.True(w.ControlRecherche.PreProcessMessage(ref tab));
+                    Assert.Contains(messages, t => t.Contains(cm.ToString()));
+                    Assert.Single(((piu_Ventes.MetierDebit)Part002Tests.Champ(o, "_MetierDebit")).GetDetVtes());
+                });
+            }
+            finally
+            {
+                Application.ThreadException -= vu;
+                TestDb.Exec($"UPDATE ts_params SET quarantaine = 1 WHERE no_critmod = {cm}");
+            }
+        }
+
         /// <summary>
         /// Opens the sale screen from its menu entry and runs Corps on it; message boxes are
         /// closed (their texts kept in Messages).

@@ -82,7 +82,7 @@ namespace norteRo.Metier.Vente
         List<long> listnots = new List<long>();
         // Collects all keys first, then loads each service, so the reader is closed before the
         // nested loads run.
-        ContextMetier.SQLReader("SELECT no_ts_params FROM ts_params", data => { listnots.Add(data.DataReader.GetInt64(0)); });
+        ContextMetier.SQLReader("SELECT no_ts_params FROM ts_params WHERE quarantaine = 0", data => { listnots.Add(data.DataReader.GetInt64(0)); });
 
         foreach (long nots in listnots)
         {
