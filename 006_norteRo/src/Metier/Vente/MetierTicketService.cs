@@ -87,6 +87,8 @@ namespace norteRo.Metier.Vente
         foreach (long nots in listnots)
         {
           MetierTicketService mts = MetierTicketService.LoadFromTicketService(ContextMetier, nots.ToString());
+          // A deleted service (in quarantine) leaves its reference to the one that replaced it.
+          if (Convert.ToInt32(mts._TicketService["quarantaine"]) != 0) continue;
           // Indexed by reference number; a null value throws on the cast, and two services sharing
           // one reference throw on Add.
           _DicMetierTicketService.Add((long)mts.GetTicketServiceNoCritMod(), mts);
