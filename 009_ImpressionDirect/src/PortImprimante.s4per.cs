@@ -15,17 +15,19 @@ namespace ImpressionDirect
     {
         /// <summary>
         /// (s4per) Prints the receipt of a saved sale on this port (TicketEpson; SansPrix: a gift
-        /// receipt without prices) when the port is set, and when Mail also sends it to the
-        /// customer's address (a valid Email). Motif: why it is printed (written to the log).
+        /// receipt without prices) when the port is set, or, unless Papier (the paper receipt
+        /// chosen), sends it instead to the customer's address when it is a valid Email. Motif:
+        /// why it is printed (written to the log).
         /// </summary>
-        public void PrintTicket(ContexteMetier Contexte, MetierDebit Debit, bool SansPrix, string Motif, string Email, bool Mail)
+        public void PrintTicket(ContexteMetier Contexte, MetierDebit Debit, bool SansPrix, string Motif, string Email, bool Papier)
         {
-            if (IsParametrage)
+            bool mail = !Papier && FormatString.IsMail(Email);
+            if (IsParametrage && !mail)
             {
                 new TicketEpson { NomPort = Nom }.Print(Contexte, Debit, SansPrix);
                 logger.ULog.AppLog.Info("Ticket {0} imprimé : {1}", Debit.GetLigVteNoLigVte(), Motif ?? "");
             }
-            if (Mail && FormatString.IsMail(Email))
+            if (mail)
                 EnvoiMail(Contexte, Email, LoadPack.Translate("Votre ticket de caisse"), TexteTicket(Contexte, Debit, SansPrix));
         }
 

@@ -16,11 +16,15 @@ namespace ImpressionDirect
         /// <summary>Port of the drawer; empty: the receipt printer's.</summary>
         public string Port = Environment.GetEnvironmentVariable("POLARIS_PORT_TIROIR") ?? "";
 
-        /// <summary>Opens the drawer.</summary>
+        /// <summary>
+        /// Opens the drawer. A port that fails is only logged: the receipt printed next still
+        /// tries its printer (and writes its failure to the NF525 trail, event 150).
+        /// </summary>
         public void OpenTiroir(ContexteMetier ContexteMetier)
         {
             string port = !string.IsNullOrWhiteSpace(Port) ? Port : (string)ParamIDirect.OptionIDirect.PortTicket;
-            ParamIDirect.EnvoiPort(port, Impulsion);
+            try { ParamIDirect.EnvoiPort(port, Impulsion); }
+            catch (Exception e) { ContexteMetier.Logs.Warning(e, "Tiroir {0}", port); }
         }
     }
 }

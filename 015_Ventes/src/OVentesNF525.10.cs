@@ -357,7 +357,7 @@ namespace Ventes
                     if (ticket == 3 || ticket == 4)
                     {
                         // Types 3 and 4 print a second ticket. Type 3 passes true for the third
-                        // argument. Type 4 always e-mails it.
+                        // argument. Type 4 always prints it on paper.
                         ParamIDirect.OptionIDirect.PortTicket.PrintTicket(c, tsSaisie.metierdebit, ticket == 3, "Demande automatique", tsSaisie.email, ticket == 4 || (tsSaisie.tl.parametreOnly.OptionsTicketMail && tsSaisie.typedeImpressionTicket == 1));
                     }
 

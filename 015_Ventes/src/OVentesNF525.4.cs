@@ -277,8 +277,8 @@ namespace Ventes
                         this._FenetreVente.ChangementDePhase(this._PhaseDeVente);
                         this._FenetreVente.ControlCaissier.Focus();
                         this._FenetreVente.TotalDebit = StringTotal();
-                        // With AutoVendeur, the seller code is prefilled and a search is flagged
-                        // instead of waiting for the cashier to type it.
+                        // With AutoVendeur, the last seller is recalled: his number is looked up
+                        // (his name shown), and the search flagged selects it when it ends.
                         if (ParamVente.OptionVente.AutoVendeur)
                         {
                             this._FenetreVente.ControlCaissier.Choix = this._No_Vendeur;

@@ -32,11 +32,12 @@ namespace Ventes
     
         /// <summary>
         /// (s4per) Prints the image of the sale's web address (a QR code the customer scans to
-        /// get the sale: Adresse) on the receipt printer; nothing without a receipt printer.
+        /// get the sale: Adresse) on the receipt printer; nothing without an address (a sale
+        /// with no tax-free or service link) or without a receipt printer.
         /// </summary>
         void ImageGen(ContexteMetier c, Form Fenetre, AdresseWebClient Adresse)
         {
-            if (Adresse == null || !ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket.IsParametrage)
+            if (string.IsNullOrEmpty(Adresse?.ToURL()) || !ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket.IsParametrage)
                 return;
             var imp = new Impression();
             var ligne = new ImpressionDirect.LigneImpression(LoadResources.LoadPack.Translate("Votre ticket en ligne"), "", 4, ImpressionDirect.TypeAlignement.Centre);

@@ -26,10 +26,18 @@ namespace AvTextBox
         /// <summary>Numbers the search leaves out (separated by ';').</summary>
         public string IgnoreRef { get; set; } = "";
 
+        /// <summary>
+        /// The key chosen. A cashier's number given is looked up as soon as the caller is done, as
+        /// if typed: the box shows his name and EvFinRecherche ends the search.
+        /// </summary>
         public override string Choix
         {
             get { return _Choix ?? (Text ?? "").Trim(); }
-            set { _Choix = null; Text = value ?? ""; }
+            set
+            {
+                _Choix = null; Text = value ?? "";
+                if (TableToUse == table.Caissier) BeginInvoke(new Action(() => OnValidating(new System.ComponentModel.CancelEventArgs())));
+            }
         }
 
         public long? NextGenChoix

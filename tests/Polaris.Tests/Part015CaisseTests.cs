@@ -100,6 +100,12 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                     Tape(fenetre, w.ControlRecherche, $"*ge{u}:80");
                     Tape(fenetre, w.ControlRecherche, "FT");
                     Assert.Equal(attendu + 1, Part002Tests.WaitFor(() => w.ValeurNDebit, n => n == attendu + 1));
+                    // The next debit recalls the cashier by his name, selected: his code typed replaces it.
+                    Tape(fenetre, w.ControlNDebit, (attendu + 1).ToString());
+                    Assert.Equal("Morel Jean", Part002Tests.WaitFor(() => w.ControlCaissier.SelectedText, t => t != ""));
+                    w.ControlCaissier.SelectedText = vendeur.ToString();
+                    Tape(fenetre, w.ControlCaissier, w.ControlCaissier.Text);
+                    Assert.True(w.ControlRecherche.Enabled);
                 });
             }
             finally
@@ -117,6 +123,38 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             Assert.Contains("3 x " + ean1, ticket);
             Assert.Contains("115,00", ticket);
             Assert.Contains(" 20,00 ", ticket);
+        }
+
+        // V5 from the screen, a receipt printer that does not answer: FT saves the sale, the drawer's
+        // pulse fails without stopping the receipt, whose failure is shown once and written to the
+        // NF525 trail (event 150), and the next debit is offered.
+        [Fact]
+        public void V5_ImprimanteEnPanne_Audit150_DebitSuivant()
+        {
+            Demarrer();
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6), ean = Article(u);
+            var avant = ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket;
+            ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = "tcp://127.0.0.1:18169";
+            var messages = new List<string>();
+            try
+            {
+                Caisse(messages, fenetre =>
+                {
+                    var w = (IVentesNF525)fenetre;
+                    Vente(fenetre);
+                    long debit = w.ValeurNDebit;
+                    foreach (string code in new[] { ean, $"*ge{u}:30", "FT" })
+                        Tape(fenetre, w.ControlRecherche, code);
+                    Assert.Equal(debit + 1, Part002Tests.WaitFor(() => w.ValeurNDebit, n => n == debit + 1));
+                });
+            }
+            finally
+            {
+                ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = avant;
+            }
+            long no = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM modreg WHERE type_reg = 'e{u}'"));
+            Assert.Single(messages);
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM audit_nf525 WHERE code = 150 AND descriptif LIKE '%{RepGestionBase.Signature.FormatNF525DocumentNoInterne(no)}%'")));
         }
 
         /// <summary>
@@ -318,6 +356,51 @@ INSERT INTO code (no_code, code, type) VALUES ({c}, '{ean}', 0);
 INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES (nextval('polaris_no'), {c}, {cm}, {lt});
 INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('polaris_no'), {cm}, 30);");
             return ean;
+        }
+
+        // Receipts by e-mail switched on, an address typed in the receipt dialog: "Par e-mail" sends
+        // the receipt through the mail server and prints none, "Ticket papier" prints it and sends nothing.
+        [Fact]
+        public void V7_TicketParMailOuPapier_DepuisLEcran()
+        {
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6), port = System.IO.Path.GetTempFileName();
+            string boite = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "polaris-smtp-" + u)).FullName;
+            var avant = ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket;
+            using (var serveur = StandIn("smtp_server.py", $"\"{boite}\" 0"))
+                try
+                {
+                    Environment.SetEnvironmentVariable("POLARIS_SMTP_HOST", "127.0.0.1");
+                    Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", serveur.StandardOutput.ReadLine());
+                    Demarrer();
+                    string ean = Article(u);
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "OptionsTicketMailActif", true } });
+                    ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = port;
+                    Caisse(new List<string>(), fenetre =>
+                    {
+                        var w = (IVentesNF525)fenetre;
+                        foreach (string choix in new[] { "Mail", "Papier" })
+                        {
+                            Vente(fenetre);
+                            long debit = w.ValeurNDebit;
+                            foreach (string code in new[] { ean, $"*ge{u}:30", "FT" })
+                                Tape(fenetre, w.ControlRecherche, code);
+                            var dialogue = Part002Tests.WaitFor(() => Application.OpenForms.OfType<Ventes.GestionVente.AppelImpression>().FirstOrDefault(), f => f != null);
+                            dialogue.Email = "client@exemple.fr";
+                            dialogue.Controls.Find(choix, true).Cast<Button>().Single().PerformClick();
+                            Part002Tests.WaitFor(() => w.ValeurNDebit, n => n == debit + 1);
+                            Assert.Single(System.IO.Directory.GetFiles(boite));
+                            Assert.Equal(choix == "Papier", System.IO.File.ReadAllText(port).Contains("TOTAL"));
+                        }
+                    });
+                }
+                finally
+                {
+                    ImpressionDirect.ParamIDirect.OptionIDirect.PortTicket = avant;
+                    Environment.SetEnvironmentVariable("POLARIS_SMTP_HOST", null);
+                    Environment.SetEnvironmentVariable("POLARIS_SMTP_PORT", null);
+                    Polaris.Parametres.GestionParametres.Enregistrer(RepEnvironment.Current, new Dictionary<string, object> { { "OptionsTicketMailActif", false } });
+                    serveur.Kill();
+                }
         }
 
         // V7 from the screen: receipts by e-mail switched on (OptionsTicketMailActif), FT opens
