@@ -15,17 +15,19 @@ namespace ImpressionDirect
     {
         /// <summary>
         /// (s4per) Prints the receipt of a saved sale on this port (TicketEpson; SansPrix: a gift
-        /// receipt without prices) when the port is set, and when Mail also sends it to the
-        /// customer's address (a valid Email). Motif: why it is printed (written to the log).
+        /// receipt without prices) when the port is set, or, unless Papier (the paper receipt
+        /// chosen), sends it instead to the customer's address when it is a valid Email. Motif:
+        /// why it is printed (written to the log).
         /// </summary>
-        public void PrintTicket(ContexteMetier Contexte, MetierDebit Debit, bool SansPrix, string Motif, string Email, bool Mail)
+        public void PrintTicket(ContexteMetier Contexte, MetierDebit Debit, bool SansPrix, string Motif, string Email, bool Papier)
         {
-            if (IsParametrage)
+            bool mail = !Papier && FormatString.IsMail(Email);
+            if (IsParametrage && !mail)
             {
                 new TicketEpson { NomPort = Nom }.Print(Contexte, Debit, SansPrix);
                 logger.ULog.AppLog.Info("Ticket {0} imprimé : {1}", Debit.GetLigVteNoLigVte(), Motif ?? "");
             }
-            if (Mail && FormatString.IsMail(Email))
+            if (mail)
                 EnvoiMail(Contexte, Email, LoadPack.Translate("Votre ticket de caisse"), TexteTicket(Contexte, Debit, SansPrix));
         }
 
@@ -60,9 +62,9 @@ namespace ImpressionDirect
 
         /// <summary>
         /// (s4per) Prints the ticket of a prepaid card (its code, balance and validity) on this
-        /// port when it is set, and when Mail also sends it to a valid Email.
+        /// port when it is set, and unless Papier (the paper receipt chosen) also sends it to a valid Email.
         /// </summary>
-        public void TicketCartePrePayer(ContexteMetier Contexte, MetierCPCarte Carte, string Email, MetierDebit Debit, bool Mail)
+        public void TicketCartePrePayer(ContexteMetier Contexte, MetierCPCarte Carte, string Email, MetierDebit Debit, bool Papier)
         {
             if (Carte == null)
                 return;
@@ -80,18 +82,18 @@ namespace ImpressionDirect
                 if (!string.IsNullOrEmpty(Carte.GetCodeCode()))
                     p.PrintCodeBarreX(Carte.GetCodeCode());
             });
-            if (Mail && FormatString.IsMail(Email))
+            if (!Papier && FormatString.IsMail(Email))
                 EnvoiMail(Contexte, Email, LoadPack.Translate("Votre carte pré-payée"), texte);
         }
 
         /// <summary>
         /// (s4per) Prints copy number Copie of the ticket of a service sold (its title, its
         /// texts, the lines of the customer's note, the sale it belongs to and, for a tracked service, its
-        /// tracking number as a barcode) on this port when it is set; when Mail the first copy
+        /// tracking number as a barcode) on this port when it is set; unless Papier (the paper receipt chosen) the first copy
         /// is also sent to a valid Email. Titre: the title printed (null: the service's).
         /// </summary>
         public void TicketService(ContexteMetier Contexte, norteRo.Metier.Vente.MetierTicketService Service, string Email, MetierDebit Debit,
-            string[] NoteClients, string Titre, int Copie, long? NoTSSuivi, bool Mail)
+            string[] NoteClients, string Titre, int Copie, long? NoTSSuivi, bool Papier)
         {
             if (Service == null)
                 return;
@@ -117,7 +119,7 @@ namespace ImpressionDirect
                     p.PrintCodeBarreX(NoTSSuivi.Value.ToString(CultureInfo.InvariantCulture));
                 }
             });
-            if (Mail && Copie <= 1 && FormatString.IsMail(Email))
+            if (!Papier && Copie <= 1 && FormatString.IsMail(Email))
                 EnvoiMail(Contexte, Email, titre, texte);
         }
 

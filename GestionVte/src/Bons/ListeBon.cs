@@ -14,10 +14,10 @@ namespace GestionVte.Bons
     {
         /// <summary>
         /// Prints a voucher issued by a sale on the receipt printer: its label, amount (or
-        /// percentage), validity, store and code as a barcode; when Mail it is also sent to a
-        /// valid Email.
+        /// percentage), validity, store and code as a barcode; unless Papier (the paper receipt
+        /// chosen) it is also sent to a valid Email.
         /// </summary>
-        public static void PrintBon(ContexteMetier Contexte, MetierBon Bon, string No_Magasin, string Email, MetierDebit Debit, bool Mail)
+        public static void PrintBon(ContexteMetier Contexte, MetierBon Bon, string No_Magasin, string Email, MetierDebit Debit, bool Papier)
         {
             if (Bon == null)
                 return;
@@ -44,7 +44,7 @@ namespace GestionVte.Bons
                     p.PrintCodeBarreX(Bon.GetBonCode());
                 }
             });
-            if (Mail && FormatString.IsMail(Email))
+            if (!Papier && FormatString.IsMail(Email))
                 PortImprimante.EnvoiMail(Contexte, Email, Bon.GetBonLibelle(), texte);
         }
     }
