@@ -399,7 +399,7 @@ INSERT INTO ts_params (no_ts_params, libelle, no_critmod) VALUES (nextval('polar
             t.Start();
             try
             {
-                Caisse(messages, fenetre => { Touche(fenetre, Keys.F12 | Keys.Control); Touche(fenetre, Keys.F12); });
+                Caisse(messages, fenetre => { Touche(fenetre, Keys.F12 | Keys.Control); Touche(fenetre, Keys.F12); Assert.True(fenetre.IsDisposed); });
             }
             finally
             {

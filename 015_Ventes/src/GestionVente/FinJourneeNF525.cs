@@ -13,7 +13,8 @@ namespace Ventes.GestionVente
     /// <summary>
     /// End of the sales day at the till (F12) and bank deposit of its payments (Ctrl+F12).
     /// Run shows the totals of the day by kind of payment and ends the day on confirmation
-    /// (MetierJourneeVente.Terminer); it refuses while debits are still parked.
+    /// (MetierJourneeVente.Terminer), then closes the sale window; it refuses while debits are
+    /// still parked.
     /// RemiseEnBanque lets the cashier tick the kinds of payment to bank, choose the bank account
     /// and give the slip's code and label, then writes the slip
     /// (MetierJourneeVente.RemiseEnBanque).
@@ -46,8 +47,11 @@ namespace Ventes.GestionVente
             }
             bool fait = false;
             SGBDM.Action(Owner, c => { MetierJourneeVente.Terminer(c); fait = true; });
-            if (fait)
-                MessageBox.Show(Owner, LoadPack.Translate("La journée est terminée."), LoadPack.Translate("Fin de journée"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+            if (!fait)
+                return;
+            MessageBox.Show(Owner, LoadPack.Translate("La journée est terminée."), LoadPack.Translate("Fin de journée"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+            // No sale may be entered on the day ended: its sale window closes.
+            Owner.Close();
         }
 
         public void RemiseEnBanque(Form Owner, MetierJourneeVente MetierJourneeVente)
