@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ComponentModel;
 using System.Windows.Forms;
 
@@ -26,6 +27,18 @@ namespace VegaControl
         {
             if (keyData == Keys.Tab && OnPressTabKey(new EventArgTab())) return true;
             return base.ProcessDialogKey(keyData);
+        }
+
+        /// <summary>
+        /// A Validated handler that put the focus on another control (the Tab that starts a debit
+        /// focuses the search box) keeps it there: Mono's Tab goes on to the next control after it.
+        /// </summary>
+        protected override void OnValidated(EventArgs e)
+        {
+            base.OnValidated(e);
+            Control c = FindForm();
+            while (c != null && !c.Focused) c = c.Controls.Cast<Control>().FirstOrDefault(x => x.ContainsFocus);
+            if (c != null && c != this) BeginInvoke(new Action(() => c.Focus()));
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
                     Assert.Equal(attendu, w.ValeurNDebit);
                     Tape(fenetre, w.ControlNDebit, attendu.ToString());
                     Tape(fenetre, w.ControlCaissier, vendeur.ToString());
-                    Assert.True(w.ControlRecherche.Enabled);
+                    Assert.True(w.ControlRecherche.Focused); // the Tab that started the debit leaves the focus in the box
                     foreach (string code in new[] { ean1, "*3", ean2, eanBon })
                     {
                         Tape(fenetre, w.ControlRecherche, code);
