@@ -2581,3 +2581,22 @@ CREATE TRIGGER entmvt_prix AFTER UPDATE OF maj ON entmvt FOR EACH ROW
   WHEN (NEW.maj = 2 AND OLD.maj IS DISTINCT FROM 2 AND NOT COALESCE(NEW.annulation, false) AND COALESCE(NEW.majpv, true)
     AND (NEW.flag_type < 63 OR NEW.flag_type IN (128, 129, 131, 132, 256, 288)))
   EXECUTE FUNCTION entmvt_prix();
+-- Reference code and level of a classification kept by the base (MetierClassification reads them:
+-- the codes from the root down with no separator, as GetClassificationCodeRef builds it; the level
+-- from 0 at the root); a change of a node's code or parent is carried down to its children.
+CREATE OR REPLACE FUNCTION classification_coderef() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT COALESCE(p.t_coderef, '') || COALESCE(NEW.code, ''), COALESCE(p.t_niveau + 1, 0) INTO NEW.t_coderef, NEW.t_niveau
+    FROM (SELECT 1) AS x LEFT JOIN classification AS p ON p.no_classification = NEW.no_classificationlien;
+  RETURN NEW;
+END $$;
+DROP TRIGGER IF EXISTS classification_coderef ON classification;
+CREATE TRIGGER classification_coderef BEFORE INSERT OR UPDATE ON classification FOR EACH ROW EXECUTE FUNCTION classification_coderef();
+CREATE OR REPLACE FUNCTION classification_enfants() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  UPDATE classification SET t_coderef = t_coderef WHERE no_classificationlien = NEW.no_classification;
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS classification_enfants ON classification;
+CREATE TRIGGER classification_enfants AFTER UPDATE ON classification FOR EACH ROW
+  WHEN (NEW.t_coderef IS DISTINCT FROM OLD.t_coderef OR NEW.t_niveau IS DISTINCT FROM OLD.t_niveau) EXECUTE FUNCTION classification_enfants();

@@ -315,10 +315,10 @@ namespace Polaris.Tests
             long mb = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
             long cl = Convert.ToInt64(TestDb.Scalar("SELECT nextval('polaris_no')"));
             TestDb.Exec($"INSERT INTO membre (no_membre, nom, mail, quarantaine) VALUES ({mb}, 'vendeuse', 'v{u}@exemple.fr', 0)");
-            TestDb.Exec($"INSERT INTO classification (no_classification, libelle, code, t_coderef, t_niveau, terminal) VALUES ({cl}, 'robes', 'r', 'R{u}', 1, true)");
+            TestDb.Exec($"INSERT INTO classification (no_classification, libelle, code, terminal) VALUES ({cl}, 'robes', 'r{u}', true)");
             string code = "2" + new Random().Next(10000000, 99999999).ToString() + "0123";
 
-            var f = new MetierFreepry { Email = $"v{u}@exemple.fr", CodeClassification = "R" + u, Code = "00" + code, Libelle = "robe", PvTTC = 40m, MontantCh = 20m, NoMagasin = 16384 };
+            var f = new MetierFreepry { Email = $"v{u}@exemple.fr", CodeClassification = "r" + u, Code = "00" + code, Libelle = "robe", PvTTC = 40m, MontantCh = 20m, NoMagasin = 16384 };
             using (var ctx = Contexte())
                 f.Sauvegarde(ctx);
 

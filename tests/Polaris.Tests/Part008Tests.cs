@@ -63,9 +63,9 @@ INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte, no_membre, no_vende
  ({K(52)}, {K(11)}, 1, '{D(hier.AddHours(16))}', {K(31)}, {K(40)}, 0),
  ({K(53)}, {K(10)}, 1, '{D(hier.AddHours(9))}', {K(32)}, {K(40)}, 1),
  ({K(54)}, {K(11)}, 1, '{D(Now.Date.AddHours(11))}', {K(32)}, {K(40)}, 0);
-INSERT INTO classification (no_classification, t_niveau, t_coderef, libelle, no_classificationlien, terminal) VALUES
- ({K(60)}, 0, 'R81', 'Homme', NULL, false), ({K(61)}, 1, 'F81', 'Chemises', {K(60)}, false), ({K(62)}, 2, 'S81', 'Manches longues', {K(61)}, true),
- ({K(63)}, 0, 'R82', 'Femme', NULL, false), ({K(64)}, 1, 'F82', 'Robes', {K(63)}, false), ({K(65)}, 2, 'S82', 'Robes longues', {K(64)}, true);
+INSERT INTO classification (no_classification, code, libelle, no_classificationlien, terminal) VALUES
+ ({K(60)}, 'r81', 'Homme', NULL, false), ({K(61)}, 'f81', 'Chemises', {K(60)}, false), ({K(62)}, 's81', 'Manches longues', {K(61)}, true),
+ ({K(63)}, 'r82', 'Femme', NULL, false), ({K(64)}, 'f82', 'Robes', {K(63)}, false), ({K(65)}, 's82', 'Robes longues', {K(64)}, true);
 INSERT INTO modele (no_modele, code_modele, libelle, no_classification, propriete1) VALUES
  ({K(70)}, 'M81', 'Chemise Oxford', {K(62)}, '1'), ({K(71)}, 'M82', 'Robe Lin', {K(65)}, '0');
 INSERT INTO critmod (no_critmod, no_modele, pva) VALUES ({K(80)}, {K(70)}, 25), ({K(81)}, {K(71)}, 5);

@@ -245,5 +245,60 @@ INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({K(n + 8)}, 'Marque {n}
             Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM article a JOIN critmod c USING (no_critmod) WHERE c.no_modele = {modele} AND a.no_magasin = {K(63)}")));
             Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM code WHERE code = '3610060000012'")));
         }
+
+        /// <summary>A reference whose classification files are "level 1;level 2" and budget files "collection;brand;classification;qty;amount", with its collection "ete n" and brand "zeta n".</summary>
+        static CronArgsImportation Budgets(int n)
+        {
+            var options = new OptionImp();
+            options[TImp.RFS].SetChamp(ChampDImportation.codeniveau1, 0).SetChamp(ChampDImportation.codeniveau2, 1)
+                .SetOption(OptionImportion.ImpClassification, TBool.True).SetOption(OptionImportion.Separateur, TSeparateur.PointVirgule).SetOption(OptionImportion.SautLigne, 1);
+            options[TImp.Budget].SetChamp(ChampDImportation.Collection, 0).SetChamp(ChampDImportation.Code_Marque, 1).SetChamp(ChampDImportation.codeClabudget, 2)
+                .SetChamp(ChampDImportation.qtebudget, 3).SetChamp(ChampDImportation.montantbudget, 4)
+                .SetOption(OptionImportion.Separateur, TSeparateur.PointVirgule).SetOption(OptionImportion.SautLigne, 1);
+            TestDb.Exec($@"INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({K(n)}, 'Fournisseur {n}');
+INSERT INTO param_referencier (no_param_referencier, libelle, no_fournisseur, donneexml) VALUES ({K(n + 1)}, 'ref {n}', {K(n)}, '{options.ToXml().Replace("'", "''")}');
+INSERT INTO collection (no_collection, libelle, date_debut, no_saison) VALUES ({K(n + 2)}, 'ete {n}', '2026-01-01', 16384);
+INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({K(n + 3)}, 'zeta {n}', 0);");
+            return new CronArgsImportation { No_Param_Referencier = K(n + 1).ToString(), URL = new VNWURL { Protocol = "file", Path = Dossier() } };
+        }
+
+        // M1: a two-level classification file creates one root and its two children, each with its
+        // reference code (the codes from the root down) and level kept by the base; a
+        // classification saved with a code already taken is refused (check 10).
+        [Fact]
+        public void M1_Importations_ClassificationsDepuisUnFichier()
+        {
+            var env = Programme();
+            var res = Lancer(env, Fichier(Budgets(70), TImp.RFS, "classif.csv", "n1;n2\nCL70;CL71\nCL70;CL72\n"));
+            Assert.False(res.IsError, res.Message);
+            Assert.Equal("cl70:0:|cl70cl71:1:cl70|cl70cl72:1:cl70", TestDb.Scalar(@"SELECT string_agg(c.t_coderef || ':' || c.t_niveau || ':' || COALESCE(p.t_coderef, ''), '|' ORDER BY c.t_coderef)
+FROM classification c LEFT JOIN classification p ON p.no_classification = c.no_classificationlien WHERE c.code LIKE 'cl7_'"));
+
+            using (var ctx = new ContexteMetier(new TemplateObjet.ProgressTraitment(), env))
+            {
+                var c = norteRo.Metier.BaseSetup.MetierClassification.CreateClassification(ctx, null);
+                c.SetClassificationCode("CL70");
+                c.SetClassificationLibelle("double");
+                Assert.Contains(10, Assert.Throws<RepMetier.CheckDataException>(() => c.Sauvegarde(ctx)).Erreurs);
+            }
+        }
+
+        // M1: a budgets file writes one budget per collection, brand and classification (its
+        // amounts summed); a later file with other amounts for the same keys updates that row.
+        [Fact]
+        public void M1_Importations_BudgetsDepuisUnFichier()
+        {
+            var env = Programme();
+            var args = Budgets(80);
+            Assert.False(Lancer(env, Fichier(args, TImp.RFS, "classif.csv", "n1;n2\nCL80;CL81\n")).IsError);
+            var res = Lancer(env, Fichier(args, TImp.Budget, "budgets.csv", "col;marque;classif;qte;montant\nete 80;zeta 80;CL80;10;500\nete 80;zeta 80;CL80;2;100\n"));
+            Assert.False(res.IsError, res.Message);
+            string budget = $"SELECT string_agg(b.qte || ':' || b.montant, '|') FROM budget b JOIN classification c USING (no_classification) WHERE c.t_coderef = 'cl80' AND b.no_marque = {K(83)}";
+            Assert.Equal("12:600", TestDb.Scalar(budget));
+
+            res = Lancer(env, Fichier(args, TImp.Budget, "budgets-b.csv", "col;marque;classif;qte;montant\nete 80;zeta 80;CL80;5;250\n"));
+            Assert.False(res.IsError, res.Message);
+            Assert.Equal("5:250", TestDb.Scalar(budget));
+        }
     }
 }

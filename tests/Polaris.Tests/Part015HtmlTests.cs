@@ -51,9 +51,9 @@ namespace Polaris.Tests
                 if (_Ventes) return;
                 TestDb.Exec($@"
 INSERT INTO magasin (no_magasin) VALUES ({K(50)}) ON CONFLICT DO NOTHING;
-INSERT INTO classification (no_classification, t_niveau, t_coderef, libelle, no_classificationlien) VALUES
- ({K(1)}, 1, 'R1', 'Femme', NULL), ({K(2)}, 2, 'F1', 'Robes', {K(1)}),
- ({K(3)}, 3, 'SF1', 'Robes longues', {K(2)}), ({K(4)}, 3, 'SF2', 'Robes courtes', {K(2)});
+INSERT INTO classification (no_classification, code, libelle, no_classificationlien) VALUES
+ ({K(1)}, 'r1', 'Femme', NULL), ({K(2)}, 'f1', 'Robes', {K(1)}),
+ ({K(3)}, 'sf1', 'Robes longues', {K(2)}), ({K(4)}, 'sf2', 'Robes courtes', {K(2)});
 INSERT INTO marque (no_marque, libelle) VALUES ({K(5)}, 'ETOILE');
 INSERT INTO modele (no_modele, no_marque, no_classification) VALUES ({K(6)}, {K(5)}, {K(3)}), ({K(7)}, {K(5)}, {K(4)});
 INSERT INTO critmod (no_critmod, no_modele) VALUES ({K(6)}, {K(6)}), ({K(7)}, {K(7)});
@@ -113,7 +113,7 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
                 var r = Liste(f, "browseR");
                 Assert.Equal("Rayon|CA TTC", string.Join("|", r.Controls.OfType<ListView>().Single().Columns.Cast<ColumnHeader>().Take(2).Select(c => c.Text)));
                 Assert.Single(r.Items);
-                Assert.Equal("R1 - Femme", r.TexteCellule(r.Items[0], 0));
+                Assert.Equal("r1 - Femme", r.TexteCellule(r.Items[0], 0));
                 Assert.Equal(200m, Convert.ToDecimal(Cellule(r, 0, 1)));
                 Assert.Equal(2L, Convert.ToInt64(Cellule(r, 0, 6)));
                 Assert.Equal(100m, Convert.ToDecimal(((object[])r.donneeTotal.data[8].donnee)[0]));
@@ -125,8 +125,8 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
                 Pomper();
                 var sf = Liste(f, "browseSF");
                 var lignes = Enumerable.Range(0, sf.Items.Count).ToDictionary(i => sf.TexteCellule(sf.Items[i], 0), i => i);
-                Assert.Equal(new[] { "SF1 - Robes longues", "SF2 - Robes courtes" }, lignes.Keys.OrderBy(k => k).ToArray());
-                int l1 = lignes["SF1 - Robes longues"];
+                Assert.Equal(new[] { "r1f1sf1 - Robes longues", "r1f1sf2 - Robes courtes" }, lignes.Keys.OrderBy(k => k).ToArray());
+                int l1 = lignes["r1f1sf1 - Robes longues"];
                 Assert.Equal(150m, Convert.ToDecimal(Cellule(sf, l1, 1)));
                 Assert.Equal(0.75m, Convert.ToDecimal(Cellule(sf, l1, 2)));
                 Assert.Equal(2L, Convert.ToInt64(Cellule(sf, l1, 6)));

@@ -30,7 +30,8 @@ namespace RepGestionBase.Replication
             bool cleNouvelle = champsCles.Any(f => f == null || (f is MagicField mf && mf.IsNew) || f.Value == null || (f.Value is string s && (s == "" || s == Field.Nil)));
             if (!cleNouvelle)
             {
-                var maj = Fields.Where(f => !cles.Contains(f.Name));
+                // A key not yet allotted (the row's own new key beside its match keys) is only inserted.
+                var maj = Fields.Where(f => !cles.Contains(f.Name) && !(f is MagicField mf && mf.IsNew));
                 int n;
                 if (!maj.Any())
                 {

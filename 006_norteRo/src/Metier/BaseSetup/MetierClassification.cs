@@ -652,6 +652,8 @@ namespace norteRo.Metier.BaseSetup
 		{
 			MetierClassification c2 = new MetierClassification();
 			ChampWhere cw;
+			// Codes are kept trimmed and in lower case (SetClassificationCode).
+			CodeNiveau = CodeNiveau.Trim().ToLower();
 			// A null parent must be matched with "is null", because "= null" never matches in SQL.
 			if (no_classificationlien != null)
 				cw = new ChampWhere("classification", string.Format("classification.code = '{0}' and classification.no_classificationlien = {1}", StringSQL.AddSlash(CodeNiveau), no_classificationlien), "", "");
