@@ -515,7 +515,7 @@ namespace Clients {
                                             // The member number is read again after the base write
                                             // because the number from before the write was null.
                                             no_membre = _MetierMembre.GetMembreNoMembre();
-                                            creeCarte(ctx, no_membre);
+                                            creeCarte(ctx, null);
                                         }, t =>
                                         {
                                             _Reference = (no_membre == null) ? null : no_membre.Value.ToString();
@@ -534,7 +534,7 @@ namespace Clients {
                                     {
                                         base.WritingData(WritingTraitment, Data);
                                         no_membre = _MetierMembre.GetMembreNoMembre();
-                                        creeCarte(ctx, no_membre);
+                                        creeCarte(ctx, null);
                                     }, t =>
                                     {
                                         _Reference = (no_membre == null) ? null : no_membre.Value.ToString();

@@ -29,16 +29,27 @@ namespace VegaControl
             return base.ProcessDialogKey(keyData);
         }
 
+        bool _FocusDemande;
+
+        /// <summary>Focus of the box, noted for OnValidated: Mono does nothing when the box has it.</summary>
+        public new bool Focus()
+        {
+            _FocusDemande = true;
+            return base.Focus();
+        }
+
         /// <summary>
         /// A Validated handler that put the focus on another control (the Tab that starts a debit
-        /// focuses the search box) keeps it there: Mono's Tab goes on to the next control after it.
+        /// focuses the search box), or on the box itself (an unknown cashier), keeps it there:
+        /// Mono's Tab goes on to the next control after it.
         /// </summary>
         protected override void OnValidated(EventArgs e)
         {
+            _FocusDemande = false;
             base.OnValidated(e);
             Control c = FindForm();
             while (c != null && !c.Focused) c = c.Controls.Cast<Control>().FirstOrDefault(x => x.ContainsFocus);
-            if (c != null && c != this) BeginInvoke(new Action(() => c.Focus()));
+            if (c != null && (c != this || _FocusDemande)) BeginInvoke(new Action(() => c.Focus()));
         }
 
         /// <summary>

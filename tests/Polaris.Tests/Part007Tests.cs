@@ -181,21 +181,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
         [Fact]
         public void C3_CarteImpriméeApresCreation()
         {
-            string port = Path.GetTempFileName();
-            Preparer();
-            if (!PlugIns.PluginManager.Plugins.OfType<quaveZa.PlugInfos>().Any()) PlugIns.PluginManager.Register(new quaveZa.PlugInfos());
-            if (!PlugIns.PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any()) PlugIns.PluginManager.Register(new norteRo.PluginGestionStock());
-            var env = new RepEnvironment(TestDb.Pool, null);
-            Polaris.Parametres.GestionParametres.Initialiser(env, K(5), "poste-007");
-            using (var w = new Polaris.Parametres.ParamsWindow(env))
-            {
-                w.Show();
-                w.AfficherCategorie("ParamsImprimantes");
-                ((CheckBox)w.Editeur("EltronAutoCli")).Checked = true;
-                w.Editeur("PortEltronCarte").Text = port;
-                w.Enregistrer();
-            }
-            Polaris.Parametres.GestionParametres.Enregistrer(env, new System.Collections.Generic.Dictionary<string, object> { { "ParamsCarteDefaut", K(1).ToString() } });
+            string port = ImpressionAuto();
             string nom = "CARTE" + U();
             var (m, f) = Ouvrir();
             using (f)
@@ -211,6 +197,51 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
             Assert.Equal(carte.ToString(), TestDb.Scalar($"SELECT co.code FROM codecarte JOIN code co USING (no_code) WHERE no_carte = {carte} AND co.type = 7"));
             Assert.Contains("\"Carte or\"", epl);
             Assert.EndsWith("P1\n", epl);
+        }
+
+        // Issue 33: a homonym created anyway (a supervisor unlocks) has his card printed too.
+        [Fact]
+        public void C3_CarteImpriméeApresHomonymeForce()
+        {
+            string port = ImpressionAuto();
+            string nom = "HOMC" + U();
+            TestDb.Exec($"INSERT INTO membre (no_membre, nom, prenom, no_familleclient) VALUES ({K(50) + DateTime.Now.Ticks % 16384}, '{nom}', 'Paul', {K(2)})");
+            AvControl.VBVerrouNext.DemandeSuperviseur = (fen, d) => "chef007";
+            var (m, f) = Ouvrir();
+            using (f)
+            {
+                Saisir(m, "Mr", nom, "paul");
+                m.Valider();
+                Pomper();
+                Ctl<Button>(Application.OpenForms.OfType<Clients.Carte.SelectionClient>().Single(), "vButtonCreer").PerformClick();
+                Pomper();
+            }
+            long carte = Convert.ToInt64(TestDb.Scalar($"SELECT c.no_carte FROM carte c JOIN membre m USING (no_membre) WHERE m.nom = '{nom}'"));
+            Assert.Contains("B40,230,0,1,3,6,100,N,\"" + carte + "\"", File.ReadAllText(port));
+        }
+
+        /// <summary>
+        /// Sets the automatic card print on the parameters screen (page "Imprimantes"), the card
+        /// printer being a new file, which is returned.
+        /// </summary>
+        static string ImpressionAuto()
+        {
+            string port = Path.GetTempFileName();
+            Preparer();
+            if (!PlugIns.PluginManager.Plugins.OfType<quaveZa.PlugInfos>().Any()) PlugIns.PluginManager.Register(new quaveZa.PlugInfos());
+            if (!PlugIns.PluginManager.Plugins.OfType<norteRo.PluginGestionStock>().Any()) PlugIns.PluginManager.Register(new norteRo.PluginGestionStock());
+            var env = new RepEnvironment(TestDb.Pool, null);
+            Polaris.Parametres.GestionParametres.Initialiser(env, K(5), "poste-007");
+            using (var w = new Polaris.Parametres.ParamsWindow(env))
+            {
+                w.Show();
+                w.AfficherCategorie("ParamsImprimantes");
+                ((CheckBox)w.Editeur("EltronAutoCli")).Checked = true;
+                w.Editeur("PortEltronCarte").Text = port;
+                w.Enregistrer();
+            }
+            Polaris.Parametres.GestionParametres.Enregistrer(env, new System.Collections.Generic.Dictionary<string, object> { { "ParamsCarteDefaut", K(1).ToString() } });
+            return port;
         }
 
         // A member without a name is refused: nothing is written, the window stays open.

@@ -125,6 +125,25 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             Assert.Contains(" 20,00 ", ticket);
         }
 
+        // Issue 33: an unknown cashier code then Tab leaves the focus in the cashier box, so the
+        // right code typed next, then Tab, starts the debit.
+        [Fact]
+        public void V3_CaissierInconnu_LaCaseGardeLeFocus()
+        {
+            Demarrer();
+            int vendeur = new Random().Next(1000, 9000);
+            TestDb.Exec($"INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES (nextval('polaris_no'), {vendeur}, 'Caissier')");
+            Caisse(new List<string>(), fenetre =>
+            {
+                var w = (IVentesNF525)fenetre;
+                Tape(fenetre, w.ControlNDebit, w.ValeurNDebit.ToString());
+                Tape(fenetre, w.ControlCaissier, "99");
+                Assert.True(w.ControlCaissier.Focused);
+                Tape(fenetre, w.ControlCaissier, vendeur.ToString());
+                Assert.True(w.ControlRecherche.Focused);
+            });
+        }
+
         // A line discounted by *%10 on the screen is saved with its discount (detvte, tvavte)
         // and the receipt, printed from the sale read back, shows it.
         [Fact]
