@@ -7,6 +7,10 @@ namespace RepCommon
     /// ("maj = -1"), a state below 1 is a draft or a document in error, 1 is pending (awaiting
     /// validation, reception to update), 2 is validated/updated ("maj = 2" for open orders and
     /// validated movements, exported when maj &gt;= 1 or 2).
+    /// A header made by MetierEntrer.AddEntete (maj 0) reads None, so a document being made takes
+    /// more stores; a store movement cancelled (MetierMvt) reads None at 0 and Creation when it
+    /// is still a draft, the two being separate cases. A validated reception reads Reliquat, so
+    /// MetierEntrer.Annulation cancels it by a cancelling clone.
     /// The values above 2 are in-memory update flags of MetierEntrer (what a save writes).
     /// </summary>
     public enum OpMaj
@@ -18,16 +22,17 @@ namespace RepCommon
         Brouillon = -1,
         Brouillion = -1,
         A_RELIRE = -1,
+        Creation = -1,
 
         /// <summary>Just created, nothing applied yet (default of a new row).</summary>
         Cree = 0,
-        Creation = 0,
         AucuneAction = 0,
         Aucun = 0,
         Aucune = 0,
         _Initial = 0,
         OpAucun = 0,
         NoChange = 0,
+        None = 0,
 
         /// <summary>Pending: awaiting validation / reception to update, no error.</summary>
         PasEnErreur = 1,
@@ -48,15 +53,10 @@ namespace RepCommon
         Modifiée = 2,
         Modification = 2,
         Commande = 2,
-
-        /// <summary>Order left with a backorder.</summary>
-        Reliquat = 3,
+        Reliquat = 2,
 
         /// <summary>Code kept as it is by a stock count.</summary>
         Conservation = 4,
-
-        /// <summary>No update to write.</summary>
-        None = 5,
 
         /// <summary>Update flags of a save (additions, changes, deletions of rows and details).</summary>
         Add = 8,
