@@ -587,7 +587,9 @@ namespace RepMetier
             foreach (var l in _Liees)
             {
                 string cl = l._Comportement.NomNo_Interne;
-                if (Schema != null && Schema.ExisteColonne(Table, cl) && this[cl] == null && l.IsCreation && !l.IsDeleted && (l._Remplie || l._AutoCalculs.Count > 0))
+                // A new row also takes the key of a linked row written just before by its own
+                // object (the article that a reception makes, saved with the model first).
+                if (Schema != null && Schema.ExisteColonne(Table, cl) && this[cl] == null && !l.IsDeleted && (l.IsCreation ? l._Remplie || l._AutoCalculs.Count > 0 : IsCreation && l.MagicNumber.IsAlloue))
                 {
                     Champs.RemoveAll(f => f.Name == cl);
                     Champs.Add(new MagicField(cl, "", l.MagicNumber));

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using RepCommon;
 using RepGestionBase.Replication;
@@ -35,15 +36,28 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// Links the row Ligne (and its own linked rows and lists) to this one: it is written with
-        /// this row, before it when this row carries its key.
+        /// This row becomes a copy of the row Ligne as read: its values, its linked rows (the same
+        /// rows of the base) and the rows of its lists (copies), so that CloneNew then makes of it
+        /// and of its list rows new rows (the cancelling clone of MetierEntrer.SetClone).
         /// </summary>
         public void LienTClassTableFull(TClassTable Ligne)
         {
-            if (Ligne == null || _Liees.Contains(Ligne))
+            if (Ligne == null || ReferenceEquals(Ligne, this))
                 return;
-            Ligne._Parent = this;
-            _Liees.Add(Ligne);
+            _Valeurs = new Dictionary<string, object>(Ligne._Valeurs, StringComparer.OrdinalIgnoreCase);
+            _Lues = new Dictionary<string, object>(Ligne._Lues, StringComparer.OrdinalIgnoreCase);
+            MagicNumber = Ligne.MagicNumber;
+            IsCreation = Ligne.IsCreation;
+            _Remplie = Ligne._Remplie;
+            foreach (var l in _Liees)
+                l.LienTClassTableFull(Ligne._Liees.Find(s => s.Table == l.Table));
+            foreach (var liste in _Listes)
+            {
+                var source = Ligne._Listes.Find(s => s.Table == liste.Table);
+                if (source != null)
+                    foreach (var s in source)
+                        liste.AddNewClassTable().LienTClassTableFull(s);
+            }
         }
 
         /// <summary>The computed columns of the row (AddAutoCalcul).</summary>

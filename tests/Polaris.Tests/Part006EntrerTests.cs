@@ -65,6 +65,22 @@ INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}
             return cde.GetNoEntetes()[0];
         }
 
+        /// <summary>
+        /// The order closed, then qte of its first size received through MetierRecCde (as the
+        /// barcode batches do), saved and closed; returns the reception.
+        /// </summary>
+        static long ReceptionCloturee(ContexteMetier ctx, (long critmod, long taille, long fournisseur, long collection) d, long cde, int qte)
+        {
+            MetierEntrer.LoadCommand(ctx, cde).Cloture(ctx, true);
+            var rec = new MetierRecCde();
+            rec.AddEntCde(ctx, cde);
+            rec.SetAllDateEnt(DateTime.Today);
+            rec.Add(d.critmod, d.taille, qte, 16384);
+            rec.Sauvegarde(ctx);
+            rec.Cloture(ctx);
+            return rec.GetNoEntetes()[0];
+        }
+
         // N27: a supplier order of one store is created with a line and a size (as the
         // replenishment task builds them), saved, then closed: header, line and detail are in the
         // base and the order is validated.
@@ -96,13 +112,7 @@ INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}
             using (var ctx = Contexte())
             {
                 cde = Commande(ctx, d, 4);
-                MetierEntrer.LoadCommand(ctx, cde).Cloture(ctx, true);
-                var rec = new MetierRecCde();
-                rec.AddEntCde(ctx, cde);
-                rec.SetAllDateEnt(DateTime.Today);
-                rec.Add(d.critmod, d.taille, 3, 16384);
-                rec.Sauvegarde(ctx);
-                rec.Cloture(ctx);
+                ReceptionCloturee(ctx, d, cde, 3);
             }
             long mvt = Long($"SELECT no_entmvt FROM entmvt WHERE no_entcde = {cde}");
             Assert.Equal(3L, Long($"SELECT sum(d.qt_liv) FROM detmvt d JOIN ligmvt l USING(no_ligmvt) WHERE l.no_entmvt = {mvt}"));
@@ -127,6 +137,55 @@ INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}
             Assert.True((bool)TestDb.Scalar($"SELECT annulation FROM entcde WHERE no_entcde = {no}"));
             Assert.True((bool)TestDb.Scalar($"SELECT bool_and(annulation) FROM ligcde WHERE no_entcde = {no}"));
             Assert.Equal(0L, Long($"SELECT sum(d.qt_cde) FROM detcde d JOIN ligcde l USING(no_ligcde) WHERE l.no_entcde = {no}"));
+        }
+
+        // N27 rule: a reception of several stores (as the central stock correction builds it,
+        // one header added per store) keeps a header per store, with its lines and its stock.
+        [Fact]
+        public void N27_ReceptionDeDeuxMagasins_UnEnteteParMagasin()
+        {
+            var d = Donnees();
+            long nice = NouveauNo();
+            TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({nice}, {nice % 30000}, 'Nice {nice}', 'Nice')");
+            List<long> entetes;
+            using (var ctx = Contexte())
+            {
+                var rec = MetierEntrer.CreateReception(ctx);
+                rec.SetAllNoFournisseur(d.fournisseur);
+                rec.SetAllNoCollection(d.collection);
+                rec.SetAllDateEnt(DateTime.Today);
+                rec.AddEntete(16384);
+                Assert.NotNull(rec.AddEntete(nice));
+                rec.AddLigne(ctx, null, d.critmod);
+                rec.GetAddLignes(ctx, d.critmod, 16384)[0].AddDetail(ctx, No_LibTaille: d.taille).Qte = 2;
+                rec.GetAddLignes(ctx, d.critmod, nice)[0].AddDetail(ctx, No_LibTaille: d.taille + 1).Qte = 1;
+                rec.Sauvegarde(ctx, true);
+                rec.Cloture(ctx, true);
+                entetes = rec.GetNoEntetes();
+            }
+            Assert.Equal(2, entetes.Count);
+            Assert.Equal(1L, Long($"SELECT count(DISTINCT entmulti) FROM entmvt WHERE no_entmvt IN ({string.Join(",", entetes)})"));
+            Assert.Equal(2L, Long($"SELECT stock FROM article WHERE no_critmod = {d.critmod} AND no_magasin = 16384 AND no_libtaille = {d.taille}"));
+            Assert.Equal(1L, Long($"SELECT stock FROM article WHERE no_critmod = {d.critmod} AND no_magasin = {nice} AND no_libtaille = {d.taille + 1}"));
+        }
+
+        // N27 rule: a validated reception of an order is cancelled by a cancelling reception
+        // (negative copy): the order is outstanding again and the stock goes back.
+        [Fact]
+        public void N27_AnnulationDeReceptionValidee_ParUnBonInverse()
+        {
+            var d = Donnees();
+            long cde, mvt;
+            using (var ctx = Contexte())
+            {
+                cde = Commande(ctx, d, 4);
+                mvt = ReceptionCloturee(ctx, d, cde, 3);
+                MetierEntrer.Annulation(ctx, "mvt", mvt);
+            }
+            Assert.Equal(1L, Long($"SELECT count(*) FROM entmvt WHERE no_entcde = {cde} AND no_entmvt <> {mvt} AND annulation AND maj = 2"));
+            Assert.Equal(0L, Long($"SELECT d.qt_liv FROM detcde d JOIN ligcde l USING(no_ligcde) WHERE l.no_entcde = {cde}"));
+            Assert.Equal(4L, Long($"SELECT cde FROM article WHERE no_critmod = {d.critmod} AND no_libtaille = {d.taille}"));
+            Assert.Equal(0L, Long($"SELECT stock FROM article WHERE no_critmod = {d.critmod} AND no_libtaille = {d.taille}"));
         }
 
         // N28 rule: one reception gathers orders of one supplier only; orders of two suppliers
