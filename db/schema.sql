@@ -1369,7 +1369,7 @@ ALTER TABLE entprixbar ADD COLUMN IF NOT EXISTS alsarticle bigint[], ADD COLUMN 
   ADD COLUMN IF NOT EXISTS memo text, ADD COLUMN IF NOT EXISTS n_codes_maj integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS nb_code integer DEFAULT 0, ADD COLUMN IF NOT EXISTS ndemarque integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS no_article bigint, ADD COLUMN IF NOT EXISTS no_code bigint,
-  ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN IF NOT EXISTS no_critmod bigint,
+  ADD COLUMN IF NOT EXISTS no_collection bigint,
   ADD COLUMN IF NOT EXISTS no_libtaille bigint, ADD COLUMN IF NOT EXISTS no_magasin bigint,
   ADD COLUMN IF NOT EXISTS no_marque bigint, ADD COLUMN IF NOT EXISTS no_soldeentete bigint,
   ADD COLUMN IF NOT EXISTS no_soldemagasin bigint, ADD COLUMN IF NOT EXISTS nom_code text,

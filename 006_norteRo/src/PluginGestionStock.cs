@@ -977,6 +977,9 @@ namespace norteRo
                 new PluginCronTache(LoadPack.Translate("Gestion des défectueux"), typeof(TacheCronGDefectueux), "CronDesigner.CronTabConfControls.ArgsGDefectueux, CronDesigner", LoadPack.Translate("Système"), CSTRights.GESTION_DEFECTUEUX),
                 new PluginMAJTraitment("MAJINVBAR", typeof(MAJInvBar), CSTRights.ADMIN),
                 new PluginMAJTraitment("MAJTRABAR", typeof(MAJTraBar), CSTRights.ADMIN),
+                new PluginMAJTraitment("MAJRECBAR", typeof(MAJRecBar), CSTRights.ADMIN),
+                new PluginMAJTraitment("MAJMVTBAR", typeof(MAJMvtBar), CSTRights.ADMIN),
+                new PluginMAJTraitment("MAJPRIXBAR", typeof(MAJPrixBar), CSTRights.ADMIN),
                 new PluginCronTache(LoadPack.Translate("Recalcul PAMP temporel"), typeof(TacheCronPATemporel), "CronDesigner.CronTabConfControls.ArgsPaTemporel, CronDesigner", LoadPack.Translate("Système"), CSTRights.ADMIN),
                 new PluginCronTache(LoadPack.Translate("Fusion de clients(obsolète)"), typeof(TacheFusion), "CronDesigner.CronTabConfControls.ArgsFusion,CronDesigner", LoadPack.Translate("Système"), CSTRights.FUSION_CLIENTS)
             };

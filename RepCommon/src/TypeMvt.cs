@@ -28,7 +28,6 @@ namespace RepCommon
         EntreeSAV = 7,
         EntreeDivers = 8,
         EntreeCommercial = 9,
-        MvtEntree = 10,
         Reprise = 11,
         ReprisesInitiales = 12,
         Reception2 = 13,
@@ -53,6 +52,11 @@ namespace RepCommon
         CorrJamais = 73,
         CorrError = 74,
         RetourFourOK = 75,
+        /// <summary>
+        /// A barcode movement batch of flag 0 (MetierEntrer.addenteteMAJBar), which the terminal
+        /// downloads as a supplier return: MAJBar updates it as one.
+        /// </summary>
+        MvtEntree = RetourFourOK,
         RetourFourErr = 76,
         RetourFour = 77,
         RetourFourDefecteux = 78,

@@ -29,10 +29,10 @@ namespace Polaris.Tests
         static long NouveauNo() => Long("SELECT nextval('polaris_no')");
 
         /// <summary>
-        /// A model of a size grid (two sizes) with one colour and its articles in the default
-        /// store, a supplier and a collection; returns (critmod, first size, supplier, collection).
+        /// A model of a size grid (two sizes) with one colour and its articles in the store (the
+        /// default one), a supplier and a collection; returns (critmod, first size, supplier, collection).
         /// </summary>
-        static (long critmod, long taille, long fournisseur, long collection) Donnees()
+        internal static (long critmod, long taille, long fournisseur, long collection) Donnees(long Magasin = 16384)
         {
             long grille = NouveauNo(), modele = NouveauNo(), critmod = NouveauNo(), four = NouveauNo(), col = NouveauNo();
             TestDb.Exec($@"
@@ -41,16 +41,16 @@ INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({
 INSERT INTO modele (no_modele, code_modele, libelle, no_grille_taille) VALUES ({modele}, 'e{modele}', 'Modele {modele}', {grille});
 INSERT INTO critmod (no_critmod, no_modele) VALUES ({critmod}, {modele});
 INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({critmod + 1}, {critmod}, {grille + 1}), ({critmod + 2}, {critmod}, {grille + 2});
-INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispotaille, pa, pva) VALUES ({NouveauNo()}, {critmod}, 16384, {grille + 1}, {critmod + 1}, 10, 25), ({NouveauNo()}, {critmod}, 16384, {grille + 2}, {critmod + 2}, 10, 25);
+INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispotaille, pa, pva) VALUES ({NouveauNo()}, {critmod}, {Magasin}, {grille + 1}, {critmod + 1}, 10, 25), ({NouveauNo()}, {critmod}, {Magasin}, {grille + 2}, {critmod + 2}, 10, 25);
 INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({four}, 'Fournisseur {four}');
 INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}');");
             return (critmod, grille + 1, four, col);
         }
 
-        static long Commande(ContexteMetier ctx, (long critmod, long taille, long fournisseur, long collection) d, int qte)
+        internal static long Commande(ContexteMetier ctx, (long critmod, long taille, long fournisseur, long collection) d, int qte, long Magasin = 16384)
         {
             var cde = MetierEntrer.CreateCommand(ctx);
-            cde.AddEntete(16384);
+            cde.AddEntete(Magasin);
             cde.SetAllNoFournisseur(d.fournisseur);
             cde.SetAllNoCollection(d.collection);
             cde.SetAllDateEnt(DateTime.Today);

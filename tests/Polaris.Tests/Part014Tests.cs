@@ -398,13 +398,123 @@ INSERT INTO invcode (no_invcode, no_entinvbar, code, qte_d, qte_m) VALUES (nextv
             Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT maj FROM entinvbar WHERE no_entinvbar = {no}")));
         }
 
-        /// <summary>An update whose treatment no plug-in offers is an error.</summary>
+        static long Long(string sql) => Convert.ToInt64(TestDb.Scalar(sql));
+
+        /// <summary>A new model of two sizes in store C1 (Part006EntrerTests.Donnees), CODE the barcode of its first size, whose article (ART) has STOCK.</summary>
+        static (long critmod, long taille, long fournisseur, long collection) Article(string Code, int Stock, out long Art)
+        {
+            var d = Part006EntrerTests.Donnees(K(1));
+            long no = Long("SELECT nextval('polaris_no')");
+            TestDb.Exec($@"INSERT INTO code (no_code, code, type) VALUES ({no}, '{Code}', 1);
+INSERT INTO critcode (no_critcode, no_code, no_critmod, no_libtaille) VALUES ({no}, {no}, {d.critmod}, {d.taille});
+UPDATE article SET stock = {Stock} WHERE no_critmod = {d.critmod} AND no_libtaille = {d.taille};");
+            Art = Long($"SELECT no_article FROM article WHERE no_critmod = {d.critmod} AND no_libtaille = {d.taille}");
+            return d;
+        }
+
+        /// <summary>Today as the terminal writes a date (a document dated later is closed as temporary).</summary>
+        static string Aujourdhui => DateTime.Today.ToString("dd/MM/yyyy");
+
+        /// <summary>The batch the serial terminal holding LIGNES gives when downloaded.</summary>
+        static long Lot(params string[] Lignes)
+        {
+            string lien;
+            var p = Terminal(Lignes, out lien);
+            try
+            {
+                using (var ctx = Contexte(lien))
+                {
+                    Telecharger(ctx, new List<string>());
+                    return Convert.ToInt64(Retour(ctx)[1]);
+                }
+            }
+            finally { Arreter(p, lien); }
+        }
+
+        /// <summary>
+        /// B4: a delivery downloaded (LIV) and updated (MAJRECBAR): its reception of the article,
+        /// validated (closing option of receptions), and the stock 5 up.
+        /// </summary>
         [Fact]
-        public void B4_MiseAJour_TraitementInconnu_Erreur()
+        public void B4_MiseAJour_Reception_TraitementMAJRECBAR()
         {
             Demarrer();
-            var e = Assert.Throws<UEG_Exception>(() => new MAJChangPrix().Executer(new ProgressTraitment(), RepEnvironment.Current, "16384", false));
-            Assert.Contains("MAJPRIXBAR", e.Message);
+            long art;
+            Article("3014000000200", 1, out art);
+            long no = Lot("LIV1", Aujourdhui, "FRS3", C1, "-", "3014000000200q5");
+            new MAJReceptionX().Executer(new ProgressTraitment(), RepEnvironment.Current, no.ToString(), false);
+            Assert.Equal(5L, Long($"SELECT sum(d.qt_liv) FROM detmvt d JOIN ligmvt l USING(no_ligmvt) JOIN entmvt e USING(no_entmvt) WHERE d.no_article = {art} AND e.maj = 2 AND e.libelle = 'frs3'"));
+            Assert.Equal(6L, Long($"SELECT stock FROM article WHERE no_article = {art}"));
+            Assert.Equal(2L, Long($"SELECT maj FROM entrecbar WHERE no_entrecbar = {no}"));
+        }
+
+        /// <summary>
+        /// B4: a delivery linked to an order of 4 (lienrecbar) and updated: the reception of the 3
+        /// delivered against the order (detcde.qt_liv), the stock 3 up.
+        /// </summary>
+        [Fact]
+        public void B4_MiseAJour_ReceptionSurCommande_TraitementMAJRECBAR()
+        {
+            Demarrer();
+            long art, cde;
+            var d = Article("3014000000309", 0, out art);
+            using (var ctx = new ContexteMetier(new ProgressTraitment(), RepEnvironment.Current))
+            {
+                cde = Part006EntrerTests.Commande(ctx, d, 4, K(1));
+                norteRo.Metier.Mouvement.MetierEntrer.LoadCommand(ctx, cde).Cloture(ctx, true);
+            }
+            long no = Lot("LIV1", Aujourdhui, "FRS4", C1, "-", "3014000000309q3");
+            TestDb.Exec($"INSERT INTO lienrecbar (no_entcde, no_entrecbar) VALUES ({cde}, {no})");
+            new MAJReceptionX().Executer(new ProgressTraitment(), RepEnvironment.Current, no.ToString(), false);
+            Assert.Equal(3L, Long($"SELECT d.qt_liv FROM detcde d JOIN ligcde l USING(no_ligcde) WHERE l.no_entcde = {cde}"));
+            Assert.Equal(3L, Long($"SELECT sum(d.qt_liv) FROM detmvt d JOIN ligmvt l USING(no_ligmvt) JOIN entmvt e USING(no_entmvt) WHERE e.no_entcde = {cde} AND e.maj = 2"));
+            Assert.Equal(3L, Long($"SELECT stock FROM article WHERE no_article = {art}"));
+        }
+
+        /// <summary>B4: a supplier return downloaded (RF) and updated (MAJMVTBAR): the stock of 5 goes down by the 2 returned.</summary>
+        [Fact]
+        public void B4_MiseAJour_RetourFournisseur_TraitementMAJMVTBAR()
+        {
+            Demarrer();
+            long art;
+            Article("3014000000408", 5, out art);
+            long no = Lot("RF1", Aujourdhui, "FRS5", C1, "-", "3014000000408q2");
+            new MAJAjustement().Executer(new ProgressTraitment(), RepEnvironment.Current, no.ToString(), false);
+            Assert.Equal(3L, Long($"SELECT stock FROM article WHERE no_article = {art}"));
+            Assert.Equal(2L, Long($"SELECT maj FROM entmvtbar WHERE no_entmvtbar = {no}"));
+        }
+
+        /// <summary>
+        /// B4: a price change batch (entprixbar as the OPN-2001 import writes its header: date,
+        /// label, no store) whose line gives the code the price 45, updated (MAJPRIXBAR): the
+        /// article's sale price is 45.
+        /// </summary>
+        [Fact]
+        public void B4_MiseAJour_ChangementDePrix_TraitementMAJPRIXBAR()
+        {
+            Demarrer();
+            long art;
+            Article("3014000000507", 2, out art);
+            long no = Long("SELECT nextval('polaris_no')");
+            TestDb.Exec($@"
+INSERT INTO entprixbar (no_entprixbar, date, libelle, maj) VALUES ({no}, now(), 'Importation saisie par codes barres', 0);
+INSERT INTO prixcode (no_prixcode, no_entprixbar, code, qte_d, pv) VALUES (nextval('polaris_no'), {no}, '3014000000507', 1, 45);");
+            new MAJChangPrix().Executer(new ProgressTraitment(), RepEnvironment.Current, no.ToString(), false);
+            Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar($"SELECT pva FROM article WHERE no_article = {art}")));
+            Assert.Equal(2L, Long($"SELECT stock FROM article WHERE no_article = {art}"));
+        }
+
+        /// <summary>B4: the update of a batch number that does not exist is answered as MAJTRABAR answers it: nothing to update.</summary>
+        [Fact]
+        public void B4_MiseAJour_LotInconnu_RienAMettreAJour()
+        {
+            Demarrer();
+            string transfert;
+            using (var ctx = new ContexteReplicateur(new ProgressTraitment(), RepEnvironment.Current))
+                transfert = PluginTaches.FindMAJTraitment("MAJTRABAR").CreateTraitment().Execute(ctx, K(99) + " off").ToString();
+            Assert.Equal("Rien a mettre à jour", transfert);
+            foreach (MiseAJourBar maj in new MiseAJourBar[] { new MAJReceptionX(), new MAJAjustement(), new MAJChangPrix() })
+                Assert.Equal(transfert, maj.Executer(new ProgressTraitment(), RepEnvironment.Current, K(99).ToString(), false).ToString());
         }
     }
 }

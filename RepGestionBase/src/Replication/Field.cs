@@ -41,6 +41,7 @@ namespace RepGestionBase.Replication
                     if (!mn.IsAlloue) throw new InvalidOperationException("Numéro magique #" + mn.Magic + " non alloué");
                     return mn.Valeur;
                 case string s when s == Nil: return null;
+                case DoubleOp d: return d.Valeur;
                 default:
                     if (v.GetType().IsEnum) return Convert.ToInt32(v);
                     return v;

@@ -32,6 +32,12 @@ namespace RepGestionBase.Replication
 
         public override void Appliquer(ExecutionReplication X)
         {
+            if (Filtres != null)
+            {
+                if (Filtres.Count > 0)
+                    X.MettreAJour(Table, Fields, cmd => string.Join(" OR ", Filtres.Select(f => X.ConditionCle(cmd, Table, f))));
+                return;
+            }
             object cle = Where;
             if (cle == null)
             {

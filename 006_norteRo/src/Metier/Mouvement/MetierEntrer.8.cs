@@ -8,6 +8,7 @@ using RepGestionSQL;
 using System.Data;
 using System.Text;
 using TemplateObjet.API;
+using logger;
 using TemplateObjet;
 using System.Linq;
 using static RepCommon.Constantes;
@@ -37,7 +38,7 @@ namespace norteRo.Metier.Mouvement
             // "ent{fileblock}bar". It equals Type except for "reccde", whose lines live in the
             // "rec" tables.
             string fileblock = Type;
-            // Assigned per type but not read further down in this method.
+            // The option that closes the documents made when the update is committed.
             string optionCloture = "";
             switch (Type)
             {
@@ -378,7 +379,7 @@ namespace norteRo.Metier.Mouvement
 
                     #region Ajout du fournisseur par defaut dans le CreateLigne
                     // Holds the batch header for non-order batches. It stays null for order
-                    // receptions, and several later dereferences assume it is set.
+                    // receptions, whose rows go to metierreccde.
                     MetierEntrer metierentrer = null;
                     bool bEt = false;
                     if (metierreccde == null)
@@ -398,8 +399,8 @@ namespace norteRo.Metier.Mouvement
                         metierentrer = addenteteMAJBar(Type, ContexteMetier, NoEntBar, null, lm);
 
                         // For these movement types, lines with no resolved supplier use this
-                        // header through key 0. For other types dicFournisseur stays empty, so the
-                        // entbar2 lookup below returns null.
+                        // header through key 0. For other types dicFournisseur stays empty, and
+                        // the entbar2 lookup below falls back to this header.
                         bEt = (metierentrer.GetAllMvtFlagType() == TypeMvt.CorrectionMoins
                             || metierentrer.GetAllMvtFlagType() == TypeMvt.RetourFourOK
                             || metierentrer.GetAllMvtFlagType() == TypeMvt.CorrectionNeutre
@@ -503,7 +504,8 @@ namespace norteRo.Metier.Mouvement
                         0);
                     if (!ForceMaj)
                     {
-                        builder.AppendFormat("AND ( t.maj = '{0}' OR t.maj = '{1}' ) ", 0, 1);
+                        // A leading space: "= 0AND" is refused by PostgreSQL 15.
+                        builder.AppendFormat(" AND ( t.maj = '{0}' OR t.maj = '{1}' ) ", 0, 1);
                     }
                     // Rows must stay ordered by model so the change-of-model check below sees each
                     // model as one contiguous run.
@@ -523,6 +525,14 @@ namespace norteRo.Metier.Mouvement
                     ContexteMetier.Transaction().EvCloture += (a, b) =>
                     {
                         ContexteMetier.SQLExecute("SELECT calcpasarticle();");
+                        // The documents made are closed when the option of the batch type says so.
+                        if (ContexteMetier.UserParams.GetBool(optionCloture))
+                        {
+                            if (metierentrer != null && !metierentrer.IsCreation())
+                                metierentrer.Cloture(ContexteMetier, false);
+                            if (metierreccde != null)
+                                ulog.Info(metierreccde.Cloture(ContexteMetier));
+                        }
                     };
 
                     #region Execution resultat sur magasin
@@ -564,13 +574,25 @@ namespace norteRo.Metier.Mouvement
                                 float? stock = reader.GetFloat("a_stock");
                                 string nomsociete = reader.GetString("t_nomsociete");
                                 hcode.Add(code);
+                                // The line is marked applied, so an update without ForceMaj does
+                                // not apply it again.
+                                ins.Add(new InsUpdateMagic($"{fileblock}code", new Field("maj", 2), no_code));
 
-                                // Header for this row's supplier, falling back to key 0. It is
-                                // null when no header was registered for either key.
-                                var entbar2 = dicFournisseur.GetValueOrDefault(no_fournisseur ?? 0);
+                                // An order reception takes the quantities of the codes of a known
+                                // model on its own object.
+                                if (metierreccde != null)
+                                {
+                                    if (no_critmod != null)
+                                        metierreccde.Add(no_critmod.Value, no_libtaille.Value, (int)((qte_d ?? 0) - (qte_m ?? 0)));
+                                    return;
+                                }
+
+                                // Header for this row's supplier, falling back to key 0, then to
+                                // the batch header.
+                                var entbar2 = dicFournisseur.GetValueOrDefault(no_fournisseur ?? 0) ?? metierentrer;
                                 // On a change of model the previous model's buffered lines are
-                                // created on the header. The lines of the last model are never
-                                // flushed here, so its lines are not created.
+                                // created on the header. The lines of the last model are created
+                                // after the loop.
                                 if (no_critmod != old_no_critmod)
                                 {
                                     old_no_critmod = no_critmod;
@@ -817,18 +839,20 @@ namespace norteRo.Metier.Mouvement
 
                             });
                         }
+                        lines?.ForEach(metierentrer.CreateLigne);
 
-                        // Saved only when at least one row was read; an empty result leaves the
-                        // header unsaved and only marks the batch as processed.
-                        if (old_no_critmod.HasValue)
+                        // Saved when it has lines or was saved with the lines of a model before
+                        // (unknown codes, of no model, come last); a result with no known code
+                        // leaves the header unsaved and only marks the batch as processed.
+                        if (metierentrer != null && (metierentrer.GetLignes().Count > 0 || !metierentrer.IsCreation()))
                         {
                             // This saves only the batch header, not the supplier specific headers
                             // held in dicFournisseur.
                             metierentrer.SetAllFlagMaj(0);
                             metierentrer.Sauvegarde(ContexteMetier, true);
                         }
-                        // Order receptions are saved on their own object, which received none of
-                        // the quantities added above.
+                        // Order receptions are saved on their own object, which received the
+                        // quantities of the codes.
                         if (metierreccde != null)
                         {
                             metierreccde.Sauvegarde(ContexteMetier, null);

@@ -115,6 +115,7 @@ namespace norteRo.Metier.Mouvement
 		{
 			_TypeEntrer = TypeEntrer;
 			_UserParams = UserParams;
+			_ContexteMetier = ContexteMetier;
             NewMetier();
 			TransactionClient = true;
             RepPriorities = RepCommon.Constantes.RepPriorities.UTLR;
