@@ -146,7 +146,7 @@ INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}
         {
             var d = Donnees();
             long nice = NouveauNo();
-            TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({nice}, {nice % 30000}, 'Nice {nice}', 'Nice')");
+            TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({nice}, {TestDb.CodeMagasinLibre(nice)}, 'Nice {nice}', 'Nice')");
             List<long> entetes;
             using (var ctx = Contexte())
             {
