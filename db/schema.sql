@@ -1073,7 +1073,7 @@ ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS action boolean DEFAULT false,
   ADD COLUMN IF NOT EXISTS no_rev_profil bigint, ADD COLUMN IF NOT EXISTS print integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS sens integer DEFAULT 0, ADD COLUMN IF NOT EXISTS soustype integer DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS soustypeclone integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS soustypeclone integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_dateoriginale timestamp,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now(),
   ADD COLUMN IF NOT EXISTS t_qt_a integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_qt_cde integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_qt_mvt integer DEFAULT 0, ADD COLUMN IF NOT EXISTS t_qt_mvtcde integer DEFAULT 0,
@@ -2434,7 +2434,8 @@ ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS reprise boolean NOT NULL DEFAU
 -- once applied). The outstanding quantities are those of the rows at each change of an article:
 -- qtrarep transfers to receive here (typeent 128, maj 1), qtraem sent from here and not received,
 -- qcim internal orders here (typeent 32, maj 2), qcip asked of here, cde supplier orders (entcde
--- maj 2, qt_cde - qt_liv - qt_ann; detcde.qt_liv moves with the reception details that point to it).
+-- maj 2 not cancelled, what is still open of each detail, qt_cde - qt_liv - qt_ann, an over-delivery
+-- counting 0; detcde.qt_liv moves with the reception details that point to it).
 CREATE OR REPLACE FUNCTION article_flux(p_article bigint, p_stock integer, p_qlv integer, p_qrc integer, p_qrd integer, p_qvt integer) RETURNS void LANGUAGE sql AS $$
   UPDATE article SET stock = COALESCE(stock, 0) + p_stock, qlv = COALESCE(qlv, 0) + p_qlv, qrc = COALESCE(qrc, 0) + p_qrc,
     qrd = COALESCE(qrd, 0) + p_qrd, qvt = COALESCE(qvt, 0) + p_qvt WHERE no_article = p_article $$;
@@ -2452,8 +2453,8 @@ BEGIN
     INTO NEW.qtrarep, NEW.qtraem, NEW.qcim, NEW.qcip
     FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS e USING(no_mvtmagasin) JOIN article AS aa ON aa.no_article = d.no_article
     WHERE aa.no_critmod = NEW.no_critmod AND aa.no_libtaille = NEW.no_libtaille AND d.qt_cde - d.qt_a - d.qt_mvtcde > 0;
-  NEW.cde := COALESCE((SELECT sum(d.qt_cde - d.qt_liv - d.qt_ann) FROM detcde AS d JOIN ligcde AS l USING(no_ligcde) JOIN entcde AS e USING(no_entcde)
-    WHERE d.no_article = NEW.no_article AND e.no_magasin = NEW.no_magasin AND e.maj = 2), 0);
+  NEW.cde := COALESCE((SELECT sum(GREATEST(d.qt_cde - d.qt_liv - d.qt_ann, 0)) FROM detcde AS d JOIN ligcde AS l USING(no_ligcde) JOIN entcde AS e USING(no_entcde)
+    WHERE d.no_article = NEW.no_article AND e.no_magasin = NEW.no_magasin AND e.maj = 2 AND e.annulation = false), 0);
   RETURN NEW;
 END $$;
 DROP TRIGGER IF EXISTS article_encours ON article;

@@ -122,6 +122,20 @@ INSERT INTO collection (no_collection, libelle) VALUES ({col}, 'Collection {col}
             Assert.Equal(1L, Long($"SELECT cde FROM article WHERE no_critmod = {d.critmod} AND no_libtaille = {d.taille}"));
         }
 
+        // N28 rule: an order received beyond its quantity (6 of 4) has nothing left on order and
+        // leaves the 4 of the other open order on order (what the restock reads).
+        [Fact]
+        public void N28_ReceptionAuDelaDeLaCommande_LesAutresRestentEnCommande()
+        {
+            var d = Donnees();
+            using (var ctx = Contexte())
+            {
+                MetierEntrer.LoadCommand(ctx, Commande(ctx, d, 4)).Cloture(ctx, true);
+                ReceptionCloturee(ctx, d, Commande(ctx, d, 4), 6);
+            }
+            Assert.Equal(4L, Long($"SELECT cde FROM article WHERE no_critmod = {d.critmod} AND no_libtaille = {d.taille}"));
+        }
+
         // N27 rule: a cancelled order not yet received is kept, flagged cancelled, and so are
         // its lines, whose ordered quantities go back to 0.
         [Fact]

@@ -107,6 +107,23 @@ namespace Polaris.Tests
             }
         }
 
+        // N24 (leftovers): the leftovers of a pending transfer (S 3, M 2) are cancelled: the
+        // reception keeps its quantities, cancelled, and is closed.
+        [Fact]
+        public void N24_AnnulationReliquat_ReliquatsAnnules()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                Transfert(ctx, j, false);
+                long rec = Compte($"SELECT no_mvtmagasin FROM mvtmagasin WHERE no_magasin = {j.MagR} AND typeent = 128");
+                MetierMvt.AnnulationReliquat(ctx, new List<long> { rec });
+
+                Assert.Equal("3|2", TestDb.Scalar($"SELECT string_agg(d.qt_a::text, '|' ORDER BY d.ordre) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) WHERE l.no_mvtmagasin = {rec}"));
+                Assert.Equal(2L, Compte($"SELECT maj FROM mvtmagasin WHERE no_mvtmagasin = {rec}"));
+            }
+        }
+
         // N23: a movement document read back from one of its store movements, validated (direct
         // transfer: the stock moves), then deleted with all its rows (as the base purge does).
         [Fact]
