@@ -300,5 +300,21 @@ FROM classification c LEFT JOIN classification p ON p.no_classification = c.no_c
             Assert.False(res.IsError, res.Message);
             Assert.Equal("5:250", TestDb.Scalar(budget));
         }
+
+        // M1: the files are imported in the order of the kinds, then by name: the budgets of a
+        // classification that the same run creates are accepted.
+        [Fact]
+        public void M1_Importations_OrdreDesTypes()
+        {
+            var env = Programme();
+            var args = Budgets(90);
+            File.WriteAllText(Path.Combine(args.URL.Path, "classif_c.csv"), "n1;n2\nCL90;CL91\n");
+            File.WriteAllText(Path.Combine(args.URL.Path, "budgets_c.csv"), "col;marque;classif;qte;montant\nete 90;zeta 90;CL90;4;80\n");
+            args.TypeFileImport.Add(new CronArgsImportation.ImportFile { TImp = TImp.RFS, TypeFile = "classif_c.csv" });
+            args.TypeFileImport.Add(new CronArgsImportation.ImportFile { TImp = TImp.Budget, TypeFile = "budgets_c.csv" });
+            var res = Lancer(env, args);
+            Assert.False(res.IsError, res.Message);
+            Assert.Equal("4:80", TestDb.Scalar($"SELECT string_agg(b.qte || ':' || b.montant, '|') FROM budget b JOIN classification c USING (no_classification) WHERE c.t_coderef = 'cl90' AND b.no_marque = {K(93)}"));
+        }
     }
 }

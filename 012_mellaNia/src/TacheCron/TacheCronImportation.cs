@@ -66,7 +66,7 @@ namespace mellaNia.TacheCron
                     }
 
                     var sansErreur = new HashSet<string>(recus.Keys);
-                    foreach (var fichier in aImporter.OrderBy(f => Path.GetFileName(f.Item1)))
+                    foreach (var fichier in aImporter.OrderBy(f => types.FindIndex(t => t.TImp == f.Item2)).ThenBy(f => Path.GetFileName(f.Item1)))
                     {
                         ctx.ProgressTraitment.CancelCheck();
                         Extracteur importateur = Importateur(fichier.Item2, ie, ctx, options);

@@ -63,7 +63,7 @@ namespace ralrifen_Systeme.Utilitaire
                                 if (!string.IsNullOrEmpty(URL.User)) client.Credentials = new NetworkCredential(URL.User, URL.Password);
                                 client.UploadFile(Combine(URL, FileNames[i]), "PUT", Files[i]);
                             }
-                        ctx?.Logs.Info("Fichiers envoyés à {0}", URL.ToString());
+                        ctx?.Logs.Info("Fichiers envoyés à {0}", URL.ToSecureString());
                         break;
                     case "ftp":
                         for (int i = 0; i < Files.Length; i++)
@@ -76,7 +76,7 @@ namespace ralrifen_Systeme.Utilitaire
                                 f.CopyTo(s);
                             using (req.GetResponse()) { }
                         }
-                        ctx?.Logs.Info("Fichiers envoyés à {0}", URL.ToString());
+                        ctx?.Logs.Info("Fichiers envoyés à {0}", URL.ToSecureString());
                         break;
                     default:
                         SendMail(URL, EmailAddress, Destinataires, Subject, Message, Files, FileNames);
