@@ -471,6 +471,27 @@ UPDATE article SET stock = {Stock} WHERE no_critmod = {d.critmod} AND no_libtail
             Assert.Equal(3L, Long($"SELECT stock FROM article WHERE no_article = {art}"));
         }
 
+        /// <summary>
+        /// B4: a transfer of two lines downloaded (TRA) from C1 to C2 (two articles held in both
+        /// stores, sizes ordered from 1): one batch of two codes, updated (MAJTRABAR): both stocks
+        /// move from C1 to C2.
+        /// </summary>
+        [Fact]
+        public void B4_MiseAJour_TransfertDeuxLignes_TraitementMAJTRABAR()
+        {
+            Demarrer();
+            var d1 = Article("3014000000606", 5, out _);
+            var d2 = Article("3014000000705", 4, out _);
+            string tailles = $"{d1.taille}, {d1.taille + 1}, {d2.taille}, {d2.taille + 1}";
+            TestDb.Exec($@"UPDATE libtaille SET ordre = ordre + 1 WHERE no_libtaille IN ({tailles});
+INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispotaille) SELECT nextval('polaris_no'), no_critmod, {K(2)}, no_libtaille, no_dispotaille FROM article WHERE no_libtaille IN ({tailles})");
+            long no = Lot("TRA2", Aujourdhui, "", "", "-", $"d{C1}c{C2}", "3014000000606q1", "3014000000705q2");
+            Assert.Equal(2L, Long($"SELECT count(*) FROM tracode WHERE no_enttrabar = {no}"));
+            using (var ctx = new ContexteReplicateur(new ProgressTraitment(), RepEnvironment.Current))
+                PluginTaches.FindMAJTraitment("MAJTRABAR").CreateTraitment().Execute(ctx, no + " off");
+            Assert.Equal("4 1 2 2", TestDb.Scalar($"SELECT string_agg(stock::text, ' ' ORDER BY no_critmod, no_magasin) FROM article WHERE no_libtaille IN ({d1.taille}, {d2.taille})"));
+        }
+
         /// <summary>B4: a supplier return downloaded (RF) and updated (MAJMVTBAR): the stock of 5 goes down by the 2 returned.</summary>
         [Fact]
         public void B4_MiseAJour_RetourFournisseur_TraitementMAJMVTBAR()

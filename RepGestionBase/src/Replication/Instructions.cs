@@ -30,7 +30,8 @@ namespace RepGestionBase.Replication
 
         /// <summary>
         /// Applies the instructions attached to i after it; an insert gives its key to the
-        /// attached inserts whose table has its key column and that do not give it.
+        /// attached inserts whose table has its key column and that do not give it (in any case
+        /// of the column name) or give it empty ("").
         /// </summary>
         static void AppliquerSuivantes(ExecutionReplication X, Instruction i)
         {
@@ -38,8 +39,12 @@ namespace RepGestionBase.Replication
             string pk = parent?.Cle != null ? X.Schema.ClePrimaire(parent.Table) : null;
             foreach (var e in i.InstructionsSuivantes.ToArray())
             {
-                if (e is InsInsertMagic fille && pk != null && X.Schema.ExisteColonne(fille.Table, pk) && !fille.Fields.Any(f => f.Name == pk))
-                    fille.Fields.Add(new MagicField(pk, "", parent.Cle.GetMagicNumber()));
+                if (e is InsInsertMagic fille && pk != null && X.Schema.ExisteColonne(fille.Table, pk))
+                {
+                    var fk = fille.Fields.FirstOrDefault(f => string.Equals(f.Name, pk, System.StringComparison.OrdinalIgnoreCase));
+                    if (fk == null) fille.Fields.Add(new MagicField(pk, "", parent.Cle.GetMagicNumber()));
+                    else if (!(fk is MagicField) && "".Equals(fk.Value)) fk.Value = parent.Cle.GetMagicNumber();
+                }
                 e?.Appliquer(X);
                 if (e?.InstructionsSuivantes != null)
                     AppliquerSuivantes(X, e);
