@@ -2519,6 +2519,21 @@ END $$;
 DROP TRIGGER IF EXISTS mvtmagasin_stock ON mvtmagasin;
 CREATE TRIGGER mvtmagasin_stock AFTER UPDATE OF maj, typeent, no_magasinlien ON mvtmagasin FOR EACH ROW
   WHEN (OLD.maj IS DISTINCT FROM NEW.maj OR OLD.typeent IS DISTINCT FROM NEW.typeent OR OLD.no_magasinlien IS DISTINCT FROM NEW.no_magasinlien) EXECUTE FUNCTION mvtmagasin_stock();
+-- Totals of a store movement kept by the base (t_qt_ columns; a slip with some left, t_qt_cde -
+-- t_qt_mvtcde - t_qt_a > 0, stays pending in MetierMvt.ImportationTransfertAJourX): a line sums
+-- its details, a movement its lines.
+CREATE OR REPLACE FUNCTION mvtdet_totaux() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  UPDATE mvtlig SET (t_qt_cde, t_qt_mvtcde, t_qt_a, t_qt_mvt) = (SELECT COALESCE(sum(qt_cde), 0), COALESCE(sum(qt_mvtcde), 0), COALESCE(sum(qt_a), 0), COALESCE(sum(qt_mvt), 0)
+    FROM mvtdet WHERE no_mvtlig = mvtlig.no_mvtlig)
+  WHERE no_mvtlig IN (NEW.no_mvtlig, OLD.no_mvtlig);
+  UPDATE mvtmagasin SET (t_qt_cde, t_qt_mvtcde, t_qt_a, t_qt_mvt) = (SELECT COALESCE(sum(t_qt_cde), 0), COALESCE(sum(t_qt_mvtcde), 0), COALESCE(sum(t_qt_a), 0), COALESCE(sum(t_qt_mvt), 0)
+    FROM mvtlig WHERE no_mvtmagasin = mvtmagasin.no_mvtmagasin)
+  WHERE no_mvtmagasin IN (SELECT no_mvtmagasin FROM mvtlig WHERE no_mvtlig IN (NEW.no_mvtlig, OLD.no_mvtlig));
+  RETURN NULL;
+END $$;
+DROP TRIGGER IF EXISTS mvtdet_totaux ON mvtdet;
+CREATE TRIGGER mvtdet_totaux AFTER INSERT OR DELETE OR UPDATE OF qt_cde, qt_mvtcde, qt_a, qt_mvt, no_mvtlig ON mvtdet FOR EACH ROW EXECUTE FUNCTION mvtdet_totaux();
 -- Supplier orders.
 CREATE OR REPLACE FUNCTION detcde_encours() RETURNS trigger LANGUAGE plpgsql AS $$
 BEGIN

@@ -107,8 +107,8 @@ namespace Polaris.Tests
             }
         }
 
-        // N24 (leftovers): the leftovers of a pending transfer (S 3, M 2) are cancelled: the
-        // reception keeps its quantities, cancelled, and is closed.
+        // N24 (leftovers): a transfer (S 3, M 2) partly received (S 2) stays pending, what is left
+        // counted to receive; its leftovers are then cancelled and the reception closed.
         [Fact]
         public void N24_AnnulationReliquat_ReliquatsAnnules()
         {
@@ -117,9 +117,16 @@ namespace Polaris.Tests
             {
                 Transfert(ctx, j, false);
                 long rec = Compte($"SELECT no_mvtmagasin FROM mvtmagasin WHERE no_magasin = {j.MagR} AND typeent = 128");
+                // S 2 received (the reception check), the rest left pending.
+                var recu = new MetierMvt.LigneTra { No_CritMod = j.Critmod, No_MagasinE = j.MagE, No_MagasinR = j.MagR, DateTra = DateTime.Now.Date };
+                recu.Tailles.Add("1", new MetierMvt.LigneTra.CTailles(1) { Qte = 2, No_LibTaille = j.T1 });
+                MetierMvt.ImportationTransfertAJourTransfert(ctx, new Dictionary<string, MetierMvt.LigneTra> { { $"{j.Critmod}-{j.MagE}-{j.MagR}", recu } },
+                    new Dictionary<string, MetierMvt>(), "Réception", new List<long> { rec }, true, null, new Dictionary<string, MetierMvt.RefErreur>());
+                Assert.Equal(1L, Compte($"SELECT maj FROM mvtmagasin WHERE no_mvtmagasin = {rec}"));
+                Assert.Equal(1L, Compte($"SELECT qtrarep FROM article WHERE no_magasin = {j.MagR} AND no_libtaille = {j.T1}"));
                 MetierMvt.AnnulationReliquat(ctx, new List<long> { rec });
 
-                Assert.Equal("3|2", TestDb.Scalar($"SELECT string_agg(d.qt_a::text, '|' ORDER BY d.ordre) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) WHERE l.no_mvtmagasin = {rec}"));
+                Assert.Equal("1|2", TestDb.Scalar($"SELECT string_agg(d.qt_a::text, '|' ORDER BY d.ordre) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) WHERE l.no_mvtmagasin = {rec}"));
                 Assert.Equal(2L, Compte($"SELECT maj FROM mvtmagasin WHERE no_mvtmagasin = {rec}"));
             }
         }
