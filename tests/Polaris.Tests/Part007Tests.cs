@@ -126,6 +126,30 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
             Assert.Equal(K(1), Convert.ToInt64(TestDb.Scalar($"SELECT no_typecarte FROM carte WHERE no_membre = {no}")));
         }
 
+        // Issue 38: a birth day typed in its box and left by Tab is saved, and the age is
+        // computed from it when the month is chosen.
+        [Fact]
+        public void C1_JourTapePuisTab_EnregistreEtAgeCalcule()
+        {
+            Preparer();
+            string nom = "JOUR" + U();
+            var (m, f) = Ouvrir();
+            using (f)
+            {
+                Saisir(m, "Mr", nom, "luc");
+                Ctl<NumericUpDown>(m, "vNumericUpDownAA1").Value = 1990;
+                var jj = Ctl<NumericUpDown>(m, "vNumericUpDownJJ1");
+                f.ActiveControl = jj;
+                jj.Text = "5";
+                Part002Tests.Appel(f, "ProcessDialogKey", Keys.Tab);
+                Ctl<AvTextBox.AvComboMonth>(m, "avComboMonthMM1").Value = 3;
+                int age = DateTime.Today.Year - 1990 - (DateTime.Today < new DateTime(DateTime.Today.Year, 3, 5) ? 1 : 0);
+                Assert.Equal(age, (int)Ctl<NumericUpDown>(m, "vNumericUpDownAge").Value);
+                m.Valider();
+            }
+            Assert.Equal(5, Convert.ToInt32(TestDb.Scalar($"SELECT jj1 FROM membre WHERE nom = '{nom}'")));
+        }
+
         // C2: a homonym opens SelectionClient with the candidate; choosing to create anyway
         // needs a supervisor holding OptionDuplicata; with him the member is written.
         [Fact]
