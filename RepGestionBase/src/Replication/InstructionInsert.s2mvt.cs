@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace RepGestionBase.Replication
 {
     public partial class InstructionInsert
@@ -17,12 +15,7 @@ namespace RepGestionBase.Replication
             string pk = X.Schema.ClePrimaire(Table);
             foreach (var i in Instructions)
             {
-                if (i is InsInsertMagic fille && pk != null && X.Schema.ExisteColonne(fille.Table, pk))
-                {
-                    var fk = fille.Fields.FirstOrDefault(f => string.Equals(f.Name, pk, System.StringComparison.OrdinalIgnoreCase));
-                    if (fk == null) fille.Fields.Add(new MagicField(pk, "", Cle.GetMagicNumber()));
-                    else if (!(fk is MagicField) && "".Equals(fk.Value)) fk.Value = Cle.GetMagicNumber();
-                }
+                if (pk != null) Instructions.DonneCle(X, i, pk, Cle);
                 i.Appliquer(X);
             }
         }

@@ -39,16 +39,23 @@ namespace RepGestionBase.Replication
             string pk = parent?.Cle != null ? X.Schema.ClePrimaire(parent.Table) : null;
             foreach (var e in i.InstructionsSuivantes.ToArray())
             {
-                if (e is InsInsertMagic fille && pk != null && X.Schema.ExisteColonne(fille.Table, pk))
-                {
-                    var fk = fille.Fields.FirstOrDefault(f => string.Equals(f.Name, pk, System.StringComparison.OrdinalIgnoreCase));
-                    if (fk == null) fille.Fields.Add(new MagicField(pk, "", parent.Cle.GetMagicNumber()));
-                    else if (!(fk is MagicField) && "".Equals(fk.Value)) fk.Value = parent.Cle.GetMagicNumber();
-                }
+                if (pk != null) DonneCle(X, e, pk, parent.Cle);
                 e?.Appliquer(X);
                 if (e?.InstructionsSuivantes != null)
                     AppliquerSuivantes(X, e);
             }
+        }
+
+        /// <summary>
+        /// Gives the key of a parent row (its key column pk) to e when e inserts into a table that
+        /// has that column and does not give it (in any case of the column name) or gives it empty ("").
+        /// </summary>
+        internal static void DonneCle(ExecutionReplication X, Instruction e, string pk, MagicField cle)
+        {
+            if (!(e is InsInsertMagic fille) || !X.Schema.ExisteColonne(fille.Table, pk)) return;
+            var fk = fille.Fields.FirstOrDefault(f => string.Equals(f.Name, pk, System.StringComparison.OrdinalIgnoreCase));
+            if (fk == null) fille.Fields.Add(new MagicField(pk, "", cle.GetMagicNumber()));
+            else if (!(fk is MagicField) && "".Equals(fk.Value)) fk.Value = cle.GetMagicNumber();
         }
 
         public override int NbInstructions
