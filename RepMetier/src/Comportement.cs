@@ -10,7 +10,7 @@ namespace RepMetier
     /// </summary>
     public partial class Comportement
     {
-        public enum Acces { Lecture, Ecriture, Interdit }
+        public enum Acces { Lecture, Ecriture, Interdit, Evt }
 
         readonly TRefTable _RefTable;
         readonly Dictionary<string, Acces> _Force = new Dictionary<string, Acces>(StringComparer.OrdinalIgnoreCase);
@@ -37,6 +37,8 @@ namespace RepMetier
         {
             string n = Type.ToString().ToLowerInvariant();
             if (n.Contains("false")) return Acces.Lecture;
+            // Evt: a column that the creation of the row fills (written by its insert only).
+            if (n == "evt") return Acces.Evt;
             if (n.Contains("forbidden") || n == "rien" || n == "ignore" || n.Contains("interdit")) return Acces.Interdit;
             if (n.Contains("write") || n.Contains("ecriture") || n == "w" || n == "rw" || n.Contains("tr_w") || n.Contains("tr_rw") || n == "insert" || n == "force" || n.StartsWith("ecriture"))
                 return Acces.Ecriture;
@@ -68,6 +70,14 @@ namespace RepMetier
             if (_Force.TryGetValue(Colonne, out Acces a)) return a == Acces.Ecriture;
             if (_ForceAll.HasValue) return _ForceAll.Value == Acces.Ecriture;
             return !_RefTable.IsLectureSeule;
+        }
+
+        /// <summary>
+        /// Vrai si la colonne est écrite à l'insertion d'une ligne nouvelle (Evt compris).
+        /// </summary>
+        public bool IsEcritureCreation(string Colonne)
+        {
+            return IsEcriture(Colonne) || (_Force.TryGetValue(Colonne, out Acces a) && a == Acces.Evt);
         }
 
         /// <summary>

@@ -512,7 +512,7 @@ namespace RepMetier
             var f = new Fields();
             foreach (var kv in _Valeurs)
             {
-                if (!_Comportement.IsEcriture(kv.Key)) continue;
+                if (!(IsCreation ? _Comportement.IsEcritureCreation(kv.Key) : _Comportement.IsEcriture(kv.Key))) continue;
                 if (schema != null && schema.ExisteTable(Table) && !schema.ExisteColonne(Table, kv.Key)) continue;
                 if (IsCreation ? kv.Value == null : EgalValeur(kv.Value, GetOldValue(kv.Key))) continue;
                 f.Add(new Field(kv.Key, kv.Value ?? Field.Nil));
@@ -575,6 +575,9 @@ namespace RepMetier
         /// </summary>
         void AjouteCles(Fields Champs, InfoColonnes Schema)
         {
+            // A new row's own key, allotted on its magic number (a table's own instruction reads it).
+            string cle = _Comportement.NomNo_Interne;
+            if (IsCreation && Champs.ReturnObject(cle) == null) Champs.Add(new MagicField(cle, this[cle] ?? "", MagicNumber));
             if (_Parent != null)
             {
                 string cp = _Parent._Comportement.NomNo_Interne;

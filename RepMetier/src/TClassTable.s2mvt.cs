@@ -68,7 +68,9 @@ namespace RepMetier
         /// <summary>Value of a column as held (a pending key link included).</summary>
         public object GetChampDonnee(string Colonne)
         {
-            return _Valeurs.TryGetValue(Colonne, out object v) ? v : null;
+            if (_Valeurs.TryGetValue(Colonne, out object v) && v != null) return v;
+            // The key of a new row, not allotted yet: a link to it, resolved when the row is written.
+            return IsNew(Colonne) && string.Equals(Colonne, _Comportement.NomNo_Interne, StringComparison.OrdinalIgnoreCase) ? GetMagicField(Colonne) : null;
         }
 
         /// <summary>Gives a column the value held by another row (a pending key link included).</summary>

@@ -39,7 +39,7 @@ namespace Polaris.Tests
 
             public string Code(long Taille) => "2" + (Taille / 16384).ToString("000000000000");
 
-            public Jeu()
+            public Jeu(bool ArticlesRecepteur = true)
             {
                 MagE = NouveauNo(); MagR = NouveauNo(); Collection = NouveauNo(); Modele = NouveauNo(); Critmod = NouveauNo();
                 T1 = NouveauNo(); T2 = NouveauNo();
@@ -53,7 +53,7 @@ namespace Polaris.Tests
                 TestDb.Exec($"INSERT INTO libtaille (no_libtaille, libelle, no_grille_taille, ordre) VALUES ({T1}, 'S', {grille}, 1), ({T2}, 'M', {grille}, 2)");
                 TestDb.Exec($"INSERT INTO modele (no_modele, code, code_modele, libelle, no_grille_taille) VALUES ({Modele}, 'M{Modele}', 'M{Modele}', 'Pull', {grille})");
                 TestDb.Exec($"INSERT INTO critmod (no_critmod, no_modele, no_collection, libelle, pva) VALUES ({Critmod}, {Modele}, {Collection}, 'Rouge', 40)");
-                foreach (long mag in new[] { MagE, MagR })
+                foreach (long mag in ArticlesRecepteur ? new[] { MagE, MagR } : new[] { MagE })
                     foreach (long t in new[] { T1, T2 })
                         TestDb.Exec($"INSERT INTO article (no_article, no_critmod, no_libtaille, no_magasin, stock, pa, pamp, pa_hc, pva) VALUES ({NouveauNo()}, {Critmod}, {t}, {mag}, {(mag == MagE ? 10 : 0)}, 10, 10, 10, 40)");
                 // The barcodes of the two sizes (type 0: article code).
@@ -104,6 +104,21 @@ namespace Polaris.Tests
                 Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {j.MagR} AND no_magasinlien = {j.MagE} AND typeent = 128 AND sens = 1"));
                 Assert.Equal(5L, Compte($"SELECT COALESCE(sum(d.qt_cde), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.typeent = 64"));
                 Assert.Equal(3L, Compte($"SELECT d.qt_cde FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagR} AND d.ordre = 1"));
+            }
+        }
+
+        // N24 (first transfer of a model to a store): the receiving store has no article of it; its
+        // articles are made, take the stock received, and the reception's details point to them.
+        [Fact]
+        public void N24_TransfertVersMagasinSansArticle_CreeLesArticles()
+        {
+            var j = new Jeu(false);
+            using (var ctx = Contexte())
+            {
+                Transfert(ctx, j, true);
+
+                Assert.Equal("3|2", TestDb.Scalar($"SELECT string_agg(stock::text, '|' ORDER BY no_libtaille) FROM article WHERE no_magasin = {j.MagR}"));
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagR} AND d.no_article IS NULL"));
             }
         }
 
