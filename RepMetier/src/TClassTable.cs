@@ -556,7 +556,7 @@ namespace RepMetier
                 AjouteCles(champs, schema);
                 if (IsCreation || champs.Count > 0)
                 {
-                    if (!(IsCreation && _RefTable.TypeInsWrite == TypeInsWrite.WUpdate) && !(!IsCreation && _RefTable.TypeInsWrite == TypeInsWrite.INSERT))
+                    if (!(IsCreation && _RefTable.TypeInsWrite == TypeInsWrite.WUpdate) && !(!IsCreation && (_RefTable.TypeInsWrite == TypeInsWrite.INSERT || _RefTable.TypeInsWrite == TypeInsWrite.Read || _RefTable.TypeInsWrite == TypeInsWrite.Forbidden)))
                     {
                         int pos = Liste.Count;
                         Liste.AddRange(ConstructionWrite(champs, ref pos, ErreurStop));
@@ -567,7 +567,7 @@ namespace RepMetier
             foreach (var liste in _Listes) liste.Ecritures(Liste, ErreurStop);
         }
 
-        bool PeutEcrire => _RefTable.TypeInsWrite != TypeInsWrite.Read && _RefTable.TypeInsWrite != TypeInsWrite.Forbidden && _Comportement.HasEcriture;
+        bool PeutEcrire => _Comportement.HasEcriture;
 
         /// <summary>
         /// Relie les clés des lignes nouvelles : la clé du parent portée par une ligne fille, la clé

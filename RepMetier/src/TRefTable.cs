@@ -65,13 +65,12 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// Vrai si la table est en lecture seule (TypeRW de lecture donné, ou TypeInsWrite de lecture).
+        /// Vrai si la table est en lecture seule (TypeRW de lecture donné).
         /// </summary>
         public bool IsLectureSeule
         {
             get
             {
-                if (TypeInsWrite == TypeInsWrite.Read || TypeInsWrite == TypeInsWrite.Forbidden) return true;
                 var c = Comportement.Classe(TypeRW);
                 return _TypeRWDonne && c != Comportement.Acces.Ecriture;
             }

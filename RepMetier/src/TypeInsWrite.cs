@@ -10,7 +10,8 @@ namespace RepMetier
         BOTH = READWRITE,
         All = READWRITE,
         Change = READWRITE,
-        /// <summary>Lecture seule : jamais écrite.</summary>
+        /// <summary>Lignes lues jamais réécrites : une ligne ajoutée (un lien) est insérée, une
+        /// ligne retirée supprimée (lienfourmarque des marques et des fournisseurs).</summary>
         Read,
         Forbidden,
         /// <summary>Insertion seulement (les lignes lues ne sont pas mises à jour).</summary>

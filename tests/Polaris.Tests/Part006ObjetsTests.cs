@@ -52,6 +52,30 @@ namespace Polaris.Tests
             Assert.Equal(1949696L, Convert.ToInt64(TestDb.Scalar($"SELECT no_pays FROM marque WHERE no_marque = {noMarque}")));
         }
 
+        // N15: a brand saved with ForceFournisseur gets its supplier and one link joining them;
+        // loaded again, it has that supplier, so an edit is saved (no code 3).
+        [Fact]
+        public void N15_MarqueAvecSonFournisseurAutomatique_RechargeeEtModifiee()
+        {
+            string nom = "marque" + Unique();
+            var m = new MetierMarque { ForceFournisseur = true };
+            m.SetMarqueNom(nom);
+            m.SetMarqueNoPays(1949696);
+            using (var ctx = Contexte())
+                m.Sauvegarde(ctx, true);
+            long noMarque = m.GetMarqueNoMarque();
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM lienfourmarque l JOIN fournisseur f USING (no_fournisseur) WHERE l.no_marque = {noMarque} AND f.nom = '{nom}' AND f.no_marque = {noMarque}")));
+
+            using (var ctx = Contexte())
+            {
+                var m2 = MetierMarque.LoadFromMarque(ctx, noMarque.ToString(), null);
+                m2.SetMarqueVille("Lyon");
+                m2.Sauvegarde(ctx, false);
+            }
+            Assert.Equal("lyon", TestDb.Scalar($"SELECT ville FROM marque WHERE no_marque = {noMarque}"));
+            Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM lienfourmarque WHERE no_marque = {noMarque}")));
+        }
+
         // N15 rule: a contact without name (code 10) or with a wrong e-mail (code 11) stops the
         // save of its supplier; nothing is written.
         [Fact]
@@ -73,7 +97,8 @@ namespace Polaris.Tests
             Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM fournisseur WHERE nom = '{nom}'")));
         }
 
-        // N15 rule: a brand or a company without a country is refused with code 2; nothing is written.
+        // N15 rule: a brand, a company or a supplier (ForceMarque) without a country is refused with
+        // code 2; nothing is written.
         [Fact]
         public void N15_MarqueEtSocieteSansPays_Refusees()
         {
@@ -85,6 +110,9 @@ namespace Polaris.Tests
                 Assert.Contains(2, m.ListCheckData(ctx));
                 Assert.Throws<CheckDataException>(() => m.Sauvegarde(ctx, false));
                 Assert.Contains(2, new MetierSociete().ListCheckData(ctx));
+                var f = new MetierFournisseur { ForceMarque = true };
+                f.SetFournisseurNom(nom);
+                Assert.Contains(2, Assert.Throws<CheckDataException>(() => f.Sauvegarde(ctx)).Erreurs);
             }
             Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM marque WHERE nom = '{nom}'")));
         }

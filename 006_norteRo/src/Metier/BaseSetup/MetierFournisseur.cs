@@ -278,7 +278,7 @@ namespace norteRo.Metier.BaseSetup
 
         public long GetFournisseurNoPays()
         {
-            return (long)_Fournisseur["no_pays"];
+            return _Fournisseur["no_pays"] != null ? (long)_Fournisseur["no_pays"] : 0;
         }
 
         /// <summary>
