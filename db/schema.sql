@@ -993,7 +993,8 @@ ALTER TABLE topventeent ADD COLUMN IF NOT EXISTS date timestamp, ADD COLUMN IF N
 CREATE TABLE IF NOT EXISTS topvente (no_topvente bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE topvente ADD COLUMN IF NOT EXISTS description text, ADD COLUMN IF NOT EXISTS info1 text,
   ADD COLUMN IF NOT EXISTS info2 text, ADD COLUMN IF NOT EXISTS no_critmod bigint,
-  ADD COLUMN IF NOT EXISTS no_topventeent bigint, ADD COLUMN IF NOT EXISTS position integer DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS no_topventeent bigint REFERENCES topventeent(no_topventeent) ON DELETE CASCADE,
+  ADD COLUMN IF NOT EXISTS position integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS freepry (no_freepry bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
@@ -2036,6 +2037,10 @@ ALTER TABLE ref_niveau4 ADD COLUMN IF NOT EXISTS no_param_referencier bigint, AD
 CREATE TABLE IF NOT EXISTS ref_sous_famille (no_ref_sous_famille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE ref_sous_famille ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_sous_famille text,
   ADD COLUMN IF NOT EXISTS no_sous_famille bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ref_rfs_modele (no_ref_rfs_modele bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
+ALTER TABLE ref_rfs_modele ADD COLUMN IF NOT EXISTS no_ref_sous_famille bigint, ADD COLUMN IF NOT EXISTS no_modele bigint,
+  ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 CREATE TABLE IF NOT EXISTS ref_famille (no_ref_famille bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE ref_famille ADD COLUMN IF NOT EXISTS no_param_referencier bigint, ADD COLUMN IF NOT EXISTS code_famille text,
   ADD COLUMN IF NOT EXISTS no_famille bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;

@@ -115,7 +115,7 @@ namespace Polaris.Tests
         }
 
         // N20: the top sales of a day replace the previous ones (the save first deletes the
-        // headers already there), and are read back by their date.
+        // headers already there, and their lines with them), and are read back by their date.
         [Fact]
         public void N20_TopVentes_RemplacentLesPrecedentes()
         {
@@ -135,6 +135,7 @@ namespace Polaris.Tests
                 Assert.Equal(jour, relu.GetTopVenteEntDate());
             }
             Assert.Equal("nouveau", TestDb.Scalar("SELECT t.description FROM topvente t JOIN topventeent e USING(no_topventeent)"));
+            Assert.Equal("nouveau", TestDb.Scalar("SELECT string_agg(description, '|') FROM topvente"));
         }
 
         // N20: a ticket service saved with its options (SMS notice) is found by the sale screen

@@ -246,6 +246,28 @@ INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({K(n + 8)}, 'Marque {n}
             Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM code WHERE code = '3610060000012'")));
         }
 
+        // M1: a model of a supplier's code not yet given a sub-family goes to the default one and
+        // keeps its code (ref_rfs_modele); imported again with a new size in a second store, that
+        // link is read and the model gets the new articles.
+        [Fact]
+        public void M1_Importations_ModeleReimporteAvecUneNouvelleTaille()
+        {
+            var env = Programme();
+            var args = Catalogue(100);
+            TestDb.Exec($@"UPDATE ref_sous_famille SET no_sous_famille = NULL WHERE no_param_referencier = {K(101)};
+INSERT INTO magasin (no_magasin, code_magasin, nom, no_monnaies, quarantaine) VALUES ({K(109)}, 8809, 'Boutique 109', 16384, 0);");
+            string ligne = "ROBE100;Robe;ROBES;rouge;s;3610100000011;59.90;20;E26\n";
+            Assert.Contains("sous-famille par défaut", Lancer(env, Fichier(args, TImp.Modele, "modeles.csv", "code;lib;rfs;coul;t;ean;pv;pa;col\n" + ligne)).Message);
+            long modele = Convert.ToInt64(TestDb.Scalar("SELECT no_modele FROM modele WHERE code_modele = 'robe100'"));
+            Assert.Equal(16384L, Convert.ToInt64(TestDb.Scalar($"SELECT no_sous_famille FROM modele WHERE no_modele = {modele}")));
+            Assert.Equal("ROBES", TestDb.Scalar($"SELECT code_sous_famille FROM ref_rfs_modele JOIN ref_sous_famille USING (no_ref_sous_famille) WHERE no_modele = {modele}"));
+
+            args.ListMagasin.Add(K(109).ToString());
+            var res = Lancer(env, Fichier(args, TImp.Modele, "modeles-b.csv", "code;lib;rfs;coul;t;ean;pv;pa;col\n" + ligne + "ROBE100;Robe;ROBES;rouge;m;3610100000012;59.90;20;E26\n"));
+            Assert.DoesNotContain("[Error]", res.Message);
+            Assert.Equal("8800:m|8800:s|8809:m|8809:s", TestDb.Scalar($"SELECT string_agg(m.code_magasin || ':' || l.libelle, '|' ORDER BY m.code_magasin, l.libelle) FROM article a JOIN critmod c USING (no_critmod) JOIN magasin m USING (no_magasin) JOIN libtaille l USING (no_libtaille) WHERE c.no_modele = {modele}"));
+        }
+
         /// <summary>A reference whose classification files are "level 1;level 2" and budget files "collection;brand;classification;qty;amount", with its collection "ete n" and brand "zeta n".</summary>
         static CronArgsImportation Budgets(int n)
         {
