@@ -49,8 +49,8 @@ namespace Polaris.Tests
 
         static ContexteMetier Contexte(RepEnvironment env) => new ContexteMetier(new ProgressTraitment(), env);
 
-        static string FiltreMagasin(long NoMagasin) =>
-            $"<filters quarantine=\"No\"><Magasin mode=\"Include\" MD=\"False\" CD=\"False\"><i>{NoMagasin}</i></Magasin></filters>";
+        static string FiltreMagasin(params long[] NoMagasins) =>
+            $"<filters quarantine=\"No\"><Magasin mode=\"Include\" MD=\"False\" CD=\"False\">{string.Concat(NoMagasins.Select(m => $"<i>{m}</i>"))}</Magasin></filters>";
 
         /// <summary>
         /// One store, a model with one colour on two sizes (S, M) with their barcodes, and the
@@ -97,12 +97,12 @@ namespace Polaris.Tests
         }
 
         /// <summary>
-        /// The count of the store prepared by the task "Préparation d'inventaire" (its settings as
+        /// The count of the store (and the other stores given) prepared by the task "Préparation d'inventaire" (its settings as
         /// its settings control stores them), dated yesterday; returns its number.
         /// </summary>
-        static long Preparer(RepEnvironment env, Stock s, string Nom)
+        static long Preparer(RepEnvironment env, Stock s, string Nom, params long[] AutresMagasins)
         {
-            var conf = new Inventaire { Date = DateTime.Now.Date.AddDays(-1), Name = Nom, XMLFilter = FiltreMagasin(s.Mag) };
+            var conf = new Inventaire { Date = DateTime.Now.Date.AddDays(-1), Name = Nom, XMLFilter = FiltreMagasin(AutresMagasins.Prepend(s.Mag).ToArray()) };
             GestionTaches.EnregistrerArgs(env, "Préparation d'inventaire", conf.ToXml());
             var sortie = new StringWriter();
             int code = Polaris.LigneDeCommande.Executer(new[] { "--tache", "Préparation d'inventaire" }, sortie, env);
@@ -189,6 +189,28 @@ namespace Polaris.Tests
             Assert.Equal(14L, Qsi(inv, s.ArtS));
         }
 
+        // N22 (scan update) in a store of the count that has no article of the model: the
+        // articles of the scanned sizes are made in that store and hold the counted quantities,
+        // the file is marked done, as in a store that holds the model.
+        [Fact]
+        public void N22_MiseAJourDuComptage_MagasinSansLeModele()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long mag2 = Magasin("Sans le modele");
+            long inv = Preparer(env, s, "Inventaire sans modele", mag2);
+            long fichier = FichierScan(inv, s, (s.Code(s.T1), 3), (s.Code(s.T2), 1));
+            TestDb.Exec($"UPDATE entinvbar SET no_magasin = {mag2} WHERE no_entinvbar = {fichier}");
+
+            var sortie = new StringWriter();
+            int code = Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, sortie, env);
+
+            Assert.True(code == 0, sortie.ToString());
+            Assert.Equal(3L, Qsi(inv, Compte($"SELECT no_article FROM article WHERE no_magasin = {mag2} AND no_critmod = {s.Critmod} AND no_libtaille = {s.T1}")));
+            Assert.Equal(1L, Qsi(inv, Compte($"SELECT no_article FROM article WHERE no_magasin = {mag2} AND no_critmod = {s.Critmod} AND no_libtaille = {s.T2}")));
+            Assert.Equal(2L, Compte($"SELECT maj FROM entinvbar WHERE no_entinvbar = {fichier}"));
+        }
+
         // N22 error path: a scan file linked to no count is only reported, nothing is written.
         [Fact]
         public void N22_MiseAJourDuComptage_FichierSansInventaire()
@@ -241,6 +263,41 @@ namespace Polaris.Tests
             }
             Assert.Equal((int)InventaireStates.Valide, Convert.ToInt32(TestDb.Scalar($"SELECT state FROM invent WHERE no_invent = {inv}")));
             Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {entmvt}")));
+        }
+        // N22 (adjustment) of a count of two stores, the first without gap: the gaps of the second
+        // store are details of that store's own inventory receipt, its stock counted once validated.
+        [Fact]
+        public void N22_Ajustement_SurLeBonDeChaqueMagasin()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long mag2 = Magasin("Second magasin"), artS2 = NouveauNo(), artM2 = NouveauNo();
+            TestDb.Exec($"INSERT INTO article (no_article, no_critmod, no_libtaille, no_dispotaille, no_magasin, stock, pa, pamp, pa_hc, pva) VALUES ({artS2}, {s.Critmod}, {s.T1}, {s.T1 + 1}, {mag2}, 3, 12, 12, 12, 30), ({artM2}, {s.Critmod}, {s.T2}, {s.T2 + 1}, {mag2}, 1, 12, 12, 12, 30)");
+            long inv = Preparer(env, s, "Inventaire deux magasins", mag2);
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", FichierScan(inv, s, (s.Code(s.T1), 7)) + " off" }, new StringWriter(), env);
+            long fichier2 = FichierScan(inv, s, (s.Code(s.T1), 5));
+            TestDb.Exec($"UPDATE entinvbar SET no_magasin = {mag2} WHERE no_entinvbar = {fichier2}");
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier2 + " off" }, new StringWriter(), env);
+
+            using (var ctx = Contexte(env))
+            {
+                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
+                var filtre = ctx.CreateFilter("");
+                filtre.FilterQuery(MetierInventaire.QueryAjustement);
+                inventaire.AjustementAutomatique(ctx, filtre);
+            }
+
+            string detail = "FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) JOIN entmvt AS e USING(no_entmvt) WHERE d.no_article = ";
+            Assert.Equal(2L, Compte($"SELECT sum(d.qt_liv) {detail}{artS2} AND e.no_magasin = {mag2}"));
+            Assert.Equal(-1L, Compte($"SELECT sum(d.qt_liv) {detail}{artM2} AND e.no_magasin = {mag2}"));
+            Assert.Equal(0L, Compte($"SELECT count(*) {detail}{artS2} AND e.no_magasin <> {mag2}"));
+            using (var ctx = Contexte(env))
+            {
+                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
+                inventaire.SetInventState(InventaireStates.Valide);
+                inventaire.Sauvegarde(ctx);
+            }
+            Assert.Equal(5L, Compte($"SELECT stock FROM article WHERE no_article = {artS2}"));
         }
             /// <summary>
         /// Transfers are entered as direct transfers, the collection of barcode entries is found

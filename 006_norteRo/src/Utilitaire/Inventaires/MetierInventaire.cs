@@ -471,7 +471,7 @@ namespace norteRo.Utilitaire.Inventaires
                                                              {
 
 
-                                                                 string no_article = data.DataReader.GetString(5);
+                                                                 string no_article = data.DataReader.IsDBNull(5) ? null : data.DataReader.GetString(5);
                                                                  InsUpdateMagic mAGICInsert = new InstArticleSansPrix(no_critmod.ToString(), no_magasin, data.DataReader.GetString(6));
 
                                                                  var tete = new MagicField("no_article", (no_article == null ? "" : no_article));
@@ -1036,7 +1036,8 @@ namespace norteRo.Utilitaire.Inventaires
                     var lignes = _MetierEntrer.GetLignes(noMagasin, No_CritMod, null);
                     if (lignes.Count == 0)
                     {
-                        lignes = _MetierEntrer.AddLigne(ContexteMetier, null, No_CritMod, null, true);
+                        _MetierEntrer.AddLigne(ContexteMetier, null, No_CritMod, null, true);
+                        lignes = _MetierEntrer.GetLignes(noMagasin, No_CritMod, null);
                     }
                     ligne = lignes[0];
                 }
