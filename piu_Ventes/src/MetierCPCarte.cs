@@ -10,7 +10,7 @@ namespace piu_Ventes
         string _Code = "";
         decimal _Valeur;
 
-        /// <summary>Reads the prepaid card; its code is the card's own or that of its barcode.</summary>
+        /// <summary>Reads the prepaid card; its code is the card's own or that of its barcode, and its kind.</summary>
         public static MetierCPCarte LoadFromCPCarte(ContexteMetier ContexteMetier, long No_CP_Carte)
         {
             var c = new MetierCPCarte { No_CP_Carte = No_CP_Carte };
@@ -24,6 +24,8 @@ namespace piu_Ventes
             }, No_CP_Carte);
             if (!lu)
                 throw new logger.UEG_Exception(150994989, LoadResources.LoadPack.Translate("Carte pré-payée introuvable : ") + No_CP_Carte);
+            long? param = ContexteMetier.SqlList<long?>("SELECT no_cp_param FROM cp_carte WHERE no_cp_carte = {0}", No_CP_Carte)[0];
+            c.MetierCPParam = param.HasValue ? MetierCPParam.LoadFromCPParam(ContexteMetier, param.Value) : new MetierCPParam();
             return c;
         }
 

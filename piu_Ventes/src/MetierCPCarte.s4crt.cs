@@ -36,8 +36,7 @@ namespace piu_Ventes
             _Code = lu._Code;
             _Valeur = lu._Valeur;
             _VteRefCPCarInfoRef = ContexteMetier.SqlList<long?>("SELECT no_cp_carinforef FROM cp_carte WHERE no_cp_carte = {0}", No_CP_Carte)[0];
-            long? param = ContexteMetier.SqlList<long?>("SELECT no_cp_param FROM cp_carte WHERE no_cp_carte = {0}", No_CP_Carte)[0];
-            MetierCPParam = param.HasValue ? MetierCPParam.LoadFromCPParam(ContexteMetier, param.Value) : new MetierCPParam();
+            MetierCPParam = lu.MetierCPParam;
             // The payments of the card's latest sale: positive, the card was debited; negative,
             // the sale gave money back onto the card.
             var montants = ContexteMetier.SqlList<decimal?>(

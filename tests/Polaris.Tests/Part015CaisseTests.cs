@@ -272,6 +272,39 @@ INSERT INTO ts_params (no_ts_params, libelle, no_critmod) VALUES (nextval('polar
             Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM audit_nf525 WHERE code = 150 AND descriptif LIKE '%{RepGestionBase.Signature.FormatNF525DocumentNoInterne(no)}%'")));
         }
 
+        // Issue 49, V11 from the screen: an unsold prepaid card of a kind that gives the holder
+        // (donnerutilisateur) scanned opens its information dialog; its first and last day, OK'd,
+        // stay on the card, which FT sells.
+        [Fact]
+        public void V11_CartePrePayeeDonnerUtilisateur_DialogueEtInfosGardees()
+        {
+            Demarrer();
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6), ean = Article(u), codeCarte = "9" + new Random().Next(10000000, 99999999);
+            long param = No(), carte = No(), code = No();
+            TestDb.Exec($@"
+INSERT INTO cp_param (no_cp_param, libelle, donnerutilisateur, no_critmod) SELECT {param}, 'Carte cadeau', true, cc.no_critmod FROM critcode cc JOIN code c USING (no_code) WHERE c.code = '{ean}';
+INSERT INTO code (no_code, code, type) VALUES ({code}, '{codeCarte}', {RepCommon.ConditionCode.CodeCarteInterne});
+INSERT INTO cp_carte (no_cp_carte, no_cp_param, no_code, valeur, vendue, date_depart) VALUES ({carte}, {param}, {code}, 30, false, '2000-01-01');");
+            var messages = new List<string>();
+            Caisse(messages, fenetre =>
+            {
+                var w = (IVentesNF525)fenetre;
+                Vente(fenetre);
+                Tape(fenetre, w.ControlRecherche, codeCarte);
+                var info = Part002Tests.WaitFor(() => Application.OpenForms.OfType<Ventes.GestionVente.AddInfoCarteNF525>().FirstOrDefault(), f => f != null, 3000);
+                Assert.True(info != null, string.Join(" / ", messages));
+                ((CheckBox)Part002Tests.Champ(info, "vAvecFin")).Checked = true;
+                ((DateTimePicker)Part002Tests.Champ(info, "vFin")).Value = DateTime.Today.AddYears(1);
+                ((Button)info.AcceptButton).PerformClick();
+                long debit = w.ValeurNDebit;
+                foreach (string s in new[] { $"*ge{u}:30", "FT" })
+                    Tape(fenetre, w.ControlRecherche, s);
+                Part002Tests.WaitFor(() => w.ValeurNDebit, n => n == debit + 1);
+            });
+            Assert.Equal($"true|30|{DateTime.Today:yyyy-MM-dd}|{DateTime.Today.AddYears(1):yyyy-MM-dd}",
+                TestDb.Scalar($"SELECT vendue::text || '|' || valeur::int || '|' || date_depart::date || '|' || date_validite::date FROM cp_carte WHERE no_cp_carte = {carte}"));
+        }
+
         /// <summary>
         /// Opens the sale screen from its menu entry and runs Corps on it; message boxes are
         /// closed (their texts kept in Messages).

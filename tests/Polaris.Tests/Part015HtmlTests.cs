@@ -186,6 +186,58 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
             finally { f.Close(); }
         }
 
+        // Issue 49: the period read from the menu's window (its dates typed, the store left as the
+        // entry gives it): the administrator (Visu_Tous_Points_de_vente) counts the sales of both
+        // stores; a user without the right, of a profile of the station's store, only that store's.
+        [Fact]
+        public void V10_AnalyseRFS_TousLesMagasinsSelonLeDroit()
+        {
+            Ventes();
+            long station = RepEnvironment.Current.NoMagasin;
+            TestDb.Exec($@"
+INSERT INTO magasin (no_magasin) VALUES ({station}), ({K(70)}) ON CONFLICT DO NOTHING;
+INSERT INTO profil (no_profil, no_magasin) VALUES ({K(71)}, {station});
+INSERT INTO classification (no_classification, code, libelle, no_classificationlien) VALUES
+ ({K(72)}, 'r2', 'Homme', NULL), ({K(73)}, 'f2', 'Vestes', {K(72)}), ({K(74)}, 'sf3', 'Blousons', {K(73)});
+INSERT INTO modele (no_modele, no_classification) VALUES ({K(75)}, {K(74)});
+INSERT INTO critmod (no_critmod, no_modele) VALUES ({K(75)}, {K(75)});
+INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte) VALUES ({K(76)}, {station}, 1, '2033-03-14'), ({K(77)}, {station}, 1, '2033-03-15'), ({K(78)}, {K(70)}, 1, '2033-03-15');
+INSERT INTO ligvte (no_ligvte, no_entvte, no_carte, annulation) VALUES ({K(79)}, {K(76)}, 1, false), ({K(80)}, {K(77)}, 2, false), ({K(81)}, {K(78)}, 3, false);
+INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, pvtht) VALUES
+ ({K(82)}, {K(79)}, {K(6)}, {K(8)}, 120, 120, 100), ({K(83)}, {K(80)}, {K(7)}, {K(8)}, 79.70, 79.70, 66.42),
+ ({K(84)}, {K(80)}, {K(75)}, {K(9)}, 70, 70, 58.33), ({K(85)}, {K(81)}, {K(6)}, {K(9)}, 134.80, 134.80, 112.33);");
+            string Lire(CSTRights Droits)
+            {
+                SGBDM.Replicateur.CurrentRights = new IORights(Droits | CSTRights.Menu_MagasinEncaissement);
+                using (var w = new Polaris.MainWindow(new PluginStatistiques().Entries.ToArray(), SGBDM.Replicateur.CurrentRights))
+                {
+                    w.Show();
+                    w.FindItem("&Ventes|&Analyse des ventes...").PerformClick();
+                    Pomper();
+                }
+                var f = Application.OpenForms.OfType<AnalyseRFS>().Single();
+                try
+                {
+                    ((DateTimePicker)f.Controls.Find("vDateDu", true)[0]).Value = new DateTime(2033, 3, 14);
+                    ((DateTimePicker)f.Controls.Find("vDateAu", true)[0]).Value = new DateTime(2033, 3, 15);
+                    ((Button)f.Controls.Find("vLire", true)[0]).PerformClick();
+                    Pomper();
+                    var r = Liste(f, "browseR");
+                    return string.Join(" ", Enumerable.Range(0, r.Items.Count).Select(i => r.TexteCellule(r.Items[i], 0) + "=" + Convert.ToDecimal(Cellule(r, i, 1)).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).OrderBy(s => s));
+                }
+                finally { f.Close(); f.Dispose(); }
+            }
+            var avant = SGBDM.Replicateur.CurrentUser;
+            try
+            {
+                Assert.Equal("r1 - Femme=334.50 r2 - Homme=70.00", Lire(CSTRights.Visu_Tous_Points_de_vente | CSTRights.Visu_Toutes_Les_Cabines));
+                SGBDM.Replicateur.CurrentUser = new RepUser { NoProfil = K(71), Login = "t049" };
+                SGBDM.Replicateur.CurrentToken.CodeCaisse = 1;
+                Assert.Equal("r1 - Femme=199.70 r2 - Homme=70.00", Lire(CSTRights.Visu_Toutes_Les_Cabines));
+            }
+            finally { SGBDM.Replicateur.CurrentUser = avant; }
+        }
+
         // ---- V6: the customer panel of the sale screen (HtmlFormat) ----
 
         static bool _Client;

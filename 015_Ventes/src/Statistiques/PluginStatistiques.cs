@@ -10,7 +10,8 @@ namespace Ventes.Statistiques
     /// <summary>
     /// The plug-in of the sales statistics of 015 (no plug-in of the first commit registers them):
     /// one menu entry "Ventes|Analyse des ventes" that opens AnalyseRFS on today's sales of every
-    /// till of the station's store.
+    /// till of every store the user's rights let him see (AnalyseRFS keeps to his profile's store and
+    /// till without Visu_Tous_Points_de_vente).
     /// </summary>
     public class PluginStatistiques : Plugin
     {
@@ -44,7 +45,6 @@ namespace Ventes.Statistiques
                     DateFin = DateTime.Today,
                     CaisseDeb = 0,
                     CaisseFin = 99,
-                    NoMagasin = RepGestionBase.RepEnvironment.Current?.NoMagasin
                 });
             }
         }
