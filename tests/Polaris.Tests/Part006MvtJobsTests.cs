@@ -161,6 +161,7 @@ namespace Polaris.Tests
 
             Assert.True(code == 0, sortie.ToString());
             Assert.Contains("999999", sortie.ToString());
+            Assert.DoesNotContain("bon format", sortie.ToString());
             Assert.Equal(5L, Qsi(inv, s.ArtS));
             Assert.Equal(2L, Qsi(inv, s.ArtM));
             Assert.Equal(5L, Compte($"SELECT qte_m FROM invcode WHERE no_entinvbar = {fichier} AND code = '{s.Code(s.T1)}'"));

@@ -291,6 +291,7 @@ namespace norteRo.Utilitaire.Inventaires
         {
             MetierInventaire metierInvent = new MetierInventaire();
             metierInvent._Inventaires.AddNewClassTable();
+            metierInvent.SetInventNewFormat();
             return metierInvent;
         }
 
