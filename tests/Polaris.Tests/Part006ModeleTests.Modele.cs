@@ -62,6 +62,47 @@ namespace Polaris.Tests
             }
         }
 
+        // N32 (grid change): a model with stock (grid S, M) is moved to a grid X1, X2, X3: its
+        // articles and codes follow their size rows to X1, X2 with stock and prices, the model
+        // reads those sizes back in use, and the next reception adds to the same article row.
+        [Fact]
+        public void N32_ChangementDeGrille_ArticlesSuiventPuisReceptionSurLesMemesLignes()
+        {
+            var d = Part006EntrerTests.Donnees();
+            long modele = Long($"SELECT no_modele FROM critmod WHERE no_critmod = {d.critmod}");
+            long grille = Grille("X1", "X2", "X3");
+            TestDb.Exec($"INSERT INTO critcode (no_critcode, no_critmod, no_dispotaille, no_libtaille) VALUES ({NouveauNo()}, {d.critmod}, {d.critmod + 1}, {d.taille})");
+            void Recoit(ContexteMetier ctx, long taille, int qte)
+            {
+                var rec = MetierEntrer.CreateReception(ctx);
+                rec.SetAllNoFournisseur(d.fournisseur);
+                rec.SetAllNoCollection(d.collection);
+                rec.SetAllDateEnt(DateTime.Today);
+                rec.AddEntete(16384);
+                rec.AddLigne(ctx, null, d.critmod);
+                rec.GetAddLignes(ctx, d.critmod, 16384)[0].AddDetail(ctx, No_LibTaille: taille).Qte = qte;
+                rec.Sauvegarde(ctx, true);
+                rec.Cloture(ctx, true);
+            }
+            using (var ctx = Contexte())
+            {
+                Recoit(ctx, d.taille, 3);
+                var m = MetierModele.LoadFromModele(ctx, modele);
+                m.GetTailles(ctx, grille);
+                m.SetModeleGrilleTaille(grille);
+                Assert.Empty(m.ListCheckData(ctx));
+                m.Sauvegarde(ctx);
+
+                Assert.Equal($"{grille + 1}:3:25|{grille + 2}:0:25", TestDb.Scalar($"SELECT string_agg(no_libtaille || ':' || stock || ':' || pva::int, '|' ORDER BY no_libtaille) FROM article WHERE no_critmod = {d.critmod}"));
+                Assert.Equal(0L, Long($"SELECT count(*) FROM article a JOIN dispotaille t USING(no_dispotaille) WHERE a.no_critmod = {d.critmod} AND a.no_libtaille <> t.no_libtaille"));
+                Assert.Equal(grille + 1, Long($"SELECT no_libtaille FROM critcode WHERE no_critmod = {d.critmod}"));
+                Assert.Equal(new[] { true, true, false }, MetierModele.LoadFromModele(ctx, modele).GetTailles(ctx).Select(t => t.Existe).ToArray());
+
+                Recoit(ctx, grille + 1, 2);
+            }
+            Assert.Equal($"{grille + 1}:5|{grille + 2}:0", TestDb.Scalar($"SELECT string_agg(no_libtaille || ':' || stock, '|' ORDER BY no_libtaille) FROM article WHERE no_critmod = {d.critmod}"));
+        }
+
         // N32 rule: a model without criterion (8) or with two identical criteria (9) is refused
         // and nothing is written.
         [Fact]

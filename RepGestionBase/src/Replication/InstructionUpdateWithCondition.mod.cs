@@ -3,8 +3,8 @@ namespace RepGestionBase.Replication
     public partial class InstructionUpdateWithCondition
     {
         /// <summary>
-        /// Apply the update on the master base too (as InsInsertMagic.ForceUpdateMaster); every
-        /// write is applied to this base, the flag is kept for the callers that set it.
+        /// The update of the master rows is carried to the rows tied to them (other tables with the
+        /// master's key column and the columns updated), as Appliquer does.
         /// </summary>
         public bool ForceUpdateMaster;
     }
