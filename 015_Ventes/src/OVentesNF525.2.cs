@@ -426,7 +426,7 @@ namespace Ventes
             {
                 int cpt = 0;
                 long? no_vendeur = null;
-                MetierDebit metierdebit = null;
+                MetierDebit metierdebit = _MetierDebit;
                 SGBDM.Action(_FenetreVente.GetForm(), (ContexteFrontEnd c) =>
                 {
                     // Rows come in ascending order of count, so the last maximum wins. Example:
@@ -447,7 +447,7 @@ namespace Ventes
                         }
                     });
                     // The debit is loaded only when at least one matching row exists, so with cpt
-                    // 0 metierdebit stays null.
+                    // 0 metierdebit stays the current debit.
                     if (cpt > 0)
                     {
                         metierdebit = MetierDebit.LoadMetierDebit(c,nom, false, false);
@@ -471,6 +471,10 @@ namespace Ventes
                                         // below.
                                         _MetierDebit.RemoveReglement(t, metierdebit);
                                         _MetierDebit = metierdebit;
+                                        // Taken up as "?" takes it up: the day's parked copy of the
+                                        // debit leaves the parked debits and its lines are shown.
+                                        SGBDM.Action(_FenetreVente.GetForm(), c => _MetierJourneeVente.RepriseDebit(c, _MetierJourneeVente.GetDebitsEnAttente().Find(d => d.GetLigVteNoLigVte() == metierdebit.GetLigVteNoLigVte()) ?? metierdebit));
+                                        AfficheDebit();
                                         long vendeur = no_vendeur.Value;
                                         ChangeVendeur(vendeur);
                                         _FenetreVente.ModifierNomOperationEnCours(((Synthese)metierdebit.LoadSynthese(t)).MetierVendeur.NomPrenom);

@@ -593,5 +593,43 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                     serveur.Kill();
                 }
         }
+
+        // Issue 47: a touch key "*#c:N~" recalls the parked debit N (_DebitEnAttenteVendeur: its
+        // entries per seller; the one leading seller's debit replaces the current one). An unknown
+        // number leaves the current debit and the parked one as they were; debit 1 taken up leaves
+        // the parked debits, then is paid and saved.
+        [Fact]
+        public void V3_ToucheRappelDebitEnAttente_ReprendLeDebit()
+        {
+            Demarrer();
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6);
+            string ean = Article(u);
+            var messages = new List<string>();
+            long lig = 0;
+            Caisse(messages, fenetre =>
+            {
+                var w = (IVentesNF525)fenetre;
+                var o = Vente(fenetre);
+                long n1 = w.ValeurNDebit;
+                foreach (string code in new[] { ean, ean, ean })
+                    Tape(fenetre, w.ControlRecherche, code);
+                Touche(fenetre, Keys.F9);
+                lig = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM ligvte WHERE n_debit = {n1} AND enattente ORDER BY no_ligvte DESC LIMIT 1"));
+                var jour = (piu_Ventes.MetierJourneeVente)Part002Tests.Champ(o, "_MetierJourneeVente");
+                Vente(fenetre);
+                Tape(fenetre, w.ControlRecherche, ean);
+                Tape(fenetre, w.ControlRecherche, "*#c:99999");
+                Tape(fenetre, w.ControlRecherche, ean);
+                Assert.Equal(2, w.ListDetvte.Items.Count);
+                Assert.Contains(jour.GetDebitsEnAttente(), d => d.GetLigVteNoLigVte() == lig);
+                Tape(fenetre, w.ControlRecherche, $"*#c:{n1}");
+                Assert.Equal(3, w.ListDetvte.Items.Count);
+                Assert.DoesNotContain(jour.GetDebitsEnAttente(), d => d.GetLigVteNoLigVte() == lig);
+                Tape(fenetre, w.ControlRecherche, $"*ge{u}:90");
+                Tape(fenetre, w.ControlRecherche, "FT");
+                Part002Tests.WaitFor(() => TestDb.Scalar($"SELECT enattente FROM ligvte WHERE no_ligvte = {lig}"), e => false.Equals(e));
+            });
+            Assert.Equal("90|false|0|3", TestDb.Scalar($"SELECT pvtttc::int || '|' || enattente || '|' || quarantaine || '|' || (SELECT count(*) FROM detvte d WHERE d.no_ligvte = l.no_ligvte) FROM ligvte l WHERE no_ligvte = {lig}"));
+        }
     }
 }
