@@ -512,13 +512,13 @@ namespace piu_Ventes
         }
 
         /// <summary>
-        /// The debit of a till's day whose number (n_debit) is given, or whose customer's e-mail
-        /// or voucher code is; null when none.
+        /// The parked debit (ligvte.enattente, the debits counted in ent_vte) whose number (n_debit)
+        /// is given, the latest when several; null when none.
         /// </summary>
         public static MetierDebit LoadMetierDebit(ContexteMetier ContexteMetier, string Numero, bool Annulation, bool Modification)
         {
             if (!long.TryParse((Numero ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out long n)) return null;
-            long? no = ContexteMetier.SqlList<long?>("SELECT no_ligvte FROM ligvte WHERE n_debit = {0} AND quarantaine = 0 AND COALESCE(annulation, false) = {1} ORDER BY no_ligvte DESC LIMIT 1", n, Annulation).FirstOrDefault();
+            long? no = ContexteMetier.SqlList<long?>("SELECT no_ligvte FROM ligvte WHERE n_debit = {0} AND COALESCE(enattente, false) AND quarantaine = 0 AND COALESCE(annulation, false) = {1} ORDER BY no_ligvte DESC LIMIT 1", n, Annulation).FirstOrDefault();
             if (no == null) return null;
             var d = LoadFromLigVte(ContexteMetier, no.Value);
             d.Reprise(d.MetierJourneeVente, ContexteMetier);
