@@ -230,6 +230,29 @@ namespace Polaris.Tests
             Assert.Equal(0L, Compte($"SELECT maj FROM entinvbar WHERE no_entinvbar = {fichier}"));
         }
 
+        /// <summary>The automatic adjustment of the count (its adjustment query).</summary>
+        static void Ajuster(RepEnvironment env, long Inv)
+        {
+            using (var ctx = Contexte(env))
+            {
+                var inventaire = MetierInventaire.LoadInvent(ctx, Inv.ToString());
+                var filtre = ctx.CreateFilter("");
+                filtre.FilterQuery(MetierInventaire.QueryAjustement);
+                inventaire.AjustementAutomatique(ctx, filtre);
+            }
+        }
+
+        /// <summary>The count validated and saved.</summary>
+        static void Valider(RepEnvironment env, long Inv)
+        {
+            using (var ctx = Contexte(env))
+            {
+                var inventaire = MetierInventaire.LoadInvent(ctx, Inv.ToString());
+                inventaire.SetInventState(InventaireStates.Valide);
+                inventaire.Sauvegarde(ctx);
+            }
+        }
+
         // N22 (adjustment, validation): the gaps between counted and computed stock become an
         // inventory receipt (one detail per article, the gap as quantity) linked to the count, the
         // computed stock then equals the count; validating the count closes that receipt.
@@ -242,13 +265,7 @@ namespace Polaris.Tests
             long fichier = FichierScan(inv, s, (s.Code(s.T1), 5), (s.Code(s.T2), 2));
             Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, new StringWriter(), env);
 
-            using (var ctx = Contexte(env))
-            {
-                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
-                var filtre = ctx.CreateFilter("");
-                filtre.FilterQuery(MetierInventaire.QueryAjustement);
-                inventaire.AjustementAutomatique(ctx, filtre);
-            }
+            Ajuster(env, inv);
 
             long entmvt = Compte($"SELECT no_entmvt FROM invent WHERE no_invent = {inv}");
             Assert.Equal((int)RepCommon.TypeMvt.InventaireOuverture, Convert.ToInt32(TestDb.Scalar($"SELECT flag_type FROM entmvt WHERE no_entmvt = {entmvt}")));
@@ -256,12 +273,7 @@ namespace Polaris.Tests
             Assert.Equal(2L, Compte($"SELECT sum(d.qt_liv) FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) WHERE l.no_entmvt = {entmvt} AND d.no_article = {s.ArtM}"));
             Assert.Equal(0L, Compte($"SELECT count(*) FROM invnewarticle AS ia JOIN invmagasin AS im USING(no_invmagasin) WHERE im.no_invent = {inv} AND ia.qsi <> ia.qsr"));
 
-            using (var ctx = Contexte(env))
-            {
-                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
-                inventaire.SetInventState(InventaireStates.Valide);
-                inventaire.Sauvegarde(ctx);
-            }
+            Valider(env, inv);
             Assert.Equal((int)InventaireStates.Valide, Convert.ToInt32(TestDb.Scalar($"SELECT state FROM invent WHERE no_invent = {inv}")));
             Assert.Equal((int)RepCommon.OpMaj.Validee, Convert.ToInt32(TestDb.Scalar($"SELECT maj FROM entmvt WHERE no_entmvt = {entmvt}")));
         }
@@ -280,24 +292,13 @@ namespace Polaris.Tests
             TestDb.Exec($"UPDATE entinvbar SET no_magasin = {mag2} WHERE no_entinvbar = {fichier2}");
             Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier2 + " off" }, new StringWriter(), env);
 
-            using (var ctx = Contexte(env))
-            {
-                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
-                var filtre = ctx.CreateFilter("");
-                filtre.FilterQuery(MetierInventaire.QueryAjustement);
-                inventaire.AjustementAutomatique(ctx, filtre);
-            }
+            Ajuster(env, inv);
 
             string detail = "FROM detmvt AS d JOIN ligmvt AS l USING(no_ligmvt) JOIN entmvt AS e USING(no_entmvt) WHERE d.no_article = ";
             Assert.Equal(2L, Compte($"SELECT sum(d.qt_liv) {detail}{artS2} AND e.no_magasin = {mag2}"));
             Assert.Equal(-1L, Compte($"SELECT sum(d.qt_liv) {detail}{artM2} AND e.no_magasin = {mag2}"));
             Assert.Equal(0L, Compte($"SELECT count(*) {detail}{artS2} AND e.no_magasin <> {mag2}"));
-            using (var ctx = Contexte(env))
-            {
-                var inventaire = MetierInventaire.LoadInvent(ctx, inv.ToString());
-                inventaire.SetInventState(InventaireStates.Valide);
-                inventaire.Sauvegarde(ctx);
-            }
+            Valider(env, inv);
             Assert.Equal(5L, Compte($"SELECT stock FROM article WHERE no_article = {artS2}"));
         }
             /// <summary>
