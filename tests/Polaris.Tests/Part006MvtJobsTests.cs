@@ -212,6 +212,26 @@ namespace Polaris.Tests
             Assert.Equal(2L, Compte($"SELECT maj FROM entinvbar WHERE no_entinvbar = {fichier}"));
         }
 
+        // N22 error path: a scan file of a store that is not in its count gets the warning, nothing
+        // of it is merged (no article made in that store, no count line).
+        [Fact]
+        public void N22_MiseAJourDuComptage_MagasinHorsDuComptage()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long mag2 = Magasin("Hors comptage");
+            long inv = Preparer(env, s, "Inventaire hors magasin");
+            long fichier = FichierScan(inv, s, (s.Code(s.T1), 3));
+            TestDb.Exec($"UPDATE entinvbar SET no_magasin = {mag2} WHERE no_entinvbar = {fichier}");
+
+            var sortie = new StringWriter();
+            Polaris.LigneDeCommande.Executer(new[] { "--maj", "MAJINVBAR", fichier + " off" }, sortie, env);
+
+            Assert.Contains("le magasin ne correspond pas", sortie.ToString());
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM article WHERE no_magasin = {mag2}"));
+            Assert.Equal(0L, Compte($"SELECT count(*) FROM invnewarticle AS ia JOIN article AS a USING(no_article) WHERE a.no_magasin = {mag2}"));
+        }
+
         // N22 error path: a scan file linked to no count is only reported, nothing is written.
         [Fact]
         public void N22_MiseAJourDuComptage_FichierSansInventaire()

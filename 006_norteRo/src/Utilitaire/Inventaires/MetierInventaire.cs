@@ -366,8 +366,8 @@ namespace norteRo.Utilitaire.Inventaires
                                                     LibelleFichier = data.DataReader.GetString(0);
                                                     no_magasin = data.DataReader.GetString(1);
                                                     magasin = ProcedureFormatage.PMagasin(ContexteMetier.UserParams, null, data.DataReader.GetInt32(2), data.DataReader.GetString(6), data.DataReader.GetString(7), data.DataReader.GetString(8));
-                                                    LibelleInvent = data.DataReader.GetString(3);
-                                                    noInvMagasin = data.DataReader.GetString(4);
+                                                    LibelleInvent = data.DataReader.IsDBNull(3) ? null : data.DataReader.GetString(3);
+                                                    noInvMagasin = data.DataReader.IsDBNull(4) ? null : data.DataReader.GetString(4);
                                                     if (data.DataReader.IsDBNull(5) == false)
                                                     {
                                                         if (data.DataReader.GetBoolean(5) == false)
