@@ -142,6 +142,25 @@ namespace Polaris.Tests
             Assert.Equal(true, TestDb.Scalar($"SELECT protected FROM marque WHERE tagmeta = '{lic}:{9 * 16384}'"));
         }
 
+        // N19: the same suppliers imported again (each central sync) keep one link per supplier
+        // and brand, the links the supplier already has are not added again.
+        [Fact]
+        public void N19_Fournisseurs_ReimportesUnLienParMarque()
+        {
+            string lic = "l" + Unique();
+            var etat = new ralrifen_Systeme.MetaCentral.EtatServeur { ServeurLicenceID = lic };
+            var four = new MetierFournisseur.Fournisseur { NoFournisseur = 7 * 16384, Nom = "nordique", NoPays = 1949696 };
+            four.Marques.Add(new MetierFournisseur.Fournisseur.Marque { NoMarque = 8 * 16384, Nom = "nordique", NoPays = 1949696 });
+            four.Marques.Add(new MetierFournisseur.Fournisseur.Marque { NoMarque = 9 * 16384, Nom = "fjord", NoPays = 1949696 });
+
+            using (var ctx = Contexte())
+                for (int sync = 0; sync < 2; sync++)
+                    Assert.False(MetierFournisseur.Fournisseur.Importation(ctx, new List<MetierFournisseur.Fournisseur> { four }, etat));
+
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(DISTINCT l.no_marque) FROM lienfourmarque l JOIN fournisseur f USING (no_fournisseur) WHERE f.tagmeta = '{lic}:{7 * 16384}'")));
+            Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM lienfourmarque l JOIN fournisseur f USING (no_fournisseur) WHERE f.tagmeta = '{lic}:{7 * 16384}'")));
+        }
+
         // N20: the top sales of a day replace the previous ones (the save first deletes the
         // headers already there, and their lines with them), and are read back by their date.
         [Fact]

@@ -689,8 +689,9 @@ namespace norteRo.Metier.BaseSetup
         /// <param name="No_Marque">Numéro de la marque</param>
         public MagicNumber AddMarque(long No_Marque)
         {
-            // Adds a link row only. Nothing here checks whether the brand is already linked, so
-            // calling it twice with the same number adds two rows.
+            // A brand the supplier already links gives its link; only a new brand adds a link row.
+            foreach (TClassTable Lien in _Fournisseur.GetTables("lienfourmarque"))
+                if ((long)Lien["no_marque"] == No_Marque) return Lien.MagicNumber;
             TClassTable Table = _Fournisseur.GetTables("lienfourmarque").AddNewClassTable();
             Table["no_marque"] = No_Marque;
             return Table.MagicNumber;
