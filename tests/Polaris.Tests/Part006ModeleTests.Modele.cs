@@ -62,8 +62,8 @@ namespace Polaris.Tests
             }
         }
 
-        // N32 (grid change): a model with stock (grid S, M) is moved to a grid X1, X2, X3: its
-        // articles and codes follow their size rows to X1, X2 with stock and prices, the model
+        // N32 (grid change): a model with stock (grid S, M) and a code typed for M is moved to a grid
+        // X1, X2, X3: its articles and codes follow to X1, X2 with stock and prices, the model
         // reads those sizes back in use, and the next reception adds to the same article row.
         [Fact]
         public void N32_ChangementDeGrille_ArticlesSuiventPuisReceptionSurLesMemesLignes()
@@ -87,6 +87,10 @@ namespace Polaris.Tests
             using (var ctx = Contexte())
             {
                 Recoit(ctx, d.taille, 3);
+                var g = MetierModele.LoadFromModele(ctx, modele);
+                g.GetTailles(ctx, true);
+                g.AddGencod(ctx, false).AddGencod(g.GetCritMod(), g.GetTaille(d.taille + 1), "5" + Unique().GetHashCode().ToString("D9").Replace("-", "3").Substring(0, 9) + "012");
+                g.Sauvegarde(ctx);
                 var m = MetierModele.LoadFromModele(ctx, modele);
                 m.GetTailles(ctx, grille);
                 m.SetModeleGrilleTaille(grille);
@@ -95,7 +99,7 @@ namespace Polaris.Tests
 
                 Assert.Equal($"{grille + 1}:3:25|{grille + 2}:0:25", TestDb.Scalar($"SELECT string_agg(no_libtaille || ':' || stock || ':' || pva::int, '|' ORDER BY no_libtaille) FROM article WHERE no_critmod = {d.critmod}"));
                 Assert.Equal(0L, Long($"SELECT count(*) FROM article a JOIN dispotaille t USING(no_dispotaille) WHERE a.no_critmod = {d.critmod} AND a.no_libtaille <> t.no_libtaille"));
-                Assert.Equal(grille + 1, Long($"SELECT no_libtaille FROM critcode WHERE no_critmod = {d.critmod}"));
+                Assert.Equal($"{grille + 1}|{grille + 2}", TestDb.Scalar($"SELECT string_agg(no_libtaille::text, '|' ORDER BY no_libtaille) FROM critcode WHERE no_critmod = {d.critmod}"));
                 Assert.Equal(new[] { true, true, false }, MetierModele.LoadFromModele(ctx, modele).GetTailles(ctx).Select(t => t.Existe).ToArray());
 
                 Recoit(ctx, grille + 1, 2);

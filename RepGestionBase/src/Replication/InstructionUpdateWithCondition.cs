@@ -24,11 +24,12 @@ namespace RepGestionBase.Replication
         public override void Appliquer(ExecutionReplication X)
         {
             // ForceUpdateMaster: the rows of the other tables tied to the master rows updated (by the
-            // master's key column) that carry the columns updated take the same values, first.
+            // master's key column, or with it NULL and meeting the condition: a typed code's critcode)
+            // that carry the columns updated take the same values, first.
             string cle = X.Schema.ClePrimaire(Table);
             if (ForceUpdateMaster)
                 foreach (string t in X.Schema.ClesPrimaires.Keys.Where(t => !string.Equals(t, Table, System.StringComparison.OrdinalIgnoreCase) && X.Schema.ExisteColonne(t, cle) && Fields.All(f => X.Schema.ExisteColonne(t, f.Name))).ToList())
-                    X.MettreAJour(t, Fields, cmd => cle + " IN (SELECT " + cle + " FROM " + Table + " WHERE " + X.Condition(cmd, Table, Condition, Valeurs) + ")");
+                    X.MettreAJour(t, Fields, cmd => "(" + cle + " IN (SELECT " + cle + " FROM " + Table + " WHERE " + X.Condition(cmd, Table, Condition, Valeurs) + ") OR " + cle + " IS NULL AND " + X.Condition(cmd, Table, Condition, Valeurs) + ")");
             X.MettreAJour(Table, Fields, cmd => X.Condition(cmd, Table, Condition, Valeurs));
         }
     }

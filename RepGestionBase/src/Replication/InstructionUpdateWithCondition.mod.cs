@@ -4,7 +4,8 @@ namespace RepGestionBase.Replication
     {
         /// <summary>
         /// The update of the master rows is carried to the rows tied to them (other tables with the
-        /// master's key column and the columns updated), as Appliquer does.
+        /// master's key column and the columns updated, or that column NULL and the condition met), as
+        /// Appliquer does.
         /// </summary>
         public bool ForceUpdateMaster;
     }
