@@ -2622,7 +2622,8 @@ DROP TRIGGER IF EXISTS classification_enfants ON classification;
 CREATE TRIGGER classification_enfants AFTER UPDATE ON classification FOR EACH ROW
   WHEN (NEW.t_coderef IS DISTINCT FROM OLD.t_coderef OR NEW.t_niveau IS DISTINCT FROM OLD.t_niveau) EXECUTE FUNCTION classification_enfants();
 -- The entries of the parked debits with their seller (015 OVentesNF525._DebitEnAttenteVendeur, the
--- till's key "c:N" counts them per seller): one a line (detvte) of a debit parked with F9 (ligvte.enattente).
+-- till's key "c:N" counts them per seller): one a line (detvte) of a debit parked with F9 (ligvte.enattente)
+-- on a day of today (the till's open day: PluginVentes opens today's).
 CREATE OR REPLACE VIEW ent_vte AS
   SELECT d.no_detvte AS no_ent_vte, d.no_vendeur, l.n_debit AS no_debit, NULL::text AS email_client, NULL::text AS codebarres_avoir
-    FROM ligvte AS l JOIN detvte AS d USING (no_ligvte) WHERE COALESCE(l.enattente, false) AND l.quarantaine = 0;
+    FROM ligvte AS l JOIN detvte AS d USING (no_ligvte) JOIN entvte AS e USING (no_entvte) WHERE COALESCE(l.enattente, false) AND l.quarantaine = 0 AND e.date_vte::date = CURRENT_DATE;

@@ -400,8 +400,8 @@ namespace piu_Ventes
         }
 
         /// <summary>
-        /// The prepaid cards sold by the debit are sold: each takes the total of its line and the
-        /// debit's customer (when it has none). Done in the save of the finished sale.
+        /// The prepaid cards sold by the debit are sold: each takes the total of its line (its holder
+        /// stays as AddInfoCarteNF525 set it). Done in the save of the finished sale.
         /// </summary>
         internal void VendreCartesPrePayees(ContexteMetier ContexteMetier)
         {
@@ -410,8 +410,8 @@ namespace piu_Ventes
                 if (d.DonneeCartePrePayer.Autorisee != 1)
                     throw new InvalidOperationException(LoadPack.Translate("Cette carte ne peut pas être vendue dans ce magasin!"));
                 long no = d.DonneeCartePrePayer.MetierCPCarte.No_CP_Carte;
-                if (ContexteMetier.SqlList<long>("UPDATE cp_carte SET vendue = true, valeur = {1}, no_membre = COALESCE(no_membre, {2}), t_lastmodif = now() WHERE no_cp_carte = {0} AND NOT COALESCE(vendue, false) RETURNING no_cp_carte",
-                        no, d.PVT, MetierCarteClient?.No_Membre).Count == 0)
+                if (ContexteMetier.SqlList<long>("UPDATE cp_carte SET vendue = true, valeur = {1}, t_lastmodif = now() WHERE no_cp_carte = {0} AND NOT COALESCE(vendue, false) RETURNING no_cp_carte",
+                        no, d.PVT).Count == 0)
                     throw new InvalidOperationException(LoadPack.Translate("La carte pré-payée est déjà vendue"));
                 d.DonneeCartePrePayer.ModReg.Rg = d.PVT;
             }
@@ -512,13 +512,14 @@ namespace piu_Ventes
         }
 
         /// <summary>
-        /// The parked debit (ligvte.enattente, the debits counted in ent_vte) whose number (n_debit)
-        /// is given, the latest when several; null when none.
+        /// The parked debit of a day of today (ligvte.enattente, the debits counted in ent_vte) whose
+        /// number (n_debit) is given, the latest when several; null when none.
         /// </summary>
         public static MetierDebit LoadMetierDebit(ContexteMetier ContexteMetier, string Numero, bool Annulation, bool Modification)
         {
             if (!long.TryParse((Numero ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out long n)) return null;
-            long? no = ContexteMetier.SqlList<long?>("SELECT no_ligvte FROM ligvte WHERE n_debit = {0} AND COALESCE(enattente, false) AND quarantaine = 0 AND COALESCE(annulation, false) = {1} ORDER BY no_ligvte DESC LIMIT 1", n, Annulation).FirstOrDefault();
+            long? no = ContexteMetier.SqlList<long?>("SELECT no_ligvte FROM ligvte WHERE n_debit = {0} AND COALESCE(enattente, false) AND quarantaine = 0 AND COALESCE(annulation, false) = {1} "
+                + "AND no_entvte IN (SELECT no_entvte FROM entvte WHERE date_vte::date = CURRENT_DATE) ORDER BY no_ligvte DESC LIMIT 1", n, Annulation).FirstOrDefault();
             if (no == null) return null;
             var d = LoadFromLigVte(ContexteMetier, no.Value);
             d.Reprise(d.MetierJourneeVente, ContexteMetier);

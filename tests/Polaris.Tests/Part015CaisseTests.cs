@@ -274,25 +274,32 @@ INSERT INTO ts_params (no_ts_params, libelle, no_critmod) VALUES (nextval('polar
 
         // Issue 49, V11 from the screen: an unsold prepaid card of a kind that gives the holder
         // (donnerutilisateur) scanned opens its information dialog; its first and last day, OK'd,
-        // stay on the card, which FT sells.
+        // stay on the card, which FT sells. Issue 55: "Carte attribuée au client" unticked on a
+        // debit with a customer, the card sold has no holder.
         [Fact]
         public void V11_CartePrePayeeDonnerUtilisateur_DialogueEtInfosGardees()
         {
             Demarrer();
-            string u = Guid.NewGuid().ToString("N").Substring(0, 6), ean = Article(u), codeCarte = "9" + new Random().Next(10000000, 99999999);
-            long param = No(), carte = No(), code = No();
+            string u = Guid.NewGuid().ToString("N").Substring(0, 6), ean = Article(u), codeCarte = "9" + new Random().Next(10000000, 99999999), codeClient = "8" + codeCarte.Substring(1);
+            long param = No(), carte = No(), code = No(), membre = No(), carteClient = No(), cc = No();
             TestDb.Exec($@"
 INSERT INTO cp_param (no_cp_param, libelle, donnerutilisateur, no_critmod) SELECT {param}, 'Carte cadeau', true, cc.no_critmod FROM critcode cc JOIN code c USING (no_code) WHERE c.code = '{ean}';
-INSERT INTO code (no_code, code, type) VALUES ({code}, '{codeCarte}', {RepCommon.ConditionCode.CodeCarteInterne});
-INSERT INTO cp_carte (no_cp_carte, no_cp_param, no_code, valeur, vendue, date_depart) VALUES ({carte}, {param}, {code}, 30, false, '2000-01-01');");
+INSERT INTO code (no_code, code, type) VALUES ({code}, '{codeCarte}', {RepCommon.ConditionCode.CodeCarteInterne}), ({cc}, '{codeClient}', {RepCommon.ConditionCode.CodeCarteClient});
+INSERT INTO cp_carte (no_cp_carte, no_cp_param, no_code, valeur, vendue, date_depart) VALUES ({carte}, {param}, {code}, 30, false, '2000-01-01');
+INSERT INTO membre (no_membre, nom, prenom, quarantaine) VALUES ({membre}, 'DURAND', 'Anne', 0);
+INSERT INTO carte (no_carte, no_membre, date_emit, quarantaine) VALUES ({carteClient}, {membre}, '2020-01-01', 0);
+INSERT INTO codecarte (no_codecarte, no_carte, no_code) VALUES (nextval('polaris_no'), {carteClient}, {cc});");
             var messages = new List<string>();
             Caisse(messages, fenetre =>
             {
                 var w = (IVentesNF525)fenetre;
-                Vente(fenetre);
+                var o = Vente(fenetre);
+                Tape(fenetre, w.ControlRecherche, codeClient);
+                Assert.True(Part002Tests.WaitFor(() => ((piu_Ventes.MetierDebit)Part002Tests.Champ(o, "_MetierDebit")).IsMembre(), v => v));
                 Tape(fenetre, w.ControlRecherche, codeCarte);
                 var info = Part002Tests.WaitFor(() => Application.OpenForms.OfType<Ventes.GestionVente.AddInfoCarteNF525>().FirstOrDefault(), f => f != null, 3000);
                 Assert.True(info != null, string.Join(" / ", messages));
+                ((CheckBox)Part002Tests.Champ(info, "vClient")).Checked = false;
                 ((CheckBox)Part002Tests.Champ(info, "vAvecFin")).Checked = true;
                 ((DateTimePicker)Part002Tests.Champ(info, "vFin")).Value = DateTime.Today.AddYears(1);
                 ((Button)info.AcceptButton).PerformClick();
@@ -301,8 +308,30 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, no_code, valeur, vendue, date_de
                     Tape(fenetre, w.ControlRecherche, s);
                 Part002Tests.WaitFor(() => w.ValeurNDebit, n => n == debit + 1);
             });
-            Assert.Equal($"true|30|{DateTime.Today:yyyy-MM-dd}|{DateTime.Today.AddYears(1):yyyy-MM-dd}",
-                TestDb.Scalar($"SELECT vendue::text || '|' || valeur::int || '|' || date_depart::date || '|' || date_validite::date FROM cp_carte WHERE no_cp_carte = {carte}"));
+            Assert.Equal($"true|30|{DateTime.Today:yyyy-MM-dd}|{DateTime.Today.AddYears(1):yyyy-MM-dd}|",
+                TestDb.Scalar($"SELECT vendue::text || '|' || valeur::int || '|' || date_depart::date || '|' || date_validite::date || '|' || COALESCE(no_membre::text, '') FROM cp_carte WHERE no_cp_carte = {carte}"));
+        }
+
+        // Issue 55, V6: a member with two live cards; the code of one read at the till opens "Choix
+        // de la carte client", whose column "Carte" shows each card's code (newest card first).
+        [Fact]
+        public void V6_ChoixDeLaCarteClient_CodesDesCartes()
+        {
+            Demarrer();
+            string c1 = "81" + new Random().Next(10000000, 99999999), c2 = "82" + c1.Substring(2);
+            long membre = No(), k1 = No(), k2 = No(), n1 = No(), n2 = No();
+            TestDb.Exec($@"
+INSERT INTO membre (no_membre, nom, prenom, quarantaine) VALUES ({membre}, 'DURAND', 'Anne', 0);
+INSERT INTO carte (no_carte, no_membre, date_emit, quarantaine) VALUES ({k1}, {membre}, '2020-01-01', 0), ({k2}, {membre}, '2021-01-01', 0);
+INSERT INTO code (no_code, code, type) VALUES ({n1}, '{c1}', {RepCommon.ConditionCode.CodeCarteClient}), ({n2}, '{c2}', {RepCommon.ConditionCode.CodeCarteClient});
+INSERT INTO codecarte (no_codecarte, no_carte, no_code) VALUES (nextval('polaris_no'), {k1}, {n1}), (nextval('polaris_no'), {k2}, {n2});");
+            Caisse(new List<string>(), fenetre =>
+            {
+                Vente(fenetre);
+                Tape(fenetre, ((IVentesNF525)fenetre).ControlRecherche, c1);
+                var choix = Part002Tests.WaitFor(() => Application.OpenForms.OfType<Ventes.GestionVente.AmbiguiteCarteNF525>().FirstOrDefault(), f => f != null, 3000);
+                Assert.Equal(new[] { c2, c1 }, ((ListView)Part002Tests.Champ(choix, "vListe")).Items.Cast<ListViewItem>().Select(i => i.Text));
+            });
         }
 
         /// <summary>
@@ -630,7 +659,8 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
         // Issue 47: a touch key "*#c:N~" recalls the parked debit N (_DebitEnAttenteVendeur: its
         // entries per seller; the one leading seller's debit replaces the current one). An unknown
         // number leaves the current debit and the parked one as they were; debit 1 taken up leaves
-        // the parked debits, then is paid and saved.
+        // the parked debits, then is paid and saved. Issue 55: a debit of the same number parked by
+        // another seller on a past day is neither counted nor recalled (the lines keep their seller).
         [Fact]
         public void V3_ToucheRappelDebitEnAttente_ReprendLeDebit()
         {
@@ -648,6 +678,11 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                     Tape(fenetre, w.ControlRecherche, code);
                 Touche(fenetre, Keys.F9);
                 lig = Convert.ToInt64(TestDb.Scalar($"SELECT no_ligvte FROM ligvte WHERE n_debit = {n1} AND enattente ORDER BY no_ligvte DESC LIMIT 1"));
+                long petit = No(), hier = No(), autre = No();
+                TestDb.Exec($@"INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES ({petit}, 8, 'Petit');
+INSERT INTO entvte (no_entvte, no_magasin, caisse, date_vte) VALUES ({hier}, {RepEnvironment.Current.NoMagasin}, 1, current_date - 1);
+INSERT INTO ligvte (no_ligvte, no_entvte, n_debit, no_caissier, enattente) VALUES ({autre}, {hier}, {n1}, {petit}, true);
+INSERT INTO detvte (no_ligvte, no_vendeur, qt_vte, pvt) SELECT {autre}, {petit}, 1, 30 FROM generate_series(1, 4);");
                 var jour = (piu_Ventes.MetierJourneeVente)Part002Tests.Champ(o, "_MetierJourneeVente");
                 Vente(fenetre);
                 Tape(fenetre, w.ControlRecherche, ean);
@@ -662,7 +697,7 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 Tape(fenetre, w.ControlRecherche, "FT");
                 Part002Tests.WaitFor(() => TestDb.Scalar($"SELECT enattente FROM ligvte WHERE no_ligvte = {lig}"), e => false.Equals(e));
             });
-            Assert.Equal("90|false|0|3", TestDb.Scalar($"SELECT pvtttc::int || '|' || enattente || '|' || quarantaine || '|' || (SELECT count(*) FROM detvte d WHERE d.no_ligvte = l.no_ligvte) FROM ligvte l WHERE no_ligvte = {lig}"));
+            Assert.Equal("90|false|0|3", TestDb.Scalar($"SELECT pvtttc::int || '|' || enattente || '|' || quarantaine || '|' || (SELECT count(*) FROM detvte d WHERE d.no_ligvte = l.no_ligvte AND d.no_vendeur = l.no_caissier) FROM ligvte l WHERE no_ligvte = {lig}"));
         }
     }
 }

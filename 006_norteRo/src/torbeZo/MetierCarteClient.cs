@@ -53,6 +53,7 @@ namespace torbeZo
             {
                 var m = new MetierCarteClient();
                 m.Load(Contexte, new ChampWhere("carte", "carte.no_carte = " + no));
+                m.ChargerInfos(Contexte);
                 return m;
             }).ToList();
         }
