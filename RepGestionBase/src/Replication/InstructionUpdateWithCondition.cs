@@ -29,7 +29,7 @@ namespace RepGestionBase.Replication
             string cle = X.Schema.ClePrimaire(Table);
             if (ForceUpdateMaster)
                 foreach (string t in X.Schema.ClesPrimaires.Keys.Where(t => !string.Equals(t, Table, System.StringComparison.OrdinalIgnoreCase) && X.Schema.ExisteColonne(t, cle) && Fields.All(f => X.Schema.ExisteColonne(t, f.Name))).ToList())
-                    X.MettreAJour(t, Fields, cmd => "(" + cle + " IN (SELECT " + cle + " FROM " + Table + " WHERE " + X.Condition(cmd, Table, Condition, Valeurs) + ") OR " + cle + " IS NULL AND " + X.Condition(cmd, Table, Condition, Valeurs) + ")");
+                    X.MettreAJour(t, Fields, cmd => { string c = X.Condition(cmd, Table, Condition, Valeurs); return "(" + cle + " IN (SELECT " + cle + " FROM " + Table + " WHERE " + c + ") OR " + cle + " IS NULL AND " + c + ")"; });
             X.MettreAJour(Table, Fields, cmd => X.Condition(cmd, Table, Condition, Valeurs));
         }
     }
