@@ -478,10 +478,11 @@ namespace piu_Ventes
             }).ToList();
             foreach (var t in tva) t.TVA = t.PvtTTC - t.PvtHT;
 
+            bool creation = _No_LigVte == 0;
             ContexteMetier.Transaction();
             try
             {
-                if (_No_LigVte == 0)
+                if (creation)
                 {
                     // The legal entity of the receipt's header is the store's latest one.
                     _No_LigVte = ContexteMetier.SqlList<long>("INSERT INTO ligvte (no_ligvte, no_entvte, n_debit, no_caissier, heure, typedebit, annulation, ticket, libelle, modeecole, no_carte, no_rev_entite) "
@@ -555,6 +556,8 @@ namespace piu_Ventes
             catch
             {
                 ContexteMetier.RollBack();
+                // The row inserted by this attempt is rolled back: a retry saves the debit anew.
+                if (creation) _No_LigVte = 0;
                 throw;
             }
             _TVAVtes = tva;

@@ -172,7 +172,8 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, code, valeur, vendue, date_depar
         }
 
         // A card of a kind sold only in another store: the line says so and the end of the sale
-        // is refused; nothing is saved and the card stays unsold.
+        // is refused; nothing is saved and the card stays unsold. Issue 58: the card line taken
+        // off, the retry saves the sale as a first save (its row with its line and payment).
         [Fact]
         public void V5_CartePrePayeeAutreMagasinRefusee()
         {
@@ -183,10 +184,18 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, code, valeur, vendue, date_depar
             {
                 var j = b.Journee(c);
                 var d = j.CreateDebit(c, b.No_Vendeur);
-                Assert.Equal(0, d.AddCPCarte(c, ci).IsCPCarte());
-                d.AddReglement(j.GetReglement(b.Especes));
+                var l = d.AddCPCarte(c, ci);
+                Assert.Equal(0, l.IsCPCarte());
+                var r = d.AddReglement(j.GetReglement(b.Especes));
                 Assert.Throws<InvalidOperationException>(() => d.Sauvegarde(c, true));
                 Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM ligvte WHERE no_entvte = {j.GetEntVteNoEntVte()}")));
+                l.Remove();
+                r.Remove();
+                d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 1, null);
+                d.AddReglement(j.GetReglement(b.Especes));
+                d.Sauvegarde(c, true);
+                Assert.Equal("1|25|25", TestDb.Scalar($"SELECT count(*) || '|' || sum(d.pvt)::int || '|' || (SELECT sum(rg)::int FROM modreg m WHERE m.no_ligvte = l.no_ligvte) "
+                    + $"FROM ligvte l JOIN detvte d USING (no_ligvte) WHERE l.no_entvte = {j.GetEntVteNoEntVte()} GROUP BY l.no_ligvte"));
             }
             Assert.Equal(false, TestDb.Scalar($"SELECT vendue FROM cp_carte WHERE no_cp_carte = {carte}"));
         }
