@@ -113,8 +113,8 @@ namespace piu_Ventes
 
         /// <summary>
         /// Takes a saved debit up on the day given: its lines and payments know their debit, their
-        /// article, VAT rate and kind of payment again. A parked debit can be changed; a finished
-        /// one cannot.
+        /// article, VAT rate and kind of payment again. A parked debit can be changed (its prepaid
+        /// card lines sell their card again); a finished one cannot.
         /// </summary>
         internal void Reprise(MetierJourneeVente Journee, ContexteMetier ContexteMetier)
         {
@@ -146,6 +146,15 @@ namespace piu_Ventes
             foreach (var m in _ModRegs) m.MetierDebit = this;
             _EnAttente = ContexteMetier.SqlList<bool>("SELECT COALESCE(enattente, false) FROM ligvte WHERE no_ligvte = {0}", _No_LigVte).FirstOrDefault();
             _Sauvee = !_EnAttente;
+            if (_EnAttente)
+                foreach (var d in _DetVtes.Where(l => l.No_CritMod != null))
+                {
+                    long? no = ContexteMetier.SqlList<long?>("SELECT cp.no_cp_carte FROM cp_carte AS cp JOIN cp_param AS p ON(p.no_cp_param = cp.no_cp_param) LEFT JOIN code AS co ON(co.no_code = cp.no_code) "
+                        + "WHERE COALESCE(NULLIF(cp.code, ''), co.code, '') = {0} AND p.no_critmod = {1} AND cp.quarantaine = 0 ORDER BY cp.no_cp_carte LIMIT 1", d.Code, d.No_CritMod).FirstOrDefault();
+                    if (no == null) continue;
+                    var carte = MetierCPCarte.LoadFromCPCarte(ContexteMetier, no.Value);
+                    SetCarteLigne(ContexteMetier, d, carte, carte.MetierCPParam.No_CP_Param);
+                }
         }
 
         /// <summary>

@@ -387,16 +387,22 @@ namespace piu_Ventes
             if (critmod == null)
                 throw new InvalidOperationException(LoadPack.Translate("Aucun article pour ce type de carte pré-payée"));
             var carte = MetierCPCarte.LoadFromCPCarte(ContexteMetier, CarteInterne.No_CP_Carte.Value);
-            long magasin = MetierJourneeVente?.GetEntVteNoMagasin() ?? 0;
-            var magasins = ContexteMetier.SqlList<long>("SELECT no_magasin FROM cp_magasin WHERE no_cp_param = {0} AND quarantaine = 0 AND no_magasin IS NOT NULL", CarteInterne.No_CP_Param);
             var d = AddDetail(ContexteMetier, critmod, null, carte.GetCodeCode(), QueVeuxTu.TAction.VENDRE, 1, carte.GetCPCarteValeur());
+            SetCarteLigne(ContexteMetier, d, carte, CarteInterne.No_CP_Param);
+            return d;
+        }
+
+        /// <summary>The line sells the card (of the kind given): its movement, and whether the day's store may sell it.</summary>
+        void SetCarteLigne(ContexteMetier ContexteMetier, DetVte d, MetierCPCarte carte, long No_CP_Param)
+        {
+            long magasin = MetierJourneeVente?.GetEntVteNoMagasin() ?? 0;
+            var magasins = ContexteMetier.SqlList<long>("SELECT no_magasin FROM cp_magasin WHERE no_cp_param = {0} AND quarantaine = 0 AND no_magasin IS NOT NULL", No_CP_Param);
             d.DonneeCartePrePayer = new CDonneeCartePrePayer
             {
                 MetierCPCarte = carte,
                 ModReg = new ModReg { MetierDebit = this, No_CP_Carte = carte.No_CP_Carte, MetierCPCarte = carte, IsCreationCPCarte = true, LibelleCourtReg = d.Libelle },
                 Autorisee = magasins.Count == 0 || magasins.Contains(magasin) ? 1 : 0,
             };
-            return d;
         }
 
         /// <summary>

@@ -200,6 +200,30 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, code, valeur, vendue, date_depar
             Assert.Equal(false, TestDb.Scalar($"SELECT vendue FROM cp_carte WHERE no_cp_carte = {carte}"));
         }
 
+        // Issue 61: a parked debit with a card, recalled by its number, sells the card when it
+        // ends; a card of a kind sold only in another store is refused.
+        [Fact]
+        public void V5_CartePrePayeeDebitEnAttenteRappele()
+        {
+            var b = new Boutique();
+            foreach (long? magasin in new long?[] { b.No_Magasin, new Boutique().No_Magasin })
+            {
+                long carte = CarteNonVendue(b, magasin, out var ci);
+                using (var c = Contexte())
+                {
+                    var j = b.Journee(c);
+                    var d = j.CreateDebit(c, b.No_Vendeur);
+                    d.AddCPCarte(c, ci);
+                    d.Sauvegarde(c, false);
+                    var r = MetierDebit.LoadMetierDebit(c, d.GetLigVteNDebit().ToString(), false, false);
+                    r.AddReglement(j.GetReglement(b.Especes));
+                    if (magasin == b.No_Magasin) r.Sauvegarde(c, true);
+                    else Assert.Throws<InvalidOperationException>(() => r.Sauvegarde(c, true));
+                }
+                Assert.Equal(magasin == b.No_Magasin ? "true|40" : "false|40", TestDb.Scalar($"SELECT vendue::text || '|' || valeur::int FROM cp_carte WHERE no_cp_carte = {carte}"));
+            }
+        }
+
         // The debit typed by its number is taken up; a ticket copied becomes a new debit of the
         // day, numbered after the last, with the same lines; a receipt printed again at the
         // customer's request is counted.
