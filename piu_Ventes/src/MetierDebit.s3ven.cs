@@ -146,15 +146,15 @@ namespace piu_Ventes
             foreach (var m in _ModRegs) m.MetierDebit = this;
             _EnAttente = ContexteMetier.SqlList<bool>("SELECT COALESCE(enattente, false) FROM ligvte WHERE no_ligvte = {0}", _No_LigVte).FirstOrDefault();
             _Sauvee = !_EnAttente;
-            if (_EnAttente)
-                foreach (var d in _DetVtes.Where(l => l.No_CritMod != null))
-                {
-                    long? no = ContexteMetier.SqlList<long?>("SELECT cp.no_cp_carte FROM cp_carte AS cp JOIN cp_param AS p ON(p.no_cp_param = cp.no_cp_param) LEFT JOIN code AS co ON(co.no_code = cp.no_code) "
-                        + "WHERE COALESCE(NULLIF(cp.code, ''), co.code, '') = {0} AND p.no_critmod = {1} AND cp.quarantaine = 0 ORDER BY cp.no_cp_carte LIMIT 1", d.Code, d.No_CritMod).FirstOrDefault();
-                    if (no == null) continue;
-                    var carte = MetierCPCarte.LoadFromCPCarte(ContexteMetier, no.Value);
-                    SetCarteLigne(ContexteMetier, d, carte, carte.MetierCPParam.No_CP_Param);
-                }
+            if (!_EnAttente) return;
+            foreach (var c in ContexteMetier.SqlMap<long, long>("SELECT d.no_detvte, MIN(cp.no_cp_carte) FROM detvte AS d JOIN cp_param AS p ON(p.no_critmod = d.no_critmod) "
+                + "JOIN cp_carte AS cp ON(cp.no_cp_param = p.no_cp_param AND cp.quarantaine = 0) LEFT JOIN code AS co ON(co.no_code = cp.no_code) "
+                + "WHERE d.no_ligvte = {0} AND COALESCE(NULLIF(cp.code, ''), co.code, '') = d.code GROUP BY d.no_detvte", _No_LigVte))
+            {
+                if (!lignes.TryGetValue(c.Key, out DetVte d)) continue;
+                var carte = MetierCPCarte.LoadFromCPCarte(ContexteMetier, c.Value);
+                SetCarteLigne(ContexteMetier, d, carte, carte.MetierCPParam.No_CP_Param);
+            }
         }
 
         /// <summary>
