@@ -120,7 +120,8 @@ namespace piu_Ventes
         {
             MetierJourneeVente = Journee;
             var lignes = _DetVtes.ToDictionary(d => d.No_DetVte);
-            ContexteMetier.SQLReader("SELECT no_detvte, no_critmod, COALESCE(taxe1, 0), COALESCE(defectueux, false) FROM detvte WHERE no_ligvte = {0}", data =>
+            var vendeurs = new Dictionary<DetVte, long>();
+            ContexteMetier.SQLReader("SELECT no_detvte, no_critmod, COALESCE(taxe1, 0), COALESCE(defectueux, false), COALESCE(no_vendeur, 0) FROM detvte WHERE no_ligvte = {0}", data =>
             {
                 var r = data.DataReader;
                 while (r.Read())
@@ -129,6 +130,7 @@ namespace piu_Ventes
                     d.No_CritMod = r.IsDBNull(1) ? (long?)null : Convert.ToInt64(r.GetValue(1));
                     d.TauxTva = r.GetDecimal(2);
                     d.Defectueux = Convert.ToBoolean(r.GetValue(3));
+                    vendeurs[d] = Convert.ToInt64(r.GetValue(4));
                 }
             }, _No_LigVte);
             var regs = _ModRegs.ToDictionary(m => m.No_ModReg);
@@ -147,6 +149,14 @@ namespace piu_Ventes
             _EnAttente = ContexteMetier.SqlList<bool>("SELECT COALESCE(enattente, false) FROM ligvte WHERE no_ligvte = {0}", _No_LigVte).FirstOrDefault();
             _Sauvee = !_EnAttente;
             if (!_EnAttente) return;
+            // A parked line gets back its own seller and its discount: a percentage when it was
+            // parked as a sale discount (the row holds only the amount off), else a fixed discount.
+            foreach (var v in vendeurs.Where(v => v.Value != 0 && v.Value != _Caissier.No_Vendeur)) v.Key.Vendeur = LireVendeur(ContexteMetier, v.Value);
+            foreach (var d in _DetVtes.Where(l => l.RemiseArtTTC != 0 && l.PV * l.QT_Vte != 0))
+            {
+                if (d.Statut == StatutVte.Solde) d.SetSolde(Math.Round(d.RemiseArtTTC * 100m / (d.PV * d.QT_Vte), 2));
+                else d.PVRemise = d.RemiseArtTTC;
+            }
             foreach (var c in ContexteMetier.SqlMap<long, long>("SELECT d.no_detvte, MIN(cp.no_cp_carte) FROM detvte AS d JOIN cp_param AS p ON(p.no_critmod = d.no_critmod) "
                 + "JOIN cp_carte AS cp ON(cp.no_cp_param = p.no_cp_param AND cp.quarantaine = 0) LEFT JOIN code AS co ON(co.no_code = cp.no_code) "
                 + "WHERE d.no_ligvte = {0} AND COALESCE(NULLIF(cp.code, ''), co.code, '') = d.code GROUP BY d.no_detvte", _No_LigVte))

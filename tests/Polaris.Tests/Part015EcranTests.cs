@@ -224,6 +224,34 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, code, valeur, vendue, date_depar
             }
         }
 
+        // A parked debit read back from the base keeps its lines' percentage and fixed discount
+        // (a change of quantity prices them again with them) and a line's own seller.
+        [Fact]
+        public void V5_DebitEnAttenteRappele_RemisesEtVendeur()
+        {
+            var b = new Boutique();
+            long petit = No(), no;
+            TestDb.Exec($"INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES ({petit}, 9, 'Petit')");
+            using (var c = Contexte())
+            {
+                var j = b.Journee(c);
+                var d = j.CreateDebit(c, b.No_Vendeur);
+                d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 1, null).SetSolde(10m);
+                d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 1, null).PVRemise = 5m;
+                d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 1, null).SetVendeur(c, petit);
+                d.Sauvegarde(c, false);
+                var r = MetierDebit.LoadMetierDebit(c, d.GetLigVteNDebit().ToString(), false, false);
+                var l = r.GetDetVtes();
+                l[0].QT_Vte = 2;
+                l[1].QT_Vte = 2;
+                Assert.Equal("45|45", l[0].PVT.ToString("0") + "|" + l[1].PVT.ToString("0"));
+                r.AddReglement(j.GetReglement(b.Especes));
+                r.Sauvegarde(c, true);
+                no = r.GetLigVteNoLigVte().Value;
+            }
+            Assert.Equal(petit.ToString(), TestDb.Scalar($"SELECT no_vendeur::text FROM detvte WHERE no_ligvte = {no} ORDER BY no_detvte DESC LIMIT 1"));
+        }
+
         // The debit typed by its number is taken up; a ticket copied becomes a new debit of the
         // day, numbered after the last, with the same lines; a receipt printed again at the
         // customer's request is counted.
