@@ -121,7 +121,8 @@ namespace piu_Ventes
             MetierJourneeVente = Journee;
             var lignes = _DetVtes.ToDictionary(d => d.No_DetVte);
             var vendeurs = new Dictionary<DetVte, long>();
-            ContexteMetier.SQLReader("SELECT no_detvte, no_critmod, COALESCE(taxe1, 0), COALESCE(defectueux, false), COALESCE(no_vendeur, 0) FROM detvte WHERE no_ligvte = {0}", data =>
+            var p100s = new Dictionary<DetVte, decimal>();
+            ContexteMetier.SQLReader("SELECT no_detvte, no_critmod, COALESCE(taxe1, 0), COALESCE(defectueux, false), COALESCE(no_vendeur, 0), COALESCE(p100solde, 0) FROM detvte WHERE no_ligvte = {0}", data =>
             {
                 var r = data.DataReader;
                 while (r.Read())
@@ -131,6 +132,7 @@ namespace piu_Ventes
                     d.TauxTva = r.GetDecimal(2);
                     d.Defectueux = Convert.ToBoolean(r.GetValue(3));
                     vendeurs[d] = Convert.ToInt64(r.GetValue(4));
+                    p100s[d] = Convert.ToDecimal(r.GetValue(5));
                 }
             }, _No_LigVte);
             var regs = _ModRegs.ToDictionary(m => m.No_ModReg);
@@ -149,13 +151,14 @@ namespace piu_Ventes
             _EnAttente = ContexteMetier.SqlList<bool>("SELECT COALESCE(enattente, false) FROM ligvte WHERE no_ligvte = {0}", _No_LigVte).FirstOrDefault();
             _Sauvee = !_EnAttente;
             if (!_EnAttente) return;
-            // A parked line gets back its own seller and its discount: a percentage when it was
-            // parked as a sale discount (the row holds only the amount off), else a fixed discount.
-            foreach (var v in vendeurs.Where(v => v.Value != 0 && v.Value != _Caissier.No_Vendeur)) v.Key.Vendeur = LireVendeur(ContexteMetier, v.Value);
-            foreach (var d in _DetVtes.Where(l => l.RemiseArtTTC != 0 && l.PV * l.QT_Vte != 0))
+            // A parked line gets back the seller of its row and its discount: the sale percentage
+            // it was parked with, and the rest of the amount off as its fixed discount.
+            foreach (var v in vendeurs.Where(v => v.Value != 0)) v.Key.Vendeur = LireVendeur(ContexteMetier, v.Value);
+            foreach (var d in _DetVtes.Where(l => l.RemiseArtTTC != 0))
             {
-                if (d.Statut == StatutVte.Solde) d.SetSolde(Math.Round(d.RemiseArtTTC * 100m / (d.PV * d.QT_Vte), 2));
-                else d.PVRemise = d.RemiseArtTTC;
+                decimal remise = d.RemiseArtTTC;
+                if (p100s.TryGetValue(d, out decimal p100) && p100 != 0) d.SetSolde(p100);
+                d.PVRemise = remise - (d.PV * d.QT_Vte - d.PVSD);
             }
             foreach (var c in ContexteMetier.SqlMap<long, long>("SELECT d.no_detvte, MIN(cp.no_cp_carte) FROM detvte AS d JOIN cp_param AS p ON(p.no_critmod = d.no_critmod) "
                 + "JOIN cp_carte AS cp ON(cp.no_cp_param = p.no_cp_param AND cp.quarantaine = 0) LEFT JOIN code AS co ON(co.no_code = cp.no_code) "
@@ -524,10 +527,10 @@ namespace piu_Ventes
                 foreach (var d in _DetVtes)
                 {
                     d.No_DetVte = ContexteMetier.SqlList<long>("INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, code, qt_vte, pv, pvt, pvtttc, pvtht, pvuttc, taxe1, tva, code_tva, "
-                        + "no_sous_famille, statut, defectueux, garantielegale, garantiedure, date_vte, no_vendeur, remiseartttc, remiseartht) "
-                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {5}, {6}, {4}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}, {17}, {18}) RETURNING no_detvte",
+                        + "no_sous_famille, statut, defectueux, garantielegale, garantiedure, date_vte, no_vendeur, remiseartttc, remiseartht, p100solde) "
+                        + "VALUES (nextval('polaris_no'), {0}, {1}, {2}, {3}, {4}, {5}, {5}, {6}, {4}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}, {17}, {18}, {19}) RETURNING no_detvte",
                         _No_LigVte, d.No_CritMod, d.Code, d.QT_Vte, d.PV, d.PVT, d.PVTHT, d.TauxTva, d.PVT - d.PVTHT, d.CodeTva,
-                        d._No_Sous_Famille == 0 ? (object)null : d._No_Sous_Famille, (int)d.Statut, d.Defectueux, d.GarantieLegale, d.GarantieDure, jour, (d.Vendeur ?? _Caissier).No_Vendeur == 0 ? (object)null : (d.Vendeur ?? _Caissier).No_Vendeur, d.RemiseArtTTC, d.RemiseArtHT).Single();
+                        d._No_Sous_Famille == 0 ? (object)null : d._No_Sous_Famille, (int)d.Statut, d.Defectueux, d.GarantieLegale, d.GarantieDure, jour, (d.Vendeur ?? _Caissier).No_Vendeur == 0 ? (object)null : (d.Vendeur ?? _Caissier).No_Vendeur, d.RemiseArtTTC, d.RemiseArtHT, d.P100Solde).Single();
                 }
                 var montants = _ModRegs.ToDictionary(m => m, m => m.Rg);
                 decimal rendu = GetRenduMonnaies();

@@ -224,8 +224,9 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, code, valeur, vendue, date_depar
             }
         }
 
-        // A parked debit read back from the base keeps its lines' percentage and fixed discount
-        // (a change of quantity prices them again with them) and a line's own seller.
+        // A parked debit read back from the base keeps its lines' totals, percentage and fixed
+        // discount (a change of quantity prices them as on a fresh line) and each line's seller,
+        // whoever the debit's seller becomes.
         [Fact]
         public void V5_DebitEnAttenteRappele_RemisesEtVendeur()
         {
@@ -236,20 +237,27 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, code, valeur, vendue, date_depar
             {
                 var j = b.Journee(c);
                 var d = j.CreateDebit(c, b.No_Vendeur);
-                d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 1, null).SetSolde(10m);
-                d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 1, null).PVRemise = 5m;
+                var a = d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 1, null);
+                a.SetSolde(10m);
+                a.PVRemise = 5m;
+                var e = d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 3, 49.90m);
+                e.SetSolde(10m);
+                e.PVRemise = 3m;
+                e.SetVendeur(c, petit);
                 d.AddDetail(c, b.Ean, QueVeuxTu.TAction.Article, 1, null).SetVendeur(c, petit);
                 d.Sauvegarde(c, false);
                 var r = MetierDebit.LoadMetierDebit(c, d.GetLigVteNDebit().ToString(), false, false);
+                r.SetVendeur(c, petit);
                 var l = r.GetDetVtes();
+                Assert.Equal(new[] { 17.50m, 131.73m, 174.23m }, new[] { l[0].PVT, l[1].PVT, r.GetTotalDetail() });
                 l[0].QT_Vte = 2;
                 l[1].QT_Vte = 2;
-                Assert.Equal("45|45", l[0].PVT.ToString("0") + "|" + l[1].PVT.ToString("0"));
+                Assert.Equal(new[] { 40m, 86.82m }, new[] { l[0].PVT, l[1].PVT });
                 r.AddReglement(j.GetReglement(b.Especes));
                 r.Sauvegarde(c, true);
                 no = r.GetLigVteNoLigVte().Value;
             }
-            Assert.Equal(petit.ToString(), TestDb.Scalar($"SELECT no_vendeur::text FROM detvte WHERE no_ligvte = {no} ORDER BY no_detvte DESC LIMIT 1"));
+            Assert.Equal($"{b.No_Vendeur}|{petit}|{petit}", TestDb.Scalar($"SELECT string_agg(no_vendeur::text, '|' ORDER BY no_detvte) FROM detvte WHERE no_ligvte = {no}"));
         }
 
         // The debit typed by its number is taken up; a ticket copied becomes a new debit of the
