@@ -54,14 +54,21 @@ namespace Polaris
         private void buttonElevate_Click(object sender, EventArgs e)
         {
             // The "runas" verb needs UseShellExecute to raise the UAC prompt. " multiopen" is
-            // always appended after _Arg. If the prompt is refused, Process.Start throws and
-            // DialogResult is not set.
-            Process.Start(new ProcessStartInfo(Application.ExecutablePath, _Arg + " multiopen")
+            // always appended after _Arg. If the prompt is refused, Process.Start throws and the
+            // dialog stays open.
+            try
             {
-                ErrorDialogParentHandle = this.Handle,
-                UseShellExecute = true,
-                Verb = "runas"
-            });
+                Process.Start(new ProcessStartInfo(Application.ExecutablePath, _Arg + " multiopen")
+                {
+                    ErrorDialogParentHandle = this.Handle,
+                    UseShellExecute = true,
+                    Verb = "runas"
+                });
+            }
+            catch (Win32Exception)
+            {
+                return;
+            }
             // Assigning DialogResult closes the dialog when it is shown modally.
             DialogResult = DialogResult.OK;
         }
