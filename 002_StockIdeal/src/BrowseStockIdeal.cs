@@ -552,7 +552,7 @@ namespace StockIdeal
 
         private void getGrilleQuantitative_TraitmentComplete(DesignProgress.Traitment Source, Exception Error, ref bool ExceptionHandled)
         {
-            if (Error == null)
+            if (Error == null && browseQte.SelectValide())
             {
                 var dicBase = (Dictionary<int, int>)Source.ContextReturnData;
                 // The grid is applied to the row selected in the list when the read completes.
