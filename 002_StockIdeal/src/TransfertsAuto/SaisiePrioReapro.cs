@@ -135,6 +135,8 @@ namespace StockIdeal.TransfertsAuto
 			//
 			if (instructions.Count > 0) {
 				RepClient.RepMessage tmpMessage = SGBDM.SendToReplicateur(Source, instructions);
+				if ((int)tmpMessage.AnswerCode != 250)
+					throw new RepGestionBase.RepException(tmpMessage);
 			}
 		}
 
