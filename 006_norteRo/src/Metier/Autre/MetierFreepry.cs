@@ -371,7 +371,7 @@ namespace norteRo.Metier.Autre
             if( NoMembre == null  ) list.Add(1);
             if( Code == null || Code == ""  ) list.Add(4);
             // An empty e-mail is allowed; only a non-empty invalid one is an error.
-            if( Email != "" && !Email.IsMail() ) list.Add(5);
+            if( Email != null && Email != "" && !Email.IsMail() ) list.Add(5);
 
             // si la classification n'est pas null et elle n'est pas sur le client de Polaris on l'ajout dans le bug list
             if( CodeClassification != null && CodeClassification != "" )
