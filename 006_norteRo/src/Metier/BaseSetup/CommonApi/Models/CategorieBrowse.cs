@@ -227,7 +227,7 @@ namespace norteRo.Metier.BaseSetup.CommonApi.Models
                     }
                     else if (o is decimal || o is float || o is double)
                     {
-                        tags.Add(string.Format(CultureInfo.InvariantCulture, "{0:F}", o));
+                        tags.Add(string.Format(CultureInfo.InvariantCulture, o is decimal ? "{0}" : "{0:R}", o));
 
                     }
                     else if (o is DateTime)
