@@ -65,6 +65,14 @@ namespace Polaris.Tests
             Assert.Equal(avant, Convert.ToInt64(TestDb.Scalar("SELECT count(*) FROM collection")));
         }
 
+        // N15 rule: a category label built from a date text (as the model import builds it): the
+        // start entry is day, month, years back, years on, then the suffix.
+        [Fact]
+        public void N15_Categorie_LibelleAutomatique()
+        {
+            Assert.Equal("2024hiver", MetierCategorie.AutoLibelle(null, "280210HIVER", "Hiver 2024", @"Hiver (?<annee>[0-9]{4})"));
+        }
+
         // N15: a company saved with its legal fields gets a legal revision (rev_entite) carrying
         // its name, and points at it.
         [Fact]

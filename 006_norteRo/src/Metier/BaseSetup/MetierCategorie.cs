@@ -290,9 +290,9 @@ namespace norteRo.Metier.BaseSetup
                             annee = Convert.ToInt32(data["annee"].Value);
                     }
 
-                    // The datedebut entry is read by position: characters 1-2 are the day, 2-3 the
+                    // The datedebut entry is read by position: characters 0-1 are the day, 2-3 the
                     // month, 4 the years to subtract and 5 the years to add.
-                    DateTime dt = new DateTime(annee - Convert.ToInt32(SplitDebut[cpt].Substring(4, 1)), Convert.ToInt32(SplitDebut[cpt].Substring(2, 2)), Convert.ToInt32(SplitDebut[cpt].Substring(1, 2)));
+                    DateTime dt = new DateTime(annee - Convert.ToInt32(SplitDebut[cpt].Substring(4, 1)), Convert.ToInt32(SplitDebut[cpt].Substring(2, 2)), Convert.ToInt32(SplitDebut[cpt].Substring(0, 2)));
 
 
                     // From character 6 the rest is a lower-cased suffix; with year 2023, an offset
