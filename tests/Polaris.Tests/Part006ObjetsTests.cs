@@ -353,6 +353,22 @@ namespace Polaris.Tests
             }
         }
 
+        // N15: changing the size grid empties the parcel grid; a size added again afterwards is a
+        // new row with its new piece count.
+        [Fact]
+        public void N15_GrilleDeColis_ChangementDeGrillePuisTailleAjoutee()
+        {
+            string nom = "colis " + Unique();
+            var colis = new MetierColis();
+            colis.SetColisGrilleLibelle(nom);
+            colis.AddColisTaille(2, 1, "S", "Small");
+            colis.SetColisNoGrille(16384);
+            colis.AddColisTaille(4, 1, "S", "Small");
+            using (var ctx = Contexte())
+                colis.Sauvegarde(ctx);
+            Assert.Equal("4", Convert.ToString(TestDb.Scalar($"SELECT string_agg(t.piece::text, ',') FROM colistaille t JOIN colisgrille g USING (no_colisgrille) WHERE g.libelle = '{nom}'")));
+        }
+
         // N20: a Freepry item is saved with its selling customer found from its e-mail and its
         // category from its code, both looked up just before the check; the barcode is kept
         // without its leading zeros.

@@ -91,12 +91,19 @@ namespace norteRo.Metier.BaseSetup
         }
 
         /// <summary>
-        /// The magic number is not used; the "piece" value is read from the colistaille collection
-        /// as a whole, not from one row.
+        /// The "piece" value is read from the colistaille row whose magic number matches; throws
+        /// KeyNotFoundException when no row matches.
         /// </summary>
         public Int32 GetColisTaillePiece(Replication.MagicNumber MagicDispoTaille)
         {
-            return (Int32)((TClassTable)_ColisGrille.GetTables("colistaille"))["piece"];
+            foreach (TClassTable colisTaille in (TClassTable)_ColisGrille.GetTables("colistaille"))
+            {
+                if (Equals(colisTaille.MagicNumber, MagicDispoTaille))
+                {
+                    return (Int32)colisTaille["piece"];
+                }
+            }
+            throw new KeyNotFoundException();
         }
         /// <summary>
         /// Throws KeyNotFoundException when no size row has this key; the key is built the same way
@@ -136,9 +143,9 @@ namespace norteRo.Metier.BaseSetup
             if (threadNoGrille != thisGrille)
             {
                 _ColisGrille["no_grille_taille"] = no_grille_taille;
-                // _DicTaille is not cleared here, so it can still hold entries for the removed
-                // rows.
+                // _DicTaille is cleared too, so it holds no entries for the removed rows.
                 _ColisGrille.GetTables("colistaille").RemoveAll();
+                _DicTaille.Clear();
             }
 
         }
