@@ -333,7 +333,7 @@ namespace norteRo.Metier.BaseSetup
 
         public GDefectueux GetFournisseurGDefectueux()
         {
-            return (GDefectueux)_Fournisseur["gdefectueux"];
+            return (GDefectueux)(_Fournisseur["gdefectueux"] ?? 0);
         }
 
         public bool GetFournisseurProtected()
