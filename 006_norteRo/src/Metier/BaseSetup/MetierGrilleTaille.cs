@@ -68,9 +68,9 @@ namespace norteRo.Metier.BaseSetup
                 "§s-m\r\n" +
                 "§sm\r\n" +
                 "§m\r\n" +
-                "$ml\r\n" +
-                "$m-l\r\n" +
-                "$m/l\r\n" +
+                "§ml\r\n" +
+                "§m-l\r\n" +
+                "§m/l\r\n" +
                 "§l\r\n" +
                 "§lxl\r\n" +
                 "§l-xl\r\n" +
@@ -104,6 +104,8 @@ namespace norteRo.Metier.BaseSetup
                 "§7xl";
 
         protected bool _Importation;
+
+        private readonly HashSet<TClassTable> _SupprimeParControle = new HashSet<TClassTable>();
 
         public const int minTaille = 5;
 
@@ -759,13 +761,16 @@ namespace norteRo.Metier.BaseSetup
         public override List<int> ListCheckData(ContexteMetier ContexteMetier)
         {
             // Sizes with an empty or null label are deleted before counting, and non-empty ones
-            // are restored. The count of displayed sizes therefore reflects only sizes with
-            // labels.
+            // deleted by an earlier check are restored. The count of displayed sizes therefore
+            // reflects only sizes with labels.
             List<int> Res = new List<int>();
             foreach (TClassTable L in _GrilleTaille.GetTables("libtaille"))
                 if ((string)L["libelle"] == "" || (string)L["libelle"] == null)
+                {
                     L.Delete();
-                else
+                    _SupprimeParControle.Add(L);
+                }
+                else if (_SupprimeParControle.Remove(L))
                     L.Restore();
 
 
@@ -958,8 +963,9 @@ namespace norteRo.Metier.BaseSetup
                 ContexteMetier.Logs.Debug("- 1000 il y a aucune correspondance");
                 return -1000;
             }
-            // Rejects when the grid cannot take the unknown labels within NombreMaxTaille.
-            if (libTailles.Count + unknwon > LimiteDeTaille)
+            // Unless the caller skips this check, rejects when the grid cannot take the unknown
+            // labels within NombreMaxTaille.
+            if (!sansControleLimiteDeTaille && libTailles.Count + unknwon > LimiteDeTaille)
             {
                 ContexteMetier.Logs.Debug("- 1000 Grille trop petit");
                 return -1000;
