@@ -752,9 +752,9 @@ namespace norteRo.Metier.BaseSetup
 
             if (Trouve == false)
             {
-                // A null sequence passes this test, so when no row exists yet a row is added with
-                // a null sequence; only zero is skipped here.
-                if (No_SequencePhoto != 0)
+                // A null or zero sequence is skipped here, so no row is added when none exists
+                // yet.
+                if (No_SequencePhoto != null && No_SequencePhoto != 0)
                 {
                     TClassTable TClass = Tables.AddNewClassTable();
                     TClass["type"] = (int)LogoMagasin;
