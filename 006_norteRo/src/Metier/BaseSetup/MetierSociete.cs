@@ -183,9 +183,9 @@ namespace norteRo.Metier.BaseSetup
 
                 if (this.GetSocietesCodeTVAIntraCommunautaire() == null || this.GetSocietesCodeTVAIntraCommunautaire() == "") { validation.Add(5); }
                 // Adds code 3, not 5: the intra-community VAT number must contain the SIRET/SIREN
-                // as read by GetSocietesSiret (already trimmed), so a mismatch is reported against
+                // as read by GetSocietesSiret, spaces ignored on both sides, so a mismatch is reported against
                 // the identifier. Example: SIREN "123456789" is accepted inside "FR12123456789".
-                if (!(this.GetSocietesCodeTVAIntraCommunautaire() ?? "").Contains(this.GetSocietesSiret() ?? "")) { validation.Add(3); } // la tva intra même si TVA UE doit contenir le siret de la societé
+                if (!(this.GetSocietesCodeTVAIntraCommunautaire() ?? "").Replace(" ", "").Contains((this.GetSocietesSiret() ?? "").Replace(" ", ""))) { validation.Add(3); } // la tva intra même si TVA UE doit contenir le siret de la societé
                 if (this.FormeJuridique == null || this.FormeJuridique == "") { validation.Add(8); }
                 // FormeJuridique must be 2 to 8 letters with no spaces or digits. The setter
                 // stores it lower-cased.
