@@ -3129,7 +3129,7 @@ namespace norteRo.Metier.Client
                     remouveMembres.Add(SqlDataResult.DataReader.GetInt64(0));
                 });
 
-                ContexteMetier.SQLReader(String.Format("SELECT no_bon FROM mailingmembre AS mm WHERE mm.no_mailing = {0} and no_bon is not null AND no_membre IN(1)", GetMailingNoMailing(), RepCommon.StringSQL.GenerationIN(remouveMembres)), delegate(SQLReaderResult SqlDataResult)
+                ContexteMetier.SQLReader(String.Format("SELECT no_bon FROM mailingmembre AS mm WHERE mm.no_mailing = {0} and no_bon is not null AND no_membre IN({1})", GetMailingNoMailing(), RepCommon.StringSQL.GenerationIN(remouveMembres)), delegate(SQLReaderResult SqlDataResult)
                 {
                     remouvebons.Add(SqlDataResult.DataReader.GetInt64(0));
                 });
