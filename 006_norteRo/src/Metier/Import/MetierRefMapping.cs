@@ -29,6 +29,7 @@ namespace norteRo.Metier.Import
         }
 
         public MetierRefMapping(TypeRefMapping typeMapping)
+            : this()
         {
             // Only the type is set here; code, referencer and link are still empty and will fail
             // ListCheckData until filled.
