@@ -516,15 +516,18 @@ namespace Polaris.Tests
             Assert.Equal(2L, Compte($"SELECT count(*) FROM barrecode WHERE no_barreent = {no}"));
         }
 
-        // N29 error path: the API refuses an entry that does not exist.
+        // N29 error path: the API refuses an entry that does not exist, again when the same
+        // terminal asks a second time.
         [Fact]
         public void N29_MiseAJourParLApi_SaisieInconnue()
         {
             var env = Programme();
+            var session = new SessionTerminal();
             using (var api = ContexteApi(env))
             {
-                var e = Assert.ThrowsAny<Exception>(() => norteRo.Metier.Mouvement.Barre.MetierBarre.MajApi(api, new SessionTerminal(), 999999L * 16384));
+                var e = Assert.ThrowsAny<Exception>(() => norteRo.Metier.Mouvement.Barre.MetierBarre.MajApi(api, session, 999999L * 16384));
                 Assert.Contains((999999L * 16384).ToString(), e.Message);
+                Assert.ThrowsAny<Exception>(() => norteRo.Metier.Mouvement.Barre.MetierBarre.MajApi(api, session, 999999L * 16384));
             }
         }
 

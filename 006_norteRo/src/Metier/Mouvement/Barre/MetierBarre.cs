@@ -205,7 +205,7 @@ namespace norteRo.Metier.Mouvement.Barre
 					string x = $@"SELECT distinct m.no_magasin
                             FROM barrecode AS t 
                             LEFT JOIN barreent AS entt USING(no_barreent)
-                            LEFT JOIN code AS c ON ((c.code = t.code AND { RepCommon.ConditionCode.RetourWhereArticle("c")}){(ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel ? " or (c.type = 2 and c.code = substr(t.code, 1, length(btrim(t.code)) - 1))" : "") }{(ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase ? " or  c.type = 2 and c.code = calcodage(t.code))" : "") }) 
+                            LEFT JOIN code AS c ON ((c.code = t.code AND { RepCommon.ConditionCode.RetourWhereArticle("c")}){(ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel ? " or (c.type = 2 and c.code = substr(t.code, 1, length(btrim(t.code)) - 1))" : "") }{(ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase ? " or (c.type = 2 and c.code = calcodage(t.code))" : "") }) 
                             LEFT JOIN critcode AS cc ON (cc.no_code = c.no_code) 
                             LEFT JOIN critmod as cm USING(no_critmod)
                             LEFT JOIN article AS a ON (a.no_critmod = cc.no_critmod and (not cm.pm or a.no_libtaille = cc.no_libtaille))
@@ -501,7 +501,7 @@ namespace norteRo.Metier.Mouvement.Barre
 								long LfmLibelle = 0;
 								if (data.DataReader.GetString(data.DataReader.GetOrdinal("marq_no_marque")) == null)
 								{
-									ulog.Warning(LoadPack.StringFormat("Impossible de définir la marque du code {0} du modèle {1} {2} {3}", data.DataReader.GetString(data.DataReader.GetOrdinal("c_code")).Trim(), data.DataReader.GetString(data.DataReader.GetOrdinal("code_modele")).ToUpper(), FormatString.SansChaineVide(data.DataReader.GetString(data.DataReader.GetOrdinal("niv1")), data.DataReader.GetString(data.DataReader.GetOrdinal("niv2")), data.DataReader.GetString(data.DataReader.GetOrdinal("niv3")), data.DataReader.GetString(data.DataReader.GetOrdinal("niv4"))), data.DataReader.GetString(data.DataReader.GetOrdinal("libt_libelle")).ToUpper()));
+									ulog.Warning(LoadPack.StringFormat("Impossible de définir la marque du code {0} du modèle {1} {2} {3}", data.DataReader.GetString(data.DataReader.GetOrdinal("c_code")).Trim(), data.DataReader.GetString(data.DataReader.GetOrdinal("code_modele")).ToUpper(), FormatString.SansChaineVide(data.DataReader.GetString(data.DataReader.GetOrdinal("niv1")), data.DataReader.GetString(data.DataReader.GetOrdinal("niv2")), data.DataReader.GetString(data.DataReader.GetOrdinal("niv3")), data.DataReader.GetString(data.DataReader.GetOrdinal("niv4"))), data.DataReader.GetString(data.DataReader.GetOrdinal("taille")).ToUpper()));
 									return;
 								}
 								int ordfou = data.DataReader.GetOrdinal("lfm_no_fournisseur");
@@ -1541,6 +1541,7 @@ namespace norteRo.Metier.Mouvement.Barre
                     }
                     if (System.Threading.Monitor.TryEnter(o))
                     {
+                        System.Threading.Monitor.Exit(o);
                         dellis.Add(0);                        
                     }
                 }
@@ -1637,6 +1638,7 @@ namespace norteRo.Metier.Mouvement.Barre
                     }
                     if (System.Threading.Monitor.TryEnter(o))
                     {
+                        System.Threading.Monitor.Exit(o);
                         dellis.Add(0);
                     }
                 }
@@ -2219,12 +2221,14 @@ WHERE be.no_barreent = '{NoBarreEnt}' and (ic.qte <> ic.qtemaj or {annuler})  ";
 		    // A record that is still in creation means no row exists for this number.
 		    if (mb == null || mb.IsCreation())
 		    {
+			    session.SetData<object>(sessionID, null);
 			    throw new Exception($"Impossible de charger la saisie, le numéro {NoBarreEnt} n'existe pas");
 		    }
 		    // Batches that already have posted lines are refused. isCloture always returns false
 		    // for inventories, so inventories can be updated again.
 		    if (mb.isCloture)
 		    {
+			    session.SetData<object>(sessionID, null);
 			    throw new Exception($"Impossible de modifier la saisie, la saisie {NoBarreEnt} est cloturée");
 		    }
 		    return mb.Maj(ctx, session, sessionID, options, endCloture);
