@@ -804,10 +804,10 @@ namespace norteRo.Metier.Mouvement
                     TClassTable ArticleToDelete = null;
                     foreach (TClassTable article in Articles)
                     {
-                        // The == here compares boxed objects, not their numeric values.
-                        if (article["no_libtaille"] == Article["no_libtaille"] &&
-                            article["no_magasin"] == Article["no_magasin"] &&
-                            article["no_critmod"] == Article["no_critmod"])
+                        // The values are compared with object.Equals, so boxed numbers match by value.
+                        if (object.Equals(article["no_libtaille"], Article["no_libtaille"]) &&
+                            object.Equals(article["no_magasin"], Article["no_magasin"]) &&
+                            object.Equals(article["no_critmod"], Article["no_critmod"]))
                         {
                             // An article whose size already has a barcode entry is kept, and so is
                             // a matching article that is a primary key.
