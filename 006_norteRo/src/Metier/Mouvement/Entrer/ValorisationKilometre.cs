@@ -219,6 +219,7 @@ namespace norteRo.Metier.Mouvement.Entrer
                     }
                 }
             }
+            Exception erreur = null;
             foreach (MetierValorisation m in mv.Values)
             {
                 try
@@ -227,9 +228,12 @@ namespace norteRo.Metier.Mouvement.Entrer
                 }
                 catch (Exception e)
                 {
-                    ContexteMetier.Logs.Debug(e.ToString());
+                    ContexteMetier.Logs.Error(e);
+                    if (erreur == null) erreur = e;
                 }
             }
+            if (erreur != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(erreur).Throw();
         }
         public void AddBon(string no)
         {
