@@ -591,6 +591,8 @@ namespace Polaris.Tests
             var s = new Stock();
             string gtin = Central(s);
             var central = new norteRo.Metier.Mouvement.MetierEntrer.RefStocks { RefDateExecute = DateTime.Now };
+            // A stock of a store code unknown here is skipped, the other one is still booked.
+            central.InfStocks.Add(new norteRo.Metier.Mouvement.MetierEntrer.RefStocks.InfStock { Code = gtin, CodeMagasin = TestDb.CodeMagasinLibre(NouveauNo()), Stock = 3 });
             central.InfStocks.Add(new norteRo.Metier.Mouvement.MetierEntrer.RefStocks.InfStock { Code = gtin, CodeMagasin = s.CodeMag, Stock = 12 });
             using (var ctx = Contexte(env))
                 norteRo.Metier.Mouvement.MetierEntrer.RefStocks.SetStock(ctx, Serveur(s.CodeMag).MetaComportement, central);

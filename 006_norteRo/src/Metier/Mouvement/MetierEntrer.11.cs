@@ -365,7 +365,7 @@ namespace norteRo.Metier.Mouvement
                 // are taken only past the last article seen, later seconds are taken whole. Both
                 // cursors are compared to the second, so two rows in the same second are told
                 // apart by no_article alone. Batches hold at most 10000 rows.
-                ContexteMetier.SQLReader($"SELECT code, code_magasin, a.stock, a.t_lastmodif, a.no_article FROM article as a LEFT JOIN magasin USING(no_magasin) LEFT JOIN critmod USING(no_critmod) LEFT JOIN modele USING(no_modele) LEFT JOIN marque as ma USING(no_marque) LEFT JOIN critcode as cc ON(cc.no_critmod = a.no_critmod and cc.no_libtaille = a.no_libtaille) LEFT JOIN code as c USING(no_code) WHERE c.type = 1 and code_magasin in({StringSQL.GenerationIN(metacomportement.Magasins)}) and COALESCE(ma.tagmeta, '') != '' and ((date_trunc('seconds', a.t_lastmodif) = '{StringSQL.FormatSQLDateTime(dateRef)}' {(no_article == null ? "" : "and a.no_article > " + no_article?.ToString())}) or date_trunc('seconds', a.t_lastmodif) > '{StringSQL.FormatSQLDateTime(dateRef)}')  ORDER BY a.t_lastmodif, a.no_article  LIMIT 10000", data =>
+                ContexteMetier.SQLReader($"SELECT code, code_magasin, a.stock, a.t_lastmodif, a.no_article FROM article as a LEFT JOIN magasin USING(no_magasin) LEFT JOIN critmod USING(no_critmod) LEFT JOIN modele USING(no_modele) LEFT JOIN marque as ma USING(no_marque) LEFT JOIN critcode as cc ON(cc.no_critmod = a.no_critmod and cc.no_libtaille = a.no_libtaille) LEFT JOIN code as c USING(no_code) WHERE c.type = 1 and code_magasin in({StringSQL.GenerationIN(metacomportement.Magasins)}) and COALESCE(ma.tagmeta, '') != '' and ((date_trunc('seconds', a.t_lastmodif) = '{StringSQL.FormatSQLDateTime(dateRef)}' {(no_article == null ? "" : "and a.no_article > " + no_article?.ToString())}) or date_trunc('seconds', a.t_lastmodif) > '{StringSQL.FormatSQLDateTime(dateRef)}')  ORDER BY date_trunc('seconds', a.t_lastmodif), a.no_article  LIMIT 10000", data =>
                 {
                     var si = new InfStock();
                     var ite = 0;
@@ -374,9 +374,10 @@ namespace norteRo.Metier.Mouvement
                     si.Stock = data.DataReader.GetInt32(ite++);
                     si.DateModif = data.DataReader.GetDateTime(ite++);
                     // The cursors advance row by row, so after the batch they point at its last
-                    // row, the highest (t_lastmodif, no_article) read given the ORDER BY.
+                    // row, the highest (second of t_lastmodif, no_article) read given the ORDER BY.
+                    // The date cursor is cut to the second, as the filter compares seconds.
                     no_article = data.DataReader.GetInt64(ite++);
-                    dateRef = si.DateModif.Value;
+                    dateRef = si.DateModif.Value.AddTicks(-(si.DateModif.Value.Ticks % TimeSpan.TicksPerSecond));
                     rs.InfStocks.Add(si);
 
                 });
@@ -436,7 +437,10 @@ namespace norteRo.Metier.Mouvement
                                     // newer and is not overwritten.
                                     tlastmodif = data.DataReader.GetDateTime(ite - 1).AddMinutes(-2);
                                 }
-                                no_magasin = data.DataReader.GetInt64(ite++);
+                                if (!data.DataReader.IsDBNull(ite))
+                                {
+                                    no_magasin = data.DataReader.GetInt64(ite);
+                                }
                             }
                         });
                         if (tlastmodif == null)
