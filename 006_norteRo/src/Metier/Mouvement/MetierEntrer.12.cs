@@ -14,12 +14,11 @@ namespace norteRo.Metier.Mouvement
         public partial class Detail : MetierData
         {
             /// <summary>
-            /// The getter casts straight to Decimal, so a null pv2 throws here instead of returning
-            /// null.
+            /// The getter returns null when pv2 is null.
             /// </summary>
             public System.Nullable<Decimal> PVTTC2
             {
-                get { return (Decimal)_Det["pv2"]; }
+                get { return (System.Nullable<Decimal>)_Det["pv2"]; }
                 set { _Det["pv2"] = value; }
             }
             public System.Nullable<Decimal> PVHT2
@@ -612,14 +611,13 @@ namespace norteRo.Metier.Mouvement
                     critmod = _MetierEntrer._MetierModele.GetCritMod((long)det.Parent["no_critmod"]);
                     det.Parent["metiermodele.critmod"] = critmod;
                 }
-                Detail newDetail = new Detail(det, _MetierEntrer);
-
                 var art = det.GetTable("article");
                 art.Read(ContexteMetier, new ChampWhere("article", string.Format("article.no_article = {0}", No_Article)));
 
                 // The defaults come from the article record first; PCF, PA and PV passed by the
                 // caller are applied afterwards and override them.
                 det["no_libtaille"] = art["no_libtaille"];
+                Detail newDetail = new Detail(det, _MetierEntrer);
                 newDetail.PCF = (Decimal)(art["pa_hc"]);
                 // The purchase price is the last known PA only when both the user setting and the
                 // entry call for gross PA; otherwise it is PCF times the entry's total
