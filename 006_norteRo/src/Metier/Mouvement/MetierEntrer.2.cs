@@ -284,10 +284,13 @@ namespace norteRo.Metier.Mouvement
                             return;
                     }
 
-                    // Vouchers whose status is below Brouillion are not cloned. This return comes
-                    // before any save, Commit or RollBack.
+                    // Vouchers whose status is below Brouillion are not cloned. The transaction is
+                    // rolled back before any save.
                     if (metierentrerClone.GetAllFlagMaj() < RepCommon.OpMaj.Brouillion)
+                    {
+                        ContexteMetier.RollBack();
                         return;
+                    }
 
                     if (CloneType == CloneType.Annule)
                     {
@@ -364,10 +367,11 @@ namespace norteRo.Metier.Mouvement
                     using (ContexteMetier logcontext = ContexteMetier.GetNewConnexion())
                     {
                         string query = "";
-                        // Without a target store, the clone is built per ligmulti group across all
-                        // stores of the multi voucher. With a target store, it is built line by
-                        // line from the single header returned by GetOneNoEntete.
-                        if (no_magasin == null)
+                        // Without a target store, or for a cancellation, the clone is built per
+                        // ligmulti group across all stores of the multi voucher. Otherwise, with a
+                        // target store, it is built line by line from the single header returned
+                        // by GetOneNoEntete.
+                        if (no_magasin == null || CloneType == CloneType.Annule)
                         {
                             // Load
                             query = $@"SELECT distinct l.ligmulti  
