@@ -815,7 +815,7 @@ public partial class MetierEntrer : CMetier, IOptionOArondi
 		{
 			ContexteMetier.SendToReplicateur(item.Value, Constantes.RepPriorities.Normal, Constantes.JobTypes.Replication, new string[1] { item.Key.ToString() });
 		}
-		return false;
+		return true;
 	}
 
 	public static MetierEntrer CreateCommand(ContexteMetier ContexteMetier)
