@@ -160,7 +160,7 @@ namespace norteRo.Metier.Mouvement
 					_Tag = (string)item["tag"];
 					_No_Lien = (long?)item["no_entcdelien"];
 					_TagMeta = (string)item["tagmeta"];
-                    if (((RepMetier.TClassTable)_Entete)["annulation"] == null || !(bool)(((RepMetier.TClassTable)_Entete)["annulation"]))
+                    if (item["annulation"] == null || !(bool)item["annulation"])
                     {
                         DateEnt = true;
                         _DateEnt = (DateTime)item["date_ent"];
@@ -330,10 +330,10 @@ namespace norteRo.Metier.Mouvement
 											// pva, pvht against pvaht, or pa_hc). A transfer also
 											// compares pa. ForceCreatePrix keeps the detail
 											// whatever the result.
-											bool diff = !(det["pv"]).Equals(detart["pva"]) && det["pv"] != null && (decimal)det["pvht"] == 0 || !(det["pvht"]).Equals(detart["pvaht"]) && det["pvht"] != null && (decimal)det["pv"] == 0 || !(det["pa_hc"]).Equals(detart["pa_hc"]) && det["pa_hc"] != null;
+											bool diff = det["pv"] != null && !(det["pv"]).Equals(detart["pva"]) && Convert.ToDecimal(det["pvht"]) == 0 || det["pvht"] != null && !(det["pvht"]).Equals(detart["pvaht"]) && Convert.ToDecimal(det["pv"]) == 0 || det["pa_hc"] != null && !(det["pa_hc"]).Equals(detart["pa_hc"]);
 											if (Transfert)
 											{
-												diff |= !(det["pa"]).Equals(detart["pa"]) && det["pa"] != null;
+												diff |= det["pa"] != null && !(det["pa"]).Equals(detart["pa"]);
 											}
 
 											if (!ForceCreatePrix && (!foundart || !diff))
@@ -760,7 +760,7 @@ namespace norteRo.Metier.Mouvement
 		{
 			foreach (RepMetier.TClassTable item in _Entete)
 			{
-				return item.GetMagicField("no_entmvt");
+				return item.GetMagicField("no_ent" + TypeText);
 			}
 			return null;
 		}
