@@ -27,8 +27,8 @@ namespace norteRo.Metier.Mouvement
             List<InfosFacture> infosList = new List<InfosFacture>();
             StringBuilder sqlTemplate = new StringBuilder();
             sqlTemplate.Append("SELECT f.no_facture, f.no_familleclient, f.no_membre, f.no_societe, f.no_magasin, se.no_pays, me.no_pays, COUNT(mvt.no_mvtmagasin) FROM facture AS f ");
-            sqlTemplate.Append("FULL JOIN societe AS se ON (f.no_societee = se.no_societe) ");
-            sqlTemplate.Append("FULL JOIN magasin AS me ON (me.no_magasin = f.no_magasine) ");
+            sqlTemplate.Append("LEFT JOIN societe AS se ON (f.no_societee = se.no_societe) ");
+            sqlTemplate.Append("LEFT JOIN magasin AS me ON (me.no_magasin = f.no_magasine) ");
             sqlTemplate.Append("FULL JOIN mvtmagasinfacture AS mvt ON (mvt.no_facture = f.no_facture) ");
             sqlTemplate.Append("WHERE f.dateimpression IS NULL ");
 
