@@ -133,7 +133,7 @@ namespace norteRo.Metier.Mouvement
                     , new Field("tva", tva)
                     , new Field("code_tva", code_tva)
                     , new Field("taxe1", taxe1)
-                    , new Field("taxe2", taxe1)
+                    , new Field("taxe2", taxe2)
                     , new Field("dateliv", dateliv.Date)
                     , new Field("code", code)
                     , new Field("ecotaxe", ecotaxe)
@@ -289,7 +289,7 @@ namespace norteRo.Metier.Mouvement
                             // 0. Every rate key must exist in dictvafacture.
                             coeftaxe = tvafactures.Where(t => t.GetTvaNoTaxeande().HasValue).Select(t => dictvafacture[t.GetTvaNoTaxeande().ToString()].GetTableDecimal("taxe1")).DefaultIfEmpty<System.Decimal>(0).Max() / 100;
                         }
-                        decimal pvunettc = Math.Round(pvunet * (1 + coeftaxe));
+                        decimal pvunettc = Math.Round(pvunet * (1 + coeftaxe), 2);
                         pvtht2 = Math.Round(pvunet, 2);
                         pvttc2 = Math.Round(pvunettc, 2);
                         tva2 = Math.Round(pvunettc - pvunet, 2);
@@ -680,7 +680,7 @@ namespace norteRo.Metier.Mouvement
         public string GetFactureAcTvaintra() { return (string)(_Facture["ac_tva_intra"]); }
 
         public string GetFactureVdRaisonSociale() { return (string)(_Facture.GetTable("rev_entite")["raisonsociale"]); }
-        public string GetFactureVdCodeNaf() { return (string)(_Facture.GetTable("rev_entite")[" code_naf"]); }
+        public string GetFactureVdCodeNaf() { return (string)(_Facture.GetTable("rev_entite")["code_naf"]); }
         public string GetFactureVdTvaintra() { return (string)(_Facture.GetTable("rev_entite")["tva_intra"]); }
         public string GetFactureVdSiret() { return (string)(_Facture.GetTable("rev_entite")["siret"]); }
         public string GetFactureVdAddr1() { return (string)(_Facture.GetTable("rev_entite")["adresse1"]); }
