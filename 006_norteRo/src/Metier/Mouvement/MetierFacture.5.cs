@@ -599,10 +599,8 @@ namespace norteRo.Metier.Mouvement
                 return _DicLigVte[No_LigVte];
             }
             {
-                // The row is added before the checks below. If they throw, the new row stays in
-                // the table but is not recorded in _DicLigVte.
-                TClassTable ligvteFacture = Tables.AddNewClassTable();
-                ligvteFacture["no_ligvte"] = No_LigVte;
+                // The row is added only after the checks below pass.
+                long nomagasin = 0;
 
                 string msg = "";
                 // Quarantined detail rows are left out. If no row survives, the sale cannot be
@@ -612,7 +610,7 @@ namespace norteRo.Metier.Mouvement
                 {
                     if (SqlDataResult.DataReader.Read())
                     {
-                        ligvteFacture["no_magasin"] = SqlDataResult.DataReader.GetInt64(0);
+                        nomagasin = SqlDataResult.DataReader.GetInt64(0);
                         if (SqlDataResult.DataReader.GetBoolean(1))
                         {
                             msg = LoadPack.Translate("La ligne LigVte n'existe pas ou n'est pas compatible");
@@ -630,6 +628,9 @@ namespace norteRo.Metier.Mouvement
                     throw new UEG_Exception(16777378, msg);
                 }
 
+                TClassTable ligvteFacture = Tables.AddNewClassTable();
+                ligvteFacture["no_ligvte"] = No_LigVte;
+                ligvteFacture["no_magasin"] = nomagasin;
                 _DicLigVte.Add(No_LigVte, ligvteFacture.MagicNumber);
                 return ligvteFacture.MagicNumber;
             }
