@@ -114,7 +114,7 @@ namespace norteRo.Metier.Mouvement
                 // subquery counts exactly one such live invoice.
                 select.Append("AND (SELECT COUNT(*) FROM facture LEFT JOIN mvtmagasinfacture USING(no_facture) WHERE facture.t_annulation = false  and facture.no_last_facture is null AND mvtmagasinfacture.no_mvtmagasin = m.no_mvtmagasin) = 0 " +
                     //on met quand meme les avoirs uniquement s'il y a plus d'une ligne 
-                    "AND ((soustype & x'FF'::integer) <> x'FF'::integer OR ((soustype & x'FF'::integer) = x'FF'::integer AND (SELECT count(*) FROM mvtmagasinlien AS maglien LEFT JOIN mvtmagasin AS m1  ON (m1.no_mvtmagasin = maglien.no_mvtmagasinvers and m.annulation) LEFT JOIN mvtmagasinfacture ON (mvtmagasinfacture.no_mvtmagasin = m.no_mvtmagasin) LEFT JOIN facture ON(facture.no_facture = mvtmagasinfacture.no_facture) WHERE m.no_mvtmagasin = maglien.no_mvtmagasinref and facture.t_annulation = false) = 1))");
+                    "AND ((soustype & x'FF'::integer) <> x'FF'::integer OR ((soustype & x'FF'::integer) = x'FF'::integer AND (SELECT count(*) FROM mvtmagasinlien AS maglien LEFT JOIN mvtmagasin AS m1  ON (m1.no_mvtmagasin = maglien.no_mvtmagasinvers and m1.annulation) LEFT JOIN mvtmagasinfacture ON (mvtmagasinfacture.no_mvtmagasin = m1.no_mvtmagasin) LEFT JOIN facture ON(facture.no_facture = mvtmagasinfacture.no_facture) WHERE m.no_mvtmagasin = maglien.no_mvtmagasinref and facture.t_annulation = false) = 1))");
             }
             else
             {
