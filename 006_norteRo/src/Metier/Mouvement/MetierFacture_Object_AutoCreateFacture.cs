@@ -146,10 +146,10 @@ namespace norteRo.Metier.Mouvement
             {
                 case IntervaleFacturation.Hebdomadaire:
                     // Weekly: the end is the DoW found by GetPrevDateForDay, and the start is
-                    // seven days earlier. For a Monday 8 Jan end this gives 1 Jan 00:00 to 8 Jan
-                    // 23:59:59, an eight-day span.
+                    // six days earlier. For a Monday 8 Jan end this gives 2 Jan 00:00 to 8 Jan
+                    // 23:59:59, a seven-day span.
                     validityEnd = validityEnd.GetPrevDateForDay(DoW);
-                    validityStart = validityEnd.AddDays(-7);
+                    validityStart = validityEnd.AddDays(-6);
                     validityEnd = validityEnd.AddDays(1);
                     validityEnd = validityEnd.AddSeconds(-1);
                     break;
