@@ -610,9 +610,9 @@ namespace norteRo.Metier.Mouvement
             TClassTables PromoGroupTables = _LotPlan.GetTables("promogroup");
             PromoGroupTables.TypeRW = TypeRW.TableLectureSeule;
             PromoGroupTables.RemoveAll();
-            // The plan number is put in as is. For a plan that is not saved it is null, so the
+            // Plan 0 is used when the plan has no number, so for a plan that is not saved the
             // filter cannot match any row and the method returns null.
-            PromoGroupTables.Read(ContexteMetier, new ChampWhere("promogroup", String.Format("promogroup.no_promogroup = {0} and promogroup.no_lotplan = {1}", No_PromoGroup,GetLotPlanNoLotPlan())));
+            PromoGroupTables.Read(ContexteMetier, new ChampWhere("promogroup", String.Format("promogroup.no_promogroup = {0} and promogroup.no_lotplan = {1}", No_PromoGroup,GetLotPlanNoLotPlan() ?? 0)));
             PromoGroupTables.TypeRW = TypeRW.TableReadWrite;
 
             foreach (TClassTable tc in PromoGroupTables)
@@ -1066,14 +1066,14 @@ namespace norteRo.Metier.Mouvement
                 set
                 {
                     // The value is clamped after it is stored. It is capped at the stock the
-                    // components allow, and a negative value can never remove more than the
-                    // current bundle stock. For example, with a stock of 4, setting -10 gives -4.
+                    // components allow, and a negative value is raised to 0, so no more than the
+                    // current bundle stock is removed. For example, with a stock of 4, setting -10 gives 0.
                     _LotPrix["newqte"] = value;
                     int QteMax = CalculQteStock();
                     if (NewQte > QteMax)
                         _LotPrix["newqte"] = QteMax;
-                    else if (NewQte < 0 && (-NewQte) > Stock)
-                        _LotPrix["newqte"] = -Stock;
+                    else if (NewQte < 0)
+                        _LotPrix["newqte"] = 0;
                 }
             }
 
