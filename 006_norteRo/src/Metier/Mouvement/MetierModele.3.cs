@@ -395,15 +395,14 @@ namespace norteRo.Metier.Mouvement
         }
 
         /// <summary>
-        /// The parameter NewNo_Grille_Taille is not used to build the remapping; the pending
-        /// _NewNo_Grille_Taille is passed instead, and its cast throws if no grid is pending. The
+        /// The parameter NewNo_Grille_Taille is passed on to build the remapping. The
         /// model row's grid number is only updated for a different model, and only when there is at
         /// least one remapping instruction.
         /// </summary>
         public Instructions ModificationGrille(ContexteMetier ContexteMetier, long NewNo_Grille_Taille, long NoModele)
         {
             Instructions Instructions = new Instructions();
-            Instructions.Add(_ModificationGrille(ContexteMetier, (long)_NewNo_Grille_Taille, (long)NoModele));
+            Instructions.Add(_ModificationGrille(ContexteMetier, NewNo_Grille_Taille, (long)NoModele));
             if (Instructions.Count > 0)
             {
                 if (GetModeleNoModele() != NoModele)
