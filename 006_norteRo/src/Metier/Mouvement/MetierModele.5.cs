@@ -462,7 +462,7 @@ WHERE c.no_modele = {0} and af.no_modele = {1}",
                 Instructions.Add(_Update("thememodele", "no_modele", no_modeleConserver, no_modeleAFusionner));
 
                 Instructions.Add(_Delete("modele", no_modeleAFusionner));
-                Instructions.Add(_InsertMappage("no_modele", no_modeleConserver, no_modeleAFusionner));
+                Instructions.Add(_InsertMappage("modele", no_modeleConserver, no_modeleAFusionner));
 
                 return Instructions;
             }
