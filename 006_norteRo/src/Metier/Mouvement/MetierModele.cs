@@ -510,7 +510,7 @@ namespace norteRo.Metier.Mouvement
         /// </summary>
         public Taille GetTaille(long no_libtaille)
         {
-            foreach (Taille Taille in _EncoursListeTaille)
+            foreach (Taille Taille in GetTaillesEncours())
             {
                 if (Taille.No_LibTaille == no_libtaille)
                 {
@@ -523,7 +523,7 @@ namespace norteRo.Metier.Mouvement
 
         public Taille GetTailleOrder(int order)
         {
-            foreach (Taille Taille in _EncoursListeTaille)
+            foreach (Taille Taille in GetTaillesEncours())
             {
                 if (Taille.OrdreTaille == order)
                 {
@@ -649,7 +649,7 @@ namespace norteRo.Metier.Mouvement
             _NewNo_Grille_Taille = No_Grille_Taille;
             // Padding to the current count keeps old and new size lists the same length, so they
             // can be matched position by position.
-            if (ListeTaille.Count < _EncoursListeTaille.Count)
+            if (ListeTaille.Count < GetTaillesEncours().Count)
             {
                 int restant = _EncoursListeTaille.Count - ListeTaille.Count;
                 for (int unbcl = 0; unbcl < restant; unbcl++)
