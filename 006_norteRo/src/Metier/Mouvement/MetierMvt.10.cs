@@ -112,7 +112,7 @@ namespace norteRo.Metier.Mouvement
                 if (No_Collection == 0)
                 {
                     _MvtEnt["no_collection"] = null;
-                    foreach (TClassTable mvtmagasin in _MvtEnt)
+                    foreach (TClassTable mvtmagasin in (TClassTable)_MvtEnt.GetTables("mvtmagasin"))
                     {
                         mvtmagasin["no_collection"] = null;
                     }
@@ -120,7 +120,7 @@ namespace norteRo.Metier.Mouvement
                 else
                 {
                     _MvtEnt["no_collection"] = No_Collection;
-                    foreach (TClassTable mvtmagasin in _MvtEnt)
+                    foreach (TClassTable mvtmagasin in (TClassTable)_MvtEnt.GetTables("mvtmagasin"))
                     {
                         mvtmagasin["no_collection"] = No_Collection;
                     }
@@ -305,6 +305,7 @@ namespace norteRo.Metier.Mouvement
             // 16 bits keep the caller's code; e.g. typeent 3 with code 0x1005 gives 0x31005. The
             // coefficient test below then reads bits 8 to 15 of the low half.
             TypeUniversalMvt = (TypeUniversalMvt & (TypeUniversalMvt)0xFFFF) + ((int)(int)mvtmag["typeent"] << 16);
+            mvtmag["soustype"] = (int)TypeUniversalMvt;
             //Certains doivent avoir un coef automatique
             if ((TypeUniversalMvt & (TypeUniversalMvt)0xFF00) != (TypeUniversalMvt)0x1000 &&
                 (TypeUniversalMvt & (TypeUniversalMvt)0xFF00) != (TypeUniversalMvt)0x2000 &&
@@ -312,7 +313,6 @@ namespace norteRo.Metier.Mouvement
             {
                 SetMvtEntCoefPa(1);
             }
-            mvtmag["soustype"] = (int)TypeUniversalMvt;
             _SousType = TypeUniversalMvt;
         }
 
