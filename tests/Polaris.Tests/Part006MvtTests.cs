@@ -70,10 +70,11 @@ namespace Polaris.Tests
         /// The transfer of the replenishment (ManageReappro): one line (colour, sending store,
         /// receiving store) with 3 of size S and 2 of size M, imported as a stock emission.
         /// </summary>
-        static Dictionary<string, MetierMvt> Transfert(ContexteMetier ctx, Jeu j, bool ClotureAuto)
+        static Dictionary<string, MetierMvt> Transfert(ContexteMetier ctx, Jeu j, bool ClotureAuto, string TagCde = "")
         {
             var ligne = new MetierMvt.LigneTra
             {
+                TagCde = TagCde,
                 No_Collection = j.Collection,
                 DateTra = DateTime.Now.Date,
                 No_CritMod = j.Critmod,
@@ -104,6 +105,18 @@ namespace Polaris.Tests
                 Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {j.MagR} AND no_magasinlien = {j.MagE} AND typeent = 128 AND sens = 1"));
                 Assert.Equal(5L, Compte($"SELECT COALESCE(sum(d.qt_cde), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.typeent = 64"));
                 Assert.Equal(3L, Compte($"SELECT d.qt_cde FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagR} AND d.ordre = 1"));
+            }
+        }
+
+        // N24 (order tag that matches no order): the line is imported as a plain transfer.
+        [Fact]
+        public void N24_TagCommandeSansCommande_TransfertSimple()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                Assert.Single(Transfert(ctx, j, false, "sans-commande"));
+                Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {j.MagR} AND no_magasinlien = {j.MagE} AND typeent = 128"));
             }
         }
 

@@ -229,7 +229,7 @@ namespace norteRo.Metier.Mouvement
 
                         if (!DicMetierMvt.ContainsKey(cle))
                         {
-                            if (l.TagCde != "" && hTagCde.ContainsKey(l.TagCde))
+                            if (l.TagCde != "" && hTagCde.ContainsKey(l.TagCde) && hTagMAgasin.ContainsKey(l.TagCde))
                             {
                                 // A type passed in by the caller overrides the line's own type.
                                 // The line's type is used only when the caller passed Aucun.
