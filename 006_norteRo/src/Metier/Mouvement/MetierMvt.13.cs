@@ -82,6 +82,7 @@ namespace norteRo.Metier.Mouvement
                         aavance = false;
                         idem = CalculCleUniciteCritereImport(Ligne);
                     }
+                    idem = CalculCleUniciteCritereImport(Ligne);
 
                     // on récupère les bons de commande saisis
                     if (Ligne.TagCde != "")
@@ -147,9 +148,9 @@ namespace norteRo.Metier.Mouvement
 
                     if (!DicMetierMvt.ContainsKey(Cle))
                     {
-                        // Order-linked creation needs the tag to have been looked up. An empty tag
-                        // falls back to a plain movement of the requested type.
-                        if (Ligne.TagCde != "" && hTagCde.ContainsKey(Ligne.TagCde))
+                        // Order-linked creation needs at least one order found for the tag. An
+                        // empty or unmatched tag falls back to a plain movement of the requested type.
+                        if (Ligne.TagCde != "" && hTagMAgasin.ContainsKey(Ligne.TagCde))
                         {
                             // Creation du mouvement Universel
                             switch (TypeUniversalMvt == 0 ? Ligne.TypeUniversalMvt : TypeUniversalMvt)
@@ -163,8 +164,8 @@ namespace norteRo.Metier.Mouvement
                                     // order found for the tag.
                                     metierMvt = CreateMvt(ContexteMetier, TypeUniversalMvt.EmissionVteCdeTra);
                                     metierMvt.AddBonCde(ContexteMetier, hTagCde[Ligne.TagCde].ToArray());
-                                    // This throws KeyNotFoundException if the tag query returned
-                                    // no rows, because the store dictionary then has no entry.
+                                    // The store dictionary has an entry here, because the tag
+                                    // query returned at least one row.
                                     metierMvt.SetMagasinReception(hTagMAgasin[Ligne.TagCde]);
                                     break;
                                 case TypeUniversalMvt.CommandInterne:
