@@ -245,8 +245,12 @@ namespace norteRo.Metier.Mouvement
             // Holds every store movement already cloned. A store movement loaded together with an
             // earlier one is therefore never cloned a second time.
             HashSet<long> hashmvtclone = new HashSet<long>();
+            long No_MagasinParam = No_Magasin;
+            long No_MagasinLienParam = No_MagasinLien;
             foreach (TClassTable Table in ListMvtMagasins)
             {
+                No_Magasin = No_MagasinParam;
+                No_MagasinLien = No_MagasinLienParam;
                 // Emission tables are never the starting point of a clone. They are reached
                 // through the document loaded for the matching table, see the check against
                 // EmissionStock in the next loop.
@@ -260,8 +264,8 @@ namespace norteRo.Metier.Mouvement
                     if ((TypeRealMvt)Table["typeent"] == TypeRealMvt.ReceptionStock)
                     {
                         // For a reception, the target store and target linked store are swapped.
-                        // The swap changes the parameters themselves, so it carries over to the
-                        // following tables of the loop.
+                        // The swap changes the parameters themselves. They are reset to the
+                        // caller's values at the start of each table of the loop.
                         long no_temp = No_Magasin;
                         No_Magasin = No_MagasinLien;
                         No_MagasinLien = no_temp;
@@ -372,8 +376,8 @@ namespace norteRo.Metier.Mouvement
                                     if (((No_Magasin != 0 || No_MagasinLien != 0)) || modifsens)
                                     {
                                         // A zero parameter is filled from the original values.
-                                        // These fills also change the parameters, so later tables
-                                        // of the loop see them too.
+                                        // These fills also change the parameters, until the next
+                                        // table of the outer loop resets them.
                                         if (No_MagasinLien == 0 && no_magasinlien != null)
                                         {
                                             No_MagasinLien = (long)no_magasinlien;
