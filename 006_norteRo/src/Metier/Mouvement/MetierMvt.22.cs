@@ -431,13 +431,13 @@ namespace norteRo.Metier.Mouvement
                 {
                     if (qtethis > 0)
                     {
-                        if (qtethis >= Addqte)
+                        if (qtethis >= -Addqte)
                         {
                             return this.SetQuantite(ContexteMetier, Ordre, qtethis + Addqte);
                         }
 
                         this.SetQuantite(ContexteMetier, Ordre, 0);
-                        Addqte -= qtethis;
+                        Addqte += qtethis;
                     }
 
                     // Whatever this line could not give up is put back on the demand. For example,
