@@ -200,6 +200,11 @@ namespace norteRo.Metier.Mouvement
             // opened.
             if (nbLignes == 0)
             {
+                if (ULog != null)
+                {
+                    ULog.Info(LoadPack.Translate("Rien a mettre à jour"));
+                    return;
+                }
                 using (ContexteMetier.UseLog("Transfert"))
                 {
                     ULog = ContexteMetier.Logs;
