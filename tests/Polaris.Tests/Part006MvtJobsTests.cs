@@ -493,6 +493,25 @@ namespace Polaris.Tests
             Assert.Equal(0L, Compte($"SELECT count(*) FROM barrecode WHERE no_barreent = {no} AND qte <> qtemaj"));
         }
 
+        // N29 rule: a control entry linked to no document is refused and leaves no transaction open.
+        [Fact]
+        public void N29_ControleSansBon_PasDeTransactionOuverte()
+        {
+            var env = Programme();
+            var s = new Stock();
+            long no;
+            using (var ctx = Contexte(env))
+            {
+                no = Saisie(ctx, s, norteRo.Metier.Mouvement.Barre.MetierBarre.TypeBarres.ControlTrav);
+                Scanner(ctx, no, (s.Code(s.T1), 2));
+            }
+            using (var api = ContexteApi(env))
+            {
+                norteRo.Metier.Mouvement.Barre.MetierBarre.MajApi(api, new SessionTerminal(), no);
+                Assert.False(api.EnTransaction);
+            }
+        }
+
         // N29 rule: a size set by the terminal (SetBarreCode) keeps one line per size: the newest
         // line takes the quantity, the others are zeroed; a code of no size changes nothing.
         [Fact]

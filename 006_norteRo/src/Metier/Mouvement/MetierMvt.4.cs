@@ -191,7 +191,7 @@ namespace norteRo.Metier.Mouvement
                             bool doubleMvt = false;
                             // Control movements always apply to existing documents as they are and
                             // are never split.
-                            if (typeuniversalmvt != TypeUniversalMvt.ControleTraCI && typeuniversalmvt != TypeUniversalMvt.ControleTraRE)
+                            if (typeuniversalmvt != TypeUniversalMvt.ControleTraCI && typeuniversalmvt != TypeUniversalMvt.ControleTraRE && typeuniversalmvt != TypeUniversalMvt.ControleTra)
                             {
                                 // A split happens only when a depot is known and neither store is
                                 // that depot. For example, emitter 10, receiver 20 and depot 5
@@ -329,7 +329,10 @@ namespace norteRo.Metier.Mouvement
                         int Maj = -2;
 
                         if (!ControlEntBarreEnt(ContexteMetier, MetierBarre, ulog, mvtmagasins, ref TypeEnt, ref Maj))
+                        {
+                            ContexteMetier.RollBack();
                             return;
+                        }
 
                         switch ((TypeRealMvt)TypeEnt)
                         {
