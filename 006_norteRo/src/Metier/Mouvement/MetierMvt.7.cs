@@ -248,7 +248,7 @@ namespace norteRo.Metier.Mouvement
 									SqlDataResult.DataReader.GetString(0).ToUpper(), FormatString.StylePrenom(SqlDataResult.DataReader.GetString(1)),
 									FormatString.StylePrenom(SqlDataResult.DataReader.GetString(2)), FormatString.StylePrenom(SqlDataResult.DataReader.GetString(3)),
 									FormatString.StylePrenom(SqlDataResult.DataReader.GetString(4)), SqlDataResult.DataReader.GetString(5).ToUpper()
-									}.SansChaineVide(), re.Qte, SqlDataResult.DataReader.GetString(6), SqlDataResult.DataReader.GetString(7)));
+									}.SansChaineVide(), re.Qte, SqlDataResult.DataReader.GetInt32(6), SqlDataResult.DataReader.GetInt32(7)));
 							});
 						}
 					}
