@@ -219,7 +219,7 @@ namespace norteRo.Metier.Mouvement
                         // written. This runs after the dictionary is rebuilt from the rows that
                         // are kept. A pair with only one side present leaves the other side null
                         // here.
-                        ig.MvtMagasinR.SetPointeurMemoireAutoCalcul(ig.MvtMagasinE, 0, 0x40.ToString());
+                        ig.MvtMagasinR?.SetPointeurMemoireAutoCalcul(ig.MvtMagasinE, 0, 0x40.ToString());
                     }
 
                     foreach (TClassTable tb in dmresultDelete)
@@ -257,6 +257,9 @@ namespace norteRo.Metier.Mouvement
                 {
                     foreach (InfomagasinLien ig in _DicMagasinLien.Values)
                     {
+                        // A pair with only one side present has no link to write.
+                        if (ig.MvtMagasinE == null || ig.MvtMagasinR == null)
+                            continue;
                         TClassTable MvtMagasinLien = new TClassTable(new Ref_MvtMagasinLien(), _ContexteCMetier);
                         MvtMagasinLien.SetPointeurMemoire(ig.MvtMagasinE, "no_mvtmagasinref", "no_mvtmagasin");
                         // The receiving pointer is set only for transfer configurations. For other
