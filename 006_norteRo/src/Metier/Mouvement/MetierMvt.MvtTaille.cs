@@ -49,13 +49,13 @@ namespace norteRo.Metier.Mouvement
 			}
 
 			/// <summary>
-			/// These three properties read _DispoTaille without a null check, unlike DispoVrac and
+			/// These three properties return null when _DispoTaille is missing, like DispoVrac and
 			/// DispoPack.
 			/// </summary>
-			public DateTime? DateDispoVrac { get { return (DateTime?)_DispoTaille["date_dispo"]; } }
-			public DateTime? DateDispoPack { get { return (DateTime?)_DispoTaille["date_dispopack"]; } }
+			public DateTime? DateDispoVrac { get { return _DispoTaille == null ? null : (DateTime?)_DispoTaille["date_dispo"]; } }
+			public DateTime? DateDispoPack { get { return _DispoTaille == null ? null : (DateTime?)_DispoTaille["date_dispopack"]; } }
 
-			public DateTime? DateMEP { get { return (DateTime?)_DispoTaille["date_mep"]; } }
+			public DateTime? DateMEP { get { return _DispoTaille == null ? null : (DateTime?)_DispoTaille["date_mep"]; } }
 			public MetierDisponibilite.TypeDispo DispoVrac
 			{ get { return _DispoTaille == null || _DispoTaille["dispo"] == null ? MetierDisponibilite.TypeDispo.Jamais : (MetierDisponibilite.TypeDispo)_DispoTaille["dispo"]; } }
 			public MetierDisponibilite.TypeDispo DispoPack
