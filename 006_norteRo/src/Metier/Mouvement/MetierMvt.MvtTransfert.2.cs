@@ -74,12 +74,12 @@ namespace norteRo.Metier.Mouvement
 
 
 			/// <summary>
-			/// Does nothing while _MagicLigRecep is null. With a receiving store it creates a
+			/// Does nothing once _MagicLigRecep is set. With a receiving store it creates a
 			/// paired send/receive transfer line, otherwise a single line.
 			/// </summary>
 			void _Ligne(MagicNumber MagasinEmetteur, MagicNumber MagasinRecepteur = null)
 			{
-				if (_MagicLigRecep != null)
+				if (_MagicLigRecep == null)
 				{
 					if (MagasinRecepteur != null)
 						_MetierMvt.AddLigneTransFert(MagasinEmetteur, MagasinRecepteur, _CritMod.MagicNumber, out _MagicLigEmis, out _MagicLigRecep);
