@@ -52,6 +52,10 @@ namespace norteRo.Metier.Mouvement
                     int NPeriode = Convert.ToInt32(commandes[5].Trim('"'));
 
                     var metier = GetMetier(ctx, session, sessionID, no_magasinsolde);
+                    if (metier == null)
+                    {
+                        return;
+                    }
 
                     long? no_critmod = (long?)ctx.SQLReader($@"SELECT no_critmod FROM critcode LEFT JOIN code USING(no_code) WHERE (type < 3 or type >= 14) and code = '{codeSql}'");
                     if (no_critmod != null)
@@ -1493,7 +1497,7 @@ namespace norteRo.Metier.Mouvement
                     long no_magasin = (long)SoldeMagasin["no_magasin"];
                     if (_DicNomMagasins.ContainsKey(no_magasin))
                     {
-                        SoldeMagasins.GetTables("soldeprix").RemoveAll();
+                        SoldeMagasin.GetTables("soldeprix").RemoveAll();
                     }
 
                 }
