@@ -766,12 +766,17 @@ namespace norteRo.Metier.Vente
                     EvApresSauvegardeAvantCommit += MetierBon_EvApresSauvegardeAvantCommit;
 				}
 				
-				Sauvegarde(ContexteMetier,true);
-				
-				if (nombreBon > 1)
+				try
 				{
-					_NombreBon = nombreBon;
-                    EvApresSauvegardeAvantCommit -= MetierBon_EvApresSauvegardeAvantCommit;
+					Sauvegarde(ContexteMetier,true);
+				}
+				finally
+				{
+					if (nombreBon > 1)
+					{
+						_NombreBon = 1;
+						EvApresSauvegardeAvantCommit -= MetierBon_EvApresSauvegardeAvantCommit;
+					}
 				}
 				// Only the number of the first voucher is returned. The clones get their own
 				// numbers.
