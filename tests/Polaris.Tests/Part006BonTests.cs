@@ -209,7 +209,7 @@ INSERT INTO membre (no_membre, nom, prenom, no_familleclient, quarantaine) VALUE
             Assert.Null(TestDb.Scalar($"SELECT no_entremisebanque FROM remisebanque WHERE no_remisebanque = {K(22)}"));
         }
 
-        // N20 error path: a slip without bank account nor date is refused (codes 1 and 2), no
+        // N20 error path: a slip without bank account, date nor label is refused (codes 1, 2 and 3), no
         // line moves.
         [Fact]
         public void N20_RemiseEnBanque_SansCompteNiDateRefusee()
@@ -218,7 +218,7 @@ INSERT INTO membre (no_membre, nom, prenom, no_familleclient, quarantaine) VALUE
             using (var ctx = Contexte())
             {
                 var remise = new MetierRemiseBanque { NoRemiseBanques = new List<string> { K(24).ToString() } };
-                Assert.Equal(new[] { 1, 2 }, Assert.Throws<CheckDataException>(() => remise.Sauvegarde(ctx)).Erreurs);
+                Assert.Equal(new[] { 1, 2, 3 }, Assert.Throws<CheckDataException>(() => remise.Sauvegarde(ctx)).Erreurs);
             }
             Assert.Null(TestDb.Scalar($"SELECT no_entremisebanque FROM remisebanque WHERE no_remisebanque = {K(24)}"));
         }

@@ -104,7 +104,7 @@ namespace norteRo.Metier.Vente
     {
       List<int> result = new List<int>();
 
-      // Only codes 1 and 2 are checked here; the label is never tested.
+      // Codes 1, 2 and 3 are checked here.
       if (NoCompteBanque == null)
       {
         result.Add(1);
@@ -112,6 +112,10 @@ namespace norteRo.Metier.Vente
       if (Date == null)
       {
         result.Add(2);
+      }
+      if (string.IsNullOrEmpty(Libelle))
+      {
+        result.Add(3);
       }
 
       return result;
