@@ -336,9 +336,9 @@ namespace norteRo.Metier.Vente
       }
       else
       {
-        // Checks the old value under "no_no_ts_params"; when it is null the service type is
+        // Checks the old value under "no_ts_params"; when it is null or differs the service type is
         // reloaded and its tracking flag is tested.
-        if (_SuiviService.GetOldValue("no_no_ts_params") == null || (long)_SuiviService["no_ts_params"] != (long)_SuiviService.GetOldValue("no_no_ts_params"))
+        if (_SuiviService.GetOldValue("no_ts_params") == null || (long)_SuiviService["no_ts_params"] != (long)_SuiviService.GetOldValue("no_ts_params"))
         {
           MetierTicketService mts = MetierTicketService.LoadFromTicketService(ContexteMetier, GetTSSuivieNoTSParams().ToString());
           if (!mts.InfoService.Suivi)
