@@ -1047,7 +1047,7 @@ namespace norteRo
                 if ((Action & (TAction.Retour | TAction.Solde | TAction.Modification | TAction.Article | TAction.Promo | TAction.Defectueux | TAction.RemiseArticle | TAction.VenteEnPoint)) != 0)
                 {
 
-                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel && ChampRecherche[ChampRecherche.Length - 1] != '\'')
+                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel && ChampRecherche.Length > 0 && ChampRecherche[ChampRecherche.Length - 1] != '\'')
                     {
                         _RechercheArticlePartiel(ChampRecherche.Trim().TrimStart('0'), Action);
                     }
@@ -1490,7 +1490,7 @@ namespace norteRo
         private void _RechercherMvt(string ChampRecherche)
         {
             ChampRecherche = ChampRecherche.PadLeft(13, '0');
-            if (ChampRecherche.Length == 13)
+            if (ChampRecherche.Length == 13 && ChampRecherche.All(c => c >= '0' && c <= '9'))
             {
 
                 long ticketId = (Convert.ToInt64(ChampRecherche.Substring(4, 8)) << 14) + Convert.ToInt64(ChampRecherche.Substring(0, 4));
@@ -1749,7 +1749,10 @@ WHERE c.code = calcodage('{1}')  AND c.type = {2}", (System.Int32)TypeInformatio
                 condition += sb1.ToString();
             }
 
-            condition += ")";
+            if (Compteur != 0)
+            {
+                condition += ")";
+            }
 
 
             string q = String.Format(@"SELECT DISTINCT '{0}','{2}', cc.no_critmod, cc.no_libtaille, c.code, m.code_modele,m.libelle, n1.libelle, n2.libelle, n3.libelle, n4.libelle,m.libelle , cm.libelle, lt.libelle, m.no_modele, c.type, (SELECT MIN(c1.code) FROM code As c1 LEFT JOIN critcode AS cc1 ON(c1.no_code = cc1.no_code) WHERE c1.type = 0 AND cc1.no_critmod = cc.no_critmod AND cc1.no_libtaille = cc.no_libtaille), 
