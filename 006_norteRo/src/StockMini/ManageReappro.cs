@@ -479,9 +479,8 @@ namespace norteRo.StockMini
                         else
                             stockMini = _Args.ForcedStockMini;
                     }
-                    // StockIdeal is still unset when this runs, so the check tests the freshly
-                    // constructed article, not the row's minimum.
-                    if (_Args.LissageStockMini && art.StockIdeal == 0) {
+                    // With smoothing, a zero minimum falls back to the forced value.
+                    if (_Args.LissageStockMini && stockMini == 0) {
                         stockMini = _Args.ForcedStockMini;
                     }
                     art.StockIdeal = stockMini;
@@ -893,7 +892,7 @@ namespace norteRo.StockMini
                                     art.OrdrePrio = i;
                                     // Same as in forced mode: a store that is not active here
                                     // keeps no minimum, so its whole stock can be sent.
-                                    if (_Args.AppAutreMagasin && _Args.DepotSpecial && !_Args.PrioritesMagasin.MagasinsR[No].ActifE) {
+                                    if (_Args.AppAutreMagasin && _Args.DepotSpecial && !_Args.PrioritesMagasin.MagasinsR[No].ActifR) {
                                         art.StockIdeal = 0;
                                         art.StockIdealOrigin = 0;
                                         art.QteDispo = art.Stock - (art.StockIdeal + art.QteReserve);
@@ -1560,6 +1559,7 @@ namespace norteRo.StockMini
 
             // Dictionary<NoMagFourn, Article>
             Dictionary<string, List<KeyValuePair<string, StockArticle>>> dicCommandeIsEcommerce = new Dictionary<string, List<KeyValuePair<string, StockArticle>>>();
+            List<MetierEntrer> commandesCreees = new List<MetierEntrer>();
 
             foreach (KeyValuePair<ArticleKey, Dictionary<string, StockArticle>> KeyArticleMag in _ArtRPrioritaires) {
                 foreach (KeyValuePair<string, StockArticle> KeyMagArt in KeyArticleMag.Value) {
@@ -1598,7 +1598,7 @@ namespace norteRo.StockMini
             ctx.Transaction(true).EvCloture += delegate (object sender, ContexteMetier.ContextEventCommitArgs e) {
                 if (Arguments.ClotureAuto) {
                     // cloture si le paramètre est à true
-                    foreach (MetierEntrer EntImport in dicCommande.Values) {
+                    foreach (MetierEntrer EntImport in commandesCreees) {
                         EntImport.Cloture(ctx, false, false);
                     }
                 }
@@ -1654,13 +1654,14 @@ namespace norteRo.StockMini
                     }
 
                     _Commandes = true;
+                    commandesCreees.Add(de);
 
                 }
                 // Commits everything at once. Any failure above rolls back every order and is
                 // thrown again wrapped as "RollBack".
                 ctx.Commit();
                 if (CreateCde != null) {
-                    foreach (MetierEntrer EntImport in dicCommande.Values) {
+                    foreach (MetierEntrer EntImport in commandesCreees) {
                         CreateCde(this, new CreateCdeEventArgs(EntImport.GetOneCodeEnt().ToString(), EntImport.GetAllLibelle()));
                     }
                 }
