@@ -87,9 +87,11 @@ namespace norteRo.StockMini
                 {
                     string noAlerte = kvp.Key;
                     StringBuilder sqlReq = new StringBuilder();
-                    sqlReq.Append("SELECT SUM(dv.qt_vte), a.no_article, GREATEST(a.stock, 0), aa.no_alerte_article, m.code_modele, lt.libelle, mag.nom ");
+                    sqlReq.Append("SELECT COALESCE(SUM(dv.qt_vte), 0), a.no_article, GREATEST(a.stock, 0), aa.no_alerte_article, m.code_modele, lt.libelle, mag.nom ");
                     sqlReq.Append("FROM article AS a ");
-                    sqlReq.Append("LEFT JOIN detvte AS dv ON (a.no_article = dv.no_article) ");
+                    // Only sales with maj = 2 made after the alert date are summed. Articles with
+                    // no sale in that period are kept, with a total of zero.
+                    sqlReq.AppendFormat("LEFT JOIN detvte AS dv ON (a.no_article = dv.no_article AND dv.date_vte > '{0}' AND dv.maj = 2) ", StringSQL.FormatSQLDate(kvp.Value.date));
                     sqlReq.Append("LEFT JOIN critmod AS c ON (a.no_critmod = c.no_critmod) ");
                     sqlReq.Append("LEFT JOIN modele AS m ON (c.no_modele = m.no_modele) ");
                     sqlReq.AppendFormat("LEFT JOIN alerte_article AS aa ON (a.no_article = aa.no_article AND aa.no_alerte = '{0}') ", kvp.Key);
@@ -103,9 +105,6 @@ namespace norteRo.StockMini
                     // Articles already flagged for this alert are skipped, so each one is reported
                     // only once while it stays in alert.
                     sqlReq.Append("WHERE (COALESCE(aa.enAlerte, false) = false) ");
-                    // Only sales with maj = 2 made after the alert date are summed. This test on
-                    // dv also drops articles that have no sale in that period.
-                    sqlReq.AppendFormat(" AND dv.date_vte > '{0}' AND dv.maj = 2 ", StringSQL.FormatSQLDate(kvp.Value.date));
                     if (filterComponent.SQLFilter != "")
                     {
                         sqlReq.Append(" AND ");
@@ -124,7 +123,7 @@ namespace norteRo.StockMini
                     sqlDelete.Append("LEFT JOIN modele AS m ON (c.no_modele = m.no_modele) ");
                     sqlDelete.Append("LEFT JOIN libtaille AS lt ON (a.no_libtaille = lt.no_libtaille) ");
                     sqlDelete.Append("LEFT JOIN magasin AS mag ON (a.no_magasin = mag.no_magasin) ");
-                    sqlDelete.AppendFormat("WHERE {0}) AND aa.no_alerte = {1}", filterComponent.SQLFilter, noAlerte);
+                    sqlDelete.AppendFormat("WHERE {0}) AND aa.no_alerte = {1}", filterComponent.SQLFilter != "" ? filterComponent.SQLFilter : "1=1", noAlerte);
                     List<string> noAlerteArtADel = new List<string>();
                     SQLDirectReader sqlreader = new SQLDirectReader(contexte.Daemon.SqlPool, sqlDelete.ToString());
                     sqlreader.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
