@@ -56,7 +56,7 @@ namespace norteRo
         {
             RefFile = refFile;
             No = no;
-            Control = refFile;
+            Control = "";
         }
 
         /// <summary>
