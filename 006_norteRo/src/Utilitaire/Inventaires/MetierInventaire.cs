@@ -615,6 +615,8 @@ namespace norteRo.Utilitaire.Inventaires
                         log1.Error( e.Message.Replace("\n" , "<br/>") + "<br/><br/><i>" + e.Source.Replace("\n", "<br/>") + e.StackTrace.Replace("\n", "<br/>") +"</i>");
                         e = e.InnerException;
                     }
+                    if (annuler && !cancelException)
+                        throw;
                 }
                 finally
                 {
@@ -837,7 +839,7 @@ namespace norteRo.Utilitaire.Inventaires
 
                                 SaisieDirecteInfos saisie = new SaisieDirecteInfos(entete);
                                 saisie.PositionGrilleTaille = SqlDataResult.DataReader.GetInt32(2);
-                                saisie.No_Article = SqlDataResult.DataReader.GetInt64(0);
+                                saisie.No_Article = SqlDataResult.DataReader.IsDBNull(0) ? (long?)null : SqlDataResult.DataReader.GetInt64(0);
                                 saisie.No_Magasin = noMagasin;
                                 saisie.Code_barres = SqlDataResult.DataReader.GetString(4).Trim();
                                 saisie.CurrentStock = SqlDataResult.DataReader.GetInt32(6);
