@@ -98,7 +98,8 @@ INSERT INTO code_postal (no_code_postal, code_poste, ville, no_pays, lat, lng) V
         }
 
         // N12: a daemon pass builds and refreshes the showroom statistics views: the stock value of
-        // an article is its stock times its average cost, by store and collection.
+        // an article is its stock times its average cost, by store and collection (counted once
+        // however many movement lines carry the article).
         [Fact]
         public void N12_VuesShowroom_ParUnPassageDuDemon()
         {
@@ -110,7 +111,7 @@ INSERT INTO modele (no_modele, no_classification, no_marque) VALUES ({K(12)}, {K
 INSERT INTO critmod (no_critmod, no_modele, no_saison, quarantaine) VALUES ({K(14)}, {K(12)}, 16384, 0);
 INSERT INTO article (no_article, no_critmod, no_magasin, stock, pamp) VALUES ({K(15)}, {K(14)}, {K(16)}, 4, 12.5);
 INSERT INTO entmvt (no_entmvt, no_collection, quarantaine, annulation, maj, flag_type) VALUES ({K(17)}, {K(10)}, 0, false, 2, 1);
-INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, qt_liv) VALUES ({K(18)}, {K(17)}, {K(14)}, 3);");
+INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, qt_liv) VALUES ({K(18)}, {K(17)}, {K(14)}, 3), ({K(19)}, {K(17)}, {K(14)}, 0);");
             var sortie = new StringWriter();
             LigneDeCommande.Executer(new[] { "--daemon" }, sortie, env, new Reglages { DemonTours = 1 });
             Assert.Contains("Vues matérialisées showroom", sortie.ToString());

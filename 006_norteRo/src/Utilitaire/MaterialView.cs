@@ -48,9 +48,8 @@ namespace norteRo.Utilitaire
             ctx.SQLExecute(@"CREATE MATERIALIZED VIEW IF NOT EXISTS showroom_Hierarchie_stock AS SELECT COALESCE(SUM(a.pamp* a.stock), 0) as pastock,
 COALESCE(SUM(a.stock), 0) as stock,
 a.no_magasin, co.no_collection, no_classificationlien as no_classification, no_marque
-FROM entmvt
+FROM (SELECT DISTINCT e.no_collection, l.no_critmod FROM entmvt as e JOIN ligmvt as l USING(no_entmvt)) as em
 LEFT JOIN collection as co USING(no_collection)
-LEFT JOIN ligmvt USING(no_entmvt)
 LEFT JOIN critmod as c USING(no_critmod)
 LEFT JOIN article as a USING(no_critmod)
 LEFT JOIN modele as m USING(no_modele)
@@ -84,9 +83,8 @@ ON showroom_Hierarchie_liv(no_magasin, no_collection, no_classification, no_marq
             // gives NULL rather than 0.
             ctx.SQLExecute(@"CREATE MATERIALIZED VIEW IF NOT EXISTS showroom_Hierarchie_vte AS SELECT SUM(qt_vte) as qt_vte, SUM(qt_vte * d.pamp) as pavte,  
 a.no_magasin, co.no_collection, no_classificationlien as no_classification, no_marque		
-FROM entmvt
+FROM (SELECT DISTINCT e.no_collection, l.no_critmod FROM entmvt as e JOIN ligmvt as l USING(no_entmvt)) as em
 LEFT JOIN collection as co USING(no_collection)
-LEFT JOIN ligmvt USING(no_entmvt)
 LEFT JOIN critmod as c USING(no_critmod)
 LEFT JOIN article as a USING(no_critmod)
 LEFT JOIN modele as m USING(no_modele) 
