@@ -712,7 +712,7 @@ namespace norteRo.Utilitaire
 
                 // Queued outputs are retried in order and the retry stops at the first that still
                 // lacks stock, so a later output is never priced before an earlier one.
-                if (_DefMiseJour(ContexteMetier, detmodif, det.Qte, det.OldPA, det.No, det.Type, ref qtetotal, ref valeurtotal, ref dernierpa, ref newpas, no_mvtdetc, isfacturation, IsCloture, coef_pa, ps, politiqueprixcession, pcf, dateValeur, det.DateValeur, sousType, paliv, coef_pa_taxe) == null)
+                if (_DefMiseJour(ContexteMetier, detmodif, det.Qte, det.OldPA, det.No, det.Type, ref qtetotal, ref valeurtotal, ref dernierpa, ref newpas, det.No_MvtDetC, det.IsFacturation, det.IsCloture, det.CoefPa, det.Ps, det.PolitiquePrixCession, det.Pcf, dateValeur, det.DateValeur, det.SousType, paliv, det.coef_pa_taxe) == null)
                     break;
 
 
