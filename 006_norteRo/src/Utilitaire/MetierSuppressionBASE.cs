@@ -39,7 +39,7 @@ namespace norteRo.Utilitaire
                 try { mSupBase.SupTableUnParUn(ContexteMetier, "facture", "t_lastmodif"); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
                 // A movement header is deleted only when none of its store movements has a
                 // matching mvtmagasinfacture row, so invoiced movements stay.
-                try { mSupBase.SupTableUnParUn(ContexteMetier, "mvtent", "t_lastmodif", (no) => { MetierMvt.MasseDelete(ContexteMetier, no); }, "", "and (SELECT count(*) FROM mvtmagasin LEFT JOIN mvtmagasinfacture USING(no_mvtmagasin) WHERE mvtmagasin.no_mvtent = mvtent.no_mvtent) = 0"); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
+                try { mSupBase.SupTableUnParUn(ContexteMetier, "mvtent", "t_lastmodif", (no) => { MetierMvt.MasseDelete(ContexteMetier, no); }, "", "and (SELECT count(*) FROM mvtmagasin INNER JOIN mvtmagasinfacture USING(no_mvtmagasin) WHERE mvtmagasin.no_mvtent = mvtent.no_mvtent) = 0"); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
                 try { mSupBase.SupTableUnParUn(ContexteMetier, "entmvtbar", "t_lastmodif"); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
                 try { mSupBase.SupTableUnParUn(ContexteMetier, "entprixbar", "t_lastmodif"); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
                 try { mSupBase.SupTableUnParUn(ContexteMetier, "entrecbar", "t_lastmodif"); } catch (Exception E) { ContexteMetier.Logs.Warning(E); };
