@@ -225,6 +225,7 @@ namespace Filters.Data
                     dateDepart = new DateTime(dt.Year, dt.Month, 1);
                     break;
                 case FilterDateData.jan01hier:
+                    dt = dt.AddDays(-1);
                     dateDepart = new DateTime(dt.Year, 1, 1);
                     break;
                 default:
