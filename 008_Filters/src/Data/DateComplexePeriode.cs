@@ -125,8 +125,9 @@ namespace Filters.Data
         }
 
         /// <summary>
-        /// Moves the date by plus or minus 4 minus today's weekday number (Sunday is 0), with the
-        /// sign depending on whether today comes before the first day of the week. Example: on a
+        /// Moves the date by plus or minus 4 minus today's weekday number plus the first day's
+        /// number minus 1 (Sunday is 0), with the sign of the 4 depending on whether today comes
+        /// before the first day of the week. Example: on a
         /// Wednesday (3) with Monday first, the shift is +1 day.
         /// </summary>
         private DateTime CentrageDateWeek(DateTime date)
@@ -135,12 +136,12 @@ namespace Filters.Data
             if (Res.DayOfWeek < PremierJourDeLaSemaine)
             {
                 Res = date.Date;
-                return Res.AddDays(-4 - (int)DateTime.Now.DayOfWeek);
+                return Res.AddDays(-4 - (int)DateTime.Now.DayOfWeek + (int)PremierJourDeLaSemaine - 1);
             }
             else
             {
                 Res = date.Date;
-                return Res.AddDays(4 - (int)DateTime.Now.DayOfWeek);
+                return Res.AddDays(4 - (int)DateTime.Now.DayOfWeek + (int)PremierJourDeLaSemaine - 1);
             }
         }
 
