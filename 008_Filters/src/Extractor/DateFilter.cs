@@ -82,7 +82,7 @@ namespace Filters.Extractor
                 }
                 else
                 {
-                    if ((Date >= _Date.DatePersoDebut) || (Date <= _Date.DatePersoFin))
+                    if ((Date >= _Date.DatePersoDebut) && (Date <= _Date.DatePersoFin))
                     {
                         // Excluding a day moves the start to the next day, which drops that day
                         // and every earlier one.
