@@ -294,9 +294,8 @@ namespace Filters.Extractor
                         return (LoadPack.StringLangFormat(Culture, "les données comprises entre le {0} et le {1} inclus ne sont pas prises en compte", Start.ToString(), End.ToString()));
                     }
                 case FilterNumData.Inferieur:
-                    // Inferieur shows Start, which is MinNum in that mode, not the limit the user
-                    // set.
-                    return (LoadPack.StringLangFormat(Culture, "seules les données inférieures ou égales à {0} sont prises en compte", Start));
+                    // Inferieur shows End, which holds the limit the user set in that mode.
+                    return (LoadPack.StringLangFormat(Culture, "seules les données inférieures ou égales à {0} sont prises en compte", End));
                 case FilterNumData.Inferieur0:
                     return (LoadPack.StringLangFormat(Culture, "les données supérieures ou égales à 0 ne sont pas prises en compte"));
                 case FilterNumData.Superieur:
