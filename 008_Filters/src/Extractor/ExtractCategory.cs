@@ -434,10 +434,10 @@ namespace Filters.Extractor
 
 						if (DataRow.DataRow.Length > 2)
 						{
-							billet = new int[DataRow.DataRow.Length - 2];
-							// Cells 1 to Length-2 are the branch keys. With 5 cells, 1 and 2 are
+							billet = new int[DataRow.DataRow.Length - 3];
+							// Cells 1 to Length-3 are the branch keys. With 5 cells, 1 and 2 are
 							// keys, 3 is the title and 4 is the quarantine byte.
-							for (int i = 1; i < DataRow.DataRow.Length - 1; i++)
+							for (int i = 1; i < DataRow.DataRow.Length - 2; i++)
 							{
 								string clef = DataRow.DataRow[i];
 								if (ReadParams.branches.ContainsKey(clef))
