@@ -254,6 +254,11 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             heure.TimeMode = FilterTimeData.Matin;
             f.Invalidate();
             Assert.Equal(Sel(K(50), K(54)), Sel(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", f, 50, 59).ToArray()));
+            // Excluding every time leaves no row, even when the filter read its range as excluded.
+            heure.InterpretMode = Filter.FilterMode.Exclude;
+            heure.ExcludeAll();
+            f.Invalidate();
+            Assert.Empty(Rows("SELECT e.no_entvte FROM entvte AS e", "e.no_entvte", f, 50, 59));
 
             var g = Filtre("SELECT mm.no_mvtmagasin FROM mvtmagasin AS mm");
             var periode = (DateFilterPeriode)g.RAWFilter.GetOrCreateFilter("DateP.Valorisation");

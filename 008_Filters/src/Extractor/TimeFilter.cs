@@ -90,6 +90,8 @@ namespace Filters.Extractor
         {
             get
             {
+                if (_TimeMode == FilterTimeData.NoFilter)
+                    return FilterMode.Include;
                 DateTime Start = GetStartTime();
                 DateTime End = GetEndTime();
                 // Only TimeOfDay is compared, so the date part of the argument plays no role. A
@@ -126,7 +128,7 @@ namespace Filters.Extractor
                 }
                 else
                 {
-                    if ((Time.TimeOfDay >= _PStartTime.TimeOfDay) || (Time.TimeOfDay <= _PEndTime.TimeOfDay))
+                    if ((Time.TimeOfDay >= _PStartTime.TimeOfDay) && (Time.TimeOfDay <= _PEndTime.TimeOfDay))
                         _PStartTime = new DateTime(2000, 1, 1, Time.Hour, Time.Minute, 0).AddMinutes(1);
                 }
             }
@@ -138,6 +140,7 @@ namespace Filters.Extractor
         public override void ExcludeAll()
         {
             _TimeMode = FilterTimeData.Personalized;
+            InterpretMode = FilterMode.Include;
             // The start is now and the end is midnight, so start is after end and the range
             // matches nothing.
             _PStartTime = DateTime.Now;
