@@ -850,6 +850,7 @@ namespace Filters
                 lock (_Selection)
                 {
                     _Selection = value;
+                    bIsSelectionCacheValid = false;
                     OnSelectionChanged();
                 }
             }
@@ -1520,7 +1521,7 @@ namespace Filters
   <TopLevelTitle>Toutes les [{0}]</TopLevelTitle>
   <bNeedCache>true</bNeedCache>
 </ExtractCategoryInfos>", 
-                        TemplateObjet.API.FormatString.StylePrenom(TitleRFS),
+                        System.Security.SecurityElement.Escape(TemplateObjet.API.FormatString.StylePrenom(TitleRFS)),
                         IdRFS,
                         SQL,
                         //Sans accolade pour le remplacement par concatenation
@@ -2172,6 +2173,7 @@ namespace Filters
     		if (Params.DesignMode)
     			return;
 
+            lock (this)
             lock (_Selection)
             {
                 _SQLQuery = SqlQuery;
@@ -3426,6 +3428,8 @@ namespace Filters
         /// <param name="sqlRecherche"></param>
         private void Calcul(Filters.Extractor.Filters SelectFilters, string CategoryID, StringBuilder requetSQL, string champsRecherche, Extractor.Filter.FilterMode FilterMode, ref int cpt, string sqlRecherche)
         {
+            // The nested components are those of the filter set being computed.
+            Dictionary<string, FilterComponent> Components = SelectFilters == CurrentSessionForcedFilters ? CurrentSessionForcedFilterComponents : _FilterComponents;
             foreach (KeyValuePair<int, Dynamique.DynamiqueSaves> saveData in SelectFilters[CategoryID].DataDynamique)
             {
                 if (saveData.Value.FilterMode == FilterMode)
@@ -3449,10 +3453,10 @@ namespace Filters
                         foreach (Dynamique.DynamiqueSave Sauv in saveData.Value.Values)
                         {
                             string Cle = string.Format("{0}-{1}-{2}", CategoryID, Sauv.Id, saveData.Key);
-                            if (FilterComponents.ContainsKey(Cle) && _FiltreDynamique.DicDonnee.ContainsKey(Sauv.Id))
+                            if (Components.ContainsKey(Cle) && _FiltreDynamique.DicDonnee.ContainsKey(Sauv.Id))
                             {
                                 Dynamique.ParamDynamique donnee = _FiltreDynamique.DicDonnee[Sauv.Id];
-                                FilterComponent filterComponents = FilterComponents[Cle];
+                                FilterComponent filterComponents = Components[Cle];
                                 // Within one group, each save contributes "SQLQuerie [WHERE
                                 // filter] [GROUP BY/HAVING]" and the saves are INTERSECTed. All
                                 // nested filters of a group must therefore match together.
