@@ -793,7 +793,7 @@ namespace ImpressionDirect.Eltron
             Write(string.Format("A{0},{1},2,1,1,1,N,\"{2}\"\n", ValX + 340, ValY + 170, InfoModele.Ligne_Info));
             Write(string.Format("A{0},{1},2,3,1,1,N,\"{2}\"\n", ValX + 340, ValY + 154, InfoModele.Code_Modele));
             Write(string.Format("A{0},{1},2,2,1,1,N,\"{2}\"\n", ValX + 340, ValY + 134, InfoModele.Niveau2));
-            Write(string.Format("A{0},{1},134,2,2,1,1,N,\"{2}\"\n", ValX + 190, ValY + 134, InfoModele.Niveau3));
+            Write(string.Format("A{0},{1},2,2,1,1,N,\"{2}\"\n", ValX + 190, ValY + 134, InfoModele.Niveau3));
             Write(string.Format("A{0},{1},2,2,1,1,N,\"{2}\"\n", ValX + 340, ValY + 116, InfoModele.LibelleModele));
             Write(string.Format("A{0},{1},2,3,2,2,N,\"{2}\"\n", ValX + 340, ValY + 100, InfoModele.Taille));
             Write(string.Format("A{0},{1},2,3,2,2,N,", ValX + 200, ValY + 100));
