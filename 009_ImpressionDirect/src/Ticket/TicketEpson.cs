@@ -185,7 +185,7 @@ namespace ImpressionDirect.Ticket
                 var listno_si_entcdecli = ContexteMetier.SqlList<long>("SELECT l.no_si_entcdecli FROM modreg AS l LEFT JOIN bon USING(no_bon)  WHERE l.no_si_entcdecli is not null and l.no_ligvte IN (" + MetierDebit.GetLigVteNoLigVte().ToString() + ")");
                 ContexteMetier.SQLReader("SELECT l.no_si_entcdecli FROM modreg AS l  WHERE l.no_si_entcdecli is not null and  l.no_ligvte IN (" + MetierDebit.GetLigVteNoLigVte().ToString() + ")", data =>
                 {
-                    if (data.DataReader.IsDBNull(0) == false)
+                    if (data.DataReader.IsDBNull(0) == false && listno_si_entcdecli.Contains(data.DataReader.GetInt64(0)) == false)
                     {
                         listno_si_entcdecli.Add(data.DataReader.GetInt64(0));
                     }
