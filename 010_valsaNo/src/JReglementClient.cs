@@ -188,7 +188,7 @@ namespace valsaNo
             // The EBP and Quadra writers rely on this order when they reset the line counter on a
             // type decrease.
             if (!this._Data.CronArgsCompta.EntVte) SB.Append(") ORDER BY date_vte, code_magasin, caisse, n_debit, type");
-            else SB.Append(") ORDER BY date_vte, code_magasin, caisse, type");
+            else SB.Append(") ORDER BY date_vte, code_magasin, caisse, no_entvte, type");
 
             return SB.ToString();
 
