@@ -171,7 +171,7 @@ namespace valsaNo
 			if (_Data.CronArgsCompta.EntVte == false)
 				req.Append(") ORDER BY date_vte, code_magasin, caisse, n_debit, type");
 			else
-				req.Append(") ORDER BY date_vte, code_magasin, caisse, type");
+				req.Append(") ORDER BY date_vte, code_magasin, caisse, no_entvte, type");
 			return req.ToString();
 		}
 
