@@ -49,9 +49,11 @@ ON CONFLICT DO NOTHING;");
         /// postal;ville;type de carte;points;liste e-mail;groupe;chef" after a header line, and its
         /// card type (label "carte n").
         /// </summary>
-        static void Referencier(int n, bool CodesLibres = false)
+        static void Referencier(int n, bool CodesLibres = false, bool MotDePasse = false)
         {
             var options = new OptionImp();
+            if (MotDePasse)
+                options[TImp.Client].SetChamp(ChampDImportation.MotDePasse, 12);
             options[TImp.Client].SetChamp(ChampDImportation.Gencod, 0).SetChamp(ChampDImportation.NomClient, 1)
                 .SetChamp(ChampDImportation.PrenomClient, 2).SetChamp(ChampDImportation.email, 3)
                 .SetChamp(ChampDImportation.Adresse1, 4).SetChamp(ChampDImportation.CodePostal, 5).SetChamp(ChampDImportation.Ville, 6)
@@ -153,6 +155,19 @@ JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.no_membre = {membre}"
             Assert.Equal("Nantes", Valeur("SELECT a.ville FROM membre m JOIN familleclient f USING (no_familleclient) JOIN adresses a ON (a.no_adresses = f.no_adresses) WHERE m.nom = 'MORVANDIAU' AND m.prenom = 'luc'"));
             Assert.Equal("12301|5", Valeur($@"SELECT co.code || '|' || c.n_point::int FROM membre m JOIN carte c USING (no_membre) JOIN codecarte cc USING (no_carte)
 JOIN code co ON (co.no_code = cc.no_code) WHERE m.nom = 'MORVANDIAU' AND m.prenom = 'luc' AND c.no_typecarte = {K(33)}"));
+        }
+
+        // A new customer's password (an extra column) is kept as its MD5, hashed once.
+        [Fact]
+        public void M1_ImportationClients_MotDePasse()
+        {
+            var env = Programme();
+            Referencier(6, MotDePasse: true);
+            string dir = Dossier();
+            File.WriteAllText(Path.Combine(dir, "mdp.csv"), Entete + "12601;Ravenel;Iris;;;;;carte 6;0;non;;;secret\n");
+            var res = Lancer(env, 6, dir, "mdp.csv");
+            Assert.False(res.IsError, res.Message);
+            Assert.Equal(IOLicence.Md5Hash.HexaHash(System.Text.Encoding.UTF8.GetBytes("secret")), Valeur("SELECT motdepasse FROM membre WHERE nom = 'RAVENEL'"));
         }
 
         // A customer whose data the checks refuse (an e-mail address that is not one) is not

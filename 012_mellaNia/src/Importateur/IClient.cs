@@ -785,7 +785,7 @@ namespace mellaNia.Importateur
                         metierClient.SetFamilleClientNoMagasin(Convert.ToInt64(client.No_Magasin));
                         if (motDePasse != "")
                         {
-                            metierClient.SetMembreMotDePasse(Md5Hash.HexaHash(Encoding.UTF8.GetBytes(motDePasse)));
+                            metierClient.SetMembreMotDePasse(motDePasse);
                         }
                         MetierCarteClient nouvelleCarte = new MetierCarteClient();
                         nouvelleCarte.SetCarteClientNoTypeCarte(Ctx, Convert.ToInt64(client.No_TypeCarte));
