@@ -563,7 +563,7 @@ namespace mellaNia.Importateur
             {
                 if (_InfoImportation[OptionImportion.CreationCategorie1].TBool == TBool.True)
                 {
-                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleCategorie1].String, IModeleCollection.Champ, _InfoImportation[OptionImportion.Constructioncategorie1DateDebut].String, _CacheCategorie1);
+                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleCategorie1].String, IModeleCategorie1.Champ, _InfoImportation[OptionImportion.Constructioncategorie1DateDebut].String, _CacheCategorie1);
                     if (str != null)
                         IModeleCategorie1.Champ = str?.ToString();
                 }
@@ -577,7 +577,7 @@ namespace mellaNia.Importateur
             {
                 if (_InfoImportation[OptionImportion.CreationCategorie2].TBool == TBool.True)
                 {
-                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleCategorie2].String, IModeleCollection.Champ, _InfoImportation[OptionImportion.Constructioncategorie2DateDebut].String, _CacheCategorie2);
+                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleCategorie2].String, IModeleCategorie2.Champ, _InfoImportation[OptionImportion.Constructioncategorie2DateDebut].String, _CacheCategorie2);
                     if (str != null)
                         IModeleCategorie2.Champ = str?.ToString();
                 }
@@ -591,7 +591,7 @@ namespace mellaNia.Importateur
             {
                 if (_InfoImportation[OptionImportion.CreationCategorie3].TBool == TBool.True)
                 {
-                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleCategorie3].String, IModeleCollection.Champ, _InfoImportation[OptionImportion.Constructioncategorie3DateDebut].String, _CacheCategorie3);
+                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleCategorie3].String, IModeleCategorie3.Champ, _InfoImportation[OptionImportion.Constructioncategorie3DateDebut].String, _CacheCategorie3);
                     if (str != null)
                         IModeleCategorie3.Champ = str?.ToString();
                 }
@@ -605,7 +605,7 @@ namespace mellaNia.Importateur
             {
                 if (_InfoImportation[OptionImportion.CreationCategorie4].TBool == TBool.True)
                 {
-                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleCategorie4].String, IModeleCollection.Champ, _InfoImportation[OptionImportion.Constructioncategorie4DateDebut].String, _CacheCategorie4);
+                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleCategorie4].String, IModeleCategorie4.Champ, _InfoImportation[OptionImportion.Constructioncategorie4DateDebut].String, _CacheCategorie4);
                     if (str != null)
                         IModeleCategorie4.Champ = str?.ToString();
                 }
@@ -697,7 +697,7 @@ namespace mellaNia.Importateur
             {
                 if (_InfoImportation[OptionImportion.CreationNiveau1].TBool == TBool.True)
                 {
-                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleNiveau1].String, IModeleCollection.Champ, _InfoImportation[OptionImportion.ConstructionNiveau1DateDebut].String, _CacheNiveau1);
+                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleNiveau1].String, IModelNiveau1.Champ, _InfoImportation[OptionImportion.ConstructionNiveau1DateDebut].String, _CacheNiveau1);
                     if (str != null)
                         IModelNiveau1.Champ = str?.ToString();
                 }
@@ -716,7 +716,7 @@ namespace mellaNia.Importateur
             {
                 if (_InfoImportation[OptionImportion.CreationNiveau2].TBool == TBool.True)
                 {
-                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleNiveau2].String, IModeleCollection.Champ, _InfoImportation[OptionImportion.ConstructionNiveau2DateDebut].String, _CacheNiveau2);
+                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleNiveau2].String, IModelNiveau2.Champ, _InfoImportation[OptionImportion.ConstructionNiveau2DateDebut].String, _CacheNiveau2);
                     if (str != null)
                         IModelNiveau2.Champ = str?.ToString();
                 }
@@ -735,7 +735,7 @@ namespace mellaNia.Importateur
             {
                 if (_InfoImportation[OptionImportion.CreationNiveau3].TBool == TBool.True)
                 {
-                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleNiveau3].String, IModeleCollection.Champ, _InfoImportation[OptionImportion.ConstructionNiveau3DateDebut].String, _CacheNiveau3);
+                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleNiveau3].String, IModelNiveau3.Champ, _InfoImportation[OptionImportion.ConstructionNiveau3DateDebut].String, _CacheNiveau3);
                     if (str != null)
                         IModelNiveau3.Champ = str?.ToString();
                 }
@@ -754,7 +754,7 @@ namespace mellaNia.Importateur
             {
                 if (_InfoImportation[OptionImportion.CreationNiveau4].TBool == TBool.True)
                 {
-                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleNiveau4].String, IModeleCollection.Champ, _InfoImportation[OptionImportion.ConstructionNiveau4DateDebut].String, _CacheNiveau4);
+                    string str = MetierCategorie.AutoLibelle(ContexteMetier, _InfoImportation[OptionImportion.ConstructionLibelleNiveau4].String, IModelNiveau4.Champ, _InfoImportation[OptionImportion.ConstructionNiveau4DateDebut].String, _CacheNiveau4);
                     if (str != null)
                         IModelNiveau4.Champ = str?.ToString();
                 }
@@ -1733,7 +1733,11 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
 
                             int numprop;
                             for (numprop = 1; numprop <= 60; ++numprop)
+                            {
+                                if (stModele.ProprieteModele[numprop - 1] == null)
+                                    stModele.ProprieteModele[numprop - 1] = SqlDataResult.DataReader.GetString(36 + numprop);
                                 stModele.ModifModele |= stModele.ProprieteModele[numprop - 1] != SqlDataResult.DataReader.GetString(36 + numprop);
+                            }
                             if (!SqlDataResult.DataReader.IsDBNull(29))
                             {
                                 if (stModele.NoPays != SqlDataResult.DataReader.GetInt64(29))
@@ -1930,12 +1934,24 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                                 }
                                 if (image == null)
                                 {
-                                    HttpWebRequest req = WebRequest.Create(nomFichier) as HttpWebRequest;
-                                    req.AllowAutoRedirect = false;
-                                    using (HttpWebResponse resp = req.GetResponse() as HttpWebResponse)
+                                    HttpWebRequest req = null;
+                                    try { req = WebRequest.Create(nomFichier) as HttpWebRequest; }
+                                    catch { continue; }
+                                    if (req != null)
                                     {
-                                        if (resp.StatusCode != HttpStatusCode.OK)
+                                        req.AllowAutoRedirect = false;
+                                        try
+                                        {
+                                            using (HttpWebResponse resp = req.GetResponse() as HttpWebResponse)
+                                            {
+                                                if (resp.StatusCode != HttpStatusCode.OK)
+                                                    continue;
+                                            }
+                                        }
+                                        catch (WebException)
+                                        {
                                             continue;
+                                        }
                                     }
                                     WebClient filetoget = new WebClient();
                                     try
@@ -2559,7 +2575,7 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
             // Conversion des prix d'achat ttc -> ht et net
             if (_InfoImportation[OptionImportion.PASurTTC].TBool == TBool.True)
             {
-                decimal taux = (decimal)contextemetier.SQLReader($"SELECT taux FROM groupe_taxe LEFT JOIN taxe USING(no_groupe_taxe) LEFT JOIN tauxtaxe USING(no_taxe) WHERE no_groupe_taxe = {No_Groupe_Impot} AND date_debut >= '{StringSQL.FormatSQLDate(DateTime.UtcNow)}' AND date_fin <= '{StringSQL.FormatSQLDate(DateTime.UtcNow)}' and ordre = 1 LIMIT 1");
+                decimal taux = (decimal)contextemetier.SQLReader($"SELECT taux FROM groupe_taxe LEFT JOIN taxe USING(no_groupe_taxe) LEFT JOIN tauxtaxe USING(no_taxe) WHERE no_groupe_taxe = {No_Groupe_Impot} AND date_debut <= '{StringSQL.FormatSQLDate(DateTime.UtcNow)}' AND (date_fin IS NULL OR date_fin >= '{StringSQL.FormatSQLDate(DateTime.UtcNow)}') and ordre = 1 LIMIT 1");
 
                 foreach (structureTaille st in stModele.Tailles.Values)
                 {
