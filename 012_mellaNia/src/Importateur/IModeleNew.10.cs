@@ -43,7 +43,7 @@ namespace mellaNia.Importateur
                 MetierDisponibilite dispoModele = MetierDisponibilite.LoadFromCritmod(contextemetier, stModele.No_CritMod.Value, true);
                 foreach (var item in stModele._Tailles.Values)
                 {
-                    if (item.Taille == null || item.Taille != "")
+                    if (item.Taille != null && item.Taille != "")
                     {
                         if (listTaille.ContainsKey(item.Taille))
                         {
