@@ -432,7 +432,7 @@ namespace mellaNia.Importateur {
                     // by number, so the result is always the same when several suppliers share the
                     // brand.
                     if (modele.Fournisseur == null || modele.Fournisseur.No == null || force) {
-                        modele.Fournisseur = new GroupRef() { No = data.DataReader.GetInt64(cpt), LibelleFourn = "", LibellePolaris = data.DataReader.GetString(cpt + 1) };
+                        modele.Fournisseur = new GroupRef() { No = data.DataReader.IsDBNull(cpt) ? (long?)null : data.DataReader.GetInt64(cpt), LibelleFourn = "", LibellePolaris = data.DataReader.IsDBNull(cpt + 1) ? "" : data.DataReader.GetString(cpt + 1) };
                     }
                     cpt += 2;
 
