@@ -550,9 +550,9 @@ namespace mellaNia.Importateur
                             if (cdI.CodeMagasin == cdI1.CodeMagasin)
                             {
                                 tag = true;
-                                if (cdI.PCF == null || cdI.PCF == 0)
+                                if (cdI.PCF != null && cdI.PCF != 0)
                                     cdI1.PCF = cdI.PCF;
-                                if (cdI.Pv == null || cdI1.Pv == 0)
+                                if (cdI.Pv != null && cdI.Pv != 0)
                                     cdI1.Pv = cdI.Pv;
                                 // Quantities are copied only when the source has one. A null
                                 // QteEcla leaves the target quantity unchanged.
