@@ -1098,7 +1098,8 @@ namespace mellaNia.Importateur
                                     if ((TBool)_InfoImportation[OptionImportion.TypeDePrix].Donnee == TBool.True)
                                     {
                                         _Taille.Pv = _Taille.Pv / (decimal)qr;
-                                        _Taille.PvHT = _Taille.PvHT / (decimal)qr;
+                                        if (PVHT.Actif)
+                                            _Taille.PvHT = _Taille.PvHT / (decimal)qr;
                                     }
 									_Taille.Pv = GetPV(_Taille.Pv.Value, Arrondi);
 									_Taille.PvHT = GetPV(_Taille.PvHT.Value, Arrondi);
