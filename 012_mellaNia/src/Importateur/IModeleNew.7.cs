@@ -221,7 +221,7 @@ namespace mellaNia.Importateur
                         strsql.AppendFormat($" AND (t.modele->'Categorie4'->>'No') = '{stModele.Categorie4.No ?? 16384}'");
                 if (_AModifier(stModele.Classification.No))
                     if ((int)_InfoImportation[OptionImportion.CrontroleRFS].TBool == (int)TypeForcer.Non)
-                        strsql.AppendFormat($" AND (t.modele->'Classication'->>'No') = '{stModele.Classification.No ?? 16384}'");
+                        strsql.AppendFormat($" AND (t.modele->'Classification'->>'No') = '{stModele.Classification.No ?? 16384}'");
 
                 if ((int)_InfoImportation[OptionImportion.CrontroleNiv1].TBool == (int)TypeForcer.Non)
                     strsql.AppendFormat(" AND lower(t.modele->'Niveau1'->>'LibelleFourn') = '{0}' ", StringSQL.AddSlash(stModele.Niveau1?.LibelleFourn ?? "").ToLower());
