@@ -35,7 +35,7 @@ namespace mellaNia.Importateur
             }
             StringBuilder sb2 = new StringBuilder();
             // Appends c.propriete1..40 after the model properties, so critmod property i is read
-            // at ordinal 0x5f + i (96 to 135).
+            // at ordinal 0x61 + i (98 to 137).
             for (int i = 1; i <= 40; i++)
             {
                 sb2.Append(", c.propriete" + i.ToString());
@@ -129,7 +129,7 @@ namespace mellaNia.Importateur
                 }
                 for (int i2 = 1; i2 <= 40; i2++)
                 {
-                    stModele.ModifCritmod |= stModele.ProprieteCritmod[i2 - 1] != data.DataReader.GetString(0x5f + i2);
+                    stModele.ModifCritmod |= stModele.ProprieteCritmod[i2 - 1] != data.DataReader.GetString(0x61 + i2);
                 }
                 // When the ecotaxe field is imported it takes part in the comparison. Otherwise
                 // the stored value is copied in, so the import keeps it unchanged. A null ecotaxe
@@ -158,7 +158,7 @@ namespace mellaNia.Importateur
                 // is used after the reader returns to decide how GrilleColis.No is compared and
                 // set.
                 isnull = data.DataReader.IsDBNull(0x15);
-                no_colisgrille = new long?(data.DataReader.GetInt64(0x15));
+                no_colisgrille = isnull ? null : new long?(data.DataReader.GetInt64(0x15));
                 stModele.GrilleTaille.No = new long?(data.DataReader.GetInt64(14));
                 stModele.GrilleTaille.LibellePolaris = data.DataReader.GetString(0x23);
                 stModele.Pm = data.DataReader.GetBoolean(15);
@@ -318,10 +318,10 @@ namespace mellaNia.Importateur
             );
             foreach (int element in enregistrement.Values)
             {
-                // Each code must appear once per store in _ListMagasin. For example, with 3 stores
-                // a code seen twice adds an error. The count is taken against _ListMagasin even
-                // when the model's own stores were queried.
-                if (element != this._ListMagasin.Count)
+                // Each code must appear once per queried store. For example, with 3 stores
+                // a code seen twice adds an error. The count is taken against the model's own
+                // stores when it has any, otherwise against _ListMagasin.
+                if (element != ((stModele.NoMagasins.Count > 0) ? stModele.NoMagasins.Count : this._ListMagasin.Count))
                 {
                     erreur++;
                 }
