@@ -72,10 +72,10 @@ namespace mellaNia.Importateur
                 if (stModele.Classification.No != 16384)
                     contextemetier.SQLReader(string.Format("SELECT no_groupe_taxe, no_etiquette FROM sous_famille WHERE no_sous_famille = '{0}'", stModele.Classification.No), data =>
                     {
-                        // GetString is used on both columns, so both must be text columns or the
-                        // read throws and the whole model rolls back.
-                        no_taxe = data.DataReader.GetString(0);
-                        no_etiquette = data.DataReader.GetString(1);
+                        // Both columns are read as text. A NULL column gives an empty string, so
+                        // the fallbacks below apply.
+                        no_taxe = Convert.ToString(data.DataReader.GetValue(0));
+                        no_etiquette = Convert.ToString(data.DataReader.GetValue(1));
                     });
 
 
@@ -504,17 +504,17 @@ namespace mellaNia.Importateur
                 foreach (var stTaille in stModele._Tailles.Values)
                 {
                     // test si le code taille exist
-                    if (dictailles.ContainsKey(stTaille.Taille))
+                    if (string.IsNullOrEmpty(stTaille.Taille) || dictailles.ContainsKey(stTaille.Taille))
                     {
                         var taillem = (MetierModele.Taille)null;
                         // An empty size code with a supplier size falls back to the dispotaille
                         // lookup. The found label is written back into stTaille.Taille so the
                         // article loop below can use it.
-                        if (stTaille.Taille != "")
+                        if (!string.IsNullOrEmpty(stTaille.Taille))
                         {
                             taillem = modele.GetTaille(Convert.ToInt64(dictailles[stTaille.Taille].No_LibTaille));
                         }
-                        else if (stTaille.TailleFour != "")
+                        else if (!string.IsNullOrEmpty(stTaille.TailleFour))
                         {
                             contextemetier.SQLReader(string.Format("SELECT lt.no_libtaille, lt.libelle FROM dispotaille LEFT JOIN libtaille as lt USING(no_libtaille) WHERE libellefour = '{0}'", StringSQL.AddSlash(stTaille.TailleFour)), data =>
                             {
@@ -566,7 +566,10 @@ namespace mellaNia.Importateur
                     // differentiated prices (Pm). For an existing variant this also forces a save.
                     if (pcf != -1)
                     {
-                        if (pcf == stTaille.PCF && pv == stTaille.Pv && pa == stTaille.PA_Reel && pvht == stTaille.PvHT)
+                        if (pcf == (ZeroToNull(stTaille.PCF) ?? stModele.PCF.GetValueOrDefault())
+                            && pv == (ZeroToNull(stTaille.Pv) ?? stModele.Pv.GetValueOrDefault())
+                            && pa == (ZeroToNull(stTaille.PA_Reel) ?? stModele.PA_Reel.GetValueOrDefault())
+                            && pvht == (ZeroToNull(stTaille.PvHT) ?? stModele.PvHT.GetValueOrDefault()))
                         {
 
                         }
