@@ -157,14 +157,23 @@ namespace mellaNia.Importateur
                             }
                             if (image == null)
                             {
-                                HttpWebRequest httpWebRequest = WebRequest.Create(file) as HttpWebRequest;
+                                HttpWebRequest httpWebRequest = null;
+                                try { httpWebRequest = WebRequest.Create(file) as HttpWebRequest; }
+                                catch { continue; }
                                 // Redirects are not followed, so only a direct 200 answer counts
                                 // as a photo, and any other status skips the file.
-                                httpWebRequest.AllowAutoRedirect = false;
-                                using (HttpWebResponse response = httpWebRequest.GetResponse() as HttpWebResponse)
+                                if (httpWebRequest != null)
                                 {
-                                    if (response.StatusCode != HttpStatusCode.OK)
-                                        continue;
+                                    httpWebRequest.AllowAutoRedirect = false;
+                                    try
+                                    {
+                                        using (HttpWebResponse response = httpWebRequest.GetResponse() as HttpWebResponse)
+                                        {
+                                            if (response.StatusCode != HttpStatusCode.OK)
+                                                continue;
+                                        }
+                                    }
+                                    catch (WebException) { continue; }
                                 }
 
                                 var classdown = new WebClient();
@@ -205,6 +214,7 @@ namespace mellaNia.Importateur
                         // The image is resized to the user's maximum photo size before its bytes
                         // are taken, so the MD5 below hashes the resized image and not the source
                         // file.
+                        Image source = image;
                         image = LoadPack.RetailImg(
                             image,
                             contextemetier.UserParams.LocalComportement.DiaporamaInsertClientPhotoMaxSize);
@@ -214,6 +224,8 @@ namespace mellaNia.Importateur
                             NamePhoto = nom,
                             PhotoBytes = LoadPack.HiResSaveImg(image, MetierSequencePhoto.GetImageFormat(nom), null)
                         };
+                        image.Dispose();
+                        source.Dispose();
 
                         bb.Md5 = Md5Hash.HexaHash(bb.PhotoBytes);
 
@@ -222,7 +234,8 @@ namespace mellaNia.Importateur
 
                     // Photo change detection compares each stored photo, ordered by index, with
                     // the new list by MD5 and byte length. A stored index beyond the new list, any
-                    // mismatch, or no stored row at all marks the model as changed.
+                    // mismatch, a different number of photos, or no stored row at all marks the
+                    // model as changed.
                     if (stModele.No_CritMod != null)
                     {
                         StringBuilder sqlText = new StringBuilder();
@@ -235,6 +248,7 @@ namespace mellaNia.Importateur
                         // The flag stays true only when the query returns no row, meaning there is
                         // no stored sequence, and then the photos count as changed.
                         test = true;
+                        int nbLignes = 0;
                         contextemetier.SQLReader(
                             sqlText.ToString(),
                             data =>
@@ -243,6 +257,7 @@ namespace mellaNia.Importateur
                                 if (stModele.ModifPhoto)
                                     return;
                                 test = false;
+                                nbLignes++;
                                 string md5 = data.DataReader.GetString(0);
                                 int length = data.DataReader.GetInt32(1);
                                 int index = data.DataReader.GetInt32(2);
@@ -259,7 +274,7 @@ namespace mellaNia.Importateur
                                     return;
                                 }
                             });
-                        if (test)
+                        if (test || nbLignes != stModele.Photos.Count)
                             stModele.ModifPhoto = true;
                     }
                     else
@@ -643,6 +658,7 @@ ORDER BY lt.no_grille_taille, lt.ordre"),
                             catch (Exception ex)
                             {
                                 MessageErr(string.Format("Erreur sur {0} : {2} :\n {1}", codeagemodele, ex.ToString(), codagegrille));
+                                return new GroupRef { };
                             }
                         }
                         else if (listetaille.Count <= contextemetier.UserParams.LocalComportement.NombreMaxTaille)
