@@ -117,9 +117,9 @@ namespace mellaNia.Importateur
                     throw new Exception("L'importation des objectifs ne fonctionne pas sans vendeur.");
                 }
 
-                // The salesperson code is cut to the length of ref_magasin.code_magasin, because
-                // chp is always taken from that column.
-                retour = _CalculNo(Source, ALaBonneTaille(vendeurChamp.Champ, chp), _ErrVendeur, _RVendeur, ref _OpenVendeur, ref budget.Vendeur, "ref_Vendeur", "code_vendeur", LoadPack.Translate("Le code vendeur ({0}) n'est pas défini"), ref retour, null);
+                // The salesperson code is cut to the length of vendeur.code_vendeur, the column it is looked up in.
+                DescriptionChamp chpVendeur = _IExtracteur.InfoTables.ReturnObject("vendeur").Champs.ReturnObject("code_vendeur");
+                retour = _CalculNo(Source, ALaBonneTaille(vendeurChamp.Champ, chpVendeur), _ErrVendeur, _RVendeur, ref _OpenVendeur, ref budget.Vendeur, "ref_Vendeur", "code_vendeur", LoadPack.Translate("Le code vendeur ({0}) n'est pas défini"), ref retour, null);
                 budget.NoVendeur = (retour != "" ? Convert.ToInt64(retour) : (long?)null);
                 if (budget.NoVendeur == null)
                 {
@@ -141,9 +141,14 @@ namespace mellaNia.Importateur
             {
                 if ( champ.Champ != "" )
                 {
-                    // An empty date string leaves Date null, and that row then fails when written.
+                    // An empty date string leaves Date null, and that row is then skipped.
                     budget.Date = DeFormatDate(champ.Champ, OptionImportion.TypeDate);
                 }
+            }
+
+            if (budget.Date == null)
+            {
+                return;
             }
 
             // The key joins date, shop code and salesperson code, so rows sharing all three are
