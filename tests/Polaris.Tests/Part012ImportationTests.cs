@@ -142,7 +142,7 @@ namespace Polaris.Tests
         /// and price files "barcode;price;collection", with its collection E26, store, size grid (s, m),
         /// sub-family ROBES and brand; the arguments of the task over a new folder.
         /// </summary>
-        static CronArgsImportation Catalogue(int n)
+        static CronArgsImportation Catalogue(int n, bool PAReel = false)
         {
             var options = new OptionImp();
             options[TImp.Modele].SetChamp(ChampDImportation.Code_modele, 0).SetChamp(ChampDImportation.LibModele, 1).SetChamp(ChampDImportation.Groupe0, 2)
@@ -151,6 +151,8 @@ namespace Polaris.Tests
                 .SetOption(OptionImportion.Separateur, TSeparateur.PointVirgule).SetOption(OptionImportion.SautLigne, 1);
             options[TImp.ChangementPrix].SetChamp(ChampDImportation.Gencod, 0).SetChamp(ChampDImportation.PV, 1).SetChamp(ChampDImportation.Collection, 2)
                 .SetOption(OptionImportion.Separateur, TSeparateur.PointVirgule).SetOption(OptionImportion.SautLigne, 1);
+            if (PAReel)
+                options[TImp.ChangementPrix].SetChamp(ChampDImportation.PA_Reel, 3);
             TestDb.Exec($@"INSERT INTO fournisseur (no_fournisseur, nom) VALUES ({K(n)}, 'Fournisseur {n}');
 INSERT INTO param_referencier (no_param_referencier, libelle, no_fournisseur, donneexml) VALUES ({K(n + 1)}, 'ref {n}', {K(n)}, '{options.ToXml().Replace("'", "''")}');
 INSERT INTO collection (no_collection, libelle, date_debut, no_saison) VALUES ({K(n + 2)}, 'Ete {n}', '2026-01-01', 16384);
@@ -222,6 +224,18 @@ INSERT INTO marque (no_marque, nom, quarantaine) VALUES ({K(n + 8)}, 'Marque {n}
 
             res = Lancer(env, args);
             Assert.Contains("1 en erreur", res.Message);
+        }
+
+        // M1: a prices file with a real purchase price column (no catalogue one) writes that price.
+        [Fact]
+        public void M1_Importations_PrixAvecPrixDAchatReel()
+        {
+            var env = Programme();
+            var args = Catalogue(120, PAReel: true);
+            Assert.False(Lancer(env, Fichier(args, TImp.Modele, "modeles.csv", Modeles("ROBE120", "rouge", "E26", 120))).IsError);
+            var res = Lancer(env, Fichier(args, TImp.ChangementPrix, "prix.csv", "code;pv;col;pa\n3610120000011;45;E26;12\n"));
+            Assert.StartsWith("1 fichiers importés, 0 en erreur", res.Message);
+            Assert.Equal(12m, Convert.ToDecimal(TestDb.Scalar($"SELECT d.pa FROM detmvt d JOIN ligmvt USING (no_ligmvt) JOIN entmvt e USING (no_entmvt) WHERE e.flag_type = {(int)RepCommon.TypeMvt.ReceptionMvt} AND e.no_collection = {K(122)}")));
         }
 
         // M2: a models file imported into the staged list (TempListe) keeps each model with its

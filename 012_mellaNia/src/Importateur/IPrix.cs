@@ -571,6 +571,7 @@ namespace mellaNia.Importateur
                         if (!_AModifier(ligneRec.No_Magasin))
                         {
                             MessageErr(LoadPack.StringFormat("Le code magasin ({0}) n'est pas défini, le fichier est ignoré", ligneRec.Magasin.ToUpper()));
+                            contextemetier.RollBack();
                             return;
                         }
                     }
@@ -580,6 +581,7 @@ namespace mellaNia.Importateur
                         if (!_AModifier(ligneRec.No_Collection))
                         {
                             MessageErr(LoadPack.StringFormat("Le code collection ({0}) n'est pas défini, le fichier est ignoré", ligneRec.Collection.ToUpper()));
+                            contextemetier.RollBack();
                             return;
                         }
                     }
@@ -632,6 +634,7 @@ namespace mellaNia.Importateur
                         foreach (structureTaille tailles in ligneRec.Tailles.Values)
                         {
                             InfoChamp infoPA = _InfoImportation[ChampDImportation.PA];
+                            InfoChamp infoPAReel = _InfoImportation[ChampDImportation.PA_Reel];
                             MetierEntrer.Detail metierd = metierl.GetDetail(Convert.ToInt64(tailles.No_LibTaille));
                             // Each size is written once per receipt line. A detail that already
                             // exists is left untouched.
@@ -644,7 +647,7 @@ namespace mellaNia.Importateur
                                     metierd = metierl.AddDetail(contextemetier, Convert.ToInt64(tailles.No_Article), null, null, null, null, null);
                                 else
                                 {
-                                    metierd = metierl.AddDetail(contextemetier, null, Convert.ToInt64(tailles.No_LibTaille), null, tailles.PCF, infoPA.Actif ? tailles.PA_Reel : tailles.PCF * 1, null);
+                                    metierd = metierl.AddDetail(contextemetier, null, Convert.ToInt64(tailles.No_LibTaille), null, tailles.PCF, infoPA.Actif || infoPAReel.Actif ? tailles.PA_Reel : tailles.PCF * 1, null);
                                     metierd.SetPV(tailles.Pv, tailles.PvHT);
                                 }
 
@@ -653,14 +656,14 @@ namespace mellaNia.Importateur
                                 metierd.PCF = tailles.PCF;
                                 // When the file has no real purchase price column, the real
                                 // purchase price is the catalogue price.
-                                metierd.PA = infoPA.Actif ? tailles.PA_Reel : tailles.PCF * 1;
+                                metierd.PA = infoPA.Actif || infoPAReel.Actif ? tailles.PA_Reel : tailles.PCF * 1;
                                 metierd.SetPV(tailles.Pv, tailles.PvHT);
 
                                 if (_ForcerMonnaies)
                                 {
                                     // In forced-currency mode, the unconverted file prices are
                                     // attached alongside the converted ones.
-                                    metierd.AddPaMonnaies(_MetierMonnaiesParites.GetPariteNoMonnaies(), tailles.PCFfile, infoPA.Actif ? tailles.PA_Reelfile : tailles.PCFfile * 1);
+                                    metierd.AddPaMonnaies(_MetierMonnaiesParites.GetPariteNoMonnaies(), tailles.PCFfile, infoPA.Actif || infoPAReel.Actif ? tailles.PA_Reelfile : tailles.PCFfile * 1);
                                     metierd.SetPV2(tailles.Pvfile, tailles.PvfileHT);
                                 }
                             }
