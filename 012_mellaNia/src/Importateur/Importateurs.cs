@@ -161,7 +161,7 @@ namespace mellaNia.Importateur
                             }
                         }
                         InfoCodeChamp = _InfoImportation[ChampDImportation.codeniveau4];
-                        if (InfoCodeChamp.Actif)
+                        if (InfoClassification.Codes.Count == 3 && InfoCodeChamp.Actif)
                         {
                             InfoClassification.Codes.Add(InfoCodeChamp.Champ);
                             InfoLibelleChamp = _InfoImportation[ChampDImportation.libelleniveau4];
