@@ -292,7 +292,7 @@ namespace mellaNia.Utilitaire
                     int i = 0;
                     foreach (string enteteligne in entet)
                     {
-                        if (IEntete.Champ == enteteligne)
+                        if (IEntete.Champ.ToLower() == enteteligne)
                         {
                             ok = true;
                             break;
