@@ -282,7 +282,7 @@ namespace RepGestionSQL {
     public static void ReadScalarListStringDataTraitment(SQLDirectReader Reader, SQLReaderResult ReaderResult) {
       List<string> ItemList = Reader.ContextReturnData as List<string>;
       if (ItemList == null) {
-        ItemList = Reader.ContextDatas[0] as List<string>;
+        ItemList = Reader.ContextDatas?[0] as List<string>;
       }
       if (ItemList == null) {
         ItemList = new List<string>();
