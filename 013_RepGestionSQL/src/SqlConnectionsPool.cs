@@ -185,8 +185,12 @@ namespace RepGestionSQL
             {
                 lock (_BaseSchemaSyncObject)
                 {
-                    if (_BaseSchema == null)
-                        ReloadSchema(10000);
+                    if (_BaseSchema != null)
+                        return _BaseSchema;
+                }
+                ReloadSchema(10000);
+                lock (_BaseSchemaSyncObject)
+                {
                     return _BaseSchema;
                 }
             }
