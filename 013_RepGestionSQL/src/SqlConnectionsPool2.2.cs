@@ -347,9 +347,9 @@ namespace RepGestionSQL
                     // A local copy, so this checkout always releases the very semaphore it waited
                     // on, even if SetMaximumConcurrentConnection swaps it meanwhile.
                     var lockObj = _PoolMaxConcurrentAccess;
-                    // The bool result is not checked, so running out of time still goes on and
-                    // takes a connection past the limit.
-                    lockObj.Wait(timeOut);
+                    // Running out of time throws before anything is taken, so no slot is released.
+                    if (!lockObj.Wait(timeOut))
+                        throw new TimeoutException("Délai d'attente de connexion SQL dépassé");
                     try
                     {
                         // Recherche connexion disponnible
@@ -423,9 +423,10 @@ namespace RepGestionSQL
                 using (tt.Doing("Attente de connexion SQL"))
                 {
                     var lockObj = _PoolMaxConcurrentAccess;
-                    // As in the sync path, the result is not checked and cancellation throws
-                    // before anything is taken.
-                    await lockObj.WaitAsync(timeOut, tt.CancellationToken).ConfigureAwait(false);
+                    // As in the sync path, a timeout or cancellation throws before anything is
+                    // taken.
+                    if (!await lockObj.WaitAsync(timeOut, tt.CancellationToken).ConfigureAwait(false))
+                        throw new TimeoutException("Délai d'attente de connexion SQL dépassé");
                     try
                     {
                         // Recherche connexion disponnible

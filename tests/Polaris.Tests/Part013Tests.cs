@@ -82,6 +82,9 @@ namespace Polaris.Tests
                     Assert.False(pool.State.HasFlag(PoolerState.LostConnetion));
                     Assert.NotNull(pool.BaseSchema.ReturnObject("listesequencephoto"));
                     Assert.Equal(1, pool.NbUsedConnections);
+                    // The one slot is taken: a second caller gives up after its time-out.
+                    Assert.Throws<UEG_Exception>(() => pool.GetConnection(null, 300));
+                    Assert.Equal(1, pool.NbUsedConnections);
                 }
                 finally
                 {
