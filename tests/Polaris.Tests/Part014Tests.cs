@@ -281,6 +281,16 @@ namespace Polaris.Tests
             Assert.Contains("Aucun port série disponible", journal);
         }
 
+        /// <summary>The codes and stocks sent to the terminal are packed two digits a byte (BCD).</summary>
+        [Fact]
+        public void B1_EnvoiCodes_DeuxChiffresParOctet()
+        {
+            var octets = new List<byte>();
+            object com = NouveauComPortable();
+            com.GetType().GetMethod("ComparteDecimal", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(com, new object[] { octets, "00031234567890" + "000042" });
+            Assert.Equal(new byte[] { 0x00, 0x03, 0x12, 0x34, 0x56, 0x78, 0x90, 0x00, 0x00, 0x42 }, octets);
+        }
+
         /// <summary>
         /// B2: the OPN-2001 import loads the Opticon library and tries the ports named COM&lt;n&gt;;
         /// Mono on Linux names its serial ports /dev/tty*, so the scanner (COM3 of the stand-in)

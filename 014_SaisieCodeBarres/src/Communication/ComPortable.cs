@@ -658,9 +658,8 @@ namespace SaisieCodeBarres.Communication
 			{
 				char car1 = code[x];
 				char car2 = code[x + 1];
-				// Convert.ToInt16 on a char gives its code, not its digit, so '1' gives 49.
-				// Because of the shift, the high nibble only keeps the low four bits of that code.
-				byte b = (byte)((Convert.ToInt16(car1) << 4) + Convert.ToInt16(car2));
+				// Each digit's value is taken by subtracting '0' from its character.
+				byte b = (byte)(((car1 - '0') << 4) + (car2 - '0'));
 				info.Add(b);
 			}
 		}
@@ -735,13 +734,13 @@ namespace SaisieCodeBarres.Communication
 			SerialPort Port = (SerialPort)((object[])Data)[0];
 			TypePortableInv type = (TypePortableInv)((object[])Data)[1];
 			int i = 0;
-			// CPT8000 first goes through baud detection, which reopens the port.
-			if (type == TypePortableInv.CPT8000)
-			{
-				_FillDCB(Port, Port.BaudRate);
-			}
 			try
 			{
+				// CPT8000 first goes through baud detection, which reopens the port.
+				if (type == TypePortableInv.CPT8000)
+				{
+					_FillDCB(Port, Port.BaudRate);
+				}
 				while (i < 10)
 				{
                     try
