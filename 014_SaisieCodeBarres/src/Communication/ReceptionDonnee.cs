@@ -108,6 +108,8 @@ namespace SaisieCodeBarres.Communication
         public ReceptionDonnee(bool webapp)
         {
             _IsWebApp = webapp;
+            InitializeComponent();
+            init();
         }
 
         /// <summary>
