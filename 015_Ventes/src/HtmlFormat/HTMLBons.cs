@@ -165,6 +165,9 @@ namespace Ventes.HtmlFormat
                             writer.AddBody(string.Format(numberFormatInfo, "</br>/ {0:c}", carte.MetierCPParam.OptionCP.MaxValue));
                         }
                         writer.TdFin();
+                        writer.TdClass(eBon.Libelle.ToString());
+                        writer.AddBody("");
+                        writer.TdFin();
                         // A card with no end date is open-ended, so only its start date is shown
                         // and it is never marked red.
                         if (carte.GetCPCarteDateValidite() != null)
