@@ -95,7 +95,7 @@ namespace Ventes
                 // service ticket is rebuilt from a clone of the service info. This prints customer
                 // notes and follow-up numbers with it, and keeps the printer's copy separate from
                 // the live service object.
-                if (tsSaisie.metierdebitold.IntegreConnecteAvecAutreDomaine != tsSaisie.metierdebit.IsModifGestion() &&
+                if (tsSaisie.metierdebitold.IntegreConnecteAvecAutreDomaine && tsSaisie.metierdebit.IsModifGestion() &&
                     ((tsSaisie.tl._FenetreVente as Vente).ObjConnectSiteExterieur as ConnectSiteExterieur).GetInfoService().NotifyPesees.Count > 0)
                 {
                     ModifGestionService impressionservice = new ModifGestionService()
