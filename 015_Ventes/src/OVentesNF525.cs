@@ -387,7 +387,7 @@ namespace Ventes
                             // transaction id, so the same voucher cannot be used twice. When the
                             // sale is replacing a cancelled one, that cancelled line is left out
                             // of the count so the voucher can be reused on the new sale.
-                            long? retour = (long?) c.SQLReader($"SELECT COUNT(*) FROM modreg LEFT JOIN ligvte USING(no_ligvte) WHERE annulation = false and transacid = '{StringSQL.AddSlash(modreg.TransacId)}'{(this._MetierDebit.NoLigVteAnnulation.HasValue ? (" and ligvte.no_ligvte != " + this._MetierDebit.NoLigVteAnnulation) : "")}");
+                            long? retour = (modreg == null) ? null : (long?) c.SQLReader($"SELECT COUNT(*) FROM modreg LEFT JOIN ligvte USING(no_ligvte) WHERE annulation = false and transacid = '{StringSQL.AddSlash(modreg.TransacId)}'{(this._MetierDebit.NoLigVteAnnulation.HasValue ? (" and ligvte.no_ligvte != " + this._MetierDebit.NoLigVteAnnulation) : "")}");
                             // COUNT(*) returns at least zero, so any positive count means the
                             // voucher is already used elsewhere.
                             if ((retour != null) && (retour > 0))
