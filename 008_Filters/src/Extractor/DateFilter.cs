@@ -49,6 +49,8 @@ namespace Filters.Extractor
         {
             get
             {
+                if (_Date.Mode == FilterDateData.NoFilter)
+                    return FilterMode.Include;
                 Date = Date.Date;
                 // Start and end are both inclusive, compared on the day only. The time of day of
                 // the argument is dropped first.
