@@ -102,6 +102,7 @@ namespace Filters.Extractor
             // Start is now and end is 1800-01-01, so the range is empty. Rows without a date are
             // excluded too.
             _Date.DefinirDates(System.DateTime.Now, MinDate);
+            _Date.ModeInterpretation = FilterMode.Include;
             _Date.InclureQuandPasDeDate = false;
             _Date.AnneeX = 0;
         }
