@@ -157,6 +157,7 @@ namespace Filters.Extractor
         public override void ExcludeAll()
         {
             _NumMode = FilterNumData.Intervalle;
+            InterpretMode = FilterMode.Include;
             // Start is above end, so no value can match.
             _PStartNum = MaxNum; //le dernier numéro
             _PEndNum = MinNum; //le premier numéro
