@@ -1670,7 +1670,7 @@ namespace Filters
             // "Propriete3" of table modele.
             string PropName = (isMod ? "Propriete_pm" : "Propriete_pc" ) + niveau.ToString();
             TemplateObjet.ParamsControl.LocalComportement.TypePropriete Type = (TemplateObjet.ParamsControl.LocalComportement.TypePropriete)UserParams.GetInt32("Params" + (isMod ? "Mod" : "Crit" ) + "TypePropriete" + niveau.ToString());
-            string nom = UserParams.GetString("Params" + (isMod ? "Mod" : "Crit") + "NamePropriete" + niveau.ToString());
+            string nom = System.Security.SecurityElement.Escape(UserParams.GetString("Params" + (isMod ? "Mod" : "Crit") + "NamePropriete" + niveau.ToString()));
             string Xml = "";
             switch (Type)
             {
