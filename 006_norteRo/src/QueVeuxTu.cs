@@ -1051,7 +1051,7 @@ namespace norteRo
                     {
                         _RechercheArticlePartiel(ChampRecherche.Trim().TrimStart('0'), Action);
                     }
-                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase && ChampRecherche[ChampRecherche.Length - 1] != '\'')
+                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase && ChampRecherche.Length > 0 && ChampRecherche[ChampRecherche.Length - 1] != '\'')
                     {
                         _RechercheArticlePrologBase(ChampRecherche.Trim().TrimStart('0'), Action);
                     }
@@ -1063,11 +1063,11 @@ namespace norteRo
                 }
                 else if (Action == TAction.ArticleModele)
                 {
-                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel && ChampRecherche[ChampRecherche.Length - 1] != '\'')
+                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel && ChampRecherche.Length > 0 && ChampRecherche[ChampRecherche.Length - 1] != '\'')
                     {
                         _RechercheArticlePartiel(ChampRecherche.Trim().TrimStart('0'), Action);
                     }
-                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase && ChampRecherche[ChampRecherche.Length - 1] != '\'')
+                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase && ChampRecherche.Length > 0 && ChampRecherche[ChampRecherche.Length - 1] != '\'')
                     {
                         _RechercheArticlePrologBase(ChampRecherche.Trim().TrimStart('0'), Action);
                     }
@@ -1217,12 +1217,12 @@ namespace norteRo
                 if (Action == TAction.Indeterminer)
                 {
                     // Recherche partielle
-                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel && ChampRecherche[ChampRecherche.Length - 1] != '\'')
+                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel && ChampRecherche.Length > 0 && ChampRecherche[ChampRecherche.Length - 1] != '\'')
                     {
                         _RechercheArticlePartiel(ChampRecherche.Trim().TrimStart('0'), Action);
                     }
                     // Recheche via code barre prolog
-                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase && ChampRecherche[ChampRecherche.Length - 1] != '\'')
+                    if (ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase && ChampRecherche.Length > 0 && ChampRecherche[ChampRecherche.Length - 1] != '\'')
                     {
                         _RechercheArticlePrologBase(ChampRecherche.Trim().TrimStart('0'), Action);
                     }
