@@ -65,9 +65,8 @@ ON showroom_Hierarchie_stock(no_magasin, no_collection, no_classification, no_ma
             // successor, is bounded by 2100-01-01.
             ctx.SQLExecute(@"CREATE MATERIALIZED VIEW IF NOT EXISTS showroom_Hierarchie_liv AS  SELECT COALESCE(SUM(d.qt_mvt), 0) as recus,
 a.no_magasin, co.no_collection, no_classificationlien as no_classification, no_marque		
-FROM entmvt
+FROM (SELECT DISTINCT e.no_collection, l.no_critmod FROM entmvt as e JOIN ligmvt as l USING(no_entmvt)) as em
 LEFT JOIN collection as co USING(no_collection)
-LEFT JOIN ligmvt USING(no_entmvt)
 LEFT JOIN critmod as c USING(no_critmod)
 LEFT JOIN article as a USING(no_critmod)
 LEFT JOIN modele as m USING(no_modele) 
