@@ -202,6 +202,7 @@ namespace norteRo.Metier.Mouvement
                             first = false;
                             critereEnCours = CalculCleUniciteCritereImport(l);
                         }
+                        critereEnCours = CalculCleUniciteCritereImport(l);
 
                         // The orders for each tag are read once, and the result is cached for all
                         // later lines with that tag. An empty tag means the line is not linked to
