@@ -1995,11 +1995,14 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                                 }
                             }
 
+                            System.Drawing.Image source = image;
                             image = LoadPack.RetailImg(image, ContexteMetier.UserParams.LocalComportement.DiaporamaInsertClientPhotoMaxSize);
 
                             _Photo photo = new _Photo();
                             photo.NamePhoto = impPath;
                             photo.PhotoBytes = LoadPack.HiResSaveImg(image, ralrifen_Systeme.Utilitaire.MetierSequencePhoto.GetImageFormat(impPath));
+                            image.Dispose();
+                            source.Dispose();
                             photo.Md5 = Md5Hash.HexaHash(photo.PhotoBytes);
 
                             stModele.Photos.Add(photo);
@@ -2021,10 +2024,12 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                             selectPhoto.DatasTraitment += delegate (SQLDirectReader Reader, SQLReaderResult SqlDataResult)
                             {
                                 bool EstVide = true;
+                                int nbLignes = 0;
                                 while (SqlDataResult.DataReader.Read())
                                 {
                                     Reader.CancelCheck();
                                     EstVide = false;
+                                    nbLignes++;
                                     string Md5 = SqlDataResult.DataReader.GetString(0);
                                     int Size = SqlDataResult.DataReader.GetInt32(1);
                                     int index = SqlDataResult.DataReader.GetInt32(2);
@@ -2039,7 +2044,7 @@ WHERE no_modele = '{stModele.No_Modele}' and code_sous_famille is not null", dat
                                         break;
                                     }
                                 }
-                                if (EstVide)
+                                if (EstVide || nbLignes != stModele.Photos.Count)
                                     stModele.ModifPhoto = true;
                             };
                             selectPhoto.Execute(Source);
