@@ -269,6 +269,7 @@ namespace norteRo.Metier
             // The page is never empty here, because Load returns null instead of an empty list, so
             // the last element always exists.
             DateRef = compteurs[compteurs.Count - 1].DateModif;
+            DateRef = DateRef?.AddTicks(-(DateRef.Value.Ticks % TimeSpan.TicksPerSecond));
             noassage = compteurs[compteurs.Count - 1].No_CompterPassage;
           }
 
