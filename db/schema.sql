@@ -4,7 +4,7 @@
 CREATE SEQUENCE IF NOT EXISTS polaris_no START WITH 32768 INCREMENT BY 16384;
 
 -- ---------------------------------------------------------------------------------------------
--- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks (H4)
+-- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks
 -- ---------------------------------------------------------------------------------------------
 
 -- Tasks between stores (norteRo.Metier.MetierTask).
@@ -75,7 +75,7 @@ ALTER TABLE crondateref ADD COLUMN IF NOT EXISTS nom text NOT NULL UNIQUE,
   ADD COLUMN IF NOT EXISTS date_ref timestamp NOT NULL;
 
 -- ---------------------------------------------------------------------------------------------
--- Start of the program (001): users, profiles and their rights (H2)
+-- Start of the program (001): users, profiles and their rights
 -- A profile groups users of one store; its rights are held by name (the CSTRights names).
 CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY);
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS nom text NOT NULL DEFAULT '',
@@ -1818,7 +1818,7 @@ ALTER TABLE profil_infosyst ADD COLUMN IF NOT EXISTS no_profil bigint, ADD COLUM
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS mail text;
 
 -- end of 006_norteRo
--- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks (H4)
+-- Business-object framework (RepMetier / RepGestionBase), parameters and scheduled tasks
 -- ---------------------------------------------------------------------------------------------
 
 -- Tasks between stores (norteRo.Metier.MetierTask).
@@ -1984,7 +1984,7 @@ CREATE TABLE IF NOT EXISTS prioreappro (no_prioreappro bigint PRIMARY KEY DEFAUL
 ALTER TABLE prioreappro ADD COLUMN IF NOT EXISTS no_critmod bigint, ADD COLUMN IF NOT EXISTS code_reappro text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
--- 003_Jaldadex (h10): photos of the models, read by "Top photos" (EditionsPhotoTop) through
+-- 003_Jaldadex: photos of the models, read by "Top photos" (EditionsPhotoTop) through
 -- critmod.no_sequencephoto -> listesequencephoto; md5/size compared by the model import (012).
 CREATE TABLE IF NOT EXISTS photo (no_photo bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
@@ -1994,7 +1994,7 @@ ALTER TABLE photo ADD COLUMN IF NOT EXISTS md5 text NOT NULL DEFAULT '',
 -- 007_Clients (C1): starting balance of a member (MembreModif vCompte).
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric;
 
--- s2imp: photos (kind of media), file control of the importers (MD5 of the files already imported),
+-- Photos (kind of media), file control of the importers (MD5 of the files already imported),
 -- supplier codes of a reference mapped to the program's (ref_*), EDI flags (entvte.flag, entcde.flag2)
 ALTER TABLE photo ADD COLUMN IF NOT EXISTS typemedia integer NOT NULL DEFAULT 0;
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
@@ -2051,21 +2051,21 @@ CREATE TABLE IF NOT EXISTS filecontrol (no_filecontrol bigint PRIMARY KEY DEFAUL
 ALTER TABLE filecontrol ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXISTS size bigint,
   ADD COLUMN IF NOT EXISTS type bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
--- s2mvt: movement documents (MetierMvt): random tags given to the transfers at validation
+-- Movement documents (MetierMvt): random tags given to the transfers at validation
 -- (MetierMvt.18 reads a batch of them), partner reference of a customer (membre.ident).
 CREATE OR REPLACE VIEW _view_code_guid AS
   SELECT g AS no_code_guid, upper(substr(replace(gen_random_uuid()::text, '-', ''), 1, 12)) AS code
   FROM generate_series(1, 100) AS g;
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS ident text;
--- s2imp: photos (kind of media), file control of the importers (MD5 of the files already imported)
--- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
+-- Photos (kind of media), file control of the importers (MD5 of the files already imported)
+-- Supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
 CREATE TABLE IF NOT EXISTS parites (no_parites bigint PRIMARY KEY DEFAULT nextval('polaris_no'));
 ALTER TABLE parites ADD COLUMN IF NOT EXISTS no_monnaies bigint, ADD COLUMN IF NOT EXISTS date_parite date,
   ADD COLUMN IF NOT EXISTS parite numeric DEFAULT 0;
 ALTER TABLE mvtlig ADD COLUMN IF NOT EXISTS ligmulti bigint;
--- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+-- Invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS raisonsociale text, ADD COLUMN IF NOT EXISTS tva_intra text,
   ADD COLUMN IF NOT EXISTS code_naf text, ADD COLUMN IF NOT EXISTS siret text, ADD COLUMN IF NOT EXISTS rcs text;
 ALTER TABLE taxe ADD COLUMN IF NOT EXISTS code text;
@@ -2073,7 +2073,7 @@ ALTER TABLE duplicata ADD COLUMN IF NOT EXISTS signature text;
 ALTER TABLE soldeentete ADD COLUMN IF NOT EXISTS periode1 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode2 integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS periode3 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode4 integer DEFAULT 0,
   ADD COLUMN IF NOT EXISTS periode5 integer DEFAULT 0, ADD COLUMN IF NOT EXISTS periode6 integer DEFAULT 0;
--- s2prn: 009 receipt (TicketEpson, the saved sale read by piu_Ventes.MetierDebit), RFID serials
+-- 009 receipt (TicketEpson, the saved sale read by piu_Ventes.MetierDebit), RFID serials
 -- of the labels (EltronBon.CalculRFID), customer orders named by payments.
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_caissier bigint;
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS heure timestamp;
@@ -2110,15 +2110,15 @@ ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT no
 ALTER TABLE entrecbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
 ALTER TABLE entmvtbar ADD COLUMN IF NOT EXISTS op integer NOT NULL DEFAULT 0;
 ALTER TABLE serialrfid ADD COLUMN IF NOT EXISTS serialrfid bigint;
--- s2ent: supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
+-- Supplier orders and receptions (006 MetierEntrer, MetierRecCde, MetierBarre, valuation).
 -- Dated currency rates (MetierMonnaiesParites.LoadFromParite: last rate on or before the date,
 -- else monnaies.parite).
--- s2fac: invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
+-- Invoices (MetierFacture: buyer data of members, tax codes, signed duplicates), markdown plans (MetierSolde periods)
 
--- s3ven: the till's sale engine (piu_Ventes MetierDebit/MetierJourneeVente): ended days, parked debits
+-- The till's sale engine (piu_Ventes MetierDebit/MetierJourneeVente): ended days, parked debits
 ALTER TABLE entvte ADD COLUMN IF NOT EXISTS terminee boolean DEFAULT false;
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS enattente boolean DEFAULT false;
--- s3bon: vouchers, bank deposits, ticket-service follow-up, stores (006 MetierBon, MetierRemiseBanque,
+-- Vouchers, bank deposits, ticket-service follow-up, stores (006 MetierBon, MetierRemiseBanque,
 -- MetierSuiviService, MetierMagasin).
 -- Deposit lines moved onto their slip (MetierRemiseBanque: remisebanque.no_entremisebanque).
 ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS no_entremisebanque bigint;
@@ -2130,7 +2130,7 @@ CREATE TABLE IF NOT EXISTS params_magasin_profil (no_params_magasin_profil bigin
 ALTER TABLE params_magasin_profil ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS no_profil bigint,
   ADD COLUMN IF NOT EXISTS params_key text, ADD COLUMN IF NOT EXISTS params_value text,
   ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
--- s3imp: staged models of the imports (012 IModeleNew, UtilitaireTmpModele: the date a model was
+-- Staged models of the imports (012 IModeleNew, UtilitaireTmpModele: the date a model was
 -- queued for the daemon, its automatic-import flag, the error text of its last creation).
 ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS datemodele timestamp,
   ADD COLUMN IF NOT EXISTS auto_importation boolean NOT NULL DEFAULT false,
@@ -2141,7 +2141,7 @@ ALTER TABLE tmpmodele ADD COLUMN IF NOT EXISTS no_collection bigint, ADD COLUMN 
   ADD COLUMN IF NOT EXISTS no_modele bigint;
 -- The label kind a sub-family gives to the models created in it (IModeleNew.CreationModele).
 ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_etiquette bigint;
--- s3rfs: sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
+-- Sales analysis (015 AnalyseRFS: the salesperson of a sale line) and the customer panel (015 HtmlFormat).
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS actioncarte integer NOT NULL DEFAULT 0;
 ALTER TABLE typecarte ADD COLUMN IF NOT EXISTS optionfidelite text;
@@ -2159,7 +2159,7 @@ ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS rechargeable boolean NOT NULL DEFA
 ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS valeurmax boolean NOT NULL DEFAULT false;
 ALTER TABLE cp_param ADD COLUMN IF NOT EXISTS maxvalue numeric(15,4) NOT NULL DEFAULT 0;
 
--- s3mvt: stock counts, barcode batches and scan sessions (006 MetierInventaire, MetierBarre, MetierMvt.EntTraBar/TraCode)
+-- Stock counts, barcode batches and scan sessions (006 MetierInventaire, MetierBarre, MetierMvt.EntTraBar/TraCode)
 -- Scanned codes of a count file: kept codes (maj = OpMaj.Conservation) are skipped by MAJINVBAR unless forced.
 ALTER TABLE invcode ADD COLUMN IF NOT EXISTS maj integer DEFAULT 0;
 -- A count line is keyed by its article and the store of its count, a counted colour by the colour
@@ -2174,7 +2174,7 @@ DO $$ BEGIN
     ALTER TABLE invnewcritmod ADD PRIMARY KEY (no_critmod, no_invent);
   END IF;
 END $$;
--- s3dev: 009 price labels (EltronBon.LoadData reads the short classification of a model from the
+-- 009 price labels (EltronBon.LoadData reads the short classification of a model from the
 -- end of its chain: class, sector, type), 014 barcode terminals.
 -- The short labels (libellecourt, else libelle) of a classification and of its parents, from the
 -- top level down to it; empty for none.
@@ -2333,7 +2333,7 @@ DO $$ BEGIN
     ALTER TABLE modele ALTER COLUMN poids TYPE integer USING poids::integer;
   END IF;
 END $$;
--- s3sup: database purge (006 MetierSuppressionBASE, job N11).
+-- Database purge (006 MetierSuppressionBASE, job N11).
 -- A barcode batch put in quarantine by the purge is stamped then (t_lastmodif), so the purge
 -- deletes it only a month after it was flagged.
 CREATE OR REPLACE FUNCTION polaris_stamp_quarantaine() RETURNS trigger LANGUAGE plpgsql AS $$
@@ -2348,7 +2348,7 @@ CREATE TRIGGER barreent_quarantaine BEFORE UPDATE OF quarantaine ON barreent FOR
 -- A valuation holds only the prices entered (ValorisationKilometre: a null price is not applied).
 ALTER TABLE valorisation ALTER COLUMN pa DROP DEFAULT, ALTER COLUMN pcf DROP DEFAULT,
   ALTER COLUMN pvht DROP DEFAULT, ALTER COLUMN pvttc DROP DEFAULT;
--- s4eng: the sale screen's engine (stores outside, town; receipts sent by e-mail; model photos; voucher codes and currency of the payments)
+-- The sale screen's engine (stores outside, town; receipts sent by e-mail; model photos; voucher codes and currency of the payments)
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS exterieur boolean DEFAULT false;
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS ville text;
 ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS ticketmail integer DEFAULT 0;
@@ -2356,7 +2356,7 @@ ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_sequencephoto bigint;
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS transacid text;
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS valeurdevise numeric;
 ALTER TABLE modreg ADD COLUMN IF NOT EXISTS taux numeric;
--- s4ivt: sales-history import (012 IVente through piu_Ventes MetierJourneeVente/MetierDebit): a day
+-- Sales-history import (012 IVente through piu_Ventes MetierJourneeVente/MetierDebit): a day
 -- filled by an import, whose sales may leave the stock as it is or not update the loyalty cards;
 -- the ticket's tag (how the import finds a ticket already imported), software and the line's
 -- promotional set.
@@ -2368,7 +2368,7 @@ ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS nomlogiciel text;
 ALTER TABLE detvte ADD COLUMN IF NOT EXISTS typeensemble text;
 CREATE INDEX IF NOT EXISTS ligvte_tag ON ligvte (tag);
 
--- s4frm: dialogs of the sale screen. Bank deposit of a sales day (FinJourneeNF525.RemiseEnBanque,
+-- Dialogs of the sale screen. Bank deposit of a sales day (FinJourneeNF525.RemiseEnBanque,
 -- MetierJourneeVente.RemiseEnBanque): a deposit line is the amount of a kind of payment of a day,
 -- moved onto a slip of a bank account.
 ALTER TABLE remisebanque ADD COLUMN IF NOT EXISTS no_entvte bigint, ADD COLUMN IF NOT EXISTS no_reglement bigint,
@@ -2378,7 +2378,7 @@ ALTER TABLE comptebanque ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT 
   ADD COLUMN IF NOT EXISTS no_magasin bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 
--- s4crt: sale screen cards, customer orders, service messages
+-- Sale screen cards, customer orders, service messages
 CREATE TABLE IF NOT EXISTS ttmessage (no_ttmessage bigint PRIMARY KEY);
 ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS typemessage integer NOT NULL DEFAULT 0;
 ALTER TABLE ttmessage ADD COLUMN IF NOT EXISTS message text NOT NULL DEFAULT '';
@@ -2407,16 +2407,16 @@ ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte integer NOT NULL DEFAULT 0
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS qte_livree integer NOT NULL DEFAULT 0;
 ALTER TABLE si_detcdecli ADD COLUMN IF NOT EXISTS pvttc numeric(15,4) NOT NULL DEFAULT 0;
 
--- s4cli: customer import (IClient): the password of the customer's web account
+-- Customer import (IClient): the password of the customer's web account
 ALTER TABLE membre ADD COLUMN IF NOT EXISTS motdepasse text;
 
--- s4per: touch keypads of the sale screen (015 OVentesNF525: ParamVente_ChangementDeClavier reads a
+-- Touch keypads of the sale screen (015 OVentesNF525: ParamVente_ChangementDeClavier reads a
 -- keypad by number, CommandeCaisse v/h/vh by label; donnees holds GestionVte.Tactile.ToucheTactilesXML).
 CREATE TABLE IF NOT EXISTS clavierstactile (no_clavierstactile bigint PRIMARY KEY);
 ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS libelle text NOT NULL DEFAULT '';
 ALTER TABLE clavierstactile ADD COLUMN IF NOT EXISTS donnees text NOT NULL DEFAULT '';
 
--- s4res: reservations of the sale screen (GestionVteBis.Reservation.ListeReservation): a customer's
+-- Reservations of the sale screen (GestionVteBis.Reservation.ListeReservation): a customer's
 -- entry of kind CSTEnt_TypeEntree (1 = reservation) holding the articles kept aside in a parked
 -- debit (no_ligvte), its amounts, and whether it was taken back.
 ALTER TABLE si_entcdecli ADD COLUMN IF NOT EXISTS ent_typeentree integer NOT NULL DEFAULT 0;

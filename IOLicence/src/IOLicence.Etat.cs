@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace IOLicence
 {
     /// <summary>
-    /// The licence in force (h2 part: what the start and the licence screen read). Without a
+    /// The licence in force (what the start and the licence screen read). Without a
     /// licence accepted by the maker's signature the program runs unlicensed: no option, release 0.
     /// </summary>
     public partial class IOLicence

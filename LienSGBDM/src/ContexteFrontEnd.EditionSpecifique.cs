@@ -2,7 +2,7 @@ namespace LienSGBDM
 {
     public partial class ContexteFrontEnd
     {
-        /// <summary>(s4per) The specific edition activated for the station (user parameter FRTS); null when none is.</summary>
+        /// <summary>The specific edition activated for the station (user parameter FRTS); null when none is.</summary>
         public FRTSActived GetFRTSActived()
         {
             string nom = UserParams?.GetString("FRTS");

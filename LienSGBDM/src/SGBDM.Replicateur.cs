@@ -6,7 +6,7 @@ using TemplateObjet;
 
 namespace LienSGBDM
 {
-    // h4 part: instructions sent from a screen to the replicator (applied to the database).
+    // Instructions sent from a screen to the replicator (applied to the database).
     public static partial class SGBDM
     {
         /// <summary>

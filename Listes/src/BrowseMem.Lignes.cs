@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Listes
 {
-    // s4lst part (the sale screen's lines and payments): the object of a line, the line to
+    // For the sale screen's lines and payments: the object of a line, the line to
     // select after the next generation, the look of each line and a total line.
     public partial class BrowseMem<T>
     {

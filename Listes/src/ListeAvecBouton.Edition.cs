@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace Listes
 {
-    // s4lst part (the sale screen's lines and payments): an entry led by the owner of the list.
+    // For the sale screen's lines and payments: an entry led by the owner of the list.
     // CanEditLine may refuse a line, SelectEdit is raised when the editor of a cell took its
     // value, ValideEdit when the entry is validated: when ValideEdit has handlers, the owner
     // applies the value itself (to the object of the line) and rewrites the line; EvColonneEdit

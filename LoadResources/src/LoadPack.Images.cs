@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace LoadResources
 {
-    // s3imp part: the photo helpers of the imports (012): resize to a largest side, save as bytes.
+    // The photo helpers of the imports (012): resize to a largest side, save as bytes.
     public static partial class LoadPack
     {
         /// <summary>

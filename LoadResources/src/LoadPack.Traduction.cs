@@ -2,7 +2,7 @@ namespace LoadResources
 {
     public static partial class LoadPack
     {
-        /// <summary>(s2mvt) Translation of a format filled with its arguments (none: the text).</summary>
+        /// <summary>Translation of a format filled with its arguments (none: the text).</summary>
         public static string Translate(string Text, params object[] Args)
         {
             return Args == null || Args.Length == 0 ? Translate(Text) : StringFormat(Text, Args);

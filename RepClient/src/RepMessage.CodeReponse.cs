@@ -1,6 +1,6 @@
 namespace RepClient
 {
-    // h4 part: the answer code of the replicator to a sending of instructions (250: applied).
+    // The answer code of the replicator to a sending of instructions (250: applied).
     public partial class RepMessage
     {
         /// <summary>

@@ -2,7 +2,7 @@ using IOLicence;
 
 namespace RepClient
 {
-    // h2 part: what the program's start sets after login and what the screens read.
+    // What the program's start sets after login and what the screens read.
     public partial class RepStream
     {
         /// <summary>Rights of the connected user (from the profile in the database).</summary>

@@ -1,6 +1,6 @@
 namespace RepCommon
 {
-    // s3imp part: the fields by name, as the imports of 012 read them (TChamps<DescriptionChamp>).
+    // The fields by name, as the imports of 012 read them (TChamps<DescriptionChamp>).
     public partial class DescriptionChamps : TChamps<DescriptionChamp>
     {
     }

@@ -1,6 +1,6 @@
 namespace RepCommon
 {
-    // s3imp part: the tables by name, as the imports of 012 read them (TChamps<InfoTable>).
+    // The tables by name, as the imports of 012 read them (TChamps<InfoTable>).
     public partial class InfoTables : TChamps<InfoTable>
     {
     }

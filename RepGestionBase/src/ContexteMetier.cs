@@ -314,7 +314,7 @@ namespace RepGestionBase
             using (var cmd = Commande(Query))
             using (var reader = new DataVega(cmd.ExecuteReader()))
             {
-                // (h7) The callers read the current row: the treatment is called once per row.
+                // The callers read the current row: the treatment is called once per row.
                 var res = new SQLReaderResult(new SQLQuery(0, TypeQuery.Query, Query), reader);
                 while (reader.Read()) Traitement(res);
             }

@@ -58,7 +58,7 @@ namespace RepGestionBase
         {
             this.Pool = Pool;
             this.UserParams = UserParams;
-            // (h7) The session's reference tables are read from this environment's database.
+            // The session's reference tables are read from this environment's database.
             if (UserParams is ParamsValues pv && Pool != null) pv.SystemCache = new TemplateObjet.SystemCaches.SystemCache(Pool);
         }
 

@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 namespace RepGestionBase
 {
     /// <summary>
-    /// (s2fac) NF525 signature of the sale documents (invoices, duplicates): the values written in
+    /// NF525 signature of the sale documents (invoices, duplicates): the values written in
     /// the signed text, and the signing key.
     ///
     /// The key is the program's hidden key resource <c>Polaris.logs.key</c> (a PEM certificate with

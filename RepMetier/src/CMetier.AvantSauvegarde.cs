@@ -4,7 +4,7 @@ namespace RepMetier
 {
     public abstract partial class CMetier
     {
-        /// <summary>(s2mvt) Raises the before-save handlers (of the object and of its plug-ins).</summary>
+        /// <summary>Raises the before-save handlers (of the object and of its plug-ins).</summary>
         protected void RaiseAvantSauvegarde(ContexteMetier ContexteMetier)
         {
             EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier, this));

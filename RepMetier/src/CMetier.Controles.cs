@@ -12,7 +12,7 @@ namespace RepMetier
         public partial class ContexteCMetier
         {
             /// <summary>
-            /// (s2fac) The row of the object that has that number (searched in every row the object
+            /// The row of the object that has that number (searched in every row the object
             /// holds); null when none.
             /// </summary>
             public TClassTable GetClassTable(MagicNumber Magic)
@@ -32,20 +32,20 @@ namespace RepMetier
             }
         }
 
-        /// <summary>(s2fac) True when a row of the object is new or changed since it was read.</summary>
+        /// <summary>True when a row of the object is new or changed since it was read.</summary>
         public bool IsModification()
         {
             return _ClassTables.Any(t => t.Arbre().Any(r => r.IsModification || r.IsDeleted));
         }
 
-        /// <summary>(s2fac) Checks the data: Erreurs gets the error codes; true when there is none.</summary>
+        /// <summary>Checks the data: Erreurs gets the error codes; true when there is none.</summary>
         public bool CheckData(ContexteMetier ContexteMetier, ref List<int> Erreurs)
         {
             Erreurs = CheckData(ContexteMetier);
             return Erreurs.Count == 0;
         }
 
-        /// <summary>(s2fac) The priority the object's writes are sent with.</summary>
+        /// <summary>The priority the object's writes are sent with.</summary>
         public RepPriorities GetRepPriorities()
         {
             return RepPriorities;

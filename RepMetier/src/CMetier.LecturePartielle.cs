@@ -4,7 +4,7 @@ namespace RepMetier
     public abstract partial class CMetier
     {
         /// <summary>
-        /// (h7) True while the main row of the object does not exist in the database (for a list of
+        /// True while the main row of the object does not exist in the database (for a list of
         /// rows as main table: while it holds no row read from the database).
         /// </summary>
         public virtual bool IsCreation()
@@ -23,13 +23,13 @@ namespace RepMetier
         readonly object _MutexRead = new object();
 
         /// <summary>
-        /// (h7) Lock of the object's reads: a partial load and the readers of the rows it refills
+        /// Lock of the object's reads: a partial load and the readers of the rows it refills
         /// take it, so that no one reads a half-refilled object.
         /// </summary>
         public object MutexRead => _MutexRead;
 
         /// <summary>
-        /// (h7) Loads a part of the object (Data: what the object needs to know of that part).
+        /// Loads a part of the object (Data: what the object needs to know of that part).
         /// </summary>
         public void LoadPartiel(ContexteMetier Contexte, object Data, params ChampWhere[] ChampWheres)
         {
@@ -37,7 +37,7 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// (h7) By default a partial load reads the tables the conditions name, as Load does.
+        /// By default a partial load reads the tables the conditions name, as Load does.
         /// </summary>
         protected virtual void _LoadPartiel(ContexteMetier Contexte, object Data, params ChampWhere[] ChampWheres)
         {

@@ -3,14 +3,14 @@ namespace RepMetier
     public partial class CMetier
     {
         /// <summary>
-        /// (s3bon) True (default): each save of the object counts one item made in the current
+        /// True (default): each save of the object counts one item made in the current
         /// step of the context's progress. A processing that saves many objects and counts its
         /// steps itself (the vouchers of a mailing) sets it to false.
         /// </summary>
         public bool ActiveAutoStepIndex { get; set; } = true;
 
         /// <summary>
-        /// (s3bon) Adds a business plug-in to the object; called before the rows are built
+        /// Adds a business plug-in to the object; called before the rows are built
         /// (NewMetier), the plug-in then sees them built.
         /// </summary>
         public void AddPlugin(PluginMetier Plugin)
@@ -20,11 +20,11 @@ namespace RepMetier
 
         public partial class ContexteCMetier
         {
-            /// <summary>(s3bon) Context of rows read apart from any business object (lists).</summary>
+            /// <summary>Context of rows read apart from any business object (lists).</summary>
             public ContexteCMetier() : this(null) { }
         }
 
-        /// <summary>(s3bon) One item made in the current step of the progress, when there is one.</summary>
+        /// <summary>One item made in the current step of the progress, when there is one.</summary>
         void AvanceEtape(RepGestionBase.ContexteMetier ContexteMetier)
         {
             var stats = ContexteMetier?.ProgressTraitment?.Stats;

@@ -10,7 +10,7 @@ namespace RepMetier
     public abstract partial class CMetier
     {
         /// <summary>
-        /// (s2mvt) Reference of the object as the user knows it (document number, key of the main
+        /// Reference of the object as the user knows it (document number, key of the main
         /// row...), for journals and messages; empty when the object has none.
         /// </summary>
         public virtual string RetourRef()
@@ -20,7 +20,7 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// (s2mvt) Within the transaction opened by BeginTransation: sends the changes of the object
+        /// Within the transaction opened by BeginTransation: sends the changes of the object
         /// (AvecObjet) then the instructions InstructionsPlus, TailleBlock instructions a block, to
         /// the Destinataires sites and, with SendToTLR, to the head (TLR) site too (all of them are
         /// this base here: applied to it in the transaction); nothing is committed.
@@ -37,7 +37,7 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// (s2mvt) Forgets the rows under a row (no deletion is written): the object reads them
+        /// Forgets the rows under a row (no deletion is written): the object reads them
         /// again later.
         /// </summary>
         protected void Clear(TClassTable Ligne)
@@ -48,7 +48,7 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// (s2mvt) True when the row of this key exists (a mass deletion has something to delete).
+        /// True when the row of this key exists (a mass deletion has something to delete).
         /// </summary>
         public static bool IsDeleteMasseSQL(ContexteMetier ContexteMetier, string Table, long No)
         {
@@ -59,7 +59,7 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// (s2mvt) Deletes the row of this key and the rows of the same document that carry its key
+        /// Deletes the row of this key and the rows of the same document that carry its key
         /// (their own rows too).
         /// </summary>
         public static void DeleteMasseSQL(ContexteMetier ContexteMetier, string Table, long No)
@@ -68,7 +68,7 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// (s2mvt) Deletes the rows of the table whose keys the query gives (and the rows that carry
+        /// Deletes the rows of the table whose keys the query gives (and the rows that carry
         /// their keys), TailleBloc keys an instruction.
         /// </summary>
         public static void DeleteMasseSQL(ContexteMetier ContexteMetier, string RequeteNos, string Table, int TailleBloc)

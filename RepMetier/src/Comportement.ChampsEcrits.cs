@@ -5,7 +5,7 @@ namespace RepMetier
 {
     public partial class Comportement
     {
-        /// <summary>(s2mvt) The columns of the table that the row writes.</summary>
+        /// <summary>The columns of the table that the row writes.</summary>
         public List<string> GetListChampRW()
         {
             var schema = RepGestionBase.InfoColonnes.Dernier;

@@ -4,7 +4,7 @@ namespace RepMetier
     {
         ContexteDeSauvegarde _ContexteDeSauvegarde;
 
-        /// <summary>(s2mvt) The save in progress, for rows written apart (TClassTable.Write).</summary>
+        /// <summary>The save in progress, for rows written apart (TClassTable.Write).</summary>
         public ContexteDeSauvegarde ContexteDeSauvegarde
         {
             get => _ContexteDeSauvegarde ?? (_ContexteDeSauvegarde = new ContexteDeSauvegarde(ContexteMetier, Metier?.TailleBlockInstructions ?? 0));

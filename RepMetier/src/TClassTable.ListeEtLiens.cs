@@ -7,7 +7,7 @@ using RepGestionBase.Replication;
 
 namespace RepMetier
 {
-    // s2mvt part: a row seen as a list (the callers cast the lists of rows to TClassTable), the
+    // A row seen as a list (the callers cast the lists of rows to TClassTable), the
     // links of a row to another row's key, and the write of one row apart from its object.
     public partial class TClassTable
     {
@@ -108,7 +108,7 @@ namespace RepMetier
         public void LienTClassTable(TClassTable Source)
         {
             if (Source == null || ReferenceEquals(Source, this)) return;
-            // (s2fac) The two rows share one set of values: a change through either is written
+            // The two rows share one set of values: a change through either is written
             // once, through the row whose table is writable; a new row gets the key of Source's
             // parent (the price row of an article listed under a store keeps its article).
             if (Source._Parent != null && Source._ParentList == null)

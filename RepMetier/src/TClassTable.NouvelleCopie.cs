@@ -7,7 +7,7 @@ namespace RepMetier
     public partial class TClassTable
     {
         /// <summary>
-        /// (s3bon) Every column of the row, and of the rows under it, becomes read-only: the next
+        /// Every column of the row, and of the rows under it, becomes read-only: the next
         /// save writes none of their changes (a voucher already used stays as it is).
         /// </summary>
         public void SetLectureAll()
@@ -16,7 +16,7 @@ namespace RepMetier
         }
 
         /// <summary>
-        /// (s3bon) The instructions that insert this row as a new one (after CloneNew), with new
+        /// The instructions that insert this row as a new one (after CloneNew), with new
         /// copies of the rows whose key it carries (its barcode row...): their computed columns
         /// (AddAutoCalcul: codes, numbers) are computed again for the copy. Sent in the
         /// transaction given, the copy takes its own keys.

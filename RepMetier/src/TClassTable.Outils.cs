@@ -7,7 +7,7 @@ namespace RepMetier
 {
     public partial class TClassTable
     {
-        /// <summary>(s2fac) The rows that share this row's values (LienTClassTable), and the row it took them from.</summary>
+        /// <summary>The rows that share this row's values (LienTClassTable), and the row it took them from.</summary>
         readonly List<TClassTable> _Partages = new List<TClassTable>();
         TClassTable _LienSource;
 
@@ -19,10 +19,10 @@ namespace RepMetier
             return ReferenceEquals(a, b) || (a.IsAlloue && b.IsAlloue && a.Valeur == b.Valeur);
         }
 
-        /// <summary>(s2fac) True when the row exists in the database (its key is filed).</summary>
+        /// <summary>True when the row exists in the database (its key is filed).</summary>
         public bool IsFilePrimaryKey => !IsCreation;
 
-        /// <summary>(s2fac) The columns whose value differs from the value read.</summary>
+        /// <summary>The columns whose value differs from the value read.</summary>
         public HashSet<string> GetModifiedFields()
         {
             var h = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -32,14 +32,14 @@ namespace RepMetier
             return h;
         }
 
-        /// <summary>(s2fac) The column as a decimal (0 when NULL).</summary>
+        /// <summary>The column as a decimal (0 when NULL).</summary>
         public decimal GetTableDecimal(string Colonne)
         {
             object v = this[Colonne];
             return v == null ? 0m : Convert.ToDecimal(v, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        /// <summary>(s2fac) This row and every row under it (linked rows and lists).</summary>
+        /// <summary>This row and every row under it (linked rows and lists).</summary>
         internal IEnumerable<TClassTable> Arbre()
         {
             if (!(this is TClassTables)) yield return this;

@@ -3,12 +3,12 @@ namespace RepMetier
     public partial class TClassTable
     {
         /// <summary>
-        /// (h7) Base of a list of rows (TClassTables), which keeps its own table and parent.
+        /// Base of a list of rows (TClassTables), which keeps its own table and parent.
         /// </summary>
         protected TClassTable() { }
 
         /// <summary>
-        /// (h7) Takes back a row marked to delete: it is kept (and written) again.
+        /// Takes back a row marked to delete: it is kept (and written) again.
         /// </summary>
         public void Restore()
         {

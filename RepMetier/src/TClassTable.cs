@@ -380,7 +380,7 @@ namespace RepMetier
             var res = new List<Dictionary<string, object>>();
             Contexte.SQLReader(sql, data =>
             {
-                // (h7) called once per row
+                // called once per row
                 {
                     var d = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     for (int i = 0; i < data.DataReader.FieldCount; i++)

@@ -5,7 +5,7 @@ using RepGestionBase;
 namespace RepMetier
 {
     /// <summary>
-    /// (h7) A list of rows is also a table of the object: an object may return it among its root
+    /// A list of rows is also a table of the object: an object may return it among its root
     /// tables (NewClass), and its callers read and write it as a row. As a root, Read loads every
     /// row that meets the condition; read or written by column, it stands for its first row.
     /// </summary>

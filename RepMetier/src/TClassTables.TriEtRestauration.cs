@@ -4,13 +4,13 @@ namespace RepMetier
 {
     public partial class TClassTables
     {
-        /// <summary>(s2fac) Sorts the rows of the list (their order of writing and showing).</summary>
+        /// <summary>Sorts the rows of the list (their order of writing and showing).</summary>
         public void Sort(Comparison<TClassTable> Comparaison)
         {
             _Lignes.Sort(Comparaison);
         }
 
-        /// <summary>(s2fac) Takes back into the list the row of that number taken out (deleted) before the save.</summary>
+        /// <summary>Takes back into the list the row of that number taken out (deleted) before the save.</summary>
         internal bool RestoreSupprimee(RepGestionBase.Replication.MagicNumber Magic)
         {
             var l = _Supprimees.Find(x => SameMagic(x.MagicNumber, Magic));

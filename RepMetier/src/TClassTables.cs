@@ -78,7 +78,7 @@ namespace RepMetier
         /// </summary>
         public void RemoveAll()
         {
-            // (s2mvt) A list filled by events (EcritureEvt) is a buffer of rows: emptied, not deleted.
+            // A list filled by events (EcritureEvt) is a buffer of rows: emptied, not deleted.
             if (IsTamponEvt) { Oublier(); return; }
             foreach (var l in _Lignes.ToList()) Delete(l);
         }
@@ -99,7 +99,7 @@ namespace RepMetier
             _Lignes.Clear();
             _Lignes.AddRange(gardees);
             _Supprimees.Clear();
-            // (s2mvt) A list filled by events is not read with its parent row.
+            // A list filled by events is not read with its parent row.
             if (IsTamponEvt) return;
             var cw = ChampWheres?.FirstOrDefault(c => c != null && (c.Table == _RefTable.Alias || c.Table == _RefTable.Table));
             string cond = _Parent?.Lien(InfoColonnes.Dernier, _RefTable, out bool _);

@@ -4,7 +4,7 @@ namespace RepMetier
 {
     public partial class TRefTable
     {
-        /// <summary>(s2mvt) Arguments of EvAddNewClassTable: the new row and the values given for it.</summary>
+        /// <summary>Arguments of EvAddNewClassTable: the new row and the values given for it.</summary>
         public partial class EventArgsAddNewClassTable : EventArgs
         {
             public readonly TClassTable ClassTable;
@@ -17,7 +17,7 @@ namespace RepMetier
             }
         }
 
-        /// <summary>(s2mvt) Raised when a row is added to a list of this table with values.</summary>
+        /// <summary>Raised when a row is added to a list of this table with values.</summary>
         public event EventHandler<EventArgsAddNewClassTable> EvAddNewClassTable;
 
         internal void RaiseAddNewClassTable(TClassTable Ligne, object Champs)

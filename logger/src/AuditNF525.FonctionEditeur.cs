@@ -3,7 +3,7 @@ namespace logger
     public partial class AuditNF525
     {
         /// <summary>
-        /// (s3bon) Records an event the program defines itself (FonctionEditeurAuditNF525): its
+        /// Records an event the program defines itself (FonctionEditeurAuditNF525): its
         /// number and name, with the description.
         /// </summary>
         public void AuditFonctionEditeur(FonctionEditeurAuditNF525 Fonction, string Descriptif)

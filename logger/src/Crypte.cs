@@ -1,7 +1,7 @@
 namespace logger
 {
     /// <summary>
-    /// (s2fac) Short forms of the NF525 signatures printed on the documents.
+    /// Short forms of the NF525 signatures printed on the documents.
     /// </summary>
     public static partial class Crypte
     {

@@ -1,7 +1,7 @@
 namespace logger
 {
     /// <summary>
-    /// (s2fac) Named error ids of the business objects (the text of an id is not in the
+    /// Named error ids of the business objects (the text of an id is not in the
     /// repository: the id is shown with the message given).
     /// </summary>
     public enum ERR_UEG

@@ -11,9 +11,9 @@ namespace logger
         ExtractCat_CacheSaveError = 16777729,
         /// <summary>Filter category: one key read twice from the category query</summary>
         ExtractCat_LineKeyAdd = 16777730,
-        /// <summary>(s2fac) A write that the code does not know how to make (development error)</summary>
+        /// <summary>A write that the code does not know how to make (development error)</summary>
         UNDEFINED_SQL_ERROR = 16777731,
-        /// <summary>(s2fac) A value given to a query is not of the kind expected</summary>
+        /// <summary>A value given to a query is not of the kind expected</summary>
         INVALID_SQL_PARAMETER = 16777732,
     }
 }

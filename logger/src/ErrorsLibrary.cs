@@ -16,7 +16,7 @@ namespace logger
         public const int ArchiveNonAuthentifiee = 33554571;
         /// <summary>Serveur de réplication injoignable (argument : la requête)</summary>
         public const int ReplicateurIndisponible = 16777254;
-        /// <summary>(s2fac) Document de vente non signé (clé de signature NF525 absente...) : refusé</summary>
+        /// <summary>Document de vente non signé (clé de signature NF525 absente...) : refusé</summary>
         public const int SignatureNF525Impossible = 33554572;
     }
 }

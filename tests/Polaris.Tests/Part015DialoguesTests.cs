@@ -16,7 +16,7 @@ using Xunit;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 015_Ventes, what the dialogs of the sale screen write (s4frm): the end of the day and
+    /// Part 015_Ventes, what the dialogs of the sale screen write: the end of the day and
     /// the bank deposit of its payments (FinJourneeNF525), the rights asked as a list
     /// (VBVerrouNext with QDroit), the information of a prepaid card sold (AddInfoCarteNF525).
     /// </summary>

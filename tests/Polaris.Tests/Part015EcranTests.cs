@@ -13,8 +13,8 @@ using Xunit;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 015_Ventes: the engine rules the sale screen (OVentesNF525) calls besides the ring-up
-    /// (s4eng): a line's price and discounts typed in its cells, sale by sub-family, prepaid
+    /// Part 015_Ventes: the engine rules the sale screen (OVentesNF525) calls besides the ring-up:
+    /// a line's price and discounts typed in its cells, sale by sub-family, prepaid
     /// cards sold, a debit found by its number or copied, the receipt counters, the customer's
     /// cards sorted for the store, gift cheques of an outside issuer. The screen does not
     /// compile yet: the tests start at the day it opens, as Part015Tests.

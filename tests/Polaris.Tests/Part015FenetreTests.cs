@@ -12,7 +12,7 @@ using Xunit;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 015_Ventes: the controls of the sale window that read the database (s4win): the
+    /// Part 015_Ventes: the controls of the sale window that read the database: the
     /// cashier box (AvRechFile on the cashiers, as the window's vCaissier) and the photos of the
     /// selected line (SqlPhotosCollection.Diaporama). The window itself lands with its controller.
     /// </summary>

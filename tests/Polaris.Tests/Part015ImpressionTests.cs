@@ -16,7 +16,7 @@ using Xunit;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 015_Ventes, the devices of the sale screen (s4per): touch keypads read from
+    /// Part 015_Ventes, the devices of the sale screen: touch keypads read from
     /// clavierstactile, the customer display, the cheque printer, the free documents and the
     /// receipt of a closed sale (printers and display are files, stand-ins of their ports).
     /// </summary>

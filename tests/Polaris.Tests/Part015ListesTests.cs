@@ -11,7 +11,7 @@ using static Polaris.Tests.Part002Tests;
 namespace Polaris.Tests
 {
     /// <summary>
-    /// Part 015, the lists of the sale screen (s4lst): the lines of the sale (BDetailVente) edited
+    /// Part 015, the lists of the sale screen: the lines of the sale (BDetailVente) edited
     /// in the list as the screen does it (its editors in ControlSaisies, the owner applying each
     /// entry in ValideEdit), and the salesperson editor reading the salespeople.
     /// </summary>

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace PlugIns
 {
-    // h4 part: the scheduled tasks and update treatments of the loaded plug-ins.
+    // The scheduled tasks and update treatments of the loaded plug-ins.
     public static partial class PluginManager
     {
         /// <summary>Adds a plug-in built by the caller (after LoadFromFolder).</summary>

@@ -7,7 +7,7 @@ using logger.Chiffrement;
 namespace RepGestionBase.Replication
 {
     /// <summary>
-    /// (s2fac) NF525 signature of a sale document just written in the same batch (invoice:
+    /// NF525 signature of a sale document just written in the same batch (invoice:
     /// table facture, duplicate: table duplicata). The signed text joins the document's values
     /// (PEMUtils.CalculChaineASigner, ',') with "O"/"N" (first document of its chain or not) and
     /// the signature of the previous document of the same chain; the row's column signature gets

@@ -6,7 +6,7 @@ namespace RepGestionBase.Replication
     public partial class InsUpdateConditionMagic
     {
         /// <summary>
-        /// (s2mvt) True (default): the updated rows are stamped as modified (t_lastmodif, when the
+        /// True (default): the updated rows are stamped as modified (t_lastmodif, when the
         /// table has it), so that the sites and caches that follow the changes see them.
         /// </summary>
         public bool MAJUpdate = true;

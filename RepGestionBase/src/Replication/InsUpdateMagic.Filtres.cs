@@ -5,11 +5,11 @@ namespace RepGestionBase.Replication
 {
     public partial class InsUpdateMagic
     {
-        /// <summary>(MAJBar) The keys of the rows to update, given by AddFilter (null: Where).</summary>
+        /// <summary>The keys of the rows to update, given by AddFilter (null: Where).</summary>
         public List<object> Filtres;
 
         /// <summary>
-        /// (MAJBar) The update is made on the rows whose key is one of these values (null values
+        /// The update is made on the rows whose key is one of these values (null values
         /// left out; none left: nothing is updated).
         /// </summary>
         public InsUpdateMagic AddFilter(params object[] Cles)

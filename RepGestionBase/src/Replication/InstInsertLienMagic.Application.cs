@@ -5,7 +5,7 @@ namespace RepGestionBase.Replication
     public partial class InstInsertLienMagic
     {
         /// <summary>
-        /// (s2mvt) A link row between two rows is inserted only when the rows it links exist: a key
+        /// A link row between two rows is inserted only when the rows it links exist: a key
         /// bound to a row of the batch that was not written (no key allotted, nothing to link) skips
         /// the link.
         /// </summary>

@@ -5,7 +5,7 @@ namespace RepGestionBase.Replication
         Instructions _Enfants;
 
         /// <summary>
-        /// (s2prn) Instructions applied just after this one (the lines of a header, for example):
+        /// Instructions applied just after this one (the lines of a header, for example):
         /// an inserted row gives its key to the inserts that follow it here when their table has
         /// that key column and they do not give it (see Instructions.Appliquer).
         /// </summary>

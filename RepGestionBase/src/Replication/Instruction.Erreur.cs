@@ -2,7 +2,7 @@ namespace RepGestionBase.Replication
 {
     public abstract partial class Instruction
     {
-        /// <summary>(s2fac) Same as ErreurStop: false lets an error of this instruction pass.</summary>
+        /// <summary>Same as ErreurStop: false lets an error of this instruction pass.</summary>
         public bool Erreur
         {
             get => ErreurStop;

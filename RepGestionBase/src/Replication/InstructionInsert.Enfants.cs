@@ -3,7 +3,7 @@ namespace RepGestionBase.Replication
     public partial class InstructionInsert
     {
         /// <summary>
-        /// (s2mvt) Rows inserted after this one, each given this row's key (the key column of this
+        /// Rows inserted after this one, each given this row's key (the key column of this
         /// table) when its table has that column and it is not given (in any case of the column
         /// name) or given empty ("").
         /// </summary>

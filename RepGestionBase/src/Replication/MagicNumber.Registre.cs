@@ -8,7 +8,7 @@ namespace RepGestionBase.Replication
         static readonly Dictionary<uint, WeakReference<MagicNumber>> _Registre = new Dictionary<uint, WeakReference<MagicNumber>>();
 
         /// <summary>
-        /// (s2mvt) The magic number of this identifier (Magic) still alive in the process, null
+        /// The magic number of this identifier (Magic) still alive in the process, null
         /// when none.
         /// </summary>
         public static MagicNumber Retrouve(uint Magic)
@@ -35,14 +35,14 @@ namespace RepGestionBase.Replication
     public partial class MagicField
     {
         /// <summary>
-        /// (s2mvt) Key field bound to the magic number of this identifier (a row of the same
+        /// Key field bound to the magic number of this identifier (a row of the same
         /// process, allotted when that row is written).
         /// </summary>
         public MagicField(string Name, object Value, uint Magic) : this(Name, Value, MagicNumber.Retrouve(Magic))
         {
         }
 
-        /// <summary>(s2mvt) The key as text (the allotted key, else the value given).</summary>
+        /// <summary>The key as text (the allotted key, else the value given).</summary>
         public new string Value
         {
             get => _MagicNumber.Valeur ?? (base.Value == null ? null : Convert.ToString(base.Value, System.Globalization.CultureInfo.InvariantCulture));

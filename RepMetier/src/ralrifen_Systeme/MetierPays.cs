@@ -5,7 +5,7 @@ using RepMetier;
 namespace ralrifen_Systeme
 {
     /// <summary>
-    /// (s2fac) A country (table pays): its name, as written on documents, and ISO code. Declared in
+    /// A country (table pays): its name, as written on documents, and ISO code. Declared in
     /// RepMetier (the lowest assembly with CMetier) in its namespace ralrifen_Systeme.
     /// </summary>
     public partial class MetierPays : CMetier

@@ -2,7 +2,7 @@ using System;
 
 namespace TemplateObjet.API
 {
-    /// <summary>(s2fac) Dates of the billing periods (invoices made by period).</summary>
+    /// <summary>Dates of the billing periods (invoices made by period).</summary>
     public static class ExtDates
     {
         /// <summary>The latest date on or before this one that falls on that day of the week (time kept).</summary>

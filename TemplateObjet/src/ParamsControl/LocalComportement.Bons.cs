@@ -3,7 +3,7 @@ using TemplateObjet.ParamsControl.TypeParametre;
 
 namespace TemplateObjet.ParamsControl
 {
-    // s3bon part: the printing and validity options of each kind of voucher (parameters of the
+    // The printing and validity options of each kind of voucher (parameters of the
     // category "Gestion des bons", stored per store).
     public partial class LocalComportement
     {

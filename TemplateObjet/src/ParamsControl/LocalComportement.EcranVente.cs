@@ -1,6 +1,6 @@
 namespace TemplateObjet.ParamsControl
 {
-    // s4crt part: the options the sale screen reads.
+    // The options the sale screen reads.
     public partial class LocalComportement
     {
         public partial class OptionVenteBons

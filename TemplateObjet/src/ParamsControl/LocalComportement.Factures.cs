@@ -3,7 +3,7 @@ namespace TemplateObjet.ParamsControl
     public partial class LocalComportement
     {
         /// <summary>
-        /// (s2fac) Number of the print format of the invoices (parameter NumFormatFacture, "1" by
+        /// Number of the print format of the invoices (parameter NumFormatFacture, "1" by
         /// default): the suffix of the invoice templates' names.
         /// </summary>
         public string NumFormatFacture

@@ -1,6 +1,6 @@
 namespace TemplateObjet.ParamsControl
 {
-    // s3imp part: what the model import of 012 reads of the station's behaviour.
+    // What the model import of 012 reads of the station's behaviour.
     public partial class LocalComportement
     {
         /// <summary>Use of the sub-family (classification) as the categories' UCategorieN (-1 = not used).</summary>

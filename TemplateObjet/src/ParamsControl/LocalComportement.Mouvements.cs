@@ -2,7 +2,7 @@ using System;
 
 namespace TemplateObjet.ParamsControl
 {
-    // s2mvt part: the settings the stock movements read (transfers, prices of transfer, coefficients).
+    // The settings the stock movements read (transfers, prices of transfer, coefficients).
     public partial class LocalComportement
     {
         /// <summary>The current collection (setting CollectionDefaut), 16384 (the default row) when not set.</summary>

@@ -1,6 +1,6 @@
 namespace TemplateObjet.ParamsControl
 {
-    // h3 part: the use of the categories, declension levels and price tiers, as the filters of
+    // The use of the categories, declension levels and price tiers, as the filters of
     // 008 read them (-1 = INVALIDE: not used, the filter category is then not offered).
     public partial class LocalComportement
     {

@@ -1,7 +1,7 @@
 namespace TemplateObjet.ParamsControl
 {
-    // h2 part: the set of parameter categories/params that each plug-in fills in SetParamsList
-    // (the members are H4's).
+    // The set of parameter categories/params that each plug-in fills in SetParamsList
+    // (the members are in ParamsSet.cs).
     public partial class ParamsSet
     {
     }

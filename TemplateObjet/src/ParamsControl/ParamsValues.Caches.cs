@@ -3,7 +3,7 @@ namespace TemplateObjet.ParamsControl
     public partial class ParamsValues
     {
         /// <summary>
-        /// (h7) The reference tables of the session, given by whoever opens it (the environment
+        /// The reference tables of the session, given by whoever opens it (the environment
         /// built on the program's connection pool); an empty cache when none was given.
         /// </summary>
         public SystemCaches.SystemCache SystemCache

@@ -6,7 +6,7 @@ namespace RepCommon
     public static partial class ProcedureFormatage
     {
         /// <summary>
-        /// (s4per) The name of a seller read as (code, name, first name), as the till shows its
+        /// The name of a seller read as (code, name, first name), as the till shows its
         /// cashier: "Jean Dupont"; the code when the seller has no name.
         /// </summary>
         public static string NomVendeur(IParamsValues UserParams, IDonneeTransform IDonneeTransform, object[] Reader)

@@ -6,20 +6,20 @@ namespace RepCommon
 {
     public static partial class ProcedureFormatage
     {
-        /// <summary>(s2mvt) A code read as an unsigned number: its digits.</summary>
+        /// <summary>A code read as an unsigned number: its digits.</summary>
         public static string PCode(IParamsValues UserParams, IDonneeTransform Transform, ulong Code)
         {
             return Code.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        /// <summary>(s2mvt) A store known by its name only: the name as PMagasin writes it.</summary>
+        /// <summary>A store known by its name only: the name as PMagasin writes it.</summary>
         public static string PMagasin(IParamsValues UserParams, IDonneeTransform Transform, object Nom)
         {
             return FormatString.StylePrenom(Convert.ToString(Nom)?.Trim() ?? "");
         }
 
         /// <summary>
-        /// (s2mvt) The reference of a document for the partners: the site part of its key (low 14
+        /// The reference of a document for the partners: the site part of its key (low 14
         /// bits), its number (key &gt;&gt; 14) on 8 digits, and a check digit (mod 10 of the
         /// digits weighted 3/1 from the right, as EAN). MetierMvt.WebConnectTransfert
         /// .RefTransfertToNoMvtMagasin reads it back.

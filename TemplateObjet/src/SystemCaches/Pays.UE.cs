@@ -2,7 +2,7 @@ namespace TemplateObjet.SystemCaches
 {
     public partial class Pays
     {
-        /// <summary>(s2fac) True for a country of the European Union (pays.ue).</summary>
+        /// <summary>True for a country of the European Union (pays.ue).</summary>
         public bool UE;
     }
 }

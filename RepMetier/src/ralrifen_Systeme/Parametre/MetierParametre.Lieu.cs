@@ -9,7 +9,7 @@ using TemplateObjet.ParamsControl;
 namespace ralrifen_Systeme.Parametre
 {
     /// <summary>
-    /// (s3bon) The parameters of one place (a store...) as a business object sees them: the
+    /// The parameters of one place (a store...) as a business object sees them: the
     /// parameters of the set stored at that place, read with the object (CreatePluginMetier: the
     /// object's row of that table gives the place), and written with it when the object becomes
     /// another place (a new store made from a copy of another one takes its parameters).

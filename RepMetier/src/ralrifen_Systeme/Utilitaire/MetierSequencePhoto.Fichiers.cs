@@ -10,7 +10,7 @@ using TemplateObjet;
 
 namespace ralrifen_Systeme.Utilitaire
 {
-    // s3imp part: a sequence made of photo files (the model import of 012): the files added in
+    // A sequence made of photo files (the model import of 012): the files added in
     // order make the list of the sequence when it is saved (each image stored once in photo).
     public partial class MetierSequencePhoto
     {
