@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace AvControl
 {
-    // mod part (002 BrowseStockIdeal): the checked stores as numbers, all stores at once, and
+    // The checked stores as numbers, all stores at once, and
     // the notice of a change of the choice.
     public partial class AvMultiMag
     {

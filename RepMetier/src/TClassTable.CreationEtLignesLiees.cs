@@ -5,7 +5,7 @@ using RepGestionBase.Replication;
 
 namespace RepMetier
 {
-    // mod part: computed columns seen by the callers, rows made existing or new by hand, linked
+    // Computed columns seen by the callers, rows made existing or new by hand, linked
     // rows replaced, key links to another row.
     public partial class TClassTable
     {

@@ -2,7 +2,7 @@ using System.Drawing;
 
 namespace Listes
 {
-    // mod part (002 BrowseStockIdeal): alignment, tag, editing, hiding of a column.
+    // Alignment, tag, editing, hiding of a column.
     public partial class BColumnHeader
     {
         /// <summary>Alignment of the cells of the column.</summary>

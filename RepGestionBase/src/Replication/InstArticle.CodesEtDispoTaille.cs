@@ -6,7 +6,7 @@ using RepCommon;
 
 namespace RepGestionBase.Replication
 {
-    // mod part: the codes of a criterion made in one go.
+    // The codes of a criterion made in one go.
     public partial class InstArticle
     {
         /// <summary>
