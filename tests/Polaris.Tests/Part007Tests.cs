@@ -126,7 +126,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
             Assert.Equal(K(1), Convert.ToInt64(TestDb.Scalar($"SELECT no_typecarte FROM carte WHERE no_membre = {no}")));
         }
 
-        // Issue 38: a birth day typed in its box and left by Tab is saved, and the age is
+        // A birth day typed in its box and left by Tab is saved, and the age is
         // computed from it when the month is chosen.
         [Fact]
         public void C1_JourTapePuisTab_EnregistreEtAgeCalcule()
@@ -223,7 +223,7 @@ INSERT INTO utilisateur (no_utilisateur, login, nom, no_profil) VALUES ({K(4)}, 
             Assert.EndsWith("P1\n", epl);
         }
 
-        // Issue 33: a homonym created anyway (a supervisor unlocks) has his card printed too.
+        // A homonym created anyway (a supervisor unlocks) has his card printed too.
         [Fact]
         public void C3_CarteImpriméeApresHomonymeForce()
         {

@@ -125,7 +125,7 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             Assert.Contains(" 20,00 ", ticket);
         }
 
-        // Issue 33: an unknown cashier code then Tab leaves the focus in the cashier box, so the
+        // An unknown cashier code then Tab leaves the focus in the cashier box, so the
         // right code typed next, then Tab, starts the debit.
         [Fact]
         public void V3_CaissierInconnu_LaCaseGardeLeFocus()
@@ -177,7 +177,7 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             Assert.Contains("Rem TTC : 3,00", ticket);
         }
 
-        // Issue 24: after two articles, *3 and a discount act on the line just rung up (the
+        // After two articles, *3 and a discount act on the line just rung up (the
         // second); the total row of the lines shows the net total; a payment of a given amount
         // takes cents, typed with a comma or a dot.
         [Fact]
@@ -198,7 +198,7 @@ INSERT INTO bon (no_bon, type_bon, montant, date_validite, pluscher, seuil, no_c
             });
         }
 
-        // Issue 24, item 7: an error raised by a key of the screen (FT on an article that two
+        // An error raised by a key of the screen (FT on an article that two
         // ticket services claim) is shown as the program's other errors and the screen goes on
         // with its debit (the errors seen where Program.Main's handler gets them); Mono's message
         // loop hands the key to the box (PreProcessMessage) outside its error handler.
@@ -272,9 +272,9 @@ INSERT INTO ts_params (no_ts_params, libelle, no_critmod) VALUES (nextval('polar
             Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar($"SELECT count(*) FROM audit_nf525 WHERE code = 150 AND descriptif LIKE '%{RepGestionBase.Signature.FormatNF525DocumentNoInterne(no)}%'")));
         }
 
-        // Issue 49, V11 from the screen: an unsold prepaid card of a kind that gives the holder
+        // V11 from the screen: an unsold prepaid card of a kind that gives the holder
         // (donnerutilisateur) scanned opens its information dialog; its first and last day, OK'd,
-        // stay on the card, which FT sells. Issue 55: "Carte attribuée au client" unticked on a
+        // stay on the card, which FT sells. "Carte attribuée au client" unticked on a
         // debit with a customer, the card sold has no holder.
         [Fact]
         public void V11_CartePrePayeeDonnerUtilisateur_DialogueEtInfosGardees()
@@ -312,7 +312,7 @@ INSERT INTO codecarte (no_codecarte, no_carte, no_code) VALUES (nextval('polaris
                 TestDb.Scalar($"SELECT vendue::text || '|' || valeur::int || '|' || date_depart::date || '|' || date_validite::date || '|' || COALESCE(no_membre::text, '') FROM cp_carte WHERE no_cp_carte = {carte}"));
         }
 
-        // Issue 55, V6: a member with two live cards; the code of one read at the till opens "Choix
+        // V6: a member with two live cards; the code of one read at the till opens "Choix
         // de la carte client", whose column "Carte" shows each card's code (newest card first).
         [Fact]
         public void V6_ChoixDeLaCarteClient_CodesDesCartes()
@@ -456,7 +456,7 @@ INSERT INTO codecarte (no_codecarte, no_carte, no_code) VALUES (nextval('polaris
                 }
         }
 
-        // Between sales (issue 25): "R. en banque" (Ctrl+F12) opens the bank deposit and "Fin de j."
+        // Between sales: "R. en banque" (Ctrl+F12) opens the bank deposit and "Fin de j."
         // (F12) the day's totals; accepted, the day is closed under entvte.cloture, the flag the
         // accounting export reads.
         [Fact]
@@ -656,10 +656,10 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
                 }
         }
 
-        // Issue 47: a touch key "*#c:N~" recalls the parked debit N (_DebitEnAttenteVendeur: its
+        // A touch key "*#c:N~" recalls the parked debit N (_DebitEnAttenteVendeur: its
         // entries per seller; the one leading seller's debit replaces the current one). An unknown
         // number leaves the current debit and the parked one as they were; debit 1 taken up leaves
-        // the parked debits, then is paid and saved. Issue 55: a debit of the same number parked by
+        // the parked debits, then is paid and saved. A debit of the same number parked by
         // another seller on a past day is neither counted nor recalled (the lines keep their seller).
         [Fact]
         public void V3_ToucheRappelDebitEnAttente_ReprendLeDebit()

@@ -172,7 +172,7 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, code, valeur, vendue, date_depar
         }
 
         // A card of a kind sold only in another store: the line says so and the end of the sale
-        // is refused; nothing is saved and the card stays unsold. Issue 58: the card line taken
+        // is refused; nothing is saved and the card stays unsold. The card line taken
         // off, the retry saves the sale as a first save (its row with its line and payment).
         [Fact]
         public void V5_CartePrePayeeAutreMagasinRefusee()
@@ -200,7 +200,7 @@ INSERT INTO cp_carte (no_cp_carte, no_cp_param, code, valeur, vendue, date_depar
             Assert.Equal(false, TestDb.Scalar($"SELECT vendue FROM cp_carte WHERE no_cp_carte = {carte}"));
         }
 
-        // Issue 61: a parked debit with a card, recalled by its number, sells the card when it
+        // A parked debit with a card, recalled by its number, sells the card when it
         // ends; a card of a kind sold only in another store is refused.
         [Fact]
         public void V5_CartePrePayeeDebitEnAttenteRappele()

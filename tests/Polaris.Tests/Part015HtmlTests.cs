@@ -186,7 +186,7 @@ INSERT INTO detvte (no_detvte, no_ligvte, no_critmod, no_vendeur, pvtttc, pvt, p
             finally { f.Close(); }
         }
 
-        // Issue 49: the period read from the menu's window (its dates typed, the store left as the
+        // The period read from the menu's window (its dates typed, the store left as the
         // entry gives it): the administrator (Visu_Tous_Points_de_vente) counts the sales of both
         // stores; a user without the right, of a profile of the station's store, only that store's.
         [Fact]

@@ -272,7 +272,7 @@ INSERT INTO valorisation (no_valorisation, no_critmod, pvttc) VALUES (nextval('p
         // V4 cancel: a debit being entered is abandoned (after the manager's authorisation the
         // screen records it): the NF525 trail gets the cancelled sale (event 2) and the abandon
         // (event 320) with the debit's number, lines and total; the debit taken up and cancelled
-        // leaves the parked ones, after a restart too (issue 24, item 6).
+        // leaves the parked ones, after a restart too.
         [Fact]
         public void V4_AnnulationDebit_TraceNF525()
         {
