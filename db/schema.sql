@@ -2052,7 +2052,7 @@ ALTER TABLE filecontrol ADD COLUMN IF NOT EXISTS md5 text, ADD COLUMN IF NOT EXI
   ADD COLUMN IF NOT EXISTS type bigint, ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS t_lastmodif timestamp DEFAULT now();
 -- Movement documents (MetierMvt): random tags given to the transfers at validation
--- (MetierMvt.18 reads a batch of them), partner reference of a customer (membre.ident).
+-- (MetierMvt.Validation reads a batch of them), partner reference of a customer (membre.ident).
 CREATE OR REPLACE VIEW _view_code_guid AS
   SELECT g AS no_code_guid, upper(substr(replace(gen_random_uuid()::text, '-', ''), 1, 12)) AS code
   FROM generate_series(1, 100) AS g;

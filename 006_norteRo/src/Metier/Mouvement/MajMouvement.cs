@@ -2,7 +2,7 @@ namespace norteRo.Metier.Mouvement
 {
     /// <summary>
     /// State of a movement header (mvtmagasin.maj) as the movement validation writes it
-    /// (MetierMvt.14): a validated movement with quantities still to deliver (ordered - moved -
+    /// (MetierMvt.ImportationTransfertAJour): a validated movement with quantities still to deliver (ordered - moved -
     /// cancelled &gt; 0) stays in progress (1); one delivered in full is done (2); drafts are -1.
     /// </summary>
     public enum MajMouvement

@@ -279,7 +279,7 @@ namespace norteRo.Metier.Mouvement
 
 			[Description("TRT = réception temporaire n'affecte pas le stock")]
 			TmpReception = 15794176,
-			// (s2mvt) Named by MetierMvt.3 but missing here: the receptions written back on the
+			// Named by MetierMvt.MiseTransfertBarre but missing here: the receptions written back on the
 			// stores that supplied an import (counter-transfer), and the reception side of an
 			// imported sale.
 			RessourcesReceptionStock = 8388609,
@@ -314,7 +314,7 @@ namespace norteRo.Metier.Mouvement
 			ManuelPa,
 			[Description("Manuel (Prix de vente boutique x Coefficient)")]
 			ManuelPva = 261,
-			// (h7) Named by the callers (MetierMvt.9, .10) but missing here: the bit of the manual
+			// Named by the callers (MetierMvt.Accesseurs, .Saisie) but missing here: the bit of the manual
 			// modes (ManuelX = ModeEnCours | X), and the policy of the types that have none.
 			ModeEnCours = 0x100,
 			Indefini = -1,
@@ -347,7 +347,7 @@ namespace norteRo.Metier.Mouvement
 			TransfertDirect = 259,
 			[Description("Transfert direct sur le magasin émetteur, avec un contrôle sur le magasin récepteur")]
 			TransfertDirectEmetteurControleRecepteur = 257,
-			// (s2mvt) Named by the callers (MetierMvt.3, .18) but missing here: the policy of the
+			// Named by the callers (MetierMvt.MiseTransfertBarre, .Validation) but missing here: the policy of the
 			// settings, the preparation only (no transfer written), the transfer by a carrier (the
 			// reception is created later).
 			Defaut = 0,
@@ -381,7 +381,7 @@ namespace norteRo.Metier.Mouvement
 			FixePc = 1 << 0,
 			FixePv = 1 << 1,
 			FixePvDepot = 1 << 2,
-			// (s2mvt) Named by MetierMvt.11: the sale price entered by hand.
+			// Named by MetierMvt.DetailsEtPrix: the sale price entered by hand.
 			Pv = 1 << 3,
 		}
 		#endregion

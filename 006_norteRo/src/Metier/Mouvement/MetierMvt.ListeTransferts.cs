@@ -11,12 +11,12 @@ namespace norteRo.Metier.Mouvement
     public partial class MetierMvt : CMetier, IOptionOArondi
     {
         #region Membres
-        // Fields declared in MetierMvt.cs and MetierMvt.8.cs (initialised there).
+        // Fields declared in MetierMvt.cs and MetierMvt.Constructeur.cs (initialised there).
         
         #endregion
         #region Property
 
-        // allMagasinPrix: MetierMvt.11.cs (by the movement's sub-type).
+        // allMagasinPrix: MetierMvt.DetailsEtPrix.cs (by the movement's sub-type).
         #endregion
         /// <summary>
         /// When incoming stock is requested through transfer orders, the order columns follow the

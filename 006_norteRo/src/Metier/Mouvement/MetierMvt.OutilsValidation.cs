@@ -6,7 +6,7 @@ using RepMetier;
 
 namespace norteRo.Metier.Mouvement
 {
-    // s2mvt part: members the movement files call that no file of the first commit declares.
+    // Members the movement files call that no file of the first commit declares.
     public partial class MetierMvt
     {
         /// <summary>
