@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace norteRo.Metier.Mouvement;
 
-// Moved unchanged from MetierEntrer.6.cs: the one method of MetierEntrer that names a type of
+// Moved unchanged from MetierEntrer.ModeleSauvegarde.cs: the one method of MetierEntrer that names a type of
 // MetierMvt (its movement types), so that the rest of MetierEntrer builds before MetierMvt.
 public partial class MetierEntrer
 {

@@ -8,7 +8,7 @@ namespace norteRo.Metier.Mouvement
     public partial class MetierEntrer
     {
         /// <summary>
-        /// State of one barcode-batch update (MAJBar) that its closures in MetierEntrer.13.cs
+        /// State of one barcode-batch update (MAJBar) that its closures in MetierEntrer.MAJBarLecture.cs
         /// read: the locals MAJBar holds (context, batch type and table prefix, closing option,
         /// batch number, forced update, brand-to-supplier map, order reception, log).
         /// </summary>
@@ -26,7 +26,7 @@ namespace norteRo.Metier.Mouvement
         }
 
         /// <summary>
-        /// The fields of the closure bh (MetierEntrer.13.cs): the run state, one document per
+        /// The fields of the closure bh (MetierEntrer.MAJBarLecture.cs): the run state, one document per
         /// supplier, the document and lines in progress, the codes already flagged and the
         /// instructions that flag them.
         /// </summary>
