@@ -2,7 +2,7 @@ using System.Linq;
 
 namespace norteRo.Metier.Mouvement
 {
-    // s3imp part: what the model import of 012 asks of a model.
+    // What the model import of 012 asks of a model.
     public partial class MetierModele
     {
         /// <summary>
