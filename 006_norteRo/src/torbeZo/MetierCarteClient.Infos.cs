@@ -9,7 +9,7 @@ using TemplateObjet;
 namespace torbeZo
 {
     /// <summary>
-    /// (s3rfs) The card as the till shows it: its counters (since the last gift: n_article,
+    /// The card as the till shows it: its counters (since the last gift: n_article,
     /// n_passage, vente, montant_cadeaux; in all: total_*), validity, its kind (MetierTypeCarteClient),
     /// its codes, and its member with the member family's address, external references, mailing
     /// lists and other cards. The receipt printer (009) and the sale screen's panel (015) read it.

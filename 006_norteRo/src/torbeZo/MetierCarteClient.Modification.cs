@@ -9,7 +9,7 @@ using RepMetier;
 namespace torbeZo
 {
     /// <summary>
-    /// (s4cli) A card being made or changed with its member (MetierMembre.ADDCarte, mcc,
+    /// A card being made or changed with its member (MetierMembre.ADDCarte, mcc,
     /// GetCartes): its values and its new codes (code of kind ConditionCode.CodeCarteClient,
     /// linked by codecarte), written by the member's save.
     /// </summary>

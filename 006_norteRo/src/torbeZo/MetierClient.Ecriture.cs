@@ -7,10 +7,10 @@ using TemplateObjet;
 namespace torbeZo
 {
     /// <summary>
-    /// (s4cli) The customer as it is written: the member (membre) with his client family
+    /// The customer as it is written: the member (membre) with his client family
     /// (familleclient: creation date, store) and the family's address (adresses), read and written
     /// with him (a new family and address are inserted before him and he takes their numbers),
-    /// his cards, their codes and his mailing lists (MetierMembre.s4cli).
+    /// his cards, their codes and his mailing lists (MetierMembre.CartesEtDiffusions).
     /// </summary>
     public partial class MetierClient
     {

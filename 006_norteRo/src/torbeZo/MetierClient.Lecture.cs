@@ -6,7 +6,7 @@ namespace torbeZo
 {
     public partial class MetierClient
     {
-        // (s2fac) A member read to be written on a document (invoice buyer): the member
+        // A member read to be written on a document (invoice buyer): the member
         // (table membre: name, company data) and the address of his client family
         // (familleclient.no_adresses -> adresses).
         readonly Dictionary<string, object> _Lu = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -27,19 +27,19 @@ LEFT JOIN adresses AS a ON (a.no_adresses = fc.no_adresses) ";
                     for (int i = 0; i < r.DataReader.FieldCount; i++)
                         c._Lu[r.DataReader.GetName(i)] = r.DataReader.IsDBNull(i) ? null : r.DataReader.GetValue(i);
             }, Valeur);
-            // (s3bon) The member's row too, for the getters of MetierMembre (name, phones, mail).
+            // The member's row too, for the getters of MetierMembre (name, phones, mail).
             if (c._Lu.TryGetValue("no_membre", out object no) && no != null) c.Load(Contexte, new RepMetier.ChampWhere("membre", "membre.no_membre = " + Convert.ToInt64(no)));
             return c;
         }
 
-        /// <summary>(s2fac) The member of that number (empty values when there is none).</summary>
+        /// <summary>The member of that number (empty values when there is none).</summary>
         public static MetierClient LoadFromClient(ContexteMetier Contexte, long No_Membre)
         {
             return Lire(Contexte, "WHERE m.no_membre = {0}", No_Membre);
         }
 
         /// <summary>
-        /// (s2fac) The head of the client family (membre.chef), or its first member when none is
+        /// The head of the client family (membre.chef), or its first member when none is
         /// marked head.
         /// </summary>
         public static MetierClient LoadChefFromFamille(ContexteMetier Contexte, long No_FamilleClient)

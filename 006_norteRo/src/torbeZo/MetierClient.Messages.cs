@@ -9,7 +9,7 @@ namespace torbeZo
     public partial class MetierClient
     {
         /// <summary>
-        /// (s3bon) The member of that number with the store of his client family
+        /// The member of that number with the store of his client family
         /// (familleclient.no_magasin); the plug-ins given have nothing to add to this reading.
         /// </summary>
         public static MetierClient LoadFromClient(ContexteMetier Contexte, long No_Membre, List<PluginMetier> PluginMetiers)
@@ -22,11 +22,11 @@ namespace torbeZo
             return c;
         }
 
-        /// <summary>(s3bon) Store of the member's client family (0: none).</summary>
+        /// <summary>Store of the member's client family (0: none).</summary>
         public long GetFamilleClientNoMagasin() => _Lu.TryGetValue("no_magasin", out object v) && v != null ? Convert.ToInt64(v) : 0L;
 
         /// <summary>
-        /// (s3bon) Tells the member something: by e-mail (to membre.mail, subject Sujet, the text
+        /// Tells the member something: by e-mail (to membre.mail, subject Sujet, the text
         /// Message, the attachments given) and/or by SMS (to his mobile, tel2 else tel1, through
         /// the SMS provider of the licence's account). True when at least one of the ways asked
         /// reached him; the failures are in the log.

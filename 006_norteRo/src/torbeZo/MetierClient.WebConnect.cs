@@ -6,7 +6,7 @@ using RepMetier;
 namespace torbeZo
 {
     /// <summary>
-    /// (s2mvt) A customer as the partner APIs reach it: a member (table membre).
+    /// A customer as the partner APIs reach it: a member (table membre).
     /// </summary>
     public partial class MetierClient : MetierMembre
     {
@@ -28,7 +28,7 @@ namespace torbeZo
         [Description("Client identifié par son numéro ou par votre référence")]
         public class WebConnectClientMinimal : RepGestionSQL.AutoSql.IAutoSql
         {
-            // (s3bon) Read as the customer of a voucher (MetierBon.WebConnectBonClient): the
+            // Read as the customer of a voucher (MetierBon.WebConnectBonClient): the
             // reference is membre.ident without the partner's prefix (macro @@prefixKey).
             [Description("Numéro du client")]
             [RepGestionSQL.AutoSql.AutoSql("{membre}.no_membre", "Numéro du client")]

@@ -9,7 +9,7 @@ using RepMetier;
 namespace torbeZo
 {
     /// <summary>
-    /// (s4cli) The member's cards as card objects (rows of the carte list: a new card given by
+    /// The member's cards as card objects (rows of the carte list: a new card given by
     /// ADDCarte or mcc is written with the member), the new codes of his cards (code + codecarte)
     /// and the mailing lists he joins (clidiffusionlien), all written by his Sauvegarde in the
     /// same transaction.
