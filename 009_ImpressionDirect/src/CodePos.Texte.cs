@@ -8,13 +8,13 @@ namespace ImpressionDirect
     {
         private readonly StringBuilder _Texte = new StringBuilder();
 
-        /// <summary>(s4per) The text written since Open, without the printer's commands (a line per WriteLn).</summary>
+        /// <summary>The text written since Open, without the printer's commands (a line per WriteLn).</summary>
         public string Texte => _Texte.ToString();
 
         static Dictionary<char, char> _PC858Inverse;
 
         /// <summary>
-        /// (s4per) The text of bytes ready for the printer (lines of a header buffer): the ESC/POS
+        /// The text of bytes ready for the printer (lines of a header buffer): the ESC/POS
         /// commands the drivers send are skipped, the code page's characters read back.
         /// </summary>
         public static string TexteDe(IList<byte> Octets)

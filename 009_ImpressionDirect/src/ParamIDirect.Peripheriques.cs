@@ -6,21 +6,21 @@ namespace ImpressionDirect
     public partial class ParamIDirect
     {
         /// <summary>
-        /// (s4per) Port of the customer display (empty: none); env POLARIS_PORT_AFFICHEUR gives
+        /// Port of the customer display (empty: none); env POLARIS_PORT_AFFICHEUR gives
         /// the default.
         /// </summary>
         public Port.TOptionPort PortAfficheur = Environment.GetEnvironmentVariable("POLARIS_PORT_AFFICHEUR") ?? "";
 
-        /// <summary>(s4per) Port of the cheque printer (empty: cheques are not printed).</summary>
+        /// <summary>Port of the cheque printer (empty: cheques are not printed).</summary>
         public PortImprimante PortCheque = Environment.GetEnvironmentVariable("POLARIS_PORT_CHEQUE") ?? "";
 
-        /// <summary>(s4per) Port of the till journal roll (empty: no journal is printed).</summary>
+        /// <summary>Port of the till journal roll (empty: no journal is printed).</summary>
         public PortImprimante PortBand = Environment.GetEnvironmentVariable("POLARIS_PORT_BANDE") ?? "";
 
-        /// <summary>(s4per) Print a ticket for each internal prepaid card sold.</summary>
+        /// <summary>Print a ticket for each internal prepaid card sold.</summary>
         public bool EditeTicketCP_Carte;
 
-        /// <summary>(s4per) Reads the ports of the till's devices from the station's parameter values.</summary>
+        /// <summary>Reads the ports of the till's devices from the station's parameter values.</summary>
         public void AppliquerCaisse(IParamsValues Valeurs)
         {
             PortAfficheur = PortDe(Valeurs, "PortAfficheur", "POLARIS_PORT_AFFICHEUR");

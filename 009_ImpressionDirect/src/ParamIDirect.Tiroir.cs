@@ -2,7 +2,7 @@ namespace ImpressionDirect
 {
     public partial class ParamIDirect
     {
-        /// <summary>(s3ven) The cash drawer of the till (opened at the end of a sale paid in cash...).</summary>
+        /// <summary>The cash drawer of the till (opened at the end of a sale paid in cash...).</summary>
         public PortTiroir PortTiroir = new PortTiroir();
     }
 }

@@ -14,7 +14,7 @@ namespace ImpressionDirect
     public partial class PortImprimante
     {
         /// <summary>
-        /// (s4per) Prints the receipt of a saved sale on this port (TicketEpson; SansPrix: a gift
+        /// Prints the receipt of a saved sale on this port (TicketEpson; SansPrix: a gift
         /// receipt without prices) when the port is set, or, unless Papier (the paper receipt
         /// chosen), sends it instead to the customer's address when it is a valid Email. Motif:
         /// why it is printed (written to the log).
@@ -32,7 +32,7 @@ namespace ImpressionDirect
         }
 
         /// <summary>
-        /// (s4per) Prints the sale on the till journal roll of this port (the receipt without the
+        /// Prints the sale on the till journal roll of this port (the receipt without the
         /// cut being kept apart); nothing when the port is not set.
         /// </summary>
         public void PrintBandeCaisse(ContexteMetier Contexte, MetierDebit Debit)
@@ -42,7 +42,7 @@ namespace ImpressionDirect
             new TicketEpson { NomPort = Nom }.Print(Contexte, Debit, false);
         }
 
-        /// <summary>(s4per) Prints the notice of an article sold as defective (its label and code).</summary>
+        /// <summary>Prints the notice of an article sold as defective (its label and code).</summary>
         public void MessageDefectueur(ContexteMetier Contexte, string Libelle, string Code)
         {
             if (!IsParametrage)
@@ -61,7 +61,7 @@ namespace ImpressionDirect
         }
 
         /// <summary>
-        /// (s4per) Prints the ticket of a prepaid card (its code, balance and validity) on this
+        /// Prints the ticket of a prepaid card (its code, balance and validity) on this
         /// port when it is set, and unless Papier (the paper receipt chosen) also sends it to a valid Email.
         /// </summary>
         public void TicketCartePrePayer(ContexteMetier Contexte, MetierCPCarte Carte, string Email, MetierDebit Debit, bool Papier)
@@ -87,7 +87,7 @@ namespace ImpressionDirect
         }
 
         /// <summary>
-        /// (s4per) Prints copy number Copie of the ticket of a service sold (its title, its
+        /// Prints copy number Copie of the ticket of a service sold (its title, its
         /// texts, the lines of the customer's note, the sale it belongs to and, for a tracked service, its
         /// tracking number as a barcode) on this port when it is set; unless Papier (the paper receipt chosen) the first copy
         /// is also sent to a valid Email. Titre: the title printed (null: the service's).
@@ -124,7 +124,7 @@ namespace ImpressionDirect
         }
 
         /// <summary>
-        /// (s4per) Prints a ticket written by Contenu on this port, cut at its end, when the port
+        /// Prints a ticket written by Contenu on this port, cut at its end, when the port
         /// is set; returns its text (also when it is not printed).
         /// </summary>
         public string Imprime(Action<TEpson> Contenu)
@@ -149,7 +149,7 @@ namespace ImpressionDirect
         }
 
         /// <summary>
-        /// (s4per) Prints the label of an internal card (its number as a barcode) on the Eltron
+        /// Prints the label of an internal card (its number as a barcode) on the Eltron
         /// card printer of this port (EPL2).
         /// </summary>
         public void PrintEtiquetteCarteInterne(ContexteMetier Contexte, string NoCarte)
@@ -162,7 +162,7 @@ namespace ImpressionDirect
             ParamIDirect.EnvoiPort(Nom, Encoding.GetEncoding(850).GetBytes(epl.ToString()));
         }
 
-        /// <summary>(s4per) The receipt of a saved sale as text (what TicketEpson prints, without the printer's commands).</summary>
+        /// <summary>The receipt of a saved sale as text (what TicketEpson prints, without the printer's commands).</summary>
         public static string TexteTicket(ContexteMetier Contexte, MetierDebit Debit, bool SansPrix)
         {
             string fichier = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -178,7 +178,7 @@ namespace ImpressionDirect
             }
         }
 
-        /// <summary>(s4per) Sends a ticket as the text of an e-mail to one address.</summary>
+        /// <summary>Sends a ticket as the text of an e-mail to one address.</summary>
         public static void EnvoiMail(ContexteMetier Contexte, string Email, string Sujet, string Texte)
         {
             var m = new UMessage { Subject = Sujet, BigBodyIsHTML = false, BigBody = Texte ?? "" };

@@ -4,7 +4,7 @@ namespace ImpressionDirect
 {
     public partial class TEpson
     {
-        /// <summary>(s4per) Prints a text as a centred QR code (ESC/POS GS ( k, model 2).</summary>
+        /// <summary>Prints a text as a centred QR code (ESC/POS GS ( k, model 2).</summary>
         public void PrintQRCode(string Texte)
         {
             byte[] d = Encoding.UTF8.GetBytes(Texte ?? "");

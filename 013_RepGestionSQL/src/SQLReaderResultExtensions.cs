@@ -1,6 +1,6 @@
 namespace RepGestionBase
 {
-    /// <summary>(s2fac) The reader calls made on a query result itself (the row reader it holds).</summary>
+    /// <summary>The reader calls made on a query result itself (the row reader it holds).</summary>
     public static class SQLReaderResultExtensions
     {
         /// <summary>Moves to the next row of the result; false at the end.</summary>

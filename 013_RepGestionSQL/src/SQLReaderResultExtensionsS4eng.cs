@@ -1,6 +1,6 @@
 namespace RepGestionBase
 {
-    /// <summary>(s4eng) Row checks made on a query result.</summary>
+    /// <summary>Row checks made on a query result.</summary>
     public static class SQLReaderResultExtensionsS4eng
     {
         /// <summary>The current row (the reader is placed on it): true when its column given is not NULL.</summary>

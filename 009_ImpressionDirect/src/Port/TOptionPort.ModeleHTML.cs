@@ -11,7 +11,7 @@ namespace Port
     public partial class TOptionPort
     {
         /// <summary>
-        /// (s4per) The HTML model of a message sent with a document: the parameter's text when
+        /// The HTML model of a message sent with a document: the parameter's text when
         /// set (Parametre), else the file Fichier of the program's folder ("" when there is none).
         /// </summary>
         public static string ParametreHTML(string Fichier, string Parametre)
@@ -23,7 +23,7 @@ namespace Port
         }
 
         /// <summary>
-        /// (s4per) Fills the body of a message sending a document of a sale (invoice...) from
+        /// Fills the body of a message sending a document of a sale (invoice...) from
         /// the HTML model: its tags {{type}}, {{numero}}, {{montant}} (Avoir: a credit note, shown
         /// as a refund), {{echeance}}, {{date}} (of the sale) and {{ref1}}, {{ref2}} (Reference1/2)
         /// become the document's values. An empty model gives a short text.
