@@ -5,7 +5,7 @@ using piu_Ventes;
 
 namespace Ventes
 {
-    // s4lst part: the end of the article search and the look of the payment lines.
+    // The end of the article search and the look of the payment lines.
     public partial class OVentesNF525
     {
         /// <summary>End of the search typed in the search box: the results go to the sale.</summary>

@@ -12,13 +12,13 @@ namespace Ventes
     public partial class OVentesNF525
     {
         /// <summary>
-        /// (s4per) Held while something is sent to the station's printers (receipt, drawer,
+        /// Held while something is sent to the station's printers (receipt, drawer,
         /// journal, invoice), so that two prints never mix on the same printer.
         /// </summary>
         private readonly object _MutexEdition = new object();
 
         /// <summary>
-        /// (s4per) Tells the user that the document cannot be printed: the edition it needs is not
+        /// Tells the user that the document cannot be printed: the edition it needs is not
         /// available on this station.
         /// </summary>
         void AffichageMessageEditionSpecifique(Form Fenetre)
@@ -33,7 +33,7 @@ namespace Ventes
         }
 
         /// <summary>
-        /// (s4per) The receipt of a saved sale as a document to send or print (UTF-8 text), marked
+        /// The receipt of a saved sale as a document to send or print (UTF-8 text), marked
         /// as a specimen in training mode.
         /// </summary>
         Stream GetStreamTicket(ContexteMetier c, MetierDebit metierdebit, bool modeecole)
@@ -45,7 +45,7 @@ namespace Ventes
         }
 
         /// <summary>
-        /// (s4per) Prints a document of the sale (voucher, prepaid card ticket) Copies times on
+        /// Prints a document of the sale (voucher, prepaid card ticket) Copies times on
         /// the receipt printer, or on the printer named; without a receipt printer the document is
         /// kept as a preview in the report folder. A valid Email also gets it. Returns the file of
         /// the preview (null when printed).

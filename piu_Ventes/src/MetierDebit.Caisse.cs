@@ -11,7 +11,7 @@ using RepGestionBase;
 namespace piu_Ventes
 {
     /// <summary>
-    /// (s3ven) The debit while the till rings it up: articles found through QueVeuxTu and priced
+    /// The debit while the till rings it up: articles found through QueVeuxTu and priced
     /// from their valuation (valorisation) and the VAT of their model's tax group, payments,
     /// totals and change due, parking (Pause) and the save of the debit with its lines, payments
     /// and VAT table (ligvte, detvte, modreg, tvavte). The sale screen of 015 calls these members.

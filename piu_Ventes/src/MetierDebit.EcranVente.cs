@@ -12,7 +12,7 @@ using torbeZo;
 namespace piu_Ventes
 {
     /// <summary>
-    /// (s4eng) What the sale screen (015 OVentesNF525) asks of the debit besides the engine's
+    /// What the sale screen (015 OVentesNF525) asks of the debit besides the engine's
     /// ring-up: line prices and discounts typed on the screen (unit price, total, fixed and
     /// percentage discount, multiplier), prepaid cards sold, service lines, the customer's cards,
     /// the debit taken from another number or copied, the checks before the end of the sale and

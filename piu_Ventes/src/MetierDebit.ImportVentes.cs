@@ -8,11 +8,11 @@ using RepGestionBase;
 namespace piu_Ventes
 {
     /// <summary>
-    /// (s4ivt) The debit as the sales-history import (012 IVente) fills it, in the shape IVente
+    /// The debit as the sales-history import (012 IVente) fills it, in the shape IVente
     /// calls: the customer by the code of his card, lines by sub-family, payments by their code,
     /// the ticket's tag, label, hour and software, the purchase price and promotional set of a
     /// line, the foreign-currency amount of a payment. Everything goes through the till's debit
-    /// (s3ven): the lines, payments and the save are the till's; what the till does not write
+    /// (MetierDebit.Caisse): the lines, payments and the save are the till's; what the till does not write
     /// (tag, software, outside sale, purchase price, set, currency amount) is written by
     /// SauvegardeComplement in the same transaction.
     /// </summary>

@@ -9,7 +9,7 @@ using torbeZo;
 namespace piu_Ventes
 {
     /// <summary>
-    /// (s3rfs) What the sale screen's customer panel (015 HtmlFormat) reads of the debit being rung
+    /// What the sale screen's customer panel (015 HtmlFormat) reads of the debit being rung
     /// up: its customer card and the customer's vouchers (bon), prepaid cards (cp_carte), recent
     /// receipts and accounts, the loyalty state (gift amount on or off, gift chosen, points) and the
     /// payments in error.

@@ -8,7 +8,7 @@ using RepGestionBase;
 namespace piu_Ventes
 {
     /// <summary>
-    /// (s3ven) The sales day as the till works on it: opening the day of a store's till, whether
+    /// The sales day as the till works on it: opening the day of a store's till, whether
     /// sales may be entered on it, the kinds of payment it takes, new debits numbered after the
     /// last one of the day, parked debits (kept with the day, one list per cashier) and debits
     /// taken up again.

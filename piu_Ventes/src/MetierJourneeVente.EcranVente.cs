@@ -11,7 +11,7 @@ using TemplateObjet.ParamsControl.TypeParametre;
 namespace piu_Ventes
 {
     /// <summary>
-    /// (s4eng) What the sale screen asks of the sales day besides the engine's: its date and
+    /// What the sale screen asks of the sales day besides the engine's: its date and
     /// currency, the store's town and the order cheques are made out to, the services of the
     /// till, the log of the rights unlocked, a debit found by its number or copied, the lines
     /// queued for the debit being rung up, and the ticket to cancel at the next debit.

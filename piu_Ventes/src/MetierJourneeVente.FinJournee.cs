@@ -8,7 +8,7 @@ using RepGestionBase;
 namespace piu_Ventes
 {
     /// <summary>
-    /// (s4frm) What the end of the day (FinJourneeNF525) reads and writes: the totals of the day
+    /// What the end of the day (FinJourneeNF525) reads and writes: the totals of the day
     /// by kind of payment, the debits still parked, and the bank deposit of the payments.
     /// </summary>
     public partial class MetierJourneeVente

@@ -6,10 +6,10 @@ using RepGestionBase;
 namespace piu_Ventes
 {
     /// <summary>
-    /// (s4ivt) The sales day as the sales-history import (012 IVente) writes it: a day created for
+    /// The sales day as the sales-history import (012 IVente) writes it: a day created for
     /// a store's till and date (written by Sauvegarde) or read by its number, whether its sales
     /// change the stock (entvte.stockfixe) and update the loyalty cards (entvte.majcarte), and the
-    /// debits of a cashier the import fills. The debits are the till's (CreateDebit of s3ven).
+    /// debits of a cashier the import fills. The debits are the till's (CreateDebit of MetierJourneeVente.Caisse).
     /// </summary>
     public partial class MetierJourneeVente
     {
