@@ -4,7 +4,7 @@ using RepGestionBase;
 namespace ImpressionDirect
 {
     /// <summary>
-    /// (s3ven) The cash drawer of the till. It is wired to the kick connector of the receipt
+    /// The cash drawer of the till. It is wired to the kick connector of the receipt
     /// printer: opening it is the ESC/POS pulse (ESC p 0, 50 ms on, 500 ms off) sent to the
     /// printer's port, or to a port of its own when one is set (env POLARIS_PORT_TIROIR gives the
     /// default; a file or device path, or tcp://host:port as the printers).

@@ -6,7 +6,7 @@ using RepGestionSQL;
 namespace norteRo.Metier
 {
     /// <summary>
-    /// (s2fac) An article as a query describes it (store, tax group, country, barcode, unit, model
+    /// An article as a query describes it (store, tax group, country, barcode, unit, model
     /// code, levels, categories, size, reference, brand, class, label...): the columns of the
     /// current row, by name.
     /// </summary>

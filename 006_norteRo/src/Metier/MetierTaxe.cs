@@ -5,7 +5,7 @@ using RepMetier;
 namespace norteRo.Metier
 {
     /// <summary>
-    /// (s2fac) A tax (table taxe) with its rate in force today (table tauxtaxe: the rate whose
+    /// A tax (table taxe) with its rate in force today (table tauxtaxe: the rate whose
     /// period holds today, the newest start first) and its code (the VAT code written on the
     /// invoice lines).
     /// </summary>

@@ -2,7 +2,7 @@ using RepMetier;
 
 namespace norteRo.Metier.Mouvement
 {
-    /// <summary>(s2fac) Reading of a VAT row of an invoice (table tvafacture).</summary>
+    /// <summary>Reading of a VAT row of an invoice (table tvafacture).</summary>
     internal static class TvaFactureExtensions
     {
         /// <summary>

@@ -1,7 +1,7 @@
 namespace RepGestionBase
 {
     /// <summary>Row checks made on a query result.</summary>
-    public static class SQLReaderResultExtensionsS4eng
+    public static class SQLReaderResultExtensionsLigne
     {
         /// <summary>The current row (the reader is placed on it): true when its column given is not NULL.</summary>
         public static bool HasLine(this RepGestionSQL.SQLReaderResult Result, int Colonne)

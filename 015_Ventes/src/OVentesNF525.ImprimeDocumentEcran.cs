@@ -5,12 +5,12 @@ using TemplateObjet.API;
 
 namespace Ventes
 {
-    // (s4per) Members of the sale screen that use types of the other screen groups: compiled with
+    // Members of the sale screen that use types of the other screen groups: compiled with
     // the screen files (see Ventes.csproj).
     public partial class OVentesNF525
     {
         /// <summary>
-        /// (s4per) Prints a document of the sale on the receipt printer (Imprimante: another
+        /// Prints a document of the sale on the receipt printer (Imprimante: another
         /// printer; null the receipt one), Copies times, or keeps it as a preview when there is
         /// no receipt printer; Email ("" none) gets it too. Rep: the user printing it; Titre: the
         /// name of the document; AdresseTicket: the web address of the sale; Carte: the prepaid
@@ -23,7 +23,7 @@ namespace Ventes
             logger.ULog.AppLog.Info("{0} : {1} ({2}){3}", Rep ?? "", Titre ?? "", AdresseTicket ?? "", fichier != null ? " -> " + fichier : "");
         }
 
-        /// <summary>(s4per) Same, for a prepaid card ticket (CA_Ticket: the kind of card ticket, 0 the web one).</summary>
+        /// <summary>Same, for a prepaid card ticket (CA_Ticket: the kind of card ticket, 0 the web one).</summary>
         void FinImpressionAndPreview(ContexteMetier c, Form Fenetre, Impression Document, int CA_Ticket, int Copies, string Rep, string Titre,
             string AdresseTicket, CpCarte Carte, string Imprimante, string Email)
         {
@@ -31,7 +31,7 @@ namespace Ventes
         }
     
         /// <summary>
-        /// (s4per) Prints the image of the sale's web address (a QR code the customer scans to
+        /// Prints the image of the sale's web address (a QR code the customer scans to
         /// get the sale: Adresse) on the receipt printer; nothing without an address (a sale
         /// with no tax-free or service link) or without a receipt printer.
         /// </summary>
