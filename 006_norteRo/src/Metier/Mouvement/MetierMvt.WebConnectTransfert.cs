@@ -624,10 +624,10 @@ namespace norteRo.Metier.Mouvement
             metierreccde.SetAllCoefPa(_no_coefpaception);
             ContexteMetier.SQLReader(String.Format(query, GetMvtEntNoMvtEnt(), GetMagasinReception()), (data) =>
             {
-                // Columns 4, 5 and 6 hold pcf, paht and pvttc in the SELECT, so paht is read from
-                // pcf's position and pcf from paht's. Column 7 is never read.
-                decimal? paht = data.DataReader.GetDecimal(4);
-                decimal? pcf = data.DataReader.GetDecimal(5);
+                // Columns 4, 5 and 6 hold pcf, paht and pvttc in the SELECT. Column 7 is never
+                // read.
+                decimal? pcf = data.DataReader.GetDecimal(4);
+                decimal? paht = data.DataReader.GetDecimal(5);
                 decimal? pvttc = data.DataReader.GetDecimal(6);
                 decimal? pvht = null;
                 int flagPrix = data.DataReader.GetInt32(8);
@@ -659,8 +659,8 @@ namespace norteRo.Metier.Mouvement
                     data.DataReader.GetInt64(1),
                     data.DataReader.GetInt32(2),
                     listcde.Count == 1 ? GetMagasinReception().Value : data.DataReader.GetInt64(3),
-                    paht,
                     pcf,
+                    paht,
                     pvttc,
                     pvht);
             });
