@@ -88,9 +88,9 @@ namespace velleMex
                                             ctx.Logs.Info(LoadPack.StringFormat("Déjà Téléchargement précédemment de : {0}", ftpInfoFile.Name));
                                             continue;
                                         }
-                                        // The name is recorded before the download is tried, so a
-                                        // file whose download fails and is only logged as a
-                                        // warning is still archived and deleted at the source.
+                                        // The name is recorded before the download is tried, and
+                                        // taken back when the download fails (logged as a warning),
+                                        // so that file is neither archived nor deleted at the source.
                                         ListFiles.Add(ftpInfoFile.Name, "");
                                         ctx.Logs.Info(LoadPack.StringFormat("Téléchargement du fichier : {0}", ftpInfoFile.Name));
                                         try
@@ -100,6 +100,7 @@ namespace velleMex
                                         catch (Exception ex)
                                         {
                                             ctx.Logs.Warning(ex);
+                                            ListFiles.Remove(ftpInfoFile.Name);
                                         }
                                     }
                                 }
