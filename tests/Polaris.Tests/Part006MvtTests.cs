@@ -293,6 +293,22 @@ namespace Polaris.Tests
                 Assert.Equal(MetierMvt.WebConnectTransfertReceptionDetailStatus.OK, reponse.Details[0].Status);
                 Assert.Equal(3, reponse.Details[0].QteConfirmee);
                 Assert.Equal(3L, Compte($"SELECT COALESCE(sum(d.qt_cde), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.typeent = 64"));
+
+                // Two internal orders of the colour, S 1 and M 2, received together in order
+                // mode: each order's size is settled on its own detail row.
+                var bons = new List<long>();
+                foreach (long t in new[] { j.T1, j.T2 })
+                {
+                    var ci = new MetierMvt.WebConnectTransfertCreation { TypeTransfert = MetierMvt.WebConnectTypesTransfert.CI, CodeMagasinEmetteur = j.CodeE, CodeMagasinRecepteur = j.CodeR };
+                    ci.Details.Add(new MetierMvt.WebConnectTransfertCreationDetail { Ref = j.Code(t), Qte = t == j.T1 ? 1 : 2 });
+                    bons.Add(MetierMvt.WebConnectTransfert.RefTransfertToNoMvtMagasin(ci.Post(ctx, new RepCommon.WebConnectConfig { Prefix = "PART" }).Reference));
+                }
+                var recu = new MetierMvt.LigneTra { No_CritMod = j.Critmod, No_MagasinE = j.MagE, No_MagasinR = j.MagR };
+                recu.Tailles.Add("1", new MetierMvt.LigneTra.CTailles(1) { Qte = 1, No_LibTaille = j.T1 });
+                recu.Tailles.Add("2", new MetierMvt.LigneTra.CTailles(2) { Qte = 2, No_LibTaille = j.T2 });
+                MetierMvt.ImportationTransfertAJourCommande(ctx, new Dictionary<string, MetierMvt.LigneTra> { { $"{j.Critmod}-{j.MagE}-{j.MagR}", recu } },
+                    new Dictionary<string, MetierMvt>(), "Réception", -1, bons, false, false, DateTime.Now.Date, new Dictionary<string, MetierMvt.RefErreur>());
+                Assert.Equal("1|2", TestDb.Scalar($"SELECT string_agg(d.qt_mvtcde::text, '|' ORDER BY d.ordre) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) WHERE l.no_mvtmagasin IN ({bons[0]}, {bons[1]})"));
             }
         }
     }

@@ -148,13 +148,11 @@ namespace norteRo.Metier.Mouvement
                                         {
                                             if (!DicLignaFin[KeyLgOrigin].Tailles.ContainsKey(CtailleOrigin.Key))
                                             {
-                                                // A size the merged line lacks is moved over from
-                                                // this slip line. Its quantity and detail id are
-                                                // then cleared so the follow-on line starts empty,
-                                                // and the slip line object is modified too.
-                                                DicLignaFin[KeyLgOrigin].Tailles.Add(CtailleOrigin.Key, CtailleOrigin.Value);
-                                                CtailleOrigin.Value.Qte = 0;
-                                                CtailleOrigin.Value.No_MvtDet = 0;
+                                                // A size the merged line lacks is copied from
+                                                // this slip line with its quantity and detail id
+                                                // cleared, so the follow-on line starts empty and
+                                                // the slip line keeps its own.
+                                                DicLignaFin[KeyLgOrigin].Tailles.Add(CtailleOrigin.Key, CtailleOrigin.Value.CloneZero());
                                             }
                                         }
 
