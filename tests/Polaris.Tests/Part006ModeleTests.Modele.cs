@@ -59,6 +59,10 @@ namespace Polaris.Tests
                 Assert.Equal(new[] { "S", "M", "L" }, relu.GetTailles(ctx, true).Select(t => t.LibTaille).ToArray());
                 Assert.True(relu.GetCritMod().isArticleExiste(grille + 2));
                 Assert.False(relu.GetCritMod().isArticleExiste(grille + 3));
+                // A sale size written and read back in metres is the size written.
+                var metre = new ConvertionMetrique { UniteMettre = UniteMettre.Metre };
+                relu.SetModeleTailleEnVente(1250, SystemeMetrique.Metrique, metre);
+                Assert.Equal(1250, relu.GetModeleTailleEnVente(SystemeMetrique.Metrique, metre));
             }
         }
 

@@ -124,34 +124,33 @@ namespace norteRo.Metier.Mouvement
             {
                 case SystemeMetrique.Metrique:
                     UM = UniteMettre.Centimetre;
-                    // The unit given by UniteType is used only when it is Metre; otherwise
-                    // centimetres are used. This test is the reverse of the one in _SetTailleEnX,
-                    // which uses UniteType only when it is not Metre.
-                    if (UniteType != null && UniteType.UniteMettre == UniteMettre.Metre)
+                    // The unit given by UniteType is used only when it is not Metre, the same
+                    // test as in _SetTailleEnX, so a size reads back as it was written.
+                    if (UniteType != null && UniteType.UniteMettre != UniteMettre.Metre)
                         UM = UniteType.UniteMettre;
                     return ConvertionMetrique.NormalisationValeur((decimal)(int)_Modele[variable], UM);
 
                 case SystemeMetrique.Imperiale:
                     UM = UniteMettre.Centimetre;
-                    if (UniteType != null && UniteType.UniteMettre == UniteMettre.Metre)
+                    if (UniteType != null && UniteType.UniteMettre != UniteMettre.Metre)
                         UM = UniteType.UniteMettre;
                     return ConvertionMetrique.NormalisationValeur((decimal)(int)_Modele[variable], UM, 2);
 
                 case SystemeMetrique.Decimal:
                     UM = UniteMettre.Centimetre;
-                    if (UniteType != null && UniteType.UniteMettre == UniteMettre.Metre)
+                    if (UniteType != null && UniteType.UniteMettre != UniteMettre.Metre)
                         UM = UniteType.UniteMettre;
                     return ConvertionMetrique.NormalisationValeur((decimal)(int)_Modele[variable], UM, 3);
 
                 case SystemeMetrique.Poids:
                     UnitePoid UP = UnitePoid.Gramme;
-                    if (UniteType != null && UniteType.UnitePoid == UnitePoid.Kilogramme)
+                    if (UniteType != null && UniteType.UnitePoid != UnitePoid.Kilogramme)
                         UP = UniteType.UnitePoid;
                     return ConvertionMetrique.NormalisationValeur((decimal)(int)_Modele[variable], UP);
 
                 case SystemeMetrique.Volume:
                     UniteVolume UV = UniteVolume.Mètre_Cube;
-                    if (UniteType != null && UniteType.UniteVolume == UniteVolume.Pouce_Cube)
+                    if (UniteType != null && UniteType.UniteVolume != UniteVolume.Pouce_Cube)
                         UV = UniteType.UniteVolume;
                     return ConvertionMetrique.NormalisationValeur((decimal)(int)_Modele[variable], UV);
 
