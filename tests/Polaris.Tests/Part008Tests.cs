@@ -124,6 +124,10 @@ INSERT INTO mvtmagasin (no_mvtmagasin, no_magasin, datevaleur) VALUES
             r.DatasTraitment += (rd, res) => { while (res.DataReader.Read()) clients.Add(Convert.ToInt64(res.DataReader.GetValue(0))); };
             r.Execute(new ProgressTraitment());
             Assert.Equal(Sel(K(31)), Sel(clients.ToArray()));
+            // Excluding the count 2 keeps the clients with more sales only.
+            g.Exclude("Decimal.NbVentes", "2");
+            Assert.Equal(Filter.FilterMode.Exclude, g.RAWFilter["Decimal.NbVentes"]["2"]);
+            Assert.Contains("(COUNT(DISTINCT e.no_entvte))>='2.01'", g.SQLFilterHaving);
         }
 
         // F2: the catalogue of built-in categories: data files, user parameters (property slots,

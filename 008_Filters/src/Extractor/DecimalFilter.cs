@@ -145,8 +145,10 @@ namespace Filters.Extractor
                 }
                 else
                 {
-                    if ((Num >= _PStartNum) || (Num <= _PEndNum))
-                        _PStartNum = Num; ;
+                    // Excluding a value moves the start to the next cent (the scale of the
+                    // filtered columns), which drops that value and every lower one.
+                    if ((Num >= _PStartNum) && (Num <= _PEndNum))
+                        _PStartNum = Num + 0.01m; ;
                 }
             }
         }
