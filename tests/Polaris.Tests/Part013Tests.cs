@@ -266,6 +266,14 @@ namespace Polaris.Tests
             public void PostFill() { NbPhotos = Photos.Count; }
         }
 
+        public class DernierIndex : IAutoSql
+        {
+            [AutoSql("MAX({listesequencephoto}.index)", Aggregate = true)]
+            public int Dernier;
+            [AutoSql("{listesequencephoto}.no_sequencephoto", PK = true)]
+            public long NoSequence;
+        }
+
         // R3: a SELECT built from the [AutoSql] fields (aliases, macros) and rows mapped to objects.
         [Fact]
         public void R3_AutoSqlQueryBuildsAndMaps()
@@ -293,6 +301,8 @@ namespace Polaris.Tests
             Assert.Equal(2, list[0].NbPhotos);
             Assert.Equal(new List<long> { 200 }, list[1].Photos);
             Assert.IsAssignableFrom<AutoSqlIMapper<SequencePhotos>>(MapperCollection.GetMapper(typeof(SequencePhotos)));
+            // A key declared after an aggregate is a key all the same.
+            Assert.Equal(new[] { "NoSequence" }, new AutoSqlQuery<DernierIndex>("listesequencephoto AS s").PrimaryKey);
         }
 
         // R4: a phone number and a recurring date with their allowed uses, kept and read back.

@@ -68,12 +68,9 @@ namespace RepGestionSQL.AutoSql
                 {
                     keyAlt = attr.Key;
                 }
-                // The break ends the key scan at the first aggregate field. Any PK fields declared
-                // after it are therefore never collected.
                 if (attr.Value.Aggregate)
                 {
                     _HaveAggregate = true;
-                    break;
                 }
             }
             // If no PK is found, the first non-PK key that was scanned is used instead. That key

@@ -20,7 +20,7 @@ namespace WebServiceCore.SQL
                 pager = new PagerConfig();
             PagedResult<T> result = new PagedResult<T> { Page = pager.Page, Nb = pager.Nb };
             // With aggregated columns (MAX(...), Aggregate = true) the rows are grouped by the key
-            // columns (those declared before the first aggregate).
+            // columns.
             if (query.HaveAggregat && string.IsNullOrEmpty(query.GroupBy))
                 query.GroupBy = string.Join(", ", query.PrimaryKey.Where(k => k != null).Select(k => "@" + k));
 
