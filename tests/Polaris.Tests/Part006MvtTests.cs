@@ -70,7 +70,7 @@ namespace Polaris.Tests
         /// The transfer of the replenishment (ManageReappro): one line (colour, sending store,
         /// receiving store) with 3 of size S and 2 of size M, imported as a stock emission.
         /// </summary>
-        static Dictionary<string, MetierMvt> Transfert(ContexteMetier ctx, Jeu j, bool ClotureAuto, string TagCde = "")
+        static Dictionary<string, MetierMvt> Transfert(ContexteMetier ctx, Jeu j, bool ClotureAuto, string TagCde = "", long MagR2 = 0)
         {
             var ligne = new MetierMvt.LigneTra
             {
@@ -84,6 +84,13 @@ namespace Polaris.Tests
             ligne.Tailles.Add(j.T1.ToString(), new MetierMvt.LigneTra.CTailles(1) { Qte = 3, No_LibTaille = j.T1 });
             ligne.Tailles.Add(j.T2.ToString(), new MetierMvt.LigneTra.CTailles(2) { Qte = 2, No_LibTaille = j.T2 });
             var lignes = new Dictionary<string, MetierMvt.LigneTra> { { $"{j.Critmod}-{j.MagE}-{j.MagR}", ligne } };
+            // A second receiving store: the same line to it, in the same document.
+            if (MagR2 != 0)
+            {
+                var ligne2 = new MetierMvt.LigneTra { TagCde = TagCde, No_Collection = j.Collection, DateTra = ligne.DateTra, No_CritMod = j.Critmod, No_MagasinE = j.MagE, No_MagasinR = MagR2 };
+                foreach (var t in ligne.Tailles) ligne2.Tailles.Add(t.Key, new MetierMvt.LigneTra.CTailles(t.Value.Ordre) { Qte = t.Value.Qte, No_LibTaille = t.Value.No_LibTaille });
+                lignes.Add($"{j.Critmod}-{j.MagE}-{MagR2}", ligne2);
+            }
             var mvts = new Dictionary<string, MetierMvt>();
             MetierMvt.ImportationTransfert(ctx, lignes, mvts, "Transferts pour réappro.", 1, MetierMvt.TypeUniversalMvt.EmissionTra,
                 MetierMvt.PolitiqueDeSaisie.Aucune, null, null, ClotureAuto, true, null, null);
@@ -239,6 +246,28 @@ namespace Polaris.Tests
                 // The movements and their cancellations balance out on each store.
                 Assert.Equal(0L, Compte($"SELECT COALESCE(sum(d.qt_mvt), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE}"));
                 Assert.Equal(-5L, Compte($"SELECT sum(d.qt_cde) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.soustype = {(int)MetierMvt.TypeUniversalMvt.AnnulationETra}"));
+            }
+        }
+
+        // N23 (clone) of a document holding two transfers of the same colour from one store: both
+        // are cancelled, each store's movements balance out.
+        [Fact]
+        public void N23_Annulation_ParClone_DeuxTransfertsDuMemeBon()
+        {
+            var j = new Jeu();
+            long mag3 = NouveauNo();
+            TestDb.Exec($"INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES ({mag3}, {TestDb.CodeMagasinLibre(mag3)}, 'Recepteur 2', 'Lille')");
+            using (var ctx = Contexte())
+            {
+                Transfert(ctx, j, true, "", mag3);
+                long ent = Compte($"SELECT no_mvtent FROM mvtmagasin WHERE no_magasin = {mag3}");
+                Assert.Equal(4L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_mvtent = {ent}"));
+
+                MetierMvt.LoadFromMetierMvtEnt(ctx, ent.ToString()).SetCloneMvt(ctx, MetierMvt.CloneType.Annule);
+
+                Assert.Equal(4L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_mvtent = {ent} AND annulation"));
+                Assert.Equal(0L, Compte($"SELECT count(*) FROM (SELECT m.no_magasin FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin IN ({j.MagE}, {j.MagR}, {mag3}) GROUP BY 1 HAVING sum(d.qt_mvt) <> 0) AS x"));
+                Assert.Equal(-10L, Compte($"SELECT sum(d.qt_cde) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.soustype = {(int)MetierMvt.TypeUniversalMvt.AnnulationETra}"));
             }
         }
 

@@ -579,7 +579,7 @@ namespace norteRo.Metier.Mouvement
                                     }
                                 }
 
-                                Dictionary<string, TClassTable> DicTCalendar = GetAllDetail();
+                                Dictionary<string, TClassTable> DicTCalendar = GetAllDetail(Table);
                                 Dictionary<string, TClassTable> DicTCalendarClone = metiermvtclone.GetAllDetail();
                                 foreach (KeyValuePair<string, TClassTable> kvp in DicTCalendar)
                                 {
@@ -755,7 +755,7 @@ namespace norteRo.Metier.Mouvement
         /// <summary>
         /// Retourne toutes les lignes de détail du mouvement, indexées par modèle, taille et sens
         /// </summary>
-        private Dictionary<string, TClassTable> GetAllDetail()
+        private Dictionary<string, TClassTable> GetAllDetail(TClassTable MvtMagasin = null)
         {
             // Key is model-store size-direction, for example 7-3-1. Add throws if two details give
             // the same key.
@@ -763,6 +763,10 @@ namespace norteRo.Metier.Mouvement
             TClassTables critmods = _ModeleEnCours.GetTables("critmod");
             foreach (TClassTable tclassmvtmagasin in _MvtEnt.GetTables("mvtmagasin"))
             {
+                // Given a store movement, only it and its mirror (the two stores swapped, the
+                // opposite direction) are read, as LoadFromMetierMvtMagasinSeulement loads a clone.
+                if (MvtMagasin != null && tclassmvtmagasin != MvtMagasin && !(Equals(tclassmvtmagasin["no_magasin"], MvtMagasin["no_magasinlien"]) && Equals(tclassmvtmagasin["no_magasinlien"], MvtMagasin["no_magasin"]) && (int)tclassmvtmagasin["sens"] == -(int)MvtMagasin["sens"]))
+                    continue;
                 foreach (TClassTable tclasslig in tclassmvtmagasin.GetTables("mvtlig"))
                 {
                     TClassTable critmod = critmods.GetNo((long)tclasslig["no_critmod"]);
