@@ -271,6 +271,25 @@ namespace Polaris.Tests
             }
         }
 
+        // N24 (sale to another store): a supplier set on the transfer unlinks its stores; the
+        // purchase coefficient then given still reaches each store movement.
+        [Fact]
+        public void N24_TransfertVente_FournisseurPuisCoefficient()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                var mvt = MetierMvt.CreateMvt(ctx, MetierMvt.TypeUniversalMvt.EmissionVteTra);
+                mvt.AddEnteteTransfert(j.MagE, j.MagR, out var emis, out var recep);
+                mvt.SetMvtEntNoFournisseur(NouveauNo());
+                mvt.SetMvtEntCoefPa(2);
+                mvt.SetAutoCoefficient(true);
+
+                Assert.Equal(2m, mvt.GetMvtMagasinCoefPa(emis));
+                Assert.Equal(2m, mvt.GetMvtMagasinCoefPa(recep));
+            }
+        }
+
         // N26 rules: a transfer between a store and itself, a transfer without quantity and a
         // transfer of an unknown barcode are refused, and nothing is written.
         [Fact]

@@ -451,10 +451,11 @@ namespace norteRo.Metier.Mouvement
                 case TypeRealMvt.EmissionStock:
                     // Families 0x10, 0x11 and 0xFF take the automatic store-to-store coefficient.
                     // Here the row's own store is the issuer and the linked store is the receiver.
-                    // Both casts assume no_magasinlien is set.
-                    if ((sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0x1000 ||
+                    // A row without a linked store (cleared by a supplier or a member) takes the
+                    // header's coefficient.
+                    if (mvtmagasin["no_magasinlien"] != null && ((sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0x1000 ||
                         (sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0x1100 ||
-                        (sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0xFF00)
+                        (sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0xFF00))
                     {
                         long NoMagE = (long)mvtmagasin["no_magasin"];
                         long NoMagR = (long)mvtmagasin["no_magasinlien"];
@@ -464,9 +465,9 @@ namespace norteRo.Metier.Mouvement
                         mvtmagasin["coef_pa"] = GetMvtEntCoefPa();
                     break;
                 case TypeRealMvt.ReceptionStock:
-                    if ((sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0x1000 ||
+                    if (mvtmagasin["no_magasinlien"] != null && ((sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0x1000 ||
                         (sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0x1100 ||
-                        (sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0xFF00)
+                        (sstyp & (TypeUniversalMvt)0xFF00) == (TypeUniversalMvt)0xFF00))
                     {
                         // On a receipt the roles are swapped: the row's store is the receiver and
                         // the linked store is the issuer, so the coefficient is always looked up
