@@ -290,6 +290,28 @@ namespace Polaris.Tests
             }
         }
 
+        // N24 rule: before any model is loaded, the manual price modes and a tarification (under
+        // the tarification policy) are taken.
+        [Fact]
+        public void N24_ModesDePrixEtTarification_SansModele()
+        {
+            var j = new Jeu();
+            using (var ctx = Contexte())
+            {
+                var mvt = MetierMvt.CreateMvt(ctx, MetierMvt.TypeUniversalMvt.EmissionTra);
+                mvt.SetPcManuel(true);
+                mvt.SetPvManuel(true);
+                Assert.True(mvt.IsPcManuel() && mvt.IsPvManuel());
+
+                Transfert(ctx, j, false);
+                long ent = Compte($"SELECT no_mvtent FROM mvtmagasin WHERE no_magasin = {j.MagE}");
+                TestDb.Exec($"UPDATE mvtent SET politiqueprixcession = {(int)MetierMvt.PolitiquePrixCession.Tarification}, tarification = {(int)RepCommon.Tarification.B} WHERE no_mvtent = {ent}");
+                var lu = MetierMvt.LoadFromMetierMvtEnt(ctx, ent.ToString());
+                lu.SetMvtEntTarificationEnCours(RepCommon.Tarification.C);
+                Assert.Equal(RepCommon.Tarification.tarifierien, lu.GetMvtEntTarificationEnCours());
+            }
+        }
+
         // N26 rules: a transfer between a store and itself, a transfer without quantity and a
         // transfer of an unknown barcode are refused, and nothing is written.
         [Fact]

@@ -683,7 +683,8 @@ namespace norteRo.Metier.Mouvement
 				{
 					if ((this.GetMvtEntPolitiquePrixCession() & MetierMvt.PolitiquePrixCession.ModeEnCours) != MetierMvt.PolitiquePrixCession.ModeEnCours || this._ModeleEnCours == null)
 					{
-						TClassTables tclassTables = this._ModeleEnCours.GetTables("critmod");
+						// With no model loaded there are no lines, so nothing below reads the criteria.
+						TClassTables tclassTables = this._ModeleEnCours?.GetTables("critmod");
 						foreach (object obj in ((TClassTable)this._MvtEnt.GetTables("mvtmagasin")))
 						{
 							TClassTable tclassTable = (TClassTable)obj;
@@ -714,7 +715,8 @@ namespace norteRo.Metier.Mouvement
 				{
 					if ((this.GetMvtEntPolitiquePrixCession() & MetierMvt.PolitiquePrixCession.ModeEnCours) != MetierMvt.PolitiquePrixCession.ModeEnCours || this._ModeleEnCours == null)
 					{
-						TClassTables tclassTables = this._ModeleEnCours.GetTables("critmod");
+						// With no model loaded there are no lines, so nothing below reads the criteria.
+						TClassTables tclassTables = this._ModeleEnCours?.GetTables("critmod");
 						foreach (object obj in ((TClassTable)this._MvtEnt.GetTables("mvtmagasin")))
 						{
 							TClassTable tclassTable = (TClassTable)obj;
@@ -761,7 +763,8 @@ namespace norteRo.Metier.Mouvement
 			{
 				lock (this.MutexRead)
 				{
-					TClassTables tclassTables = this._ModeleEnCours.GetTables("critmod");
+					// With no model loaded there are no lines, so nothing below reads the criteria.
+					TClassTables tclassTables = this._ModeleEnCours?.GetTables("critmod");
 					foreach (object obj in ((TClassTable)this._MvtEnt.GetTables("mvtmagasin")))
 					{
 						TClassTable tclassTable = (TClassTable)obj;
