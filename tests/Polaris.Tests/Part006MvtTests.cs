@@ -112,6 +112,13 @@ namespace Polaris.Tests
                 Assert.Equal(1L, Compte($"SELECT count(*) FROM mvtmagasin WHERE no_magasin = {j.MagR} AND no_magasinlien = {j.MagE} AND typeent = 128 AND sens = 1"));
                 Assert.Equal(5L, Compte($"SELECT COALESCE(sum(d.qt_cde), 0) FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagE} AND m.typeent = 64"));
                 Assert.Equal(3L, Compte($"SELECT d.qt_cde FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) JOIN mvtmagasin AS m USING(no_mvtmagasin) WHERE m.no_magasin = {j.MagR} AND d.ordre = 1"));
+
+                // Read through the API: the movement's label and its collection's.
+                var q = new RepGestionSQL.AutoSql.AutoSqlQuery<MetierMvt.ApiRFIDMvtEnt>("_view_mouvement AS v", $"v.no_magasin = {j.MagE}");
+                var lus = new List<MetierMvt.ApiRFIDMvtEnt>();
+                ctx.SQLReader(q.BuildQuery(), r => lus.Add(q.Fetch(r.DataReader)));
+                Assert.Equal("Transferts pour réappro.", Assert.Single(lus).Libelle);
+                Assert.Equal("Hiver", lus[0].libelleCollection);
             }
         }
 

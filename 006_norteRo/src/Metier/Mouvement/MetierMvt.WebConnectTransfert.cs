@@ -73,7 +73,7 @@ namespace norteRo.Metier.Mouvement
             [AutoSqlAttribute("{_view_mouvement}.no_collection", "Numéro de la collection")]
             public long NoCollection;
 
-            [AutoSqlAttribute("{_view_mouvement}.libelle", "Libelle de la collection")]
+            [AutoSqlAttribute("(SELECT libelle FROM collection WHERE no_collection = {_view_mouvement}.no_collection)", "Libelle de la collection")]
             public string libelleCollection;
 
             [AutoSqlAttribute("{_view_mouvement}.code_ent", "Code l'entête dans la collection")]
