@@ -6,7 +6,9 @@ using RepGestionBase.Replication;
 using RepGestionSQL.AutoSql;
 using RepMetier;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using WebServiceCore.SQL;
 
@@ -21,6 +23,18 @@ namespace norteRo.Metier.BaseSetup
         }
 
         #endregion
+
+        /// <summary>
+        /// The names of a filter of quoted names ("'S','L''X'") written again as literals for IN (...);
+        /// text outside the quotes is dropped, and a filter with no name matches nothing (NULL).
+        /// </summary>
+        private static string FiltreNoms(string filtreNomTaille)
+        {
+            List<string> noms = new List<string>();
+            foreach (Match m in Regex.Matches(filtreNomTaille, "'((?:[^']|'')*)'"))
+                noms.Add(m.Groups[1].Value.Replace("''", "'"));
+            return StringSQL.GenerationINCote(noms);
+        }
 
         #region Classes de type WebConnect
 
@@ -40,7 +54,7 @@ namespace norteRo.Metier.BaseSetup
             {
                 var query = new AutoSqlQuery<ApiRFIDTaille>(
                     from: "libtaille t",
-                    where: filtreNomTaille == null ? null : $"@@Nom IN ({filtreNomTaille})",
+                    where: filtreNomTaille == null ? null : $"@@Nom IN ({FiltreNoms(filtreNomTaille)})",
                     orderBy: "@@Nom"
                 );
 
@@ -69,7 +83,7 @@ namespace norteRo.Metier.BaseSetup
             {
                 var query = new AutoSqlQuery<WebConnectTaille>(
                     from: "libtaille t",
-                    where: filtreNomTaille == null ? null : $"@@Nom IN ({filtreNomTaille})",
+                    where: filtreNomTaille == null ? null : $"@@Nom IN ({FiltreNoms(filtreNomTaille)})",
                     orderBy: "@@Nom"
                 );
 
