@@ -533,6 +533,16 @@ INSERT INTO prixcode (no_prixcode, no_entprixbar, code, qte_d, pv) VALUES (nextv
             new MAJChangPrix().Executer(new ProgressTraitment(), RepEnvironment.Current, no.ToString(), false);
             Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar($"SELECT pva FROM article WHERE no_article = {art}")));
             Assert.Equal(2L, Long($"SELECT stock FROM article WHERE no_article = {art}"));
+            // The same with the codes of the former base matched (setting ParamCodeBarresPrologBase): price 50.
+            no = Long("SELECT nextval('polaris_no')");
+            TestDb.Exec($@"
+INSERT INTO entprixbar (no_entprixbar, date, libelle, maj) VALUES ({no}, now(), 'Importation saisie par codes barres', 0);
+INSERT INTO prixcode (no_prixcode, no_entprixbar, code, qte_d, pv) VALUES (nextval('polaris_no'), {no}, '3014000000507', 1, 50);");
+            var valeurs = (ParamsValues)RepEnvironment.Current.UserParams;
+            valeurs.Stored["paramscodebarresprologbase"] = "1";
+            try { new MAJChangPrix().Executer(new ProgressTraitment(), RepEnvironment.Current, no.ToString(), false); }
+            finally { valeurs.Stored.Remove("paramscodebarresprologbase"); }
+            Assert.Equal(50m, Convert.ToDecimal(TestDb.Scalar($"SELECT pva FROM article WHERE no_article = {art}")));
         }
 
         /// <summary>B4: the update of a batch number that does not exist is answered as MAJTRABAR answers it: nothing to update.</summary>

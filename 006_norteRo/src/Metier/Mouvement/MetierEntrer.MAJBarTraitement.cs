@@ -389,7 +389,7 @@ namespace norteRo.Metier.Mouvement
                         var lm = $@"SELECT distinct m.no_magasin
                             FROM {fileblock}code AS t 
                             LEFT JOIN ent{fileblock}bar AS entt USING(no_ent{fileblock}bar)
-                            LEFT JOIN code AS c ON ((c.code = t.code AND {ConditionCode.RetourWhereArticle("c")}){(ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel ? " or (c.type = 2 and c.code = substr(t.code, 1, length(btrim(t.code)) - 1))" : "")}{(ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase ? " or  c.type = 2 and c.code = calcodage(t.code))" : "")}) 
+                            LEFT JOIN code AS c ON ((c.code = t.code AND {ConditionCode.RetourWhereArticle("c")}){(ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.Partiel ? " or (c.type = 2 and c.code = substr(t.code, 1, length(btrim(t.code)) - 1))" : "")}{(ContexteMetier.UserParams.LocalComportement.ParamCodeBarres.PrologBase ? " or (c.type = 2 and c.code = calcodage(t.code))" : "")}) 
                             LEFT JOIN critcode AS cc ON (cc.no_code = c.no_code) 
                             LEFT JOIN critmod as cm USING(no_critmod)
                             LEFT JOIN article AS a ON (a.no_critmod = cc.no_critmod and (not cm.pm or a.no_libtaille = cc.no_libtaille))
