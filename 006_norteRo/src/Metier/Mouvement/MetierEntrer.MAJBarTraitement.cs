@@ -280,9 +280,9 @@ namespace norteRo.Metier.Mouvement
                                 }
 
 
-                                // The cast throws if crit_pm is null, for instance when no model
-                                // matched the code through the left joins.
-                                bool pm = (bool)reader.GetBoolean("crit_pm");
+                                // crit_pm is null when no model matched the code through the
+                                // left joins: such a code is taken as a model without the flag.
+                                bool pm = reader.GetBoolean("crit_pm") ?? false;
                                 if (pm)
                                 {
                                     alsarticle = reader.GetListe<long?>("aa_article");
