@@ -665,7 +665,7 @@ namespace norteRo.Metier.Mouvement
                                             NbCode = nb_code,
                                             No_Marque = no_marque,
                                             NomSociete = nomsociete,
-                                            PvChp = stock,
+                                            PvChp = pv,
                                             NomMag = magnom,
                                             VilleMag = magville,
                                             NomCode = nom_code,
